@@ -1,0 +1,36 @@
+using System.Globalization;
+
+namespace Acheron;
+
+public static class NumberFormatter {
+    const int ordinalStyle = 12;
+
+    /// <summary>
+    /// Native ICU ordinal formatters are cached per culture name and never closed.
+    /// </summary>
+    public static string ordinal(long number, CultureInfo? locale = null) {
+        string language = (locale ?? Localization.locale).Name;
+        lock (formats) {
+            if (!formats.TryGetValue(language, out nint format)) {
+                int status = 0;
+                format = ICULinux.unum_open(ordinalStyle, null, 0, language.Replace('-', '_'), IntPtr.Zero, ref status);
+                if (status > 0)
+                    return number.ToString(CultureInfo.InvariantCulture); // U_FAILURE values are positive.
+                formats[language] = format;
+            }
+            var    destination = new char[32];
+            int    conversion  = 0;
+            int    length      = ICULinux.unum_formatInt64(format, number, destination, destination.Length, IntPtr.Zero, ref conversion);
+            const int bufferOverflow = 15;
+            if (conversion == bufferOverflow) { // Retry with the exact size ICU reported.
+                destination = new char[length + 1];
+                conversion  = 0;
+                length      = ICULinux.unum_formatInt64(format, number, destination, destination.Length, IntPtr.Zero, ref conversion);
+            }
+            // On any remaining ICU error this falls back to invariant digits, for example "3".
+            return conversion > 0 ? number.ToString(CultureInfo.InvariantCulture) : new string(destination, 0, length);
+        }
+    }
+
+    static readonly Dictionary<string, nint> formats = new();
+}

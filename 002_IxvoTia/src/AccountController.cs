@@ -1,0 +1,62 @@
+using Acheron;
+
+namespace IxvoTia
+{
+	public class AccountController
+	{
+		public AccountViewController vc;
+
+		public bool canSyncCarrier => MitraAPI.canSyncCarrier;
+
+		/// <summary>
+		/// Syncing is limited by MitraAPI.canSyncCarrier, and the message describes it as once per
+		/// 24 hours. Every step tolerates vc being null.
+		/// </summary>
+		public void onSyncCarrier ()
+		{
+			if (!canSyncCarrier) {
+				if (vc != null) new Alert (StringAcheron.get_localized ("Note"), StringAcheron.get_localized ("Carrier can only be synced once every 24 hours"), Alert.Style.Alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Default, null).present (vc);
+				return;
+			}
+			vc?.setSyncLoading (true);
+			// On success the user is refreshed before the spinner stops, so the reloaded table
+			// shows the new carrier.
+			MitraAPI.lookupCarrier (() => Observers.user.refreshUser (() => {
+				vc?.setSyncLoading (false);
+				vc?.tableView.reloadData ();
+				vc?.showToast (StringAcheron.get_localized ("Carrier updated"), false);
+			}), () => {
+				// The failure callback is marshalled to the main queue before touching UI.
+				DispatchQueue.main.async (() => {
+					vc?.setSyncLoading (false);
+					if (vc != null) new Alert (StringAcheron.get_localized ("Error"), StringAcheron.get_localized ("Failed to look up carrier. Please try again."), Alert.Style.Alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Default, null).present (vc);
+				});
+			});
+		}
+
+		public void onAddCreditsTapped ()
+		{
+			// Credits are only sold to paid subscribers. Everyone else is sent to the paywall.
+			if (!Observers.appStore.isPaidSubscriber) {
+				onUpgradeTapped ();
+				return;
+			}
+			vc?.navigationController?.pushViewController (new CreditTopUpViewController (), true);
+		}
+
+		public void onManageSubscriptionTapped ()
+		{
+			new PaywallViewController {
+				manageMode = true,
+				modalPresentationStyle = ModalPresentationStyle.PageSheet
+			}.show (vc);
+		}
+
+		public void onUpgradeTapped ()
+		{
+			new PaywallViewController {
+				modalPresentationStyle = ModalPresentationStyle.PageSheet
+			}.show (vc);
+		}
+	}
+}

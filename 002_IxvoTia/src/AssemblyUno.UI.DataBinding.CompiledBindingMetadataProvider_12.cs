@@ -1,0 +1,37 @@
+namespace IxvoTia
+{
+	/// <summary>
+	/// Builds PolyQuadraticBezierSegment on top of the segment members that MetadataBuilder_459
+	/// registers.
+	/// </summary>
+	internal static class MetadataBuilder_491
+	{
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2026")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build()
+			=> Build(parent: null);
+
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2026",
+			Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111",
+			Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
+		{
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 6, type: typeof(global::Microsoft.UI.Xaml.Media.PolyQuadraticBezierSegment));
+			// The inherited members are added first, then the activator and Points on the same
+			// entry.
+			global::IxvoTia.MetadataBuilder_459.Build(bindableType);
+			// The activator is added only for a standalone entry, so a subtype is never created as
+			// this type.
+			if (parent is null)
+			{
+				bindableType.AddActivator(CreateInstance);
+			}
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PolyQuadraticBezierSegment.PointsProperty);
+			return bindableType;
+
+			static object CreateInstance()
+				=> new global::Microsoft.UI.Xaml.Media.PolyQuadraticBezierSegment();
+		}
+	}
+}

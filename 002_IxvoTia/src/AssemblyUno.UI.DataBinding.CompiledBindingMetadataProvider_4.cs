@@ -1,0 +1,35 @@
+namespace IxvoTia
+{
+	/// <summary>
+	/// Builds the MicaBackdrop entry on top of the members that MetadataBuilder_467 registers.
+	/// </summary>
+	internal static class MetadataBuilder_483
+	{
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2026")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build()
+			=> Build(parent: null);
+
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2026",
+			Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111",
+			Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
+		{
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 6, type: typeof(global::Microsoft.UI.Xaml.Media.MicaBackdrop));
+			// The base builder runs first so that the Kind property lands on the same entry after
+			// the inherited ones.
+			global::IxvoTia.MetadataBuilder_467.Build(bindableType);
+			// The activator is added only when this builder owns the entry.
+			if (parent is null)
+			{
+				bindableType.AddActivator(CreateInstance);
+			}
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.MicaBackdrop.KindProperty);
+			return bindableType;
+
+			static object CreateInstance()
+				=> new global::Microsoft.UI.Xaml.Media.MicaBackdrop();
+		}
+	}
+}

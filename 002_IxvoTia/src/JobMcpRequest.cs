@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using Acheron;
+
+namespace IxvoTia;
+
+/// <summary>
+/// State of one remote tool request. Every field defaults to null, including host, and a null field
+/// is left out of the map.
+/// </summary>
+public sealed record JobMcpRequest
+{
+    public string host { get; set; }                = null;
+    public string? clientId { get; set; }           = null;
+    public string? executionState { get; set; }     = null;
+    public Date? executionStartedAt { get; set; }   = null;
+    public List<string>? callIds { get; set; }      = null;
+    public string? errorCode { get; set; }          = null;
+
+    public Dictionary<string, object> toJSON()
+    {
+        Dictionary<string, object> object1 = new Dictionary<string, object>();
+        if (host != null)                object1["host"]              = host;
+        if (clientId != null)            object1["clientId"]          = clientId;
+        if (executionState != null)      object1["executionState"]    = executionState;
+        // The Date object itself is stored, not a string, so whoever serializes this map has to
+        // handle that type.
+        if (executionStartedAt != null)   object1["executionStartedAt"]= executionStartedAt;
+        if (callIds != null)             object1["callIds"]           = callIds;
+        if (errorCode != null)           object1["errorCode"]         = errorCode;
+        return object1;
+    }
+
+    /// <summary>
+    /// A value that is missing under both key spellings leaves its field null. callIds converts
+    /// each list element to a string.
+    /// </summary>
+    public static JobMcpRequest fromJSON(Dictionary<string, object> atts) => new JobMcpRequest
+    {
+        host                = Structs.str(Structs.field(atts, "host", null)),
+        clientId           = Structs.str(Structs.field(atts, "clientId", "client_id")),
+        executionState     = Structs.str(Structs.field(atts, "executionState", "execution_state")),
+        executionStartedAt = Structs.date(Structs.field(atts, "executionStartedAt", "execution_started_at")),
+        callIds            = Structs.list<string>(Structs.field(atts, "callIds", "call_ids"), (Func<object, string>)Structs.str),
+        errorCode          = Structs.str(Structs.field(atts, "errorCode", "error_code"))
+    };
+}

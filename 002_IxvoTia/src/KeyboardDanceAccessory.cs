@@ -1,0 +1,11 @@
+using DaltaliaLibrary.Models;
+
+namespace IxvoTia;
+
+public interface KeyboardDanceAccessory
+{
+    KeyboardField danceField { get; }
+    double danceHeight { get; }
+    void reloadDanceHeight();
+    void danceSync(KeyboardDanceAccessory other);
+}

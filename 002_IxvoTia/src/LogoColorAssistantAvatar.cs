@@ -1,0 +1,54 @@
+using Acheron;
+using System;
+using System.Linq;
+using Windows.UI;
+
+namespace IxvoTia;
+
+public static class LogoColorAssistantAvatar
+{
+    extension(AssistantAvatar.LogoColor logoColor)
+    {
+        // The enum member names are what get persisted in ids, so renaming a member breaks stored
+        // selections.
+        public string rawValue => logoColor.ToString();
+
+        // Display names do not match palette names (sand uses lavender); only this mapping decides
+        // the rendered color.
+        public Color color => logoColor switch
+        {
+            AssistantAvatar.LogoColor.clay => Color.daltaliaPeach,
+            AssistantAvatar.LogoColor.parchment => Color.daltaliaPear,
+            AssistantAvatar.LogoColor.plum => Color.daltaliaPlum,
+            AssistantAvatar.LogoColor.mauve => Color.daltaliaAccent,
+            AssistantAvatar.LogoColor.smoke => Color.daltaliaGrey,
+            AssistantAvatar.LogoColor.black => Color.daltaliaBlack,
+            AssistantAvatar.LogoColor.sand => Color.daltaliaLavender,
+            _ => Color.daltaliaBeige
+        };
+
+        public string displayName => logoColor switch
+        {
+            AssistantAvatar.LogoColor.clay => "Clay".localized,
+            AssistantAvatar.LogoColor.parchment => "Parchment".localized,
+            AssistantAvatar.LogoColor.plum => "Plum".localized,
+            AssistantAvatar.LogoColor.mauve => "Mauve".localized,
+            AssistantAvatar.LogoColor.smoke => "Smoke".localized,
+            AssistantAvatar.LogoColor.black => "Black".localized,
+            AssistantAvatar.LogoColor.sand => "Sand".localized,
+            _ => "Cream".localized
+        };
+
+        // The sigil's ink color over this background: light ink on
+        // the two dark backgrounds, the default dark ink on every other color.
+        public Color inkColor => logoColor is AssistantAvatar.LogoColor.plum or AssistantAvatar.LogoColor.black
+            ? Color.daltaliaBeige
+            : Color.daltaliaBlack;
+    }
+
+    public static AssistantAvatar.LogoColor? from(string rawValue)
+    {
+        // Returns null for an unknown name so the caller can apply its fallbacks; case-sensitive.
+        return Enum.GetValues<AssistantAvatar.LogoColor>().Cast<AssistantAvatar.LogoColor?>().FirstOrDefault(color => color!.Value.rawValue == rawValue);
+    }
+}

@@ -1,0 +1,11 @@
+using DaltaliaLibrary.Models;
+
+namespace IxvoTia;
+
+public enum McpCheckStatus
+{
+    ok = 0,
+    warning = 1,
+    skipped = 2,
+    notNeeded = 3,
+}

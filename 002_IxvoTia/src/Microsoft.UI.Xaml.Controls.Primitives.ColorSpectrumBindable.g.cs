@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using Uno;
+using Uno.UI;
+using Uno.UI.DataBinding;
+using Uno.Extensions;
+using Uno.UI.Helpers.Xaml;
+using Uno.UI.Xaml;
+using Uno.UI.Xaml.Core;
+using Uno.UI.Xaml.Markup;
+using Windows.UI.Xaml;
+
+namespace IxvoTia
+{
+	/// <summary>
+	/// MetadataBuilder_400.ColorSpectrum
+	/// </summary>
+	internal static class MetadataBuilder_400
+	{
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2026", Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2111", Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build()
+			=> Build(default);
+
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2026", Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2111", Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build(Uno.UI.DataBinding.BindableType parent)
+		{
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(140, typeof(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum));
+			global::IxvoTia.MetadataBuilder_175.Build(bindableType);
+			if(parent is null)
+			{
+				// If the type, or any base type doesn't implement OnPropertyChanged,
+				// stick with Uno.UI.UI.DataBinding.DependencyObjectStore.PropertyChanged
+				// to receive property change notifications.
+				bindableType.AddActivator(() => new global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum());
+			}
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.ColorProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.ComponentsProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.HsvColorProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MaxHueProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MaxSaturationProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MaxValueProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MinHueProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MinSaturationProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.MinValueProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColorSpectrum.ShapeProperty);
+			return bindableType;
+		}
+	}
+}

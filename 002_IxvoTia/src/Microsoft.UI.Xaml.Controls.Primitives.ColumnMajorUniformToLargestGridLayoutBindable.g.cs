@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using Uno;
+using Uno.UI;
+using Uno.UI.DataBinding;
+using Uno.Extensions;
+using Uno.UI.Helpers.Xaml;
+using Uno.UI.Xaml;
+using Uno.UI.Xaml.Core;
+using Uno.UI.Xaml.Markup;
+using Windows.UI.Xaml;
+
+namespace IxvoTia
+{
+	/// <summary>
+	/// MetadataBuilder_401.ColumnMajorUniformToLargestGridLayout
+	/// </summary>
+	internal static class MetadataBuilder_401
+	{
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2026", Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2111", Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build()
+			=> Build(default);
+
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2026", Justification = "`typeof(Exception)` emits IL2026 because of `Exception.TargetSite`, which is not used.")]
+		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessageAttribute("Trimming", "IL2111", Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
+		internal static global::Uno.UI.DataBinding.IBindableType Build(Uno.UI.DataBinding.BindableType parent)
+		{
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(9, typeof(global::Microsoft.UI.Xaml.Controls.Primitives.ColumnMajorUniformToLargestGridLayout));
+			global::IxvoTia.MetadataBuilder_288.Build(bindableType);
+			if(parent is null)
+			{
+				// If the type, or any base type doesn't implement OnPropertyChanged,
+				// stick with Uno.UI.UI.DataBinding.DependencyObjectStore.PropertyChanged
+				// to receive property change notifications.
+				bindableType.AddActivator(() => new global::Microsoft.UI.Xaml.Controls.Primitives.ColumnMajorUniformToLargestGridLayout());
+			}
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColumnMajorUniformToLargestGridLayout.ColumnSpacingProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColumnMajorUniformToLargestGridLayout.MaxColumnsProperty);
+			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.ColumnMajorUniformToLargestGridLayout.RowSpacingProperty);
+			return bindableType;
+		}
+	}
+}

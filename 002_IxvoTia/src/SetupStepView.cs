@@ -1,0 +1,1 @@
+using WinSize = Windows.Foundation.Size;

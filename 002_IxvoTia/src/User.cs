@@ -1,0 +1,20 @@
+using Acheron;
+
+namespace IxvoTia;
+
+public class User : Observed
+{
+  public MitraUser raw;
+
+  public User(MitraUser raw)
+  {
+    this.raw = raw;
+  }
+
+  public override string iden => raw.user_id;
+  /// <summary>
+  /// A user with no update time uses the distant past, so two such copies with the same id compare
+  /// equal.
+  /// </summary>
+  public override Date updatedAt => raw.updated_at ?? Date.distantPast;
+}
