@@ -374,6 +374,8 @@ public partial class ConnectorAuthorizationController {
   public sealed partial class AuthorizationError : Exception {
     public readonly Code code;
 
+    public AuthorizationError(Code code) : base(code.ToString()) => this.code = code;
+
     public enum Code {
       alreadyRunning,
       cancelled,

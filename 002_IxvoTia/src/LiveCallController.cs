@@ -1199,5 +1199,6 @@ public partial class LiveCallController
     private sealed partial class LiveCallAttachmentException : Exception
     {
         public readonly LiveCallAttachmentError error;
+        public LiveCallAttachmentException(LiveCallAttachmentError error) : base(error.ToString()) => this.error = error;
     }
 }

@@ -77,6 +77,7 @@ public static class ShareVideoExporter
     public sealed class ExportException : Exception
     {
         public readonly ExportError error;
+        public ExportException(ExportError error) : base(error.ToString()) => this.error = error;
     }
 
     #region avatar/naming helpers

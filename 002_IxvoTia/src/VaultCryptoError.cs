@@ -40,6 +40,8 @@ namespace IxvoTia
             /// The status comes from the keychain call that failed.
             /// </summary>
             public readonly int status;
+
+            public KeychainFailure(int status) : base("keychainFailure(" + status + ")") => this.status = status;
         }
     }
 }
