@@ -7,13 +7,15 @@ namespace IxvoTia
 {
 	public static class PermissionTypeDaltalia
 	{
-		public static string get_rawValue(PermissionType type) => type.ToString();
+		extension(PermissionType type)
+		{
+		public string rawValue => type.ToString();
 
 		/// <summary>
 		/// Any value not listed, health included, falls to the default arm; a new enum member would
 		/// silently get health's text and colours.
 		/// </summary>
-		public static string get_title(PermissionType type) => type switch
+		public string title => type switch
 		{
 			PermissionType.location => StringAcheron.get_localized("Location"),
 			PermissionType.calendar => StringAcheron.get_localized("Calendar"),
@@ -22,7 +24,7 @@ namespace IxvoTia
 			_ => StringAcheron.get_localized("Health")
 		};
 
-		public static string get_subtitle(PermissionType type) => type switch
+		public string subtitle => type switch
 		{
 			PermissionType.location => StringAcheron.get_localized("Daltalia can read your location for local recommendations and context."),
 			PermissionType.calendar => StringAcheron.get_localized("Daltalia can create and manage events in your calendar app."),
@@ -31,15 +33,15 @@ namespace IxvoTia
 			_ => StringAcheron.get_localized("Daltalia can read your health data to answer questions and provide insights.")
 		};
 
-		public static bool get_hasReadWrite(PermissionType type) => type is PermissionType.calendar or PermissionType.reminders;
+		public bool hasReadWrite => type is PermissionType.calendar or PermissionType.reminders;
 
-		public static bool get_isPhoneOnly(PermissionType type) => type is PermissionType.health or PermissionType.alarms;
+		public bool isPhoneOnly => type is PermissionType.health or PermissionType.alarms;
 
-		public static bool get_isProGated(PermissionType type) => false;
+		public bool isProGated => false;
 
-		public static bool get_isLocked(PermissionType type) => false;
+		public bool isLocked => false;
 
-		public static Color get_iconBackgroundColor(PermissionType type) => type switch
+		public Color iconBackgroundColor => type switch
 		{
 			PermissionType.location => ColorAcheron.rgb(0x2B2B30),
 			PermissionType.calendar => ColorAcheron.rgb(0xFF3B30),
@@ -48,11 +50,11 @@ namespace IxvoTia
 			_ => ColorAcheron.rgb(0xFF2E54)
 		};
 
-		public static Color get_iconSymbolColor(PermissionType type) => type == PermissionType.location ? ColorAcheron.rgb(0x337AF5) : ColorAcheron.white;
+		public Color iconSymbolColor => type == PermissionType.location ? ColorAcheron.rgb(0x337AF5) : ColorAcheron.white;
 
-		public static Color? get_iconBorderColor(PermissionType type) => type == PermissionType.location ? (Color?)ColorAcheron.rgb(0x57575C) : null;
+		public Color? iconBorderColor => type == PermissionType.location ? (Color?)ColorAcheron.rgb(0x57575C) : null;
 
-		public static string get_sfSymbol(PermissionType type) => type switch
+		public string sfSymbol => type switch
 		{
 			PermissionType.location => "location",
 			PermissionType.calendar => "calendar",
@@ -64,7 +66,7 @@ namespace IxvoTia
 		/// <summary>
 		/// Alarms are never reported as OS-granted, so their effective access is always never.
 		/// </summary>
-		public static bool get_osGranted(PermissionType type) => type switch
+		public bool osGranted => type switch
 		{
 			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.authorized or LocationObserver.Authorization.authorizedFullAccuracy,
 			PermissionType.calendar => Observers.permissions.calendarStatus == PermissionsObserver.AuthorizationStatus.fullAccess,
@@ -77,7 +79,7 @@ namespace IxvoTia
 		/// Only location, calendar and reminders have an undecided state; alarms and health are
 		/// never indeterminate.
 		/// </summary>
-		public static bool get_osIndeterminate(PermissionType type) => type switch
+		public bool osIndeterminate => type switch
 		{
 			PermissionType.location => Observers.location.locationStatus == LocationObserver.Authorization.notDetermined,
 			PermissionType.calendar => Observers.permissions.calendarStatus == PermissionsObserver.AuthorizationStatus.notDetermined,
@@ -85,7 +87,7 @@ namespace IxvoTia
 			_ => false
 		};
 
-		public static bool get_osDenied(PermissionType type) => type switch
+		public bool osDenied => type switch
 		{
 			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.locked or LocationObserver.Authorization.denied,
 			PermissionType.calendar => Observers.permissions.calendarStatus is PermissionsObserver.AuthorizationStatus.restricted or PermissionsObserver.AuthorizationStatus.denied,
@@ -94,14 +96,14 @@ namespace IxvoTia
 			_ => Observers.permissions.isHealthDenied
 		};
 
-		public static bool get_osWhenInUseOnly(PermissionType type) => 
+		public bool osWhenInUseOnly => 
 			type == PermissionType.location && Observers.location.locationStatus == LocationObserver.Authorization.authorizedWhenInUse;
 
 		/// <summary>
 		/// Calendar and reminders accept writeOnly as a write grant; every other type reuses the
 		/// plain grant check.
 		/// </summary>
-		public static bool get_osWriteGranted(PermissionType type) => type switch
+		public bool osWriteGranted => type switch
 		{
 			PermissionType.calendar => Observers.permissions.calendarStatus is PermissionsObserver.AuthorizationStatus.fullAccess or PermissionsObserver.AuthorizationStatus.writeOnly,
 			PermissionType.reminders => Observers.permissions.remindersStatus is PermissionsObserver.AuthorizationStatus.fullAccess or PermissionsObserver.AuthorizationStatus.writeOnly,
@@ -111,45 +113,54 @@ namespace IxvoTia
 		/// <summary>
 		/// An unknown or missing stored value falls back to the enum's default member.
 		/// </summary>
-		public static AccessLevel get_accessLevel(PermissionType type) =>
+		public AccessLevel accessLevel
+		{
+			get =>
 			AccessLevelDaltalia.from(UserDefaults.standard.@string("perm_" + get_rawValue(type)) ?? "") ?? default;
 
-		/// <summary>
-		/// Each setter stores the value and then resyncs the shared copy, so both stores stay in
-		/// step after any change.
-		/// </summary>
-		public static void set_accessLevel(PermissionType type, AccessLevel value)
-		{
+			// Each setter stores the value and then resyncs the shared copy, so both stores stay in
+			// step after any change.
+			set
+			{
 			UserDefaults.standard.@set(AccessLevelDaltalia.get_rawValue(value), "perm_" + get_rawValue(type));
 			type.syncPermissionToSharedDefaults();
+			}
 		}
 
 		/// <summary>
 		/// With nothing stored, read access defaults from the current OS grant: granted gives
 		/// always, otherwise never.
 		/// </summary>
-		public static AccessLevel get_readAccess(PermissionType type) =>
+		public AccessLevel readAccess
+		{
+			get =>
 			AccessLevelDaltalia.from(UserDefaults.standard.@string("perm_" + get_rawValue(type) + "_read") ?? "")
 				?? (get_osGranted(type) ? AccessLevel.always : AccessLevel.never);
 
-		public static void set_readAccess(PermissionType type, AccessLevel value)
-		{
+			set
+			{
 			UserDefaults.standard.@set(AccessLevelDaltalia.get_rawValue(value), "perm_" + get_rawValue(type) + "_read");
 			type.syncPermissionToSharedDefaults();
+			}
 		}
 
 		/// <summary>
 		/// With nothing stored, write access defaults to askEachTime when the OS allows writing, so
 		/// writes need confirmation until the user decides.
 		/// </summary>
-		public static AccessLevel get_writeAccess(PermissionType type) =>
+		public AccessLevel writeAccess
+		{
+			get =>
 			AccessLevelDaltalia.from(UserDefaults.standard.@string("perm_" + get_rawValue(type) + "_write") ?? "")
 				?? (get_osWriteGranted(type) ? AccessLevel.askEachTime : AccessLevel.never);
 
-		public static void set_writeAccess(PermissionType type, AccessLevel value)
-		{
+			set
+			{
 			UserDefaults.standard.@set(AccessLevelDaltalia.get_rawValue(value), "perm_" + get_rawValue(type) + "_write");
 			type.syncPermissionToSharedDefaults();
+			}
+		}
+
 		}
 
 		/// <summary>
@@ -193,17 +204,21 @@ namespace IxvoTia
 			return chosen;
 		}
 
-		public static AccessLevel get_effectiveReadAccess(PermissionType type) => type.effective(get_readAccess(type));
+		extension(PermissionType type)
+		{
+		public AccessLevel effectiveReadAccess => type.effective(get_readAccess(type));
 
-		public static AccessLevel get_effectiveWriteAccess(PermissionType type) => type.effective(get_writeAccess(type), isWrite: true);
+		public AccessLevel effectiveWriteAccess => type.effective(get_writeAccess(type), isWrite: true);
 
-		public static AccessLevel get_effectiveAccessLevel(PermissionType type) => type.effective(get_accessLevel(type));
+		public AccessLevel effectiveAccessLevel => type.effective(get_accessLevel(type));
 
 		/// <summary>
 		/// Phone-only types show the phone platform instead of an access level, since their access
 		/// is decided there.
 		/// </summary>
-		public static string get_displayLabel(PermissionType type)
+		public string displayLabel
+		{
+		get
 		{
 			if (get_isPhoneOnly(type)) return Observers.user.phoneIsAndroid ? StringAcheron.get_localized("Phone") : "iPhone";
 			if (!get_hasReadWrite(type)) return AccessLevelDaltalia.get_title(get_effectiveAccessLevel(type));
@@ -214,6 +229,8 @@ namespace IxvoTia
 			if (read == AccessLevel.never && write == AccessLevel.never) return StringAcheron.get_localized("Never");
 			if (read != AccessLevel.never && write != AccessLevel.never) return StringAcheron.get_localized("Read & write");
 			return read != AccessLevel.never ? StringAcheron.get_localized("Read only") : StringAcheron.get_localized("Write only");
+		}
+		}
 		}
 
 		/// <summary>
@@ -303,7 +320,7 @@ namespace IxvoTia
 		public static PermissionType? from(string rawValue) =>
 			System.Enum.GetValues<PermissionType>().Cast<PermissionType?>().FirstOrDefault(t => get_rawValue(t!.Value) == rawValue);
 
-		public static IReadOnlyList<PermissionType> get_allCases() => System.Enum.GetValues<PermissionType>();
+		public static IReadOnlyList<PermissionType> allCases => System.Enum.GetValues<PermissionType>();
 	}
 
 	static class PermissionTiles
