@@ -17,7 +17,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 	) {
 		// The burst runs only after success() returns, so the caller's own handling comes first
 		// and the poll follows.
-		requestJSON("message", Method.POST, @params, true, null,
+		requestJSON("message", Method.post, @params, true, null,
 			response => {
 				success();
 				Daltalia.deltaPoller.burst();
@@ -34,7 +34,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		Action success,
 		Action failure
 	) {
-		requestJSON("message/reaction", Method.POST, @params, true, null,
+		requestJSON("message/reaction", Method.post, @params, true, null,
 			_ => {
 				success();
 				Daltalia.deltaPoller.burst();
@@ -50,7 +50,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 	/// Fire-and-forget: no callbacks, so a failure is only logged.
 	/// </summary>
 	public void startFirstText(Dictionary<string, object> @params) {
-		requestJSON("startFirstText", Method.POST, @params, true, null,
+		requestJSON("startFirstText", Method.post, @params, true, null,
 			_ => Daltalia.deltaPoller.burst(),
 			reason => Log.print($"⚠️ AIWrapper /startFirstText FAILED: {reason}  (baseURL={Config.aiServiceURLString})")
 		);
@@ -63,7 +63,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 	) {
 		requestJSON(
 			"memory/update",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: 30,
@@ -95,7 +95,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		// and 90 second limits used elsewhere.
 		requestJSON(
 			"memory/transfer",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -117,7 +117,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 	) {
 		requestJSON(
 			"schedule/edit",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: 45,
@@ -152,7 +152,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"updateRunningUserMemory",
-			Method.POST,
+			Method.post,
 			params_,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -173,7 +173,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"updateRunningUserMemory",
-			Method.POST,
+			Method.post,
 			params_,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -194,7 +194,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"updateTodoStatus",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: 30,
@@ -220,7 +220,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"cloneVoice",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -245,7 +245,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 
 		requestJSON(
 			"introduce-daltalia/recording",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: 60,
@@ -280,7 +280,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"call-audio",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: 90,
@@ -315,7 +315,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 	) {
 		requestJSON(
 			"call-audio/remove",
-			Method.POST,
+			Method.post,
 			new() { ["audioPath"] = audioPath },
 			useFirebaseVerification: true,
 			timeout: null,
@@ -353,7 +353,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 
 		requestJSON(
 			"introduce-daltalia/recording/delete",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,

@@ -39,12 +39,12 @@ public class AccessoryView : Acheron.AEView
             _isDictating = value;
             // While dictating, the attach button discards dictation instead, so its accessible
             // name and icon switch together.
-            var name = value ? "Discard dictation".localized() : "Add attachment".localized();
+            var name = value ? "Discard dictation".localized : "Add attachment".localized;
             
             Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(attachButton, name);
             ViewAnimation.transition(attachButton, 0.25, () =>
             {
-                attachmentIcon.image = ImageMitra.mitra(value ? "xmark" : "plus");
+                attachmentIcon.image = ImageDaltalia.daltalia(value ? "xmark" : "plus");
             });
             // Layout runs inside the animation block so frame changes caused by dictation animate
             // over the same 0.25 s as the icon.
@@ -84,7 +84,7 @@ public class AccessoryView : Acheron.AEView
     {
         attachButton = AEButtonMitra.mitraCustom();
         mitraField = new MitraField();
-        attachmentIcon = new ImageView(ImageMitra.mitra("plus"))
+        attachmentIcon = new ImageView(ImageDaltalia.daltalia("plus"))
         {
             contentMode = ImageView.ContentMode.scaleAspectFit
         };
@@ -105,15 +105,15 @@ public class AccessoryView : Acheron.AEView
         usageClose = AEButtonMitra.mitraSystem();
 
         Background = null;
-        mitraField.placeholder = "Message".localized();
+        mitraField.placeholder = "Message".localized;
         this.addSubview(mitraField);
         // Both bars start hidden; setReply and setUsageWarning reveal them.
         replyBar.isHidden = true;
         this.addSubview(replyBar);
         replyBar.addSubview(replyTitle);
         replyBar.addSubview(replyPreview);
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(cancelReplyButton, "Cancel".localized());
-        cancelReplyButton.image = ImageMitra.mitra("xmark");
+        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(cancelReplyButton, "Cancel".localized);
+        cancelReplyButton.image = ImageDaltalia.daltalia("xmark");
         cancelReplyButton.addAction(() => onCancelReply?.Invoke());
         replyBar.addSubview(cancelReplyButton);
         usageBar.isHidden = true;
@@ -122,12 +122,12 @@ public class AccessoryView : Acheron.AEView
         usageBar.addSubview(usageText);
         usageAction.addAction(() => onUsageWarningAction?.Invoke());
         usageBar.addSubview(usageAction);
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(usageClose, "Close".localized());
-        usageClose.image = ImageMitra.mitra("xmark");
+        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(usageClose, "Close".localized);
+        usageClose.image = ImageDaltalia.daltalia("xmark");
         usageClose.addAction(() => onUsageWarningClose?.Invoke());
         usageBar.addSubview(usageClose);
 
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(attachButton, "Add attachment".localized());
+        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(attachButton, "Add attachment".localized);
         attachButton.addSubview(attachmentIcon);
         attachButton.addAction(attachTapped);
         this.addSubview(attachButton);
@@ -163,10 +163,10 @@ public class AccessoryView : Acheron.AEView
         {
             // Title falls back to "Mitra" when the message has no assistantId or the assistant
             // lookup yields no name.
-            var role = message.isUser ? "You".localized() :
+            var role = message.isUser ? "You".localized :
                 (message.assistantId == null ? null : Observers.assistants.assistant(message.assistantId)?.name) ??
-                "Mitra".localized();
-            replyTitle.text = StringAcheron.format("Reply to %@".localized(),
+                "Mitra".localized;
+            replyTitle.text = StringAcheron.format("Reply to %@".localized,
                 [role]);
             replyPreview.text = message.replyPreviewText().@string;
         }
@@ -185,7 +185,7 @@ public class AccessoryView : Acheron.AEView
         // A null warning hides the whole bar; the action button is hidden separately when action
         // is null.
         usageBar.isHidden = warning == null;
-        usageIcon.image = ImageMitra
+        usageIcon.image = ImageDaltalia
             .mitra(warning?.isChat == false ? "phone.fill" : "exclamationmark.triangle.fill")?
             .withRenderingMode(true);
         usageText.text = warning?.text;
@@ -238,8 +238,8 @@ public class AccessoryView : Acheron.AEView
         attachmentIcon.center(0, 0, 16.0.s(), 16.0.s());
         replyBar.topLeft(21.0.s(), mitraField.topEdge - 60.0.s(), mitraField.width, 52.0.s());
         ViewMitraTheme.applyFixedCorners(replyBar, 12.0.s());
-        replyTitle.pen = new Pen(FontMitra.medium(12.0 * Units.S), Theme.textTitle);
-        replyPreview.pen = new Pen(FontMitra.regular(12.0 * Units.S), Theme.textSubtle);
+        replyTitle.pen = new Pen(FontDaltalia.medium(12.0 * Units.S), Theme.textTitle);
+        replyPreview.pen = new Pen(FontDaltalia.regular(12.0 * Units.S), Theme.textSubtle);
         replyTitle.topLeft(14.0.s(), 7.0.s(), replyBar.width - 60.0.s(), 18.0.s());
         replyPreview.topLeft(14.0.s(), 27.0.s(), replyBar.width - 60.0.s(), 18.0.s());
         cancelReplyButton.imageSize = 12.0.s();
@@ -254,14 +254,14 @@ public class AccessoryView : Acheron.AEView
         usageIcon.left(14.0.s(), 0, 14.0.s(), 14.0.s());
         usageClose.imageSize = 12.0.s();
         usageClose.right(-4.0.s(), 0.0, 40.0.s(), 44.0.s());
-        usageAction.pen = new Pen(FontMitra.medium(13.0 * Units.S), Theme.textButton);
+        usageAction.pen = new Pen(FontDaltalia.medium(13.0 * Units.S), Theme.textButton);
         // Action width is measured text plus 12 padding, or 0 when hidden, so the text label takes
         // the freed space.
         var actionWidth = usageAction.isHidden ? 0 :
             Math.Ceiling(usageAction.pen!.size(
                 usageAction.title ?? "", double.MaxValue, 0).Width) + 12.0.s();
         usageAction.topLeft(usageBar.width - 44.0.s() - actionWidth, 0, actionWidth, 44.0.s());
-        usageText.pen = new Pen(FontMitra.regular(13.0 * Units.S), Theme.textTitle);
+        usageText.pen = new Pen(FontDaltalia.regular(13.0 * Units.S), Theme.textTitle);
         // Text width leaves 36 for the icon, 44 for close, the action width and 4 gap; clamped at
         // 0 for narrow bars.
         usageText.left(36.0.s(), 0,

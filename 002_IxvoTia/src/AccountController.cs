@@ -6,22 +6,22 @@ namespace IxvoTia
 	{
 		public AccountViewController vc;
 
-		public bool canSyncCarrier => MitraAPI.canSyncCarrier;
+		public bool canSyncCarrier => DaltaliaAPI.canSyncCarrier;
 
 		/// <summary>
-		/// Syncing is limited by MitraAPI.canSyncCarrier, and the message describes it as once per
+		/// Syncing is limited by DaltaliaAPI.canSyncCarrier, and the message describes it as once per
 		/// 24 hours. Every step tolerates vc being null.
 		/// </summary>
 		public void onSyncCarrier ()
 		{
 			if (!canSyncCarrier) {
-				if (vc != null) new Alert (StringAcheron.get_localized ("Note"), StringAcheron.get_localized ("Carrier can only be synced once every 24 hours"), Alert.Style.Alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Default, null).present (vc);
+				if (vc != null) new Alert (StringAcheron.get_localized ("Note"), StringAcheron.get_localized ("Carrier can only be synced once every 24 hours"), Alert.Style.alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.@default, null).present (vc);
 				return;
 			}
 			vc?.setSyncLoading (true);
 			// On success the user is refreshed before the spinner stops, so the reloaded table
 			// shows the new carrier.
-			MitraAPI.lookupCarrier (() => Observers.user.refreshUser (() => {
+			DaltaliaAPI.lookupCarrier (() => Observers.user.refreshUser (() => {
 				vc?.setSyncLoading (false);
 				vc?.tableView.reloadData ();
 				vc?.showToast (StringAcheron.get_localized ("Carrier updated"), false);
@@ -29,7 +29,7 @@ namespace IxvoTia
 				// The failure callback is marshalled to the main queue before touching UI.
 				DispatchQueue.main.async (() => {
 					vc?.setSyncLoading (false);
-					if (vc != null) new Alert (StringAcheron.get_localized ("Error"), StringAcheron.get_localized ("Failed to look up carrier. Please try again."), Alert.Style.Alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Default, null).present (vc);
+					if (vc != null) new Alert (StringAcheron.get_localized ("Error"), StringAcheron.get_localized ("Failed to look up carrier. Please try again."), Alert.Style.alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.@default, null).present (vc);
 				});
 			});
 		}
@@ -48,14 +48,14 @@ namespace IxvoTia
 		{
 			new PaywallViewController {
 				manageMode = true,
-				modalPresentationStyle = ModalPresentationStyle.PageSheet
+				modalPresentationStyle = ModalPresentationStyle.pageSheet
 			}.show (vc);
 		}
 
 		public void onUpgradeTapped ()
 		{
 			new PaywallViewController {
-				modalPresentationStyle = ModalPresentationStyle.PageSheet
+				modalPresentationStyle = ModalPresentationStyle.pageSheet
 			}.show (vc);
 		}
 	}

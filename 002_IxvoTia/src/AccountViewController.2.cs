@@ -235,7 +235,7 @@ namespace IxvoTia
 		{
 			if(Observers.appStore.isBilledOnOtherPlatform) {
 				new Alert("Subscription".localized, Observers.appStore.billedElsewhereMessage, Alert.Style.alert)
-					.addAction("OK".localized, Alert.ActionStyle.normal, null)
+					.addAction("OK".localized, Alert.ActionStyle.@default, null)
 					.present(this);
 				return;
 			}
@@ -264,7 +264,7 @@ namespace IxvoTia
 				"Your chat usage goes back to full for the rest of this week.".localized,
 				Alert.Style.alert)
 				.addAction("Cancel".localized, Alert.ActionStyle.cancel, null)
-				.addAction("Use Reset".localized, Alert.ActionStyle.normal, () => useUsageReset())
+				.addAction("Use Reset".localized, Alert.ActionStyle.@default, () => useUsageReset())
 				.present(this);
 		}
 
@@ -275,7 +275,7 @@ namespace IxvoTia
 					showToast("Chat usage reset".localized);
 				else
 					new Alert(null, "You haven’t used any of this week’s chat usage yet. Your reset is saved for later.".localized, Alert.Style.alert)
-						.addAction("OK".localized, Alert.ActionStyle.normal, null)
+						.addAction("OK".localized, Alert.ActionStyle.@default, null)
 						.present(this);
 			} catch(Exception) {
 				showToast("Something went wrong. Please try again.".localized, isWarning: true);

@@ -891,7 +891,7 @@ public class AccountViewController : SettingsTableViewController
         title = page switch { Page.account => StringAcheron.localized("Account"), Page.usageBilling => StringAcheron.localized("Usage & Billing"), Page.creditsSpent => StringAcheron.localized("Where Your Credits Went"), _ => StringAcheron.localized("Credit Resets") };
         tableView.separatorColor = Theme.separator;
 
-        ViewDaltaliaTheme.applyFixedCorners(toastView, Units.s(14));
+        ViewMitraTheme.applyFixedCorners(toastView, Units.s(14));
         toastView.alpha = 0;
         toastView.isUserInteractionEnabled = false;
         view.addSubview(toastView);

@@ -105,9 +105,9 @@ namespace IxvoTia
 			Acheron.ViewAcheron.center(bubbleView, 0, 0, this.width - Units.s(16), this.height - Units.s(6));
 
 			ViewMitraTheme.applyFixedCorners(bubbleView, Units.s(6));
-			(nameLabel).pen = new Acheron.Pen(FontMitra.medium(13 * Units.S), Theme.textTitle, Acheron.Alignment.leading);
-			(titleLabel).pen = new Acheron.Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Acheron.Alignment.leading);
-			(dayLabel).pen = new Acheron.Pen(FontMitra.regular(11 * Units.S), Theme.textSubtle, Acheron.Screen.layoutIsRTL ? Acheron.Alignment.left : Acheron.Alignment.right);
+			(nameLabel).pen = new Acheron.Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Acheron.Alignment.leading);
+			(titleLabel).pen = new Acheron.Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Acheron.Alignment.leading);
+			(dayLabel).pen = new Acheron.Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Acheron.Screen.layoutIsRTL ? Acheron.Alignment.left : Acheron.Alignment.right);
 
 			var avatarSize = /* 36.s */Units.s(36);
 			var trailingInset = /* 20.s */Units.s(20);
@@ -140,7 +140,7 @@ namespace IxvoTia
 			var date = new Date(timestamp / 1000);
 			var instant = date.instant.ToLocalTime();
 			// Today is judged in local time, matching the local clock the short time shows.
-			return instant.Date == DateTime.Today ? date.shortTime : DateMitra.relativeDay(date);
+			return instant.Date == DateTime.Today ? date.shortTime : DateDaltalia.relativeDay(date);
 		}
 	}
 }

@@ -149,7 +149,7 @@ public class ActivityViewController : DMViewController, AETableViewDataSource, A
         // Scheduled calls can only be deleted, not archived.
         if (call.call_status != "scheduled") {
             menu.add("Archive".localized, () => {
-                new Alert(null, StringAcheron.format("Are you sure you want to archive this call \"%@\"?".localized, call.resolvedTitle)).addAction("Cancel".localized, Alert.ActionStyle.cancel).addAction("Archive".localized, Alert.ActionStyle.defaultStyle, () => {
+                new Alert(null, StringAcheron.format("Are you sure you want to archive this call \"%@\"?".localized, call.resolvedTitle)).addAction("Cancel".localized, Alert.ActionStyle.cancel).addAction("Archive".localized, Alert.ActionStyle.@default, () => {
                     controller.onArchiveCallTapped(call);
                 }).present(this);
             }, "\uE7B8", false);
@@ -168,7 +168,7 @@ public class ActivityViewController : DMViewController, AETableViewDataSource, A
     /// </summary>
     public override void colorSubviews() {
         base.colorSubviews();
-        SearchBarDaltalia.applyCapsuleField(searchBar);
+        SearchBarMitra.applyCapsuleField(searchBar);
         view.setNeedsLayout();
         tableView.reloadData();
     }

@@ -26,13 +26,13 @@ public class AdditionalSetupItemView : AEView
         this.title = title;
         this.subtitle = subtitle;
 
-        badgeLabel = new Label { text = $"{no}", pen = new Pen(font: FontDaltalia.book(14 * Units.S), color: highlight ? ColorAcheron.rgb(0xFF9500) : Theme.textSubtle, alignment: Alignment.Center), backgroundColor = highlight ? ColorAcheron.alpha(ColorAcheron.rgb(0xFF9500), 0.15) : ColorAcheron.alpha(Theme.textSubtle, 0.12) };
+        badgeLabel = new Label { text = $"{no}", pen = new Pen(font: FontDaltalia.book(14 * Units.S), color: highlight ? ColorAcheron.rgb(0xFF9500) : Theme.textSubtle, alignment: Alignment.center), backgroundColor = highlight ? ColorAcheron.alpha(ColorAcheron.rgb(0xFF9500), 0.15) : ColorAcheron.alpha(Theme.textSubtle, 0.12) };
         addSubview(badgeLabel);
 
-        titleLabel = new Label { text = title, pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.Natural), numberOfLines = 0 };
+        titleLabel = new Label { text = title, pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.natural), numberOfLines = 0 };
         addSubview(titleLabel);
 
-        subtitleLabel = new Label { text = subtitle, pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.Natural), numberOfLines = 0 };
+        subtitleLabel = new Label { text = subtitle, pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural), numberOfLines = 0 };
         addSubview(subtitleLabel);
     }
 
@@ -58,11 +58,11 @@ public class AdditionalSetupRequiredViewController : DMViewController
 {
     public readonly AdditionalSetupRequiredController controller = new();
 
-    public readonly ImageView iconView = new() { contentMode = ImageView.ContentMode.AspectFit };
+    public readonly ImageView iconView = new() { contentMode = ImageView.ContentMode.scaleAspectFit };
     public readonly Label titleLabel = new() { numberOfLines = 0 };
     public readonly Label subtitleLabel = new() { numberOfLines = 0 };
     public List<AdditionalSetupItemView> itemViews = new();
-    public readonly AEButton gotItButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+    public readonly AEButton gotItButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 
     public override void setupSubviews()
     {
@@ -116,15 +116,15 @@ public class AdditionalSetupRequiredViewController : DMViewController
     {
         base.colorSubviews();
         gotItButton.fillColor = Theme.backControl;
-        gotItButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.Center);
+        gotItButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.center);
     }
 
     public override void layoutSubviews()
     {
         base.layoutSubviews();
 
-        titleLabel.pen = new Pen(FontDaltalia.medium(26 * Units.S), Theme.textBold, Alignment.Center);
-        subtitleLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.Center);
+        titleLabel.pen = new Pen(FontDaltalia.medium(26 * Units.S), Theme.textBold, Alignment.center);
+        subtitleLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
 
         iconView.top(0, Units.s(36), Units.s(36), Units.s(36));
         titleLabel.top(0, iconView.bottomEdge + Units.s(16), Units.s(300), Units.s(24));

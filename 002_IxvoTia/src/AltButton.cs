@@ -14,14 +14,14 @@ public class AltButton : AEView
 
     public AltButton()
     {
-        imageView = new ImageView(ImageMitra.mitra("mic.fill"))
+        imageView = new ImageView(ImageDaltalia.daltalia("mic.fill"))
         {
             contentMode = ImageView.ContentMode.scaleAspectFit
         };
         actions = [];
 
         this.addSubview(imageView);
-        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(this, "Dictate".localized());
+        Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(this, "Dictate".localized);
 
         // A single tap handler fans out to the list, so addAction may be called any number of
         // times.

@@ -3,11 +3,11 @@ namespace IxvoTia
 	public class AlternateNumberIntroViewController : Acheron.AEViewController
 	{
 		readonly Acheron.AEScrollView scrollView = new(null);
-		readonly Acheron.ImageView iconView = new(null) {contentMode = Acheron.ImageView.ContentMode.AspectFit};
+		readonly Acheron.ImageView iconView = new(null) {contentMode = Acheron.ImageView.ContentMode.scaleAspectFit};
 		readonly Acheron.Label titleLabel = new(null) {numberOfLines = 0};
 		readonly Acheron.Label messageLabel = new(null) {numberOfLines = 0};
-		readonly Acheron.AEButton continueButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-		readonly Acheron.AEButton cancelButton = AEButtonDaltalia.daltaliaSystem();
+		readonly Acheron.AEButton continueButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+		readonly Acheron.AEButton cancelButton = AEButtonMitra.mitraSystem();
 		public System.Action onContinue;
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace IxvoTia
 			base.viewDidLoad();
 			view.addSubview(scrollView);
 			iconView.image = ImageDaltalia.daltalia("phone.badge.plus");
-			iconView.tintColor = ColorDaltalia.daltaliaAccentText;
+			iconView.tintColor = ColorMitra.mitraAccentText;
 			scrollView.contentView.addSubview(iconView);
 			titleLabel.text = Acheron.StringAcheron.localized("Alternate Phone Number");
 			scrollView.contentView.addSubview(titleLabel);

@@ -93,11 +93,11 @@ namespace IxvoTia
             containerShape.IsHitTestVisible = false;
             iconView = new ImageView
             {
-                contentMode = ImageView.ContentMode.AspectFit,
+                contentMode = ImageView.ContentMode.scaleAspectFit,
             };
             contactAvatarView = new ImageView
             {
-                contentMode = ImageView.ContentMode.AspectFill,
+                contentMode = ImageView.ContentMode.scaleAspectFill,
             };
             announcementTextView = new AttributedLabel
             {
@@ -105,17 +105,17 @@ namespace IxvoTia
             };
             inlineImageView = new ImageView
             {
-                contentMode = ImageView.ContentMode.AspectFit,
+                contentMode = ImageView.ContentMode.scaleAspectFit,
             };
             trailingIconView = new ImageView
             {
-                contentMode = ImageView.ContentMode.AspectFit,
+                contentMode = ImageView.ContentMode.scaleAspectFit,
             };
             trailingAspect = 1;
             fileAttachmentView = new AEView();
             fileIconView = new ImageView
             {
-                contentMode = ImageView.ContentMode.AspectFit,
+                contentMode = ImageView.ContentMode.scaleAspectFit,
             };
             fileNameLabel = new Label();
             timeLabel = new Label();
@@ -187,7 +187,7 @@ namespace IxvoTia
             iconView.isHidden = false;
             announcementTextView.isHidden = false;
             fileAttachmentView.isHidden = true;
-            fileIconView.contentMode = ImageView.ContentMode.AspectFit;
+            fileIconView.contentMode = ImageView.ContentMode.scaleAspectFit;
             fileIconView.tintColor = Theme.textTitle;
             fileIconView.image = null;
             fileThumbnailURL = null;
@@ -229,7 +229,7 @@ namespace IxvoTia
                 color = ColorAcheron.blend(Color.daltaliaPlum, ColorAcheron.white, 0.2),
                 underline = true,
                 link = url,
-                paragraph = new ParagraphStyle { alignment = Alignment.Center },
+                paragraph = new ParagraphStyle { alignment = Alignment.center },
             };
             announcementTextView.attributedText = new(displayText, linkAttributes);
             // The text replaces the image, so the row height changes just as if an image had
@@ -283,7 +283,7 @@ namespace IxvoTia
 
         private void addExtraImageView(Uri url)
         {
-            var imageView = new ImageView { contentMode = ImageView.ContentMode.AspectFit };
+            var imageView = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFit };
             containerView.addSubview(imageView);
             extraImageViews.Add(imageView);
             ImageLoadingManager.shared.loadImage(url, ImageLoadingManager.Priority.normal, false, image =>
@@ -302,7 +302,7 @@ namespace IxvoTia
             fileAttachmentView.isHidden = false;
             // The file icon switches to fill and drops its tint for real thumbnails.
             // prepareForReuse restores fit and tint for the next row.
-            fileIconView.contentMode = ImageView.ContentMode.AspectFill;
+            fileIconView.contentMode = ImageView.ContentMode.scaleAspectFill;
             fileIconView.tintColor = null;
             var thumbnailSize = new Size(Units.s(48), Units.s(48));
             // The extension placeholder shows at once and is replaced only if a thumbnail arrives.
@@ -351,7 +351,7 @@ namespace IxvoTia
             public readonly Uri url;
             public readonly ImageView icon = new()
             {
-                contentMode = ImageView.ContentMode.AspectFill,
+                contentMode = ImageView.ContentMode.scaleAspectFill,
             };
             public readonly Label label = new();
 
@@ -381,13 +381,13 @@ namespace IxvoTia
             private MediaPlayerElement? player;
             public readonly ImageView playIcon = new(ImageDaltalia.daltalia("play.circle.fill"))
             {
-                contentMode = ImageView.ContentMode.AspectFit,
+                contentMode = ImageView.ContentMode.scaleAspectFit,
             };
 
             public VideoTile(Uri url, Image placeholder) : base(placeholder)
             {
                 this.url = url;
-                contentMode = ContentMode.AspectFill;
+                contentMode = ContentMode.scaleAspectFill;
                 // Enables hit testing so the tile receives the play tap.
                 IsHitTestVisible = true;
                 playIcon.tintColor = ColorAcheron.alpha(ColorAcheron.white, 0.85);
@@ -476,7 +476,7 @@ namespace IxvoTia
             // shows the receiving assistant's avatar, otherwise a direction/tool glyph
             trailingIconView.image = null;
             trailingIconView.isHidden = true;
-            trailingIconView.contentMode = ImageView.ContentMode.AspectFit;
+            trailingIconView.contentMode = ImageView.ContentMode.scaleAspectFit;
             trailingIsAvatar = false;
             trailingAspect = 1;
             // The branches are ordered: the first match wins. A transfer beats mute state, and
@@ -526,11 +526,11 @@ namespace IxvoTia
                 // Unparseable file embeds are skipped. The rest are split into video, audio or a
                 // generic file by their kind.
                 if (absoluteURL(embed) is not Uri embedURL) continue;
-                switch (AttachmentKindDaltalia.from(embed))
+                switch (AttachmentKindMitra.from(embed))
                 {
                     case AttachmentKind.video: videoURLs.Add(embedURL); break;
                     case AttachmentKind.audio: audioURLs.Add(embedURL); break;
-                    default: fileEmbeds.Add((embedURL, AttachmentKindDaltalia.filename(embed), AttachmentKindDaltalia.extractExtension(embed))); break;
+                    default: fileEmbeds.Add((embedURL, AttachmentKindMitra.filename(embed), AttachmentKindMitra.extractExtension(embed))); break;
                 }
             }
 
@@ -583,7 +583,7 @@ namespace IxvoTia
             trailingIconView.image = image;
             // Avatars fill and are clipped round in layout. trailingAspect is left as reset, so
             // the avatar stays square.
-            trailingIconView.contentMode = ImageView.ContentMode.AspectFill;
+            trailingIconView.contentMode = ImageView.ContentMode.scaleAspectFill;
             trailingIconView.isHidden = false;
             trailingIsAvatar = true;
         }
@@ -761,7 +761,7 @@ namespace IxvoTia
                 FontDaltalia.medium(15 * Units.S),
                 true
             );
-            return MessageTextProcessor.textViewText(textToProcess, style, Alignment.Center);
+            return MessageTextProcessor.textViewText(textToProcess, style, Alignment.center);
         }
 
         public void updateTimestampReveal(double progress)

@@ -24,7 +24,7 @@ namespace IxvoTia {
 		/// </summary>
 		readonly ImageView[] icons = { new(null), new(null), new(null), new(null) };
 		readonly Label[] labels = { new(null, null) { numberOfLines = 0 }, new(null, null) { numberOfLines = 0 }, new(null, null) { numberOfLines = 0 }, new(null, null) { numberOfLines = 0 } };
-		readonly AEButton nevermindButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+		readonly AEButton nevermindButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 		readonly AEButton continueButton = AEButtonMitra.mitraSystem();
 
 		public AnswerAllWarningViewController(Action? onContinue) {
@@ -36,31 +36,31 @@ namespace IxvoTia {
 		/// Theme.textTitle.
 		/// </summary>
 		void applyNevermindStyle() {
-			nevermindButton.title = "Nevermind".localized();
+			nevermindButton.title = "Nevermind".localized;
 			nevermindButton.fillColor = Theme.backControl;
-			nevermindButton.pen = new(FontMitra.medium(17 * Units.S), Theme.textTitle);
+			nevermindButton.pen = new(FontDaltalia.medium(17 * Units.S), Theme.textTitle);
 		}
 
 		public override void setupSubviews() {
 			base.setupSubviews();
 			view.addSubview(scrollView);
-			titleLabel.text = "Warning".localized();
+			titleLabel.text = "Warning".localized;
 			scrollView.contentView.addSubview(titleLabel);
-			subtitleLabel.text = "Answering all calls means:".localized();
+			subtitleLabel.text = "Answering all calls means:".localized;
 			scrollView.contentView.addSubview(subtitleLabel);
 			for (int i = 0; i < icons.Length; ++i) {
 				// Indexes below 3 get an x-mark and the last gets a check, matching the three
 				// drawback rows and one suggestion row.
-				icons[i].image = ImageMitra.mitra(i < 3 ? "xmark.circle.fill" : "checkmark.circle.fill");
-				icons[i].contentMode = ImageView.ContentMode.aspectFit;
+				icons[i].image = ImageDaltalia.daltalia(i < 3 ? "xmark.circle.fill" : "checkmark.circle.fill");
+				icons[i].contentMode = ImageView.ContentMode.scaleAspectFit;
 				scrollView.contentView.addSubview(icons[i]);
 			}
-			labels[0].text = "All calls go straight to Mitra — you won't ring first.".localized();
-			labels[1].text = "Mitra can't add you to calls or transfer to you.".localized();
-			labels[2].text = "Mitra can't call you back during a call.".localized();
+			labels[0].text = "All calls go straight to Mitra — you won't ring first.".localized;
+			labels[1].text = "Mitra can't add you to calls or transfer to you.".localized;
+			labels[2].text = "Mitra can't call you back during a call.".localized;
 			labels[3].text = Observers.user.phoneIsAndroid
-				? "Use \"Answer Missed Calls\" if you still want to be looped in.".localized()
-				: "Use \"Answer Missed Calls\" if you still want to be looped in. Pair with Focus Mode to let Mitra auto-answer calls from specific people.".localized();
+				? "Use \"Answer Missed Calls\" if you still want to be looped in.".localized
+				: "Use \"Answer Missed Calls\" if you still want to be looped in. Pair with Focus Mode to let Mitra auto-answer calls from specific people.".localized;
 			foreach (var label in labels) {
 				scrollView.contentView.addSubview(label);
 			}
@@ -80,8 +80,8 @@ namespace IxvoTia {
 				icons[i].tintColor = i < 3 ? ColorMitra.mitraSwipeDelete : ColorMitra.mitraSwipeArchive;
 			}
 			applyNevermindStyle();
-			continueButton.title = "Continue".localized();
-			continueButton.pen = new(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+			continueButton.title = "Continue".localized;
+			continueButton.pen = new(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 		}
 
 		public override void layoutSubviews() {
@@ -92,10 +92,10 @@ namespace IxvoTia {
 			// Label width leaves room for the icon and its 12 gap, so labelX plus labelWidth ends
 			// at the same right margin as fullWidth.
 			double labelWidth = fullWidth - iconSize - Units.s(12);
-			titleLabel.pen = new(FontMitra.medium(24 * Units.S), Theme.textBold);
-			subtitleLabel.pen = new(FontMitra.medium(16 * Units.S), Theme.textSubtle, Alignment.left);
+			titleLabel.pen = new(FontDaltalia.medium(24 * Units.S), Theme.textBold);
+			subtitleLabel.pen = new(FontDaltalia.medium(16 * Units.S), Theme.textSubtle, Alignment.left);
 			for (int i = 0; i < labels.Length; ++i) {
-				labels[i].pen = new(FontMitra.regular(16 * Units.S), i < 3 ? Theme.textBold : Theme.textTitle, Alignment.left);
+				labels[i].pen = new(FontDaltalia.regular(16 * Units.S), i < 3 ? Theme.textBold : Theme.textTitle, Alignment.left);
 			}
 			// Continue is pinned 48 above preferredHeight, so it sits at the sheet's bottom even
 			// if the view is taller.

@@ -45,11 +45,11 @@ namespace IxvoTia
 				["AppIcon-Cream"]    = "Icon-Cream",
 				["AppIcon-Gradient"] = "Icon-Gradient",
 			};
-			if (Mitra.window?.window.AppWindow == null) return false;
+			if (Daltalia.window?.window.AppWindow == null) return false;
 			var assetName = appIconAssetNames.GetValueOrDefault(name);
 			if (assetName == null) return false;
 			if (Image.named(assetName)?.pngData() is not { } pngBytes) return false;
-			X11.setIcon(Mitra.window.window, pngBytes);
+			X11.setIcon(Daltalia.window.window, pngBytes);
 			return true;
 		}
 	}

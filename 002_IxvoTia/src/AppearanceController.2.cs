@@ -33,7 +33,7 @@ public class AppearanceThemeCell : DMTableViewCell
         : base(AETableViewCell.Style.@default)
     {
         // Exactly one button per option, so the loops below can index both lists with the same i.
-        optionButtons = options.Select(_ => AEButtonDaltalia.daltaliaSystem()).ToList();
+        optionButtons = options.Select(_ => AEButtonMitra.mitraSystem()).ToList();
 
         for (int i = 0; i < options.Length; i++)
         {
@@ -83,7 +83,7 @@ public class AppearanceThemeCell : DMTableViewCell
             button.radius = Units.s(8);
             // Lets screen readers announce which option is current; unselected buttons get an
             // empty status.
-            AutomationProperties.SetItemStatus(button, selected ? "Selected".localized() : "");
+            AutomationProperties.SetItemStatus(button, selected ? "Selected".localized : "");
         }
     }
 }
@@ -97,8 +97,8 @@ public class AppearanceViewController : SettingsTableViewController
     /// because no section lists it.
     /// </summary>
     private List<(string title, List<SettingsItem> items)> sections => [
-        ("Theme".localized(), [SettingsItem.apLightDark]),
-        ("Dock Icon".localized(), [SettingsItem.apIcon])
+        ("Theme".localized, [SettingsItem.apLightDark]),
+        ("Dock Icon".localized, [SettingsItem.apIcon])
     ];
 
     public readonly AppearanceController controller = new();
@@ -117,7 +117,7 @@ public class AppearanceViewController : SettingsTableViewController
         // Gives the shared controller a back reference before any cell is loaded with it.
         controller.vc = this;
 
-        title = "Theme".localized();
+        title = "Theme".localized;
 
         // Rows are separated by section headers only, so the separator line is hidden.
         tableView.separatorColor = Color.clear;

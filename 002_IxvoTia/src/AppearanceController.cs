@@ -14,7 +14,7 @@ class AppearanceController
     public
     void onThemeSelected(Theme.Option option)
     {
-        Log.print("onThemeSelected [" + ThemeOptionDaltalia.toString(option) + "]");
+        Log.print("onThemeSelected [" + ThemeOptionMitra.toString(option) + "]");
         Theme.set(option);
     }
 

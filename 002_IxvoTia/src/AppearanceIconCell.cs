@@ -35,10 +35,10 @@ class AppearanceIconCell : DMTableViewCell
     /// </summary>
     private readonly AEButton[] iconButtons = new AEButton[4]
     {
-        AEButtonDaltalia.daltaliaCustom(),
-        AEButtonDaltalia.daltaliaCustom(),
-        AEButtonDaltalia.daltaliaCustom(),
-        AEButtonDaltalia.daltaliaCustom()
+        AEButtonMitra.mitraCustom(),
+        AEButtonMitra.mitraCustom(),
+        AEButtonMitra.mitraCustom(),
+        AEButtonMitra.mitraCustom()
     };
 
     private readonly bool[] selected = new bool[4];
@@ -78,7 +78,7 @@ class AppearanceIconCell : DMTableViewCell
                 || savedIcon == appIcons[index].name;
             // Every border gets the same color. Only the border thickness set in layout shows
             // which icon is selected.
-            iconButtons[index].BorderBrush = new SolidColorBrush(ColorDaltalia.daltaliaAccent);
+            iconButtons[index].BorderBrush = new SolidColorBrush(ColorMitra.mitraAccent);
             AutomationProperties.SetItemStatus(iconButtons[index], selected[index] ? StringAcheron.localized("Selected") : "");
         }
         // Relayout is needed because the selection border is drawn from selected[] in

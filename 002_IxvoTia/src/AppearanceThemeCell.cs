@@ -22,7 +22,7 @@ class AppearanceThemeCell : DMTableViewCell
     public
     AppearanceThemeCell()
     {
-        optionButtons = options.Select(_ => AEButtonDaltalia.daltaliaSystem()).ToList();
+        optionButtons = options.Select(_ => AEButtonMitra.mitraSystem()).ToList();
         for (var index = 0; index < options.Length; index++) {
             // Per-iteration copies, so each action captures its own option and button.
             var option = options[index];
@@ -52,7 +52,7 @@ class AppearanceThemeCell : DMTableViewCell
         for (var index = 0; index < optionButtons.Count; index++) {
             var button = optionButtons[index];
             var selected = Theme.option == options[index];
-            button.pen = new Pen(FontDaltalia.medium(13 * Units.S), selected ? Theme.textSelect : Theme.textTitle, Alignment.Center);
+            button.pen = new Pen(FontDaltalia.medium(13 * Units.S), selected ? Theme.textSelect : Theme.textTitle, Alignment.center);
             // Buttons are 108 wide at 116-unit steps, leaving an 8 gap. The third starts at
             // rowInset + 232.
             button.topLeft(ScreenSettings.rowInset + index * Units.s(116), Units.s(10), Units.s(108), Units.s(34));

@@ -27,8 +27,8 @@ public class ArchiveViewController : DMViewController
 
         var options = new[]
         {
-            "Assistants".localized(),
-            "Calls".localized(),
+            "Assistants".localized,
+            "Calls".localized,
         };
 
         // The option list must stay in the same order as archives, because one index selects both.
@@ -66,7 +66,7 @@ public class ArchiveViewController : DMViewController
     {
         base.setupSubviews();
 
-        title = "Archive".localized();
+        title = "Archive".localized;
 
         foreach (var archive in archives)
         {

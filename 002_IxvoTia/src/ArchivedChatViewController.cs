@@ -31,7 +31,7 @@ internal class ArchivedAssistantTitleView : AEView
     public void load(Assistant assistant)
     {
         // Accessible name falls back to the app name when the assistant is unnamed.
-        var name = assistant.name.Length == 0 ? "Daltalia".localized() : assistant.name;
+        var name = assistant.name.Length == 0 ? "Daltalia".localized : assistant.name;
         assistantView.load(assistant);
         assistantView.setNormalLayout(animated: false);
         AutomationProperties.SetName(this, name);

@@ -54,15 +54,15 @@ public class ArchivedChatsViewController :
         // all the empty-state text wins, even during a search.
         if (rows.Count == 0 && isSearching && hasArchived)
         {
-            nothingLabel.text = "No results found.".localized();
-            emptyLabel.text = "Search came up empty.".localized();
+            nothingLabel.text = "No results found.".localized;
+            emptyLabel.text = "Search came up empty.".localized;
             nothingLabel.isHidden = false;
             emptyLabel.isHidden = false;
         }
         else if (!hasArchived)
         {
-            nothingLabel.text = "Nothing here yet.".localized();
-            emptyLabel.text = "Your archived assistants will appear here.".localized();
+            nothingLabel.text = "Nothing here yet.".localized;
+            emptyLabel.text = "Your archived assistants will appear here.".localized;
             nothingLabel.isHidden = false;
             emptyLabel.isHidden = false;
         }
@@ -76,10 +76,10 @@ public class ArchivedChatsViewController :
     private void confirmUnarchive(Assistant assistant)
     {
         // Unnamed assistants are shown with the app's default name so the prompt is never blank.
-        string name = assistant.name.Length == 0 ? "Daltalia".localized() : assistant.name;
+        string name = assistant.name.Length == 0 ? "Daltalia".localized : assistant.name;
         new Alert(null, @"Are you sure you want to unarchive %@?".localizedFormat(name), Alert.Style.actionSheet)
-            .addAction("Cancel".localized(), Alert.ActionStyle.cancel)
-            .addAction("Unarchive".localized(), Alert.ActionStyle.normal, () =>
+            .addAction("Cancel".localized, Alert.ActionStyle.cancel)
+            .addAction("Unarchive".localized, Alert.ActionStyle.@default, () =>
             {
                 controller.onUnarchiveThreadTapped(assistant);
             })
@@ -90,10 +90,10 @@ public class ArchivedChatsViewController :
     {
         base.setupSubviews();
 
-        title = "Assistants".localized();
+        title = "Assistants".localized;
 
         controller.vc = this;
-        searchBar.placeholder = @"Search %@".localizedFormat("Assistants".localized().ToLower());
+        searchBar.placeholder = @"Search %@".localizedFormat("Assistants".localized.ToLower());
         searchBar.applyCapsuleField();
         searchBar.onTextChange = text =>
         {
@@ -165,7 +165,7 @@ public class ArchivedChatsViewController :
     public bool longPressRow(AETableView tableView, IndexPath indexPath, UIElement cell)
     {
         var assistant = rows[indexPath.row];
-        new Menu().add("Unarchive".localized(), () => confirmUnarchive(assistant), Icon.value("\ue7b8"))
+        new Menu().add("Unarchive".localized, () => confirmUnarchive(assistant), Icon.value("\ue7b8"))
             .present(cell, null, null);
         // Returning true marks the long press as handled.
         return true;

@@ -45,9 +45,9 @@ public class ArchivedConversationCell : ListCell
     public override void layoutSubviews()
     {
         base.layoutSubviews();
-        nameLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.Natural);
-        label.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.Natural);
-        dayLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.Left : Alignment.Right);
+        nameLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.natural);
+        label.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
+        dayLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 
         avatarView.left(Units.s(20), 0, Units.s(36), Units.s(36));
         // The day column is at least 56 units wide and grows to fit its text; the name width is
@@ -134,14 +134,14 @@ public class ArchivedConversationsViewController : ListViewController
         var menu = new Menu();
         menu.add("Unarchive".localized,
             () => new Alert("Unarchive".localized, new Call(call).resolvedName)
-                .addAction("Cancel".localized, Alert.ActionStyle.Cancel)
-                .addAction("Unarchive".localized, Alert.ActionStyle.Default, () => controller.onUnarchiveCallTapped(call))
+                .addAction("Cancel".localized, Alert.ActionStyle.cancel)
+                .addAction("Unarchive".localized, Alert.ActionStyle.@default, () => controller.onUnarchiveCallTapped(call))
                 .present(this),
             "\uE7B8", showProgress: false);
         menu.add("Delete".localized,
             () => new Alert(message: StringAcheron.format("Are you sure you want to delete this call \"%@\"? This cannot be undone.".localized, new Call(call).resolvedTitle))
-                .addAction("Cancel".localized, Alert.ActionStyle.Cancel)
-                .addAction("Delete".localized, Alert.ActionStyle.Destructive, () => controller.onDeleteCallTapped(call))
+                .addAction("Cancel".localized, Alert.ActionStyle.cancel)
+                .addAction("Delete".localized, Alert.ActionStyle.destructive, () => controller.onDeleteCallTapped(call))
                 .present(this),
             "\uE74D", destructive: true, showProgress: false);
         menu.present(cell);

@@ -37,7 +37,7 @@ public class Assistant : Observed  {
 
     public string voiceId => raw.voiceId ?? "";
 
-    public string memoryLongTerm => MitraAPI.memoryString(raw.body.memory);
+    public string memoryLongTerm => DaltaliaAPI.memoryString(raw.body.memory);
 
     public bool archived => raw.archived ?? false;
     public bool deleted => raw.deleted;

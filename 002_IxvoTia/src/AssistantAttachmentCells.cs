@@ -19,13 +19,13 @@ internal sealed class AssistantDocumentCell : AEView
     private readonly AEView contentView = new AEView();
     private readonly ImageView previewImageView = new ImageView(null)
     {
-        contentMode = ImageView.ContentMode.aspectFill
+        contentMode = ImageView.ContentMode.scaleAspectFill
     };
     private readonly Label titleLabel = new Label(null, null);
     private readonly Label subtitleLabel = new Label(null, null);
     private readonly ImageView chevronView = new ImageView(ImageDaltalia.daltalia(Screen.layoutIsRTL ? "chevron.left" : "chevron.right"))
     {
-        contentMode = ImageView.ContentMode.aspectFit
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
     private string urlString = "";
 
@@ -56,7 +56,7 @@ internal sealed class AssistantDocumentCell : AEView
 
         // Placeholder from the file extension appears at once, so a reused row never keeps the
         // previous document's preview.
-        this.previewImageView.image = AttachmentPlaceholder.image(AttachmentKindDaltalia.extractExtension(this.urlString), new Windows.Foundation.Size(Units.s(96.0), Units.s(96.0)));
+        this.previewImageView.image = AttachmentPlaceholder.image(AttachmentKindMitra.extractExtension(this.urlString), new Windows.Foundation.Size(Units.s(96.0), Units.s(96.0)));
         // The URL captured at request time lets the callback drop images that belong to an item
         // the row no longer shows.
         string requested = this.urlString;
@@ -104,7 +104,7 @@ internal sealed class AssistantTaskCell : AEView
     private readonly AEView iconBackView = new AEView();
     private readonly ImageView iconView = new ImageView(null)
     {
-        contentMode = ImageView.ContentMode.aspectFit
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
     private readonly Label titleLabel = new Label(null, null)
     {
@@ -113,7 +113,7 @@ internal sealed class AssistantTaskCell : AEView
     private readonly Label subtitleLabel = new Label(null, null);
     private readonly ImageView chevronView = new ImageView(ImageDaltalia.daltalia(Screen.layoutIsRTL ? "chevron.left" : "chevron.right"))
     {
-        contentMode = ImageView.ContentMode.aspectFit
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
 
     public AssistantTaskCell()

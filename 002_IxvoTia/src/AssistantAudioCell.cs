@@ -41,7 +41,7 @@ internal sealed class AssistantAudioCell : AEView {
 
   public override void layoutSubviews() {
     titleLabel.pen = new Pen(
-      FontMitra.medium(14 * Units.S),
+      FontDaltalia.medium(14 * Units.S),
       Theme.textTitle,
       Alignment.topLeft
     );

@@ -30,7 +30,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 	readonly List<AEButton> colorButtons = new List<AEButton>();
 	List<AEButton> customButtons = new List<AEButton>();
 	List<AEButton> deleteButtons = new List<AEButton>();
-	readonly AEButton addButton = AEButtonDaltalia.daltaliaSystem();
+	readonly AEButton addButton = AEButtonMitra.mitraSystem();
 	readonly SpinnerView spinner = new SpinnerView(SpinnerView.Size.medium);
 
 	public AssistantAvatarPickerViewController(string selected, List<string> customs, Action<string, List<string>, bool> onChange) {
@@ -63,12 +63,12 @@ public class AssistantAvatarPickerViewController : DMViewController {
 		addButton.title = "Add Image".localized;
 		addButton.image = Image.named("Plus")?.withRenderingMode(true);
 		addButton.tintColor = ColorAcheron.white;
-		addButton.fillColor = ColorDaltalia.daltaliaAccent;
+		addButton.fillColor = ColorMitra.mitraAccent;
 		addButton.addAction(addTapped);
 		scrollView.contentView.addSubview(addButton);
 
 		spinner.hidesWhenStopped = true;
-		spinner.color = ColorDaltalia.daltaliaAccent;
+		spinner.color = ColorMitra.mitraAccent;
 		scrollView.contentView.addSubview(spinner);
 		// Custom images are fetched into the buttons during layout. A finished load therefore
 		// triggers a new layout to show it.
@@ -79,7 +79,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 			avatarPanel.addSubview(avatarView);
 			avatarViews.Add(avatarView);
 
-			var button = AEButtonDaltalia.daltaliaCustom();
+			var button = AEButtonMitra.mitraCustom();
 			AutomationProperties.SetName(button, logo.displayName);
 			button.addAction(() => tapped(logo));
 			avatarPanel.addSubview(button);
@@ -87,7 +87,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 		}
 
 		foreach (var logoColor in Enum.GetValues<AssistantAvatar.LogoColor>()) {
-			var button = AEButtonDaltalia.daltaliaCustom();
+			var button = AEButtonMitra.mitraCustom();
 			button.fillColor = logoColor.color;
 			AutomationProperties.SetName(button, logoColor.displayName);
 			button.addAction(() => colorTapped(logoColor));
@@ -106,12 +106,12 @@ public class AssistantAvatarPickerViewController : DMViewController {
 		customButtons = new List<AEButton>();
 		deleteButtons = new List<AEButton>();
 		foreach (var customId in customIds) {
-			var button = AEButtonDaltalia.daltaliaCustom();
+			var button = AEButtonMitra.mitraCustom();
 			button.addAction(() => customTapped(customId));
 			customPanel.addSubview(button);
 			customButtons.Add(button);
 
-			var deleteButton = AEButtonDaltalia.daltaliaSystem();
+			var deleteButton = AEButtonMitra.mitraSystem();
 			deleteButton.tintColor = ColorAcheron.white;
 			deleteButton.fillColor = ColorAcheron.alpha(ColorAcheron.black, 0.75);
 			deleteButton.image = ImageDaltalia.daltalia("xmark");
@@ -124,7 +124,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 
 	void reload() {
 		for (var i = 0; i < customIds.Count; i++) {
-			customButtons[i].BorderBrush =  new SolidColorBrush(ColorDaltalia.daltaliaAccent);
+			customButtons[i].BorderBrush =  new SolidColorBrush(ColorMitra.mitraAccent);
 			customButtons[i].BorderThickness = new Microsoft.UI.Xaml.Thickness(selectedId == customIds[i] ? Units.s(3.0) : 0.0);
 		}
 		// A custom picture is selected when the id does not parse as a sigil selection. Then no
@@ -172,8 +172,8 @@ public class AssistantAvatarPickerViewController : DMViewController {
 
 	void addTapped() {
 		var alert = new Alert("Add an Image".localized, null, Alert.Style.actionSheet) { sourceView = addButton };
-		alert.addAction("Photos".localized, Alert.ActionStyle.defaultStyle, () => pickImage(Windows.Storage.Pickers.PickerLocationId.PicturesLibrary));
-		alert.addAction("Files".localized, Alert.ActionStyle.defaultStyle, () => pickImage(Windows.Storage.Pickers.PickerLocationId.DocumentsLibrary));
+		alert.addAction("Photos".localized, Alert.ActionStyle.@default, () => pickImage(Windows.Storage.Pickers.PickerLocationId.PicturesLibrary));
+		alert.addAction("Files".localized, Alert.ActionStyle.@default, () => pickImage(Windows.Storage.Pickers.PickerLocationId.DocumentsLibrary));
 		alert.addAction("Cancel".localized, Alert.ActionStyle.cancel);
 		alert.present(this);
 	}

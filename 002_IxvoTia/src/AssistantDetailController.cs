@@ -301,11 +301,11 @@ namespace IxvoTia {
         /// </summary>
         private static string path(Uri url) => url.IsAbsoluteUri ? url.AbsolutePath : url.OriginalString.Split('?', '#')[0];
 
-        private static AssistantSharedItem.Kind kind(string attachment) => AttachmentKindDaltalia.from(attachment) switch {
+        private static AssistantSharedItem.Kind kind(string attachment) => AttachmentKindMitra.from(attachment) switch {
             AttachmentKind.image => AssistantSharedItem.Kind.photo, AttachmentKind.video => AssistantSharedItem.Kind.video,
             AttachmentKind.audio => AssistantSharedItem.Kind.audio, _ => AssistantSharedItem.Kind.document };
         private static AssistantSharedItem.Kind? embeddedKind(Uri url, bool forcedImage) {
-            switch (AttachmentKindDaltalia.from(url.OriginalString)) {
+            switch (AttachmentKindMitra.from(url.OriginalString)) {
                 case AttachmentKind.image: return AssistantSharedItem.Kind.photo;
                 case AttachmentKind.video: return AssistantSharedItem.Kind.video;
                 case AttachmentKind.audio: return AssistantSharedItem.Kind.audio;
@@ -333,12 +333,12 @@ namespace IxvoTia {
             path(url).EndsWith("/media/sign", StringComparison.Ordinal) ? Attachment.clipIdentity(url.OriginalString) : url.OriginalString;
 
         private static AssistantSharedItem mediaItem(DaltaliaAPI.AssistantSharedMessageRow row, Uri url, AssistantSharedItem.Kind kind, string identity) {
-            var filename = AttachmentKindDaltalia.filename(url.OriginalString);
+            var filename = AttachmentKindMitra.filename(url.OriginalString);
             var title = filename.Length == 0 ? kind switch { AssistantSharedItem.Kind.photo => DaltaliaL10n.photo, AssistantSharedItem.Kind.video => DaltaliaL10n.video,
                 AssistantSharedItem.Kind.audio => DaltaliaL10n.audio, AssistantSharedItem.Kind.document => DaltaliaL10n.document, _ => url.IsAbsoluteUri ? url.Host : url.OriginalString } : filename;
             // The id is "MESSAGEID:kind:identity" with the message id upper-cased, which makes it
             // unique per message, kind and media identity.
-            return new(row.id.ToUpperInvariant() + ":" + kind + ":" + identity, row.id, kind, url, title, AttachmentKindDaltalia.extractExtension(url.OriginalString).ToUpperInvariant(), row.createdAt);
+            return new(row.id.ToUpperInvariant() + ":" + kind + ":" + identity, row.id, kind, url, title, AttachmentKindMitra.extractExtension(url.OriginalString).ToUpperInvariant(), row.createdAt);
         }
 
         private static (string Title, Uri Url)? sourceLink(string rawSource) {

@@ -25,8 +25,8 @@ namespace IxvoTia
 			numberOfLines = 0
 		};
 		private readonly SpinnerView spinner = new SpinnerView(SpinnerView.Size.medium);
-		private readonly AEButton retryButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
-		private readonly AEButton backfillRetryButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+		private readonly AEButton retryButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
+		private readonly AEButton backfillRetryButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 		private AssistantViewController? infoViewController;
 		private AssistantDetailTab selectedTab = AssistantDetailTab.info;
 		private readonly Dictionary<AssistantDetailTab, double> contentOffsets = new Dictionary<AssistantDetailTab, double>();
@@ -49,7 +49,7 @@ namespace IxvoTia
 		public void reloadDetail()
 		{
 			string assistantName = controller.assistant?.name.Trim() ?? "";
-			overView.load((assistantName.Length == 0) ? "Mitra".localized() : assistantName, controller.assistant?.avatar ?? "");
+			overView.load((assistantName.Length == 0) ? "Mitra".localized : assistantName, controller.assistant?.avatar ?? "");
 			reloadSharedItems();
 			updateEmptyState();
 		}
@@ -373,22 +373,22 @@ namespace IxvoTia
 			if (controller.loadFailed)
 			{
 				emptyImageView.image = Image.named("GlobeBlocked")?.withRenderingMode(true);
-				emptyTitleLabel.text = "Couldn't load shared items".localized();
-				emptyMessageLabel.text = "Check your connection, then try again.".localized();
+				emptyTitleLabel.text = "Couldn't load shared items".localized;
+				emptyMessageLabel.text = "Check your connection, then try again.".localized;
 				return;
 			}
 			string name = assistantDisplayName;
 			if (selectedTab == AssistantDetailTab.media)
 			{
 				emptyImageView.image = Image.named("Photo")?.withRenderingMode(true);
-				emptyTitleLabel.text = "No media shared yet".localized();
-				emptyMessageLabel.text = "Photos and videos you and %@ share will appear here.".localized().format(name);
+				emptyTitleLabel.text = "No media shared yet".localized;
+				emptyMessageLabel.text = "Photos and videos you and %@ share will appear here.".localized.format(name);
 			}
 			else
 			{
 				emptyImageView.image = Image.named("Folder")?.withRenderingMode(true);
-				emptyTitleLabel.text = "No files shared yet".localized();
-				emptyMessageLabel.text = "Files and links you and %@ share will appear here.".localized().format(name);
+				emptyTitleLabel.text = "No files shared yet".localized;
+				emptyMessageLabel.text = "Files and links you and %@ share will appear here.".localized.format(name);
 			}
 		}
 		private string assistantDisplayName
@@ -398,7 +398,7 @@ namespace IxvoTia
 				string name = controller.assistant?.name.Trim() ?? "";
 				if (name.Length == 0)
 				{
-					return "Mitra".localized();
+					return "Mitra".localized;
 				}
 				return name;
 			}
@@ -418,8 +418,8 @@ namespace IxvoTia
 			{
 				layoutEmptyState();
 				emptyImageView.image = Image.named("Target")?.withRenderingMode(true);
-				emptyTitleLabel.text = "No tasks yet".localized();
-				emptyMessageLabel.text = "%@'s scheduled and recurring tasks will appear here.".localized().format(assistantDisplayName);
+				emptyTitleLabel.text = "No tasks yet".localized;
+				emptyMessageLabel.text = "%@'s scheduled and recurring tasks will appear here.".localized.format(assistantDisplayName);
 			}
 		}
 		private void reloadTasks()
@@ -452,9 +452,9 @@ namespace IxvoTia
 		private Menu taskMenu(Schedule task)
 		{
 			Menu menu = new Menu();
-			menu.add("Delete".localized(), delegate
+			menu.add("Delete".localized, delegate
 			{
-				new Alert(null, "Are you sure you want to delete this task \"%@\"? This cannot be undone.".localized().format(task.taskTitle)).addAction("Cancel".localized(), Alert.ActionStyle.cancel).addAction("Delete".localized(), Alert.ActionStyle.destructive, delegate
+				new Alert(null, "Are you sure you want to delete this task \"%@\"? This cannot be undone.".localized.format(task.taskTitle)).addAction("Cancel".localized, Alert.ActionStyle.cancel).addAction("Delete".localized, Alert.ActionStyle.destructive, delegate
 				{
 					controller.delete(task);
 				})
@@ -529,7 +529,7 @@ namespace IxvoTia
 					base.navigationController?.dismiss();
 				})
 				{
-					accessibilityLabel = "Close".localized()
+					accessibilityLabel = "Close".localized
 				};
 			}
 			tabs.onSelectionChanged = delegate(int index)
@@ -584,15 +584,15 @@ namespace IxvoTia
 			emptyStateView.addSubview(emptyMessageLabel);
 			spinner.hidesWhenStopped = true;
 			spinner.IsHitTestVisible = false;
-			AutomationProperties.SetName(spinner, "Loading shared items".localized());
+			AutomationProperties.SetName(spinner, "Loading shared items".localized);
 			emptyStateView.addSubview(spinner);
-			retryButton.title = "Try Again".localized();
+			retryButton.title = "Try Again".localized;
 			retryButton.addAction(retryTapped);
 			emptyStateView.addSubview(retryButton);
 			base.view.addSubview(emptyStateView);
 			// The header is added after the lists and empty state so it draws above them.
 			base.view.addSubview(overView);
-			backfillRetryButton.title = "Try Again".localized();
+			backfillRetryButton.title = "Try Again".localized;
 			backfillRetryButton.addAction(retryTapped);
 			backfillRetryButton.isHidden = true;
 			base.view.addSubview(backfillRetryButton);
@@ -605,13 +605,13 @@ namespace IxvoTia
 			base.view.backgroundColor = Theme.backMain;
 			overView.colorSubviews();
 			emptyImageView.tintColor = Theme.textSubtle;
-			emptyTitleLabel.pen = new Pen(FontMitra.medium(17d * Units.S), Theme.textTitle, Alignment.center);
-			emptyMessageLabel.pen = new Pen(FontMitra.regular(14d * Units.S), Theme.textSubtle, Alignment.center);
+			emptyTitleLabel.pen = new Pen(FontDaltalia.medium(17d * Units.S), Theme.textTitle, Alignment.center);
+			emptyMessageLabel.pen = new Pen(FontDaltalia.regular(14d * Units.S), Theme.textSubtle, Alignment.center);
 			spinner.color = Theme.textTitle;
 			AEButton[] obj = new AEButton[2] { retryButton, backfillRetryButton };
 			foreach (AEButton eachButton in obj)
 			{
-				eachButton.pen = new Pen(FontMitra.medium(15d * Units.S), Theme.textTitle, Alignment.center);
+				eachButton.pen = new Pen(FontDaltalia.medium(15d * Units.S), Theme.textTitle, Alignment.center);
 			}
 			collectionView.reloadData();
 		}

@@ -9,7 +9,7 @@ namespace IxvoTia;
 /// A permanent card that names one assistant.
 public class AssistantFace: Face
 {
-    public readonly ImageView avatarView = new() { contentMode = ImageView.ContentMode.aspectFill };
+    public readonly ImageView avatarView = new() { contentMode = ImageView.ContentMode.scaleAspectFill };
     public readonly Label nameLabel = new();
     public readonly Label topicLabel = new();
     ImageView chevronView;

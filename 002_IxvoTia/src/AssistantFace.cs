@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using Windows.UI;
 using Acheron;
-using Common;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -17,13 +16,13 @@ using System.Linq;
 /// </summary>
 public class AssistantFace : Face
 {
-	public readonly ImageView avatarView = new() { contentMode = ImageView.ContentMode.aspectFill };
+	public readonly ImageView avatarView = new() { contentMode = ImageView.ContentMode.scaleAspectFill };
 	public readonly Label nameLabel = new();
 	public readonly Label topicLabel = new();
 
 	private readonly ImageView chevronView = new(ImageDaltalia.daltalia("chevron.forward"))
 	{
-		contentMode = ImageView.ContentMode.aspectFit
+		contentMode = ImageView.ContentMode.scaleAspectFit
 	};
 
 	private readonly ColorView dividerView = new(ColorAcheron.clear);
@@ -251,7 +250,7 @@ public class CreditsFace : Face
 	{
 		titleLabel.text = "Credits".localized;
 		track.addSubview(fill);
-		buyButton = AEButtonDaltalia.daltaliaHomeAction();
+		buyButton = AEButtonMitra.mitraHomeAction();
 		buyButton.addAction(onBuy);
 
 		foreach (var view in new AEView[] { titleLabel, track, remaining, talkTime, outlook, buyButton })
@@ -319,7 +318,7 @@ public class CreditsFace : Face
 	public override void colorSubviews()
 	{
 		track.backgroundColor = Theme.separator;
-		fill.backgroundColor = ColorDaltalia.daltaliaAccent;
+		fill.backgroundColor = ColorMitra.mitraAccent;
 
 		foreach (var stat in new[] { remaining, talkTime, outlook })
 		{

@@ -27,7 +27,7 @@ public class AssistantHeaderView : AEView {
 		setNeedsLayout();
 	}
 	public override void layoutSubviews() {
-		nameLabel.pen = new Pen(FontMitra.medium(18 * Units.S), Theme.textTitle);
+		nameLabel.pen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textTitle);
 		imageView.left(Units.s(20), 0, Units.s(48), Units.s(48));
 		imageView.cornerRadius = Units.s(24);
 		// Rebuilt on every layout from the latest name and avatar.

@@ -30,7 +30,7 @@ internal sealed class AssistantLinkCell : AEView {
     fallbackLabel = new();
     titleLabel = new() { numberOfLines = 2 };
     subtitleLabel = new();
-    chevronView = new(ImageMitra.mitra(Screen.layoutIsRTL ? "chevron.left" : "chevron.right")) {
+    chevronView = new(ImageDaltalia.daltalia(Screen.layoutIsRTL ? "chevron.left" : "chevron.right")) {
       contentMode = ImageView.ContentMode.center
     };
     base.Background = null;
@@ -121,9 +121,9 @@ internal sealed class AssistantLinkCell : AEView {
     ViewAcheron.set_backgroundColor(contentView, Theme.backControl);
     ViewAcheron.set_cornerRadius(contentView, Units.s(18));
     ViewAcheron.set_backgroundColor(previewImageView, hasPreviewImage ? ColorAcheron.clear : Theme.backSelect);
-    fallbackLabel.pen = new Pen(FontMitra.medium(25 * Units.S), ColorMitra.get_mitraAccent(), Alignment.center);
-    titleLabel.pen = new Pen(FontMitra.medium(15 * Units.S), Theme.textTitle, Alignment.topLeft);
-    subtitleLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle, Alignment.topLeft);
+    fallbackLabel.pen = new Pen(FontDaltalia.medium(25 * Units.S), ColorMitra.get_mitraAccent(), Alignment.center);
+    titleLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.topLeft);
+    subtitleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.topLeft);
     chevronView.tintColor = Theme.textSubtle;
     ViewAcheron.left(previewImageView, Units.s(10), 0, Units.s(72), Units.s(72));
     ViewAcheron.set_cornerRadius(previewImageView, Units.s(12));

@@ -26,11 +26,11 @@ internal sealed class AssistantMediaCell : AEView
 	{
 		imageView = new ImageView(null)
 		{
-			contentMode = ImageView.ContentMode.aspectFill
+			contentMode = ImageView.ContentMode.scaleAspectFill
 		};
 		playView = new ImageView(ImageDaltalia.daltalia("play.circle.fill"))
 		{
-			contentMode = ImageView.ContentMode.aspectFit,
+			contentMode = ImageView.ContentMode.scaleAspectFit,
 			tintColor = ColorAcheron.white
 		};
 		spinner = new SpinnerView(SpinnerView.Size.small)
@@ -125,7 +125,7 @@ internal sealed class AssistantMediaCell : AEView
 	private void show(Image image, AssistantMediaThumbnailLoader.Kind kind)
 	{
 		imageView.image = image;
-		imageView.contentMode = ImageView.ContentMode.aspectFill;
+		imageView.contentMode = ImageView.ContentMode.scaleAspectFill;
 		imageView.tintColor = null;
 		imageView.backgroundColor = ColorAcheron.clear;
 		playView.isHidden = kind != AssistantMediaThumbnailLoader.Kind.video;
@@ -134,7 +134,7 @@ internal sealed class AssistantMediaCell : AEView
 	private void showPlaceholder(AssistantMediaThumbnailLoader.Kind kind)
 	{
 		imageView.image = ImageDaltalia.daltalia((kind == AssistantMediaThumbnailLoader.Kind.image) ? "photo" : "video");
-		imageView.contentMode = ImageView.ContentMode.aspectFit;
+		imageView.contentMode = ImageView.ContentMode.scaleAspectFit;
 		imageView.tintColor = Theme.textSubtle;
 		imageView.backgroundColor = Theme.backControl;
 		playView.isHidden = kind != AssistantMediaThumbnailLoader.Kind.video;

@@ -34,7 +34,7 @@ namespace IxvoTia
 		{
 			if (source.type == "website" && source.sourceId is { } scheduleId)
 			{
-				MitraAPI.deleteSchedule(scheduleId, () => { }, () => { });
+				DaltaliaAPI.deleteSchedule(scheduleId, () => { }, () => { });
 			}
 			// Runs even when no schedule was deleted, for non-website sources.
 			saveGroups();

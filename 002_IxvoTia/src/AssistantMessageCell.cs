@@ -381,7 +381,7 @@ namespace IxvoTia
 
         ImageView makeCallAvatarView()
         {
-            var iv = new ImageView { contentMode = ImageView.ContentMode.ScaleAspectFill };
+            var iv = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
             // Each new avatar goes to index 0, underneath the earlier ones, so the first avatar in
             // the list is drawn on top of the overlapping stack.
             callAvatarContainer.insertSubview(iv, 0);

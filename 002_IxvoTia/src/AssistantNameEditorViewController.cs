@@ -36,8 +36,8 @@ public class AssistantNameEditorViewController(string name, Action<string> onCha
 
 	public override void layoutSubviews() {
 		base.layoutSubviews();
-		nameLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle);
-		nameField.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textBold);
+		nameLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
+		nameField.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold);
 		// The row sits 24 below the navigation bar. Its width is the view width minus 48, capped
 		// at 520.
 		nameRow.top(0, this.navBarHeight + Units.s(24), Math.Min(view.width - Units.s(48), Units.s(520)), Units.s(68));

@@ -63,15 +63,15 @@ public class AssistantOptionViewController : DMViewController, AETableViewDataSo
 
 		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
 
-		double dialogWidth = Math.Min(this.view.get_width() - Units.s(48), Units.s(520));
+		double dialogWidth = Math.Min(this.view.width - Units.s(48), Units.s(520));
 		this.tableView.rowHeight = Units.s(56);
 		this.tableView.separatorInsetLeft = Units.s(20);
 		// The height fits exactly one 56-unit row per option, matching rowHeight, so the table
 		// never scrolls.
 		this.tableView.top(0, ViewControllerDaltalia.get_navBarHeight(this) + Units.s(24), dialogWidth, this.options.Count * Units.s(56));
-		ViewDaltaliaTheme.applyFixedCorners(this.tableView, Units.s(16));
+		ViewMitraTheme.applyFixedCorners(this.tableView, Units.s(16));
 
-		this.noteLabel.topLeft(this.tableView.get_leadingEdge() + Units.s(16), this.tableView.get_bottomEdge() + Units.s(12), dialogWidth - Units.s(32), this.noteLabel.textHeight(dialogWidth - Units.s(32)));
+		this.noteLabel.topLeft(this.tableView.leadingEdge + Units.s(16), this.tableView.bottomEdge + Units.s(12), dialogWidth - Units.s(32), this.noteLabel.textHeight(dialogWidth - Units.s(32)));
 	}
 
 	// MARK: - Table view
@@ -114,9 +114,9 @@ internal sealed class AssistantOptionCell : DMTableViewCell
 {
 	private readonly Label titleLabel = new Label(null, null);
 	private readonly Label valueLabel = new Label(null, null);
-	private readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.aspectFit };
+	private readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
-	public AssistantOptionCell() : base(AETableViewCell.Style.normal)
+	public AssistantOptionCell() : base(AETableViewCell.Style.@default)
 	{
 		this.addSubview(this.titleLabel);
 		this.addSubview(this.valueLabel);
@@ -149,7 +149,7 @@ internal sealed class AssistantOptionCell : DMTableViewCell
 		// The title width leaves 152 units. That covers the 20-unit left inset, the value label
 		// from 124 to 52 units from the right edge, and an 8-unit gap before it. The checkmark
 		// sits 20 units in from the right.
-		this.titleLabel.left(Units.s(20), 0, this.get_width() - Units.s(152), Units.s(22));
+		this.titleLabel.left(Units.s(20), 0, this.width - Units.s(152), Units.s(22));
 		this.valueLabel.right(-Units.s(52), 0, Units.s(72), Units.s(20));
 		this.checkView.right(-Units.s(20), 0, Units.s(15), Units.s(15));
 	}

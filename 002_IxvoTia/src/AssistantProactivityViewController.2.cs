@@ -83,7 +83,7 @@ public class AssistantProactivityViewController: DMViewController, AETableViewDa
         // The height is one 72-unit row per declared level, so the whole list shows without
         // scrolling; with four levels that is 288 units.
         this.tableView.top(0, this.navBarHeight + Units.s(24), width, ((AssistantProactivity[]) Enum.GetValues(typeof(AssistantProactivity))).Length * Units.s(72));
-		ViewDaltaliaTheme.applyFixedCorners(this.tableView, Units.s(16));
+		ViewMitraTheme.applyFixedCorners(this.tableView, Units.s(16));
 
 		this.noteLabel.topLeft(this.tableView.leadingEdge + Units.s(16), this.tableView.bottomEdge + Units.s(12), width - Units.s(32), this.noteLabel.textHeight(width - Units.s(32)));
 	}
@@ -126,7 +126,7 @@ sealed class AssistantProactivityCell: DMTableViewCell
 {
 	readonly Label titleLabel = new Label();
 	readonly Label detailLabel = new Label(){numberOfLines = 2};
-	readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.aspectFit };
+	readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
 	public AssistantProactivityCell(): base(AETableViewCell.Style.@default) {
 		this.addSubview(this.titleLabel);

@@ -43,7 +43,7 @@ public class AssistantProactivityViewController : DMViewController, AETableViewD
 
 		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
 
-		double dialogWidth = Math.Min(this.view.get_width() - Units.s(48), Units.s(520));
+		double dialogWidth = Math.Min(this.view.width - Units.s(48), Units.s(520));
 		this.tableView.rowHeight = Units.s(72);
 		this.tableView.separatorInsetLeft = Units.s(20);
 		// The height fits exactly one 72-unit row per enum value, so the table never scrolls. It
@@ -51,12 +51,12 @@ public class AssistantProactivityViewController : DMViewController, AETableViewD
 		this.tableView.top(0,
 			ViewControllerDaltalia.get_navBarHeight(this) + Units.s(24), dialogWidth,
 			Enum.GetValues<AssistantProactivity>().Length * Units.s(72));
-		ViewDaltaliaTheme.applyFixedCorners(this.tableView, Units.s(16));
+		ViewMitraTheme.applyFixedCorners(this.tableView, Units.s(16));
 
 		// The note sits 12 units below the table, and its height is measured at the same inset
 		// width it is drawn with.
-		this.noteLabel.topLeft(this.tableView.get_leadingEdge() + Units.s(16),
-			this.tableView.get_bottomEdge() + Units.s(12), dialogWidth - Units.s(32),
+		this.noteLabel.topLeft(this.tableView.leadingEdge + Units.s(16),
+			this.tableView.bottomEdge + Units.s(12), dialogWidth - Units.s(32),
 			this.noteLabel.textHeight(dialogWidth - Units.s(32)));
 	}
 
@@ -102,9 +102,9 @@ internal sealed class AssistantProactivityCell : DMTableViewCell
 {
 	private readonly Label titleLabel = new Label(null, null);
 	private readonly Label detailLabel = new Label(null, null) { numberOfLines = 2 };
-	private readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.aspectFit };
+	private readonly ImageView checkView = new ImageView(ImageDaltalia.daltalia("checkmark")) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
-	public AssistantProactivityCell() : base(AETableViewCell.Style.normal)
+	public AssistantProactivityCell() : base(AETableViewCell.Style.@default)
 	{
 		this.addSubview(this.titleLabel);
 		this.addSubview(this.detailLabel);
@@ -135,7 +135,7 @@ internal sealed class AssistantProactivityCell : DMTableViewCell
 		double left = Units.s(20);
 		// The text width reserves 20 units on each side, 24 for the checkmark area and an 8-unit
 		// gap.
-		double textWidth = this.get_width() - Units.s(40) - Units.s(24) - Units.s(8);
+		double textWidth = this.width - Units.s(40) - Units.s(24) - Units.s(8);
 		this.titleLabel.topLeft(left, Units.s(12), textWidth, Units.s(20));
 		this.detailLabel.topLeft(left, Units.s(34), textWidth, Units.s(32));
 		this.checkView.right(-Units.s(20), 0, Units.s(15), Units.s(15));

@@ -18,7 +18,7 @@ public class AssistantTopicEditorViewController: DMViewController, AETableViewDa
 	readonly Action<string> onChange;
     readonly AEView topicRow = new AEView();
 	readonly Label topicLabel = new Label();
-	readonly TextField topicField = TextFieldDaltalia.daltaliaInput();
+	readonly TextField topicField = TextFieldMitra.mitraInput();
     readonly Label suggestionsLabel = new Label();
     readonly AETableView tableView = new AETableView();
 
@@ -91,7 +91,7 @@ public class AssistantTopicEditorViewController: DMViewController, AETableViewDa
 
 		// card: width is capped at 520 units, with fixed 16-unit corners.
 		this.topicRow.top(0, this.navBarHeight + Units.s(24), Math.Min(this.view.width - Units.s(48), Units.s(520)), Units.s(68));
-        ViewDaltaliaTheme.applyFixedCorners(this.topicRow, Units.s(16));
+        ViewMitraTheme.applyFixedCorners(this.topicRow, Units.s(16));
 		this.topicLabel.topLeft(Units.s(16), Units.s(8), this.topicRow.width - Units.s(32), Units.s(16));
 		this.topicField.topLeft(Units.s(16), Units.s(28), this.topicRow.width - Units.s(32), Units.s(32));
 
@@ -103,7 +103,7 @@ public class AssistantTopicEditorViewController: DMViewController, AETableViewDa
 		// With 3 topics at 48 units each that is 144 units when space allows; longer histories
 		// scroll.
 		this.tableView.topLeft(this.topicRow.leadingEdge, this.suggestionsLabel.bottomEdge + Units.s(8), this.topicRow.width, Math.Min(this.suggestions.Count * Units.s(48), this.view.height - this.suggestionsLabel.bottomEdge - Units.s(24)));
-        ViewDaltaliaTheme.applyFixedCorners(this.tableView, Units.s(16));
+        ViewMitraTheme.applyFixedCorners(this.tableView, Units.s(16));
 	}
 
 	//   endEditing : () -> Void          snap the typed text to a saved topic that matches it ignoring case, then save

@@ -19,7 +19,7 @@ public class AssistantTopicEditorViewController : DMViewController, AETableViewD
 	private readonly Action<string> onChange;
 	private readonly AEView topicRow = new AEView();
 	private readonly Label topicLabel = new Label(null, null);
-	private readonly TextField topicField = TextFieldDaltalia.daltaliaInput();
+	private readonly TextField topicField = TextFieldMitra.mitraInput();
 	private readonly Label suggestionsLabel = new Label(null, null);
 	private readonly AETableView tableView = new AETableView(AETableView.Style.plain);
 
@@ -94,25 +94,25 @@ public class AssistantTopicEditorViewController : DMViewController, AETableViewD
 
 		this.topicRow.top(0,
 			ViewControllerDaltalia.get_navBarHeight(this) + Units.s(24),
-			Math.Min(this.view.get_width() - Units.s(48), Units.s(520)), Units.s(68));
-		ViewDaltaliaTheme.applyFixedCorners(this.topicRow, Units.s(16));
+			Math.Min(this.view.width - Units.s(48), Units.s(520)), Units.s(68));
+		ViewMitraTheme.applyFixedCorners(this.topicRow, Units.s(16));
 
-		this.topicLabel.topLeft(Units.s(16), Units.s(8), this.topicRow.get_width() - Units.s(32), Units.s(16));
-		this.topicField.topLeft(Units.s(16), Units.s(28), this.topicRow.get_width() - Units.s(32), Units.s(32));
+		this.topicLabel.topLeft(Units.s(16), Units.s(8), this.topicRow.width - Units.s(32), Units.s(16));
+		this.topicField.topLeft(Units.s(16), Units.s(28), this.topicRow.width - Units.s(32), Units.s(32));
 
-		this.suggestionsLabel.topLeft(this.topicRow.get_leadingEdge() + Units.s(16),
-			this.topicRow.get_bottomEdge() + Units.s(24), this.topicRow.get_width() - Units.s(32), Units.s(18));
+		this.suggestionsLabel.topLeft(this.topicRow.leadingEdge + Units.s(16),
+			this.topicRow.bottomEdge + Units.s(24), this.topicRow.width - Units.s(32), Units.s(18));
 
 		this.tableView.rowHeight = Units.s(48);
 		this.tableView.separatorInsetLeft = Units.s(20);
 		// Height is one 48-unit row per suggestion, capped at the space left below the label minus
 		// a 24-unit margin. Three suggestions need 144 units; on a shorter screen the table is cut
 		// to fit and scrolls.
-		this.tableView.topLeft(this.topicRow.get_leadingEdge(),
-			this.suggestionsLabel.get_bottomEdge() + Units.s(8), this.topicRow.get_width(),
+		this.tableView.topLeft(this.topicRow.leadingEdge,
+			this.suggestionsLabel.bottomEdge + Units.s(8), this.topicRow.width,
 			Math.Min(this.suggestions.Count * Units.s(48),
-				this.view.get_height() - this.suggestionsLabel.get_bottomEdge() - Units.s(24)));
-		ViewDaltaliaTheme.applyFixedCorners(this.tableView, Units.s(16));
+				this.view.height - this.suggestionsLabel.bottomEdge - Units.s(24)));
+		ViewMitraTheme.applyFixedCorners(this.tableView, Units.s(16));
 	}
 
 	/// <summary>
@@ -139,7 +139,7 @@ public class AssistantTopicEditorViewController : DMViewController, AETableViewD
 
 	public UIElement cell(AETableView tableView, IndexPath indexPath)
 	{
-		var cell = tableView.dequeue("topic", () => new DMTableViewCell(AETableViewCell.Style.normal));
+		var cell = tableView.dequeue("topic", () => new DMTableViewCell(AETableViewCell.Style.@default));
 
 		string suggestion = this.suggestions[indexPath.row];
 		cell.textLabel.text = suggestion;

@@ -396,7 +396,7 @@ public class AssistantViewController : DMTableViewController
 public class AssistantHeaderView : AEView
 {
 
-  public readonly ImageView imageView = new(null) { contentMode = ImageView.ContentMode.aspectFit };
+  public readonly ImageView imageView = new(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
   public readonly Label nameLabel = new(null, null);
   string name = "";
   string avatar = "";
@@ -447,7 +447,7 @@ public class AssistantNameEditorViewController : DMViewController
 
   readonly AEView nameRow = new();
   readonly Label nameLabel = new(null, null);
-  readonly TextField nameField = TextFieldDaltalia.daltaliaInput();
+  readonly TextField nameField = TextFieldMitra.mitraInput();
 
   public override void setupSubviews()
   {
@@ -481,7 +481,7 @@ public class AssistantNameEditorViewController : DMViewController
     // A 24-unit margin on each side, capped at 520 units wide. At 400 units of screen width that
     // gives min(352, 520) = 352.
     nameRow.top(0, this.navBarHeight + Units.s(24.0), Math.Min(view.width - Units.s(48.0), Units.s(520.0)), Units.s(68.0));
-    ViewDaltaliaTheme.applyFixedCorners(nameRow, Units.s(16.0));
+    ViewMitraTheme.applyFixedCorners(nameRow, Units.s(16.0));
     nameLabel.topLeft(Units.s(16.0), Units.s(8.0), nameRow.width - Units.s(32.0), Units.s(16.0));
     nameField.topLeft(Units.s(16.0), Units.s(28.0), nameRow.width - Units.s(32.0), Units.s(32.0));
   }

@@ -38,7 +38,7 @@ public class AssistantViewController : DMTableViewController {
 			SettingsItem.asVoice(voiceName),
 			SettingsItem.asProactivity(proactivity.title),
 			.. StripeBilling.chatModelList == null ? [] : new[] { SettingsItem.asModel(modelName) },
-			.. draft.body.model == null ? [] : new[] { SettingsItem.asThinking(AssistantThinkingMitra.from(draft.body.thinking).title) },
+			.. draft.body.model == null ? [] : new[] { SettingsItem.asThinking(AssistantThinkingDaltalia.from(draft.body.thinking).title) },
 			.. mode == Mode.edit ? new[] { SettingsItem.asMemories } : [],
 		],
 	];
@@ -218,7 +218,7 @@ public class AssistantViewController : DMTableViewController {
 			return VoicesObserver.localizedVoiceName(name.Length == 0 ? "male American" : name);
 		}
 	}
-	private AssistantProactivity proactivity => AssistantProactivityMitra.from(draft.body.proactivity);
+	private AssistantProactivity proactivity => AssistantProactivityDaltalia.from(draft.body.proactivity);
 	private ChatModelOption? model => StripeBilling.chatModelList?.models.FirstOrDefault(option => option.key == draft.body.model);
 	/// <summary>
 	/// A null model means the default "Mitra"; a key missing from the loaded list shows as blank.
@@ -328,9 +328,9 @@ public class AssistantViewController : DMTableViewController {
 	}
 	private void pushThinkingPicker() {
 		if (model is not { } picked) return;
-		var options = picked.thinking.Select(level => new AssistantOption(level, AssistantThinkingMitra.from(level).title)).ToList();
+		var options = picked.thinking.Select(level => new AssistantOption(level, AssistantThinkingDaltalia.from(level).title)).ToList();
 		var footer = StringAcheron.localized("How long this assistant thinks before it replies. Higher levels are slower and use more credits.");
-		navigationController?.pushViewController(new AssistantOptionViewController(StringAcheron.localized("Thinking"), options, AssistantThinkingMitra.from(draft.body.thinking).rawValue, footer, level => {
+		navigationController?.pushViewController(new AssistantOptionViewController(StringAcheron.localized("Thinking"), options, AssistantThinkingDaltalia.from(draft.body.thinking).rawValue, footer, level => {
 			draft.body.thinking = level;
 			refresh();
 			saveModel();

@@ -230,7 +230,7 @@ public class AssistantVoicePickerViewController : DMTableViewController {
 
     public override UIElement? cell(AETableView tableView, IndexPath indexPath) {
         var cell = tableView.dequeue("voice", () =>
-            new DMTableViewCell(AETableViewCell.Style.defaultStyle));
+            new DMTableViewCell(AETableViewCell.Style.@default));
         var voice = voices[indexPath.row];
         cell.textLabel!.text = VoicesObserver.localizedVoiceName(voice);
         cell.textLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold,

@@ -39,11 +39,11 @@ namespace IxvoTia
         public sealed record File(string url) : AttachmentType;
         
         /// <summary>
-        /// Anything AttachmentKindDaltalia.from does not classify as image, video or audio falls
+        /// Anything AttachmentKindMitra.from does not classify as image, video or audio falls
         /// back to File, so every url maps to some case.
         /// </summary>
         public static AttachmentType fromURL(string urlString) {
-            switch (AttachmentKindDaltalia.from(urlString)) {
+            switch (AttachmentKindMitra.from(urlString)) {
                 case AttachmentKind.image: return AttachmentType.image(urlString);
                 case AttachmentKind.video: return AttachmentType.video(urlString);
                 case AttachmentKind.audio: return AttachmentType.audio(urlString);
@@ -202,7 +202,7 @@ namespace IxvoTia
                     MediaLog.log(MediaLog.Stage.detect, "make " + MediaLog.brief(url) + " -> audio");
                     return fromAudio(url, stacked);
                 } default: {
-                    MediaLog.log(MediaLog.Stage.detect, $"make {MediaLog.brief(url)} -> file (ext={AttachmentKindDaltalia.extractExtension(url)})");
+                    MediaLog.log(MediaLog.Stage.detect, $"make {MediaLog.brief(url)} -> file (ext={AttachmentKindMitra.extractExtension(url)})");
                     return fromFile(url, stacked);
                 }
             }

@@ -23,7 +23,7 @@ namespace IxvoTia
         readonly string fileExtension;
 
         readonly ImageView backgroundImageView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFill };
-        readonly AEButton playButton = AEButtonDaltalia.daltaliaSystem();
+        readonly AEButton playButton = AEButtonMitra.mitraSystem();
         Scope scope = new Scope();
         
         public AttachmentAudioTileView(string urlString)
@@ -36,7 +36,7 @@ namespace IxvoTia
             this.addSubview(playButton);
             updateButton(false);
                                     
-            var extension = AttachmentKindDaltalia.extractExtension(urlString);
+            var extension = AttachmentKindMitra.extractExtension(urlString);
             // Urls without an extension still get a placeholder, shown as mp3.
             fileExtension = extension.Length == 0 ? "mp3" : extension;
             backgroundImageView.image = AttachmentPlaceholder.image(fileExtension, placeholderSize);            

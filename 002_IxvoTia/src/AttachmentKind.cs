@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml;
-using DaltaliaLibrary.Models;
 using Image = Microsoft.UI.Xaml.Controls.Image;
 
 namespace IxvoTia;

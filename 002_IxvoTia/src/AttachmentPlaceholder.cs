@@ -62,7 +62,7 @@ public static class AttachmentPlaceholder {
 		// at the bottom.
 		var dy = showChip ? -size.Height * 0.06d : 0d;
 		var font = new Acheron.Font(new FontFamily("Segoe Fluent Icons"), fontSize);
-		var pen = new Pen(font, palette.iconTint, Alignment.Center);
+		var pen = new Pen(font, palette.iconTint, Alignment.center);
 		context.draw(glyph(kind), new Rect(0, (size.Height - fontSize) / 2d + dy, size.Width, fontSize * 1.2d), pen);
 	}
 
@@ -70,7 +70,7 @@ public static class AttachmentPlaceholder {
 		var label = ext.Length == 0 ? "File".localized.ToUpper(Localization.locale) : ext.ToUpperInvariant();
 		// The chip font never drops below 11; a 64-pixel card gets max(11, 8.32), which is 11.
 		var chipFontSize = Math.Max(11d, Math.Min(size.Width, size.Height) * 0.13d);
-		var textPen = new Pen(FontMitra.medium(chipFontSize), palette.chipText, Alignment.Center, 0.5d);
+		var textPen = new Pen(FontDaltalia.medium(chipFontSize), palette.chipText, Alignment.center, 0.5d);
 		var textSize = textPen.size(label);
 		var padX = Math.Max(6d, chipFontSize * 0.5d);
 		var padY = textSize.Height + padX * 0.6d;

@@ -18,7 +18,7 @@ namespace IxvoTia
             set { field = value; setNeedsLayout(); }
         }
 
-        private readonly ImageView imageView = new ImageView() { contentMode = ImageView.ContentMode.aspectFill };
+        private readonly ImageView imageView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFill };
         private readonly Label nameLabel = new Label();
         private string currentURLString;
 
@@ -102,7 +102,7 @@ namespace IxvoTia
             imageView.left(Units.s(10), 0, Units.s(36), Units.s(36));
             imageView.cornerRadius = Units.s(6);
 
-            nameLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle);
+            nameLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
             // The label starts at 56 = 10 inset + 36 image + 10 gap. Its width leaves 12 units on
             // the right (68 = 56 + 12).
             nameLabel.left(Units.s(56), 0, this.width - Units.s(68), Units.s(36));
@@ -126,7 +126,7 @@ namespace IxvoTia
         public AttachmentImageView(string urlString) : base()
         {
             spinner = new SpinnerView(SpinnerView.Size.medium);
-            contentMode = ImageView.ContentMode.aspectFill;
+            contentMode = ImageView.ContentMode.scaleAspectFill;
             this.backgroundColor = Theme.backControl;
 
             this.addSubview(spinner);
@@ -187,9 +187,9 @@ namespace IxvoTia
         private void showError()
         {
             // aspectFit keeps the icon from being cropped by the aspectFill used for photos.
-            image = ImageMitra.mitra("exclamationmark.triangle");
+            image = ImageDaltalia.daltalia("exclamationmark.triangle");
             tintColor = Theme.textSubtle;
-            contentMode = ImageView.ContentMode.aspectFit;
+            contentMode = ImageView.ContentMode.scaleAspectFit;
         }
 
         public override void layoutSubviews()
@@ -221,7 +221,7 @@ namespace IxvoTia
         }
 
         public readonly ImageView imageView = new ImageView();
-        private readonly ImageView playButton = new ImageView(ImageMitra.mitra("play.circle.fill")) { contentMode = ImageView.ContentMode.aspectFit };
+        private readonly ImageView playButton = new ImageView(ImageDaltalia.daltalia("play.circle.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
         private readonly BubblePositionHelper.Side side;
         private readonly string urlString;
         private static readonly Size renderSize = new Size(600, 600);
@@ -251,7 +251,7 @@ namespace IxvoTia
         private void showPlaceholder()
         {
             imageView.image = AttachmentPlaceholder.image(AttachmentKindMitra.extractExtension(urlString), renderSize);
-            imageView.contentMode = ImageView.ContentMode.aspectFill;
+            imageView.contentMode = ImageView.ContentMode.scaleAspectFill;
             hasRealThumbnail = false;
             setNeedsLayout();
         }
@@ -259,7 +259,7 @@ namespace IxvoTia
         private void showThumbnail(Acheron.Image thumb)
         {
             imageView.image = thumb;
-            imageView.contentMode = ImageView.ContentMode.aspectFit;
+            imageView.contentMode = ImageView.ContentMode.scaleAspectFit;
             hasRealThumbnail = true;
             setNeedsLayout();
         }

@@ -148,7 +148,7 @@ public class AttachmentThumbnailLoader {
 		var resolved = new TaskCompletionSource<Uri?>();
 		var query = HttpUtility.ParseQueryString(url.Query);
 		if (query["path"] is not { } mediaPath) return Task.FromResult<Uri?>(null);
-		MitraAPI.signMediaURL(mediaPath, signed => resolved.TrySetResult(signed));
+		DaltaliaAPI.signMediaURL(mediaPath, signed => resolved.TrySetResult(signed));
 		// Resolves to null if signing takes more than 15 seconds; a late callback then has no
 		// effect.
 		return resolved.Task.WaitAsync(TimeSpan.FromSeconds(15)).ContinueWith(task => task.IsCompletedSuccessfully ? task.Result : null);

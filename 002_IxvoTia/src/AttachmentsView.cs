@@ -40,7 +40,7 @@ public class AttachmentCell: AEView
 
         removeGlass = new AEView();
 
-        removeButton = AEButtonDaltalia.daltaliaCustom();
+        removeButton = AEButtonMitra.mitraCustom();
 
         dimmerView = new ColorView(ColorAcheron.black.alpha(0.35));
 
@@ -72,7 +72,7 @@ public class AttachmentCell: AEView
         addSubview(errorIconView);
         addSubview(removeGlass);
     
-        AutomationProperties.SetName(removeButton, "Remove".localized());
+        AutomationProperties.SetName(removeButton, "Remove".localized);
         removeButton.image = ImageDaltalia.daltalia("xmark");
         removeButton.tintColor = Theme.textTitle;
         removeButton.addAction(() => { onRemove?.Invoke(); });

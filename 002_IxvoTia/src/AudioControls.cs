@@ -28,9 +28,9 @@ public class AudioControls : GlassView
 		StepFrequency = 0.001,
 		IsThumbToolTipEnabled = false
 	};
-	public readonly AEButton playButton = AEButtonDaltalia.daltaliaCustom();
-	public readonly AEButton back10sButton = AEButtonDaltalia.daltaliaCustom();
-	public readonly AEButton ahead10sButton = AEButtonDaltalia.daltaliaCustom();
+	public readonly AEButton playButton = AEButtonMitra.mitraCustom();
+	public readonly AEButton back10sButton = AEButtonMitra.mitraCustom();
+	public readonly AEButton ahead10sButton = AEButtonMitra.mitraCustom();
 
 	/// <summary>
 	/// True while the user holds the slider, so playback updates do not move the thumb out from
@@ -42,7 +42,7 @@ public class AudioControls : GlassView
 
 	public AudioControls()
 	{
-		ViewDaltaliaTheme.applyDesktopInputSurface(this);
+		ViewMitraTheme.applyDesktopInputSurface(this);
 		contentView.addSubview(timeSoFar);
 		contentView.addSubview(timeRemaining);
 		slider.Foreground = new SolidColorBrush(Color.daltaliaAccent);
@@ -74,7 +74,7 @@ public class AudioControls : GlassView
 
 	public void colorSubviews()
 	{
-		ViewDaltaliaTheme.applyDesktopInputSurface(this);
+		ViewMitraTheme.applyDesktopInputSurface(this);
 		foreach (var button in new[] { playButton, back10sButton, ahead10sButton })
 			button.tintColor = Theme.textButton;
 		slider.Background = new SolidColorBrush(Theme.separator);
@@ -106,11 +106,11 @@ public class AudioControls : GlassView
 
 	public override void layoutSubviews()
 	{
-		var labelPen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.Left);
-		timeSoFar.pen = labelPen.clone(alignment: Screen.layoutIsRTL ? Alignment.Natural : Alignment.Right);
-		timeRemaining.pen = Screen.layoutIsRTL ? labelPen.clone(alignment: Alignment.Right) : labelPen;
+		var labelPen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
+		timeSoFar.pen = labelPen.clone(alignment: Screen.layoutIsRTL ? Alignment.natural : Alignment.right);
+		timeRemaining.pen = Screen.layoutIsRTL ? labelPen.clone(alignment: Alignment.right) : labelPen;
 		// Half the height as corner radius makes the ends fully round.
-		ViewDaltaliaTheme.applyFixedCorners(this, this.height / 2);
+		ViewMitraTheme.applyFixedCorners(this, this.height / 2);
 		back10sButton.left(Units.s(16), 0, Units.s(24), Units.s(24));
 		playButton.left(back10sButton.trailingEdge + Units.s(16), 0, Units.s(20), Units.s(20));
 		ahead10sButton.left(playButton.trailingEdge + Units.s(16), 0, Units.s(24), Units.s(24));

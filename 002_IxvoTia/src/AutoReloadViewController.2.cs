@@ -187,7 +187,7 @@ public class AutoReloadViewController : DMViewController {
 	readonly AEButton closeButton = AEButtonMitra.mitraCustom();
 	readonly Label subtitleLabel = new() { numberOfLines = 0 };
 	readonly Label chatLabel = new();
-	readonly MitraSwitch chatSwitch = new();
+	readonly DaltaliaSwitch chatSwitch = new();
 
 	readonly AEView amountsView = new();
 	readonly List<AmountRow> amountRows = new();
@@ -197,7 +197,7 @@ public class AutoReloadViewController : DMViewController {
 	readonly AEButton belowInfoButton = AEButtonMitra.mitraCustom();
 
 	readonly Label callsLabel = new();
-	readonly MitraSwitch callsSwitch = new();
+	readonly DaltaliaSwitch callsSwitch = new();
 	readonly AEView packsView = new();
 	readonly List<AmountRow> packRows = new();
 	readonly Label callBelowLabel = new() { numberOfLines = 0 };
@@ -257,7 +257,7 @@ public class AutoReloadViewController : DMViewController {
 		titleLabel.text = editing ? StringAcheron.localized("Manage automatic reload") : StringAcheron.localized("Automatic reload");
 		content.addSubview(titleLabel);
 
-		closeButton.image = ImageMitra.mitra("xmark");
+		closeButton.image = ImageDaltalia.daltalia("xmark");
 		closeButton.imageSize = Units.s(12);
 		AutomationProperties.SetName(closeButton, StringAcheron.localized("Close"));
 		closeButton.addAction(() => dismiss(true));
@@ -299,7 +299,7 @@ public class AutoReloadViewController : DMViewController {
 		belowField.onChange = sync;
 		content.addSubview(belowField);
 		var belowInfo = StringAcheron.localized("Once your weekly chat usage is spent and your credits fall below this, a reload is charged.");
-		belowInfoButton.image = ImageMitra.mitra("info.circle");
+		belowInfoButton.image = ImageDaltalia.daltalia("info.circle");
 		belowInfoButton.imageSize = Units.s(14);
 		ToolTipService.SetToolTip(belowInfoButton, belowInfo);
 		AutomationProperties.SetName(belowInfoButton, belowInfo);
@@ -391,20 +391,20 @@ public class AutoReloadViewController : DMViewController {
 
 	public override void layoutSubviews() {
 		base.layoutSubviews();
-		titleLabel.pen = new Pen(FontMitra.medium(20 * Units.S), Theme.textTitle);
-		subtitleLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle);
-		chatLabel.pen = new Pen(FontMitra.medium(15 * Units.S), Theme.textTitle);
-		callsLabel.pen = new Pen(FontMitra.medium(15 * Units.S), Theme.textTitle);
-		belowLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle);
-		callBelowLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle);
-		capLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle);
-		errorLabel.pen = new Pen(FontMitra.regular(12 * Units.S), ColorAcheron.rgb(0xFF4F30));
-		balanceLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle);
-		balanceValueLabel.pen = new Pen(FontMitra.medium(12 * Units.S), Theme.textTitle);
-		cardLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle);
-		cancelButton.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle, Alignment.center);
-		turnOffButton.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle, Alignment.center);
-		saveButton.pen = new Pen(FontMitra.medium(13 * Units.S), ColorAcheron.white, Alignment.center);
+		titleLabel.pen = new Pen(FontDaltalia.medium(20 * Units.S), Theme.textTitle);
+		subtitleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
+		chatLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle);
+		callsLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle);
+		belowLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
+		callBelowLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
+		capLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
+		errorLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), ColorAcheron.rgb(0xFF4F30));
+		balanceLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
+		balanceValueLabel.pen = new Pen(FontDaltalia.medium(12 * Units.S), Theme.textTitle);
+		cardLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
+		cancelButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.center);
+		turnOffButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.center);
+		saveButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), ColorAcheron.white, Alignment.center);
 
 		scrollView.topLeft(0, safeAreaInsets.top, view.width, view.height - safeAreaInsets.top);
 		var pad = Units.s(24);
@@ -419,8 +419,8 @@ public class AutoReloadViewController : DMViewController {
 		y = subtitleLabel.bottomEdge + Units.s(18);
 		var inset = Units.s(6);
 
-		void placeToggle(Label label, MitraSwitch toggle) {
-			var size = MitraSwitch.size;
+		void placeToggle(Label label, DaltaliaSwitch toggle) {
+			var size = DaltaliaSwitch.size;
 			toggle.topLeft(pad + width - size.Width, y, size.Width, size.Height);
 			label.topLeft(pad, y + (size.Height - Units.s(20)) / 2, width - size.Width - Units.s(12), Units.s(20));
 			y = toggle.bottomEdge + Units.s(10);
@@ -516,7 +516,7 @@ public class AutoReloadViewController : DMViewController {
 		readonly Label label = new() { numberOfLines = 0 };
 		public InfoBubbleViewController(string text) {
 			label.text = text;
-			label.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textTitle);
+			label.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textTitle);
 			// 236 is the bubble's 260 width less the 12-point side insets. The 20 covers the top
 			// and bottom insets.
 			preferredContentSize = new(Units.s(260), Math.Ceiling(label.textHeight(Units.s(236))) + Units.s(20));
@@ -528,7 +528,7 @@ public class AutoReloadViewController : DMViewController {
 		public override void colorSubviews() {
 			base.colorSubviews();
 			view.backgroundColor = Theme.backPopup;
-			label.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textTitle);
+			label.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textTitle);
 		}
 		public override void layoutSubviews() {
 			base.layoutSubviews();
@@ -556,12 +556,12 @@ public class AutoReloadViewController : DMViewController {
 		}
 		public void colorSubviews() {
 			backgroundColor = isSelected ? Theme.textTitle.alpha(0.1) : ColorAcheron.clear;
-			priceLabel.pen = new Pen(FontMitra.medium(14 * Units.S), Theme.textTitle);
+			priceLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textTitle);
 			// A row without a price shows the detail as its main text, in medium weight and
 			// highlighted when selected.
 			creditsLabel.pen = price == null
-				? new Pen(FontMitra.medium(14 * Units.S), isSelected ? Theme.textTitle : Theme.textSubtle, centered ? Alignment.center : Alignment.left)
-				: new Pen(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+				? new Pen(FontDaltalia.medium(14 * Units.S), isSelected ? Theme.textTitle : Theme.textSubtle, centered ? Alignment.center : Alignment.left)
+				: new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 		}
 		public override void layoutSubviews() {
 			base.layoutSubviews();
@@ -607,10 +607,10 @@ public class AutoReloadViewController : DMViewController {
 		public void colorSubviews() {
 			backgroundColor = Theme.backControl;
 			borderColor = ColorMitra.mitraAccent.alpha(0.5);
-			symbolLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+			symbolLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 			// The alignment flips for right-to-left layouts so the text keeps to the outer edge.
-			creditsLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-			input.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textBold);
+			creditsLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+			input.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textBold);
 			input.placeholderColor = Theme.textSubtle.alpha(0.6);
 		}
 		public override void layoutSubviews() {

@@ -25,7 +25,7 @@ public class AutoReloadViewController : DMViewController
 	readonly AEButton closeButton = AEButtonMitra.mitraCustom();
 	readonly Label subtitleLabel = new() { numberOfLines = 0 };
 	readonly Label chatLabel = new();
-	readonly MitraSwitch chatSwitch = new();
+	readonly DaltaliaSwitch chatSwitch = new();
 	readonly AEView amountsView = new();
 	readonly List<AmountRow> amountRows = [];
 	readonly MoneyField otherField = new("Other amount".localized);
@@ -58,9 +58,9 @@ public class AutoReloadViewController : DMViewController
 	/// Asks before automatic reload is turned off.
 	public static void confirmTurnOff(AEViewController from, Action onConfirm)
 	{
-		var alert = new Alert("Are you sure?".localized, "If you turn off automatic reload, you may be blocked the next time you reach a usage limit.".localized, Alert.Style.ActionSheet);
-		alert.addAction("Keep it on".localized, Alert.ActionStyle.Cancel, null);
-		alert.addAction("Turn off automatic reload".localized, Alert.ActionStyle.Destructive, onConfirm);
+		var alert = new Alert("Are you sure?".localized, "If you turn off automatic reload, you may be blocked the next time you reach a usage limit.".localized, Alert.Style.actionSheet);
+		alert.addAction("Keep it on".localized, Alert.ActionStyle.cancel, null);
+		alert.addAction("Turn off automatic reload".localized, Alert.ActionStyle.destructive, onConfirm);
 		alert.present(from);
 	}
 
@@ -108,7 +108,7 @@ public class AutoReloadViewController : DMViewController
 	/// </summary>
 	string creditsText(int credits) => creditsText(StripeBilling.creditsAdded(credits));
 
-	static string creditsText(double credits) => Acheron.StringAcheron.format("%@ credits".localized, credits.ToString("#,##0.##", Mitra.appLocale));
+	static string creditsText(double credits) => Acheron.StringAcheron.format("%@ credits".localized, credits.ToString("#,##0.##", Daltalia.appLocale));
 
 	/// `null` for text that isn't a usable amount of money.
 	static int? cents(string text)
@@ -285,7 +285,7 @@ public class AutoReloadViewController : DMViewController
 		titleLabel.text = editing ? "Manage automatic reload".localized : "Automatic reload".localized;
 		content.addSubview(titleLabel);
 
-		closeButton.image = ImageMitra.mitra("xmark");
+		closeButton.image = ImageDaltalia.daltalia("xmark");
 		closeButton.imageSize = Units.s(12);
 		AutomationProperties.SetName(closeButton, "Close".localized);
 		closeButton.addAction(() => dismiss(true, null));
@@ -328,7 +328,7 @@ public class AutoReloadViewController : DMViewController
 		belowField.onChange = sync;
 		content.addSubview(belowField);
 		var belowInfo = "When your credits fall below this, a reload is charged. With automatic credit resets on, a credit reset is used first.".localized;
-		belowInfoButton.image = ImageMitra.mitra("info.circle");
+		belowInfoButton.image = ImageDaltalia.daltalia("info.circle");
 		belowInfoButton.imageSize = Units.s(14);
 		ToolTipService.SetToolTip(belowInfoButton, belowInfo);
 		AutomationProperties.SetName(belowInfoButton, belowInfo);
@@ -390,18 +390,18 @@ public class AutoReloadViewController : DMViewController
 	{
 		base.layoutSubviews();
 
-		titleLabel.pen = new(FontMitra.medium(20 * Units.S), Theme.textTitle);
-		subtitleLabel.pen = new(FontMitra.regular(13 * Units.S), Theme.textSubtle);
-		chatLabel.pen = new(FontMitra.medium(15 * Units.S), Theme.textTitle);
-		belowLabel.pen = new(FontMitra.medium(13 * Units.S), Theme.textTitle);
-		capLabel.pen = new(FontMitra.medium(13 * Units.S), Theme.textTitle);
-		errorLabel.pen = new(FontMitra.regular(12 * Units.S), ColorAcheron.rgb(0xFF3B30));
-		balanceLabel.pen = new(FontMitra.regular(12 * Units.S), Theme.textSubtle);
-		balanceValueLabel.pen = new(FontMitra.medium(12 * Units.S), Theme.textTitle);
-		cardLabel.pen = new(FontMitra.regular(12 * Units.S), Theme.textSubtle);
-		cancelButton.pen = new(FontMitra.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Center);
-		turnOffButton.pen = new(FontMitra.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Center);
-		saveButton.pen = new(FontMitra.medium(13 * Units.S), ColorAcheron.white, alignment: Alignment.Center);
+		titleLabel.pen = new(FontDaltalia.medium(20 * Units.S), Theme.textTitle);
+		subtitleLabel.pen = new(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
+		chatLabel.pen = new(FontDaltalia.medium(15 * Units.S), Theme.textTitle);
+		belowLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
+		capLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
+		errorLabel.pen = new(FontDaltalia.regular(12 * Units.S), ColorAcheron.rgb(0xFF3B30));
+		balanceLabel.pen = new(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
+		balanceValueLabel.pen = new(FontDaltalia.medium(12 * Units.S), Theme.textTitle);
+		cardLabel.pen = new(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
+		cancelButton.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.center);
+		turnOffButton.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.center);
+		saveButton.pen = new(FontDaltalia.medium(13 * Units.S), ColorAcheron.white, alignment: Alignment.center);
 
 		scrollView.topLeft(0, safeAreaInsets.top, view.width, view.height - safeAreaInsets.top);
 
@@ -433,9 +433,9 @@ public class AutoReloadViewController : DMViewController
 		subtitleLabel.topLeft(pad, y, width, subtitleHeight);
 		y = subtitleLabel.bottomEdge + Units.s(18);
 
-		void toggleRow(Label label, MitraSwitch toggle)
+		void toggleRow(Label label, DaltaliaSwitch toggle)
 		{
-			var toggleSize = MitraSwitch.size;
+			var toggleSize = DaltaliaSwitch.size;
 			toggle.topLeft(pad + width - toggleSize.Width, y, toggleSize.Width, toggleSize.Height);
 			label.topLeft(pad, y + (toggleSize.Height - Units.s(20)) / 2, width - toggleSize.Width - Units.s(12), Units.s(20));
 			y = toggle.bottomEdge + Units.s(10);
@@ -505,7 +505,7 @@ public class AutoReloadViewController : DMViewController
 		public InfoBubbleViewController(string text)
 		{
 			label.text = text;
-			label.pen = new(FontMitra.regular(12 * Units.S), Theme.textTitle);
+			label.pen = new(FontDaltalia.regular(12 * Units.S), Theme.textTitle);
 			// 236 is the 260-point width minus the 12-point side insets in layoutSubviews. The
 			// added 20 covers the 10-point top and bottom insets.
 			preferredContentSize = new(Units.s(260), Math.Ceiling(label.textHeight(Units.s(236))) + Units.s(20));
@@ -521,7 +521,7 @@ public class AutoReloadViewController : DMViewController
 		{
 			base.colorSubviews();
 			this.view.backgroundColor = Theme.backPopup;
-			label.pen = new(FontMitra.regular(12 * Units.S), Theme.textTitle);
+			label.pen = new(FontDaltalia.regular(12 * Units.S), Theme.textTitle);
 		}
 
 		public override void layoutSubviews()
@@ -563,10 +563,10 @@ public class AutoReloadViewController : DMViewController
 		public void colorSubviews()
 		{
 			this.backgroundColor = isSelected ? Theme.textTitle.alpha(0.1) : ColorAcheron.clear;
-			priceLabel.pen = new(FontMitra.medium(14 * Units.S), Theme.textTitle);
+			priceLabel.pen = new(FontDaltalia.medium(14 * Units.S), Theme.textTitle);
 			creditsLabel.pen = price == null
-				? new(FontMitra.medium(14 * Units.S), isSelected ? Theme.textTitle : Theme.textSubtle, alignment: centered ? Alignment.Center : Alignment.Natural)
-				: new(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+				? new(FontDaltalia.medium(14 * Units.S), isSelected ? Theme.textTitle : Theme.textSubtle, alignment: centered ? Alignment.center : Alignment.natural)
+				: new(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 		}
 
 		public override void layoutSubviews()
@@ -615,11 +615,11 @@ public class AutoReloadViewController : DMViewController
 		{
 			this.backgroundColor = Theme.backControl;
 			this.borderColor = ColorMitra.mitraAccent.alpha(0.5);
-			symbolLabel.pen = new(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+			symbolLabel.pen = new(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 			// The credit count sits on the trailing edge, so its alignment flips in right-to-left
 			// layouts.
-			creditsLabel.pen = new(FontMitra.regular(13 * Units.S), Theme.textSubtle, alignment: Screen.layoutIsRTL ? Alignment.Left : Alignment.Right);
-			input.pen = new(FontMitra.regular(14 * Units.S), Theme.textBold);
+			creditsLabel.pen = new(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, alignment: Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+			input.pen = new(FontDaltalia.regular(14 * Units.S), Theme.textBold);
 			input.placeholderColor = Theme.textSubtle.alpha(0.6);
 		}
 

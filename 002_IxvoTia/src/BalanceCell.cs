@@ -65,7 +65,7 @@ internal sealed class BalanceCell : DMTableViewCell
     private Hero hero;
     private Windows.UI.Color noteColor;
 
-    public BalanceCell() : base(Acheron.AETableViewCell.Style.plain)
+    public BalanceCell() : base(Acheron.AETableViewCell.Style.@default)
     {
         titleLabel = new()
         {
@@ -85,7 +85,7 @@ internal sealed class BalanceCell : DMTableViewCell
         {
             numberOfLines = 0,                           // wraps onto as many lines as the note needs
         };
-        actionButton = AEButtonDaltalia.daltaliaCustom();
+        actionButton = AEButtonMitra.mitraCustom();
         noteColor = Theme.textSubtle;
         // The fill lives inside the track, so its frame is relative to the track and starts at
         // 0,0.
@@ -105,7 +105,7 @@ internal sealed class BalanceCell : DMTableViewCell
         noteLabel.text = hero.note;
         noteColor = hero.warns ? orange : Theme.textSubtle;
         fill.backgroundColor = hero.low ? orange : Theme.linkTint;
-        actionButton.fillColor = hero.low ? orange : ColorDaltalia.daltaliaAccent;
+        actionButton.fillColor = hero.low ? orange : ColorMitra.mitraAccent;
         actionButton.title = hero.action;
         setNeedsLayout();
     }

@@ -5848,7 +5848,7 @@ public class BindableMetadataProvider : global::Uno.UI.DataBinding.IBindableMeta
 
 				bindableType = MetadataBuilder_643.Build();
 				break;
-			case "IxvoTia.DaltaliaField":
+			case "IxvoTia.MitraField":
 				bindableType = ref _bindableTypes[644] ;
 				if (bindableType is not null)
 				{
@@ -6181,7 +6181,7 @@ public class BindableMetadataProvider : global::Uno.UI.DataBinding.IBindableMeta
 
 				bindableType = MetadataBuilder_680.Build();
 				break;
-			case "IxvoTia.DaltaliaCircle":
+			case "IxvoTia.MitraCircle":
 				bindableType = ref _bindableTypes[681] ;
 				if (bindableType is not null)
 				{

@@ -202,11 +202,11 @@ public class BootPond : Pond
         showLoadFailure = base.pebble("Show Load Failure", (complete) =>
         {
             new Alert(
-                "Something Went Wrong".localized(),
-                "Daltalia couldn't load your account. Please try again.".localized(),
+                "Something Went Wrong".localized,
+                "Daltalia couldn't load your account. Please try again.".localized,
                 Alert.Style.alert
             ).addAction(
-                "Try Again".localized(),
+                "Try Again".localized,
                 Alert.ActionStyle.@default,
                 () => Daltalia.restartBoot()
             ).present();
@@ -255,8 +255,8 @@ public class BootPond : Pond
             // Mark the app usable on the next main-queue turn.
             DispatchQueue.main.@async(() =>
             {
-                DaltaliaDelegate.markAppReady();
-                DaltaliaDelegate.processPendingShortcut();
+                MitraDelegate.markAppReady();
+                MitraDelegate.processPendingShortcut();
             });
 
             complete(true);
@@ -533,7 +533,7 @@ public class BootPond : Pond
     {
         string message;
         try { message = await DaltaliaAPI.generateWelcomeMessage(); }
-        catch { message = "How can I help?".localized(); }
+        catch { message = "How can I help?".localized; }
 
         var chatVC = Daltalia.rootShell?.chatViewController;
         // The greeting is applied only while no assistant is selected in chat, so a late reply

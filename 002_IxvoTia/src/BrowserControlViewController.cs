@@ -24,12 +24,12 @@ namespace IxvoTia
 		public readonly string assistantId, taskId;
 		readonly AssistantAvatarMotionView avatar = new AssistantAvatarMotionView();
 		readonly AEView avatarButton = new AEView { Background = null };
-		readonly AEButton closeButton = AEButtonDaltalia.daltaliaSystem();
+		readonly AEButton closeButton = AEButtonMitra.mitraSystem();
 		double avatarImageSize;
 		readonly Label status = new Label(null, null) { numberOfLines = 0 };
 		readonly Label privacy = new Label(null, null) { numberOfLines = 0 };
-		readonly AEButton endButton = AEButtonDaltalia.daltaliaSystem();
-		readonly AEButton takeButton = AEButtonDaltalia.daltaliaSystem();
+		readonly AEButton endButton = AEButtonMitra.mitraSystem();
+		readonly AEButton takeButton = AEButtonMitra.mitraSystem();
 		bool manual;
 		public readonly TextField keyboard = new TextField(false);
 		string? focusId;
@@ -251,7 +251,7 @@ namespace IxvoTia
 			// Secure and type are set before the text is filled and the box is focused, so a
 			// password is never shown as plain text even for a moment.
 			keyboard.isSecureTextEntry = input.@bool("secure") == true;
-			keyboard.keyboardType = input.@string("type") == "email" ? TextField.KeyboardType.emailAddress : TextField.KeyboardType.@default;
+			keyboard.keyboardType = input.@string("type") == "email" ? TextField.KeyboardType.email : TextField.KeyboardType.@default;
 			keyboard.text = input.@string("value") ?? "";
 			keyboard.becomeFirstResponder();
 		}
@@ -368,7 +368,7 @@ namespace IxvoTia
 			keyboard.alpha = 0.01; //effectively invisible, but it still takes the keyboard
 			takeButton.bottom(0, -safeAreaInsets.bottom - Units.s(76), Math.Min(view.width - Units.s(24), Units.s(320)), Units.s(48));
 			takeButton.radius = Units.s(24);
-			takeButton.fillColor = ColorDaltalia.daltaliaAccent;
+			takeButton.fillColor = ColorMitra.mitraAccent;
 			takeButton.pen = new Pen(FontDaltalia.book(16 * Units.S), ColorAcheron.white, Alignment.center);
 			takeButton.imageSize = Units.s(20);
 			takeButton.tintColor = ColorAcheron.white;

@@ -56,7 +56,7 @@ namespace IxvoTia
             tableView.reloadData();
 
             // Tell the service too. If it refuses, the old choice is put back.
-            MitraAPI.syncPermissions(new Dictionary<string, string> { [step.rawValue] = mode.rawValue },
+            DaltaliaAPI.syncPermissions(new Dictionary<string, string> { [step.rawValue] = mode.rawValue },
                 reason =>
                 {
                     // Restores the earlier value, which may be null, so the step can go back to
@@ -65,7 +65,7 @@ namespace IxvoTia
                     tableView.reloadData();
 
                     var alert = new Alert("Browser".localized, reason, Alert.Style.alert);
-                    alert.addAction("OK".localized, Alert.ActionStyle.standard, null);
+                    alert.addAction("OK".localized, Alert.ActionStyle.@default, null);
                     alert.present(this);
                 });
         }
@@ -103,7 +103,7 @@ namespace IxvoTia
         public override void colorSubviews()
         {
             base.colorSubviews();
-            tableView.headerPen = new Pen(FontMitra.medium(13 * Units.S), Theme.textSubtle);
+            tableView.headerPen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle);
         }
 
         public override void viewWillAppear(bool animated)
@@ -163,10 +163,10 @@ namespace IxvoTia
                 return toggle;
             }
 
-            var cell = tableView.dequeue("cell", () => new DMTableViewCell(AETableViewCell.Style.standard));
+            var cell = tableView.dequeue("cell", () => new DMTableViewCell(AETableViewCell.Style.@default));
             var mode = modes[indexPath.row];
             cell.textLabel.text = mode.title;
-            cell.textLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textBold);
+            cell.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold);
             cell.accessoryTint = Theme.checkmarkTint;
             // The check follows effectiveMode, so a step with no stored choice still shows its
             // fallback mode as checked.
@@ -183,9 +183,9 @@ namespace IxvoTia
     class BrowseFromThisMacCell : DMTableViewCell
     {
         readonly Label titleLabel = new Label();
-        readonly MitraSwitch toggle = new MitraSwitch();
+        readonly DaltaliaSwitch toggle = new DaltaliaSwitch();
 
-        public BrowseFromThisMacCell() : base(AETableViewCell.Style.standard)
+        public BrowseFromThisMacCell() : base(AETableViewCell.Style.@default)
         {
             addSubview(titleLabel);
 
@@ -210,8 +210,8 @@ namespace IxvoTia
         {
             base.layoutSubviews();
 
-            titleLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textBold);
-            toggle.right(-ScreenSettings.rowInset, 0, MitraSwitch.size.Width, MitraSwitch.size.Height);
+            titleLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold);
+            toggle.right(-ScreenSettings.rowInset, 0, DaltaliaSwitch.size.Width, DaltaliaSwitch.size.Height);
             // The title ends 16 units before the switch's leading edge, so long titles cannot run
             // under it.
             titleLabel.left(ScreenSettings.rowInset, 0, toggle.leadingEdge - ScreenSettings.rowInset - Units.s(16), Units.s(22));

@@ -1,4 +1,4 @@
-using DaltaliaCore;
+using Acheron;
 
 namespace IxvoTia;
 

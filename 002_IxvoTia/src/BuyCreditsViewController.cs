@@ -13,11 +13,11 @@ namespace IxvoTia {
 	public class BuyCreditsViewController : DMViewController {
 		private readonly AEScrollView scrollView = new AEScrollView();
 		private readonly Label titleLabel = new Label { numberOfLines = 0 };
-		private readonly AEButton closeButton = AEButtonDaltalia.daltaliaCustom();
+		private readonly AEButton closeButton = AEButtonMitra.mitraCustom();
 		private readonly Label outLabel = new Label { numberOfLines = 0 };
 		private readonly CreditsAmountView creditsView = new CreditsAmountView();
 		private readonly List<PackControl> packs = StripeBilling.reloadAmounts.Select(amount => new PackControl(amount)).ToList();
-		private readonly AEButton buyButton = AEButtonDaltalia.daltaliaGlass();
+		private readonly AEButton buyButton = AEButtonMitra.mitraGlass();
 		private readonly Label noteLabel = new Label { numberOfLines = 0 };
 		private readonly ColorView balanceSeparator = new ColorView(Theme.separator);
 		private readonly Label balanceLabel = new Label();
@@ -178,10 +178,10 @@ namespace IxvoTia {
 			closeButton.radius = Units.s(15);
 			closeButton.topRight(-Units.s(14), Units.s(14), Units.s(30), Units.s(30));
 
-			titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.CENTER);
+			titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.center);
 			titleLabel.topLeft(padding, Units.s(32), width, fit(titleLabel));
 
-			outLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.CENTER);
+			outLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
 			outLabel.topLeft(padding, titleLabel.bottomEdge + Units.s(10), width, fit(outLabel));
 
 			creditsView.topLeft(padding, titleLabel.bottomEdge + block(outLabel, Units.s(10)) + Units.s(20), width, creditsView.requiredHeight(width));
@@ -203,14 +203,14 @@ namespace IxvoTia {
 				);
 			}
 
-			buyButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.CENTER);
+			buyButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.center);
 			// Placed under the last pack, so at least one reload amount must exist.
 			buyButton.topLeft(
 			    padding,
 			    packs[packs.Count - 1].bottomEdge + Units.s(24), width, Units.s(56)
 			);
 
-			noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.CENTER);
+			noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
 			noteLabel.topLeft(padding, buyButton.bottomEdge + Units.s(14), width, fit(noteLabel));
 
 			balanceSeparator.topLeft(
@@ -218,7 +218,7 @@ namespace IxvoTia {
 			    noteLabel.bottomEdge + Units.s(16), width, Units.s(0.5)
 			);
 			balanceLabel.pen = new Pen(
-			    FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.NATURAL
+			    FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.natural
 			);
 			balanceLabel.topLeft(
 			    padding,
@@ -226,7 +226,7 @@ namespace IxvoTia {
 			);
 			balanceValueLabel.pen = new Pen(
 			    FontDaltalia.medium(13 * Units.S), Theme.textTitle,
-			    Screen.layoutIsRTL ? Alignment.LEFT : Alignment.RIGHT
+			    Screen.layoutIsRTL ? Alignment.left : Alignment.right
 			);
 			balanceValueLabel.topRight(
 			    -padding, balanceLabel.topEdge, width / 2, Units.s(18)
@@ -290,9 +290,9 @@ namespace IxvoTia {
 			cornerRadius = Units.s(14);
 			borderWidth = Units.s(selectedPack ? 2 : 1);
 			double innerWidth = width - Units.s(12);
-			var pricePen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textBold, Alignment.CENTER);
+			var pricePen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textBold, Alignment.center);
 			priceLabel.pen = PenFitting.fitting(pricePen, priceLabel.text ?? "", innerWidth, 0.7);
-			var creditsPen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.CENTER);
+			var creditsPen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.center);
 			creditsLabel.pen = PenFitting.fitting(creditsPen, creditsLabel.text ?? "", innerWidth, 0.7);
 			priceLabel.topLeft(Units.s(6), height / 2 - Units.s(22), innerWidth, Units.s(22));
 			creditsLabel.topLeft(Units.s(6), height / 2 + Units.s(3), innerWidth, Units.s(16));

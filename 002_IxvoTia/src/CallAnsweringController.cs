@@ -39,7 +39,7 @@ public class CallAnsweringController {
 	void abortPurchase() {
 		cancelDialing();
 		vc?.hideLoading(() => vc?.presentError(
-			"Something Went Wrong".localized(),
+			"Something Went Wrong".localized,
 			"Couldn't get a forwarding number. Please try again."));
 	}
 
@@ -143,22 +143,22 @@ public class CallAnsweringController {
 
 	ForwardingDialPrompt defaultDialPrompt() => new(
 		Code: "",
-		Title: "Dial This Code".localized(),
-		Message: "Continue opens the Phone app with the code filled in. Just press call. Your carrier sends it straight back; nothing rings.".localized(),
+		Title: "Dial This Code".localized,
+		Message: "Continue opens the Phone app with the code filled in. Just press call. Your carrier sends it straight back; nothing rings.".localized,
 		HeroName: "PhoneForwarding",
 		Loop: true);
 
 	ForwardingDialPrompt turnOffForwardingPrompt() => new(
 		Code: "",
-		Title: "Turn Off Call Answering".localized(),
-		Message: "To switch modes, your current call answering needs to be turned off first. We'll reset it and then set up the new mode.".localized(),
+		Title: "Turn Off Call Answering".localized,
+		Message: "To switch modes, your current call answering needs to be turned off first. We'll reset it and then set up the new mode.".localized,
 		HeroName: "PhoneForwarding",
 		Loop: true);
 
 	ForwardingDialPrompt turnOnNewModePrompt() => new(
 		Code: "",
-		Title: "Set Up New Mode".localized(),
-		Message: "Your previous call answering has been turned off. Now we'll set up your new call answering mode.".localized(),
+		Title: "Set Up New Mode".localized,
+		Message: "Your previous call answering has been turned off. Now we'll set up your new call answering mode.".localized,
 		HeroName: "PhoneForwarding",
 		Loop: false);
 
@@ -179,23 +179,23 @@ public class CallAnsweringController {
 		// prompt per condition: no answer, unreachable, and busy.
 		if (code.Contains("**61*1")) return new ForwardingDialPrompt(
 			Code: "",
-			Title: "Step 1/3".localized(),
-			Message: "If You Don't Pick Up".localized(),
-			SubHeading: "We'll set up call answering for calls you miss because you didn't answer in time.".localized(),
+			Title: "Step 1/3".localized,
+			Message: "If You Don't Pick Up".localized,
+			SubHeading: "We'll set up call answering for calls you miss because you didn't answer in time.".localized,
 			HeroName: "CallAnsweringNoPickup",
 			Loop: true);
 		if (code.Contains("**62*1")) return new ForwardingDialPrompt(
 			Code: "",
-			Title: "Step 2/3".localized(),
-			Message: "If Your Phone Can't Be Reached".localized(),
-			SubHeading: "We'll set up call answering for times your phone is off, has no signal, or is in airplane mode.".localized(),
+			Title: "Step 2/3".localized,
+			Message: "If Your Phone Can't Be Reached".localized,
+			SubHeading: "We'll set up call answering for times your phone is off, has no signal, or is in airplane mode.".localized,
 			HeroName: "CallAnsweringNoSignal",
 			Loop: false);
 		if (code.Contains("**67*1")) return new ForwardingDialPrompt(
 			Code: "",
-			Title: "Step 3/3".localized(),
-			Message: "If You're Already On a Call".localized(),
-			SubHeading: "We'll set up call answering for calls that come in while you're talking to someone else.".localized(),
+			Title: "Step 3/3".localized,
+			Message: "If You're Already On a Call".localized,
+			SubHeading: "We'll set up call answering for calls that come in while you're talking to someone else.".localized,
 			HeroName: "CallAnsweringOnCall",
 			Loop: false);
 		return null;
@@ -316,7 +316,7 @@ public class CallAnsweringController {
 		return;
 		void showVerificationNote() {
 			vc?.presentCarrierNote(
-				"On Google Fi, if you decline an incoming call, it will go to your regular voicemail instead of Daltalia. To let Daltalia answer, silence the call and let it keep ringing instead of declining it.".localized(),
+				"On Google Fi, if you decline an incoming call, it will go to your regular voicemail instead of Daltalia. To let Daltalia answer, silence the call and let it keep ringing instead of declining it.".localized,
 				onContinue,
 				cancelDialing);
 		}
@@ -333,7 +333,7 @@ public class CallAnsweringController {
 			showGoogleFiFlow(proceedWithMissedCalls);
 			return;
 		}
-		vc?.showLoading("Configuring forwarding number…".localized());
+		vc?.showLoading("Configuring forwarding number…".localized);
 		DaltaliaAPI.purchaseUSCAVOIPNumber(selectedCarrier, Observers.user.phoneNumber, () => {
 			UserDefaults.standard.set(true, googleFiVoipPurchasedKey);
 			DaltaliaAPI.fetchUsers(raws => {
@@ -353,7 +353,7 @@ public class CallAnsweringController {
 			return;
 		}
 		vc?.presentCarrierNote(
-			"Metro by T-Mobile may need call forwarding added to your plan before these codes work. Add it in the MyMetro app or by calling 611, then continue.".localized(),
+			"Metro by T-Mobile may need call forwarding added to your plan before these codes work. Add it in the MyMetro app or by calling 611, then continue.".localized,
 			proceed,
 			cancelDialing);
 	}
@@ -365,7 +365,7 @@ public class CallAnsweringController {
 			proceed();
 			return;
 		}
-		vc?.showLoading("Setting up…".localized());
+		vc?.showLoading("Setting up…".localized);
 		DaltaliaAPI.lookupCarrier(
 			onSuccess: () => Observers.user.refreshUser(() => vc?.hideLoading(proceed)),
 			onFailure: () => DispatchQueue.main.async (() => vc?.hideLoading(proceed)));

@@ -13,9 +13,9 @@ namespace IxvoTia
         /// from it and indexed in step with it.
         /// </summary>
         private static readonly string[] parts = { "memory", "diary", "assistants", "callsAndContacts" };
-        private readonly Label contextTitle = new Label() { text = "Your context, in tokens".localized() };
+        private readonly Label contextTitle = new Label() { text = "Your context, in tokens".localized };
         private readonly Label contextValue = new Label();
-        private readonly Label rateTitle = new Label() { text = "Credits a minute".localized() };
+        private readonly Label rateTitle = new Label() { text = "Credits a minute".localized };
         private readonly Label rateValue = new Label();
         private readonly AEView bar = new AEView();
         private readonly ColorView[] segments;
@@ -98,13 +98,13 @@ namespace IxvoTia
             // it.
             double inset = ScreenSettings.rowInset + (accessoryType == AETableViewCell.Accessory.none ? 0 : Units.s(24));
             double width = this.width - ScreenSettings.rowInset - inset;
-            contextTitle.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle);
+            contextTitle.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle);
             contextTitle.topLeft(ScreenSettings.rowInset, Units.s(10), width - Units.s(100), Units.s(28));
-            contextValue.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+            contextValue.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
             contextValue.topRight(-inset, Units.s(10), Units.s(96), Units.s(28));
-            rateTitle.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle);
+            rateTitle.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle);
             rateTitle.topLeft(ScreenSettings.rowInset, Units.s(38), width - Units.s(100), Units.s(28));
-            rateValue.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+            rateValue.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
             rateValue.topRight(-inset, Units.s(38), Units.s(96), Units.s(28));
             bar.topLeft(ScreenSettings.rowInset, Units.s(76), width, Units.s(10));
             bar.cornerRadius = Units.s(5);
@@ -122,9 +122,9 @@ namespace IxvoTia
                 // The 9 offset centres the 10-high dot in its 28-high row.
                 dots[i].topLeft(ScreenSettings.rowInset, Units.s(98) + i * Units.s(28) + Units.s(9), Units.s(10), Units.s(10));
                 dots[i].cornerRadius = Units.s(5);
-                partTitles[i].pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle);
+                partTitles[i].pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle);
                 partTitles[i].topLeft(ScreenSettings.rowInset + Units.s(20), Units.s(98) + i * Units.s(28), width - Units.s(120), Units.s(28));
-                partValues[i].pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+                partValues[i].pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
                 partValues[i].topRight(-inset, Units.s(98) + i * Units.s(28), Units.s(96), Units.s(28));
             }
         }
@@ -137,13 +137,13 @@ namespace IxvoTia
 
         private static string tokens(double value)
         {
-            return NumberFormatter.compact(value, Mitra.appLocale);
+            return NumberFormatter.compact(value, Daltalia.appLocale);
         }
 
         private static string rate(double value)
         {
             // Shows at most two decimals, with group separators from the app locale.
-            return value.ToString("#,##0.##", Mitra.appLocale);
+            return value.ToString("#,##0.##", Daltalia.appLocale);
         }
 
         private static string title(string part)
@@ -151,14 +151,14 @@ namespace IxvoTia
             switch (part)
             {
                 case "memory":
-                    return "Memories".localized();
+                    return "Memories".localized;
                 case "diary":
-                    return "Diary".localized();
+                    return "Diary".localized;
                 case "assistants":
-                    return "Assistants".localized();
+                    return "Assistants".localized;
                 // This branch covers "callsAndContacts" and any other key.
                 default:
-                    return "Calls & contacts".localized();
+                    return "Calls & contacts".localized;
             }
         }
 

@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml;
-using DaltaliaLibrary.Models;
 using System.Collections.Generic;
 
 namespace IxvoTia;

@@ -33,11 +33,11 @@ public class CallForwardingCodePromptViewController : DMViewController
 		readonly Label descriptionLabel = new Label(){ numberOfLines = 0 };
 		readonly Label codeLabel = new Label(){};
 		readonly Label blockNoteLabel = new Label(){ numberOfLines = 0 };
-		readonly ImageView iconImageView = new ImageView { contentMode = Acheron.ImageView.ContentMode.aspectFit };
-		readonly AEButton gotItButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
-		readonly AEButton copyButton = AEButtonDaltalia.daltaliaSystem();
-		readonly AEButton nevermindButton = AEButtonDaltalia.daltaliaSystem();
-		readonly AEButton doneButton = AEButtonDaltalia.daltaliaSystem();
+		readonly ImageView iconImageView = new ImageView { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit };
+		readonly AEButton gotItButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
+		readonly AEButton copyButton = AEButtonMitra.mitraSystem();
+		readonly AEButton nevermindButton = AEButtonMitra.mitraSystem();
+		readonly AEButton doneButton = AEButtonMitra.mitraSystem();
 
 		/// <summary>
 		/// Runs only for a swipe-down or other user dismissal; a button tap has already set didAct
@@ -51,13 +51,13 @@ public class CallForwardingCodePromptViewController : DMViewController
 
 		void applyCopyButtonStyle()
 		{
-				copyButton.title = hasCopiedCode ? "Code copied".localized() : "Copy code to dial manually".localized();
-				copyButton.pen = new Pen(FontDaltalia.regular(14 * Units.S), (hasCopiedCode ? Theme.textSubtle : ColorDaltalia.daltaliaAccentText));
+				copyButton.title = hasCopiedCode ? "Code copied".localized : "Copy code to dial manually".localized;
+				copyButton.pen = new Pen(FontDaltalia.regular(14 * Units.S), (hasCopiedCode ? Theme.textSubtle : ColorMitra.mitraAccentText));
 		}
 
 		void applyGotItButtonStyle()
 		{
-				gotItButton.title = "Continue".localized();
+				gotItButton.title = "Continue".localized;
 				gotItButton.fillColor = Theme.backControl;
 				gotItButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle);
 		}
@@ -90,7 +90,7 @@ public class CallForwardingCodePromptViewController : DMViewController
 				codeLabel.isHidden = prompt.code.Length == 0;
 				copyButton.isHidden = prompt.code.Length == 0;
 				view.addSubview(codeLabel);
-				blockNoteLabel.text = "Some carriers block this code as a suspicious link. If that happens, tap Copy and dial it in the Phone app.".localized();
+				blockNoteLabel.text = "Some carriers block this code as a suspicious link. If that happens, tap Copy and dial it in the Phone app.".localized;
 				blockNoteLabel.isHidden = prompt.code.Length == 0;
 				view.addSubview(blockNoteLabel);
 				copyButton.addAction(() =>
@@ -131,15 +131,15 @@ public class CallForwardingCodePromptViewController : DMViewController
 		{
 				base.colorSubviews();
 				view.backgroundColor = Theme.backMain;
-				iconImageView.tintColor = ColorDaltalia.daltaliaAccentText;
+				iconImageView.tintColor = ColorMitra.mitraAccentText;
 				// Reapplied here so theme changes recolour button titles and pens, which are built
 				// from Theme values.
 				applyGotItButtonStyle();
 				applyCopyButtonStyle();
-				nevermindButton.title = "Nevermind".localized();
+				nevermindButton.title = "Nevermind".localized;
 				nevermindButton.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
-				doneButton.title = "I've dialed it, I'm done".localized();
-				doneButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), ColorDaltalia.daltaliaAccentText);
+				doneButton.title = "I've dialed it, I'm done".localized;
+				doneButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), ColorMitra.mitraAccentText);
 		}
 
 		public override void layoutSubviews()

@@ -24,7 +24,7 @@ public class CallViewController : DMViewController
 	public OverView? overView;
 	public CallDelegate? call;
 	public readonly AudioControls audioControls = new();
-	public readonly AEButton takeOverButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+	public readonly AEButton takeOverButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 	private readonly PagingView scrollView = new();
 	public readonly SummaryTableView summaryTableView = new();
 	public readonly TranscriptTableView transcriptTableView = new();
@@ -290,7 +290,7 @@ public class CallViewController : DMViewController
 			StringAcheron.get_localized("Couldn’t Update"),
 			StringAcheron.get_localized("Something went wrong. Please try again."),
 			Alert.Style.alert
-		).addAction(StringAcheron.get_localized("OK"), Alert.ActionStyle.normal, null)
+		).addAction(StringAcheron.get_localized("OK"), Alert.ActionStyle.@default, null)
 		.present(this);
 	}
 

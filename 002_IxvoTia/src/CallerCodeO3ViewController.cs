@@ -54,8 +54,8 @@ namespace IxvoTia
             codeCard = new AEView();
             answerView = new AEView();
             declineView = new AEView();
-            answerIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.aspectFit };
-            declineIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.aspectFit };
+            answerIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
+            declineIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
             tapDot = new AEView() { IsHitTestVisible = false };
         }
 

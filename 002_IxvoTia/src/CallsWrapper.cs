@@ -21,7 +21,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"validatePhoneNumberForOutbound",
-			Method.POST,
+			Method.post,
 			params_,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -54,7 +54,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 		};
 		requestJSON(
 			"generateWelcomeMessage",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -78,7 +78,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 
 		requestData(
 			"preparePhoneCall",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -94,7 +94,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 	) {
 		requestData(
 			"injectCallMessage",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -110,7 +110,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 	) {
 		requestData(
 			"dialDigitsViaKeypad",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -126,7 +126,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 	) {
 		requestData(
 			"manageCall",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -143,7 +143,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 		var @params = new Dictionary<string, object> { ["room_name"] = roomName };
 		requestJSON(
 			"toggleLiveKitRoomAccess",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -169,7 +169,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 		// The raw reply map goes straight to the caller without checks.
 		requestJSON(
 			"voipCall",
-			Method.POST,
+			Method.post,
 			@params,
 			useFirebaseVerification: true,
 			timeout: null,
@@ -188,7 +188,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 	) {
 		requestJSON(
 			"media/sign",
-			Method.GET,
+			Method.get,
 			new() { ["path"] = path },
 			useFirebaseVerification: true,
 			timeout: null,

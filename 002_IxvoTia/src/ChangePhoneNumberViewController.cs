@@ -66,35 +66,35 @@ public class ChangePhoneNumberViewController : AEViewController
         disableIconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
         disableTitleLabel = new Label() { numberOfLines = 0 };
         disableMessageLabel = new Label() { numberOfLines = 0 };
-        turnOffButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-        disableCancelButton = AEButtonDaltalia.daltaliaSystem();
+        turnOffButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+        disableCancelButton = AEButtonMitra.mitraSystem();
 
         numberContainer = new AEView();
         numberTitleLabel = new Label() { numberOfLines = 0 };
         numberNoteLabel = new Label() { numberOfLines = 0 };
         countryCodePicker = new CountryCodePicker();
         countryCodeBg = new ColorView(Theme.backControl);
-        phoneNumberField = TextFieldDaltalia.daltaliaInput();
+        phoneNumberField = TextFieldMitra.mitraInput();
         phoneNumberBg = new ColorView(Theme.backControl);
         sameNumberLabel = new Label();
-        continueButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-        numberCancelButton = AEButtonDaltalia.daltaliaSystem();
+        continueButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+        numberCancelButton = AEButtonMitra.mitraSystem();
 
         verifyContainer = new AEView();
         verifyTitleLabel = new Label() { numberOfLines = 0 };
         verifyNoteLabel = new Label() { numberOfLines = 0 };
-        checkItem1 = new VerifyItemView("You and Daltalia can make calls at the same time".localized());
-        checkItem2 = new VerifyItemView("Call anyone, anywhere, anytime with Daltalia".localized());
-        checkItem3 = new VerifyItemView("After, you can turn on call answering in Profile".localized());
-        startVerifyButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-        verifyCancelButton = AEButtonDaltalia.daltaliaSystem();
+        checkItem1 = new VerifyItemView("You and Daltalia can make calls at the same time".localized);
+        checkItem2 = new VerifyItemView("Call anyone, anywhere, anytime with Daltalia".localized);
+        checkItem3 = new VerifyItemView("After, you can turn on call answering in Profile".localized);
+        startVerifyButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+        verifyCancelButton = AEButtonMitra.mitraSystem();
 
         callingContainer = new AEView();
         callingTitleLabel = new Label() { numberOfLines = 0 };
         callingNoteLabel = new Label() { numberOfLines = 0 };
         codeDisplayBg = new ColorView(Theme.backControl);
         codeLabel = new Label();
-        goBackButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
+        goBackButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
 
         // Screen starts on the disable step only while forwarding is recorded as active. Otherwise
         // that step is never shown.
@@ -107,20 +107,20 @@ public class ChangePhoneNumberViewController : AEViewController
         view.addSubview(disableContainer);
 
         disableIconView.image = Image.named("PhoneForwarding")?.withRenderingMode();
-        disableIconView.tintColor = ColorDaltalia.daltaliaAccentText;
+        disableIconView.tintColor = ColorMitra.mitraAccentText;
         disableContainer.addSubview(disableIconView);
 
-        disableTitleLabel.text = "Turn Off Call Answering".localized();
+        disableTitleLabel.text = "Turn Off Call Answering".localized;
         disableContainer.addSubview(disableTitleLabel);
 
-        disableMessageLabel.text = "Before changing your phone number, you need to turn off call answering. This ensures your carrier stops forwarding calls during the change.".localized();
+        disableMessageLabel.text = "Before changing your phone number, you need to turn off call answering. This ensures your carrier stops forwarding calls during the change.".localized;
         disableContainer.addSubview(disableMessageLabel);
 
-        turnOffButton.title = "Turn Off Call Answering".localized();
+        turnOffButton.title = "Turn Off Call Answering".localized;
         disableContainer.addSubview(turnOffButton);
         turnOffButton.addAction(onTurnOffTapped);
 
-        disableCancelButton.title = "Cancel".localized();
+        disableCancelButton.title = "Cancel".localized;
         disableContainer.addSubview(disableCancelButton);
         disableCancelButton.addAction(() => dismiss());
     }
@@ -130,10 +130,10 @@ public class ChangePhoneNumberViewController : AEViewController
         numberContainer.isHidden = true;
         view.addSubview(numberContainer);
 
-        numberTitleLabel.text = "Change Phone Number".localized();
+        numberTitleLabel.text = "Change Phone Number".localized;
         numberContainer.addSubview(numberTitleLabel);
 
-        numberNoteLabel.text = "Enter your new phone number.\nYou'll need to verify your caller ID next.".localized();
+        numberNoteLabel.text = "Enter your new phone number.\nYou'll need to verify your caller ID next.".localized;
         numberContainer.addSubview(numberNoteLabel);
 
         numberContainer.addSubview(countryCodeBg);
@@ -149,22 +149,22 @@ public class ChangePhoneNumberViewController : AEViewController
         numberContainer.addSubview(phoneNumberBg);
 
         phoneNumberField.Background = null;
-        phoneNumberField.placeholder = "Phone number".localized();
-        phoneNumberField.keyboardType = TextField.KeyboardType.phonePad;
+        phoneNumberField.placeholder = "Phone number".localized;
+        phoneNumberField.keyboardType = TextField.KeyboardType.phone;
         phoneNumberField.onChange = phoneNumberChanged;
         phoneNumberBg.addSubview(phoneNumberField);
 
-        sameNumberLabel.text = "This is your current number".localized();
+        sameNumberLabel.text = "This is your current number".localized;
         sameNumberLabel.alpha = 0;
         numberContainer.addSubview(sameNumberLabel);
 
-        continueButton.title = "Continue".localized();
+        continueButton.title = "Continue".localized;
         continueButton.disabledAlpha = 0.4;
         continueButton.isEnabled = false;
         numberContainer.addSubview(continueButton);
         continueButton.addAction(onContinueTapped);
 
-        numberCancelButton.title = "Cancel".localized();
+        numberCancelButton.title = "Cancel".localized;
         numberContainer.addSubview(numberCancelButton);
         numberCancelButton.addAction(() => dismiss());
     }
@@ -174,10 +174,10 @@ public class ChangePhoneNumberViewController : AEViewController
         verifyContainer.isHidden = true;
         view.addSubview(verifyContainer);
 
-        verifyTitleLabel.text = "Verify Caller ID".localized();
+        verifyTitleLabel.text = "Verify Caller ID".localized;
         verifyContainer.addSubview(verifyTitleLabel);
 
-        verifyNoteLabel.text = "Daltalia will use your new phone number to\nmake calls on your behalf going forward.\nThis lets people know it's you calling.".localized();
+        verifyNoteLabel.text = "Daltalia will use your new phone number to\nmake calls on your behalf going forward.\nThis lets people know it's you calling.".localized;
         verifyContainer.addSubview(verifyNoteLabel);
 
         foreach (var item in new[] { checkItem1, checkItem2, checkItem3 })
@@ -187,12 +187,12 @@ public class ChangePhoneNumberViewController : AEViewController
             verifyContainer.addSubview(item);
         }
 
-        startVerifyButton.title = "Start Verification".localized();
+        startVerifyButton.title = "Start Verification".localized;
         startVerifyButton.disabledAlpha = 0.4;
         verifyContainer.addSubview(startVerifyButton);
         startVerifyButton.addAction(onStartVerificationTapped);
 
-        verifyCancelButton.title = "Cancel".localized();
+        verifyCancelButton.title = "Cancel".localized;
         verifyContainer.addSubview(verifyCancelButton);
         verifyCancelButton.addAction(() => dismiss());
     }
@@ -202,10 +202,10 @@ public class ChangePhoneNumberViewController : AEViewController
         callingContainer.isHidden = true;
         view.addSubview(callingContainer);
 
-        callingTitleLabel.text = "We're calling you".localized();
+        callingTitleLabel.text = "We're calling you".localized;
         callingContainer.addSubview(callingTitleLabel);
 
-        callingNoteLabel.text = "When prompted, enter this code on your dialpad.\nStay on the call until you hear the confirmation.".localized();
+        callingNoteLabel.text = "When prompted, enter this code on your dialpad.\nStay on the call until you hear the confirmation.".localized;
         callingContainer.addSubview(callingNoteLabel);
 
         callingContainer.addSubview(codeDisplayBg);
@@ -213,7 +213,7 @@ public class ChangePhoneNumberViewController : AEViewController
         codeLabel.text = "";
         codeDisplayBg.addSubview(codeLabel);
 
-        goBackButton.title = "Go Back".localized();
+        goBackButton.title = "Go Back".localized;
         callingContainer.addSubview(goBackButton);
         goBackButton.addAction(onGoBackTapped);
     }
@@ -375,7 +375,7 @@ public class ChangePhoneNumberViewController : AEViewController
         callingTitleLabel.pen = titlePen;
         callingNoteLabel.pen = bodyPen;
 
-        sameNumberLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), ColorDaltalia.daltaliaAccentText, Alignment.center);
+        sameNumberLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
         codeLabel.pen = new Pen(FontDaltalia.medium(42 * Units.S), Theme.textTitle, Alignment.center);
 
         phoneNumberField.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.left);
@@ -409,10 +409,10 @@ public class ChangePhoneNumberViewController : AEViewController
             DaltaliaAPI.syncCallAnsweringMode();
 
             var alert = new Alert(
-                "Disable Call Forwarding".localized(),
-                "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized(),
+                "Disable Call Forwarding".localized,
+                "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized,
                 Alert.Style.alert);
-            alert.addAction("OK".localized(), Alert.ActionStyle.preferred, () => showStep(Step.enterNumber, true));
+            alert.addAction("OK".localized, Alert.ActionStyle.preferred, () => showStep(Step.enterNumber, true));
             alert.present(this);
             return;
         }
@@ -429,7 +429,7 @@ public class ChangePhoneNumberViewController : AEViewController
 
         isDialing = true;
         turnOffButton.isEnabled = false;
-        turnOffButton.title = "Dialing…".localized();
+        turnOffButton.title = "Dialing…".localized;
         dialOffCodes(codes);
     }
 
@@ -579,9 +579,9 @@ public class ChangePhoneNumberViewController : AEViewController
         var showError = isSameAsExisting || isSameAsAlternate;
 
         if (isSameAsExisting)
-            sameNumberLabel.text = "This is your current number".localized();
+            sameNumberLabel.text = "This is your current number".localized;
         else if (isSameAsAlternate)
-            sameNumberLabel.text = "This is your alternate number".localized();
+            sameNumberLabel.text = "This is your alternate number".localized;
 
         // Copies the results into locals so the animation block uses the values from this call.
         bool isValid = valid;
@@ -637,7 +637,7 @@ public class ChangePhoneNumberViewController : AEViewController
 
     void updateVerifyNoteText()
     {
-        verifyNoteLabel.text = "Daltalia will use your new phone number to\nmake calls on your behalf going forward.\nThis lets people know it's you calling.".localized();
+        verifyNoteLabel.text = "Daltalia will use your new phone number to\nmake calls on your behalf going forward.\nThis lets people know it's you calling.".localized;
     }
 
     void onStartVerificationTapped()
@@ -646,7 +646,7 @@ public class ChangePhoneNumberViewController : AEViewController
         // verification or leave mid-request.
         startVerifyButton.isEnabled = false;
         verifyCancelButton.isEnabled = false;
-        startVerifyButton.title = "Verifying…".localized();
+        startVerifyButton.title = "Verifying…".localized;
 
         var name = Observers.user.name;
         DaltaliaAPI.initiatePhoneSwitch(
@@ -674,11 +674,11 @@ public class ChangePhoneNumberViewController : AEViewController
                 // Server errors are matched by substring. Any unmatched error falls back to the
                 // general message.
                 if (error.Contains("not_mobile"))
-                    showError("This number must be a mobile number.".localized());
+                    showError("This number must be a mobile number.".localized);
                 else if (error.Contains("phone_number_in_use"))
-                    showError("This number is already in use by another account.".localized());
+                    showError("This number is already in use by another account.".localized);
                 else
-                    showError("Verification failed. Please try again.".localized());
+                    showError("Verification failed. Please try again.".localized);
             }));
     }
 
@@ -686,7 +686,7 @@ public class ChangePhoneNumberViewController : AEViewController
     {
         startVerifyButton.isEnabled = true;
         verifyCancelButton.isEnabled = true;
-        startVerifyButton.title = "Start Verification".localized();
+        startVerifyButton.title = "Start Verification".localized;
     }
 
     void startListeningForPhoneSwitchComplete()
@@ -770,7 +770,7 @@ public class ChangePhoneNumberViewController : AEViewController
         DispatchQueue.main.async(() =>
         {
             showStep(Step.verifyCaller, true);
-            showError("Verification failed. Please try again.".localized());
+            showError("Verification failed. Please try again.".localized);
         });
     }
 
@@ -785,21 +785,21 @@ public class ChangePhoneNumberViewController : AEViewController
     void onGoBackTapped()
     {
         var alert = new Alert(
-            "Go Back?".localized(),
-            "Going back will generate a new verification code and the current one will expire. If you haven't received a call yet, please wait a minute before going back.".localized(),
+            "Go Back?".localized,
+            "Going back will generate a new verification code and the current one will expire. If you haven't received a call yet, please wait a minute before going back.".localized,
             Alert.Style.alert);
 
         // Returning to the verify step lets the user start again, which asks the server for a new
         // code. The old code expires then.
-        alert.addAction("Go Back".localized(), Alert.ActionStyle.destructive, () => showStep(Step.verifyCaller, true));
-        alert.addAction("Nevermind".localized(), Alert.ActionStyle.cancel);
+        alert.addAction("Go Back".localized, Alert.ActionStyle.destructive, () => showStep(Step.verifyCaller, true));
+        alert.addAction("Nevermind".localized, Alert.ActionStyle.cancel);
         alert.present(this);
     }
 
     void showError(string message)
     {
-        var alert = new Alert("Error".localized(), message, Alert.Style.alert);
-        alert.addAction("OK".localized(), Alert.ActionStyle.preferred);
+        var alert = new Alert("Error".localized, message, Alert.Style.alert);
+        alert.addAction("OK".localized, Alert.ActionStyle.preferred);
         alert.present(this);
     }
 

@@ -18,19 +18,19 @@ public class ChatController {
       // posted asynchronously, so a read right after a background write may still see the old
       // text.
       if (!DispatchQueue.main.isCurrent) {
-        return DispatchQueue.main.sync(() => vc.realAccessoryView.daltaliaField.text);
+        return DispatchQueue.main.sync(() => vc.realAccessoryView.mitraField.text);
       }
-      return vc.realAccessoryView.daltaliaField.text;
+      return vc.realAccessoryView.mitraField.text;
     }
     set {
       if (DispatchQueue.main.isCurrent) {
         foreach (var accessory in vc.accessories) {
-          accessory.daltaliaField.text = value;
+          accessory.mitraField.text = value;
         }
       } else {
         DispatchQueue.main.async(() => {
           foreach (var accessory in vc.accessories) {
-            accessory.daltaliaField.text = value;
+            accessory.mitraField.text = value;
           }
         });
       }
@@ -46,7 +46,7 @@ public class ChatController {
     set {
       _attachments = value;
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.attachments = value;
+        accessory.mitraField.attachments = value;
       }
       vc.reloadAccessory();
     }
@@ -77,7 +77,7 @@ public class ChatController {
     Observers.speechRecognition.onTranscriptUpdate = transcript => {
       dictationMessage = transcript.combined;
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.setDictationTranscript(transcript);
+        accessory.mitraField.setDictationTranscript(transcript);
       }
       vc.reloadAccessory();
       if (!transcript.isEmpty) {
@@ -90,13 +90,13 @@ public class ChatController {
 
     Observers.speechRecognition.onAudioLevelUpdate = levels => {
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.updateAudioLevels(levels);
+        accessory.mitraField.updateAudioLevels(levels);
       }
     };
 
     Observers.speechRecognition.onPreparingChange = isPreparing => {
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.setDictationPreparing(isPreparing);
+        accessory.mitraField.setDictationPreparing(isPreparing);
       }
     };
 
@@ -596,7 +596,7 @@ public class ChatController {
       ChatAttachment.AttachmentType type;
       Image? previewImage = null;
       // An image that fails to decode falls back to a plain file attachment without a preview.
-      switch (AttachmentKindDaltalia.fromExtension(Path.GetExtension(filename).TrimStart('.'))) {
+      switch (AttachmentKindMitra.fromExtension(Path.GetExtension(filename).TrimStart('.'))) {
       case AttachmentKind.image: {
         if (await Image.decode(await File.ReadAllBytesAsync(finalPath)) is { } image) {
           type = ChatAttachment.AttachmentType.image;
@@ -715,7 +715,7 @@ public class ChatController {
         inputMessage = transcript;
         dictatedMessage = transcript;
       } else {
-        inputMessage = vc.realAccessoryView.daltaliaField.text.Trim();
+        inputMessage = vc.realAccessoryView.mitraField.text.Trim();
       }
 
       // An empty send clears the composer only when not dictating, so a blank tap during dictation
@@ -785,13 +785,13 @@ public class ChatController {
     stopRecording(() => { });
     clearDictationContent();
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.text = "";
+      accessory.mitraField.text = "";
     }
   }
 
   private void setDictating(bool value) {
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.isDictating = value;
+      accessory.mitraField.isDictating = value;
       accessory.isDictating = value;
     }
   }
@@ -799,7 +799,7 @@ public class ChatController {
   private void clearDictationContent() {
     dictationMessage = "";
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.setDictationTranscript(DictationTranscript.empty);
+      accessory.mitraField.setDictationTranscript(DictationTranscript.empty);
     }
   }
 
@@ -872,7 +872,7 @@ public class ChatController {
   }
 
   public void insertContactMention(Contact contact) {
-    var currentText = vc.realAccessoryView.daltaliaField.textView.text;
+    var currentText = vc.realAccessoryView.mitraField.textView.text;
     // Only the first '@' is used. Everything after it is replaced by the contact name and a
     // trailing space.
     var atIndex = currentText.IndexOf('@');
@@ -880,7 +880,7 @@ public class ChatController {
       var beforeAt = currentText.Substring(0, atIndex + 1);
       var newText = beforeAt + contact.displayName + " ";
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.textView.text = newText;
+        accessory.mitraField.textView.text = newText;
       }
     }
     vc.hideContactMentionsView();

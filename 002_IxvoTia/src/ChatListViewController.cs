@@ -20,8 +20,8 @@ namespace IxvoTia
 		bool desktopCompact;
 		readonly ColorView pinnedBoundary = new ColorView(Color.clear);
 		readonly SearchBar desktopSearch = new SearchBar();
-		readonly AEButton desktopAdd = AEButtonDaltalia.daltaliaSystem();
-		readonly AEButton desktopSettings = AEButtonDaltalia.daltaliaCustom();
+		readonly AEButton desktopAdd = AEButtonMitra.mitraSystem();
+		readonly AEButton desktopSettings = AEButtonMitra.mitraCustom();
 		readonly ImageView desktopProfileImage = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
 		readonly Label desktopProfileName = new Label();
 		readonly ColorView desktopFooterBoundary = new ColorView(Color.clear);
@@ -100,7 +100,7 @@ namespace IxvoTia
 			title = null;
 			pinnedHeader.addSubview(pinnedBoundary);
 			desktopSearch.placeholder = "Search %@".localized.format("Assistants".localized.ToLower(Localization.locale));
-			SearchBarDaltalia.applyDesktopField(desktopSearch);
+			SearchBarMitra.applyDesktopField(desktopSearch);
 			desktopSearch.onTextChange = text =>
 			{
 				searchQuery = text.Trim();
@@ -150,7 +150,7 @@ namespace IxvoTia
 			desktopSettings.tintColor = Theme.textButton;
 			pinnedBoundary.backgroundColor = Theme.separator;
 			desktopFooterBoundary.backgroundColor = Theme.separator;
-			tableView.selectionColor = ColorDaltalia.daltaliaAccent.alpha(0.24);
+			tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
 		}
 
 		public override void layoutSubviews()
@@ -240,7 +240,7 @@ namespace IxvoTia
 		{
 			new Alert(null, "Are you sure you want to archive %@?".localized.format(assistant.name))
 				.addAction("Cancel".localized, Alert.ActionStyle.cancel)
-				.addAction("Archive".localized, Alert.ActionStyle.normal, () =>
+				.addAction("Archive".localized, Alert.ActionStyle.@default, () =>
 				{
 					// The active state is read before archiving, since archiving removes the
 					// assistant from the list.
@@ -420,7 +420,7 @@ namespace IxvoTia
 		{
 			var alert = new Alert("Replace Receptionist".localized, "The receptionist is the default assistant who answers your incoming calls.".localized);
 			foreach (var other in Observers.assistants.assistants.Where(candidate => candidate.id != current.id))
-				alert.addAction(displayName(other), Alert.ActionStyle.normal, () => setReceptionist(other));
+				alert.addAction(displayName(other), Alert.ActionStyle.@default, () => setReceptionist(other));
 			alert.addAction("Cancel".localized, Alert.ActionStyle.cancel);
 			alert.present(this);
 		}
@@ -443,7 +443,7 @@ namespace IxvoTia
 				field.text = id == null ? "" : folders.GetValueOrDefault(id) ?? "";
 			});
 			alert.addAction("Cancel".localized, Alert.ActionStyle.cancel);
-			alert.addAction("Save".localized, Alert.ActionStyle.normal, () =>
+			alert.addAction("Save".localized, Alert.ActionStyle.@default, () =>
 			{
 				var name = alert.textFields.FirstOrDefault()?.text.Trim() ?? "";
 				if (name.Length == 0) return;

@@ -61,7 +61,7 @@ namespace IxvoTia {
 		}
 
 		public static Pen bodyPen => new(
-			FontMitra.regular( 17 * Units.S ),
+			FontDaltalia.regular( 17 * Units.S ),
 			alignment: Alignment.Leading,
 			lineSpacing: Units.s( 4 )
 		);
@@ -71,17 +71,17 @@ namespace IxvoTia {
 		/// message text.
 		/// </summary>
 		public static Pen thinkingPen => new(
-			new Font( FontMitra.regular( 17 * Units.S ).family, 17 * Units.S, null, Windows.UI.Text.FontStyle.Italic ),
+			new Font( FontDaltalia.regular( 17 * Units.S ).family, 17 * Units.S, null, Windows.UI.Text.FontStyle.Italic ),
 			alignment: Alignment.Leading,
 			lineSpacing: Units.s( 4 )
 		);
 
 		public static Pen quotePen => new(
-			FontMitra.regular( 13 * Units.S ),
+			FontDaltalia.regular( 13 * Units.S ),
 			alignment: Alignment.Leading
 		);
 
-		public static Font previewFont => FontMitra.regular( 13 * Units.S );
+		public static Font previewFont => FontDaltalia.regular( 13 * Units.S );
 	}
 
 	/// <summary>

@@ -16,7 +16,7 @@ namespace IxvoTia {
 			Action handler
 		);
 
-		readonly GlassView capsule = GlassView.glass( MitraGlassStyle.regular, false, null );
+		readonly GlassView capsule = GlassView.glass( DaltaliaGlassStyle.regular, false, null );
 		readonly ScrollViewer scroller = new() {
 			HorizontalScrollMode = ScrollMode.Enabled,
 			HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden,
@@ -27,11 +27,11 @@ namespace IxvoTia {
 		readonly TapbackStrip strip = new();
 		readonly List<string> emojis;
 		readonly List<AEButton> buttons = [];
-		readonly AEButton moreButton = new(image: ImageMitra.mitra("plus"));
+		readonly AEButton moreButton = new(image: ImageDaltalia.daltalia("plus"));
 
 		EmojiSheet? sheet;
 
-		readonly GlassView menu = GlassView.glass( MitraGlassStyle.regular, false, null );
+		readonly GlassView menu = GlassView.glass( DaltaliaGlassStyle.regular, false, null );
 		readonly List<AEButton> rows = [];
 		readonly List<Label> rowLabels = [];
 		readonly List<ImageView> rowIcons = [];
@@ -98,7 +98,7 @@ namespace IxvoTia {
 				var icon = new ImageView {
 					image = item.image,
 					tintColor = Theme.textAssistant,
-					contentMode = ImageView.ContentMode.aspectFit,
+					contentMode = ImageView.ContentMode.scaleAspectFit,
 					IsHitTestVisible = false,
 				};
 				var button = new AEButton();
@@ -198,7 +198,7 @@ namespace IxvoTia {
 				buttons[index].pen = new Pen(
 					font: Font.system( 22 * Units.S ),
 					foregroundColor: Theme.textAssistant,
-					alignment: Alignment.Center
+					alignment: Alignment.center
 				);
 			}
 
@@ -232,7 +232,7 @@ namespace IxvoTia {
 			for (var index = 0; index < rows.Count; index++) {
 				rows[index].topLeft( 0, rowHeight * index, rowWidth, rowHeight );
 				rowLabels[index].pen = new Pen(
-					font: FontMitra.regular( 15 * Units.S ),
+					font: FontDaltalia.regular( 15 * Units.S ),
 					foregroundColor: Theme.textAssistant,
 					alignment: Alignment.Leading
 				);

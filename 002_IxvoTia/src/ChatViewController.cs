@@ -51,7 +51,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	readonly ColorView toolbarBackgroundView = new ColorView(ColorAcheron.clear);
 	readonly AEView toolbar = new AEView { Background = null };
 
-	public readonly AEButton desktopCallButton = AEButtonDaltalia.daltaliaGlass();
+	public readonly AEButton desktopCallButton = AEButtonMitra.mitraGlass();
 	readonly ColorView desktopHeaderSeparator = new ColorView(ColorAcheron.clear);
 	readonly DesktopComposerFade desktopComposerFade = new DesktopComposerFade();
 	public readonly BarButtonItem chatListButton;
@@ -99,7 +99,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	void layoutScrollToBottomButton() {
 		// Forces the accessory to lay out first so the field frame read below is current.
 		realAccessoryView.layoutIfNeeded();
-		var field = realAccessoryView.daltaliaField;
+		var field = realAccessoryView.mitraField;
 		var topLeft = field.convert(new Rect(0, 0, field.width, field.height), frontView);
 		desktopComposerFade.bottom(
 			right: 0,
@@ -188,7 +188,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	public string popupAssistantName {
 		get {
 			var assistantId = chatSpace.currentAssistantId;
-			var name = DaltaliaWebPresenter.assistantName(assistantId);
+			var name = MitraWebPresenter.assistantName(assistantId);
 			return name ?? "Daltalia".localized;
 		}
 	}
@@ -360,7 +360,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		var fullPlaceholder = (composerHasHistory ? "Reply to %@".localized : "Chat with %@".localized).format(placeholder);
 
 		foreach (var accessory in accessories) {
-			accessory.daltaliaField.placeholder = fullPlaceholder;
+			accessory.mitraField.placeholder = fullPlaceholder;
 		}
 	}
 
@@ -560,19 +560,19 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		view.addSubview(frontView);
 
 		foreach (var accessory in accessories) {
-			accessory.daltaliaField.textView.onChange = _ => {
+			accessory.mitraField.textView.onChange = _ => {
 				textViewDidChange(accessory);
 			};
-			accessory.daltaliaField.onSendTapped = () => {	
+			accessory.mitraField.onSendTapped = () => {	
 				controller.onSendTapped();
 			};
-			accessory.daltaliaField.onRecordTapped = () => {
+			accessory.mitraField.onRecordTapped = () => {
 				controller.onRecordTapped();
 			};
 			accessory.onAttachTapped = presentAttachmentPicker;
 			accessory.onCancelDictation = () => controller.onCancelTapped();
 			accessory.onCancelReply = dismissReply;
-			accessory.daltaliaField.attachmentsView.onAttachmentRemoved = attachment => controller.onAttachmentRemoved(attachment);
+			accessory.mitraField.attachmentsView.onAttachmentRemoved = attachment => controller.onAttachmentRemoved(attachment);
 			accessory.onUsageWarningAction = onUsageWarningAction;
 			accessory.onUsageWarningClose = () => Observers.usageWarning.dismiss();
 		}
@@ -837,16 +837,16 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 			// The typing accessory updates only its button mode; the others copy its text so every
 			// composer stays in sync.
 			if (accessory == source) {
-				accessory.daltaliaField.handleButtonMode();
+				accessory.mitraField.handleButtonMode();
 				continue;
 			}
-			accessory.daltaliaField.text = source.daltaliaField.text;
+			accessory.mitraField.text = source.mitraField.text;
 		}
 		reloadAccessory();
 		layoutContactMentionPickerFrameIfNeeded();
 
 		// mentions query
-		var text = source.daltaliaField.text;
+		var text = source.mitraField.text;
 		// The query is everything after the first @, so later @ signs become part of the query.
 		var atIndex = text.IndexOf('@');
 		if (atIndex >= 0) {

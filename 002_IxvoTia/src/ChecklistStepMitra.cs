@@ -1,5 +1,4 @@
-extern alias Tools;
-using Tools::Acheron;
+using Acheron;
 
 namespace IxvoTia;
 
@@ -16,7 +15,7 @@ public static class ChecklistStepMitra {
 					return Observers.user.phoneNumber.Length > 0;
 				case ChecklistStep.callAnswering:
 					// Needs a VoIP number only when calls are forwarded to the Mitra number.
-					return !Mitra.forwardsToMitraNumber || (Observers.user.user?.raw.voip_number ?? "").Length > 0;
+					return !Daltalia.forwardsToMitraNumber || (Observers.user.user?.raw.voip_number ?? "").Length > 0;
 				case ChecklistStep.email: {
 					var user = Observers.user.user?.raw;
 					// Hidden once verified, and for Apple or Google sign-ups.
@@ -42,7 +41,7 @@ public static class ChecklistStepMitra {
 					return Observers.user.isOnboardingComplete;
 				case ChecklistStep.callAnswering:
 					return Observers.userDefaults.isCallForwardingActive;
-				case ChecklistStep.introduceMitra:
+				case ChecklistStep.introduceDaltalia:
 					// Either a recorded intro or the server's setup flag completes it.
 					return Observers.user.intro_recording != null || (Observers.user.user?.raw.setup?.introduce ?? false);
 				case ChecklistStep.pronunciation:
@@ -72,9 +71,9 @@ public static class ChecklistStepMitra {
 		}
 
 		// Only the intro step can be skipped.
-		public bool isSkippable => step == ChecklistStep.introduceMitra;
+		public bool isSkippable => step == ChecklistStep.introduceDaltalia;
 
-		// The step's key in MitraUser.setup, or null when it has none.
+		// The step's key in DaltaliaUser.setup, or null when it has none.
 		public string? setupKey {
 			get {
 				switch (step) {
@@ -82,7 +81,7 @@ public static class ChecklistStepMitra {
 					return "pronunciation";
 				case ChecklistStep.people:
 					return "people";
-				case ChecklistStep.introduceMitra:
+				case ChecklistStep.introduceDaltalia:
 					return "introduce";
 				default:
 					return null;

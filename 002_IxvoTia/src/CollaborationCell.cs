@@ -1,4 +1,4 @@
-using DaltaliaCore;
+using Acheron;
 
 namespace IxvoTia;
 
@@ -14,7 +14,7 @@ public sealed class CollaborationCell : ChatCell
     public static double contentHeight => Units.s(80);
     public long? messageId { get; private set; }
 
-    readonly AEButton surface = AEButtonDaltalia.daltaliaCustom();
+    readonly AEButton surface = AEButtonMitra.mitraCustom();
     readonly CollaborationParticipantsView participants = new();
     readonly Label titleLabel = new();
     readonly Label topicLabel = new();

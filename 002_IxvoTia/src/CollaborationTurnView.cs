@@ -33,19 +33,19 @@ public sealed class CollaborationTurnView : AEView
 			var size = MessageTextProcessor.bodyFont.size;
 
 			// Show the untranslated original beneath the translation.
-			var label = "Original".localized();
+			var label = "Original".localized;
 			// The language name appears only when the source language is known.
 			var prefix = this.sourceLanguage is null ? $"\n\n{label}\n"
-				: $"\n\n{label} · {Mitra.localizedLanguageName( this.sourceLanguage )}\n";
+				: $"\n\n{label} · {Daltalia.localizedLanguageName( this.sourceLanguage )}\n";
 
 			text.append( prefix, new TextAttributes
 			{
-				font = FontMitra.medium( size - 2 * Units.S ),
+				font = FontDaltalia.medium( size - 2 * Units.S ),
 				color = Theme.textTimestamp
 			} );
 			text.append( this.original, new TextAttributes
 			{
-				font = FontMitra.regular( size - Units.S ),
+				font = FontDaltalia.regular( size - Units.S ),
 				color = Theme.textTimestamp
 			} );
 
@@ -137,7 +137,7 @@ public sealed class CollaborationTurnView : AEView
 		this.bodyLabel.topLeft( Units.s( 12 ), Units.s( 12 ), this.bubble.width - Units.s( 24 ), this.labelSize( this.width ).Height );
 
 		// Timestamp at the trailing edge, vertically centred on the bubble
-		this.timestampLabel.pen = new Pen( FontMitra.regular( 12 * Units.S ), Theme.textChatMeta, alignment: Alignment.trailing );
+		this.timestampLabel.pen = new Pen( FontDaltalia.regular( 12 * Units.S ), Theme.textChatMeta, alignment: Alignment.trailing );
 		var timestampSize = this.timestampLabel.pen.size( this.timestampLabel.text ?? "" );
 		// A minimum width of 40 units keeps the timestamp from collapsing for an empty or short
 		// text.

@@ -124,7 +124,7 @@ public sealed class CollaborationViewController : DMViewController
 		var opening = this.collaboration.openingTurn;
 		// Index 0 is checked first, so turns[index - 1] is never read for the first turn.
 		var starts = turns.Select( ( turn, index ) =>
-			index == 0 || index == opening || !DateMitra.isSameDay( turn.date, turns[index - 1].date ) ).ToArray();
+			index == 0 || index == opening || !DateDaltalia.isSameDay( turn.date, turns[index - 1].date ) ).ToArray();
 
 		for ( var i = 0; i < turns.Count; ++i )
 		{
@@ -141,7 +141,7 @@ public sealed class CollaborationViewController : DMViewController
 
 			this.turnViews[i].load( turn, !continuesSpeaker, position );
 			this.dateLabels[i].isHidden = !starts[i];
-			this.dateLabels[i].text = $"{DateMitra.relativeDay( turn.date, true )} {turn.date.shortTime}";
+			this.dateLabels[i].text = $"{DateDaltalia.relativeDay( turn.date, true )} {turn.date.shortTime}";
 		}
 
 		this.applyTimestampReveal();
@@ -197,9 +197,9 @@ public sealed class CollaborationViewController : DMViewController
 
 	void confirmStop()
 	{
-		new Alert( "Stop this conversation?".localized(), "Neither Mitra can continue it. A new one can still start later.".localized() )
-			.addAction( "Cancel".localized(), Alert.ActionStyle.cancel )
-			.addAction( "Stop".localized(), Alert.ActionStyle.destructive, stop )
+		new Alert( "Stop this conversation?".localized, "Neither Mitra can continue it. A new one can still start later.".localized )
+			.addAction( "Cancel".localized, Alert.ActionStyle.cancel )
+			.addAction( "Stop".localized, Alert.ActionStyle.destructive, stop )
 			.present( this );
 	}
 
@@ -211,7 +211,7 @@ public sealed class CollaborationViewController : DMViewController
 		this.stopButton.isHidden = true;
 
 		// exchangeId is used when present, otherwise the collaboration id.
-		MitraAPI.stopMitraExchange( this.collaboration.exchangeId ?? this.collaboration.id, () =>
+		DaltaliaAPI.stopDaltaliaExchange( this.collaboration.exchangeId ?? this.collaboration.id, () =>
 		{
 			// The observed timeline ends the conversation for real
 			Observers.messages.refreshCollaborations( this.assistantId );
@@ -229,14 +229,14 @@ public sealed class CollaborationViewController : DMViewController
 	{
 		base.setupSubviews();
 
-		this.navigationItem.rightBarButtonItem = new BarButtonItem( "Done".localized(), null, null, BarButtonItem.Style.done,
+		this.navigationItem.rightBarButtonItem = new BarButtonItem( "Done".localized, null, null, BarButtonItem.Style.done,
 			() => dismiss() );
 
 		// The headline dwarfs the chat avatars, but the names stay beneath
 		// them so the speakers are unambiguous.
 		this.participants.avatarSize = 64;
 		this.view.addSubview( this.scrollView );
-		this.stopButton.title = "Stop".localized();
+		this.stopButton.title = "Stop".localized;
 		this.stopButton.addAction( confirmStop );
 
 		foreach ( var subview in new UIElement[] { this.participants, this.namesLabel, this.statusLabel, this.stopButton } )
@@ -290,7 +290,7 @@ public sealed class CollaborationViewController : DMViewController
 			var dateLabel = this.dateLabels[i];
 			var turnView = this.turnViews[i];
 
-			dateLabel.pen = new Pen( FontMitra.medium( 14 * Units.S ), Theme.textChatMeta, alignment: Alignment.center );
+			dateLabel.pen = new Pen( FontDaltalia.medium( 14 * Units.S ), Theme.textChatMeta, alignment: Alignment.center );
 			// A hidden date label gets zero height and no gap, so it takes no room between turns.
 			dateLabel.topLeft( Units.s( 16 ), i == 0 ? 0 : this.turnViews[i - 1].bottomEdge
 					+ ( dateLabel.isHidden ? 0 : Units.s( 8 ) ), contentWidth - Units.s( 32 ),
@@ -352,6 +352,6 @@ public sealed class CollaborationViewController : DMViewController
 		// Clearing the flag lets the button reappear if the collaboration can still be stopped.
 		this.isStopping = false;
 		this.stopButton.isHidden = !this.canStop;
-		new Alert( "Couldn’t stop the conversation".localized(), "Try again in a moment.".localized() ).addAction( "OK".localized() ).present( this );
+		new Alert( "Couldn’t stop the conversation".localized, "Try again in a moment.".localized ).addAction( "OK".localized ).present( this );
 	}
 }

@@ -112,7 +112,7 @@ public class CombinedAvatarView : AEView
 	/// </summary>
 	private void addParticipant(string name, string phone, Action<ImageView> configure)
 	{
-		var imageView = new ImageView { contentMode = ImageView.ContentMode.aspectFill };
+		var imageView = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
 		configure(imageView);
 		this.addSubview(imageView);
 		avatarViews.Add(imageView);

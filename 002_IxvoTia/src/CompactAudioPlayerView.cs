@@ -172,7 +172,7 @@ namespace IxvoTia
 
         private void updateButton(bool playing)
         {
-            playPauseButton.image = ImageMitra.mitra(playing ? "pause.circle.fill" : "play.circle.fill");
+            playPauseButton.image = ImageDaltalia.daltalia(playing ? "pause.circle.fill" : "play.circle.fill");
             AutomationProperties.SetName(playPauseButton, (playing ? "Pause" : "Play").localized);
         }
 
@@ -207,7 +207,7 @@ namespace IxvoTia
             playPauseButton.imageSize = buttonSize;
             playPauseButton.left(leftPadding, 0, buttonSize, buttonSize);
 
-            timeLabel.pen = new Pen(FontMitra.medium(11 * Units.S), Theme.textTimestamp, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+            timeLabel.pen = new Pen(FontDaltalia.medium(11 * Units.S), Theme.textTimestamp, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
             timeLabel.right(-leftPadding, 0, Units.s(40), Units.s(16));
 
             var waveformLeading = leftPadding + buttonSize + Units.s(12);

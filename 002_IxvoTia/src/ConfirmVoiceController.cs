@@ -158,7 +158,7 @@ public class ConfirmVoiceController
             StringAcheron.localized("Error"),
             message,
             style: Acheron.Alert.Style.alert)
-         .addAction(StringAcheron.localized("OK"), Acheron.Alert.ActionStyle.normal, null)
+         .addAction(StringAcheron.localized("OK"), Acheron.Alert.ActionStyle.@default, null)
          .present(this.vc);
    }
 }

@@ -73,7 +73,7 @@ public class ConnectingStatusView : AEView {
     AttributedString shimmered(double? band) {
         string text = StringAcheron.localized("Connecting");
         Font font = FontDaltalia.medium(16 * Units.S);
-        Color baseColor = Theme.isDark ? ColorDaltalia.daltaliaBeige : ColorDaltalia.daltaliaPeach;
+        Color baseColor = Theme.isDark ? ColorMitra.mitraBeige : ColorMitra.mitraPeach;
         AttributedString output = new AttributedString();
         Pen measure = new Pen(font, null, Alignment.topLeading);
         // The floor of 1 keeps the position division finite when the text measures zero width.

@@ -347,7 +347,7 @@ public partial class ConnectorAuthorizationController {
       field.isSecureTextEntry = true;
       field.autocorrection = false;
     });
-    alert.addAction("Cancel".localized, style: Alert.ActionStyle.Cancel, () => finish(null, ConnectorAuthorizationController.AuthorizationError.cancelled));
+    alert.addAction("Cancel".localized, style: Alert.ActionStyle.cancel, () => finish(null, ConnectorAuthorizationController.AuthorizationError.cancelled));
     void submit(ConnectorGranolaKeyScope scope) {
       var value = alert.textFields.FirstOrDefault()?.text.Trim() ?? "";
       // The key is trimmed first, so a key of only spaces counts as empty and ends the attempt.
@@ -357,8 +357,8 @@ public partial class ConnectorAuthorizationController {
       }
       ConnectorAPI.submitAPIKey(authorization, value, scope, connection => finish(connection, null), reason => finish(null, error(reason)));
     }
-    alert.addAction("Personal key".localized, style: Alert.ActionStyle.Default, () => submit(ConnectorGranolaKeyScope.personal));
-    alert.addAction("Workspace key".localized, style: Alert.ActionStyle.Default, () => submit(ConnectorGranolaKeyScope.workspace));
+    alert.addAction("Personal key".localized, style: Alert.ActionStyle.@default, () => submit(ConnectorGranolaKeyScope.personal));
+    alert.addAction("Workspace key".localized, style: Alert.ActionStyle.@default, () => submit(ConnectorGranolaKeyScope.workspace));
     alert.present(from);
   }
 

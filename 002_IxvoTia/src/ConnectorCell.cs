@@ -17,12 +17,12 @@ namespace IxvoTia
         /// </summary>
         private bool logoIncludesBackground;
         private readonly ColorView iconBackgroundView = new ColorView(ColorAcheron.white);
-        private readonly ImageView iconView = new ImageView() { contentMode = ImageView.ContentMode.aspectFit };
+        private readonly ImageView iconView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFit };
         private readonly Label titleLabel = new Label();
         private readonly Label accessLabel = new Label();
         private readonly Label proLabel = new Label();
-        private readonly ImageView openIcon = new ImageView() { contentMode = ImageView.ContentMode.aspectFit };
-        private readonly ImageView chevronView = new ImageView() { contentMode = ImageView.ContentMode.aspectFit };
+        private readonly ImageView openIcon = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFit };
+        private readonly ImageView chevronView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFit };
         private Windows.UI.Color accessColor = Theme.textSubtle;
 
         public ConnectorCell()
@@ -109,7 +109,7 @@ namespace IxvoTia
             ViewAcheron.set_cornerRadius(iconView, logoIncludesBackground ? Units.s(6) : 0);
             ViewAcheron.right(chevronView, -pad, 0, Units.s(16), Units.s(16));
             ViewAcheron.right(openIcon, -pad, 0, Units.s(18), Units.s(18));
-            proLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right, null, 0, 1.0, false, false);
+            proLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right, null, 0, 1.0, false, false);
             ViewAcheron.right(proLabel, -pad, 0, proLabel.pen.size(proLabel.text ?? "").Width, Units.s(20));
             // The title stops before the first visible trailing item: the Pro badge, then the
             // access label slot, then the open icon, else the row inset.
@@ -125,7 +125,7 @@ namespace IxvoTia
             double availableAccessWidth = accessEdge - (titleLeft + titleW + Units.s(8));
             // The access text may shrink to 60% of its size to fit the space left after the title.
             // The frame is still capped, so the width is never more than that space.
-            accessLabel.pen = PenFitting.fitting(new Pen(FontMitra.regular(12 * Units.S), accessColor, Screen.layoutIsRTL ? Alignment.left : Alignment.right, null, 0, 1.0, false, false), accessLabel.text ?? "", availableAccessWidth, 0.6);
+            accessLabel.pen = PenFitting.fitting(new Pen(FontDaltalia.regular(12 * Units.S), accessColor, Screen.layoutIsRTL ? Alignment.left : Alignment.right, null, 0, 1.0, false, false), accessLabel.text ?? "", availableAccessWidth, 0.6);
             ViewAcheron.right(accessLabel, accessDx, 0, Math.Min(accessLabel.pen.size(accessLabel.text ?? "").Width, availableAccessWidth), Units.s(20));
         }
     }

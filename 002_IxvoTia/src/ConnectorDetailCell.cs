@@ -7,10 +7,10 @@ namespace IxvoTia;
 
 /// A connection row on a connector's detail screen: an optional plus icon beside a title in the row's own colour, an optional caption under it, and an optional “Disconnect” button at the trailing edge. A compact row sets the title a touch smaller.
 public class ConnectorDetailCell : DMTableViewCell {
-	private readonly ImageView plusView = new ImageView(null) { contentMode = ImageView.ContentMode.aspectFit };
+	private readonly ImageView plusView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 	private readonly Label titleLabel = new Label(null, null);
 	private readonly Label captionLabel = new Label(null, null);
-	private readonly AEButton disconnectButton = AEButtonDaltalia.daltaliaSystem();
+	private readonly AEButton disconnectButton = AEButtonMitra.mitraSystem();
 	private Color titleColor = Theme.textBold;
 	private bool compact;
 	private Action onDisconnect;

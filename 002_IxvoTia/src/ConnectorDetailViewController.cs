@@ -643,7 +643,7 @@ namespace IxvoTia
         public override void colorSubviews()
         {
             base.colorSubviews();
-            tableView.headerPen = new Pen(FontMitra.medium(13d * Units.S), Theme.textSubtle, Alignment.natural, null, 0d, 1d, false, false);
+            tableView.headerPen = new Pen(FontDaltalia.medium(13d * Units.S), Theme.textSubtle, Alignment.natural, null, 0d, 1d, false, false);
             busySpinner.color = Theme.textSubtle;
         }
 

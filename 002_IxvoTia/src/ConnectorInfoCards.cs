@@ -11,9 +11,9 @@ namespace IxvoTia {
         /// A fresh array, with localized strings, is built on every read.
         /// </summary>
         public static InfoCard[] cards => new[] {
-            new InfoCard("ConnectorInfoChat", "How Mitra Uses Connectors in Chat".localized(), "In chat, Mitra uses your connected accounts to serve you. Each connector’s permissions decide whether it acts on its own or asks you first.".localized()),
-            new InfoCard("ConnectorInfoCalls", "How Mitra Uses Connectors on Calls".localized(), "On calls, connectors decide what Mitra can read or send, not what it tells callers. By default, Mitra shares only public info and what came up on its past calls with that person. To share anything from your connectors, tell Mitra exactly what callers can know.".localized()),
-            new InfoCard("ConnectorInfoPermissions", "How Connector Permissions Work".localized(), "Each connector’s permissions set the default limits on what Mitra can access. For more granular control, choose Always and simply tell Mitra what you’d like.".localized()),
+            new InfoCard("ConnectorInfoChat", "How Mitra Uses Connectors in Chat".localized, "In chat, Mitra uses your connected accounts to serve you. Each connector’s permissions decide whether it acts on its own or asks you first.".localized),
+            new InfoCard("ConnectorInfoCalls", "How Mitra Uses Connectors on Calls".localized, "On calls, connectors decide what Mitra can read or send, not what it tells callers. By default, Mitra shares only public info and what came up on its past calls with that person. To share anything from your connectors, tell Mitra exactly what callers can know.".localized),
+            new InfoCard("ConnectorInfoPermissions", "How Connector Permissions Work".localized, "Each connector’s permissions set the default limits on what Mitra can access. For more granular control, choose Always and simply tell Mitra what you’d like.".localized),
         };
     }
 
@@ -62,8 +62,8 @@ namespace IxvoTia {
         }
 
         void applyNextTitle() {
-            nextButton.title = page == cards.Length - 1 ? "Done".localized() : "Next".localized();
-            nextButton.pen = new Pen(FontMitra.medium(17 * Units.S), color: Theme.textTitle, alignment: Alignment.center);
+            nextButton.title = page == cards.Length - 1 ? "Done".localized : "Next".localized;
+            nextButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), color: Theme.textTitle, alignment: Alignment.center);
         }
 
         // A page turns once the horizontal wheel adds up to 120, one notch of a click wheel.

@@ -1,5 +1,3 @@
-using DaltaliaLibrary.Models;
-
 namespace IxvoTia;
 
 /// <summary>

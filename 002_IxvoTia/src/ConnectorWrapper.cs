@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acheron;
-using Acheron.Wrapper;
 using ConnectorMethod = Acheron.Wrapper.Method;
 
 namespace IxvoTia;

@@ -57,7 +57,7 @@ public class ConnectorsController
 
     public void onDaltaliaLinkTapped()
     {
-        vc?.navigationController?.pushViewController(new DaltaliaLinkPermissionsViewController(), true);
+        vc?.navigationController?.pushViewController(new MitraLinkPermissionsViewController(), true);
     }
 
     /// <summary>If the calls app's carrier account is in the catalog but not connected, that account is connected first for the app. Otherwise the app's call settings open.</summary>

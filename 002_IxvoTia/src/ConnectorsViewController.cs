@@ -57,7 +57,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		all.AddRange(connectors);
 		// Only categories that actually have rows are offered in the filter, in the order of
 		// allCases.
-		filterableCategories = ConnectorCategoryDaltalia.allCases.Where(category => all.Any(row => row.category == category)).ToList();
+		filterableCategories = ConnectorCategoryMitra.allCases.Where(category => all.Any(row => row.category == category)).ToList();
 		// A filter whose category no longer has any rows is cleared; otherwise the list would stay
 		// empty with no way to pick that category again.
 		if (categoryFilter is { } active && !filterableCategories.Contains(active))
@@ -99,7 +99,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		title = "Connectors".localized;
 		filterButton.accessibilityLabel = "More".localized;
 		searchBar.placeholder = StringAcheron.format("Search %@".localized, "Connectors".localized.ToLower(Localization.locale));
-		SearchBarDaltalia.applyCapsuleField(searchBar);
+		SearchBarMitra.applyCapsuleField(searchBar);
 		searchBar.onTextChange = updateSearchResults;
 		ViewControllerDaltalia.configureSearchPlacement(this, searchBar);
 		rebuildRows();
@@ -214,7 +214,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		{
 		case ConnectorListRow.Phone: controller.onPhoneTapped(); break;
 		case ConnectorListRow.Browser: controller.onBrowserTapped(); break;
-		case ConnectorListRow.DaltaliaLink: controller.onDaltaliaLinkTapped(); break;
+		case ConnectorListRow.MitraLink: controller.onDaltaliaLinkTapped(); break;
 		case ConnectorListRow.Device d: controller.onPermissionTapped(d.type); break;
 		// A connector entry with no row data is not selectable.
 		case ConnectorListRow.Connector c when c.row is { } row: controller.onConnectorTapped(row); break;
@@ -246,7 +246,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		{
 		case ConnectorListRow.Phone: cell.configurePhone(); break;
 		case ConnectorListRow.Browser: cell.configureBrowser(); break;
-		case ConnectorListRow.DaltaliaLink: cell.configureDaltaliaLink(); break;
+		case ConnectorListRow.MitraLink: cell.configureDaltaliaLink(); break;
 		case ConnectorListRow.Device d: cell.configure(d.type); break;
 		case ConnectorListRow.DesktopCalls { app: var app, carrier: { } carrier }:
 			var setting = carrier.item.connection;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using DaltaliaCore;
+using Acheron;
 
 namespace IxvoTia;
 

@@ -12,7 +12,7 @@ namespace IxvoTia
 
 		public readonly ImageView profileView = new ImageView
 		{
-			contentMode = ImageView.ContentMode.aspectFit
+			contentMode = ImageView.ContentMode.scaleAspectFit
 		};
 
 		public readonly Label nameLabel = new Label();
@@ -36,7 +36,7 @@ namespace IxvoTia
 		{
 			base.layoutSubviews();
 
-			nameLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle, Alignment.left);
+			nameLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle, Alignment.left);
 
 			profileView.left(ScreenSettings.rowInset, 0, Units.s(30.0), Units.s(30.0));
 			// Half the 30-point side makes the avatar a circle.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using DaltaliaCore;
+using Acheron;
 
 namespace IxvoTia;
 

@@ -57,13 +57,13 @@ namespace IxvoTia
 			base.layoutSubviews();
 
 			var textWidth = this.width - 2.0 * ScreenSettings.rowInset;
-			nameLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
+			nameLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
 			nameLabel.topLeft(ScreenSettings.rowInset, Units.s(14.0), textWidth, Units.s(18.0));
 
 			var windowRows = rows(windows, textWidth);
 			for (int i = 0; i < windowRows.Count; i++)
 			{
-				subtitleLabels[i].pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
+				subtitleLabels[i].pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
 				valueLabels[i].pen = valuePen;
 				subtitleLabels[i].topLeft(ScreenSettings.rowInset, i == 0 ? nameLabel.bottomEdge + Units.s(2.0) : valueLabels[i - 1].bottomEdge + Units.s(8.0), textWidth, windowRows[i].subtitleHeight);
 				// The 4-point gap appears only when both subtitle and value are present, matching
@@ -72,7 +72,7 @@ namespace IxvoTia
 			}
 		}
 
-		static Pen valuePen => new Pen(FontMitra.medium(13 * Units.S), Theme.textBold, Alignment.left);
+		static Pen valuePen => new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.left);
 
 		/// <summary>
 		/// Must add up the same gaps as layoutSubviews: 14 top, 18 name, 2, then per window

@@ -17,14 +17,14 @@ namespace IxvoTia
 
 		public void forgetMemory(string memory)
 		{
-			MitraAPI.forgetMemory(memory, () => { }, () => { });
+			DaltaliaAPI.forgetMemory(memory, () => { }, () => { });
 			saveUpdatedContactContext();
 		}
 
 		public void forgetMemories(IReadOnlyList<string> memories)
 		{
 			if (memories.Count == 0) return;
-			MitraAPI.forgetAllMemories(string.Join(", ", memories), () => { }, () => { });
+			DaltaliaAPI.forgetAllMemories(string.Join(", ", memories), () => { }, () => { });
 			saveUpdatedContactContext();
 		}
 
@@ -32,7 +32,7 @@ namespace IxvoTia
 		{
 			if (allMemories.Length > 0)
 			{
-				MitraAPI.forgetAllMemories(allMemories, () => { }, () => { });
+				DaltaliaAPI.forgetAllMemories(allMemories, () => { }, () => { });
 			}
 			saveUpdatedContactContext();
 		}
@@ -41,7 +41,7 @@ namespace IxvoTia
 		{
 			if (source.type == "website" && source.sourceId is { } scheduleId)
 			{
-				MitraAPI.deleteSchedule(scheduleId, () => { }, () => { });
+				DaltaliaAPI.deleteSchedule(scheduleId, () => { }, () => { });
 			}
 			saveUpdatedContactContext();
 		}
@@ -71,7 +71,7 @@ namespace IxvoTia
 			var attempts = 0;
 			void setContext()
 			{
-				MitraAPI.setContactContext(phoneNumber, jsonString, delegate
+				DaltaliaAPI.setContactContext(phoneNumber, jsonString, delegate
 				{
 					isUpdatingContext = false;
 					refetchContacts();
@@ -95,7 +95,7 @@ namespace IxvoTia
 
 		public void refetchContacts()
 		{
-			MitraAPI.fetchContacts(delegate (System.Collections.Generic.List<ContactStruct> raws)
+			DaltaliaAPI.fetchContacts(delegate (System.Collections.Generic.List<ContactStruct> raws)
 			{
 				// Contacts are published on the main queue, as observers may update views.
 				DispatchQueue.main.async(delegate

@@ -120,7 +120,7 @@ namespace IxvoTia
             get => store.isSelecting;
             set => store.isSelecting = value;
         }
-        readonly AEButton deleteSelectedButton = AEButtonDaltalia.daltaliaSystem();
+        readonly AEButton deleteSelectedButton = AEButtonMitra.mitraSystem();
         readonly AEView bottomContainer = new();
         KeyboardDanceController? _dance;
         KeyboardDanceController dance => _dance ??= new KeyboardDanceController(this, tableView, () => new ComposerAccessoryView(composerPlaceholder));
@@ -1049,7 +1049,7 @@ namespace IxvoTia
             readonly ImageView plusView = new(ImageDaltalia.daltalia("plus")) { contentMode = ImageView.ContentMode.scaleAspectFit };
             readonly Label titleLabel = new();
 
-            public AddRuleCell() : base(AETableViewCell.Style.regular)
+            public AddRuleCell() : base(AETableViewCell.Style.@default)
             {
                 plusView.tintColor = Theme.checkmarkTint;
                 this.addSubview(plusView);
@@ -1235,7 +1235,7 @@ namespace IxvoTia
             };
             options.AddRange(BrowserPermissionMode.allCases.Select(mode => (mode.title, (BrowserPermissionMode?)mode)));
             foreach (var (title, mode) in options)
-                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.normal, action: () => setDaltaliaAccess(mode, group));
+                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.@default, action: () => setDaltaliaAccess(mode, group));
             alert.addAction("Cancel".localized, style: Alert.ActionStyle.cancel);
             alert.present(this);
         }
@@ -1373,7 +1373,7 @@ namespace IxvoTia
             tableView.separatorColor = Theme.separator;
 
             searchBar.placeholder = "Search memories".localized;
-            SearchBarDaltalia.applyCapsuleField(searchBar);
+            SearchBarMitra.applyCapsuleField(searchBar);
             searchBar.onTextChange = _ =>
             {
                 updateFilteredGroups();

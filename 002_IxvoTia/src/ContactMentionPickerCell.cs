@@ -17,15 +17,15 @@ internal sealed class ContactMentionPickerCell : AEView {
 		Units.s(24d) + Math.Max(Units.s(36d), Math.Ceiling(namePen.size("Ag").Height) + Units.s(2d) + Math.Ceiling(phonePen.size("Ag").Height));
 
 	private static Pen namePen => new Pen(
-		FontMitra.medium(16d * Units.S), Theme.plainText()
+		FontDaltalia.medium(16d * Units.S), Theme.plainText()
 	);
 
 	private static Pen phonePen => new Pen(
-		FontMitra.regular(13d * Units.S), Theme.textSubtle
+		FontDaltalia.regular(13d * Units.S), Theme.textSubtle
 	);
 
 	private readonly ImageView avatarImageView = new ImageView(null) {
-		contentMode = ImageView.ContentMode.aspectFill,
+		contentMode = ImageView.ContentMode.scaleAspectFill,
 	};
 	private readonly Label nameLabel = new Label();
 	private readonly Label phoneLabel = new Label();
@@ -40,7 +40,7 @@ internal sealed class ContactMentionPickerCell : AEView {
 
 	public void configure(Contact contact) {
 		nameLabel.text = contact.displayName;
-		phoneLabel.text = Mitra.formatPhoneNumber(contact.phoneNumber);
+		phoneLabel.text = Daltalia.formatPhoneNumber(contact.phoneNumber);
 		// Cleared before loading because cells are reused, so a recycled cell never shows the
 		// previous contact's picture while the new one loads.
 		avatarImageView.image = null;

@@ -89,7 +89,7 @@ namespace IxvoTia
         internal class RuleEditorCell : DMTableViewCell
         {
             private readonly Label titleLabel = new(null, null);
-            private readonly MitraSwitch toggle = new();
+            private readonly DaltaliaSwitch toggle = new();
             private Action<bool>? onToggled;
 
             private UIElement? trailing;
@@ -143,7 +143,7 @@ namespace IxvoTia
             public override void layoutSubviews()
             {
                 base.layoutSubviews();
-                titleLabel.pen = new Pen(FontMitra.regular(12 * Units.S),
+                titleLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S),
                     destructive ? (Color?)ColorAcheron.rgb(0xFF3B30)
                                 : accent ? Theme.checkmarkTint
                                          : Theme.textBold,
@@ -152,8 +152,8 @@ namespace IxvoTia
                 ViewAcheron.right(toggle,
                     -ScreenSettings.rowInset,
                     0,
-                    MitraSwitch.size.Width,
-                    MitraSwitch.size.Height);
+                    DaltaliaSwitch.size.Width,
+                    DaltaliaSwitch.size.Height);
                 if (trailing is { } view)
                     ViewAcheron.right(view, -ScreenSettings.rowInset, 0, Units.s(242), Units.s(32));
                 // A destructive row has no value to share the line with — left free, the
@@ -309,7 +309,7 @@ namespace IxvoTia
         {
             base.colorSubviews();
 
-            tableView.headerPen = new Pen(FontMitra.medium(13 * Units.S), Theme.textSubtle, Alignment.left);
+            tableView.headerPen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle, Alignment.left);
             savingSpinner.color = Theme.textSubtle;
         }
         public override void layoutSubviews()
@@ -538,7 +538,7 @@ namespace IxvoTia
                 },
                 excluding: [personGroupId],
                 // Each contact's line shows its primary phone number.
-                description: group => Mitra.formatPhoneNumber(group.primaryContact.phoneNumber)));
+                description: group => Daltalia.formatPhoneNumber(group.primaryContact.phoneNumber)));
             picker.sheetDetents = [SheetDetent.medium, SheetDetent.large];
             present(picker);
         }
@@ -627,7 +627,7 @@ namespace IxvoTia
                 case Section.mitra when indexPath.row == 0:
                     cell.load(StringAcheron.format(
                         "Default (%@)".localized,
-                        MitraLinkStep.receiving.effectiveMode.title));
+                        DaltaliaLinkStep.receiving.effectiveMode.title));
                     selected = draft.mitra is null;
                     break;
                 case Section.mitra:

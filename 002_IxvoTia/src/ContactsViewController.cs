@@ -116,9 +116,9 @@ public class ContactsViewController : ListViewController {
             var alert = new Alert(
                 StringAcheron.localized("Sync Contacts"),
                 syncElsewhereText,
-                Alert.Style.ActionSheet
+                Alert.Style.actionSheet
             );
-            alert.addAction(StringAcheron.localized("OK"), Alert.ActionStyle.Default, null);
+            alert.addAction(StringAcheron.localized("OK"), Alert.ActionStyle.@default, null);
             alert.present(this);
             return;
         }
@@ -210,12 +210,12 @@ public class ContactsViewController : ListViewController {
         var alert = new Alert(
             StringAcheron.localized("Delete Contact"),
             StringAcheron.format(StringAcheron.localized("Are you sure you want to delete \"%@\"? This cannot be undone."), contactGroup.displayName),
-            Alert.Style.ActionSheet
+            Alert.Style.actionSheet
         );
 
-        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.Cancel, null);
+        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, null);
 
-        alert.addAction(StringAcheron.localized("Delete"), Alert.ActionStyle.Destructive, () => {
+        alert.addAction(StringAcheron.localized("Delete"), Alert.ActionStyle.destructive, () => {
             controller.onDeleteContactGroup(contactGroup);
         });
 

@@ -44,14 +44,14 @@ namespace IxvoTia
 			try
 			{
 				// Tier bounds are doubles, and the cast drops any fraction before sending.
-				this.context = await MitraAPI.setContextCompaction (on ?? compaction.on, (int)(target ?? compaction.target));
+				this.context = await DaltaliaAPI.setContextCompaction (on ?? compaction.on, (int)(target ?? compaction.target));
 				this.onChange?.Invoke (this.context);
 			}
 			catch (Exception)
 			{
 				// The loaded settings are left untouched, so the reload below shows the switch and
 				// target as they were before the attempt.
-				new Alert (null, "This setting couldn’t be saved. Please try again.".localized, Alert.Style.actionSheet).addAction ("OK".localized, Alert.ActionStyle.normal).present (this);
+				new Alert (null, "This setting couldn’t be saved. Please try again.".localized, Alert.Style.actionSheet).addAction ("OK".localized, Alert.ActionStyle.@default).present (this);
 			}
 
 			// Runs after success and failure alike, so the rows always match the settings held,
@@ -62,7 +62,7 @@ namespace IxvoTia
 		/// <summary>A token count the way the rest of the bar shows one.</summary>
 		private static string tokens (double value)
 		{
-			return NumberFormatter.compact (value, Mitra.appLocale);
+			return NumberFormatter.compact (value, Daltalia.appLocale);
 		}
 
 		/// <summary>On when Mitra compacts a call's context.</summary>
@@ -138,7 +138,7 @@ namespace IxvoTia
 			{
 				// If the fetch fails, the settings passed to the constructor stay in place and no
 				// one is notified.
-				this.context = await MitraAPI.fetchCallContext ();
+				this.context = await DaltaliaAPI.fetchCallContext ();
 			}
 			catch (Exception)
 			{

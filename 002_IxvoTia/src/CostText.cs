@@ -25,7 +25,7 @@ namespace IxvoTia
 		{
 			// A positive amount under 0.01 would otherwise round to "0". So 0.004 shows "<0.01",
 			// while 1234.567 shows "1,234.57". Zero and negatives are formatted normally.
-			return value > 0 && value < 0.01 ? "<" + (0.01).ToString ("#,##0.##", Mitra.appLocale) : value.ToString ("#,##0.##", Mitra.appLocale);
+			return value > 0 && value < 0.01 ? "<" + (0.01).ToString ("#,##0.##", Daltalia.appLocale) : value.ToString ("#,##0.##", Daltalia.appLocale);
 		}
 
 		/// <summary>The name of a usage category.</summary>

@@ -23,7 +23,7 @@ public class CountryCodePicker : AEView
 	{
 		addSubview(label);
 		addSubview(imageView);
-		AutomationProperties.SetName(selectionButton, "Select Country Code".localized());
+		AutomationProperties.SetName(selectionButton, "Select Country Code".localized);
 		selectionButton.addAction(onTapped);
 		addSubview(selectionButton);
 		load("US", 1);

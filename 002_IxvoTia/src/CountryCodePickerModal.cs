@@ -27,11 +27,11 @@ public class CountryCodePickerModal : AEViewController, AETableViewDataSource, A
 	public override void viewDidLoad()
 	{
 		base.viewDidLoad();
-		label.text = "Select Country Code".localized();
+		label.text = "Select Country Code".localized;
 		view.addSubview(label);
 		view.backgroundColor = Theme.backPopup;
-		searchBar.placeholder = "Search for a country".localized();
-		SearchBarDaltalia.applyDesktopField(searchBar);
+		searchBar.placeholder = "Search for a country".localized;
+		SearchBarMitra.applyDesktopField(searchBar);
 		searchBar.onTextChange = textDidChange;
 		view.addSubview(searchBar);
 		// Populates the list before the table gets its data source, so the first rows requested
@@ -42,7 +42,7 @@ public class CountryCodePickerModal : AEViewController, AETableViewDataSource, A
 		tableView.rowHeight = Units.s(44.0);
 		tableView.Background = null; tableView.separatorColor = Theme.separator;
 		view.addSubview(tableView);
-		nothingLabel.text = "No countries found.".localized();
+		nothingLabel.text = "No countries found.".localized;
 		nothingLabel.isHidden = true;
 		view.addSubview(nothingLabel);
 	}

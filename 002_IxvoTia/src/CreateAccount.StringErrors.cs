@@ -1,9 +1,8 @@
-using MitraAPI;
 using Acheron;
 
 namespace IxvoTia;
 
-// Foreign-type extensions for `MitraAPI.CreateAgentError`.
+// Foreign-type extensions for `DaltaliaAPI.CreateAgentError`.
 public static class CreateAgentErrorExtensions
 {
     /// <summary>

@@ -55,7 +55,7 @@ public class CreditPackSelect : AEView
 	{
 		CornerRadius = new CornerRadius(Units.s(16));
 		BorderThickness = new Thickness(Units.s(1));
-		priceLabel.pen = new Pen(FontDaltalia.medium(22 * Units.S), ColorDaltalia.get_daltaliaAccent(), Alignment.left);
+		priceLabel.pen = new Pen(FontDaltalia.medium(22 * Units.S), ColorMitra.mitraAccent, Alignment.left);
 		priceLabel.left(Units.s(20), 0, Math.Ceiling(priceLabel.pen.size(priceLabel.text ?? "").Width) + Units.s(4), Units.s(26));
 		isSelectedView.right(-Units.s(20), 0, Units.s(28), Units.s(28));
 	}

@@ -12,7 +12,7 @@ public class CreditTopUpPopupViewController : DMViewController
 {
     public readonly CreditTopUpPopupController controller = new CreditTopUpPopupController();
 
-    readonly AEButton dismissButton = AEButtonDaltalia.daltaliaCustom();
+    readonly AEButton dismissButton = AEButtonMitra.mitraCustom();
     readonly ImageView daltaliaIconView = new ImageView(Daltalia.appIconImage)
     {
         contentMode = ImageView.ContentMode.scaleAspectFit
@@ -22,10 +22,10 @@ public class CreditTopUpPopupViewController : DMViewController
     readonly Label totalLabel = new Label();
     readonly Label captionLabel = new Label();
     readonly GlassView multiplierGlassView = new GlassView();
-    readonly AEButton minusButton = AEButtonDaltalia.daltaliaCustom();
+    readonly AEButton minusButton = AEButtonMitra.mitraCustom();
     readonly Label multiplierLabel = new Label();
-    readonly AEButton plusButton = AEButtonDaltalia.daltaliaCustom();
-    readonly AEButton purchaseButton = AEButtonDaltalia.daltaliaSystem();
+    readonly AEButton plusButton = AEButtonMitra.mitraCustom();
+    readonly AEButton purchaseButton = AEButtonMitra.mitraSystem();
     readonly Label finePrintLabel = new Label();
     readonly LinkControl termsOfUseButton = new LinkControl("Terms of Use".localized);
     readonly LinkControl privacyPolicyButton = new LinkControl("Privacy Policy".localized);
@@ -50,7 +50,7 @@ public class CreditTopUpPopupViewController : DMViewController
 
     public void showAlert(string title, string message) =>
         new Alert(title, message, Alert.Style.dialog)
-            .addAction("OK".localized, Alert.ActionStyle.normal)
+            .addAction("OK".localized, Alert.ActionStyle.@default)
             .present(this);
 
     public override void setupSubviews()

@@ -125,13 +125,13 @@ public class CreditTopUpViewController : DMViewController
     {
         base.layoutSubviews();
         // Pens are rebuilt on every layout, so changes to Units.S or the theme take effect.
-        totalLabel.pen = new Pen (FontMitra.medium (36 * Units.S), Theme.textTitle, Alignment.Center);
-        captionLabel.pen = new Pen (FontMitra.regular (15 * Units.S), Theme.textSubtle, Alignment.Center);
-        multiplierLabel.pen = new Pen (FontMitra.medium (14 * Units.S), Theme.textTitle, Alignment.Center);
-        minusButton.pen = new Pen (FontMitra.regular (20 * Units.S), Theme.textMonochrome, Alignment.Center);
-        plusButton.pen = new Pen (FontMitra.regular (20 * Units.S), Theme.textMonochrome, Alignment.Center);
-        purchaseButton.pen = new Pen (FontMitra.medium (13 * Units.S), ColorAcheron.white, Alignment.Center);
-        finePrintLabel.pen = new Pen (FontMitra.regular (11 * Units.S), Theme.textSubtle, Alignment.Center);
+        totalLabel.pen = new Pen (FontDaltalia.medium (36 * Units.S), Theme.textTitle, Alignment.center);
+        captionLabel.pen = new Pen (FontDaltalia.regular (15 * Units.S), Theme.textSubtle, Alignment.center);
+        multiplierLabel.pen = new Pen (FontDaltalia.medium (14 * Units.S), Theme.textTitle, Alignment.center);
+        minusButton.pen = new Pen (FontDaltalia.regular (20 * Units.S), Theme.textMonochrome, Alignment.center);
+        plusButton.pen = new Pen (FontDaltalia.regular (20 * Units.S), Theme.textMonochrome, Alignment.center);
+        purchaseButton.pen = new Pen (FontDaltalia.medium (13 * Units.S), ColorAcheron.white, Alignment.center);
+        finePrintLabel.pen = new Pen (FontDaltalia.regular (11 * Units.S), Theme.textSubtle, Alignment.center);
 
         totalLabel.top (0, safeAreaInsets.top + Units.s (48), view.width - Units.s (48), Units.s (44));
         captionLabel.top (0, totalLabel.bottomEdge + Units.s (4), view.width - Units.s (48), Units.s (20));

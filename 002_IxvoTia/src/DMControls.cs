@@ -53,7 +53,7 @@ namespace IxvoTia
 			{
 				// Walks up from this view to the first panel with a solid brush that is not fully
 				// transparent; if none is found the main theme background is used.
-				for (IEUIElement v = view; v != null; v = v.superview)
+				for (UIElement v = view; v != null; v = v.superview)
 					if (v is Microsoft.UI.Xaml.Controls.Panel panel && panel.Background is Microsoft.UI.Xaml.Media.SolidColorBrush brush && brush.Color.A > 0)
 						return brush.Color;
 				return Theme.backMain;
@@ -77,7 +77,7 @@ namespace IxvoTia
 			// Only owner controllers should set global navigation bar styling.
 			// Desktop detail pages must not mutate the shared bar.
 			if (ownsNavigationBarStyle && navigationController != null)
-				navigationController.navigationBar.titlePen = new Pen(FontMitra.book(17 * Units.S), Theme.textTitle);
+				navigationController.navigationBar.titlePen = new Pen(FontDaltalia.book(17 * Units.S), Theme.textTitle);
 
 			colorNavigationBar();
 			if (showsFringeOnTabSwitch)
@@ -108,7 +108,7 @@ namespace IxvoTia
 		{
 			if (!ownsNavigationBarStyle || navigationController is null) return;
 			navigationController.navigationBar.barColor = Theme.backMain;
-			navigationController.navigationBar.titlePen = new Pen(FontMitra.book(17 * Units.S), Theme.textTitle);
+			navigationController.navigationBar.titlePen = new Pen(FontDaltalia.book(17 * Units.S), Theme.textTitle);
 		}
 
 		public void layoutFringeView()
@@ -250,7 +250,7 @@ namespace IxvoTia
 			tableView.cardColor = Theme.backControl;
 			tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
 			
-			tableView.headerPen = new Pen(FontMitra.medium(14 * Units.S), Theme.textHeader, Alignment.leading);
+			tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textHeader, Alignment.leading);
 		}
 		
 		public override void layoutSubviews()
@@ -270,7 +270,7 @@ namespace IxvoTia
 		
 		public virtual int numberOfSections(AETableView tableView) => 1;
 		public virtual int numberOfRows(AETableView tableView, int section) => 1;
-		public virtual IEUIElement cell(AETableView tableView, IndexPath indexPath) => new DMTableViewCell();
+		public virtual UIElement cell(AETableView tableView, IndexPath indexPath) => new DMTableViewCell();
 		
 		
 		
@@ -280,13 +280,13 @@ namespace IxvoTia
 		public virtual void didSelectRow(AETableView tableView, IndexPath indexPath) {
 		}
 		public virtual bool canSelectRow(AETableView tableView, IndexPath indexPath) => true;
-		public virtual bool longPressRow(AETableView tableView, IndexPath indexPath, IEUIElement cell) => false;
-		public virtual IEUIElement viewForHeader(AETableView tableView, int section) => null;
+		public virtual bool longPressRow(AETableView tableView, IndexPath indexPath, UIElement cell) => false;
+		public virtual UIElement viewForHeader(AETableView tableView, int section) => null;
 		/// <summary>
 		/// A negative height is returned to mean no explicit header height.
 		/// </summary>
 		public virtual double heightForHeader(AETableView tableView, int section) => -1;
-		public virtual IEUIElement viewForFooter(AETableView tableView, int section) => null;
+		public virtual UIElement viewForFooter(AETableView tableView, int section) => null;
 		public virtual double heightForFooter(AETableView tableView, int section) => -1;
 		public virtual void willDisplayHeader(AETableView tableView, Label label, int section) {}
 		public virtual void didScroll(AETableView tableView) {}
@@ -297,7 +297,7 @@ namespace IxvoTia
 	// right before opening so the link is fresh when it is shown.
 	public static class MitraWebPresenter
 	{
-		public static void open(Uri url, IEUIElement sourceView = null, string title = null)
+		public static void open(Uri url, UIElement sourceView = null, string title = null)
 		{
 			string mediaPath = mediaSigningPath(url);
 			// Only URLs whose path ends in "/media/sign" and carry a "path" query value are
@@ -305,13 +305,13 @@ namespace IxvoTia
 			if (mediaPath != null)
 			{
 				// Resolve a fresh signature, falling back to the original URL if that fails.
-				MediaLog.log(MediaLog.Stage.sign, "openMitra resolving " + MediaLog.brief(url));
+				MediaLog.log(MediaLog.Stage.sign, "openDaltalia resolving " + MediaLog.brief(url));
 				// The signing result is moved onto the main queue before launching. If signing
 				// returns null the original URL is opened, so the user still gets a link.
-				MitraAPI.signMediaURL(mediaPath, signed => DispatchQueue.main.async(() =>
+				DaltaliaAPI.signMediaURL(mediaPath, signed => DispatchQueue.main.async(() =>
 				{
 					if (signed == null)
-						MediaLog.log(MediaLog.Stage.sign, "openMitra FAILED to resolve " + MediaLog.brief(url));
+						MediaLog.log(MediaLog.Stage.sign, "openDaltalia FAILED to resolve " + MediaLog.brief(url));
 					launch(signed ?? url);
 				}));
 				// The launch is done in the callback, so this path must return here to avoid
@@ -349,13 +349,13 @@ namespace IxvoTia
 		private readonly ImageView iconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 		private readonly Label titleLabel = new Label { numberOfLines = 0 };
 		private readonly Label subtitleLabel = new Label { numberOfLines = 0 };
-		private readonly AEButton updateButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+		private readonly AEButton updateButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 		private readonly Label versionLabel = new Label();
 
 		public override void viewDidLoad()
 		{
 			base.viewDidLoad();
-			iconView.image = Mitra.appIconImage;
+			iconView.image = Daltalia.appIconImage;
 			view.addSubview(iconView);
 
 			titleLabel.text = "Update Required".localized;
@@ -366,7 +366,7 @@ namespace IxvoTia
 
 			// The button tracks the updater: enabled state and download progress.
 			updateButton.title = "Update Now".localized;
-			updateButton.image = ImageMitra.mitra("arrow.up.right");
+			updateButton.image = ImageDaltalia.daltalia("arrow.up.right");
 			updateButton.addAction(Updater.update);
 			// While a download is running the button title shows the progress as a whole percent;
 			// otherwise it goes back to the normal label.
@@ -378,7 +378,7 @@ namespace IxvoTia
 			});
 			view.addSubview(updateButton);
 
-			versionLabel.text = $"v{Mitra.version}";
+			versionLabel.text = $"v{Daltalia.version}";
 			view.addSubview(versionLabel);
 
 			applyColors();
@@ -396,10 +396,10 @@ namespace IxvoTia
 		public override void viewDidLayoutSubviews()
 		{
 			base.viewDidLayoutSubviews();
-			titleLabel.pen = new Pen(FontMitra.medium(28 * Units.S), Theme.textBold, Alignment.center);
-			subtitleLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
-			versionLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
-			updateButton.pen = new Pen(FontMitra.medium(17 * Units.S), Theme.textTitle, Alignment.center);
+			titleLabel.pen = new Pen(FontDaltalia.medium(28 * Units.S), Theme.textBold, Alignment.center);
+			subtitleLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+			versionLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
+			updateButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.center);
 
 			double iconSize = Units.s(120);
 			// The icon's bottom sits 40 scaled units above the vertical center, and the text and

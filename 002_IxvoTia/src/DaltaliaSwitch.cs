@@ -1,4 +1,3 @@
-using Acheron.Uno;
 using Microsoft.UI.Xaml.Automation;
 
 namespace IxvoTia
@@ -125,7 +124,7 @@ namespace IxvoTia
         private void applyColors()
         {
             var offLight = Theme.isDark ? Acheron.ColorAcheron.rgb(0x4a4a50) : Acheron.ColorAcheron.rgb(0xd9d9de);
-            track.backgroundColor = isOn ? (onTintColor ?? ColorDaltalia.daltaliaSwitch) : offLight;
+            track.backgroundColor = isOn ? (onTintColor ?? ColorMitra.mitraSwitch) : offLight;
             thumb.backgroundColor = thumbTintColor ?? Acheron.ColorAcheron.white;
         }
 

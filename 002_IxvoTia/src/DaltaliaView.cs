@@ -1,18 +1,13 @@
 using Acheron;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
-using Daltalia.Rpc;
-using Daltalia.Rpc.Logic.Calls.Interfaces;
-using Daltalia.Rpc.Logic.Assistants.Interfaces;
-using Daltalia.Rpc.Logic.Calls.CrossCrate;
-using Daltalia.Rpc.Logic.Assistants.CrossCrate;
 using Notification = Acheron.Notification;
 
 namespace IxvoTia;
 
 // Top-of-page header for the Daltalia tab.
 public class DaltaliaView : AEView {
-  public readonly DaltaliaCircle daltaliaCircle;
+  public readonly MitraCircle daltaliaCircle;
   public readonly GlassView namePill; // container around the label + chevron
   public readonly Label label;        // avatar name, e.g. "Daltalia"
   private readonly AEButton assistantButton;    // circle tap target
@@ -67,17 +62,17 @@ public class DaltaliaView : AEView {
   public Func<bool>? onActiveCallTapped;
 
   public DaltaliaView() : base() {
-    daltaliaCircle = new DaltaliaCircle();
+    daltaliaCircle = new MitraCircle();
     namePill = GlassView.glass(Theme.glassStyle, false);
     label = new Label();
-    assistantButton = AEButtonDaltalia.daltaliaCustom();
-    nameButton = AEButtonDaltalia.daltaliaCustom();
+    assistantButton = AEButtonMitra.mitraCustom();
+    nameButton = AEButtonMitra.mitraCustom();
     chevronView = new ImageView(ImageDaltalia.daltalia("chevron.right")) {
-      contentMode = ImageView.ContentMode.AspectFit
+      contentMode = ImageView.ContentMode.scaleAspectFit
     };
     liveLabel = new Label();
-    liveDot = new ColorView(ColorDaltalia.daltaliaLive) { IsHitTestVisible = false };
-    liveCallButton = AEButtonDaltalia.daltaliaCustom();
+    liveDot = new ColorView(ColorMitra.mitraLive) { IsHitTestVisible = false };
+    liveCallButton = AEButtonMitra.mitraCustom();
     callAvatarViews = [];
     activeCalls = [];
     scope = new Scope();
@@ -184,7 +179,7 @@ public class DaltaliaView : AEView {
     // At most three call avatars are drawn regardless of how many calls are active.
     foreach (var call in activeCalls.Take(3)) {
       var av = new ImageView(null) {
-        contentMode = ImageView.ContentMode.AspectFill
+        contentMode = ImageView.ContentMode.scaleAspectFill
       };
       av.IsHitTestVisible = false;
       // Inserted at index 0 so avatars sit beneath the label and dot. Each later avatar goes below
@@ -214,7 +209,7 @@ public class DaltaliaView : AEView {
   }
 
   public override void layoutSubviews() {
-    label.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.Left);
+    label.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.left);
     // The pill is capped so it never eats the space reserved for the live button. Text wider than
     // width - 140 gets clipped by the label frame.
     var namePillWidth = Math.Min(label.pen.size(label.text ?? "").Width, width - Units.s(140));

@@ -39,7 +39,7 @@ public class DashboardAvatarView : AEView
 	public DashboardAvatarView()
 	{
 		ringView = new AEView();
-		iconView = new ImageView(Daltalia.appIconImage) { contentMode = ImageView.ContentMode.aspectFill };
+		iconView = new ImageView(Daltalia.appIconImage) { contentMode = ImageView.ContentMode.scaleAspectFill };
 		scope = new Scope();
 
 		ringVideoView = new VideoView(Theme.isDark ? "LiveWaveDark" : "LiveWaveLight", true);

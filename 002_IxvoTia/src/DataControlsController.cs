@@ -70,9 +70,9 @@ public class DataControlsController {
         var alert = new Alert(
             StringAcheron.localized("Error"),
             StringAcheron.localized("Failed to delete account. Please try again."),
-            Alert.Style.ActionSheet
+            Alert.Style.actionSheet
         );
-        alert.addAction(StringAcheron.localized("OK"), Alert.ActionStyle.Default, null);
+        alert.addAction(StringAcheron.localized("OK"), Alert.ActionStyle.@default, null);
         alert.present(vc);
     }
 }

@@ -49,12 +49,12 @@ public class DataControlsViewController : SettingsTableViewController {
         var alert = new Alert(
             StringAcheron.localized("Archive All") + " " + StringAcheron.localized("Assistants"),
             StringAcheron.localized("You can view archived items in Profile."),
-            Alert.Style.ActionSheet
+            Alert.Style.actionSheet
         );
 
-        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.Cancel, null);
+        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, null);
 
-        alert.addAction(StringAcheron.localized("Archive All"), Alert.ActionStyle.Destructive, () => {
+        alert.addAction(StringAcheron.localized("Archive All"), Alert.ActionStyle.destructive, () => {
             controller.onArchiveAllChats();
         });
 
@@ -65,12 +65,12 @@ public class DataControlsViewController : SettingsTableViewController {
         var alert = new Alert(
             StringAcheron.localized("Archive All") + " " + StringAcheron.localized("Calls"),
             StringAcheron.localized("You can view archived items in Profile."),
-            Alert.Style.ActionSheet
+            Alert.Style.actionSheet
         );
 
-        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.Cancel, null);
+        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, null);
 
-        alert.addAction(StringAcheron.localized("Archive All"), Alert.ActionStyle.Destructive, () => {
+        alert.addAction(StringAcheron.localized("Archive All"), Alert.ActionStyle.destructive, () => {
             controller.onArchiveAllConversations();
         });
 
@@ -86,7 +86,7 @@ public class DataControlsViewController : SettingsTableViewController {
         }
 
         var vc = new DisableForwardingViewController();
-        vc.modalPresentationStyle = ModalPresentationStyle.OverFullScreen;
+        vc.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
         // Modal-in-presentation stops the sheet from being swiped away, so the user cannot bypass
         // the step.
         vc.isModalInPresentation = true;
@@ -99,10 +99,10 @@ public class DataControlsViewController : SettingsTableViewController {
         var alert = new Alert(
             StringAcheron.localized("Delete Account"),
             StringAcheron.localized("Are you sure you want to delete your account? This action cannot be undone."),
-            Alert.Style.ActionSheet
+            Alert.Style.actionSheet
         );
-        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.Cancel, null);
-        alert.addAction(StringAcheron.localized("Delete"), Alert.ActionStyle.Destructive, () => {
+        alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, null);
+        alert.addAction(StringAcheron.localized("Delete"), Alert.ActionStyle.destructive, () => {
             showLoading(StringAcheron.localized("Deleting account…"));
             controller.onDeleteAccount();
         });
@@ -114,7 +114,7 @@ public class DataControlsViewController : SettingsTableViewController {
         // nothing.
         if (loadingModal != null) return;
         var vc = new LoadingSheetViewController(message);
-        vc.modalPresentationStyle = ModalPresentationStyle.OverFullScreen;
+        vc.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
         vc.isModalInPresentation = true;
         vc.sheetDetents = new(SheetDetent.@fixed(LoadingSheetViewController.preferredHeight));
         loadingModal = vc;

@@ -86,7 +86,7 @@ class DesktopSettingsViewController : DMViewController
     public readonly SettingsViewController sidebar = new();
     readonly DashboardPane sidebarPane = new(DashboardPane.Style.sidebar);
     readonly ColorView boundary = new(ColorAcheron.clear);
-    readonly AEButton backButton = AEButtonDaltalia.daltaliaSystem();
+    readonly AEButton backButton = AEButtonMitra.mitraSystem();
     readonly Label backLabel = new(null);
     readonly ImageView backIcon = new(Image.named("ArrowLeft")?.withRenderingMode(true)) {
         contentMode = ImageView.ContentMode.scaleAspectFit
@@ -241,7 +241,7 @@ public class DesktopMobileDownloadViewController : DMViewController
         // The code image has no text of its own, so the heading is used as its accessible name.
         AutomationProperties.SetName(codeView, heading);
         // Clicking the code opens the same link in the browser for users who cannot scan it.
-        codeView.addAction(() => DaltaliaWebPresenter.open(destinationURL));
+        codeView.addAction(() => MitraWebPresenter.open(destinationURL));
         foreach (var subview in new UIElement[] { titleLabel, instructionLabel, codeView })
             view.addSubview(subview);
         preferredContentSize = new(340.S, 390.S);

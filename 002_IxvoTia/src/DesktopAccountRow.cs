@@ -29,7 +29,7 @@ namespace IxvoTia
         {
             get
             {
-                return new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle, Alignment.center);
+                return new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle, Alignment.center);
             }
         }
 
@@ -37,7 +37,7 @@ namespace IxvoTia
         {
             get
             {
-                string[] titles = textActions.Select(title => title.localized()).ToArray();
+                string[] titles = textActions.Select(title => title.localized).ToArray();
                 string key = string.Join("|", titles);
                 if (cachedColumn.HasValue && cachedColumn.Value.key == key)
                 {
@@ -98,7 +98,7 @@ namespace IxvoTia
 
         public DesktopValueCell() : base()
         {
-            button = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+            button = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
             button.isHidden = true;
             // The handler reads the field at tap time, so setAction can swap the action without
             // adding another handler.
@@ -130,11 +130,11 @@ namespace IxvoTia
             double computedHeight = DesktopAccountRow.textHeight;
             Windows.Foundation.Size size = DesktopAccountRow.size(button);
             button.right(-ScreenSettings.rowInset, 0, size.Width, size.Height);
-            label.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle);
+            label.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
             // Fractional text widths round up, and the label never takes more than half the row.
             double labelWidth = Math.Min(Math.Ceiling(label.pen.size(label.text ?? "").Width), width / 2);
             label.left(ScreenSettings.rowInset, 0, labelWidth, computedHeight);
-            valueLabel.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textTitle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+            valueLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
             double trailingInset = DesktopAccountRow.valueTrailingInset;
             // The value takes what is left after the leading inset, the label, a 16 gap and the
             // trailing inset.
@@ -182,25 +182,25 @@ namespace IxvoTia
         private void updateColors()
         {
             view.backgroundColor = Theme.backMain;
-            titleLabel.pen = new Pen(FontMitra.book(22 * Units.S), Theme.textTitle, Alignment.center);
-            messageLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textBold.alpha(0.8), Alignment.center);
-            cancelButton.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textSubtle, Alignment.center);
+            titleLabel.pen = new Pen(FontDaltalia.book(22 * Units.S), Theme.textTitle, Alignment.center);
+            messageLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textBold.alpha(0.8), Alignment.center);
+            cancelButton.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textSubtle, Alignment.center);
             continueButton.fillColor = Theme.backControl;
-            continueButton.pen = new Pen(FontMitra.medium(17 * Units.S), Theme.textTitle, Alignment.center);
+            continueButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.center);
         }
 
         public override void viewDidLoad()
         {
             base.viewDidLoad();
             view.addSubview(scrollView);
-            iconView.image = ImageMitra.mitra("phone.badge.plus");
+            iconView.image = ImageDaltalia.daltalia("phone.badge.plus");
             iconView.tintColor = ColorMitra.mitraAccentText;
             scrollView.contentView.addSubview(iconView);
-            titleLabel.text = "Alternate Phone Number".localized();
+            titleLabel.text = "Alternate Phone Number".localized;
             scrollView.contentView.addSubview(titleLabel);
-            messageLabel.text = "Add a secondary phone number tied to your account. Mitra can pick up inbound calls to this number and use it as a caller ID.\n\nOutbound calls use your primary number by default, but you can switch dynamically via Memories.".localized();
+            messageLabel.text = "Add a secondary phone number tied to your account. Mitra can pick up inbound calls to this number and use it as a caller ID.\n\nOutbound calls use your primary number by default, but you can switch dynamically via Memories.".localized;
             scrollView.contentView.addSubview(messageLabel);
-            continueButton.title = "Continue".localized();
+            continueButton.title = "Continue".localized;
             view.addSubview(continueButton);
             continueButton.addAction(() =>
             {
@@ -211,7 +211,7 @@ namespace IxvoTia
                     onContinue?.Invoke();
                 });
             });
-            cancelButton.title = "Cancel".localized();
+            cancelButton.title = "Cancel".localized;
             view.addSubview(cancelButton);
             cancelButton.addAction(() =>
             {

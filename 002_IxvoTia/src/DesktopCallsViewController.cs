@@ -47,7 +47,7 @@ namespace IxvoTia
 			tableView.reloadData ();
 			// Title is read now, before the request, and the alert uses this copy.
 			var title = app.title;
-			MitraAPI.syncPermissions (new Dictionary<string, string> { [key] = value }, reason => {
+			DaltaliaAPI.syncPermissions (new Dictionary<string, string> { [key] = value }, reason => {
 				revert ();
 				tableView.reloadData ();
 				new Alert (title, reason).addAction ("OK".localized).present (on);
@@ -151,7 +151,7 @@ namespace IxvoTia
 		{
 			base.colorSubviews ();
 			tableView.headerPen = new Pen (
-				FontMitra.medium (13 * Units.S),
+				FontDaltalia.medium (13 * Units.S),
 				Theme.textSubtle,
 				Alignment.left);
 		}
@@ -207,7 +207,7 @@ namespace IxvoTia
 
 		public override UIElement cell (AETableView tableView, IndexPath indexPath)
 		{
-			var cell = tableView.dequeue<DMTableViewCell> ("cell", () => new DMTableViewCell (AETableViewCell.Style.basic));
+			var cell = tableView.dequeue<DMTableViewCell> ("cell", () => new DMTableViewCell (AETableViewCell.Style.@default));
 			var textColor = Theme.textBold;
 			var accessory = AETableViewCell.Accessory.none;
 			switch (sections [indexPath.section]) {
@@ -231,7 +231,7 @@ namespace IxvoTia
 				break;
 			}
 			cell.textLabel.pen = new Pen (
-				FontMitra.regular (12 * Units.S),
+				FontDaltalia.regular (12 * Units.S),
 				textColor,
 				Alignment.left);
 			cell.accessoryTint = Theme.checkmarkTint;

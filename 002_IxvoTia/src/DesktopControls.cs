@@ -75,11 +75,11 @@ namespace IxvoTia
 		/// </summary>
 		System.Action action;
 
-		public DesktopValueCell() : base(Acheron.AETableViewCell.Style.basic)
+		public DesktopValueCell() : base(Acheron.AETableViewCell.Style.@default)
 		{
 			label = new(null);
 			valueLabel = new(null);
-			button = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+			button = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 			button.isHidden = true;
 			button.addAction(() => action?.Invoke());
 			Acheron.ViewAcheron.addSubview(this, label);
@@ -160,11 +160,11 @@ namespace IxvoTia
 			set => label.text = value;
 		}
 
-		public DesktopUsageCell() : base(Acheron.AETableViewCell.Style.basic)
+		public DesktopUsageCell() : base(Acheron.AETableViewCell.Style.@default)
 		{
 			valueLabel = new(null);
 			renewalLabel = new(null);
-			addButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+			addButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 			track = new(Acheron.ColorAcheron.clear);
 			showsGaugeValue = true;
 			label = new(null);
@@ -183,7 +183,7 @@ namespace IxvoTia
 		{
 			base.layoutSubviews();
 			Acheron.ViewAcheron.set_backgroundColor(track, Theme.backMain);
-			Acheron.ViewAcheron.set_backgroundColor(fill, ColorDaltalia.daltaliaAccent);
+			Acheron.ViewAcheron.set_backgroundColor(fill, ColorMitra.mitraAccent);
 			var rowHeight = DesktopAccountRow.textHeight;
 			// With the gauge the text row sits near the top, above the track; without it the row
 			// is centered vertically.

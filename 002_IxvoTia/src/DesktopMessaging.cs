@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Acheron;
-using Acheron.Wrapper;
 namespace IxvoTia {
 public partial class DesktopMessaging {
  const string computer = "Linux computer";

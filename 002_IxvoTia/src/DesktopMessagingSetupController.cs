@@ -19,7 +19,7 @@ public class DesktopMessagingSetupController : SetupRowViewController
     private CancellationTokenSource? linkWatcher;
     private bool didAutoContinue;
 
-    public DesktopMessagingSetupController(ConnectorProvider provider, string sessionId) : base("Continue".localized(), "Scan the QR code to link WhatsApp. This uses an unofficial WhatsApp Web integration.".localized())
+    public DesktopMessagingSetupController(ConnectorProvider provider, string sessionId) : base("Continue".localized, "Scan the QR code to link WhatsApp. This uses an unofficial WhatsApp Web integration.".localized)
     {
         this.provider = provider;
         this.sessionId = sessionId;
@@ -103,8 +103,8 @@ public class DesktopMessagingSetupController : SetupRowViewController
         // Only the not-linked failure for WhatsApp gets a specific hint; every other error shows
         // the generic message.
         var message = error is DesktopMessaging.Failure failure && failure.kind == DesktopMessaging.FailureKind.notLinked && provider == ConnectorProvider.whatsapp
-            ? "WhatsApp calls go through the WhatsApp account linked in Mitra on your computer. Link WhatsApp first.".localized()
-            : "Something went wrong. Please try again.".localized();
-        new Alert(provider.displayName(), message, Alert.Style.alert).addAction("OK".localized()).present(this);
+            ? "WhatsApp calls go through the WhatsApp account linked in Mitra on your computer. Link WhatsApp first.".localized
+            : "Something went wrong. Please try again.".localized;
+        new Alert(provider.displayName(), message, Alert.Style.alert).addAction("OK".localized).present(this);
     }
 }

@@ -22,9 +22,9 @@ public class DesktopTitleBar : AETitleBar
         this.dashboard = dashboard;
         logo = new ImageView(Image.named("LogoOnly")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
         titleLabel = new Label(null, "Mitra");
-        assistantsButton = new Button("\uE90C", "Assistants".localized(), dashboard.toggleAssistantsPanel);
-        detailsButton = new Button("\uE90D", "Today".localized(), dashboard.toggleInspectorPanel);
-        moreButton = new Button("\uE712", "More".localized(), presentMenu);
+        assistantsButton = new Button("\uE90C", "Assistants".localized, dashboard.toggleAssistantsPanel);
+        detailsButton = new Button("\uE90D", "Today".localized, dashboard.toggleInspectorPanel);
+        moreButton = new Button("\uE712", "More".localized, presentMenu);
         addSubview(logo);
         addSubview(titleLabel);
         addSubview(assistantsButton);
@@ -67,28 +67,28 @@ public class DesktopTitleBar : AETitleBar
         // Menu actions route through the dashboard, so the shortcuts here match the section
         // switches.
         new Menu()
-            .add("New Assistant".localized(), () =>
+            .add("New Assistant".localized, () =>
             {
                 dashboard.activate(ShellSection.chat);
                 // The chat section is activated first so the chat view controller exists before an
                 // assistant is created.
                 dashboard.chatViewController?.chatListVC.createAssistant();
             }, keyboardShortcut: "Ctrl+N")
-            .add("Export Transcript…".localized(), MacTranscriptExport.exportCurrentThread, keyboardShortcut: "Ctrl+Shift+E")
+            .add("Export Transcript…".localized, MacTranscriptExport.exportCurrentThread, keyboardShortcut: "Ctrl+Shift+E")
             .addSeparator()
-            .add("Chat".localized(), () => dashboard.activate(ShellSection.chat), keyboardShortcut: "Ctrl+1")
-            .add("Home".localized(), () => dashboard.activate(ShellSection.home), keyboardShortcut: "Ctrl+2")
-            .add("Calls".localized(), () => dashboard.activate(ShellSection.activity), keyboardShortcut: "Ctrl+3")
-            .add("Show Assistants".localized(), dashboard.searchAssistants, keyboardShortcut: "Ctrl+L")
+            .add("Chat".localized, () => dashboard.activate(ShellSection.chat), keyboardShortcut: "Ctrl+1")
+            .add("Home".localized, () => dashboard.activate(ShellSection.home), keyboardShortcut: "Ctrl+2")
+            .add("Calls".localized, () => dashboard.activate(ShellSection.activity), keyboardShortcut: "Ctrl+3")
+            .add("Show Assistants".localized, dashboard.searchAssistants, keyboardShortcut: "Ctrl+L")
             .addSeparator()
-            .add("Settings".localized() + "…", () => dashboard.activate(ShellSection.settings), keyboardShortcut: "Ctrl+,")
+            .add("Settings".localized + "…", () => dashboard.activate(ShellSection.settings), keyboardShortcut: "Ctrl+,")
             .present(moreButton, navigate: true);
     }
 
     public override void layoutSubviews()
     {
         // The pen is rebuilt on each layout so the theme and scale are always current.
-        titleLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textTitle);
+        titleLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textTitle);
         // Leading items are offset by leadingInset and trailing items by trailingInset, which
         // keeps them clear of the window's own caption areas.
         logo.left(leadingInset + Units.s(16), 0, Units.s(16), Units.s(16));

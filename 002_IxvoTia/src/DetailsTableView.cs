@@ -33,13 +33,13 @@ namespace IxvoTia
         public  override void layoutSubviews()
         {
             leftLabel.pen = new Pen(
-                FontMitra.regular(18 * Units.S),
+                FontDaltalia.regular(18 * Units.S),
                 Theme.textSubtle,
                 Alignment.natural
             ).fitting(leftLabel.text ?? "", Units.s(160), 0.75);
 
             rightLabel.pen = new Pen(
-                FontMitra.regular(18 * Units.S),
+                FontDaltalia.regular(18 * Units.S),
                 Theme.textBold,
                 Screen.layoutIsRTL ? Alignment.left : Alignment.right
             ).fitting(rightLabel.text ?? "", Units.s(200), 0.75);
@@ -97,13 +97,13 @@ namespace IxvoTia
                 // Timestamps are in milliseconds, as calculateCallDuration also assumes, so this
                 // divides by 1000 before building the date.
                 var date = new Date(start / 1000);
-                dayTime = DateMitra.relativeDay(date) + ", " + date.shortTime;
+                dayTime = DateDaltalia.relativeDay(date) + ", " + date.shortTime;
             }
             else
                 dayTime = "";
 
             if (call.contactNumber is string contactNo)
-                phoneNo = Mitra.formatPhoneNumber(contactNo);
+                phoneNo = Daltalia.formatPhoneNumber(contactNo);
 
             isOutbound = call.direction != "inbound";
             // The agent's number wins over the user's number. Null and empty values are both
@@ -111,12 +111,12 @@ namespace IxvoTia
             var callFromNumber = new[] { call.agent_phone_number, call.userNumber }
                 .FirstOrDefault(number => !string.IsNullOrEmpty(number));
             calledFrom = isOutbound && callFromNumber != null
-                ? Mitra.formatPhoneNumber(callFromNumber)
+                ? Daltalia.formatPhoneNumber(callFromNumber)
                 : "--";
 
             status = displayTextForStatus(call.call_status ?? "");
 
-            direction = call.direction == "inbound" ? "Incoming".localized() : "Outgoing".localized();
+            direction = call.direction == "inbound" ? "Incoming".localized : "Outgoing".localized;
 
             // A known assistant shows its trimmed name, and a blank name falls back to the default
             // label. An unknown assistant id other than the receptionist's leaves the row empty,
@@ -126,7 +126,7 @@ namespace IxvoTia
                 && Observers.assistants.assistant(assistantId) is Assistant resolved)
             {
                 var trimmed = resolved.name.Trim();
-                assistant = trimmed.Length == 0 ? "Mitra".localized() : trimmed;
+                assistant = trimmed.Length == 0 ? "Mitra".localized : trimmed;
             }
             else if (call.assistantId != null && call.assistantId != Observers.assistants.receptionistId)
             {
@@ -134,7 +134,7 @@ namespace IxvoTia
             }
             else
             {
-                assistant = "Mitra".localized();
+                assistant = "Mitra".localized;
             }
 
             voice = displayVoice(call, isScheduled);
@@ -192,11 +192,11 @@ namespace IxvoTia
             {
                 // row 0: Date, row 1: Assistant, row 2: Recurrence
                 if (indexPath.row == 0)
-                    cell.load("Date".localized(), dayTime);
+                    cell.load("Date".localized, dayTime);
                 else if (indexPath.row == 1)
-                    cell.load("Assistant".localized(), assistant);
+                    cell.load("Assistant".localized, assistant);
                 else
-                    cell.load("Recurrence".localized(), duration);
+                    cell.load("Recurrence".localized, duration);
                 return cell;
             }
 
@@ -214,27 +214,27 @@ namespace IxvoTia
                 // Scheduled items and calls still pending, ringing or ongoing use the
                 // present-tense title. Finished calls use the past tense.
                 var callFromTitle = isScheduled || call.call_status is "pending" or "ringing" or "ongoing"
-                    ? "Calling From".localized()
-                    : "Called From".localized();
+                    ? "Calling From".localized
+                    : "Called From".localized;
                 cell.load(callFromTitle, calledFrom);
             }
             else
             {
                 switch (adjustedRow)
                 {
-                    case 0: cell.load("Date".localized(), dayTime); break;
-                    case 1: cell.load("Phone".localized(), phoneNo); break;
+                    case 0: cell.load("Date".localized, dayTime); break;
+                    case 1: cell.load("Phone".localized, phoneNo); break;
                     case 2:
                         if (isScheduled)
-                            cell.load("Recurrence".localized(), duration);
+                            cell.load("Recurrence".localized, duration);
                         else
-                            cell.load("Duration".localized(), duration);
+                            cell.load("Duration".localized, duration);
                         break;
-                    case 3: cell.load("Direction".localized(), direction); break;
-                    case 4: cell.load("Type".localized(), call.callType.title); break;
-                    case 5: cell.load("Assistant".localized(), assistant); break;
-                    case 6: cell.load("Voice".localized(), voice); break;
-                    case 7: cell.load("Ended By".localized(), disconnect); break;
+                    case 3: cell.load("Direction".localized, direction); break;
+                    case 4: cell.load("Type".localized, call.callType.title); break;
+                    case 5: cell.load("Assistant".localized, assistant); break;
+                    case 6: cell.load("Voice".localized, voice); break;
+                    case 7: cell.load("Ended By".localized, disconnect); break;
                 }
             }
 
@@ -248,14 +248,14 @@ namespace IxvoTia
 
             // Both sides are normalized to E.164 when possible, so "+1 555..." and "555..." can
             // match. A number that can't be normalized is compared as typed.
-            var key = StringMitra.toE164(number) ?? number;
+            var key = StringDaltalia.toE164(number) ?? number;
 
             return new[]
             {
                 Observers.user.phoneNumber,
                 Observers.user.alternate_phone_number,
                 Observers.user.voip_number,
-            }.Any(own => own.Length > 0 && (StringMitra.toE164(own) ?? own) == key);
+            }.Any(own => own.Length > 0 && (StringDaltalia.toE164(own) ?? own) == key);
         }
 
         /// <summary>
@@ -300,10 +300,10 @@ namespace IxvoTia
             var seconds = (durationMs % 60000) / 1000;
 
             if (hours > 0)
-                return $"{"%dh".localized().format(hours)} {"%dm".localized().format(minutes)} {"%ds".localized().format(seconds)}";
+                return $"{"%dh".localized.format(hours)} {"%dm".localized.format(minutes)} {"%ds".localized.format(seconds)}";
             if (minutes > 0)
-                return $"{"%dm".localized().format(minutes)} {"%ds".localized().format(seconds)}";
-            return "%ds".localized().format(seconds);
+                return $"{"%dm".localized.format(minutes)} {"%ds".localized.format(seconds)}";
+            return "%ds".localized.format(seconds);
         }
 
         public static string displayTextForStatus(string status) {
@@ -311,16 +311,16 @@ namespace IxvoTia
             // "Unknown".
             return status ?.ToLowerInvariant() switch
             {
-                "pending" or "registered" => "Pending".localized(),
-                "ringing" => "Ringing".localized(),
-                "ongoing" => "Ongoing".localized(),
-                "analyzing" => "Analyzing".localized(),
-                "ended" => "Completed".localized(),
-                "failed" => "Failed".localized(),
-                "busy" => "Busy".localized(),
-                "unavailable" => "Unavailable".localized(),
-                "canceled" => "Canceled".localized(),
-                _ => "Unknown".localized()
+                "pending" or "registered" => "Pending".localized,
+                "ringing" => "Ringing".localized,
+                "ongoing" => "Ongoing".localized,
+                "analyzing" => "Analyzing".localized,
+                "ended" => "Completed".localized,
+                "failed" => "Failed".localized,
+                "busy" => "Busy".localized,
+                "unavailable" => "Unavailable".localized,
+                "canceled" => "Canceled".localized,
+                _ => "Unknown".localized
             };
         }
     }
@@ -334,7 +334,7 @@ namespace IxvoTia
         public static string friendlyRecurrencePattern(string pattern)
         {
             if (pattern.Length == 0)
-                return "No recurrence".localized();
+                return "No recurrence".localized;
 
             var freq = "";
             var interval = 1;
@@ -373,18 +373,18 @@ namespace IxvoTia
 
             // COUNT takes precedence, so UNTIL is ignored when both are present.
             if (count is int c)
-                result += " " + "(%d times)".localized().format(c);
+                result += " " + "(%d times)".localized.format(c);
             else if (until is string until2)
             {
                 var formattedUntil = formatUntilDate(until2);
                 // An UNTIL value in neither supported format adds nothing.
                 if (formattedUntil != null)
-                    result += " " + "until %@".localized().format(formattedUntil);
+                    result += " " + "until %@".localized.format(formattedUntil);
             }
 
             // An unknown or missing FREQ produces an empty base, which shows as "Custom
             // recurrence" even if COUNT or UNTIL would apply.
-            return result.Length > 0 ? result : "Custom recurrence".localized();
+            return result.Length > 0 ? result : "Custom recurrence".localized;
         }
 
         /// <summary>
@@ -400,20 +400,20 @@ namespace IxvoTia
         /// </summary>
         private static Dictionary<string, string> dayMap => new()
         {
-            ["SU"] = Mitra.appLocale.DateTimeFormat.DayNames[0],
-            ["MO"] = Mitra.appLocale.DateTimeFormat.DayNames[1],
-            ["TU"] = Mitra.appLocale.DateTimeFormat.DayNames[2],
-            ["WE"] = Mitra.appLocale.DateTimeFormat.DayNames[3],
-            ["TH"] = Mitra.appLocale.DateTimeFormat.DayNames[4],
-            ["FR"] = Mitra.appLocale.DateTimeFormat.DayNames[5],
-            ["SA"] = Mitra.appLocale.DateTimeFormat.DayNames[6],
+            ["SU"] = Daltalia.appLocale.DateTimeFormat.DayNames[0],
+            ["MO"] = Daltalia.appLocale.DateTimeFormat.DayNames[1],
+            ["TU"] = Daltalia.appLocale.DateTimeFormat.DayNames[2],
+            ["WE"] = Daltalia.appLocale.DateTimeFormat.DayNames[3],
+            ["TH"] = Daltalia.appLocale.DateTimeFormat.DayNames[4],
+            ["FR"] = Daltalia.appLocale.DateTimeFormat.DayNames[5],
+            ["SA"] = Daltalia.appLocale.DateTimeFormat.DayNames[6],
         };
 
         /// <summary>
         /// In .NET, MonthNames has 13 entries and the last is empty, so only the first 12 are kept.
         /// They are keyed from 1 to 12 to match BYMONTH values.
         /// </summary>
-        private static Dictionary<int, string> monthMap => Mitra.appLocale.DateTimeFormat.MonthNames
+        private static Dictionary<int, string> monthMap => Daltalia.appLocale.DateTimeFormat.MonthNames
             .Take(12)
             .Select((name, index) => (index + 1, name))
             .ToDictionary(item => item.Item1, item => item.Item2);
@@ -432,9 +432,9 @@ namespace IxvoTia
 
         private static string buildDailyPattern(int interval) => interval switch
         {
-            1 => "Daily".localized(),
-            2 => "Every other day".localized(),
-            _ => "Every %d days".localized().format(interval)
+            1 => "Daily".localized,
+            2 => "Every other day".localized,
+            _ => "Every %d days".localized.format(interval)
         };
 
         private static string buildWeeklyPattern(int interval, List<string> byDay)
@@ -442,9 +442,9 @@ namespace IxvoTia
             if (byDay.Count == 0)
                 return interval switch
                 {
-                    1 => "Weekly".localized(),
-                    2 => "Every other week".localized(),
-                    _ => "Every %d weeks".localized().format(interval)
+                    1 => "Weekly".localized,
+                    2 => "Every other week".localized,
+                    _ => "Every %d weeks".localized.format(interval)
                 };
 
             var set = byDay.ToHashSet();
@@ -452,13 +452,13 @@ namespace IxvoTia
             // SetEquals ignores order and duplicates, so "FR,MO,TU,WE,TH" also reads as weekdays.
             if (set.SetEquals(["MO", "TU", "WE", "TH", "FR"]))
                 return interval == 1
-                    ? "Every weekday".localized()
-                    : "Every %d weeks on weekdays".localized().format(interval);
+                    ? "Every weekday".localized
+                    : "Every %d weeks on weekdays".localized.format(interval);
 
             if (set.SetEquals(["SA", "SU"]))
                 return interval == 1
-                    ? "Every weekend".localized()
-                    : "Every %d weeks on weekends".localized().format(interval);
+                    ? "Every weekend".localized
+                    : "Every %d weeks on weekends".localized.format(interval);
 
             var days = dayMap;
             // Day codes not in the map, such as positioned ones like "2MO", are dropped here. If
@@ -467,9 +467,9 @@ namespace IxvoTia
 
             return interval switch
             {
-                1 => "Every %@".localized().format(dayNames),
-                2 => "Every other week on %@".localized().format(dayNames),
-                _ => "Every %d weeks on %@".localized().format(interval, dayNames)
+                1 => "Every %@".localized.format(dayNames),
+                2 => "Every other week on %@".localized.format(dayNames),
+                _ => "Every %d weeks on %@".localized.format(interval, dayNames)
             };
         }
 
@@ -477,9 +477,9 @@ namespace IxvoTia
         {
             var baseText = interval switch
             {
-                1 => "Monthly".localized(),
-                2 => "Every other month".localized(),
-                _ => "Every %d months".localized().format(interval)
+                1 => "Monthly".localized,
+                2 => "Every other month".localized,
+                _ => "Every %d months".localized.format(interval)
             };
 
             if (byDay.Count > 0)
@@ -489,13 +489,13 @@ namespace IxvoTia
                 // BYMONTHDAY is used instead.
                 var positionedDays = byDay.Select(parseDayWithPosition).OfType<string>().ToList();
                 if (positionedDays.Count > 0)
-                    return "%@ on the %@".localized().format(baseText, formatList(positionedDays));
+                    return "%@ on the %@".localized.format(baseText, formatList(positionedDays));
             }
 
             // BYMONTHDAY is read only when BYDAY is empty or has no valid entry. BYDAY wins when
             // both are present.
             if (byMonthDay.Count > 0)
-                return "%@ on the %@".localized().format(baseText, formatList(byMonthDay.Select(formatMonthDay).ToList()));
+                return "%@ on the %@".localized.format(baseText, formatList(byMonthDay.Select(formatMonthDay).ToList()));
 
             return baseText;
         }
@@ -504,9 +504,9 @@ namespace IxvoTia
         {
             var baseText = interval switch
             {
-                1 => "Yearly".localized(),
-                2 => "Every other year".localized(),
-                _ => "Every %d years".localized().format(interval)
+                1 => "Yearly".localized,
+                2 => "Every other year".localized,
+                _ => "Every %d years".localized.format(interval)
             };
 
             var details = new List<string>();
@@ -516,7 +516,7 @@ namespace IxvoTia
                 var months = monthMap;
                 var names = byMonth.Select(month => months.GetValueOrDefault(month)).OfType<string>().ToList();
                 if (names.Count > 0)
-                    details.Add("in %@".localized().format(formatList(names)));
+                    details.Add("in %@".localized.format(formatList(names)));
             }
 
             if (byDay.Count > 0)
@@ -525,10 +525,10 @@ namespace IxvoTia
                 // even if none of the entries is valid.
                 var positioned = byDay.Select(parseDayWithPosition).OfType<string>().ToList();
                 if (positioned.Count > 0)
-                    details.Add("on the %@".localized().format(formatList(positioned)));
+                    details.Add("on the %@".localized.format(formatList(positioned)));
             }
             else if (byMonthDay.Count > 0)
-                details.Add("on the %@".localized().format(formatList(byMonthDay.Select(formatMonthDay).ToList())));
+                details.Add("on the %@".localized.format(formatList(byMonthDay.Select(formatMonthDay).ToList())));
 
             // Month details come before day details, for example "Yearly in March on the first
             // Sunday".
@@ -559,9 +559,9 @@ namespace IxvoTia
             // Negative values count back from the month's end. -1 gives "last day" and -3 gives
             // "third to last day".
             if (day == -1)
-                return "last day".localized();
+                return "last day".localized;
             if (day < -1)
-                return "%@ to last day".localized().format(ordinal(Math.Abs(day)));
+                return "%@ to last day".localized.format(ordinal(Math.Abs(day)));
             return ordinalNumber(day);
         }
 
@@ -573,28 +573,28 @@ namespace IxvoTia
             {
                 return n switch
                 {
-                    -1 => "last".localized(),
-                    -2 => "second to last".localized(),
-                    -3 => "third to last".localized(),
-                    -4 => "fourth to last".localized(),
-                    _ => "%@ to last".localized().format(ordinalNumber(Math.Abs(n)))
+                    -1 => "last".localized,
+                    -2 => "second to last".localized,
+                    -3 => "third to last".localized,
+                    -4 => "fourth to last".localized,
+                    _ => "%@ to last".localized.format(ordinalNumber(Math.Abs(n)))
                 };
             }
 
             return n switch
             {
-                1 => "first".localized(),
-                2 => "second".localized(),
-                3 => "third".localized(),
-                4 => "fourth".localized(),
-                5 => "fifth".localized(),
+                1 => "first".localized,
+                2 => "second".localized,
+                3 => "third".localized,
+                4 => "fourth".localized,
+                5 => "fifth".localized,
                 _ => ordinalNumber(n)
             };
         }
 
         private static string ordinalNumber(int n)
         {
-            return NumberFormatter.ordinal(n, Mitra.appLocale);
+            return NumberFormatter.ordinal(n, Daltalia.appLocale);
         }
 
         private static string? formatUntilDate(string until)
@@ -625,10 +625,10 @@ namespace IxvoTia
             if (date == null)
                 return null;
 
-            return (date ?? new Date()).format(DateTemplate.bestPattern("yMMMd", Mitra.appLocale), Mitra.appLocale);
+            return (date ?? new Date()).format(DateTemplate.bestPattern("yMMMd", Daltalia.appLocale), Daltalia.appLocale);
         }
 
         private static string formatList(List<string> items) =>
-            Acheron.ListFormatter.format(items, Mitra.appLocale);
+            Acheron.ListFormatter.format(items, Daltalia.appLocale);
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acheron;
-using Acheron.Acheron_cs;
 using Microsoft.UI.Xaml;
 
 namespace IxvoTia
@@ -86,7 +85,7 @@ namespace IxvoTia
             var isPrimary = device.id == Observers.user.user?.raw.primaryDeviceId;
             var isCurrent = device.id == DaltaliaAPI.deviceId;
 
-            var alert = new Alert(name(device), style: Alert.Style.action_sheet) { sourceView = cell };
+            var alert = new Alert(name(device), style: Alert.Style.actionSheet) { sourceView = cell };
             if (!isPrimary)
             {
                 alert.addAction("Make Primary".localized, Alert.ActionStyle.all,

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using Acheron;
-using Acheron.Acheron_cs;
 using Microsoft.UI.Xaml;
 
 namespace IxvoTia

@@ -1,7 +1,5 @@
 using System;
 using Acheron;
-using Acheron.Acheron_cs;
-
 namespace IxvoTia
 {
     /// <summary>
@@ -20,8 +18,8 @@ namespace IxvoTia
         readonly ImageView iconImageView = new(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
         readonly Label titleLabel = new(null!, null!) { numberOfLines = 0 };
         readonly Label messageLabel = new(null!, null!) { numberOfLines = 0 };
-        readonly AEButton turnOffButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-        readonly AEButton cancelButton = AEButtonDaltalia.daltaliaSystem();
+        readonly AEButton turnOffButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+        readonly AEButton cancelButton = AEButtonMitra.mitraSystem();
         AEViewController loadingModal;                    // the loading sheet, while it is shown
 
         static Pen titlePen => new(FontDaltalia.book(22 * Units.S), Theme.textTitle);
@@ -121,7 +119,7 @@ namespace IxvoTia
         {
             base.colorSubviews();
             base.view.backgroundColor = Theme.backMain;
-            iconImageView.tintColor = ColorDaltalia.daltaliaAccentText;
+            iconImageView.tintColor = ColorMitra.mitraAccentText;
             cancelButton.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textSubtle);
         }
 

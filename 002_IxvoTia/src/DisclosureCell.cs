@@ -14,7 +14,7 @@ internal sealed class DisclosureCell : DMTableViewCell
     private bool tinted;
     private bool subtle;
 
-    public DisclosureCell() : base(Acheron.AETableViewCell.Style.plain)
+    public DisclosureCell() : base(Acheron.AETableViewCell.Style.@default)
     {
         addSubview(dotView);
         addSubview(titleLabel);
@@ -43,7 +43,7 @@ internal sealed class DisclosureCell : DMTableViewCell
     public override void layoutSubviews()
     {
         base.layoutSubviews();
-        titleLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), tinted ? ColorDaltalia.daltaliaAccentText : subtle ? Theme.textSubtle : Theme.textTitle);
+        titleLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), tinted ? ColorMitra.mitraAccentText : subtle ? Theme.textSubtle : Theme.textTitle);
         valueLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle,
             Screen.layoutIsRTL ? Alignment.left : Alignment.right);
         var trailing = ScreenSettings.rowInset + (accessoryType == Acheron.AETableViewCell.Accessory.none ? 0 : Units.s(24));

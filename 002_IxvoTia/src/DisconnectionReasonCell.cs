@@ -16,8 +16,8 @@ public class DisconnectionReasonCell : AEView
 	public bool revealsTimestampOnSwipe;
 	public readonly AEView containerView = new();
 	private readonly Border containerShape = new() { BorderThickness = new Microsoft.UI.Xaml.Thickness(1f), IsHitTestVisible = false };
-	public readonly ImageView iconView = new(Image.named("Phone")?.withRenderingMode(true)!) { contentMode = ImageView.ContentMode.AspectFit };
-	public readonly ImageView avatarView = new(null!) { contentMode = ImageView.ContentMode.AspectFill };
+	public readonly ImageView iconView = new(Image.named("Phone")?.withRenderingMode(true)!) { contentMode = ImageView.ContentMode.scaleAspectFit };
+	public readonly ImageView avatarView = new(null!) { contentMode = ImageView.ContentMode.scaleAspectFill };
 	public readonly Label reasonLabel = new(null!, null!);
 	public readonly Label timeLabel = new(null!, null!);
 
@@ -54,7 +54,7 @@ public class DisconnectionReasonCell : AEView
 
 	private void onAppIconChanged()
 	{
-		if (isMitraAvatar) avatarView.image = Mitra.appIconImage;
+		if (isMitraAvatar) avatarView.image = Daltalia.appIconImage;
 	}
 
 	private void resetShift()
@@ -117,7 +117,7 @@ public class DisconnectionReasonCell : AEView
 
 	public void setMitraAvatar()
 	{
-		this.avatarView.image = Mitra.appIconImage;
+		this.avatarView.image = Daltalia.appIconImage;
 		this.isMitraAvatar = true;
 	}
 
@@ -136,8 +136,8 @@ public class DisconnectionReasonCell : AEView
 
 	public override void layoutSubviews()
 	{
-		this.reasonLabel.pen = new Pen(FontMitra.medium(14 * Units.S), textTitle, Alignment.Leading);
-		this.timeLabel.pen = new Pen(FontMitra.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
+		this.reasonLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), textTitle, Alignment.Leading);
+		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
 
 		var iconPadding = Units.s(14);
 		var avatarSize = Units.s(24);

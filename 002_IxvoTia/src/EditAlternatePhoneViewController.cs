@@ -27,12 +27,12 @@ namespace IxvoTia {
             };
             countryCodePicker = new CountryCodePicker();
             countryCodeBg = new ColorView(Theme.backControl);
-            phoneNumberField = TextFieldDaltalia.daltaliaInput();
+            phoneNumberField = TextFieldMitra.mitraInput();
             phoneNumberBg = new ColorView(Theme.backControl);
             sameNumberLabel = new Label(null);
-            continueButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-            removeButton = AEButtonDaltalia.daltaliaSystem();
-            numberCancelButton = AEButtonDaltalia.daltaliaSystem();
+            continueButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+            removeButton = AEButtonMitra.mitraSystem();
+            numberCancelButton = AEButtonMitra.mitraSystem();
             
             verifyContainer = new AEView();
             verifyTitleLabel = new Label(null) { numberOfLines = 0 };
@@ -40,15 +40,15 @@ namespace IxvoTia {
             checkItem1 = new VerifyItemView("Daltalia also picks up inbound calls to here".localized);
             checkItem2 = new VerifyItemView("Outbound calls still default from your primary".localized);
             checkItem3 = new VerifyItemView("Switch outbound caller IDs via Memories".localized);
-            startVerifyButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
-            verifyCancelButton = AEButtonDaltalia.daltaliaSystem();
+            startVerifyButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
+            verifyCancelButton = AEButtonMitra.mitraSystem();
             
             callingContainer = new AEView();
             callingTitleLabel = new Label(null) { numberOfLines = 0 };
             callingNoteLabel = new Label(null) { numberOfLines = 0 };
             codeDisplayBg = new ColorView(Theme.backControl);
             codeLabel = new Label(null);
-            goBackButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
+            goBackButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
             
             outboundContainer = new AEView();
             outboundIconView = new ImageView(null) {
@@ -56,7 +56,7 @@ namespace IxvoTia {
             };
             outboundTitleLabel = new Label(null) { numberOfLines = 0 };
             outboundNoteLabel = new Label(null) { numberOfLines = 0 };
-            outboundOKButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
+            outboundOKButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
             
             preferredContentSize = new Size(Units.s(520), Units.s(540));
         }
@@ -137,7 +137,7 @@ namespace IxvoTia {
             numberScrollView.contentView.addSubview(phoneNumberBg);
             phoneNumberField.Background = null;
             phoneNumberField.placeholder = "Phone number".localized;
-            phoneNumberField.keyboardType = TextField.KeyboardType.phonePad;
+            phoneNumberField.keyboardType = TextField.KeyboardType.phone;
             phoneNumberField.onChange = phoneNumberChanged;
             phoneNumberBg.addSubview(phoneNumberField);
             
@@ -696,7 +696,7 @@ namespace IxvoTia {
             var url = alternateForwardingChatGPTURL();
             dismiss(true, () => {
                 onComplete?.Invoke();
-                if (url is not null) DaltaliaWebPresenter.open(url);
+                if (url is not null) MitraWebPresenter.open(url);
             });
         }
 

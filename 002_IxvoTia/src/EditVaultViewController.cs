@@ -10,7 +10,7 @@ internal class VaultNoteCell : DMTableViewCell
    public System.Action<string>? onChanged;
    readonly TextField field = new TextField(true);
 
-   public VaultNoteCell() : base(AETableViewCell.Style.none)
+   public VaultNoteCell() : base(AETableViewCell.Style.@default)
    {
       this.field.autocorrection = false;
       this.field.onChange = (text) => this.onChanged?.Invoke(text);
@@ -50,11 +50,11 @@ internal class VaultAddFieldCell : DMTableViewCell
    readonly ImageView plusView;
    readonly Label label;
 
-   public VaultAddFieldCell() : base(AETableViewCell.Style.none)
+   public VaultAddFieldCell() : base(AETableViewCell.Style.@default)
    {
       this.plusView = new ImageView(ImageDaltalia.daltalia("plus")) { contentMode = ImageView.ContentMode.scaleAspectFit };
       this.label = new Label();
-      this.plusView.tintColor = ColorDaltalia.daltaliaAccentText;
+      this.plusView.tintColor = ColorMitra.mitraAccentText;
       this.addSubview(this.plusView);
       this.label.text = StringAcheron.localized("Add field");
       this.addSubview(this.label);
@@ -66,7 +66,7 @@ internal class VaultAddFieldCell : DMTableViewCell
       base.layoutSubviews();
       this.label.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
-         ColorDaltalia.daltaliaAccentText,
+         ColorMitra.mitraAccentText,
          Alignment.topLeft);
       this.left(this.plusView, ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
       this.left(this.label,
@@ -83,7 +83,7 @@ internal class VaultPriorityCell : DMTableViewCell
    readonly Label placeLabel;
    readonly ImageView chevron;
 
-   public VaultPriorityCell() : base(AETableViewCell.Style.none)
+   public VaultPriorityCell() : base(AETableViewCell.Style.@default)
    {
       this.titleLabel = new Label() { text = StringAcheron.localized("Priority") };
       this.placeLabel = new Label();
@@ -136,11 +136,11 @@ internal class VaultDeleteCell : DMTableViewCell
    readonly ImageView iconView;
    readonly Label deleteLabel;
 
-   public VaultDeleteCell() : base(AETableViewCell.Style.none)
+   public VaultDeleteCell() : base(AETableViewCell.Style.@default)
    {
       this.iconView = new ImageView(Image.named("sDelete")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
       this.deleteLabel = new Label();
-      this.iconView.tintColor = ColorDaltalia.daltaliaSwipeDelete;
+      this.iconView.tintColor = ColorMitra.mitraSwipeDelete;
       this.addSubview(this.iconView);
       this.deleteLabel.text = StringAcheron.localized("Delete");
       this.addSubview(this.deleteLabel);
@@ -152,7 +152,7 @@ internal class VaultDeleteCell : DMTableViewCell
       base.layoutSubviews();
       this.deleteLabel.pen = new Pen(
          FontDaltalia.medium(13.0 * Units.S),
-         ColorDaltalia.daltaliaSwipeDelete,
+         ColorMitra.mitraSwipeDelete,
          Alignment.topLeft);
       // The label is as wide as its measured text plus 2 units of slack, capped at the width minus
       // 72 so long translations cannot push the icon off the row.
@@ -176,8 +176,8 @@ public class VaultFieldCell : DMTableViewCell
    public System.Action<string>? onChanged;
    public System.Action? onEndEditing;
    public System.Action? onToggleReveal;
-   readonly TextField field = TextFieldDaltalia.daltaliaInput();
-   readonly AEButton revealButton = AEButtonDaltalia.daltaliaSystem();
+   readonly TextField field = TextFieldMitra.mitraInput();
+   readonly AEButton revealButton = AEButtonMitra.mitraSystem();
    readonly Label titleLabel = new Label();
    System.Func<string, string>? format;
    bool invalid;
@@ -185,7 +185,7 @@ public class VaultFieldCell : DMTableViewCell
    /// The title label, when present, replaces the placeholder, and the field starts after the
    /// title.
    /// </summary>
-   public VaultFieldCell() : base(AETableViewCell.Style.none)
+   public VaultFieldCell() : base(AETableViewCell.Style.@default)
    {
       this.field.autocorrection = false;
       this.field.onChange = (text) => this.editingChanged(text);
@@ -253,11 +253,11 @@ public class VaultFieldCell : DMTableViewCell
       base.layoutSubviews();
       this.field.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
-         this.invalid ? ColorDaltalia.daltaliaSwipeDelete : Theme.textBold,
+         this.invalid ? ColorMitra.mitraSwipeDelete : Theme.textBold,
          Alignment.topLeft);
       this.revealButton.pen = PenFitting.fitting(new Pen(
          FontDaltalia.regular(13.0 * Units.S),
-         ColorDaltalia.daltaliaAccentText,
+         ColorMitra.mitraAccentText,
          Alignment.center),
          this.revealButton.title ?? "",
          Units.s(104.0));

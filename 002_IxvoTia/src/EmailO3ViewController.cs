@@ -78,10 +78,10 @@ namespace IxvoTia {
 			base.viewDidLayoutSubviews();
 			double contentWidth = Math.Min(Units.s(354), view.width - Units.s(32));
 			
-			primaryButton.pen = new Pen(FontMitra.medium(14 * Units.S), ColorAcheron.white, Alignment.center);
+			primaryButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorAcheron.white, Alignment.center);
 			primaryButton.radius = Units.s(8);
-			secondaryButton.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textTitle, Alignment.center);
-			emailField.pen = new Pen(FontMitra.regular(16 * Units.S), Theme.textButton, Alignment.leading);
+			secondaryButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.center);
+			emailField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton, Alignment.leading);
 			emailView.cornerRadius = Units.s(8);
 			
 			instructionLabel.top(0, Units.s(96), contentWidth, Units.s(64));

@@ -71,7 +71,7 @@ namespace IxvoTia
 		)
 		{
 			// Close the pushed chat first; the sheet does not sit over it.
-			Mitra.rootShell?.chatViewController?.programmaticallyDismiss();
+			Daltalia.rootShell?.chatViewController?.programmaticallyDismiss();
 
 			var vc = new EmailVerificationSheetViewController();
 			vc.isEditingExistingEmail = isEditingExistingEmail;
@@ -125,25 +125,25 @@ namespace IxvoTia
 		{
 			if (isBusy || !EmailO3ViewController.isPlausibleEmail(pendingEmail)) return;
 			setBusy(true);
-			MitraAPI.requestEmailVerification(pendingEmail, result => {
+			DaltaliaAPI.requestEmailVerification(pendingEmail, result => {
 				DispatchQueue.main.async(() => {
 					switch (result)
 					{
-						case MitraAPI.EmailVerificationSendResult.AlreadyVerified:
+						case DaltaliaAPI.EmailVerificationSendResult.AlreadyVerified:
 							// The address was already verified on the server, so this skips stage
 							// 2 and runs the confirm path directly. That path clears isBusy itself
 							// when it finishes.
 							confirmPreparedVerification();
 							break;
 
-						case MitraAPI.EmailVerificationSendResult.Sent:
+						case DaltaliaAPI.EmailVerificationSendResult.Sent:
 							setBusy(false);
 							applyVerificationStage();
 							break;
 
 						// A failure with no error attached leaves isBusy set, so the sheet stays
 						// locked until it is dismissed.
-						case MitraAPI.EmailVerificationSendResult.Failed failed:
+						case DaltaliaAPI.EmailVerificationSendResult.Failed failed:
 							if (failed.error is { } error)
 							{
 								handleVerificationSendFailure(error);
@@ -161,16 +161,16 @@ namespace IxvoTia
 				emailAlreadyInUse: Firebase.emailVerificationEmailAlreadyInUse(error));
 		}
 
-		// Same endpoint as the first send (see MitraAPI.requestEmailVerification).
+		// Same endpoint as the first send (see DaltaliaAPI.requestEmailVerification).
 		void resendVerificationEmail()
 		{
 			if (isBusy) return;
 			setBusy(true);
-			MitraAPI.requestEmailVerification(pendingEmail, result => {
+			DaltaliaAPI.requestEmailVerification(pendingEmail, result => {
 				DispatchQueue.main.async(() => {
 					// Any result except Failed counts as a successful resend, AlreadyVerified
 					// included.
-					var success = result is not MitraAPI.EmailVerificationSendResult.Failed;
+					var success = result is not DaltaliaAPI.EmailVerificationSendResult.Failed;
 					setBusy(false);
 					showResendResult(success);
 				});
@@ -195,7 +195,7 @@ namespace IxvoTia
 		{
 			// The user is refreshed before onVerified runs, so callbacks that read Observers.user
 			// see the new verification state.
-			MitraAPI.confirmEmailVerification(pendingEmail, _ => {
+			DaltaliaAPI.confirmEmailVerification(pendingEmail, _ => {
 				Observers.user.refreshUser(() => {
 					DispatchQueue.main.async(() => {
 						setBusy(false);
@@ -217,7 +217,7 @@ namespace IxvoTia
 			// Skipped while busy so it does not race a Continue tap. An empty pendingEmail means
 			// nothing was ever sent.
 			if (stage != Stage.awaitingVerification || isBusy || pendingEmail.Length == 0) return;
-			MitraAPI.confirmEmailVerification(pendingEmail, _ => {
+			DaltaliaAPI.confirmEmailVerification(pendingEmail, _ => {
 				Observers.user.refreshUser(() => {
 					DispatchQueue.main.async(() => {
 						onVerified?.Invoke();
@@ -360,11 +360,11 @@ namespace IxvoTia
 			var margin = 24.s();
 			var contentWidth = view.width - margin * 2;
 
-			titleLabel.pen = new() { font = FontMitra.medium(18 * Units.S), color = Theme.textTitle, align = Alignment.natural };
-			noteLabel.pen = new() { font = FontMitra.regular(13 * Units.S), color = Theme.textSubtle, align = Alignment.natural };
-			emailField.pen = new() { font = FontMitra.regular(14 * Units.S), color = Theme.textTitle, align = Alignment.natural };
-			doneButton.pen = new() { font = FontMitra.medium(13 * Units.S), color = ColorAcheron.white, align = Alignment.center };
-			secondaryButton.pen = new() { font = FontMitra.regular(13 * Units.S), color = Theme.textTitle, align = Alignment.center };
+			titleLabel.pen = new() { font = FontDaltalia.medium(18 * Units.S), color = Theme.textTitle, align = Alignment.natural };
+			noteLabel.pen = new() { font = FontDaltalia.regular(13 * Units.S), color = Theme.textSubtle, align = Alignment.natural };
+			emailField.pen = new() { font = FontDaltalia.regular(14 * Units.S), color = Theme.textTitle, align = Alignment.natural };
+			doneButton.pen = new() { font = FontDaltalia.medium(13 * Units.S), color = ColorAcheron.white, align = Alignment.center };
+			secondaryButton.pen = new() { font = FontDaltalia.regular(13 * Units.S), color = Theme.textTitle, align = Alignment.center };
 
 			// Heights are rounded up with Ceiling so the last line of wrapped text is not clipped.
 			titleLabel.topLeft(margin, margin, contentWidth, Math.Ceiling(titleLabel.textHeight(contentWidth)));
@@ -422,9 +422,9 @@ namespace IxvoTia
 				// be read before any instance exists.
 				var contentWidth = MacModalAffordance.defaultWidth - 62.s();
 				var titleHeight = Math.Ceiling(StringPen.size("Add your email".localized,
-					new() { font = FontMitra.book(22 * Units.S), color = Theme.textTitle, align = Alignment.center }, contentWidth).Height);
+					new() { font = FontDaltalia.book(22 * Units.S), color = Theme.textTitle, align = Alignment.center }, contentWidth).Height);
 				var noteHeight = Math.Ceiling(StringPen.size("Get receipts and account notices".localized,
-					new() { font = FontMitra.regular(14 * Units.S), color = Theme.textSubtle, align = Alignment.center }, contentWidth).Height);
+					new() { font = FontDaltalia.regular(14 * Units.S), color = Theme.textSubtle, align = Alignment.center }, contentWidth).Height);
 				// The sum is the top margin, title, gap, note, gap, field, gap, button row,
 				// padding and bottom margin, in that order. Keep it in step with any change to
 				// those spacings.

@@ -350,7 +350,7 @@ public class EmailVerificationSheetViewController : DMViewController
         emailBox.addSubview(emailField);
         view.addSubview(emailBox);
 
-        doneButton.fillColor = ColorDaltalia.get_daltaliaAccent();
+        doneButton.fillColor = ColorMitra.mitraAccent;
         doneButton.disabledAlpha = 0.4;
         doneButton.title = StringAcheron.get_localized("Continue");
         view.addSubview(doneButton);

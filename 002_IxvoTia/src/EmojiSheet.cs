@@ -207,7 +207,7 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 			table.reloadData();
 		}
 		ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)table, Units.s(8), Units.s(56), ViewAcheron.get_width(this) - Units.s(16), ViewAcheron.get_height(this) - Units.s(56) - category);
-		empty.pen = new Pen(Font.system(15 * Units.S), new Windows.UI.Color?(Theme.textSubtle), Alignment.Center, null, 0, 1, false, false);
+		empty.pen = new Pen(Font.system(15 * Units.S), new Windows.UI.Color?(Theme.textSubtle), Alignment.center, null, 0, 1, false, false);
 		ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)empty, 0, Units.s(80), ViewAcheron.get_width(this), Units.s(24));
 		ViewAcheron.bottomLeft((Microsoft.UI.Xaml.UIElement)separator, 0, -category, ViewAcheron.get_width(this), Units.s(0.5));
 		// one category per equal segment, like a tab bar
@@ -216,7 +216,7 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 		{
 			ViewAcheron.bottomLeft((Microsoft.UI.Xaml.UIElement)groupButtons[i], Units.s(8) + segment * i + (segment - Units.s(34)) / 2, -Units.s(5), Units.s(34), Units.s(34));
 			ViewAcheron.set_cornerRadius((Microsoft.UI.Xaml.UIElement)groupButtons[i], Units.s(8));
-			groupButtons[i].pen = new Pen(Font.system(18 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.Center, null, 0, 1, false, false);
+			groupButtons[i].pen = new Pen(Font.system(18 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.center, null, 0, 1, false, false);
 		}
 	}
 }
@@ -264,7 +264,7 @@ internal class EmojiRow: AEView
 		{
 			ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)buttons[i], Units.s(42) * i, 0, Units.s(42), Units.s(42));
 			ViewAcheron.set_cornerRadius((Microsoft.UI.Xaml.UIElement)buttons[i], Units.s(10));
-			buttons[i].pen = new Pen(Font.system(26 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.Center, null, 0, 1, false, false);
+			buttons[i].pen = new Pen(Font.system(26 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.center, null, 0, 1, false, false);
 		}
 	}
 }

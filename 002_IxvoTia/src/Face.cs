@@ -55,7 +55,7 @@ public class Card : DMTableViewCell {
         // Visibility is fixed at construction from the face's zone; a later change of zone is not
         // reflected.
         dismissButton.isHidden = !face.zone.isDismissible;
-        dismissButton.image = ImageMitra.mitra("xmark")?.withRenderingMode(true);
+        dismissButton.image = ImageDaltalia.daltalia("xmark")?.withRenderingMode(true);
         dismissButton.addAction(dismissTapped);
         bubbleView.addSubview(dismissButton);
         colorSubviews();

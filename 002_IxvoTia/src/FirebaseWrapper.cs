@@ -37,7 +37,7 @@ public class FirebaseWrapper: Wrapper
 
 	public async Task<byte[]> data(
 		string path,
-		Wrapper.Method method = Wrapper.Method.GET,
+		Wrapper.Method method = Wrapper.Method.get,
 		IReadOnlyDictionary<string, object>? @params = null,
 		bool requiresAuth = true,
 		double? timeout = null)
@@ -73,7 +73,7 @@ public class FirebaseWrapper: Wrapper
 
 	public void requestData(
 		string path,
-		Wrapper.Method method = Wrapper.Method.GET,
+		Wrapper.Method method = Wrapper.Method.get,
 		IReadOnlyDictionary<string, object>? @params = null,
 		bool requiresAuth = true,
 		double? timeout = null,
@@ -102,7 +102,7 @@ public class FirebaseWrapper: Wrapper
 
 	public void requestJSON(
 		string path,
-		Wrapper.Method method = Wrapper.Method.GET,
+		Wrapper.Method method = Wrapper.Method.get,
 		IReadOnlyDictionary<string, object>? @params = null,
 		bool requiresAuth = true,
 		double? timeout = null,

@@ -9,5 +9,5 @@ public static class FontSettings {
     /// <summary>
     /// Row title font: regular 13pt.
     /// </summary>
-    public static Font rowTitle => FontMitra.regular(13 * Units.S);
+    public static Font rowTitle => FontDaltalia.regular(13 * Units.S);
 }

@@ -24,10 +24,10 @@ public class FullNameO2ViewController : O2ViewController
 	{
 		base.viewDidLoad();
 		noteLabel.numberOfLines = 0;
-		instructionLabel.text = "What's your\nfull name?".localized();
+		instructionLabel.text = "What's your\nfull name?".localized;
 		updateNote();
 		view.addSubview(fullNameView);
-		fullNameField.placeholder = "Full Name".localized();
+		fullNameField.placeholder = "Full Name".localized;
 		fullNameField.onChange = _ => nameFieldChanged();
 		fullNameView.addSubview(fullNameField);
 		// Starts disabled at 0.4 alpha; nameFieldChanged re-enables it once the field holds
@@ -62,8 +62,8 @@ public class FullNameO2ViewController : O2ViewController
 		// that note.
 		bool prefilled = fullNameField.text.Trim().Length > 0;
 		noteLabel.text = prefilled
-			? "We found this name in your contacts —\nmake sure it's right before continuing.".localized()
-			: "We couldn't find your name in your contacts,\nso tell Daltalia what to call you.".localized();
+			? "We found this name in your contacts —\nmake sure it's right before continuing.".localized
+			: "We couldn't find your name in your contacts,\nso tell Daltalia what to call you.".localized;
 		// The note's height is measured in layout, so changing its text needs a new layout pass.
 		view.setNeedsLayout();
 	}

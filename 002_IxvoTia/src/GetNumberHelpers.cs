@@ -39,12 +39,12 @@ namespace IxvoTia
         {
             // Also called from colorSubviews so titles, fill and pen are reapplied with the
             // current theme.
-            tMobileButton.title = "Just T-Mobile".localized();
-            otherButton.title = "Other".localized();
+            tMobileButton.title = "Just T-Mobile".localized;
+            otherButton.title = "Other".localized;
             foreach (var button in new[] { tMobileButton, otherButton })
             {
                 button.fillColor = Theme.backControl;
-                button.pen = new Pen(FontMitra.medium(17 * Units.S),
+                button.pen = new Pen(FontDaltalia.medium(17 * Units.S),
                     Theme.textTitle, Alignment.center);
             }
         }
@@ -55,9 +55,9 @@ namespace IxvoTia
         public override void setupSubviews()
         {
             base.setupSubviews();
-            titleLabel.text = "Select Your Carrier".localized();
+            titleLabel.text = "Select Your Carrier".localized;
             view.addSubview(titleLabel);
-            descriptionLabel.text = "Several carriers use T-Mobile's network. Please select yours.".localized();
+            descriptionLabel.text = "Several carriers use T-Mobile's network. Please select yours.".localized;
             view.addSubview(descriptionLabel);
             applyButtonStyles();
             // The flag is set before dismiss so the dismissal callback does not report a cancel as
@@ -79,8 +79,8 @@ namespace IxvoTia
         {
             base.layoutSubviews();
             var width = view.width - Units.s(48);
-            titleLabel.pen = new Pen(FontMitra.medium(24 * Units.S), Theme.textBold, Alignment.center);
-            descriptionLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            titleLabel.pen = new Pen(FontDaltalia.medium(24 * Units.S), Theme.textBold, Alignment.center);
+            descriptionLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
             titleLabel.top(0, Units.s(18), width, titleLabel.textHeight(width));
             descriptionLabel.top(0, titleLabel.bottomEdge + Units.s(12), width, descriptionLabel.textHeight(width));
             tMobileButton.top(0, descriptionLabel.bottomEdge + Units.s(28), width, Units.s(54));
@@ -179,11 +179,11 @@ namespace IxvoTia
         public override void setupSubviews()
         {
             base.setupSubviews();
-            titleLabel.text = "Select Your Carrier".localized();
+            titleLabel.text = "Select Your Carrier".localized;
             view.addSubview(titleLabel);
-            descriptionLabel.text = "Several carriers use T-Mobile's network. Please select yours.".localized();
+            descriptionLabel.text = "Several carriers use T-Mobile's network. Please select yours.".localized;
             view.addSubview(descriptionLabel);
-            searchBar.placeholder = "Search carriers".localized();
+            searchBar.placeholder = "Search carriers".localized;
             searchBar.textField.autocorrection = false;
             searchBar.onTextChange = searchTextChanged;
             searchBar.onSearch = () => searchBar.resignFirstResponder();
@@ -194,7 +194,7 @@ namespace IxvoTia
             carrierTable.separatorInsetLeft = Units.s(16);
             carrierTable.Background = null;
             view.addSubview(carrierTable);
-            emptyLabel.text = "No carriers found".localized();
+            emptyLabel.text = "No carriers found".localized;
             emptyLabel.isHidden = true;
             view.addSubview(emptyLabel);
             // Deferred to the next main-queue turn so the table has its rows and size before
@@ -229,9 +229,9 @@ namespace IxvoTia
         {
             base.layoutSubviews();
             var width = view.width - Units.s(48);
-            titleLabel.pen = new Pen(FontMitra.medium(24 * Units.S), Theme.textBold, Alignment.center);
-            descriptionLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
-            emptyLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            titleLabel.pen = new Pen(FontDaltalia.medium(24 * Units.S), Theme.textBold, Alignment.center);
+            descriptionLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            emptyLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
             // Unlike the other two sheets, this one offsets by the top safe-area inset.
             titleLabel.top(0, safeAreaInsets.top + Units.s(18), width, titleLabel.textHeight(width));
             descriptionLabel.top(0, titleLabel.bottomEdge + Units.s(12), width, descriptionLabel.textHeight(width));
@@ -254,7 +254,7 @@ namespace IxvoTia
             var cell = tableView.dequeue<AETableViewCell>("carrier",
                 () => new AETableViewCell(AETableViewCell.Style.Default));
             cell.textLabel.text = filteredCarriers[indexPath.row];
-            cell.textLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textBold,
+            cell.textLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold,
                 Alignment.left);
             return cell;
         }
@@ -267,9 +267,9 @@ namespace IxvoTia
             // Read before the alert opens so the confirmed name is the row tapped, even if the
             // filter changes while the alert is up.
             var selected = filteredCarriers[indexPath.row];
-            new Alert(selected, "Confirm %@ as your carrier?".localized().format(selected))
-                .addAction("Cancel".localized(), Alert.ActionStyle.Cancel)
-                .addAction("Confirm".localized(), Alert.ActionStyle.Default, () =>
+            new Alert(selected, "Confirm %@ as your carrier?".localized.format(selected))
+                .addAction("Cancel".localized, Alert.ActionStyle.cancel)
+                .addAction("Confirm".localized, Alert.ActionStyle.@default, () =>
                 {
                     // Set before dismissing so presentationControllerDidDismiss does not also fire
                     // onDismissed; cancelling the alert leaves the sheet open and the flag false.
@@ -309,9 +309,9 @@ namespace IxvoTia
 
         private void applyNextButtonStyle()
         {
-            nextButton.title = "Next".localized();
+            nextButton.title = "Next".localized;
             nextButton.fillColor = Theme.backControl;
-            nextButton.pen = new Pen(FontMitra.medium(17 * Units.S),
+            nextButton.pen = new Pen(FontDaltalia.medium(17 * Units.S),
                 Theme.textTitle, Alignment.center);
         }
 
@@ -323,9 +323,9 @@ namespace IxvoTia
         public override void setupSubviews()
         {
             base.setupSubviews();
-            titleLabel.text = "Note".localized();
+            titleLabel.text = "Note".localized;
             view.addSubview(titleLabel);
-            iconView.image = ImageMitra.mitra("exclamationmark.triangle.fill");
+            iconView.image = ImageDaltalia.daltalia("exclamationmark.triangle.fill");
             view.addSubview(iconView);
             view.addSubview(descriptionLabel);
             applyNextButtonStyle();
@@ -341,8 +341,8 @@ namespace IxvoTia
             view.backgroundColor = Theme.backMain;
             iconView.tintColor = ColorMitra.mitraSwipeDelete;
             applyNextButtonStyle();
-            nevermindButton.title = "Nevermind".localized();
-            nevermindButton.pen = new Pen(FontMitra.regular(14 * Units.S),
+            nevermindButton.title = "Nevermind".localized;
+            nevermindButton.pen = new Pen(FontDaltalia.regular(14 * Units.S),
                 Theme.textSubtle, Alignment.center);
         }
 
@@ -350,8 +350,8 @@ namespace IxvoTia
         {
             base.layoutSubviews();
             var width = view.width - Units.s(48);
-            titleLabel.pen = new Pen(FontMitra.medium(24 * Units.S), Theme.textBold, Alignment.center);
-            descriptionLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            titleLabel.pen = new Pen(FontDaltalia.medium(24 * Units.S), Theme.textBold, Alignment.center);
+            descriptionLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
             titleLabel.top(0, Units.s(18), width, titleLabel.textHeight(width));
             // Laid out from the bottom up: the "Nevermind" button sits above the bottom safe area
             // and "Next" sits 4 units above it.

@@ -7,7 +7,7 @@ namespace IxvoTia;
 public class GlassView : AEView {
     public AEView contentView => this;
 
-    public static GlassView glass(MitraGlassStyle style = MitraGlassStyle.regular, bool interactive = false, Color? tint = null) {
+    public static GlassView glass(DaltaliaGlassStyle style = DaltaliaGlassStyle.regular, bool interactive = false, Color? tint = null) {
         GlassView result = new GlassView();
         result.applyGlass(style, interactive, tint);
         return result;
@@ -15,7 +15,7 @@ public class GlassView : AEView {
 
     public static GlassView glassContainer(double spacing = 0) => new GlassView();
 
-    public void applyGlass(MitraGlassStyle style = MitraGlassStyle.regular, bool interactive = false, Color? tint = null) {
+    public void applyGlass(DaltaliaGlassStyle style = DaltaliaGlassStyle.regular, bool interactive = false, Color? tint = null) {
         // Style and interactive are accepted but only the tint, or backPopup when it is null,
         // changes the view.
         this.backgroundColor = tint ?? Theme.backPopup;

@@ -41,18 +41,18 @@ public class GoogleFiVerificationViewController : DMViewController
 
 		readonly Label titleLabel = new Label(){ numberOfLines = 0 };
 		readonly Label descriptionLabel = new Label(){ numberOfLines = 0 };
-		readonly AEButton numberPill = AEButtonDaltalia.daltaliaCustom();
+		readonly AEButton numberPill = AEButtonMitra.mitraCustom();
 		readonly Label numberLabel = new Label(){};
-		readonly ImageView copyIcon = new ImageView { contentMode = Acheron.ImageView.ContentMode.aspectFit };
+		readonly ImageView copyIcon = new ImageView { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit };
 		readonly Label copiedLabel = new Label(){};
-		readonly AEButton nextButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
-		readonly AEButton nevermindButton = AEButtonDaltalia.daltaliaSystem();
+		readonly AEButton nextButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
+		readonly AEButton nevermindButton = AEButtonMitra.mitraSystem();
 
 		void copyNumber()
 		{
 				Pasteboard.general.@string = forwardingNumber;
-				copiedLabel.text = "Copied!".localized();
-				copiedLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), ColorDaltalia.daltaliaAccentText);
+				copiedLabel.text = "Copied!".localized;
+				copiedLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), ColorMitra.mitraAccentText);
 				// Restores the hint after 2 seconds; taps in between schedule more restores, and
 				// the earliest one resets the text.
 				DispatchQueue.main.asyncAfter(2, () =>
@@ -64,7 +64,7 @@ public class GoogleFiVerificationViewController : DMViewController
 
 		void applyNextButtonStyle()
 		{
-				nextButton.title = "Next".localized();
+				nextButton.title = "Next".localized;
 				nextButton.fillColor = Theme.backControl;
 				nextButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle);
 		}
@@ -72,11 +72,11 @@ public class GoogleFiVerificationViewController : DMViewController
 		public override void setupSubviews()
 		{
 				base.setupSubviews();
-				titleLabel.text = "Verify With Google Fi".localized();
+				titleLabel.text = "Verify With Google Fi".localized;
 				view.addSubview(titleLabel);
 				// The pill has no title text, so its accessible name and help text are set
 				// explicitly.
-				Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(numberPill, "Copy".localized());
+				Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(numberPill, "Copy".localized);
 				Microsoft.UI.Xaml.Automation.AutomationProperties.SetHelpText(numberPill, ScreenSettings.tapToCopy);
 				numberPill.addAction(copyNumber);
 				view.addSubview(numberPill);
@@ -86,7 +86,7 @@ public class GoogleFiVerificationViewController : DMViewController
 				numberPill.addSubview(copyIcon);
 				copiedLabel.text = ScreenSettings.tapToCopy;
 				view.addSubview(copiedLabel);
-				descriptionLabel.text = "Open the Google Fi app, go to your call forwarding settings, and add this number. When prompted, just verify the number — do NOT turn on \"Forward call to this number\" or all your calls will be forwarded. Once verified, tap Next.".localized();
+				descriptionLabel.text = "Open the Google Fi app, go to your call forwarding settings, and add this number. When prompted, just verify the number — do NOT turn on \"Forward call to this number\" or all your calls will be forwarded. Once verified, tap Next.".localized;
 				view.addSubview(descriptionLabel);
 				applyNextButtonStyle();
 				nextButton.addAction(() =>
@@ -108,10 +108,10 @@ public class GoogleFiVerificationViewController : DMViewController
 				base.colorSubviews();
 				view.backgroundColor = Theme.backMain;
 				numberPill.fillColor = Theme.backControl;
-				copyIcon.tintColor = ColorDaltalia.daltaliaAccentText;
+				copyIcon.tintColor = ColorMitra.mitraAccentText;
 				copiedLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
 				applyNextButtonStyle();
-				nevermindButton.title = "Nevermind".localized();
+				nevermindButton.title = "Nevermind".localized;
 				nevermindButton.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 		}
 
@@ -121,7 +121,7 @@ public class GoogleFiVerificationViewController : DMViewController
 				var contentWidth = view.width - Units.s(48);
 				titleLabel.pen = new Pen(FontDaltalia.medium(24 * Units.S), Theme.textBold);
 				descriptionLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle);
-				numberLabel.pen = new Pen(FontDaltalia.medium(22 * Units.S), ColorDaltalia.daltaliaAccentText);
+				numberLabel.pen = new Pen(FontDaltalia.medium(22 * Units.S), ColorMitra.mitraAccentText);
 
 				titleLabel.top(0, Units.s(18), contentWidth, titleLabel.textHeight(contentWidth), false);
 				descriptionLabel.top(0, titleLabel.bottomEdge + Units.s(12), contentWidth, descriptionLabel.textHeight(contentWidth), false);

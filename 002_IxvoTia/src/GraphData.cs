@@ -105,7 +105,7 @@ public static class GraphDataBuilder {
 				id: path,
 				title: path.Split('/').Last(),
 				radius: 20d.s(),
-				color: ColorDaltalia.daltaliaPlum,
+				color: ColorMitra.mitraPlum,
 				iconName: "Folder",
 				isFolder: true,
 				memoryCount: count + memoriesCount,
@@ -129,7 +129,7 @@ public static class GraphDataBuilder {
 				id: group.memoryTitle,
 				title: group.memoryTitle.Split('/').Last(),
 				radius: 20d.s(),
-				color: ColorDaltalia.daltaliaAccent,
+				color: ColorMitra.mitraAccent,
 				iconName: "pwMemories",
 				isFolder: false,
 				memoryCount: group.memories.Count,
@@ -148,12 +148,12 @@ public static class GraphDataBuilder {
 			if (!byTitle.ContainsKey(source.memoryTitle)) {
 				var label = source.type == "file" ? source.subtitle : source.memoryTitle.Split('/').Last();
 				var (icon, color) = source.type switch {
-					"website" => ("Globe", ColorDaltalia.daltaliaPeach),
-					"file" => ("Paperclip", ColorDaltalia.daltaliaPlum),
-					"image" => ("Photo", ColorDaltalia.daltaliaLavender),
-					"audio" => ("Waveform", ColorDaltalia.daltaliaAccent),
-					"video" => ("Play", ColorDaltalia.daltaliaLavender),
-					_ => ("Paperclip", ColorDaltalia.daltaliaPlum),
+					"website" => ("Globe", ColorMitra.mitraPeach),
+					"file" => ("Paperclip", ColorMitra.mitraPlum),
+					"image" => ("Photo", ColorMitra.mitraLavender),
+					"audio" => ("Waveform", ColorMitra.mitraAccent),
+					"video" => ("Play", ColorMitra.mitraLavender),
+					_ => ("Paperclip", ColorMitra.mitraPlum),
 				};
 				// Only these types get a file URL. Images get an image URL instead.
 				var iconable = source.type == "file" || source.type == "audio" || source.type == "video";

@@ -23,9 +23,9 @@ public class GraphNodeView : AEView
     private readonly Ellipse ring = new() { IsHitTestVisible = false };
     private readonly AEView circle = new();
     private readonly AEView innerGradient = new() { IsHitTestVisible = false };
-    private readonly ImageView mediaView = new((Image?)null) { contentMode = ImageView.ContentMode.AspectFill };
-    private readonly ImageView placeholder = new((Image?)null) { contentMode = ImageView.ContentMode.AspectFit };
-    private readonly ImageView icon = new((Image?)null) { contentMode = ImageView.ContentMode.AspectFit };
+    private readonly ImageView mediaView = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFill };
+    private readonly ImageView placeholder = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFit };
+    private readonly ImageView icon = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFit };
     private readonly Label label = new((Pen?)null, (string?)null) { numberOfLines = 2 };
     private bool iconFills;
 
@@ -141,7 +141,7 @@ public class GraphNodeView : AEView
         // The tint is cleared so the favicon shows in its own colours rather than as a white
         // silhouette.
         icon.tintColor = null;
-        icon.contentMode = ImageView.ContentMode.AspectFill;
+        icon.contentMode = ImageView.ContentMode.scaleAspectFill;
         iconFills = true;
         setNeedsLayout();
     }

@@ -19,32 +19,32 @@ namespace IxvoTia
             get
             {
                 var w = MacModalAffordance.defaultWidth - Units.s(24) * 2;
-                return Units.s(24) + Units.s(48) + Units.s(14) + titlePen.size("Headphones Recommended".localized(), w).Height + Units.s(10) + messagePen.size("For the best voice clone quality, please connect wired or Bluetooth headphones before recording.".localized(), w).Height + Units.s(20) + Units.s(50) + Units.s(24) + Units.s(10);
+                return Units.s(24) + Units.s(48) + Units.s(14) + titlePen.size("Headphones Recommended".localized, w).Height + Units.s(10) + messagePen.size("For the best voice clone quality, please connect wired or Bluetooth headphones before recording.".localized, w).Height + Units.s(20) + Units.s(50) + Units.s(24) + Units.s(10);
             }
         }
 
         readonly ImageView iconImageView = new ImageView() { contentMode = ImageView.ContentMode.center };
         readonly Label titleLabel = new Label() { numberOfLines = 0 };
         readonly Label messageLabel = new Label() { numberOfLines = 0 };
-        readonly AEButton dismissButton = AEButtonDaltalia.daltaliaGlass(Theme.glassStyle);
+        readonly AEButton dismissButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
 
         public override void setupSubviews()
         {
             iconImageView.image = Image.named("Headphones")?.withRenderingMode(true);
             view.addSubview(iconImageView);
 
-            titleLabel.text = "Headphones Recommended".localized();
+            titleLabel.text = "Headphones Recommended".localized;
             view.addSubview(titleLabel);
 
-            messageLabel.text = "For the best voice clone quality, please connect wired or Bluetooth headphones before recording.".localized();
+            messageLabel.text = "For the best voice clone quality, please connect wired or Bluetooth headphones before recording.".localized;
             view.addSubview(messageLabel);
 
-            dismissButton.title = "Got It".localized();
+            dismissButton.title = "Got It".localized;
             dismissButton.addAction(() => dismiss(true));
             view.addSubview(dismissButton);
 
             view.backgroundColor = Theme.backMain;
-            iconImageView.tintColor = ColorDaltalia.daltaliaAccentText;
+            iconImageView.tintColor = ColorMitra.mitraAccentText;
         }
 
         public override void layoutSubviews()

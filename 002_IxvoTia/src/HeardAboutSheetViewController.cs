@@ -11,8 +11,8 @@ public class HeardAboutSheetViewController : DMViewController
     readonly List<HeardAboutOptionView> optionViews;
     Label titleLabel = new Label();
     Label noteLabel = new Label();
-    AEButton doneButton = AEButtonDaltalia.daltaliaGlass();
-    AEButton notNowButton = AEButtonDaltalia.daltaliaSystem();
+    AEButton doneButton = AEButtonMitra.mitraGlass();
+    AEButton notNowButton = AEButtonMitra.mitraSystem();
 
     /// <summary>
     /// Stays null until an option is tapped; Done is disabled until then.

@@ -10,7 +10,7 @@ public class HomeViewController : DMViewController, AETableViewDataSource, AETab
     public Action onVisibleCardsChanged;
     public readonly AETableView tableView = new AETableView(AETableView.Style.plain);
 
-    private readonly AEButton callsButton = AEButtonDaltalia.daltaliaCustom();
+    private readonly AEButton callsButton = AEButtonMitra.mitraCustom();
     private readonly Label callsLabel = new Label();
     private readonly ImageView callsIcon = new ImageView(ImageDaltalia.daltalia("chevron.navigation.right")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
     private readonly AEView headerView = new AEView();
@@ -79,7 +79,7 @@ public class HomeViewController : DMViewController, AETableViewDataSource, AETab
                 presentCallAnsweringSetup();
                 break;
             case ChecklistStep.introduceDaltalia:
-                push(new IntroduceDaltaliaViewController());
+                push(new IntroduceMitraViewController());
                 break;
             case ChecklistStep.pronunciation:
             case ChecklistStep.people:
@@ -157,7 +157,7 @@ public class HomeViewController : DMViewController, AETableViewDataSource, AETab
         // other step returns without showing the sheet.
         if (!step.isConversational || step.isComplete || step.setupKey is not {} key) return;
         new Alert(null, null, Alert.Style.actionSheet) { sourceView = setupCard }
-            .addAction("Mark as Done".localized, Alert.ActionStyle.normal, () => markSetup(key))
+            .addAction("Mark as Done".localized, Alert.ActionStyle.@default, () => markSetup(key))
             .addAction("Cancel".localized, Alert.ActionStyle.cancel)
             .present(this);
     }

@@ -50,10 +50,10 @@ public sealed class ImagePageView : AEView {
 			VerticalScrollMode = ScrollMode.Auto
 		};
 
-		imageView = new ImageView(null) { contentMode = ImageView.ContentMode.aspectFit };
+		imageView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 		activityIndicator = new SpinnerView(SpinnerView.Size.large);
 		fileContainerView = new AEView();
-		fileIconView = new ImageView(null) { contentMode = ImageView.ContentMode.aspectFit };
+		fileIconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 		fileNameLabel = new Label(null, null) { numberOfLines = 2 };
 		openButton = AEButtonMitra.mitraSystem();
 
@@ -83,7 +83,7 @@ public sealed class ImagePageView : AEView {
 			openButton.title = "Open".localized;
 			openButton.fillColor = ColorMitra.mitraAccent;
 			openButton.addAction(() => {
-				ApplicationMitra.openMitra(url, this);
+				ApplicationDaltalia.openDaltalia(url, this);
 			});
 			fileContainerView.addSubview(openButton);
 
@@ -108,8 +108,8 @@ public sealed class ImagePageView : AEView {
 		imageView.tintColor = Theme.isDark ? ColorAcheron.white : ColorAcheron.rgb(0x555555);
 		fileContainerView.backgroundColor = Theme.backControl;
 		fileIconView.tintColor = iconColor;
-		fileNameLabel.pen = new Pen(FontMitra.regular(16d * Units.S), iconColor, Alignment.center);
-		openButton.pen = new Pen(FontMitra.medium(16d * Units.S), ColorAcheron.white, Alignment.center);
+		fileNameLabel.pen = new Pen(FontDaltalia.regular(16d * Units.S), iconColor, Alignment.center);
+		openButton.pen = new Pen(FontDaltalia.medium(16d * Units.S), ColorAcheron.white, Alignment.center);
 	}
 
 	private void loadFileDetails() {
@@ -128,7 +128,7 @@ public sealed class ImagePageView : AEView {
 			"zip" or "rar" or "7z" => "archivebox.fill",
 			_ => "doc.fill"
 		};
-		fileIconView.image = ImageMitra.mitra(iconName);
+		fileIconView.image = ImageDaltalia.daltalia(iconName);
 	}
 
 	/// <summary>
@@ -147,7 +147,7 @@ public sealed class ImagePageView : AEView {
 		ImageLoadingManager.shared.loadImage(url, ImageLoadingManager.Priority.high, false, (loaded) => {
 			activityIndicator.stopAnimating();
 			// A failed load shows a warning icon instead of leaving the spinner's empty space.
-			imageView.image = loaded ?? ImageMitra.mitra("exclamationmark.triangle");
+			imageView.image = loaded ?? ImageDaltalia.daltalia("exclamationmark.triangle");
 		});
 	}
 

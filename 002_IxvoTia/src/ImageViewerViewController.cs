@@ -46,7 +46,7 @@ namespace IxvoTia
 			// list shares the key used for the card-stack notification and for the saved page in
 			// cardStates.
 			uniqueId = StringComparer.Ordinal.GetHashCode(string.Concat(imageURLs.Select(url => url.OriginalString))).ToString();
-			modalPresentationStyle = ModalPresentationStyle.OverFullScreen;
+			modalPresentationStyle = ModalPresentationStyle.overFullScreen;
 		}
 
 		/// <summary>
@@ -80,7 +80,7 @@ namespace IxvoTia
 			pager.SelectedIndex = Math.Clamp(initialIndex, 0, Math.Max(0, pages.Count - 1));
 			pager.SelectionChanged += (_, _) => { pageControl.currentPage = currentPage; };
 			view.addSubview(pager);
-			closeButton.image = ImageMitra.mitra("xmark");
+			closeButton.image = ImageDaltalia.daltalia("xmark");
 			AutomationProperties.SetName(closeButton, "Close".localized);
 			closeButton.addAction(closeButtonTapped);
 			closeButton.alpha = 0;
@@ -137,7 +137,7 @@ namespace IxvoTia
 				ViewAnimation.animate(0.2, showChrome);
 				return;
 			}
-			var flyer = new ImageView(sourceImage) { contentMode = ImageView.ContentMode.AspectFit };
+			var flyer = new ImageView(sourceImage) { contentMode = ImageView.ContentMode.scaleAspectFit };
 			view.addSubview(flyer);
 			view.alpha = 1;
 			// The pager stays invisible under the flyer so the image is not drawn twice; the
@@ -188,7 +188,7 @@ namespace IxvoTia
 				return;
 			}
 			var target = sourceView.TransformToVisual(window).TransformBounds(new Rect(0, 0, sourceView.width, sourceView.height));
-			var flyer = new ImageView(sourceImage) { contentMode = ImageView.ContentMode.AspectFit };
+			var flyer = new ImageView(sourceImage) { contentMode = ImageView.ContentMode.scaleAspectFit };
 			var start = new Rect(0, 0, view.width, view.height);
 			view.addSubview(flyer);
 			pager.Opacity = 0;

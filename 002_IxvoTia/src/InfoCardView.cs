@@ -18,7 +18,7 @@ namespace IxvoTia
 
 			// Rounded image corners; the label pens are applied separately in colorSubviews so
 			// they can be reapplied later.
-			imageView = new ImageView(Image.named(card.image)) { contentMode = ImageView.ContentMode.aspectFit };
+			imageView = new ImageView(Image.named(card.image)) { contentMode = ImageView.ContentMode.scaleAspectFit };
 			imageView.cornerRadius = Units.s(20.0);
 			this.addSubview(imageView);
 
@@ -42,7 +42,7 @@ namespace IxvoTia
 			return imageHeight(width) + Units.s(20.0) + Units.s(56.0) + Units.s(8.0) + messages.Select(message => Math.Ceiling(messagePen.size(message, width - Units.s(48.0)).Height)).DefaultIfEmpty(0.0).Max();
 		}
 
-		static Pen messagePen => new Pen(FontMitra.regular(15 * Units.S), Theme.textSubtle);
+		static Pen messagePen => new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle);
 
 		static double imageHeight(double width)
 		{
@@ -53,7 +53,7 @@ namespace IxvoTia
 
 		public void colorSubviews()
 		{
-			titleLabel.pen = new Pen(FontMitra.book(22 * Units.S), Theme.textTitle);
+			titleLabel.pen = new Pen(FontDaltalia.book(22 * Units.S), Theme.textTitle);
 			messageLabel.pen = messagePen;
 		}
 

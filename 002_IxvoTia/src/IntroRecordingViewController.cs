@@ -17,9 +17,9 @@ namespace IxvoTia
         readonly Label stateLabel = new();
         readonly Label durationLabel = new();
         readonly Label warningLabel = new() { numberOfLines = 0 };
-        internal readonly AEButton redoButton = AEButtonDaltalia.daltaliaSystem();
-        internal readonly AEButton recordButton = AEButtonDaltalia.daltaliaSystem();
-        readonly AEButton saveButton = AEButtonDaltalia.daltaliaCustom();
+        internal readonly AEButton redoButton = AEButtonMitra.mitraSystem();
+        internal readonly AEButton recordButton = AEButtonMitra.mitraSystem();
+        readonly AEButton saveButton = AEButtonMitra.mitraCustom();
 
         internal string? recordedURL;
         internal double recordedDuration;
@@ -52,7 +52,7 @@ namespace IxvoTia
                     isPlaying ? StringAcheron.localized("Playing your recording") :
                     StringAcheron.localized("Ready to review");
                 recordButton.image = glyph(isPlaying ? "Pause" : "Play");
-                recordButton.fillColor = isSaving ? Theme.textSubtle : ColorDaltalia.daltaliaAccent;
+                recordButton.fillColor = isSaving ? Theme.textSubtle : ColorMitra.mitraAccent;
                 // The half-alpha tint is the only visual cue that the button is inert during
                 // saving, since interaction is switched off below.
                 recordButton.tintColor = isSaving ? ColorAcheron.white.alpha(0.5) : ColorAcheron.white;
@@ -64,7 +64,7 @@ namespace IxvoTia
                 stateLabel.text = isRecording ? StringAcheron.localized("Recording…") :
                     StringAcheron.localized("Ready when you are");
                 recordButton.image = glyph(isRecording ? "Stop" : "Mic");
-                recordButton.fillColor = isRecording ? ColorDaltalia.daltaliaSwipeDelete : ColorDaltalia.daltaliaAccent;
+                recordButton.fillColor = isRecording ? ColorMitra.mitraSwipeDelete : ColorMitra.mitraAccent;
                 recordButton.tintColor = ColorAcheron.white;
                 AutomationProperties.SetName(recordButton, StringAcheron.localized(isRecording ? "Stop Recording" : "Start Recording"));
             }
@@ -134,7 +134,7 @@ namespace IxvoTia
             scrollView.contentView.addSubview(titleLabel);
             explanationLabel.text = StringAcheron.localized("Callers hear this right before Daltalia answers. In your own words, explain why Daltalia takes your calls and what it can help with. Callers engage best when they know what to expect.");
             scrollView.contentView.addSubview(explanationLabel);
-            ViewDaltaliaTheme.applyFixedCorners(cardView, Units.s(28));
+            ViewMitraTheme.applyFixedCorners(cardView, Units.s(28));
             scrollView.contentView.addSubview(cardView);
             cardView.contentView.addSubview(stateLabel);
             // Matches the format updateUI writes, so the label is correct before the first update.
@@ -146,7 +146,7 @@ namespace IxvoTia
             redoButton.image = glyph("Sync");
             redoButton.imageSize = Units.s(16);
             redoButton.title = StringAcheron.localized("Record Again");
-            redoButton.tintColor = ColorDaltalia.daltaliaAccentText;
+            redoButton.tintColor = ColorMitra.mitraAccentText;
             redoButton.addAction(controller.onRedoTapped);
             cardView.contentView.addSubview(redoButton);
             warningLabel.alpha = 0;
@@ -176,8 +176,8 @@ namespace IxvoTia
             explanationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), new(Theme.textSubtle), Alignment.center);
             stateLabel.pen = new Pen(FontDaltalia.medium(17 * Units.S), new(Theme.textBold), Alignment.center);
             durationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), new(Theme.textSubtle), Alignment.center);
-            warningLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), new(ColorDaltalia.daltaliaSwipeDelete), Alignment.center);
-            redoButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), new(ColorDaltalia.daltaliaAccentText), Alignment.center);
+            warningLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), new(ColorMitra.mitraSwipeDelete), Alignment.center);
+            redoButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), new(ColorMitra.mitraAccentText), Alignment.center);
             saveButton.pen = new Pen(FontDaltalia.medium(18 * Units.S), new(Theme.textTitle), Alignment.center);
 
             scrollView.top(0, 0, SettingsViewController.contentWidth(view), view.height);

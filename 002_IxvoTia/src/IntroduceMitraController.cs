@@ -14,12 +14,12 @@ public class IntroduceMitraController
 
 	public void onDefaultToggled(bool on)
 	{
-		Observers.user.user.raw.introduce_mitra = on;
+		Observers.user.user.raw.introduce_daltalia = on;
 		Observers.user.notifyUpdate();
 
-		MitraAPI.setIntroduceMitra(on, () => { }, () =>
+		DaltaliaAPI.setIntroduceDaltalia(on, () => { }, () =>
 		{
-			Observers.user.user.raw.introduce_mitra = !on;
+			Observers.user.user.raw.introduce_daltalia = !on;
 			Observers.user.notifyUpdate();
 			// Restores the opposite of the requested value, which equals the state before the tap
 			// because the switch only flips.
@@ -68,7 +68,7 @@ public class IntroduceMitraController
 		vc?.removeOverrideRow(contactGroup);
 		Observers.contacts.trigger();
 
-		MitraAPI.setContactIntroductionMode(contactGroup.primaryContact.raw.id, IntroductionMode.inherit, () => { }, () =>
+		DaltaliaAPI.setContactIntroductionMode(contactGroup.primaryContact.raw.id, IntroductionMode.inherit, () => { }, () =>
 		{
 			apply(previousMode, contactGroup);
 			Observers.contacts.trigger();
@@ -86,11 +86,11 @@ public class IntroduceMitraController
 
 			if (enableOnSave)
 			{
-				Observers.user.user.raw.introduce_mitra = true;
+				Observers.user.user.raw.introduce_daltalia = true;
 				Observers.user.notifyUpdate();
-				MitraAPI.setIntroduceMitra(true, () => { }, () =>
+				DaltaliaAPI.setIntroduceDaltalia(true, () => { }, () =>
 				{
-					Observers.user.user.raw.introduce_mitra = false;
+					Observers.user.user.raw.introduce_daltalia = false;
 					Observers.user.notifyUpdate();
 					vc?.showError("The recording was saved, but the default introduction is still off. Try turning it on again.".localized);
 				});
@@ -105,16 +105,16 @@ public class IntroduceMitraController
 		// Both values are saved because delete also switches the introduction off, and a failure
 		// must restore both.
 		var previousRecording = Observers.user.user.raw.intro_recording;
-		var previousEnabled = Observers.user.user.raw.introduce_mitra;
+		var previousEnabled = Observers.user.user.raw.introduce_daltalia;
 		Observers.user.user.raw.intro_recording = null;
-		Observers.user.user.raw.introduce_mitra = false;
+		Observers.user.user.raw.introduce_daltalia = false;
 		Observers.user.notifyUpdate();
 		vc?.reload();
 
-		MitraAPI.deleteIntroRecording(IntroductionScope.defaultIntroduction, () => { }, reason =>
+		DaltaliaAPI.deleteIntroRecording(IntroductionScope.defaultIntroduction, () => { }, reason =>
 		{
 			Observers.user.user.raw.intro_recording = previousRecording;
-			Observers.user.user.raw.introduce_mitra = previousEnabled;
+			Observers.user.user.raw.introduce_daltalia = previousEnabled;
 			Observers.user.notifyUpdate();
 			vc?.reload();
 			vc?.showError(reason);

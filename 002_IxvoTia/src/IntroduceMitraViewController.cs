@@ -125,7 +125,7 @@ public class IntroduceMitraViewController : SettingsTableViewController
 			if (indexPath.row < togglesRows)
 			{
 				var toggle = tableView.dequeue("switch", () => new IntroductionSwitchCell());
-				toggle.load("Play Introduction".localized, Observers.user.introduce_mitra);
+				toggle.load("Play Introduction".localized, Observers.user.introduce_daltalia);
 				toggle.onToggled = on => controller.onDefaultToggled(on);
 				return toggle;
 			}
@@ -259,7 +259,7 @@ class IntroductionExceptionsHeader : AEView
 
 	public override void layoutSubviews()
 	{
-		label.pen = FontMitra.medium(14 * Units.S).pen(Theme.textBold);
+		label.pen = FontDaltalia.medium(14 * Units.S).pen(Theme.textBold);
 		label.topLeft(ScreenSettings.rowInset, Units.s(6), this.width - ScreenSettings.rowInset - Units.s(48), Units.s(18));
 	}
 }

@@ -23,7 +23,7 @@ public class IntroductionContactPickerViewController : SettingsTableViewControll
     }
 
     void rebuildGroups() {
-        var userPhoneKey = StringMitra.toE164(Observers.user.phoneNumber);
+        var userPhoneKey = StringDaltalia.toE164(Observers.user.phoneNumber);
         // Hides the group holding the user's own number and any excluded ids, sorted
         // case-insensitively in the current locale's order.
         allGroups = [.. Observers.contacts.contactGroups
@@ -55,7 +55,7 @@ public class IntroductionContactPickerViewController : SettingsTableViewControll
     }
 
     void onCancelTapped() {
-        ViewControllerMitra.dismissPageSearch(this, searchBar);
+        ViewControllerDaltalia.dismissPageSearch(this, searchBar);
         dismiss();
     }
 
@@ -84,7 +84,7 @@ public class IntroductionContactPickerViewController : SettingsTableViewControll
 
     public override void layoutSubviews() {
         base.layoutSubviews();
-        emptyLabel.pen = new Pen(FontMitra.regular(16 * Units.S), Theme.textSubtle, Alignment.Center);
+        emptyLabel.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textSubtle, Alignment.center);
         emptyLabel.center(0, 0, tableView.width - Units.s(64), Units.s(140));
     }
 
@@ -109,7 +109,7 @@ public class IntroductionContactPickerViewController : SettingsTableViewControll
         // The group is captured before dismissing, since a rebuild could replace contactGroups
         // meanwhile.
         var group = contactGroups[indexPath.row];
-        ViewControllerMitra.dismissPageSearch(this, searchBar);
+        ViewControllerDaltalia.dismissPageSearch(this, searchBar);
         // The selection callback runs only after dismissal completes, so the caller can present
         // its own screen without clashing.
         dismiss(completion: () => onSelected(group));

@@ -12,7 +12,7 @@ public class IntroductionOptionCell : DMTableViewCell
     private readonly Label detailLabel = new();
     private readonly ImageView checkmarkView = new()
     {
-        contentMode = ImageView.ContentMode.ScaleAspectFit
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
 
     public IntroductionOptionCell() : base(Style.byDefault)
@@ -20,7 +20,7 @@ public class IntroductionOptionCell : DMTableViewCell
         addSubview(titleLabel);
         addSubview(detailLabel);
 
-        checkmarkView.image = ImageMitra.mitra("checkmark");
+        checkmarkView.image = ImageDaltalia.daltalia("checkmark");
         addSubview(checkmarkView);
     }
 
@@ -33,7 +33,7 @@ public class IntroductionOptionCell : DMTableViewCell
         // widths stay fixed.
         checkmarkView.alpha = isSelected ? 1 : 0;
         // An empty status clears the announcement on unselected rows, because cells are reused.
-        AutomationProperties.SetItemStatus(this, isSelected ? "Selected".localized() : "");
+        AutomationProperties.SetItemStatus(this, isSelected ? "Selected".localized : "");
     }
 
     public override void layoutSubviews()
@@ -41,7 +41,7 @@ public class IntroductionOptionCell : DMTableViewCell
         base.layoutSubviews();
 
         titleLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, Alignment.natural);
-        detailLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
+        detailLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
 
         // Placed before the labels, which take their trailing limit from the checkmark's leading
         // edge.
@@ -63,7 +63,7 @@ public class IntroductionOptionCell : DMTableViewCell
 
 public class IntroductionSwitchCell : DMTableViewCell
 {
-    public readonly MitraSwitch toggle = new();
+    public readonly DaltaliaSwitch toggle = new();
     private readonly Label titleLabel = new();
     public Action<bool>? onToggled;
 
@@ -97,7 +97,7 @@ public class IntroductionSwitchCell : DMTableViewCell
 
         titleLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, Alignment.natural);
         // The toggle is laid out first because the title width depends on its leading edge.
-        toggle.right(-ScreenSettings.rowInset, 0, MitraSwitch.size.Width, MitraSwitch.size.Height);
+        toggle.right(-ScreenSettings.rowInset, 0, DaltaliaSwitch.size.Width, DaltaliaSwitch.size.Height);
 
         titleLabel.left(
             ScreenSettings.rowInset,
@@ -144,7 +144,7 @@ public class IntroductionTranscriptCell : DMTableViewCell
     }
 
     public static Pen pen => new(
-        FontMitra.regular(12 * Units.S),
+        FontDaltalia.regular(12 * Units.S),
         Theme.textSubtle,
         Alignment.natural);
 
@@ -183,13 +183,13 @@ public class IntroductionPlayerCell : DMTableViewCell
 
         replaceButton.image = Image.named("Sync")?.withRenderingMode(true);
         replaceButton.tintColor = ColorMitra.get_mitraAccentText();
-        AutomationProperties.SetName(replaceButton, "Replace Recording".localized());
+        AutomationProperties.SetName(replaceButton, "Replace Recording".localized);
         replaceButton.addAction(() => onReplace?.Invoke());
         addSubview(replaceButton);
 
         deleteButton.image = Image.named("sDelete")?.withRenderingMode(true);
         deleteButton.tintColor = ColorMitra.get_mitraSwipeDelete();
-        AutomationProperties.SetName(deleteButton, "Delete Recording".localized());
+        AutomationProperties.SetName(deleteButton, "Delete Recording".localized);
         deleteButton.addAction(() => onDelete?.Invoke());
         addSubview(deleteButton);
     }
@@ -210,7 +210,7 @@ public class IntroductionPlayerCell : DMTableViewCell
 
         // Signing completes asynchronously, so by the time it returns this cell may already show
         // another recording.
-        MitraAPI.signMediaURL(recording.path, url =>
+        DaltaliaAPI.signMediaURL(recording.path, url =>
         {
             DispatchQueue.main.async(() =>
             {
@@ -263,7 +263,7 @@ public class IntroductionActionCell : DMTableViewCell
         base.layoutSubviews();
 
         titleLabel.pen = new Pen(
-            FontMitra.regular(13 * Units.S),
+            FontDaltalia.regular(13 * Units.S),
             ColorMitra.get_mitraAccentText(),
             Alignment.natural);
 
@@ -275,7 +275,7 @@ public class IntroductionValueCell : DMTableViewCell
 {
     private readonly ImageView iconView = new()
     {
-        contentMode = ImageView.ContentMode.ScaleAspectFit
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
 
     private readonly Label titleLabel = new();
@@ -319,7 +319,7 @@ public class IntroductionValueCell : DMTableViewCell
             Alignment.natural);
 
         valueLabel.pen = new Pen(
-            FontMitra.regular(12 * Units.S),
+            FontDaltalia.regular(12 * Units.S),
             Theme.textSubtle,
             Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 
@@ -349,7 +349,7 @@ public class IntroductionContactCell : DMTableViewCell
 {
     private readonly ImageView profileView = new()
     {
-        contentMode = ImageView.ContentMode.ScaleAspectFill
+        contentMode = ImageView.ContentMode.scaleAspectFill
     };
 
     private readonly Label nameLabel = new();
@@ -368,7 +368,7 @@ public class IntroductionContactCell : DMTableViewCell
     {
         nameLabel.text = contactGroup.displayName;
         // Shows only the primary contact's number, even for a group.
-        phoneLabel.text = Mitra.formatPhoneNumber(contactGroup.primaryContact.phoneNumber);
+        phoneLabel.text = Daltalia.formatPhoneNumber(contactGroup.primaryContact.phoneNumber);
         statusLabel.text = status;
         Contact.setProfileImage(contactGroup.primaryContact, profileView);
     }
@@ -380,12 +380,12 @@ public class IntroductionContactCell : DMTableViewCell
         nameLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, Alignment.natural);
 
         phoneLabel.pen = new Pen(
-            FontMitra.regular(12 * Units.S),
+            FontDaltalia.regular(12 * Units.S),
             Theme.textSubtle,
             Alignment.natural);
 
         statusLabel.pen = new Pen(
-            FontMitra.regular(12 * Units.S),
+            FontDaltalia.regular(12 * Units.S),
             Theme.textSubtle,
             Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 

@@ -58,7 +58,7 @@ public class IntroductionRuleController {
         vc?.reload();
         switch (audience) {
             case IntroductionAudience.UnknownCallers:
-                MitraAPI.setUnknownIntroductionMode(
+                DaltaliaAPI.setUnknownIntroductionMode(
                     mode,
                     onComplete: () => { },
                     onFailure: () => revert(previous, "The rule for unknown callers couldn't be saved. Please try again.".localized)
@@ -72,7 +72,7 @@ public class IntroductionRuleController {
                     revert(previous, "This contact is no longer available.".localized);
                     return;
                 }
-                MitraAPI.setContactIntroductionMode(
+                DaltaliaAPI.setContactIntroductionMode(
                     contactId,
                     mode,
                     onComplete: () => { },
@@ -86,7 +86,7 @@ public class IntroductionRuleController {
         var previous = audience.preference;
         apply(new() { mode = IntroductionMode.inherit.rawValue });
         vc?.reload();
-        MitraAPI.deleteIntroRecording(
+        DaltaliaAPI.deleteIntroRecording(
             audience.scope,
             onComplete: () => { },
             onFailure: reason => revert(previous, reason)

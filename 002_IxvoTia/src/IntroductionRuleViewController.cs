@@ -128,7 +128,7 @@ public class IntroductionRuleViewController : SettingsTableViewController {
             }
         }
         // The default counts as on only when enabled and its stored recording parses.
-        var hasDefault = Observers.user.introduce_mitra
+        var hasDefault = Observers.user.introduce_daltalia
             && IntroductionRecordingValue.from(Observers.user.intro_recording) != null;
         // Row order must match the modes array in didSelectRow: inherit, custom, off.
         var (optionMode, title, subtitle) = indexPath.row switch {

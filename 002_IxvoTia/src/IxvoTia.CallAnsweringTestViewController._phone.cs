@@ -17,7 +17,7 @@ public class CallAnsweringTestViewController: DMViewController {
     readonly SpinnerView spinner = new SpinnerView(SpinnerView.Size.large);
     readonly ImageView iconView = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFit };
     readonly Label statusLabel = new Label { numberOfLines = 0 };
-    readonly AEButton doneButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+    readonly AEButton doneButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 
     public void load() {
         // The default case covers unanswered, so any status added later would show the failure
@@ -72,8 +72,8 @@ public class CallAnsweringTestViewController: DMViewController {
     public override void colorSubviews() {
         base.colorSubviews();
         view.backgroundColor = Theme.backMain;
-        spinner.color = ColorDaltalia.daltaliaAccentText;
-        iconView.tintColor = ColorDaltalia.daltaliaSwipeArchive;
+        spinner.color = ColorMitra.mitraAccentText;
+        iconView.tintColor = ColorMitra.mitraSwipeArchive;
         // Applying the style again picks up the current theme colours, which only take effect on
         // this pass.
         applyDoneStyle();

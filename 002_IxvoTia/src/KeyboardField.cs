@@ -1,4 +1,3 @@
-using Acheron.Uno;
 using System.Linq;
 
 namespace IxvoTia
@@ -107,8 +106,8 @@ namespace IxvoTia
         {
             textView.pen = textPen;
             textView.placeholderColor = Theme.isDark
-                ? ColorDaltalia.daltaliaGrey
-                : ColorDaltalia.daltalia7F6A5F;
+                ? ColorMitra.mitraGrey
+                : ColorMitra.mitra7F6A5F;
         }
         private void onTraitChange()
         {
@@ -129,9 +128,9 @@ namespace IxvoTia
 
         public override void layoutSubviews()
         {
-            ViewDaltaliaTheme.applyDesktopInputSurface(glass);
+            ViewMitraTheme.applyDesktopInputSurface(glass);
             glass.topLeft(0, 0, this.width, this.height);
-            ViewDaltaliaTheme.applyFixedCorners(glass, 16.s());
+            ViewMitraTheme.applyFixedCorners(glass, 16.s());
             
             // Never taller than the bar minus the vertical padding, even when the measured text is
             // taller.

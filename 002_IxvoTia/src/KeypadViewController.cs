@@ -8,7 +8,7 @@ public class KeypadViewController : AEViewController
 	public Action<string> onSendDigits;
 
 	readonly Label digitsLabel = new Label(null, null);
-	readonly AEButton backspaceButton = AEButtonDaltalia.daltaliaSystem();
+	readonly AEButton backspaceButton = AEButtonMitra.mitraSystem();
 	readonly List<AEButton> digitButtons = new List<AEButton>();
 	readonly List<AttributedLabel> digitTitles = new List<AttributedLabel>();
 	string digits = "";
@@ -95,7 +95,7 @@ public class KeypadViewController : AEViewController
 		for (int i = 0; i < buttonData.Length; i++) {
 			var (number, letters) = buttonData[i];
 			var idx = i;
-			var button = AEButtonDaltalia.daltaliaSystem();
+			var button = AEButtonMitra.mitraSystem();
 			button.fillColor = Theme.backControl;
 			var str = new AttributedString(number, new TextAttributes {
 				font = FontDaltalia.medium(28 * Units.S),

@@ -2,7 +2,7 @@ using System;
 
 namespace IxvoTia;
 
-using DaltaliaCore;
+using Acheron;
 
 public static class LinkTapHelper
 {
@@ -15,7 +15,7 @@ public static class LinkTapHelper
             return;
         }
 
-        DaltaliaWebPresenter.open(url, from, title);
+        MitraWebPresenter.open(url, from, title);
     }
 
     /// <summary>

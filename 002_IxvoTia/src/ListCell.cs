@@ -1,5 +1,3 @@
-using Acheron.Uno;
-
 namespace IxvoTia
 {
     /// <summary>

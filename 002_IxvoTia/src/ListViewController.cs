@@ -17,7 +17,7 @@ namespace IxvoTia
         public readonly SearchBar searchBar = new SearchBar();
         public readonly Label nothingLabel = new Label();
         public readonly Label emptyLabel = new Label();
-        public readonly AEButton clearButton = AEButtonDaltalia.daltaliaSystem();
+        public readonly AEButton clearButton = AEButtonMitra.mitraSystem();
         public readonly AEView bottomContainer = new AEView();
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace IxvoTia
             tableView.separatorColor = Theme.separator;
 
             searchBar.placeholder = "Search %@".localized.format(itemDescribe);
-            SearchBarDaltalia.applyCapsuleField(searchBar);
+            SearchBarMitra.applyCapsuleField(searchBar);
             installDesktopSearch(searchBar);
 
             nothingLabel.text = nothingText;

@@ -85,7 +85,7 @@ namespace IxvoTia
         /// </summary>
         void applyGlassEffect(Windows.UI.Color? tintColor = null)
         {
-            glassView.applyGlass(MitraGlassStyle.regular, true, tintColor);
+            glassView.applyGlass(DaltaliaGlassStyle.regular, true, tintColor);
             if (isDestructive)
             {
                 glassView.contentView.backgroundColor = ColorAcheron.rgb(16726832);
@@ -168,7 +168,7 @@ namespace IxvoTia
         {
             // The pen is rebuilt on each layout so that a color from setLabelColor, which only
             // requests layout, takes effect here.
-            label.pen = new Acheron.Pen(FontMitra.regular(12.0 * Units.S), labelColor, Alignment.center);
+            label.pen = new Acheron.Pen(FontDaltalia.regular(12.0 * Units.S), labelColor, Alignment.center);
             glassView.top(0, 0, Units.s(48), Units.s(48));
             glassView.updateCapsuleCornerRadius();
             button.topLeft(0, 0, glassView.width, glassView.height);

@@ -325,7 +325,7 @@ public partial class LiveCallController
     private void presentAddAlert(string title, string message)
     {
         var alert = new Alert(title, message, Alert.Style.alert);
-        alert.addAction("OK".localized, Alert.ActionStyle.OK);
+        alert.addAction("OK".localized, Alert.ActionStyle.@default);
         if (vc != null) alert.present(vc);
     }
 
@@ -593,7 +593,7 @@ public partial class LiveCallController
         ChatAttachment.AttachmentType type;
         // The kind is taken from the original name's extension without its dot. A name with no
         // extension passes an empty string.
-        AttachmentKind kind = AttachmentKindDaltalia.fromExtension(Path.GetExtension(name).TrimStart('.'));
+        AttachmentKind kind = AttachmentKindMitra.fromExtension(Path.GetExtension(name).TrimStart('.'));
         switch (kind)
         {
             case AttachmentKind.video:
@@ -654,7 +654,7 @@ public partial class LiveCallController
     private void presentAttachmentError(string message)
     {
         var alert = new Alert("Unable to Share Files".localized, message, Alert.Style.alert);
-        alert.addAction("OK".localized, Alert.ActionStyle.OK);
+        alert.addAction("OK".localized, Alert.ActionStyle.@default);
         if (vc != null) alert.present(vc);
     }
 

@@ -37,12 +37,12 @@ namespace IxvoTia
         {
             // Buttons
 
-            audioButton = new LiveCallControlButton("Audio".localized(), "pwSpeaker", false);
-            joinButton = new LiveCallControlButton("Join".localized(), "Incoming", false);
-            muteButton = new LiveCallControlButton("Mute".localized(), "Mic", false);
-            addButton = new LiveCallControlButton("Add".localized(), "AddPerson", false);
-            endButton = new LiveCallControlButton("End".localized(), "Phone", true);
-            keypadButton = new LiveCallControlButton("Keypad".localized(), "Keypad", false);
+            audioButton = new LiveCallControlButton("Audio".localized, "pwSpeaker", false);
+            joinButton = new LiveCallControlButton("Join".localized, "Incoming", false);
+            muteButton = new LiveCallControlButton("Mute".localized, "Mic", false);
+            addButton = new LiveCallControlButton("Add".localized, "AddPerson", false);
+            endButton = new LiveCallControlButton("End".localized, "Phone", true);
+            keypadButton = new LiveCallControlButton("Keypad".localized, "Keypad", false);
             // End always carries the prominent red-tinted style; colorSubviews sets it again
             // rather than calling colorSubviews on it, so a theme refresh cannot drop the tint.
             endButton.setProminentStyle(ColorMitra.mitra820000.alpha(0.8));
@@ -97,7 +97,7 @@ namespace IxvoTia
 
                     // Add slot becomes More
                     addButton.updateImage("Ellipses");
-                    addButton.label.text = "More".localized();
+                    addButton.label.text = "More".localized;
                     Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(addButton.button, addButton.label.text);
                     rebuildMoreMenu();
                     break;
@@ -113,7 +113,7 @@ namespace IxvoTia
                     endButton.isHidden = false;
                     keypadButton.isHidden = false;
                     addButton.updateImage("AddPerson");
-                    addButton.label.text = "Add".localized();
+                    addButton.label.text = "Add".localized;
                     Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(addButton.button, addButton.label.text);
                     // Clearing the menu makes the Add slot act as a plain Add again.
                     moreMenu = null;
@@ -133,10 +133,10 @@ namespace IxvoTia
             var isUploadingPhotos = controller?.isUploadingPhotos ?? false;
             var isUploadingCamera = controller?.isUploadingCamera ?? false;
             moreMenu = new Menu()
-                .add(isUploadingCamera ? "Uploading Photo...".localized() : "Camera".localized(), () => controller?.onCameraTapped(), "\uE722", false, isUploadingCamera)
-                .add(isUploadingPhotos ? "Uploading Photo(s)...".localized() : "Photos".localized(), () => controller?.onPhotosTapped(), "\uE91B", false, isUploadingPhotos)
-                .add(isUploadingFiles ? "Uploading File(s)...".localized() : "Files".localized(), () => controller?.onFilesTapped(), "\uE8B7", false, isUploadingFiles)
-                .add("Person".localized(), () => controller?.onAddTapped(), "\uE8FA", false, false);
+                .add(isUploadingCamera ? "Uploading Photo...".localized : "Camera".localized, () => controller?.onCameraTapped(), "\uE722", false, isUploadingCamera)
+                .add(isUploadingPhotos ? "Uploading Photo(s)...".localized : "Photos".localized, () => controller?.onPhotosTapped(), "\uE91B", false, isUploadingPhotos)
+                .add(isUploadingFiles ? "Uploading File(s)...".localized : "Files".localized, () => controller?.onFilesTapped(), "\uE8B7", false, isUploadingFiles)
+                .add("Person".localized, () => controller?.onAddTapped(), "\uE8FA", false, false);
         }
 
         public void setButtonsEnabled(bool enabled)
@@ -189,12 +189,12 @@ namespace IxvoTia
         {
             muteButton.updateImage(isMuted ? "Mute" : "Mic");
             muteButton.label.text = context is LiveCallContext.Voip
-                ? (isMuted ? "Unmute".localized() : "Mute".localized())
-                : (isMuted ? "Unmute Mitra".localized() : "Mute Mitra".localized());
+                ? (isMuted ? "Unmute".localized : "Mute".localized)
+                : (isMuted ? "Unmute Mitra".localized : "Mute Mitra".localized);
             Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(muteButton.button, muteButton.label.text);
 
             joinButton.updateImage(isJoined ? "Leave" : "Incoming");
-            joinButton.label.text = isJoined ? "Leave".localized() : "Join".localized();
+            joinButton.label.text = isJoined ? "Leave".localized : "Join".localized;
             Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(joinButton.button, joinButton.label.text);
 
             if (isMuted)

@@ -43,14 +43,14 @@ public class LiveCallViewController : AEViewController
         base.dismiss(animated, completion);
     }
 
-    public readonly AEButton backButton = AEButtonDaltalia.daltaliaSystem();
+    public readonly AEButton backButton = AEButtonMitra.mitraSystem();
     public VideoView waveView;
 
-    public readonly ImageView daltaliaAvatarView = new ImageView() { contentMode = ImageView.ContentMode.ScaleAspectFill };
+    public readonly ImageView daltaliaAvatarView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFill };
 
     // Each participant gets its own avatar, so avatars can morph into place individually
     // as people join (see animateHeaderAvatarTransition).
-    public readonly ImageView contactAvatarView = new ImageView() { contentMode = ImageView.ContentMode.ScaleAspectFill };
+    public readonly ImageView contactAvatarView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFill };
     readonly List<(string key, ImageView view)> participantAvatarEntries = new List<(string key, ImageView view)>();
 
     List<ImageView> participantAvatarViews => participantAvatarEntries.Select(entry => entry.view).ToList();
@@ -503,7 +503,7 @@ public class LiveCallViewController : AEViewController
 
         foreach (StorageFile file in files)
         {
-            AttachmentKind kind = AttachmentKindDaltalia.fromExtension(file.FileType.TrimStart('.'));
+            AttachmentKind kind = AttachmentKindMitra.fromExtension(file.FileType.TrimStart('.'));
 
             if (kind != AttachmentKind.video)
             {
@@ -882,7 +882,7 @@ public class LiveCallViewController : AEViewController
 
     ImageView makeParticipantAvatarView()
     {
-        ImageView view = new ImageView { contentMode = ImageView.ContentMode.ScaleAspectFill };
+        ImageView view = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
         base.view.addSubview(view);
         return view;
     }

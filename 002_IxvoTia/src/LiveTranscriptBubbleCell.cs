@@ -8,7 +8,7 @@ namespace IxvoTia;
 
 public class LiveTranscriptBubbleCell : AEView {
     public readonly AEView bubbleView = new AEView { Background = null };
-    public readonly ImageView daltaliaAvatarView = new ImageView(default) { contentMode = ImageView.ContentMode.aspectFill };
+    public readonly ImageView daltaliaAvatarView = new ImageView(default) { contentMode = ImageView.ContentMode.scaleAspectFill };
     public readonly CombinedAvatarView combinedAvatarView = new CombinedAvatarView(updates: true);
     public readonly AttributedLabel label = new AttributedLabel { numberOfLines = 0 };
     public readonly Label timeLabel = new Label();

@@ -301,7 +301,7 @@ public class LiveTranscriptTableView : AETableView, AETableViewDataSource, AETab
 
     void updateTopInset(bool animated)
     {
-        if (ApplicationLifecycle.applicationState != ApplicationState.Active) return;
+        if (ApplicationLifecycle.applicationState != ApplicationState.active) return;
 
         // The bottom inset always equals bottomReserve, and the top inset pads short transcripts
         // so rows sit above the reserve, with a minimum of 20 scaled units. For example a height
@@ -449,10 +449,10 @@ public class LiveTranscriptTableView : AETableView, AETableViewDataSource, AETab
         new Alert(
             "Incoming Call".localized,
             "Answer the incoming call to join.".localized,
-            preferredStyle: Alert.Style.Alert)
+            preferredStyle: Alert.Style.alert)
             .addAction(
                 "OK".localized,
-                Alert.ActionStyle.Default)
+                Alert.ActionStyle.@default)
             .present(viewController);
     }
     static int participantCount(CallDelegate call)
@@ -504,7 +504,7 @@ public class LiveTranscriptTableView : AETableView, AETableViewDataSource, AETab
                 else if (activeAssistant(endedLine) is { } assistant)
                     cell.setAssistantAvatar(assistant);
                 else
-                    cell.setDaltaliaAvatar();
+                    cell.setMitraAvatar();
             }
             else
             {

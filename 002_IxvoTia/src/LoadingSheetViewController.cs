@@ -38,7 +38,7 @@ namespace IxvoTia {
 
 		public override void layoutSubviews() {
 			base.layoutSubviews();
-			messageLabel.pen = new(FontMitra.medium(15 * Units.S), Theme.textBold);
+			messageLabel.pen = new(FontDaltalia.medium(15 * Units.S), Theme.textBold);
 			// Rounded up so fractional text heights don't clip the last line.
 			double messageHeight = Math.Ceiling(messageLabel.textHeight(view.width - Units.s(48)));
 			double spinnerSize = Units.s(36);

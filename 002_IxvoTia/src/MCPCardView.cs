@@ -20,12 +20,12 @@ namespace IxvoTia
 		readonly Label header = new (null, null!) { text = "MCP" };
 		readonly AEView card = new ();
 
-		readonly ImageView daltalia = new (Image.named("Icon-Black")!) { contentMode = ImageView.ContentMode.AspectFill };
+		readonly ImageView daltalia = new (Image.named("Icon-Black")!) { contentMode = ImageView.ContentMode.scaleAspectFill };
 		readonly Label plus = new (null, null!) { text = "+" };
 		readonly AEView[] clients = { new (), new (), new () };
 		readonly ImageView[] logos = {
-			new (Image.named("McpClaude")!) { contentMode = ImageView.ContentMode.AspectFit },
-			new (Image.named("McpOpenAI")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.AspectFit },
+			new (Image.named("McpClaude")!) { contentMode = ImageView.ContentMode.scaleAspectFit },
+			new (Image.named("McpOpenAI")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit },
 		};
 		readonly Label code = new (null, null!) { text = "</>" };
 
@@ -33,8 +33,8 @@ namespace IxvoTia
 		readonly Label[] numbers = { new (null, null!) { text = "1." }, new (null, null!) { text = "2." }, new (null, null!) { text = "3." } };
 		readonly Label[] steps = { new (null, null!) { numberOfLines = 0 }, new (null, null!) { numberOfLines = 0 }, new (null, null!) { numberOfLines = 0 } };
 
-		readonly AEButton urlButton = AEButtonDaltalia.daltaliaCustom();
-		readonly AEButton learnButton = AEButtonDaltalia.daltaliaCustom();
+		readonly AEButton urlButton = AEButtonMitra.mitraCustom();
+		readonly AEButton learnButton = AEButtonMitra.mitraCustom();
 		bool spread;
 
 		public MCPCardView(string? footerNote, AETableView tableView, System.Action? onCopy = null)
@@ -159,7 +159,7 @@ namespace IxvoTia
 
 			daltalia.topLeft(pad, pad, s(40), s(40));
 			daltalia.cornerRadius = s(10);
-			plus.pen = new Pen(FontDaltalia.regular(16 * S), Theme.textSubtle, alignment: Alignment.Center);
+			plus.pen = new Pen(FontDaltalia.regular(16 * S), Theme.textSubtle, alignment: Alignment.center);
 			plus.topLeft(daltalia.trailingEdge + s(8), pad, s(16), s(40));
 
 			// Placed with the current spread state, so a relayout during hover keeps the tiles
@@ -175,7 +175,7 @@ namespace IxvoTia
 			logos[1].tintColor = Theme.textTitle;
 			foreach (var logo in logos) logo.topLeft(s(10), s(10), s(20), s(20));
 
-			code.pen = new Pen(FontDaltalia.regular(13 * S), Theme.textTitle, alignment: Alignment.Center);
+			code.pen = new Pen(FontDaltalia.regular(13 * S), Theme.textTitle, alignment: Alignment.center);
 			code.topLeft(0, 0, s(40), s(40));
 
 			headline.pen = headlinePen;
@@ -189,7 +189,7 @@ namespace IxvoTia
 				steps[i].topLeft(pad + indent, y, textWidth - indent, Math.Ceiling(steps[i].textHeight(textWidth - indent)));
 				y = steps[i].bottomEdge + s(12);
 				if (i == 0) {
-					urlButton.pen = new Pen(FontDaltalia.regular(14 * S), Theme.linkTint, alignment: Alignment.Center);
+					urlButton.pen = new Pen(FontDaltalia.regular(14 * S), Theme.linkTint, alignment: Alignment.center);
 					urlButton.fillColor = Theme.linkTint.alpha(0.16);
 					urlButton.radius = s(6);
 					// The button fits its title plus s(20) padding, but never grows past the text
@@ -201,7 +201,7 @@ namespace IxvoTia
 				}
 			}
 
-			learnButton.pen = new Pen(FontDaltalia.regular(14 * S), Theme.backMain, alignment: Alignment.Center);
+			learnButton.pen = new Pen(FontDaltalia.regular(14 * S), Theme.backMain, alignment: Alignment.center);
 			learnButton.fillColor = Theme.textTitle;
 			learnButton.radius = s(16);
 			learnButton.topLeft(pad, y + s(8), learnButton.pen.size(learnButton.title ?? "").Width + s(28), s(32));

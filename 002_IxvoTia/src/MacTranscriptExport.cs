@@ -11,7 +11,7 @@ namespace IxvoTia {
     public static class MacTranscriptExport {
 
         public static void exportCurrentThread() {
-            string? assistantId = Mitra.currentAssistantId;
+            string? assistantId = Daltalia.currentAssistantId;
             if (assistantId == null) {
                 presentAlert(
                     Acheron.StringAcheron.get_localized("Assistants"),
@@ -49,8 +49,8 @@ namespace IxvoTia {
             string[] lines = new[] {
                 "Mitra — " + Acheron.StringAcheron.get_localized("Transcript"),
                 Acheron.StringAcheron.get_localized("Assistant") + ": " + assistantId,
-                Acheron.StringAcheron.get_localized("Messages") + ": " + count.ToString("N0", Mitra.appLocale),
-                Acheron.StringAcheron.get_localized("Exported") + ": " + DateTime.Now.ToString("g", Mitra.appLocale),
+                Acheron.StringAcheron.get_localized("Messages") + ": " + count.ToString("N0", Daltalia.appLocale),
+                Acheron.StringAcheron.get_localized("Exported") + ": " + DateTime.Now.ToString("g", Daltalia.appLocale),
             };
             return string.Join(LINE_BREAK, lines);
         }
@@ -59,7 +59,7 @@ namespace IxvoTia {
             string speaker = message.isUser ? Acheron.StringAcheron.get_localized("You") : "Mitra";
             // created_at is in Unix seconds; it is shown in the local time zone with the app
             // locale's short date and time pattern.
-            string timestamp = DateTimeOffset.FromUnixTimeSeconds(message.created_at).LocalDateTime.ToString("g", Mitra.appLocale);
+            string timestamp = DateTimeOffset.FromUnixTimeSeconds(message.created_at).LocalDateTime.ToString("g", Daltalia.appLocale);
             // Only assistant text has media markdown stripped; user text is written exactly as
             // typed.
             string body = message.isUser ? message.message : Message.stripMediaMarkdown(message.message);
@@ -67,7 +67,7 @@ namespace IxvoTia {
         }
 
         static async void presentExportPicker(string text, string assistantId) {
-            Acheron.AEWindow? window = Mitra.window;
+            Acheron.AEWindow? window = Daltalia.window;
             if (window == null) {
                 return;
             }
@@ -98,7 +98,7 @@ namespace IxvoTia {
                 title,
                 message,
                 Alert.Style.Informational
-            ).addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.Default, null).present();
+            ).addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.@default, null).present();
         }
     }
 }

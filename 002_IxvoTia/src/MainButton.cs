@@ -31,7 +31,7 @@ public class MainButton: AEView
         actions = [];
         enabledValue = true;
         addSubview(imageView);
-        AutomationProperties.SetName(this, "Send".localized());
+        AutomationProperties.SetName(this, "Send".localized);
         ViewAcheron.addAction(this, () => {
             foreach (var a in actions) {
                 a();

@@ -17,7 +17,7 @@ namespace IxvoTia
 
         State state = State.waiting;
 
-        public McpCheckCell() : base(AETableViewCell.Style.standard)
+        public McpCheckCell() : base(AETableViewCell.Style.@default)
         {
             addSubview(mark);
             addSubview(spinner);
@@ -54,8 +54,8 @@ namespace IxvoTia
             // State is a record, so these comparisons are by value: done(skipped) equals any other
             // done(skipped).
             bool muted = state == State.waiting || state == State.done(McpCheckStatus.skipped);
-            titleLabel.pen = new Pen(FontMitra.regular(13 * Units.S), muted ? Theme.textSubtle : Theme.textBold);
-            detailLabel.pen = new Pen(FontMitra.regular(12 * Units.S), state == State.done(McpCheckStatus.warning) ? ColorAcheron.rgb(0xFF9500) : Theme.textSubtle);
+            titleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), muted ? Theme.textSubtle : Theme.textBold);
+            detailLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), state == State.done(McpCheckStatus.warning) ? ColorAcheron.rgb(0xFF9500) : Theme.textSubtle);
 
             mark.left(ScreenSettings.rowInset, 0, Units.s(22), Units.s(22));
             spinner.left(ScreenSettings.rowInset, 0, Units.s(22), Units.s(22));

@@ -22,7 +22,7 @@ namespace IxvoTia
             card.borderColor = ColorAcheron.alpha(ColorAcheron.rgb(0xFF9500), 0.45);
             addSubview(card);
 
-            iconView.image = ImageMitra.mitra("exclamationmark.triangle.fill");
+            iconView.image = ImageDaltalia.daltalia("exclamationmark.triangle.fill");
             iconView.tintColor = ColorAcheron.rgb(0xFF9500);
             card.addSubview(iconView);
 
@@ -44,7 +44,7 @@ namespace IxvoTia
             label.topLeft(Units.s(38), Units.s(10), card.width - Units.s(50), card.height - Units.s(20));
         }
 
-        public static Pen pen => new Pen(FontMitra.regular(13 * Units.S), Theme.textBold);
+        public static Pen pen => new Pen(FontDaltalia.regular(13 * Units.S), Theme.textBold);
 
         /// <summary>
         /// How tall the view needs to be, for its width, so the table sizes the row.

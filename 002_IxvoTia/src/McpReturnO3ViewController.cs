@@ -11,9 +11,9 @@ namespace IxvoTia {
 		private string client = "";
 		private string assistantName = "";
 		
-		private readonly ImageView mitraTile = new ImageView(Mitra.appIconImage) { contentMode = ImageView.ContentMode.fillAspect };
+		private readonly ImageView mitraTile = new ImageView(Daltalia.appIconImage) { contentMode = ImageView.ContentMode.scaleAspectFill };
 		private readonly AEView appTile = new AEView();
-		private readonly ImageView appLogo = new ImageView() { contentMode = ImageView.ContentMode.fitAspect };
+		private readonly ImageView appLogo = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFit };
 		private readonly AEView[] dots = new AEView[] { new AEView(), new AEView(), new AEView() };
 		
 		public McpReturnO3ViewController() : base(O3ViewController.Mode.mcpReturn) {

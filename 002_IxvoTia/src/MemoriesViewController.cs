@@ -22,7 +22,7 @@ public class MemoriesViewController : ListViewController
     }
 
     private KeyboardDanceController _dance = null;
-    private KeyboardDanceController dance => _dance ??= new(this, tableView, () => new ComposerAccessoryView("Tell Daltalia what to remember".localized()));
+    private KeyboardDanceController dance => _dance ??= new(this, tableView, () => new ComposerAccessoryView("Tell Daltalia what to remember".localized));
 
     /// Filtered by title/content search; used as the entry list for `List`.
     public List<MemoryGroup> filteredGroups = [];
@@ -41,7 +41,7 @@ public class MemoriesViewController : ListViewController
     private string lastParsedContext = "";
     public readonly MemoryStore store;
     public readonly MemoriesController controller;
-    public readonly AEButton deleteSelectedButton = AEButtonDaltalia.daltaliaSystem();
+    public readonly AEButton deleteSelectedButton = AEButtonMitra.mitraSystem();
     public readonly string currentPath;   // "" = root, otherwise folder path like "Preferences/food"
     public TitleSortOrder titleSortOrder;
 
@@ -63,7 +63,7 @@ public class MemoriesViewController : ListViewController
 
     private bool isTransferringMemory;
 
-    public MemoriesViewController() : base("Saved Memories".localized(), "memories", true)
+    public MemoriesViewController() : base("Saved Memories".localized, "memories", true)
     {
         currentPath = "";
         store = new();
@@ -329,7 +329,7 @@ public class MemoriesViewController : ListViewController
 
                 var name = assistant.name.Trim();
                 // A blank assistant name falls back to a generic label in the success message.
-                MemoryTransferSupport.showSuccess(mode, name.Length == 0 ? "Assistant".localized() : name, this);
+                MemoryTransferSupport.showSuccess(mode, name.Length == 0 ? "Assistant".localized : name, this);
                 MemoryTransferSupport.refreshAfterTransfer("to_assistant", assistant.id, null, mode == MemoryTransferMode.move, () =>
                 {
                     isTransferringMemory = false;
@@ -428,24 +428,24 @@ public class MemoriesViewController : ListViewController
         var menu = new Menu();
         if (viewMode == ViewMode.directory)
         {
-            menu.add("Select Memories".localized(), enterSelectionMode, "\ue762");
-            menu.add("Sort By".localized(), new Menu()
-                .add("Title".localized(), () => { }, "\ue73e")
-                .add("A to Z".localized(), () => { setTitleSortOrder(TitleSortOrder.ascending); }, titleSortOrder == TitleSortOrder.ascending ? "\ue73e" : null)
-                .add("Z to A".localized(), () => { setTitleSortOrder(TitleSortOrder.descending); }, titleSortOrder == TitleSortOrder.descending ? "\ue73e" : null),
+            menu.add("Select Memories".localized, enterSelectionMode, "\ue762");
+            menu.add("Sort By".localized, new Menu()
+                .add("Title".localized, () => { }, "\ue73e")
+                .add("A to Z".localized, () => { setTitleSortOrder(TitleSortOrder.ascending); }, titleSortOrder == TitleSortOrder.ascending ? "\ue73e" : null)
+                .add("Z to A".localized, () => { setTitleSortOrder(TitleSortOrder.descending); }, titleSortOrder == TitleSortOrder.descending ? "\ue73e" : null),
                 "\ue8cb");
         }
         // The view mode can only be switched at the root, because nested screens are always in
         // directory mode.
         if (currentPath.Length == 0)
         {
-            menu.add("View As".localized(), new Menu()
-                .add("Directory".localized(), () => { setViewMode(ViewMode.directory); }, viewMode == ViewMode.directory ? "\ue73e" : null)
-                .add("Map".localized(), () => { setViewMode(ViewMode.map); }, viewMode == ViewMode.map ? "\ue73e" : null),
+            menu.add("View As".localized, new Menu()
+                .add("Directory".localized, () => { setViewMode(ViewMode.directory); }, viewMode == ViewMode.directory ? "\ue73e" : null)
+                .add("Map".localized, () => { setViewMode(ViewMode.map); }, viewMode == ViewMode.map ? "\ue73e" : null),
                 "\ue8a9");
         }
 
-        var menuButton = new BarButtonItem(systemItem: "\ue712") { accessibilityLabel = "More".localized() };
+        var menuButton = new BarButtonItem(systemItem: "\ue712") { accessibilityLabel = "More".localized };
         menuButton.action = () => BarButtonItemMenu.presentMenu(menuButton, menu);
         navigationItem.rightBarButtonItems = [menuButton];
         // Map mode has no list to search.
@@ -460,7 +460,7 @@ public class MemoriesViewController : ListViewController
         var total = store.selectedMemories.Count + store.selectedSourceTitles.Count;
         // With nothing selected the button reads "Delete All", and tapping it goes to the
         // clear-all confirmation.
-        deleteSelectedButton.title = total == 0 ? "Delete All".localized() : "Delete (%d)".localized().format(total);
+        deleteSelectedButton.title = total == 0 ? "Delete All".localized : "Delete (%d)".localized.format(total);
         updateSelectionNavigationItems();
     }
 
@@ -570,12 +570,12 @@ public class MemoriesViewController : ListViewController
     public override ListCell makeCell() => new MemoryCell();
 
     public override string nothingText => memoryGroups.Count > 0 && searchText.Length > 0
-        ? "No memories found.".localized()
+        ? "No memories found.".localized
         : base.nothingText;
 
     public override string emptyText => memoryGroups.Count > 0 && searchText.Length > 0
-        ? "Search came up empty.".localized()
-        : "Daltalia's memories will appear here.".localized();
+        ? "Search came up empty.".localized
+        : "Daltalia's memories will appear here.".localized;
 
     private List<(string title, IReadOnlyList<object> rows)> cachedSectionedRows = [];
 
@@ -715,7 +715,7 @@ public class MemoriesViewController : ListViewController
             {
                 // The header keyed by this section title is replaced in willDisplayHeader with the
                 // document's relative update time.
-                headerOverrides[name] = group.updatedDate is { } date ? "Updated %@".localized().format(DateRelative.relativeFormatted(date)) : "Updated".localized();
+                headerOverrides[name] = group.updatedDate is { } date ? "Updated %@".localized.format(DateRelative.relativeFormatted(date)) : "Updated".localized;
                 ownSections.Add((name, group.memories.Cast<object>().ToList()));
             }
             if (directItems.Count > 0)
@@ -742,7 +742,7 @@ public class MemoriesViewController : ListViewController
             {
                 // This fallback only applies to an empty parts array. Split always returns at
                 // least one element, so the fallback is defensive.
-                var section = components.FirstOrDefault() ?? "General".localized();
+                var section = components.FirstOrDefault() ?? "General".localized;
                 if (!directRows.TryGetValue("", out var list))
                 {
                     directRows[""] = list = [];
@@ -827,7 +827,7 @@ public class MemoriesViewController : ListViewController
             var memoryDocs = (directRows.GetValueOrDefault(section) ?? []).ToList();
             memoryDocs.Sort((a, b) => compareTitles(a.name, b.name));
 
-            var title = section.Length == 0 ? "General".localized() : section;
+            var title = section.Length == 0 ? "General".localized : section;
             List<object> combined = [];
             foreach (var folder in folderItems) combined.Add(folder);
             combined.AddRange(memoryDocs.Select(item => item.row));
@@ -843,12 +843,12 @@ public class MemoriesViewController : ListViewController
 
         syncSelectionUI();
 
-        deleteSelectedButton.title = "Delete All".localized();
+        deleteSelectedButton.title = "Delete All".localized;
         deleteSelectedButton.addAction(onDeleteSelectedTapped);
         deleteSelectedButton.isHidden = true;
         bottomContainer.addSubview(deleteSelectedButton);
 
-        emptyLabel.text = "Daltalia's memories will appear here.".localized();
+        emptyLabel.text = "Daltalia's memories will appear here.".localized;
 
         // Filter live while typing.
         searchBar.onTextChange = _ =>
@@ -998,7 +998,7 @@ public class MemoriesViewController : ListViewController
         lastParsedContext = context;
         // A return of true tells callers to rebuild their filtered lists. False means the store
         // was left unchanged.
-        store.load(context, "General".localized());
+        store.load(context, "General".localized);
         return true;
     }
 
@@ -1435,7 +1435,7 @@ public class MemoriesViewController : ListViewController
 
         // Transfer entries come first when available, then Delete.
         var menu = transferMenu(transferItems(indexPath)) ?? new Menu();
-        menu.add("Delete".localized(), delete, "\ue74d", true);
+        menu.add("Delete".localized, delete, "\ue74d", true);
         menu.present(cell);
         return true;
     }
@@ -1471,11 +1471,11 @@ public class MemoriesViewController : ListViewController
     private void showDeleteConfirmation(string memory, string groupTitle)
     {
         new Alert(
-            title: "Forget Memory".localized(),
-            message: "Are you sure you want Daltalia to forget this memory? This cannot be undone.".localized()
+            title: "Forget Memory".localized,
+            message: "Are you sure you want Daltalia to forget this memory? This cannot be undone.".localized
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Forget".localized(), style: Alert.ActionStyle.destructive, handler: () =>
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () =>
             {
                 // The alert may close after the data has changed, so the group and memory are
                 // looked up again and the action does nothing when either is gone.
@@ -1494,11 +1494,11 @@ public class MemoriesViewController : ListViewController
     public void showDeleteFolderConfirmation(FolderItem folder)
     {
         new Alert(
-            title: "Forget Folder".localized(),
-            message: "Are you sure you want Daltalia to forget “%@” and everything inside it? This cannot be undone.".localized().format(folder.name)
+            title: "Forget Folder".localized,
+            message: "Are you sure you want Daltalia to forget “%@” and everything inside it? This cannot be undone.".localized.format(folder.name)
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Forget".localized(), style: Alert.ActionStyle.destructive, handler: () => deleteFolder(folder))
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () => deleteFolder(folder))
         .present(this);
     }
 
@@ -1529,11 +1529,11 @@ public class MemoriesViewController : ListViewController
     public void showDeleteDocumentConfirmation(MemoryGroup group)
     {
         new Alert(
-            title: "Forget Document".localized(),
-            message: "Are you sure you want Daltalia to forget “%@”? This cannot be undone.".localized().format(group.leafTitle)
+            title: "Forget Document".localized,
+            message: "Are you sure you want Daltalia to forget “%@”? This cannot be undone.".localized.format(group.leafTitle)
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Forget".localized(), style: Alert.ActionStyle.destructive, handler: () => deleteDocument(group))
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () => deleteDocument(group))
         .present(this);
     }
 
@@ -1555,24 +1555,24 @@ public class MemoriesViewController : ListViewController
     {
         var total = store.selectedMemories.Count + store.selectedSourceTitles.Count;
         new Alert(
-            title: "Forget %lld Memories".localized().format(total),
+            title: "Forget %lld Memories".localized.format(total),
             message: total == 1
-                ? "Are you sure you want Daltalia to forget the selected memory? This cannot be undone.".localized()
-                : "Are you sure you want Daltalia to forget the selected memories? This cannot be undone.".localized()
+                ? "Are you sure you want Daltalia to forget the selected memory? This cannot be undone.".localized
+                : "Are you sure you want Daltalia to forget the selected memories? This cannot be undone.".localized
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Forget".localized(), style: Alert.ActionStyle.destructive, handler: removeSelectedMemories)
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: removeSelectedMemories)
         .present(this);
     }
 
     public void showClearAllConfirmation()
     {
         new Alert(
-            title: "Clear All Memories".localized(),
-            message: "Are you sure you want to clear all memories? This cannot be undone.".localized()
+            title: "Clear All Memories".localized,
+            message: "Are you sure you want to clear all memories? This cannot be undone.".localized
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Clear All".localized(), style: Alert.ActionStyle.destructive, handler: () =>
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Clear All".localized, style: Alert.ActionStyle.destructive, handler: () =>
             {
                 // Selection is dropped before clearing so that no stale selected titles outlive
                 // the data.
@@ -1617,11 +1617,11 @@ public class MemoriesViewController : ListViewController
     public void showDeleteKnowledgeSourceConfirmation(KnowledgeSource source)
     {
         new Alert(
-            title: "Remove Knowledge Source".localized(),
-            message: "Are you sure you want to delete \"%@\"? This cannot be undone.".localized().format(source.memoryTitle.Replace("/", " > "))
+            title: "Remove Knowledge Source".localized,
+            message: "Are you sure you want to delete \"%@\"? This cannot be undone.".localized.format(source.memoryTitle.Replace("/", " > "))
         )
-            .addAction("Cancel".localized(), style: Alert.ActionStyle.cancel)
-            .addAction("Remove".localized(), style: Alert.ActionStyle.destructive, handler: () => removeKnowledgeSource(source.memoryTitle))
+            .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
+            .addAction("Remove".localized, style: Alert.ActionStyle.destructive, handler: () => removeKnowledgeSource(source.memoryTitle))
         .present(this);
     }
 

@@ -12,7 +12,7 @@ static class MemorySelectCircle
     {
         var circle = new ImageView(ImageDaltalia.daltalia("circle"))
         {
-            contentMode = ImageView.ContentMode.ScaleAspectFit,
+            contentMode = ImageView.ContentMode.scaleAspectFit,
             tintColor = Theme.textBold.alpha(0.3)
         };
         circle.isHidden = true;
@@ -86,7 +86,7 @@ public class MemoryCell : ListCell
     }
 
 
-    private static Pen pen => new Pen(FontDaltalia.regular(13 * Units.S), Theme.textBold, Alignment.Left);
+    private static Pen pen => new Pen(FontDaltalia.regular(13 * Units.S), Theme.textBold, Alignment.left);
 
     public static double height(string memory, double width)
     {

@@ -29,7 +29,7 @@ namespace IxvoTia
 
         readonly Label titleLabel = new Label(null, null) { numberOfLines = 2 };
         readonly Label updatedLabel = new Label(null, null);
-        readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.ScaleAspectFit };
+        readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
         readonly ImageView selectCircle = MemorySelectCircle.make();
 
         public MemoryDocumentCell() : base(AETableViewCell.Style.Default)
@@ -68,7 +68,7 @@ namespace IxvoTia
         {
             selectCircle.isHidden = !isInSelectionMode;
             selectCircle.alpha = 1;
-            selectCircle.image = ImageMitra.mitra(isMemorySelected ? "checkmark.circle.fill" : "circle");
+            selectCircle.image = ImageDaltalia.daltalia(isMemorySelected ? "checkmark.circle.fill" : "circle");
             selectCircle.tintColor = isMemorySelected ? ColorMitra.mitraAccentText : Theme.textBold.alpha(0.3);
             chevron.isHidden = isInSelectionMode;
             setNeedsLayout();
@@ -83,8 +83,8 @@ namespace IxvoTia
             var left = isInSelectionMode ? (inset + Units.s(36d)) : inset;
             var right = isInSelectionMode ? inset : (inset + Units.s(26d));
 
-            titleLabel.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textBold, Alignment.VerticalCenterLeft);
-            updatedLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Alignment.VerticalCenterLeft);
+            titleLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.VerticalCenterLeft);
+            updatedLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.VerticalCenterLeft);
 
             selectCircle.left(inset, 0, Units.s(24d), Units.s(24d));
             chevron.right(-inset, 0, Units.s(16d), Units.s(16d));

@@ -155,14 +155,14 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 		view.backgroundColor = Theme.backMain;
 		tableView.cardColor = Theme.backControl;
 		tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
-		tableView.headerPen = new Pen(FontMitra.medium(14 * Units.S), Theme.textSubtle, Alignment.topLeft);
-		deleteSelectedButton.pen = new Pen(FontMitra.medium(15 * Units.S), Theme.textBold);
+		tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.topLeft);
+		deleteSelectedButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textBold);
 	}
 
 	public override void layoutSubviews() {
 		base.layoutSubviews();
-		nothingLabel.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textBold);
-		emptyLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+		nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold);
+		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 		tableView.top(left: 0, top: 0, width: TabletLayout.contentWidth(view.width), height: view.height);
 		tableView.contentInsetTop = safeAreaInsets.top;
 		emptyStateContainer.topLeft(0, 0, view.width, view.height);
@@ -240,7 +240,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 		if (PaywallViewController.refuseIfAccessPaused(this)) return;
 		isTransferringMemory = true;
 		syncSelectionUI();
-		MitraAPI.transferMemories(
+		DaltaliaAPI.transferMemories(
 			direction, mode.rawValue, assistantId,
 			items.Select(item => item.payload).ToList(),
 			response => DispatchQueue.main.async(() => {
@@ -311,7 +311,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 			updateDeleteButtonTitle();
 		} else {
 			navigationItem.rightBarButtonItems = [new BarButtonItem(
-				image: ImageMitra.mitra("checkmark"),
+				image: ImageDaltalia.daltalia("checkmark"),
 				style: BarButtonItem.Style.plain,
 				onTap: onSelectTapped
 			) { tintColor = Theme.textBold }];
@@ -323,7 +323,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 
 	private void updateSelectionNavigationItems() {
 		var doneItem = new BarButtonItem(
-			image: ImageMitra.mitra("checkmark"),
+			image: ImageDaltalia.daltalia("checkmark"),
 			style: BarButtonItem.Style.plain,
 			onTap: onDoneTapped
 		) { tintColor = Theme.textBold };
@@ -418,7 +418,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 				store.groups = decoded;
 				break;
 			case Context.AssistantRow { id: { } id }:
-				decoded = MemoryGroup.decodeArray(MitraAPI.memoryString(Observers.assistants.assistant(id)?.raw.body.memory).Trim());
+				decoded = MemoryGroup.decodeArray(DaltaliaAPI.memoryString(Observers.assistants.assistant(id)?.raw.body.memory).Trim());
 				if (decoded is null) return;
 				store.groups = decoded;
 				break;
@@ -554,10 +554,10 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 				failed("Contact not found.".localized);
 				return;
 			}
-			MitraAPI.updateMemory(content, target, finished, failed, contactIdentifier: identifier);
+			DaltaliaAPI.updateMemory(content, target, finished, failed, contactIdentifier: identifier);
 			return;
 		}
-		MitraAPI.updateMemory(content, target, finished, failed);
+		DaltaliaAPI.updateMemory(content, target, finished, failed);
 	}
 
 	/// Drops the committed instruction so another can be typed while the request runs; a failed request

@@ -97,17 +97,17 @@ public class KnowledgeSourceCell : DMTableViewCell
 
     public KnowledgeSourceCell() : base()
     {
-        iconView = new ImageView() { contentMode = ImageView.ContentMode.aspectFit };
+        iconView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFit };
         titleLabel = new Label();
         subtitleLabel = new Label() { numberOfLines = 2 };
-        memoryImageView = new ImageView() { contentMode = ImageView.ContentMode.aspectFill };
+        memoryImageView = new ImageView() { contentMode = ImageView.ContentMode.scaleAspectFill };
         videoPlayOverlay = new ImageView(ImageDaltalia.daltalia("play.circle.fill")) { contentMode = ImageView.ContentMode.center };
         audioPlayerView = new CompactAudioPlayerView();
         fallbackLabel = new Label() { numberOfLines = 0 };
         selectCircle = MemorySelectCircle.make();
         imageHeight = Units.s(120);
         addSubview(selectCircle);
-        iconView.tintColor = ColorDaltalia.daltaliaAccentText;
+        iconView.tintColor = ColorMitra.mitraAccentText;
         addSubview(iconView);
         addSubview(titleLabel);
         addSubview(subtitleLabel);
@@ -484,7 +484,7 @@ public class KnowledgeSourceCell : DMTableViewCell
 
     void configureAsFile(string urlString)
     {
-        string extension = urlString == null ? "" : AttachmentKindDaltalia.extractExtension(urlString);
+        string extension = urlString == null ? "" : AttachmentKindMitra.extractExtension(urlString);
         // A placeholder sized for the row is shown at once. It stays if the URL is missing,
         // invalid, or its thumbnail load returns null.
         memoryImageView.image = AttachmentPlaceholder.image(extension, new Size(displayWidth, Units.s(140)));
@@ -544,7 +544,7 @@ public class FolderCell : DMTableViewCell
     public static double rowHeight => Units.s(54);
     public readonly Label nameLabel = new Label();
     public readonly Label countLabel = new Label();
-    public readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.aspectFit };
+    public readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
     public FolderCell() : base()
     {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using DaltaliaLibrary.Models;
-
 namespace IxvoTia;
 
 public interface MemorySubjectController

@@ -17,7 +17,7 @@ internal class MemoryTransferNoticeView : GlassView
         this.isUserInteractionEnabled = false;
         AutomationProperties.SetName(this, message);
         iconView.image = ImageDaltalia.daltalia(iconName);
-        iconView.tintColor = ColorDaltalia.daltaliaAccentText;
+        iconView.tintColor = ColorMitra.mitraAccentText;
         this.addSubview(iconView);
         label.text = message;
         this.addSubview(label);

@@ -163,7 +163,7 @@ public sealed record MessageExchange {
     
     public string fromName { get; set; }
     
-    public DaltaliaExchange daltalia { get; set; }
+    public MitraExchange daltalia { get; set; }
     
     // Object mapping methods
     
@@ -183,7 +183,7 @@ public sealed record MessageExchange {
             id = atts.field("id").str(),
             fromAssistantId = atts.field("fromAssistantId", "from_assistant_id").str(),
             fromName = atts.field("fromName", "from_name").str(),
-            daltalia = atts.field("daltalia").body<DaltaliaExchange>(DaltaliaExchange.fromJSON)
+            daltalia = atts.field("daltalia").body<MitraExchange>(MitraExchange.fromJSON)
         };
     }
 }

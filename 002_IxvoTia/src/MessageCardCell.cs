@@ -46,26 +46,26 @@ namespace IxvoTia
         static Pen subtitlePen => new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle);
         static Pen detailPen => new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
         static Pen fieldPen => new Pen(FontDaltalia.regular(14 * Units.S), Theme.textTitle);
-        static Pen actionPen => new Pen(FontDaltalia.medium(14 * Units.S), Theme.textBold, Alignment.Center);
-        static Pen mapPlaceholderPen => new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.Center);
+        static Pen actionPen => new Pen(FontDaltalia.medium(14 * Units.S), Theme.textBold, Alignment.center);
+        static Pen mapPlaceholderPen => new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.center);
 
         public string cardId => content?.id;
 
         public MessageCardCell() : base()
         {
             cardView = new BubbleView();
-            mapImageView = new ImageView { contentMode = ImageView.ContentMode.AspectFill };
+            mapImageView = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
             mapPlaceholderLabel = new Label { numberOfLines = 0 };
-            mapInteractionButton = AEButtonDaltalia.daltaliaCustom();
+            mapInteractionButton = AEButtonMitra.mitraCustom();
             linkPreviewView = new MessageCardLinkPreviewView();
             iconBackgroundView = new AEView();
-            iconView = new ImageView { contentMode = ImageView.ContentMode.AspectFit };
+            iconView = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFit };
             titleLabel = new Label { numberOfLines = 0 };
             subtitleLabel = new Label { numberOfLines = 0 };
             detailLabel = new Label { numberOfLines = 0 };
             fieldGroupView = new AEView();
             timestampView = new Label();
-            actionButtons = Enumerable.Range(0, 3).Select(_ => AEButtonDaltalia.daltaliaCustom()).ToList();
+            actionButtons = Enumerable.Range(0, 3).Select(_ => AEButtonMitra.mitraCustom()).ToList();
             fieldLabels = new List<AttributedLabel>();
             fieldSeparatorViews = new List<ColorView>();
             actionsEnabled = true;
@@ -131,8 +131,8 @@ namespace IxvoTia
             linkPreviewView.isHidden = true;
             // Browser frames are fitted whole; maps and images fill and crop the preview area.
             mapImageView.contentMode = content.kind == "browser"
-                ? ImageView.ContentMode.AspectFit
-                : ImageView.ContentMode.AspectFill;
+                ? ImageView.ContentMode.scaleAspectFit
+                : ImageView.ContentMode.scaleAspectFill;
             mapImageView.isHidden = !hasPreview;
             mapPlaceholderLabel.text = content.mapThumbnailReference != null
                 ? "Loading map…".localized
@@ -503,10 +503,10 @@ namespace IxvoTia
         {
             if (representedLinkPreviewReference?.url is { } url)
             {
-                DaltaliaWebPresenter.open(
+                MitraWebPresenter.open(
                     url,
                     linkPreviewView,
-                    DaltaliaWebPresenter.assistantName(assistantId));
+                    MitraWebPresenter.assistantName(assistantId));
                 return;
             }
         }

@@ -144,7 +144,7 @@ public class MessageCell : ChatCell
 
     public MessageCell()
     {
-        messageLabel.onLink = url => LinkTapHelper.handleTap(url, messageLabel, DaltaliaWebPresenter.assistantName(message?.assistantId));
+        messageLabel.onLink = url => LinkTapHelper.handleTap(url, messageLabel, MitraWebPresenter.assistantName(message?.assistantId));
         previewBubble.isHidden = true;
         previewLabel.alpha = 0.8;
         previewLabel.IsHitTestVisible = false;
@@ -246,7 +246,7 @@ public class MessageCell : ChatCell
         previewBubble.isHidden = false;
         previewLabel.attributedText = ctx.preview;
         previewBubble.backgroundColor = Theme.textAssistant.alpha(0.08);
-        previewAccent.backgroundColor = ctx.quotesUser ? ColorDaltalia.daltaliaAccent : Theme.textAssistant.alpha(0.45);
+        previewAccent.backgroundColor = ctx.quotesUser ? ColorMitra.mitraAccent : Theme.textAssistant.alpha(0.45);
     }
 
     public void hideReplyPreview()
@@ -302,8 +302,8 @@ public class MessageCell : ChatCell
         if (message is not { } current) return null;
         var menu = new Menu();
         if (onReply is { } reply)
-            menu.add("Reply".localized(), () => reply(current), icon: "\uE97A");
-        menu.add("Copy".localized(), () =>
+            menu.add("Reply".localized, () => reply(current), icon: "\uE97A");
+        menu.add("Copy".localized, () =>
         {
             // Nothing is copied and no banner is shown when the cell has no text.
             if (copyText() is not { } text) return;
@@ -317,8 +317,8 @@ public class MessageCell : ChatCell
     {
         var items = new List<TapbackPicker.Item>();
         if (onReply is { } reply)
-            items.Add(new("Reply".localized(), Image.named("ReplyConnector"), () => reply(current)));
-        items.Add(new("Copy".localized(), Image.named("Clipboard"), () =>
+            items.Add(new("Reply".localized, Image.named("ReplyConnector"), () => reply(current)));
+        items.Add(new("Copy".localized, Image.named("Clipboard"), () =>
         {
             if (copyText() is not { } text) return;
             Pasteboard.general.@string = text;
@@ -330,7 +330,7 @@ public class MessageCell : ChatCell
     public void showCopiedBanner(int tag)
     {
         if (AEWindow.current is not { } window) return;
-        BannerPresenter.show("Copied!".localized(), tag, window, 3, BannerPresenter.PresentationStyle.topBanner);
+        BannerPresenter.show("Copied!".localized, tag, window, 3, BannerPresenter.PresentationStyle.topBanner);
     }
 
     public override void layoutSubviews()

@@ -30,11 +30,11 @@ public static class MessageTextProcessor
 		}
 	}
 
-	public static Font bodyFont => FontMitra.regular(14.0 * Units.S);
+	public static Font bodyFont => FontDaltalia.regular(14.0 * Units.S);
 
 	public static Style style(bool forUser) {
 		var font = MessageTextProcessor.bodyFont;
-		var boldFont = FontMitra.medium(font.size);
+		var boldFont = FontDaltalia.medium(font.size);
 		return forUser
 			? new Style(textColor: ColorAcheron.white, linkColor: null, font: font, boldFont: boldFont, rendersBlocks: false)
 			: new Style(textColor: Theme.textAssistant, linkColor: Theme.linkTint, font: font, boldFont: boldFont, rendersBlocks: true);
@@ -53,7 +53,7 @@ public static class MessageTextProcessor
 			// Ranges outside the current text are skipped silently instead of throwing.
 			if (range.location < 0 || range.end > result.length) continue;
 			result.update(range.location, range.length, attributes => attributes with {
-				font = FontMitra.medium((attributes.font ?? MessageTextProcessor.bodyFont).size),
+				font = FontDaltalia.medium((attributes.font ?? MessageTextProcessor.bodyFont).size),
 				thickened = true,
 			});
 		}
@@ -110,8 +110,8 @@ public static class MessageTextProcessor
 		var style = new Style(
 			textColor: color,
 			linkColor: null,
-			font: FontMitra.regular(size),
-			boldFont: FontMitra.medium(size),
+			font: FontDaltalia.regular(size),
+			boldFont: FontDaltalia.medium(size),
 			rendersBlocks: true);
 
 		var result = process(text, style);
@@ -141,9 +141,9 @@ public static class MessageTextProcessor
 		return result;
 	}
 
-	public static AttributedString textViewText(string text, Style style, Alignment alignment = Alignment.Left) {
+	public static AttributedString textViewText(string text, Style style, Alignment alignment = Alignment.left) {
 		var processed = process(text, style);
-		if (alignment != Alignment.Left) {
+		if (alignment != Alignment.left) {
 			// Alignment applies to the whole text, i.e. to all paragraphs, never per range
 			processed.update(attributes => attributes with {
 				paragraph = (attributes.paragraph ?? new ParagraphStyle()) with { alignment = alignment },
@@ -372,7 +372,7 @@ public static class MessageTextProcessor
 			grow = 0;
 			break;
 		}
-		var font = FontMitra.medium(style.font.size + grow * Units.S);
+		var font = FontDaltalia.medium(style.font.size + grow * Units.S);
 		var attributes = bodyAttributes(style) with {
 			font = font,
 			paragraph = new ParagraphStyle {
@@ -429,7 +429,7 @@ public static class MessageTextProcessor
 		var result = new AttributedString();
 		var size = style.font.size;
 		var tint = @checked ? Theme.checkmarkTint : ColorAcheron.alpha(style.textColor, 0.4);
-		if (ImageMitra.mitra(@checked ? "checkmark.square.fill" : "square") is { } box) {
+		if (ImageDaltalia.daltalia(@checked ? "checkmark.square.fill" : "square") is { } box) {
 			result.append("￼", attributes with {
 				attachment = new TextAttachment(box, new Windows.Foundation.Size(size, size), (style.font.size * 0.7 - size) / 2.0, tint),
 			});
@@ -504,7 +504,7 @@ public static class MessageTextProcessor
 
 	private static AttributedString horizontalRule(Style style) {
 		var lineAttributes = new TextAttributes {
-			font = FontMitra.regular(Math.Max(10.0 * Units.S, style.font.size - 5.0 * Units.S)),
+			font = FontDaltalia.regular(Math.Max(10.0 * Units.S, style.font.size - 5.0 * Units.S)),
 			color = ColorAcheron.alpha(style.textColor, 0.25),
 			paragraph = new ParagraphStyle {
 				paragraphSpacingBefore = Units.s(6.0),

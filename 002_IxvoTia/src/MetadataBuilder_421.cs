@@ -4,12 +4,9 @@ using System;
 using Uno.UI.DataBinding;
 using Windows.UI.Core;
 using Microsoft.UI.Dispatching;
-using IxvoTia.Views;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml;
-using Daltalia.Views;
-
 namespace IxvoTia
 {
 	/// <summary>

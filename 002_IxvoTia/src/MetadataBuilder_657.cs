@@ -6,13 +6,13 @@ using global::System.Runtime.CompilerServices;
 using global::Uno.Xaml;
 using global::Uno.UI.DataBinding;
 using global::Uno.UI.Xaml;
-using global::Windows.UI.Xaml;
 using global::Microsoft.UI.Xaml;
-using global::Windows.UI.Xaml.Data;
-using global::Windows.UI.Xaml.Media;
+using global::Microsoft.UI.Xaml;
+using global::Microsoft.UI.Xaml.Data;
+using global::Microsoft.UI.Xaml.Media;
 using global::Microsoft.UI;
 using global::Microsoft.UI.Xaml.Media;
-using global::Windows.UI.Xaml.Media.Imaging;
+using global::Microsoft.UI.Xaml.Media.Imaging;
 using global::Microsoft.UI.Xaml.Media.Imaging;
 
 #pragma warning disable 612 // 'member' is obsolete

@@ -8,7 +8,7 @@ using Uno.UI.Helpers.Xaml;
 using Uno.UI.Xaml;
 using Uno.UI.Xaml.Core;
 using Uno.UI.Xaml.Markup;
-using Windows.UI.Xaml;
+using Microsoft.UI.Xaml;
 
 namespace IxvoTia
 {

@@ -1,5 +1,4 @@
-extern alias Tools;
-using Tools::Acheron;
+using Acheron;
 
 namespace IxvoTia;
 
@@ -70,8 +69,8 @@ public class MinutesFace : Face {
 				start.instant.LocalDateTime.Date == DateTime.Today ? end.timeIntervalSince(start) : 0) / 60);
 
 	public override void layoutSubviews() {
-		titleLabel.pen = new Pen(FontMitra.medium(19 * Units.S), Theme.textTitle, Alignment.center);
-		upgradeButton.pen = new Pen(FontMitra.medium(14 * Units.S), Theme.textMonochrome, Alignment.center);
+		titleLabel.pen = new Pen(FontDaltalia.medium(19 * Units.S), Theme.textTitle, Alignment.center);
+		upgradeButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textMonochrome, Alignment.center);
 		titleLabel.top(0, s(16), this.width - s(32), s(32));
 		upgradeButton.topRight(-s(16), s(16),
 			Math.Ceiling(upgradeButton.pen.size(upgradeButton.title ?? "").Width) + s(28), s(32));

@@ -36,7 +36,7 @@ namespace IxvoTia
 
 		private void updatePresentationVisibility()
 		{
-			if(XamlRoot == null || ApplicationLifecycle.applicationState != ApplicationState.Active) {
+			if(XamlRoot == null || ApplicationLifecycle.applicationState != ApplicationState.active) {
 				avatarMotionView.pause();
 			} else {
 				avatarMotionView.resume();

@@ -82,18 +82,18 @@ public class MitraDelegate : AEApplication
 
         VaultCrypto.accountId = () => Firebase.userId ?? "";
 
-        Mitra.launch();
+        Daltalia.launch();
 
         AppNotificationManager.Default.NotificationInvoked += (_, args) => DispatchQueue.main.async(() => didReceive(args));
         AppNotificationManager.Default.Register();
-        Mitra.registerCallKit();
+        Daltalia.registerCallKit();
         AppsFlyer.start();
         Facebook.configure();
         registerURLScheme();
 
         ApplicationLifecycle.observe(this.window);
 
-        Mitra.createWindowIfNeeded(window);
+        Daltalia.createWindowIfNeeded(window);
         AppearanceController.restoreDockIcon();
 
         this.window.Activated += (_, args) => { if (args.isActive) { handleBecomeActive(); }};
@@ -188,8 +188,8 @@ public class MitraDelegate : AEApplication
 
     static void bringToFront()
     {
-        if (Mitra.window?.native is { } native) { X11.activate(native); }
-        Mitra.window?.Focus(FocusState.Programmatic);
+        if (Daltalia.window?.native is { } native) { X11.activate(native); }
+        Daltalia.window?.Focus(FocusState.Programmatic);
     }
 
     static void registerURLScheme()
@@ -263,7 +263,7 @@ public class MitraDelegate : AEApplication
 
     public static void handleShortcut(string type)
     {
-        if (Mitra.rootShell is not { chatViewController: { } chatViewController } rootShell)
+        if (Daltalia.rootShell is not { chatViewController: { } chatViewController } rootShell)
         {
             return;
         }
@@ -296,7 +296,7 @@ public class MitraDelegate : AEApplication
                     pendingMessage = null;
                     var chatController = chatViewController.controller;
                     chatController.inputMessage = message;
-                    chatController.sendMessage(Mitra.currentAssistantId);
+                    chatController.sendMessage(Daltalia.currentAssistantId);
                 }
                 break;
         }
@@ -357,7 +357,7 @@ public class MitraDelegate : AEApplication
                 navigateToAssistant(assistantId);
             }
 
-            Mitra.deltaPoller.poll();
+            Daltalia.deltaPoller.poll();
         }
     }
 
@@ -411,14 +411,14 @@ public class MitraDelegate : AEApplication
 
     static void navigateToAssistant(string assistantId)
     {
-        if (Mitra.rootShell is not { chatViewController: { } chatViewController } rootShell)
+        if (Daltalia.rootShell is not { chatViewController: { } chatViewController } rootShell)
         {
             return;
         }
 
         rootShell.activate(ShellSection.chat);
         chatViewController.slide(animated: false);
-        Mitra.currentAssistantId = assistantId;
+        Daltalia.currentAssistantId = assistantId;
         chatViewController.chatSpace.apply(ChatCommand.setAssistant(assistantId));
         chatViewController.refreshAssistantHeader();
         chatViewController.hideWelcomeState();
@@ -467,7 +467,7 @@ public class MitraDelegate : AEApplication
 
     public static void handleEnterBackground()
     {
-        if (appReady && Mitra.rootShell?.isChatVisible == true && Mitra.currentAssistantId is { } id)
+        if (appReady && Daltalia.rootShell?.isChatVisible == true && Daltalia.currentAssistantId is { } id)
         {
             Observers.assistants.markAsRead(id);
         }
@@ -483,14 +483,14 @@ public class MitraDelegate : AEApplication
         publishJumpList();
         DesktopBrowsingRelay.shared.refresh();
 
-        if (MitraAPI.initialDataLoadFailed)
+        if (DaltaliaAPI.initialDataLoadFailed)
         {
-            MitraAPI.resetInitialDataLoadFailed();
+            DaltaliaAPI.resetInitialDataLoadFailed();
             Observers.initialLoad(() => {});
         }
 
-        var chatWasVisible = Mitra.rootShell?.isChatVisible == true;
-        var currentAssistantId = Mitra.currentAssistantId;
+        var chatWasVisible = Daltalia.rootShell?.isChatVisible == true;
+        var currentAssistantId = Daltalia.currentAssistantId;
 
         if (chatWasVisible && currentAssistantId is not null)
         {
@@ -500,9 +500,9 @@ public class MitraDelegate : AEApplication
             Observers.assistants.markAsRead(currentAssistantId);
         }
 
-        Mitra.deltaPoller.wake(() => DispatchQueue.main.async(() =>
+        Daltalia.deltaPoller.wake(() => DispatchQueue.main.async(() =>
         {
-            if (chatWasVisible && Mitra.rootShell?.isChatVisible == true && currentAssistantId is not null && Mitra.currentAssistantId == currentAssistantId)
+            if (chatWasVisible && Daltalia.rootShell?.isChatVisible == true && currentAssistantId is not null && Daltalia.currentAssistantId == currentAssistantId)
             {
                 Observers.assistants.markAsRead(currentAssistantId);
             }
@@ -521,7 +521,7 @@ public class MitraDelegate : AEApplication
         }
 
         VaultKeyring.refresh();
-        Mitra.rootShell?.chatViewController?.markVisibleMessagesAsRead();
+        Daltalia.rootShell?.chatViewController?.markVisibleMessagesAsRead();
         Observers.location.syncBackgroundCachePolicy();
         Observers.location.refreshCacheIfNeeded(LocationObserver.CacheRefreshReason.appBecameActive);
         retryDeferredTodos();

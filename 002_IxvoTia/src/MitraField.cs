@@ -497,7 +497,7 @@ public class MitraField : AEView
     }
     
     Pen textPen => new(
-        FontMitra.regular(14 * Units.S),
+        FontDaltalia.regular(14 * Units.S),
         Theme.textTitle
     );
     
@@ -507,12 +507,12 @@ public class MitraField : AEView
         textView.placeholderColor = Theme.textSubtle;
         waveformView.barColor = ColorMitra.mitraAccent;
         languageLabel.pen = new(
-            FontMitra.medium(12 * Units.S),
+            FontDaltalia.medium(12 * Units.S),
             Theme.textSubtle,
             Screen.layoutIsRTL ? Alignment.left : Alignment.right
         );
         statusLabel.pen = new(
-            FontMitra.medium(14 * Units.S),
+            FontDaltalia.medium(14 * Units.S),
             Theme.textSubtle,
             Alignment.center
         );
@@ -592,7 +592,7 @@ public class MitraField : AEView
     {
         get
         {
-            var tag = Mitra.microphoneLanguage;
+            var tag = Daltalia.microphoneLanguage;
             try
             {
                 // Reduces a full tag to its two-letter language for the badge; an unknown culture

@@ -6,20 +6,20 @@ using Microsoft.UI.Xaml;
 namespace IxvoTia
 {
 	/// <summary>
-	/// Settings screen with one section per MitraLinkStep and one checkmark row per
+	/// Settings screen with one section per DaltaliaLinkStep and one checkmark row per
 	/// BrowserPermissionMode, so sections follow steps.allCases order and rows follow
 	/// modes.allCases order.
 	/// </summary>
 	public class MitraLinkPermissionsViewController : SettingsTableViewController
 	{
-		readonly IReadOnlyList<MitraLinkStep> steps = MitraLinkStep.allCases;
+		readonly IReadOnlyList<DaltaliaLinkStep> steps = DaltaliaLinkStep.allCases;
 		readonly IReadOnlyList<BrowserPermissionMode> modes = BrowserPermissionMode.allCases;
 
 		public MitraLinkPermissionsViewController () : base (true)
 		{
 		}
 
-		void select (BrowserPermissionMode mode, MitraLinkStep step)
+		void select (BrowserPermissionMode mode, DaltaliaLinkStep step)
 		{
 			var previous = step.mode;
 			// Skips only when the tapped mode already shows and was stored explicitly; a step with
@@ -34,7 +34,7 @@ namespace IxvoTia
 
 			// Sends only this one step's key and value, so a failed save here leaves the other
 			// step's stored mode untouched.
-			MitraAPI.syncPermissions (new Dictionary<string, string> { [step.rawValue] = mode.rawValue }, reason => {
+			DaltaliaAPI.syncPermissions (new Dictionary<string, string> { [step.rawValue] = mode.rawValue }, reason => {
 				// previous was captured before the change, so a failure restores the null or
 				// explicit value rather than the effective default.
 				step.mode = previous;
@@ -44,8 +44,8 @@ namespace IxvoTia
 			});
 		}
 
-		static string note (MitraLinkStep step) => step switch {
-			MitraLinkStep.toYou => "Other people’s Mitras can reach yours. With Ask each time, you approve each new conversation first. Off by default. To customize for specific people, open their contact or just tell Mitra.".localized,
+		static string note (DaltaliaLinkStep step) => step switch {
+			DaltaliaLinkStep.toYou => "Other people’s Mitras can reach yours. With Ask each time, you approve each new conversation first. Off by default. To customize for specific people, open their contact or just tell Mitra.".localized,
 			_ => "When it helps, Mitra can ask the Mitra of someone you know, like checking whether a client can meet Thursday afternoon. With Ask each time, you approve each new conversation first. It only reaches people who allow it.".localized,
 		};
 
@@ -61,7 +61,7 @@ namespace IxvoTia
 		{
 			base.colorSubviews ();
 			tableView.headerPen = new Pen (
-				FontMitra.medium (13 * Units.S),
+				FontDaltalia.medium (13 * Units.S),
 				Theme.textSubtle,
 				Alignment.left);
 		}
@@ -91,12 +91,12 @@ namespace IxvoTia
 
 		public override UIElement cell (AETableView tableView, IndexPath indexPath)
 		{
-			var cell = tableView.dequeue ("cell", () => new DMTableViewCell (AETableViewCell.Style.basic));
+			var cell = tableView.dequeue ("cell", () => new DMTableViewCell (AETableViewCell.Style.@default));
 			var step = steps [indexPath.section];
 			var mode = modes [indexPath.row];
 			cell.textLabel.text = mode.title;
 			cell.textLabel.pen = new Pen (
-				FontMitra.regular (12 * Units.S),
+				FontDaltalia.regular (12 * Units.S),
 				Theme.textBold,
 				Alignment.left);
 			cell.accessoryTint = Theme.checkmarkTint;
@@ -166,7 +166,7 @@ namespace IxvoTia
 		{
 			base.colorSubviews ();
 			tableView.headerPen = new Pen (
-				FontMitra.medium (13 * Units.S),
+				FontDaltalia.medium (13 * Units.S),
 				Theme.textSubtle,
 				Alignment.left);
 		}
@@ -202,12 +202,12 @@ namespace IxvoTia
 
 		public override UIElement cell (AETableView tableView, IndexPath indexPath)
 		{
-			var cell = tableView.dequeue ("cell", () => new DMTableViewCell (AETableViewCell.Style.basic));
+			var cell = tableView.dequeue ("cell", () => new DMTableViewCell (AETableViewCell.Style.@default));
 			cell.textLabel.text = rowTitle;
 			// The row colour doubles as the enabled cue: accent tint when enabled, subtle text
 			// when not.
 			cell.textLabel.pen = new Pen (
-				FontMitra.regular (12 * Units.S),
+				FontDaltalia.regular (12 * Units.S),
 				isEnabled ? Theme.checkmarkTint : Theme.textSubtle,
 				Alignment.left);
 			Microsoft.UI.Xaml.Automation.AutomationProperties.SetName (cell, rowTitle);

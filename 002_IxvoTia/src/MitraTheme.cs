@@ -30,7 +30,7 @@ public static class AEButtonMitra {
     /// The style argument is accepted but not used; every glass button gets the same fill, radius
     /// and tint.
     /// </summary>
-    public static AEButton mitraGlass(MitraGlassStyle style = MitraGlassStyle.regular) {
+    public static AEButton mitraGlass(DaltaliaGlassStyle style = DaltaliaGlassStyle.regular) {
         AEButton button = mitraSystem();
         button.fillColor = Theme.backControl;
         button.radius = Units.s(8);
@@ -56,7 +56,7 @@ public static class SearchBarMitra {
         bar.textField.applyFixedCorners(Units.s(10));
         // The font size is 13 points multiplied by the scale Units.S, matching the other scaled
         // sizes.
-        bar.pen = new Pen(FontMitra.regular(13 * Units.S), Theme.textBold);
+        bar.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textBold);
         bar.tintColor = Theme.textMonochrome;
         bar.textField.placeholderColor = Theme.textSubtle;
         bar.textField.autocorrection = false;

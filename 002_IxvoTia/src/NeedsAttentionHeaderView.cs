@@ -5,7 +5,7 @@ namespace IxvoTia;
 
 /// A section header for a connector that needs attention: an orange warning triangle before the title, set at the header's bottom.
 internal class NeedsAttentionHeaderView : AEView {
-	private readonly ImageView iconView = new ImageView(null) { contentMode = ImageView.ContentMode.aspectFit };
+	private readonly ImageView iconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 	private readonly Label label = new Label(null, null);
 
 	public NeedsAttentionHeaderView(string title) {

@@ -1,5 +1,4 @@
-extern alias Tools;
-using Tools::Acheron;
+using Acheron;
 
 namespace IxvoTia;
 
@@ -22,7 +21,7 @@ public class NoticeFace : Face {
 		this.actionButton = AEButtonMitra.mitraHomeAction();
 		this.onAction = onAction;
 		addSubview(iconBackgroundView);
-		iconView.image = (Image.named(icon))?.withRenderingMode(true) ?? ImageMitra.mitra(icon);
+		iconView.image = (Image.named(icon))?.withRenderingMode(true) ?? ImageDaltalia.daltalia(icon);
 		iconBackgroundView.addSubview(iconView);
 		titleLabel.text = title;
 		addSubview(titleLabel);
@@ -45,9 +44,9 @@ public class NoticeFace : Face {
 	double titleWidth => cardWidth - s(32) - s(16) - s(52) - s(12) - s(44);
 	double bodyWidth => cardWidth - s(32) - s(16) - s(52) - s(12) - s(16);
 
-	protected Pen titlePen => new Pen(FontMitra.medium(15 * Units.S), Theme.textTitle, Alignment.left);
-	protected Pen bodyPen => new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle, Alignment.left);
-	protected Pen actionPen => new Pen(FontMitra.medium(12 * Units.S), Theme.textUser, Alignment.center);
+	protected Pen titlePen => new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.left);
+	protected Pen bodyPen => new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.left);
+	protected Pen actionPen => new Pen(FontDaltalia.medium(12 * Units.S), Theme.textUser, Alignment.center);
 
 	/// <summary>
 	/// Text block is at least as tall as the 52-point icon; the button adds 12 gap plus 34 only

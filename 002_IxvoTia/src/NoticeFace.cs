@@ -16,7 +16,7 @@ public class NoticeFace : Face {
 	private readonly Label emojiLabel = new Label();
 	public readonly Label titleLabel = new Label() { numberOfLines = 0 };
 	public readonly Label bodyLabel = new Label() { numberOfLines = 0 };
-	public readonly AEButton actionButton = AEButtonDaltalia.daltaliaHomeAction();
+	public readonly AEButton actionButton = AEButtonMitra.mitraHomeAction();
 
 	private readonly Action onAction;
 	private bool isOwnIcon;
@@ -224,7 +224,7 @@ public class NoticeFace : Face {
 		actionButton.pen = actionPen;
 		
 		iconBackgroundView.topLeft(Units.s(16), Units.s(16), Units.s(52), Units.s(52));
-		ViewDaltaliaTheme.applyFixedCorners(iconBackgroundView, Units.s(16));
+		ViewMitraTheme.applyFixedCorners(iconBackgroundView, Units.s(16));
 		iconView.center(0, 0, Units.s(28), Units.s(28));
 		layoutEmoji();
 		double titleWidth = width - iconBackgroundView.trailingEdge - Units.s(16 + 28);

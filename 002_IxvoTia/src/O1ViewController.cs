@@ -26,13 +26,13 @@ public class O1ViewController : AEViewController
 		AttributedString s = new AttributedString();
 		// The localized string is split on '*', so even-indexed parts render in book and
 		// odd-indexed parts in italic; a string with no '*' renders wholly in book.
-		string[] parts = "Calls handled\nyour way".localized().Split('*');
+		string[] parts = "Calls handled\nyour way".localized.Split('*');
 		for (int i = 0; i < parts.Length; i++)
 		{
 			s.append(parts[i], new TextAttributes
 			{
 				font = i % 2 == 0 ? FontDaltalia.book(36 * Units.S) : FontDaltalia.bookItalic(36 * Units.S),
-				color = ColorDaltalia.daltaliaBlack,
+				color = ColorMitra.mitraBlack,
 				paragraph = new ParagraphStyle { alignment = Alignment.center }
 			});
 		}
@@ -44,15 +44,15 @@ public class O1ViewController : AEViewController
 		TextAttributes a = new TextAttributes
 		{
 			font = FontDaltalia.regular(13 * Units.S),
-			color = ColorDaltalia.daltaliaWhite,
+			color = ColorMitra.mitraWhite,
 			paragraph = new ParagraphStyle { alignment = Alignment.center }
 		};
 		// The terms and privacy segments carry link and underline attributes; taps on them are
 		// routed through legalLabel.onLink.
-		AttributedString s = new AttributedString("By continuing, you agree to the ".localized(), a);
-		s.append("Terms of Use".localized(), a with { link = new Uri("https://www.app-legal.example/terms-of-use"), underline = true });
-		s.append(" & ".localized(), a);
-		s.append("Privacy Policy".localized(), a with { link = new Uri("https://www.app-legal.example/privacy-policy"), underline = true });
+		AttributedString s = new AttributedString("By continuing, you agree to the ".localized, a);
+		s.append("Terms of Use".localized, a with { link = new Uri("https://www.app-legal.example/terms-of-use"), underline = true });
+		s.append(" & ".localized, a);
+		s.append("Privacy Policy".localized, a with { link = new Uri("https://www.app-legal.example/privacy-policy"), underline = true });
 		return s;
 	}
 
@@ -61,18 +61,18 @@ public class O1ViewController : AEViewController
 		titleView = new ImageView(Daltalia.brandLogoImage) { contentMode = ImageView.ContentMode.scaleAspectFit, tintColor = ColorAcheron.black };
 		taglineLabel = new AttributedLabel { numberOfLines = 3 };
 		legalLabel = new AttributedLabel { numberOfLines = 0 };
-		appleButton = AEButtonDaltalia.daltaliaGlass();
+		appleButton = AEButtonMitra.mitraGlass();
 		appleIcon = new ImageView(ImageDaltalia.daltalia("apple.logo"))
 		{
 			contentMode = ImageView.ContentMode.scaleAspectFit,
-			tintColor = ColorDaltalia.daltaliaWhite,
+			tintColor = ColorMitra.mitraWhite,
 			IsHitTestVisible = false
 		};
-		continueButton = AEButtonDaltalia.daltaliaGlass();
+		continueButton = AEButtonMitra.mitraGlass();
 		phoneIcon = new ImageView(ImageDaltalia.daltalia("PhoneUp")?.withRenderingMode(true))
 		{
 			contentMode = ImageView.ContentMode.scaleAspectFit,
-			tintColor = ColorDaltalia.daltaliaWhite,
+			tintColor = ColorMitra.mitraWhite,
 			IsHitTestVisible = false
 		};
 	}
@@ -90,7 +90,7 @@ public class O1ViewController : AEViewController
 		{
 			loadingAuthButton = on;
 			savedAuthTitle = on.title;
-			ViewAnimation.transition(on, 0.25, () => on.title = "Continuing...".localized());
+			ViewAnimation.transition(on, 0.25, () => on.title = "Continuing...".localized);
 		}
 		else if (!loading && loadingAuthButton is { } og && savedAuthTitle is { } t)
 		{
@@ -107,12 +107,12 @@ public class O1ViewController : AEViewController
 		view.addSubview(titleView);
 		taglineLabel.attributedText = tagline();
 		view.addSubview(taglineLabel);
-		appleButton.title = "Continue with Apple".localized();
+		appleButton.title = "Continue with Apple".localized;
 		appleButton.fillColor = Theme.darkTheme.backControl;
 		appleButton.addSubview(appleIcon);
 		view.addSubview(appleButton);
 		appleButton.addAction(() => controller.onAppleSignInTapped());
-		continueButton.title = "Continue with Phone".localized();
+		continueButton.title = "Continue with Phone".localized;
 		continueButton.fillColor = Theme.darkTheme.backControl;
 		continueButton.addSubview(phoneIcon);
 		view.addSubview(continueButton);
@@ -139,8 +139,8 @@ public class O1ViewController : AEViewController
 		// Content width is capped at 340 scaled units, shrinking to keep a 24-unit margin per side
 		// on narrow views; at width 360 with a scale of 1 it is min(340, 312) = 312.
 		double inset = Math.Min(Units.s(340.0), view.width - Units.s(48.0));
-		appleButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorDaltalia.daltaliaWhite);
-		continueButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorDaltalia.daltaliaWhite);
+		appleButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorMitra.mitraWhite);
+		continueButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorMitra.mitraWhite);
 		waveView.topLeft(0, 0, view.width, view.height);
 		titleView.top(0, Units.s(48.0), Units.s(32.0), Units.s(32.0));
 		// Each element is stacked below the previous one's bottom edge, so this order must follow

@@ -25,10 +25,10 @@ public class O2ViewController : AEViewController
 
 	public O2ViewController(Mode mode)
 	{
-		backButton = AEButtonDaltalia.daltaliaSystem();
+		backButton = AEButtonMitra.mitraSystem();
 		daltaliaView = new ImageView(Daltalia.brandLogoImage)
 		{
-		    contentMode = ImageView.ContentMode.aspectFit
+		    contentMode = ImageView.ContentMode.scaleAspectFit
 		};
 		instructionLabel = new Label
 		{
@@ -38,7 +38,7 @@ public class O2ViewController : AEViewController
 		{
 		    numberOfLines = 2
 		};
-		nextButton = AEButtonDaltalia.daltaliaSystem();
+		nextButton = AEButtonMitra.mitraSystem();
 		nextSpinner = new SpinnerView(SpinnerView.Size.small);
 		nextSpinner.isHidden = true;
 		this.mode = mode;
@@ -48,7 +48,7 @@ public class O2ViewController : AEViewController
 	{
 		view.backgroundColor = Theme.backPopup;
 		daltaliaView.tintColor = Theme.textMonochrome;
-		nextButton.fillColor = ColorDaltalia.daltaliaAccent;
+		nextButton.fillColor = ColorMitra.mitraAccent;
 		backButton.tintColor = Theme.textTitle;
 		nextSpinner.color = ColorAcheron.white;
 	}
@@ -168,9 +168,9 @@ public class PhoneNumberO2ViewController : O2ViewController
 
 	public readonly CountryCodePicker countryCodePicker = new();
 	readonly GlassView countryCodeView = new();
-	public readonly TextField phoneNumberField = new(false) { keyboardType = TextField.KeyboardType.phonePad };
+	public readonly TextField phoneNumberField = new(false) { keyboardType = TextField.KeyboardType.phone };
 	readonly GlassView phoneNumberView = new();
-	readonly AEButton referralButton = AEButtonDaltalia.daltaliaSystem();
+	readonly AEButton referralButton = AEButtonMitra.mitraSystem();
 
 	public PhoneNumberO2ViewController() : base(O2ViewController.Mode.phoneNumber) {}
 
@@ -209,18 +209,18 @@ public class PhoneNumberO2ViewController : O2ViewController
 		});
 
 		if(controller.referralCode.Length > 0)
-		    alert.addAction(StringAcheron.localized("Remove Code"), Alert.ActionStyle.Destructive, () =>
+		    alert.addAction(StringAcheron.localized("Remove Code"), Alert.ActionStyle.destructive, () =>
 		    {
 		        controller.onReferralCodeEntered("", validate: false);
 		        phoneNumberField.becomeFirstResponder();
 		    });
-		alert.addAction(StringAcheron.localized("Apply"), Alert.ActionStyle.Default, () =>
+		alert.addAction(StringAcheron.localized("Apply"), Alert.ActionStyle.@default, () =>
 		{
 		    // An empty or missing field applies "", which the title logic treats as no code.
 		    controller.onReferralCodeEntered(alert.textFields.FirstOrDefault()?.text ?? "", validate: false);
 		    phoneNumberField.becomeFirstResponder();
 		});
-		alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.Cancel, phoneNumberField.becomeFirstResponder);
+		alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, phoneNumberField.becomeFirstResponder);
 		alert.present(this);
 	}
 
@@ -393,7 +393,7 @@ public class ValidateField : AEView
 
 	public ValidateField()
 	{
-		hiddenField = new TextField(false) { keyboardType = TextField.KeyboardType.numberPad };
+		hiddenField = new TextField(false) { keyboardType = TextField.KeyboardType.number };
 		digitViews = [
 			new DigitView(), new DigitView(), new DigitView(),
 			new DigitView(), new DigitView(), new DigitView(),
@@ -462,7 +462,7 @@ public class ValidateO2ViewController : O2ViewController
 	bool isResending;
 	bool isVerifying;
 	public readonly ValidateField validateField = new();
-	readonly AEButton resendButton = AEButtonDaltalia.daltaliaSystem();
+	readonly AEButton resendButton = AEButtonMitra.mitraSystem();
 
 	public ValidateO2ViewController() : base(O2ViewController.Mode.validate) {}
 

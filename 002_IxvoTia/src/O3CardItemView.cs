@@ -4,7 +4,7 @@ using Acheron;
 namespace IxvoTia {
 	/// One line of the device O3 screen's card, a check mark and its label.
 	public class O3CardItemView : AEView {
-		public readonly ImageView imageView = new ImageView(ImageMitra.mitra("CheckMark")?.withRenderingMode(true));
+		public readonly ImageView imageView = new ImageView(ImageDaltalia.daltalia("CheckMark")?.withRenderingMode(true));
 		public readonly Label label = new Label { numberOfLines = 0 };
 		
 		public O3CardItemView(string text) {
@@ -18,7 +18,7 @@ namespace IxvoTia {
 			get {
 				// The width 274 must match the label's width in layoutSubviews; the height is
 				// never less than 20.
-				return Math.Max(Math.Ceiling(new Pen(FontMitra.regular(14 * Units.S), Theme.textBold, Alignment.leading).size(label.text ?? "", Units.s(274), 0).Height), Units.s(20));
+				return Math.Max(Math.Ceiling(new Pen(FontDaltalia.regular(14 * Units.S), Theme.textBold, Alignment.leading).size(label.text ?? "", Units.s(274), 0).Height), Units.s(20));
 			}
 		}
 		

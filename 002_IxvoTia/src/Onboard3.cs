@@ -38,7 +38,7 @@ namespace IxvoTia
          controller.updateSharedWaveVideoIfNeeded(null);
          Acheron.ViewAcheron.set_backgroundColor(view, Theme.backMain);
          daltaliaView.tintColor = Theme.textMonochrome;
-         doButton.fillColor = ColorDaltalia.get_daltaliaAccent();
+         doButton.fillColor = ColorMitra.mitraAccent;
          displayView.applyGlass(DaltaliaGlassStyle.regular);
          Acheron.ViewAcheron.set_backgroundColor(displayView, Theme.backControl);
          foreach (O3CardItemView card in cardItems)
@@ -158,7 +158,7 @@ namespace IxvoTia
    {
       public readonly Acheron.Label numberLabel = new Acheron.Label();
       readonly Acheron.Label tapLabel = new Acheron.Label();
-      readonly Acheron.AEButton copyButton = AEButtonDaltalia.daltaliaSystem();
+      readonly Acheron.AEButton copyButton = AEButtonMitra.mitraSystem();
       public SaveNumberO3ViewController() : base(Mode.addContact) { }
       public void configure(bool contactsAvailable, bool alreadySaved = false)
       {
@@ -259,7 +259,7 @@ namespace IxvoTia
       public NotificationsO3ViewController() : base(Mode.notifications)
       {
          bellView = new Acheron.AEView();
-         bell = new Acheron.ImageView(ImageDaltalia.daltalia("bell.fill")) { contentMode = Acheron.ImageView.ContentMode.aspectFit, };
+         bell = new Acheron.ImageView(ImageDaltalia.daltalia("bell.fill")) { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit, };
          Acheron.AEView badgeView = new Acheron.AEView();
          // The badge and slash are decoration; taps pass through them.
          badgeView.IsHitTestVisible = false;

@@ -620,7 +620,7 @@ namespace IxvoTia
         // MARK: - Error Display Methods
 
         private static void showError(string message, AEViewController viewController, string title = null) {
-            new Alert(title ?? Acheron.StringAcheron.get_localized("Error"), message, Alert.Style.alert).addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.normal).present(viewController);
+            new Alert(title ?? Acheron.StringAcheron.get_localized("Error"), message, Alert.Style.alert).addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.@default).present(viewController);
         }
 
         // Forgets the typed email (state included) and asks for a different one.
@@ -1446,7 +1446,7 @@ namespace IxvoTia
 				saveState();
 			}
 			new Alert(Acheron.StringAcheron.get_localized("Error"), Acheron.StringAcheron.get_localized("We couldn't verify your email right now — you can verify it later in Settings."), Alert.Style.alert)
-				.addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.normal, navigateAfterEmail)
+				.addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.@default, navigateAfterEmail)
 				.present(o3VCEmail);
 		}
 

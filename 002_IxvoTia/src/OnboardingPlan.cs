@@ -120,14 +120,14 @@ public sealed class OnboardingPlanViewController : DMViewController
 
 	readonly AEScrollView scrollView = new AEScrollView();
 	readonly AEView contentView = new AEView();
-	readonly ImageView logoView = new ImageView(Daltalia.brandLogoImage){ contentMode = ImageView.ContentMode.aspectFill };
+	readonly ImageView logoView = new ImageView(Daltalia.brandLogoImage){ contentMode = ImageView.ContentMode.scaleAspectFill };
 	readonly Label titleLabel = new Label{ numberOfLines = 0 };
 	readonly Label subtitleLabel = new Label{ numberOfLines = 0 };
 	readonly OnboardingPlanCard freeCard = new OnboardingPlanCard(false);
 	readonly OnboardingPlanCard proCard = new OnboardingPlanCard(true);
 	readonly Label finePrintLabel = new Label{ numberOfLines = 0 };
-	readonly AEButton termsButton = AEButtonDaltalia.daltaliaSystem();
-	readonly AEButton privacyButton = AEButtonDaltalia.daltaliaSystem();
+	readonly AEButton termsButton = AEButtonMitra.mitraSystem();
+	readonly AEButton privacyButton = AEButtonMitra.mitraSystem();
 
 	public void refresh()
 	{
@@ -314,7 +314,7 @@ sealed class OnboardingPlanCard : AEView
 		}
 	}
 
-	public readonly AEButton button = AEButtonDaltalia.daltaliaSystem();
+	public readonly AEButton button = AEButtonMitra.mitraSystem();
 	readonly Label titleLabel = new Label{ numberOfLines = 0 };
 	readonly Label priceLabel = new Label{ numberOfLines = 0 };
 	readonly Label detailLabel = new Label{ numberOfLines = 0 };

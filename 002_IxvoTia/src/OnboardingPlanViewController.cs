@@ -21,8 +21,8 @@ public sealed class OnboardingPlanViewController : DMViewController
 	private readonly Label subtitleLabel = new Label(null) { numberOfLines = 0 };
 	private readonly OnboardingPlanCard freeCard = new OnboardingPlanCard(primary: false);
 	private readonly OnboardingPlanCard proCard = new OnboardingPlanCard(primary: true);
-	private readonly AEButton termsButton = AEButtonDaltalia.daltaliaSystem();
-	private readonly AEButton privacyButton = AEButtonDaltalia.daltaliaSystem();
+	private readonly AEButton termsButton = AEButtonMitra.mitraSystem();
+	private readonly AEButton privacyButton = AEButtonMitra.mitraSystem();
 
 	public void refresh()
 	{
@@ -76,7 +76,7 @@ public sealed class OnboardingPlanViewController : DMViewController
 	public void showError(string title, string message)
 	{
 		new Alert(title, message, Alert.Style.alert)
-			.addAction("OK".localized, Alert.ActionStyle.normal, null).present(this);
+			.addAction("OK".localized, Alert.ActionStyle.@default, null).present(this);
 	}
 
 	public override void teardown()
@@ -165,7 +165,7 @@ public sealed class OnboardingPlanViewController : DMViewController
 internal sealed class OnboardingPlanCard : AEView
 {
 	private readonly bool primary;
-	public readonly AEButton button = AEButtonDaltalia.daltaliaSystem();
+	public readonly AEButton button = AEButtonMitra.mitraSystem();
 	private readonly Label titleLabel = new Label(null) { numberOfLines = 0 };
 	private readonly Label priceLabel = new Label(null) { numberOfLines = 0 };
 	private readonly Label detailLabel = new Label(null) { numberOfLines = 0 };

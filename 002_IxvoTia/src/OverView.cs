@@ -19,11 +19,11 @@ namespace IxvoTia
       // Scheduled calls show two tabs, active calls two, and finished calls add a leading Summary
       // tab.
       if (call.call_status == "scheduled")
-        radioControl = new(["Task".localized(), "Details".localized()]);
+        radioControl = new(["Task".localized, "Details".localized]);
       else if (Call.isActive(call))
-        radioControl = new(["Transcript".localized(), "Details".localized()]);
+        radioControl = new(["Transcript".localized, "Details".localized]);
       else
-        radioControl = new(["Summary".localized(), "Transcript".localized(), "Details".localized()]);
+        radioControl = new(["Summary".localized, "Transcript".localized, "Details".localized]);
 
       backgroundColor = ColorAcheron.clear;
       addSubview(titleLabel);

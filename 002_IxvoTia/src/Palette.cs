@@ -41,7 +41,7 @@ public class Palette
 	/// </summary>
 	public Color audioPlayerBackground => ColorAcheron.blend(backPopup, textBold, 0.08);
 	public Color filePillBackground => ColorAcheron.blend(backPopup, textBold, 0.1);
-	public virtual MitraGlassStyle glassStyle => MitraGlassStyle.clear;
+	public virtual DaltaliaGlassStyle glassStyle => DaltaliaGlassStyle.clear;
 	public virtual string videoName => "WaveLight";
 
 	/// <summary>

@@ -23,7 +23,7 @@ public class ParticipantsSheetViewController(IReadOnlyList<ParticipantInfo> part
 		for (int i = 0; i < participants.Count; i++)
 		{
 			var participant = participants[i];
-			var avatar = new ImageView { contentMode = ImageView.ContentMode.aspectFill };
+			var avatar = new ImageView { contentMode = ImageView.ContentMode.scaleAspectFill };
 			participant.configure(avatar);
 			var name = new Label { text = participant.name };
 			// An empty phone number stays empty instead of being passed to the formatter.
@@ -49,7 +49,7 @@ public class ParticipantsSheetViewController(IReadOnlyList<ParticipantInfo> part
 		// Matches the height formula in CombinedAvatarView.showParticipants, without its 420 cap,
 		// so the list scrolls once the popover is capped.
 		scroll.contentHeight = Units.s(58) + rowHeight * participants.Count;
-		titleLabel.pen = new Pen(FontDaltalia.medium(18 * c), Theme.textTitle, Alignment.Center);
+		titleLabel.pen = new Pen(FontDaltalia.medium(18 * c), Theme.textTitle, Alignment.center);
 		titleLabel.topLeft(0, 16 * c, view.width, 28 * c);
 		for (int i = 0; i < rows.Count; i++)
 		{
@@ -58,9 +58,9 @@ public class ParticipantsSheetViewController(IReadOnlyList<ParticipantInfo> part
 			var y = 52 * c + rowHeight * i;
 			avatar.topLeft(avatarLeft, y + (rowHeight - avatarSize) / 2, avatarSize, avatarSize);
 			avatar.cornerRadius = avatarSize / 2;
-			name.pen = new Pen(FontDaltalia.medium(16 * c), Theme.textTitle, Alignment.Left);
+			name.pen = new Pen(FontDaltalia.medium(16 * c), Theme.textTitle, Alignment.left);
 			name.topLeft(textLeft, y + 12 * c, view.width - textLeft - avatarLeft, 20 * c);
-			phone.pen = new Pen(FontDaltalia.regular(13 * c), Theme.textSubtle, Alignment.Left);
+			phone.pen = new Pen(FontDaltalia.regular(13 * c), Theme.textSubtle, Alignment.left);
 			phone.topLeft(textLeft, y + 34 * c, view.width - textLeft - avatarLeft, 18 * c);
 			if (separator is { })
 				separator.topLeft(textLeft, y + rowHeight - 0.5, view.width - textLeft - avatarLeft, 0.5);

@@ -69,7 +69,7 @@ public class PaywallViewController : DMViewController {
     }
 
     public void show(AEViewController presenter) {
-        DashboardViewController dashboard = Mitra.dashboardController;
+        DashboardViewController dashboard = Daltalia.dashboardController;
         if (dashboard != null && dashboard.presentedViewController == null) {
             dashboard.showSubscription(this);
             return;
@@ -117,7 +117,7 @@ public class PaywallViewController : DMViewController {
         base.setupSubviews();
         controller.vc = this;
         title = manageMode ? StringAcheron.get_localized("Manage Subscription") : StringAcheron.get_localized("Upgrade to Pro");
-        dismissButton.image = ImageMitra.mitra("pwClose")?.withRenderingMode(true);
+        dismissButton.image = ImageDaltalia.daltalia("pwClose")?.withRenderingMode(true);
         AutomationProperties.SetName(dismissButton, StringAcheron.get_localized("Close"));
         dismissButton.addAction(() => dismiss(true));
         dismissButton.isHidden = isDesktopSettingsPage;
@@ -245,13 +245,13 @@ public class PaywallViewController : DMViewController {
         desktopScrollView.topLeft(0, safeAreaInsets.top, view.width, view.height - safeAreaInsets.top);
         desktopContentView.top(0, 0, width, desktopScrollView.height);
         dismissButton.topLeft(0, Units.s(12), Units.s(24), Units.s(24));
-        titleLabel.pen = new Pen(FontMitra.book(26 * Units.S), Theme.textTitle, Alignment.center);
+        titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.center);
         titleLabel.top(0, isDesktopSettingsPage ? Units.s(24) : Units.s(52), width, Math.Ceiling(titleLabel.textHeight(width)));
-        referralTrialLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textTitle, Alignment.center);
+        referralTrialLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textTitle, Alignment.center);
         // A visible referral label gets 12 extra units above it; when hidden it collapses to zero
         // height but the 12-unit gap after the title stays.
         referralTrialLabel.top(0, titleLabel.bottomEdge + Units.s(12) + (referralTrialLabel.isHidden ? 0 : Units.s(12)), width, referralTrialLabel.isHidden ? 0 : Math.Ceiling(referralTrialLabel.textHeight(width)));
-        outOfCreditsLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textSubtle, Alignment.center);
+        outOfCreditsLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.center);
         outOfCreditsLabel.top(0, referralTrialLabel.bottomEdge, width, outOfCreditsLabel.isHidden ? 0 : Math.Ceiling(outOfCreditsLabel.textHeight(width)));
         planToggle.top(0, outOfCreditsLabel.bottomEdge + Units.s(24), width, Units.s(44));
         compareView.top(0, planToggle.bottomEdge + Units.s(20), width, compareView.requiredHeight(width));
@@ -259,10 +259,10 @@ public class PaywallViewController : DMViewController {
         // with a 16-unit gap, e.g. (368 − 16) / 2 = 176 each.
         monthlySelect.topLeft(0, compareView.bottomEdge + Units.s(24), annualSelect.isHidden ? width : (width - Units.s(16)) / 2, Units.s(112));
         annualSelect.topRight(0, monthlySelect.topEdge, (width - Units.s(16)) / 2, Units.s(112));
-        subscribeButton.pen = new Pen(FontMitra.medium(17 * Units.S), ColorAcheron.white, Alignment.center);
+        subscribeButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), ColorAcheron.white, Alignment.center);
         subscribeButton.radius = Units.s(8);
         subscribeButton.top(0, monthlySelect.bottomEdge + Units.s(24), width, Units.s(48));
-        finePrintLabel.pen = new Pen(FontMitra.regular(11 * Units.S), Theme.textSubtle, Alignment.center);
+        finePrintLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Alignment.center);
         finePrintLabel.top(0, subscribeButton.bottomEdge + Units.s(16), width, Math.Ceiling(finePrintLabel.textHeight(width)));
         termsOfUseButton.sizeToFit();
         privacyPolicyButton.sizeToFit();

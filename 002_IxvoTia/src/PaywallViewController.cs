@@ -38,13 +38,13 @@ public class PaywallViewController : DMViewController
     public static void presentAccessPaused(AEViewController presenter)
     {
         // A balance of zero or below counts as out of credits.
-        new PaywallViewController { outOfCredits = Observers.user.creditsLeft <= 0, accessPaused = true, modalPresentationStyle = ModalPresentationStyle.OverFullScreen }.show(presenter);
+        new PaywallViewController { outOfCredits = Observers.user.creditsLeft <= 0, accessPaused = true, modalPresentationStyle = ModalPresentationStyle.overFullScreen }.show(presenter);
     }
 
     // show the paywall either inline on the dashboard or as an overlay
     public void show(AEViewController presenter)
     {
-        var dashboard = Mitra.dashboardController;
+        var dashboard = Daltalia.dashboardController;
 
         // Inline on the dashboard only when it isn't already presenting something; otherwise modal
         // over the presenter.
@@ -134,7 +134,7 @@ public class PaywallViewController : DMViewController
         controller.vc = this;
         title = manageMode ? "Manage Subscription".localized : "Upgrade to Pro".localized;
 
-        dismissButton.image = ImageMitra.mitra("pwClose")?.withRenderingMode(true);
+        dismissButton.image = ImageDaltalia.daltalia("pwClose")?.withRenderingMode(true);
         AutomationProperties.SetName(dismissButton, "Close".localized);
         dismissButton.addAction(() => dismiss(true));
         // Hidden on the settings page, where this view is embedded rather than presented.
@@ -288,7 +288,7 @@ public class PaywallViewController : DMViewController
         controller.loadPrices();
         try
         {
-            await MitraAPI.fetchUsage();
+            await DaltaliaAPI.fetchUsage();
         }
         catch (Exception)
         {
@@ -322,15 +322,15 @@ public class PaywallViewController : DMViewController
 
         dismissButton.topLeft(0, 12.s(), 24.s(), 24.s());
 
-        titleLabel.pen = new Pen(FontMitra.book(26 * Units.S), Theme.textTitle, Alignment.top);
+        titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.top);
         titleLabel.top(0, isDesktopSettingsPage ? 24.s() : 52.s(), width, Math.Ceiling(titleLabel.textHeight(width)));
 
-        referralTrialLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textTitle, Alignment.top);
+        referralTrialLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textTitle, Alignment.top);
         // The extra 12 gap and the label height both collapse to zero when hidden, so later rows
         // move up.
         referralTrialLabel.top(0, titleLabel.bottomEdge + 12.s() + (referralTrialLabel.isHidden ? 0 : 12.s()), width, referralTrialLabel.isHidden ? 0 : Math.Ceiling(referralTrialLabel.textHeight(width)));
 
-        outOfCreditsLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Theme.textSubtle, Alignment.top);
+        outOfCreditsLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.top);
         // Height is zero when hidden, so the toggle sits right under the previous label.
         outOfCreditsLabel.top(0, referralTrialLabel.bottomEdge, width, outOfCreditsLabel.isHidden ? 0 : Math.Ceiling(outOfCreditsLabel.textHeight(width)));
 
@@ -343,14 +343,14 @@ public class PaywallViewController : DMViewController
         monthlySelect.topLeft(0, creditsView.bottomEdge + 24.s(), annualSelect.isHidden ? width : (width - 16.s()) / 2, 112.s());
         annualSelect.topRight(0, monthlySelect.topEdge, (width - 16.s()) / 2, 112.s());
 
-        drawNoteLabel.pen = new Pen(FontMitra.regular(12 * Units.S), Theme.textSubtle, Alignment.top);
+        drawNoteLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.top);
         drawNoteLabel.top(0, monthlySelect.bottomEdge + 12.s(), width, Math.Ceiling(drawNoteLabel.textHeight(width)));
 
-        subscribeButton.pen = new Pen(FontMitra.medium(17 * Units.S), ColorAcheron.white);
+        subscribeButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), ColorAcheron.white);
         subscribeButton.radius = 8.s();
         subscribeButton.top(0, drawNoteLabel.bottomEdge + 24.s(), width, 48.s());
 
-        finePrintLabel.pen = new Pen(FontMitra.regular(11 * Units.S), Theme.textSubtle, Alignment.top);
+        finePrintLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Alignment.top);
         finePrintLabel.top(0, subscribeButton.bottomEdge + 16.s(), width, Math.Ceiling(finePrintLabel.textHeight(width)));
 
         termsOfUseButton.sizeToFit();

@@ -206,7 +206,7 @@ public class PermissionDetailViewController : SettingsTableViewController
 
     public override UIElement cell(AETableView tableView, IndexPath indexPath)
     {
-        var cell = tableView.dequeue<DMTableViewCell>("levelCell", () => new DMTableViewCell(AETableViewCell.Style.defaultStyle));
+        var cell = tableView.dequeue<DMTableViewCell>("levelCell", () => new DMTableViewCell(AETableViewCell.Style.@default));
         configureLevelCell(cell, indexPath);
         return cell;
     }

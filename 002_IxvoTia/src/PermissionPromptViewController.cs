@@ -27,8 +27,8 @@ public class PermissionPromptViewController : DMViewController {
     readonly ImageView iconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
     readonly Label titleLabel = new Label() { numberOfLines = 0 };
     readonly Label messageLabel = new Label() { numberOfLines = 0 };
-    readonly AEButton allowButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
-    readonly AEButton allowEveryTimeButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+    readonly AEButton allowButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
+    readonly AEButton allowEveryTimeButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
     readonly AEButton denyButton = AEButtonMitra.mitraSystem();
 
     public PermissionPromptViewController(PermissionType permType, string action, Dictionary<string, string> command, string assistantName, string notificationTitle = null, string notificationBody = null) {
@@ -47,8 +47,8 @@ public class PermissionPromptViewController : DMViewController {
         var inset = 32 * Units.S;
         var width = MacModalAffordance.defaultWidth - inset * 2;
         var iconSize = 60 * Units.S;
-        var titleHeight = new Pen(FontMitra.book(22 * Units.S)).size(resolveTitle(permType, action, notificationTitle), width).Height;
-        var messageHeight = new Pen(FontMitra.regular(15 * Units.S)).size(resolveBody(permType, action, command, assistantName, notificationBody), width).Height;
+        var titleHeight = new Pen(FontDaltalia.book(22 * Units.S)).size(resolveTitle(permType, action, notificationTitle), width).Height;
+        var messageHeight = new Pen(FontDaltalia.regular(15 * Units.S)).size(resolveBody(permType, action, command, assistantName, notificationBody), width).Height;
         var buttonHeight = 50 * Units.S;
         // The total is the inset, then the icon, then a 20 gap, the title, a 12 gap, the message,
         // a 28 gap, two 50 buttons each followed by a 10 gap, the 44 deny button and the bottom
@@ -95,12 +95,12 @@ public class PermissionPromptViewController : DMViewController {
         var inset = Units.s(32);
         var width = view.width - inset * 2;
 
-        titleLabel.pen = new Pen(FontMitra.book(22 * Units.S), Theme.textTitle);
-        messageLabel.pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textBold.alpha(0.8));
+        titleLabel.pen = new Pen(FontDaltalia.book(22 * Units.S), Theme.textTitle);
+        messageLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textBold.alpha(0.8));
 
         foreach (var b in new[] { allowButton, allowEveryTimeButton })
-            b.pen = new Pen(FontMitra.medium(17 * Units.S), Theme.textTitle);
-        denyButton.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textSubtle);
+            b.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle);
+        denyButton.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textSubtle);
 
         iconView.top(0, inset, Units.s(60), Units.s(60));
         iconView.cornerRadius = Units.s(60) * 0.22;

@@ -41,9 +41,9 @@ namespace IxvoTia
 
         static string choiceTitle(AnsweringChoice choice) => choice switch
         {
-            AnsweringChoice.never => "Never".localized(),
-            AnsweringChoice.missed => "Missed calls only".localized(),
-            _ => "Always".localized(),
+            AnsweringChoice.never => "Never".localized,
+            AnsweringChoice.missed => "Missed calls only".localized,
+            _ => "Always".localized,
         };
 
         static string choiceMode(AnsweringChoice choice) => choice switch
@@ -90,17 +90,17 @@ namespace IxvoTia
         string noteFor(Section section) => section switch
         {
             Section.callerId => "Verify your number so Daltalia can place calls for you. People see your caller ID and actually pick up."
-                .localized()
+                .localized
                 + (Daltalia.callerIdRestrictionNote is { } restriction ? "\n\n" + restriction : ""),
             Section.making => (
                     "Daltalia places calls for you from your phone number so people pick up. With Ask each time, Daltalia asks you before placing each call."
-                        .localized()
+                        .localized
                     + " "
-                    + "Calls to your own number are always allowed.".localized()
+                    + "Calls to your own number are always allowed.".localized
                 )
                 + (isCallerIdVerified && Daltalia.callerIdRestrictionNote is { } restriction ? "\n\n" + restriction : ""),
-            Section.answering => "Missed calls only lets Daltalia answer the calls you decline, miss, or don’t pick up — you always get the first chance. Always sends every call straight to Daltalia.".localized(),
-            _ => "Buy a virtual number from any VoIP provider and point it at your SIP address, and Daltalia answers every call to it. Forward your phone’s calls to that number to have Daltalia answer them too.".localized(),
+            Section.answering => "Missed calls only lets Daltalia answer the calls you decline, miss, or don’t pick up — you always get the first chance. Always sends every call straight to Daltalia.".localized,
+            _ => "Buy a virtual number from any VoIP provider and point it at your SIP address, and Daltalia answers every call to it. Forward your phone’s calls to that number to have Daltalia answer them too.".localized,
         };
 
         /// <summary>
@@ -125,8 +125,8 @@ namespace IxvoTia
                 hideLoading(() =>
                 {
                     presentError(
-                        "Something Went Wrong".localized(),
-                        "Couldn’t load your SIP address. Please try again.".localized()
+                        "Something Went Wrong".localized,
+                        "Couldn’t load your SIP address. Please try again.".localized
                     );
                     // onFailure runs after the error alert is presented. This lets forwarding
                     // callers still get their dismiss callback when the address can't be loaded.
@@ -138,19 +138,19 @@ namespace IxvoTia
         void showSipAddress() => withSipAddress(ShowSipAddress);
 
         void ShowSipAddress(string address) => presentSipAddress(
-            "Your SIP Address".localized(),
-            "In your VoIP provider’s settings, set your number’s destination to this SIP address:\n\n%@".localized().format(address),
+            "Your SIP Address".localized,
+            "In your VoIP provider’s settings, set your number’s destination to this SIP address:\n\n%@".localized.format(address),
             address
         );
 
         void presentSipAddress(string title, string message, string address, System.Action onDismiss = null) =>
             new Alert(title, message)
-               .addAction("Copy".localized(), Alert.ActionStyle.@default, () =>
+               .addAction("Copy".localized, Alert.ActionStyle.@default, () =>
                 {
                     Pasteboard.general.@string = address;
                     onDismiss?.Invoke();
                 })
-               .addAction("OK".localized(), Alert.ActionStyle.cancel, () => onDismiss?.Invoke())
+               .addAction("OK".localized, Alert.ActionStyle.cancel, () => onDismiss?.Invoke())
                .present(this);
 
         void presentOwnNumberForwarding(AnsweringMode mode, System.Action onDismiss)
@@ -159,8 +159,8 @@ namespace IxvoTia
                 ? "In your VoIP provider’s settings, point your virtual number at this SIP address. Then, in your carrier’s settings, forward all calls to that virtual number.\n\n%@"
                 : "In your VoIP provider’s settings, point your virtual number at this SIP address. Then, in your carrier’s settings, forward unanswered, busy, and unreachable calls to that virtual number.\n\n%@";
             withSipAddress(address => presentSipAddress(
-                "Set Up Call Forwarding".localized(),
-                format.localized().format(address),
+                "Set Up Call Forwarding".localized,
+                format.localized.format(address),
                 address,
                 onDismiss
             ), onDismiss);
@@ -198,7 +198,7 @@ namespace IxvoTia
             {
                 Observers.userDefaults.outboundCallingMode = previous;
                 tableView.reloadData();
-                presentError("Phone".localized(), reason);
+                presentError("Phone".localized, reason);
             });
         }
 
@@ -275,14 +275,14 @@ namespace IxvoTia
             var number = Daltalia.formatPhoneNumber(Observers.user.voip_number);
             var (title, message) = mode switch
             {
-                AnsweringMode.missed => ("Set Up Call Forwarding".localized(), "To answer missed calls, set up call forwarding in your carrier's app or settings. Forward unanswered, busy, and unreachable calls to:\n\n%@".localized().format(number)),
-                AnsweringMode.all => ("Set Up Call Forwarding".localized(), "To answer all calls, set up unconditional call forwarding in your carrier's app or settings. Forward all calls to:\n\n%@".localized().format(number)),
-                _ => ("Disable Call Forwarding".localized(), "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized()),
+                AnsweringMode.missed => ("Set Up Call Forwarding".localized, "To answer missed calls, set up call forwarding in your carrier's app or settings. Forward unanswered, busy, and unreachable calls to:\n\n%@".localized.format(number)),
+                AnsweringMode.all => ("Set Up Call Forwarding".localized, "To answer all calls, set up unconditional call forwarding in your carrier's app or settings. Forward all calls to:\n\n%@".localized.format(number)),
+                _ => ("Disable Call Forwarding".localized, "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized),
             };
             var alert = new Alert(title, message);
             if (mode != AnsweringMode.off)
             {
-                alert.addAction("Copy Number".localized(), Alert.ActionStyle.@default, () =>
+                alert.addAction("Copy Number".localized, Alert.ActionStyle.@default, () =>
                 {
                     Pasteboard.general.@string = Observers.user.voip_number;
                     onDismiss?.Invoke();
@@ -290,7 +290,7 @@ namespace IxvoTia
             }
             // With no Copy action for off, OK is the only button and takes the default style.
             // Otherwise it is the cancel action beside Copy.
-            alert.addAction("OK".localized(), mode == AnsweringMode.off ? Alert.ActionStyle.@default : Alert.ActionStyle.cancel, () => onDismiss?.Invoke());
+            alert.addAction("OK".localized, mode == AnsweringMode.off ? Alert.ActionStyle.@default : Alert.ActionStyle.cancel, () => onDismiss?.Invoke());
             alert.present(this);
         }
 
@@ -301,7 +301,7 @@ namespace IxvoTia
         public void showLoading(string message = null)
         {
             if (loadingModal != null) return;
-            var loading = new LoadingSheetViewController(message ?? "Setting up…".localized());
+            var loading = new LoadingSheetViewController(message ?? "Setting up…".localized);
             loadingModal = loading;
             presentSheet(loading, LoadingSheetViewController.preferredHeight, true);
         }
@@ -326,7 +326,7 @@ namespace IxvoTia
 
         public void presentError(string title, string message) =>
             new Alert(title, message)
-               .addAction("OK".localized(), Alert.ActionStyle.@default, null)
+               .addAction("OK".localized, Alert.ActionStyle.@default, null)
                .present(this);
 
         public void beginMissedSetup()
@@ -358,7 +358,7 @@ namespace IxvoTia
             base.setupSubviews();
 
             controller.vc = this;
-            title = "Phone".localized();
+            title = "Phone".localized;
 
             tableView.separatorColor = Theme.separator;
             tableView.rowHeight = rowHeight;
@@ -428,10 +428,10 @@ namespace IxvoTia
 
         public override string titleForHeader(AETableView tableView, int section) => sections[section] switch
         {
-            Section.callerId => "Allow making calls".localized(),
-            Section.making => "Allow making calls".localized(),
-            Section.answering => "Allow answering calls".localized(),
-            _ => "Use your own virtual number".localized(),
+            Section.callerId => "Allow making calls".localized,
+            Section.making => "Allow making calls".localized,
+            Section.answering => "Allow answering calls".localized,
+            _ => "Use your own virtual number".localized,
         };
 
         public override double heightForHeader(AETableView tableView, int section) => ScreenSettings.desktopHeaderHeight;
@@ -499,7 +499,7 @@ namespace IxvoTia
             switch (sections[indexPath.section])
             {
                 case Section.callerId:
-                    cell.textLabel.text = "Verify Caller ID".localized();
+                    cell.textLabel.text = "Verify Caller ID".localized;
                     tint = Theme.checkmarkTint;
                     break;
                 case Section.making:
@@ -513,7 +513,7 @@ namespace IxvoTia
                     // numberOfRows, or the test row is drawn as a mode or indexes past the array.
                     if (indexPath.row == answeringChoices.Length)
                     {
-                        cell.textLabel.text = "Test Call Answering".localized();
+                        cell.textLabel.text = "Test Call Answering".localized;
                         tint = Theme.checkmarkTint;
                         break;
                     }
@@ -523,7 +523,7 @@ namespace IxvoTia
                         accessory = AETableViewCell.Accessory.checkmark;
                     break;
                 case Section.ownNumber:
-                    cell.textLabel.text = "Your SIP Address".localized();
+                    cell.textLabel.text = "Your SIP Address".localized;
                     accessory = AETableViewCell.Accessory.disclosureIndicator;
                     break;
             }
@@ -541,7 +541,7 @@ namespace IxvoTia
         readonly Label titleLabel = new Label(null, null) { numberOfLines = 0 };
         readonly Label noteLabel = new Label(null, null) { numberOfLines = 0 };
         readonly PhoneViewController phone = new();
-        readonly AEButton doneButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
+        readonly AEButton doneButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 
         public PhonePermissionsSheetViewController()
         {
@@ -561,7 +561,7 @@ namespace IxvoTia
 
         void applyDoneStyle()
         {
-            doneButton.title = "Done".localized();
+            doneButton.title = "Done".localized;
             doneButton.fillColor = Theme.backControl;
             doneButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.center);
         }
@@ -570,9 +570,9 @@ namespace IxvoTia
         {
             base.setupSubviews();
 
-            titleLabel.text = "Caller ID verified".localized();
+            titleLabel.text = "Caller ID verified".localized;
             view.addSubview(titleLabel);
-            noteLabel.text = "Choose what Daltalia can do with your phone. You can change this anytime under Connectors.".localized();
+            noteLabel.text = "Choose what Daltalia can do with your phone. You can change this anytime under Connectors.".localized;
             view.addSubview(noteLabel);
 
             phone.embedsInSheet = true;

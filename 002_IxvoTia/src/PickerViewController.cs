@@ -67,8 +67,8 @@ public class PickerViewController : AEViewController, AETableViewDataSource, AET
     }
 
     public override void viewDidLayoutSubviews() {
-        titleLabel.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textBold);
-        nothingLabel.pen = new Pen(FontMitra.medium(16 * Units.S), Theme.textBold);
+        titleLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold);
+        nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold);
 
         titleLabel.top(0, Units.s(20), view.width - Units.s(40), Units.s(24));
         // A hidden search bar gets zero height and zero x-offset, so the table starts right under
@@ -96,7 +96,7 @@ public class PickerViewController : AEViewController, AETableViewDataSource, AET
         var option = filteredOptions[indexPath.row];
         var locked = lockedOptions.Contains(option);
         cell.textLabel.text = display(option);
-        cell.textLabel.pen = new Pen(FontMitra.regular(13 * Units.S), locked ? Theme.textSubtle : Theme.textBold);
+        cell.textLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), locked ? Theme.textSubtle : Theme.textBold);
         cell.horizontalInset = Units.s(14);
         // The checkmark appears only on the selected option, and never when that option is locked.
         cell.accessoryView = option != selectedOption || locked ? null : new FontIcon {

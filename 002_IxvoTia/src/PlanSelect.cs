@@ -47,7 +47,7 @@ namespace IxvoTia
 			// technology instead.
 			if (price == null) {
 				costLabel.attributedText = new AttributedString ("—", new TextAttributes {
-					font = FontMitra.medium (24 * Units.S),
+					font = FontDaltalia.medium (24 * Units.S),
 					color = Theme.textTitle
 				});
 				equivalentLabel.text = null;
@@ -56,13 +56,13 @@ namespace IxvoTia
 			}
 			var costText = new AttributedString ();
 			costText.append (price.displayed, new TextAttributes {
-				font = FontMitra.medium (24 * Units.S),
+				font = FontDaltalia.medium (24 * Units.S),
 				color = Theme.textTitle
 			});
 			// An introductory first-month price replaces the per-period wording.
 			var billing = price.firstMonth == null ? plan.period.per : StringAcheron.get_localized ("First month");
 			costText.append ($" {billing}", new TextAttributes {
-				font = FontMitra.regular (13 * Units.S),
+				font = FontDaltalia.regular (13 * Units.S),
 				color = Theme.textSubtle
 			});
 			costLabel.attributedText = costText;
@@ -78,7 +78,7 @@ namespace IxvoTia
 			this.backgroundColor = Theme.backControl;
 			BorderBrush = new SolidColorBrush (Theme.textMonochrome.alpha (0.3));
 			BorderThickness = new (selected ? Units.s (0.5) : 0);
-			isSelectedView.image = ImageMitra.mitra (selected ? "PlanSelected" : "PlanUnselected")?.withRenderingMode (true);
+			isSelectedView.image = ImageDaltalia.mitra (selected ? "PlanSelected" : "PlanUnselected")?.withRenderingMode (true);
 			isSelectedView.tintColor = selected ? Theme.checkmarkTint : Theme.textSubtle;
 			AutomationProperties.SetItemStatus (this, selected ? StringAcheron.get_localized ("Selected") : "");
 		}
@@ -108,8 +108,8 @@ namespace IxvoTia
 		public override void layoutSubviews ()
 		{
 			CornerRadius = new (Units.s (16));
-			planLabel.pen = new Pen (FontMitra.medium (15 * Units.S), Theme.textTitle, Alignment.Left);
-			equivalentLabel.pen = new Pen (FontMitra.regular (12 * Units.S), Theme.textSubtle, Alignment.Left);
+			planLabel.pen = new Pen (FontDaltalia.medium (15 * Units.S), Theme.textTitle, Alignment.left);
+			equivalentLabel.pen = new Pen (FontDaltalia.regular (12 * Units.S), Theme.textSubtle, Alignment.left);
 			// The plan name is capped at the width minus 54 scaled units, which leaves room for
 			// the 24-unit checkmark inset 14 from the right.
 			planLabel.topLeft (Units.s (16), Units.s (14), Min (Ceiling (planLabel.pen.size (planLabel.text ?? "").Width), this.width - Units.s (54)), Units.s (18));

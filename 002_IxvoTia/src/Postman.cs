@@ -1,4 +1,4 @@
-using IxvoTia.Observers;
+using static IxvoTia.Observers;
 using Acheron;
 using System;
 using System.Collections.Generic;

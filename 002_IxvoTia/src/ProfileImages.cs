@@ -33,7 +33,7 @@ public static class ProfileImages
 		// newer UUID has replaced this one.
 		syncedPath = path;
 
-		MitraAPI.signMediaURL(path, signed => DispatchQueue.main.@async(() =>
+		DaltaliaAPI.signMediaURL(path, signed => DispatchQueue.main.@async(() =>
 		{
 			// A newer refresh may have changed syncedPath while signing was in flight; results for
 			// a stale path are dropped.
@@ -111,7 +111,7 @@ public static class ProfileImages
 			if ( wave != null )
 				context.draw(wave, new Windows.Foundation.Rect(0, 0, size.Width, size.Height), 1);
 
-			var pen = new Pen(FontMitra.medium(20 * Units.S), ColorAcheron.alpha(ColorMitra.mitraBeige, 0.79), Alignment.center);
+			var pen = new Pen(FontDaltalia.medium(20 * Units.S), ColorAcheron.alpha(ColorMitra.mitraBeige, 0.79), Alignment.center);
 			var textSize = pen.size(initials);
 
 			context.draw(initials, new Windows.Foundation.Rect(

@@ -101,7 +101,7 @@ public class RadioControl : AEView
 			var optionButton = optionButtons[i];
 			var isSelected = selectedIndex == i;
 			optionButton.pen = new Pen(
-				FontMitra.medium(Sizes.control),
+				FontDaltalia.medium(Sizes.control),
 				isSelected ? Theme.textSelect : Theme.textTitle,
 				alignment: Alignment.center
 			);

@@ -755,9 +755,9 @@ namespace IxvoTia
                 title: "Microphone Access".localized,
                 message: "To record a voice clip, Mitra needs access to your microphone. Tap Settings and turn on Microphone.".localized,
                 style: Alert.Style.Default)
-                .addAction("Cancel".localized, Alert.ActionStyle.Cancel, null)
-                .addAction("Settings".localized, Alert.ActionStyle.Default, () =>
-                    ApplicationMitra.openAppSettings(AppSettingsTarget.microphone))
+                .addAction("Cancel".localized, Alert.ActionStyle.cancel, null)
+                .addAction("Settings".localized, Alert.ActionStyle.@default, () =>
+                    ApplicationDaltalia.openAppSettings(AppSettingsTarget.microphone))
                 .present(vc);
         }
 

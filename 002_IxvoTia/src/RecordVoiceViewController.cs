@@ -25,7 +25,7 @@ public class RecordVoiceViewController : DMViewController
     /// Maps the app's ISO language to a display name and falls back to English when that name is
     /// not in the list, so the initial selection is always one the picker offers.
     /// </summary>
-    static string defaultLanguage => IxvoTia.Mitra.getLanguageFromIso(Mitra.appLanguage) is var lang && languages.Contains(lang) ? lang : "English";
+    static string defaultLanguage => IxvoTia.Daltalia.getLanguageFromIso(Daltalia.appLanguage) is var lang && languages.Contains(lang) ? lang : "English";
 
     // ========================================
     // Controller
@@ -79,7 +79,7 @@ public class RecordVoiceViewController : DMViewController
 
     public void updateUI()
     {
-        languageButton.title = Mitra.localizedLanguageName(selectedLanguage) + " ▼";
+        languageButton.title = Daltalia.localizedLanguageName(selectedLanguage) + " ▼";
 
         // duration label
         durationLabel.text = controller.formatTime(isRecording ? currentRecordingTime : recordedDuration);
@@ -90,14 +90,14 @@ public class RecordVoiceViewController : DMViewController
         // record button appearance
         if (recordedURL is not null)
         {
-            recordButton.image = ImageMitra.mitra(isPlayingBack ? "stop.fill" : "play.fill");
+            recordButton.image = ImageDaltalia.daltalia(isPlayingBack ? "stop.fill" : "play.fill");
             recordButton.title = isPlayingBack ? " Stop".localized : " Play".localized;
             recordButton.fillColor = ColorAcheron.rgb(0x8E8E93);
             redoButton.alpha = 1;
         }
         else
         {
-            recordButton.image = ImageMitra.mitra(isRecording ? "stop.fill" : "mic.fill");
+            recordButton.image = ImageDaltalia.daltalia(isRecording ? "stop.fill" : "mic.fill");
             recordButton.title = isRecording ? " Stop".localized : " Record".localized;
             recordButton.fillColor = isRecording ? ColorMitra.mitraSwipeDelete() : ColorMitra.mitraAccent();
             redoButton.alpha = 0;
@@ -140,7 +140,7 @@ public class RecordVoiceViewController : DMViewController
     {
         // Picking a language changes the prompt sentence as well as the button title, so both are
         // refreshed.
-        var picker = new PickerViewController("Select Voice Clone Language".localized, languages, selectedLanguage, null, Mitra.localizedLanguageName, null, selected =>
+        var picker = new PickerViewController("Select Voice Clone Language".localized, languages, selectedLanguage, null, Daltalia.localizedLanguageName, null, selected =>
         {
             selectedLanguage = selected;
             controller.updatePromptSentence();
@@ -172,7 +172,7 @@ public class RecordVoiceViewController : DMViewController
         view.addSubview(titleLabel);
 
         // language button
-        languageButton.title = Mitra.localizedLanguageName(selectedLanguage) + " ▼";
+        languageButton.title = Daltalia.localizedLanguageName(selectedLanguage) + " ▼";
         view.addSubview(languageButton);
         languageButton.addAction(() => controller.onLanguageTapped());
 
@@ -193,7 +193,7 @@ public class RecordVoiceViewController : DMViewController
         view.addSubview(warningLabel);
 
         // redo button
-        redoButton.image = ImageMitra.mitra("arrow.counterclockwise");
+        redoButton.image = ImageDaltalia.daltalia("arrow.counterclockwise");
         redoButton.title = " Redo".localized;
         redoButton.alpha = 0;
         redoButton.isUserInteractionEnabled = false;
@@ -201,7 +201,7 @@ public class RecordVoiceViewController : DMViewController
         redoButton.addAction(() => controller.onRedoTapped());
 
         // record button
-        recordButton.image = ImageMitra.mitra("mic.fill");
+        recordButton.image = ImageDaltalia.daltalia("mic.fill");
         recordButton.title = " Record".localized;
         recordButton.fillColor = ColorMitra.mitraAccent();
         view.addSubview(recordButton);
@@ -236,20 +236,20 @@ public class RecordVoiceViewController : DMViewController
         // 60) / 2.
         double halfWidth = (view.width - 60.s) / 2;
 
-        titleLabel.pen = new Pen(FontMitra.book(22.s), Theme.textBold, Alignment.center);
-        subtitleLabel.pen = new Pen(FontMitra.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
+        titleLabel.pen = new Pen(FontDaltalia.book(22.s), Theme.textBold, Alignment.center);
+        subtitleLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
 
-        languageButton.pen = new Pen(FontMitra.medium(16.s), Theme.textBold, Alignment.center);
+        languageButton.pen = new Pen(FontDaltalia.medium(16.s), Theme.textBold, Alignment.center);
 
-        promptHintLabel.pen = new Pen(FontMitra.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
-        promptSentenceLabel.pen = new Pen(FontMitra.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
+        promptHintLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
+        promptSentenceLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
 
-        durationLabel.pen = new Pen(FontMitra.regular(16.s), Theme.textBold, Alignment.center);
-        warningLabel.pen = new Pen(FontMitra.regular(14.s), ColorMitra.mitraSwipeDelete(), Alignment.center);
+        durationLabel.pen = new Pen(FontDaltalia.regular(16.s), Theme.textBold, Alignment.center);
+        warningLabel.pen = new Pen(FontDaltalia.regular(14.s), ColorMitra.mitraSwipeDelete(), Alignment.center);
 
-        redoButton.pen = new Pen(FontMitra.medium(16.s), ColorMitra.mitraAccentText(), Alignment.center);
-        recordButton.pen = new Pen(FontMitra.medium(16.s), Colors.white, Alignment.center);
-        nextButton.pen = new Pen(FontMitra.medium(18.s), Theme.textTitle, Alignment.center);
+        redoButton.pen = new Pen(FontDaltalia.medium(16.s), ColorMitra.mitraAccentText(), Alignment.center);
+        recordButton.pen = new Pen(FontDaltalia.medium(16.s), Colors.white, Alignment.center);
+        nextButton.pen = new Pen(FontDaltalia.medium(18.s), Theme.textTitle, Alignment.center);
 
         redoButton.imageSize = 18.s;
         recordButton.imageSize = 18.s;

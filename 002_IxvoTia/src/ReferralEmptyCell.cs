@@ -8,7 +8,7 @@ namespace IxvoTia;
 internal class ReferralEmptyCell : DMTableViewCell {
     private readonly Label titleLabel = new();
 
-    public ReferralEmptyCell() : base(AETableViewCell.Style.defaultStyle) {
+    public ReferralEmptyCell() : base(AETableViewCell.Style.@default) {
         this.addSubview(titleLabel);
     }
 
@@ -24,7 +24,7 @@ internal class ReferralEmptyCell : DMTableViewCell {
     public override void layoutSubviews() {
         base.layoutSubviews();
         titleLabel.pen = new Pen(
-            FontMitra.regular(13 * Units.S), Theme.textSubtle);
+            FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
         // Insets match on both sides, and the row is vertically centred at 20pt tall.
         titleLabel.left(ScreenSettings.rowInset, 0, this.width -
             2 * ScreenSettings.rowInset, Units.s(20));

@@ -1,5 +1,4 @@
-extern alias Tools;
-using Tools::Acheron;
+using Acheron;
 
 namespace IxvoTia;
 
@@ -80,8 +79,8 @@ public class ReferralFace : Face {
 
 	double inviteButtonHeight => s(44);
 
-	Pen titlePen => new Pen(FontMitra.medium(15 * Units.S), Theme.textTitle, Alignment.left);
-	Pen bodyPen => new Pen(FontMitra.regular(13 * Units.S), Theme.textSubtle, Alignment.left);
+	Pen titlePen => new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.left);
+	Pen bodyPen => new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.left);
 
 	public override double faceHeight {
 		get {
@@ -99,7 +98,7 @@ public class ReferralFace : Face {
 	public override void layoutSubviews() {
 		titleLabel.pen = titlePen;
 		bodyLabel.pen = bodyPen;
-		inviteButton.pen = new Pen(FontMitra.medium(13 * Units.S), Theme.textUser, Alignment.center);
+		inviteButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textUser, Alignment.center);
 		var width = this.width - s(36);
 		titleLabel.topLeft(s(18), s(18), width, Math.Ceiling(titlePen.size(titleLabel.text ?? "", width, 0).Height));
 		bodyLabel.topLeft(s(18), titleLabel.bottomEdge + s(6), width, Math.Ceiling(bodyPen.size(bodyLabel.text ?? "", width, 0).Height));

@@ -14,7 +14,7 @@ public class ReferralFace : Face {
 
 	public readonly Label titleLabel = new Label() { numberOfLines = 0 };
 	public readonly Label bodyLabel = new Label() { numberOfLines = 0 };
-	public readonly AEButton inviteButton = AEButtonDaltalia.daltaliaHomeAction();
+	public readonly AEButton inviteButton = AEButtonMitra.mitraHomeAction();
 	readonly AEView stripView = new AEView();
 	readonly List<ImageView> tiles = new List<ImageView>();
 	readonly Action onInvite;
@@ -34,7 +34,7 @@ public class ReferralFace : Face {
 		addSubview(stripView);
 		// Six tiles. `layoutSubviews` splits the width by 6.0, so the two counts must match.
 		for (int i = 1; i <= 6; i++) {
-			ImageView tile = new ImageView(Image.named("InviteJitter" + i)) { contentMode = ImageView.ContentMode.aspectFill };
+			ImageView tile = new ImageView(Image.named("InviteJitter" + i)) { contentMode = ImageView.ContentMode.scaleAspectFill };
 			stripView.addSubview(tile);
 			tiles.Add(tile);
 		}

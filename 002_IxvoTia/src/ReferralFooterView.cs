@@ -16,7 +16,7 @@ internal class ReferralFooterView : AEView {
     /// Rebuilt on every read so the subtle colour follows the current theme.
     /// </summary>
     private static Pen pen => new(
-        FontMitra.regular(13 * Units.S), Theme.textSubtle);
+        FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
 
     private readonly Label label = new() { numberOfLines = 0 };
 

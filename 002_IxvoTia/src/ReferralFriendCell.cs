@@ -8,13 +8,13 @@ namespace IxvoTia;
 /// One friend row: a check icon, a name, and a small subtitle.
 /// </summary>
 internal class ReferralFriendCell : DMTableViewCell {
-    private readonly ImageView iconView = new(ImageMitra.mitra("checkmark.circle.fill")) {
-        contentMode = ImageView.ContentMode.aspectFit
+    private readonly ImageView iconView = new(ImageDaltalia.daltalia("checkmark.circle.fill")) {
+        contentMode = ImageView.ContentMode.scaleAspectFit
     };
     private readonly Label nameLabel = new();
     private readonly Label statusLabel = new();
 
-    public ReferralFriendCell() : base(AETableViewCell.Style.defaultStyle) {
+    public ReferralFriendCell() : base(AETableViewCell.Style.@default) {
         this.addSubview(iconView);
         this.addSubview(nameLabel);
         this.addSubview(statusLabel);
@@ -36,7 +36,7 @@ internal class ReferralFriendCell : DMTableViewCell {
         base.layoutSubviews();
         nameLabel.pen = new(FontSettings.rowTitle, Theme.textBold);
         statusLabel.pen = new(
-            FontMitra.regular(12 * Units.S), Theme.textSubtle);
+            FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
         iconView.left(ScreenSettings.rowInset, 0,
             Units.s(22), Units.s(22));
         // Width runs from the text start to the right inset; the status label below uses the same

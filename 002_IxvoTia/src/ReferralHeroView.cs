@@ -31,7 +31,7 @@ internal class ReferralHeroView : AEView {
         jitterStrip = new AEView();
         tiles = Enumerable.Range(1, 6)
             .Select(i => new ImageView(Image.named("InviteJitter" + i))
-                { contentMode = ImageView.ContentMode.aspectFill })
+                { contentMode = ImageView.ContentMode.scaleAspectFill })
             .ToArray();
         shareButton = AEButtonMitra.mitraCustom();
         heroCard.applyFixedCorners(Units.s(24));
@@ -45,14 +45,14 @@ internal class ReferralHeroView : AEView {
         heroCard.addSubview(codeField);
         codeField.addSubview(codeLabel);
         copyButton.title = "Copy".localized;
-        copyButton.image = ImageMitra.mitra("doc.on.doc");
+        copyButton.image = ImageDaltalia.daltalia("doc.on.doc");
         copyButton.spacing = Units.s(5);
         codeField.addSubview(copyButton);
         heroCard.addSubview(jitterStrip);
         foreach (var tile in tiles)
             jitterStrip.addSubview(tile);
         shareButton.title = "Send Invite".localized;
-        shareButton.image = ImageMitra.mitra("square.and.arrow.up");
+        shareButton.image = ImageDaltalia.daltalia("square.and.arrow.up");
         shareButton.spacing = Units.s(8);
         this.addSubview(shareButton);
         colorSubviews();
@@ -75,9 +75,9 @@ internal class ReferralHeroView : AEView {
     /// calculation.
     /// </summary>
     private static Pen headlinePen => new(
-        FontMitra.book(20 * Units.S), Theme.textTitle);
+        FontDaltalia.book(20 * Units.S), Theme.textTitle);
     private static Pen sublinePen => new(
-        FontMitra.regular(13 * Units.S), Theme.textSubtle);
+        FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
 
     public double height(double width) {
         // Card width is the view width less the 16pt hero inset and the 18pt content inset on each
@@ -107,10 +107,10 @@ internal class ReferralHeroView : AEView {
         // Room for the code is the content width less the field's 28pt padding and an allowance of
         // 100pt for Copy; the pen shrinks to fit that width, down to the 0.6 factor passed here.
         codeLabel.pen = PenFitting.fitting(new Pen(
-                FontMitra.book(18 * Units.S), Theme.textTitle),
+                FontDaltalia.book(18 * Units.S), Theme.textTitle),
             codeLabel.text ?? "", cw - Units.s(28) - Units.s(100), 0.6);
-        copyButton.pen = new(FontMitra.medium(14 * Units.S), Theme.textTitle);
-        shareButton.pen = new(FontMitra.medium(14 * Units.S), DMColor.white);
+        copyButton.pen = new(FontDaltalia.medium(14 * Units.S), Theme.textTitle);
+        shareButton.pen = new(FontDaltalia.medium(14 * Units.S), DMColor.white);
         copyButton.imageSize = Units.s(14);
         shareButton.imageSize = Units.s(14);
 

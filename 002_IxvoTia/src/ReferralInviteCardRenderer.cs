@@ -72,7 +72,7 @@ public static class ReferralInviteCardRenderer
 
             Pen headlinePen = new(FontDaltalia.book(82),
                 color: cream,
-                alignment: Alignment.Center,
+                alignment: Alignment.center,
                 lineSpacing: 6);
             string headline = "Calls handled\nyour way".localized;
             // Rounded up so the draw rect is never a fraction too short to hold the last line.
@@ -106,14 +106,14 @@ public static class ReferralInviteCardRenderer
             double pitchSize = 36;
             Pen pitchPen = new(FontDaltalia.regular(pitchSize),
                 color: ColorAcheron.alpha(cream, 0.92),
-                alignment: Alignment.Center);
+                alignment: Alignment.center);
             // Shrink from 36 down to at most 22 until the pitch fits its rect.
             while (pitchSize > 22 && pitchPen.size(pitch, pitchRect.Width).Height > pitchRect.Height)
             {
                 pitchSize -= 1;
                 pitchPen = new(FontDaltalia.regular(pitchSize),
                     color: ColorAcheron.alpha(cream, 0.92),
-                    alignment: Alignment.Center);
+                    alignment: Alignment.center);
             }
             ImageContextShadow.shadow(context, shadowColor, 18, new Point(0, 4), shadowed =>
                 shadowed.draw(pitch, pitchRect, pitchPen));

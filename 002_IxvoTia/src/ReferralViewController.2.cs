@@ -88,7 +88,7 @@ namespace IxvoTia
 			toastView.isUserInteractionEnabled = false;
 			view.addSubview(toastView);
 			
-			toastIcon.image = ImageMitra.mitra("checkmark.circle.fill");
+			toastIcon.image = ImageDaltalia.daltalia("checkmark.circle.fill");
 			toastIcon.tintColor = Theme.checkmarkTint;
 			toastView.addSubview(toastIcon);
 			toastView.addSubview(toastLabel);
@@ -108,7 +108,7 @@ namespace IxvoTia
 			
 			view.backgroundColor = Theme.backMain;
 			tableView.separatorColor = Theme.separator;
-			tableView.headerPen = new(FontMitra.medium(14 * Units.S), Theme.textSubtle, Alignment.x | Alignment.y);
+			tableView.headerPen = new(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.x | Alignment.y);
 			
 			spinner.color = Theme.textTitle;
 			heroView.colorSubviews();
@@ -123,7 +123,7 @@ namespace IxvoTia
 			
 			spinner.center(0, 0, Units.s(24), Units.s(24));
 			
-			toastLabel.pen = new(FontMitra.medium(14 * Units.S), Theme.textTitle, Alignment.x | Alignment.y);
+			toastLabel.pen = new(FontDaltalia.medium(14 * Units.S), Theme.textTitle, Alignment.x | Alignment.y);
 			
 			// Keeps a hidden toast at its lowered start position through relayouts, so the next
 			// show still slides up.
@@ -133,7 +133,7 @@ namespace IxvoTia
 		
 		private void loadInfo( bool retry = true )
 		{
-			MitraAPI.fetchReferralInfo(
+			DaltaliaAPI.fetchReferralInfo(
 				attributes => DispatchQueue.main.@async(() => apply(attributes)),
 				messageForUser => DispatchQueue.main.@async(() =>
 				{
@@ -217,7 +217,7 @@ namespace IxvoTia
 			toastHideWorkItem?.cancel();
 			toastLabel.text = message;
 			
-			toastIcon.image = ImageMitra.mitra(isWarning ? "exclamationmark.triangle.fill" : "checkmark.circle.fill");
+			toastIcon.image = ImageDaltalia.daltalia(isWarning ? "exclamationmark.triangle.fill" : "checkmark.circle.fill");
 			toastIcon.tintColor = isWarning ? ColorAcheron.rgb(0xFF9500) : Theme.checkmarkTint;
 			
 			// A hidden toast starts 6 scaled units lower and slides up as it fades in. A toast

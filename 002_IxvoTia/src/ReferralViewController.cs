@@ -118,7 +118,7 @@ public class ReferralViewController : SettingsTableViewController
 		toastView.isUserInteractionEnabled = false;
 		view.addSubview(toastView);
 
-		toastIcon.image = ImageMitra.mitra("checkmark.circle.fill");
+		toastIcon.image = ImageDaltalia.daltalia("checkmark.circle.fill");
 		toastIcon.tintColor = Theme.checkmarkTint;
 		toastView.addSubview(toastIcon);
 		toastView.addSubview(toastLabel);
@@ -137,7 +137,7 @@ public class ReferralViewController : SettingsTableViewController
 
 		view.backgroundColor = Theme.backMain;
 		tableView.separatorColor = Theme.separator;
-		tableView.headerPen = new Pen(FontMitra.medium(14 * Units.S), Theme.textSubtle, Alignment.left);
+		tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.left);
 		spinner.color = Theme.textTitle;
 		heroView.colorSubviews();
 		toastView.applyGlass(Theme.glassStyle);
@@ -150,7 +150,7 @@ public class ReferralViewController : SettingsTableViewController
 
 		spinner.center(0, 0, Units.s(24), Units.s(24));
 
-		toastLabel.pen = new Pen(FontMitra.medium(14 * Units.S), Theme.textTitle, Alignment.left);
+		toastLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textTitle, Alignment.left);
 
 		// Keeps the toast's resting position in step with its visibility: lowered while hidden,
 		// raised while shown.
@@ -163,7 +163,7 @@ public class ReferralViewController : SettingsTableViewController
 	{
 		// Tries at most twice. The single retry, one second later, passes retry false, and a
 		// second failure ends with the warning toast.
-		MitraAPI.fetchReferralInfo(attributes =>
+		DaltaliaAPI.fetchReferralInfo(attributes =>
 		{
 			DispatchQueue.main.async(() => apply(attributes));
 		}, _ =>
@@ -263,7 +263,7 @@ public class ReferralViewController : SettingsTableViewController
 			field.placeholder = "MITRA-XXXX".localized;
 			field.autocorrection = false;
 		});
-		alert.addAction("Redeem".localized, Alert.ActionStyle.normal, () =>
+		alert.addAction("Redeem".localized, Alert.ActionStyle.@default, () =>
 		{
 			string entered = (alert.textFields.FirstOrDefault()?.text ?? "").Trim();
 			if (entered.Length > 0)
@@ -275,7 +275,7 @@ public class ReferralViewController : SettingsTableViewController
 
 	private void redeem(string entered)
 	{
-		MitraAPI.redeemReferralCode(entered, result =>
+		DaltaliaAPI.redeemReferralCode(entered, result =>
 		{
 			DispatchQueue.main.async(() =>
 			{
@@ -306,7 +306,7 @@ public class ReferralViewController : SettingsTableViewController
 		toastHideWorkItem?.cancel();
 
 		toastLabel.text = message;
-		toastIcon.image = ImageMitra.mitra(isWarning ? "exclamationmark.triangle.fill" : "checkmark.circle.fill");
+		toastIcon.image = ImageDaltalia.daltalia(isWarning ? "exclamationmark.triangle.fill" : "checkmark.circle.fill");
 		toastIcon.tintColor = isWarning ? ColorAcheron.rgb(0xFF9500) : Theme.checkmarkTint;
 
 		bool wasHidden = toastView.alpha < 0.01;

@@ -30,7 +30,7 @@ public class ReferralWelcomeViewController : DMViewController {
     private RewardRow creditsRow => _creditsRow ??= new(rewardText);
     private RewardRow proRow => _proRow ??= new(secondaryRewardText);
     private readonly ImageView heroView = new(Image.named("ReferralWelcomeHero")) {
-        contentMode = ImageView.ContentMode.aspectFill
+        contentMode = ImageView.ContentMode.scaleAspectFill
     };
     /// Below the hero; the Continue button is pinned below this scroll
     /// view, not inside it.
@@ -66,7 +66,7 @@ public class ReferralWelcomeViewController : DMViewController {
 
     private void applyContinueConfig() {
         continueButton.title = "Let's Go".localized;
-        continueButton.pen = new(FontMitra.medium(17 * Units.S), Theme.textTitle);
+        continueButton.pen = new(FontDaltalia.medium(17 * Units.S), Theme.textTitle);
     }
 
     /// Text first, then the two reward rows, then Continue; `viewWillAppear`
@@ -125,9 +125,9 @@ public class ReferralWelcomeViewController : DMViewController {
         base.layoutSubviews();
         double inset = Units.s(32), w = view.width - inset * 2;
         titleLabel.pen = new Pen(
-            FontMitra.book(26 * Units.S), Theme.textTitle);
+            FontDaltalia.book(26 * Units.S), Theme.textTitle);
         messageLabel.pen = new Pen(
-            FontMitra.regular(15 * Units.S), Theme.textSubtle);
+            FontDaltalia.regular(15 * Units.S), Theme.textSubtle);
         // Mirrors the gaps and heights of the four rows below; it sets the scroll content height
         // and the centring pad, so it must match them.
         double contentHeight = Math.Ceiling(titleLabel.textHeight(w)) +
@@ -191,7 +191,7 @@ public class ReferralWelcomeViewController : DMViewController {
 
     private class RewardRow : AEView {
         private readonly ImageView checkView = new() {
-            contentMode = ImageView.ContentMode.aspectFit
+            contentMode = ImageView.ContentMode.scaleAspectFit
         };
         private readonly Label label = new() { numberOfLines = 0 };
 
@@ -206,7 +206,7 @@ public class ReferralWelcomeViewController : DMViewController {
 
         public void colorSubviews() {
             checkView.tintColor = Theme.checkmarkTint;
-            label.pen = new(FontMitra.regular(16 * Units.S), Theme.textTitle);
+            label.pen = new(FontDaltalia.regular(16 * Units.S), Theme.textTitle);
         }
 
         /// <summary>

@@ -126,7 +126,7 @@ public class Schedule : Observed, CallDelegate
 
   public List<string>? live_transcription => null;
 
-  public List<MitraLine>? transcript_stream => null;
+  public List<DaltaliaLine>? transcript_stream => null;
 
   public long? start_timestamp => raw.dueAt?.millis;
 

@@ -17,7 +17,7 @@ namespace IxvoTia
 			glass = GlassView.glass(Theme.glassStyle);
 			Background = null;
 			this.addSubview(glass);
-			button.image = ImageMitra.mitra("arrow.down");
+			button.image = ImageDaltalia.daltalia("arrow.down");
 			AutomationProperties.SetName(button, "Scroll to bottom".localized);
 			glass.contentView.addSubview(button);
 		}

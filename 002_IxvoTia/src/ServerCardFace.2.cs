@@ -1,5 +1,4 @@
-extern alias Tools;
-using Tools::Acheron;
+using Acheron;
 
 namespace IxvoTia;
 

@@ -31,7 +31,7 @@ public class ServerCardFace : NoticeFace {
 		}
 		// This runs after the base layout so that it overrides the 16-unit corners. 26 is half of
 		// the 52-unit tile.
-		ViewDaltaliaTheme.applyFixedCorners(iconBackgroundView, Units.s(26));
+		ViewMitraTheme.applyFixedCorners(iconBackgroundView, Units.s(26));
 		iconView.topLeft(0, 0, iconBackgroundView.width, iconBackgroundView.height);
 		iconView.cornerRadius = Units.s(26);
 	}

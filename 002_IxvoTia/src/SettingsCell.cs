@@ -94,7 +94,7 @@ public class SettingsCell : DMTableViewCell
 		chevronView.isHidden = item.display.Item4 != SettingsItem.Accessory.chevron;
 		valueLabel.isHidden = item.display.Item4 == SettingsItem.Accessory.toggle || string.IsNullOrEmpty(detail);
 		toggle.isHidden = item.display.Item4 != SettingsItem.Accessory.toggle;
-		toggle.onTintColor = ColorDaltalia.daltaliaSwitch;
+		toggle.onTintColor = ColorMitra.mitraSwitch;
 		toggle.thumbTintColor = ColorAcheron.white;
 		// The background stays hidden after every load, because cells are reused and an earlier
 		// highlight must not carry over.

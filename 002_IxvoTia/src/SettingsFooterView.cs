@@ -14,7 +14,7 @@ namespace IxvoTia
 		public readonly SettingsController controller;
 
 		readonly AEView signOutContainer = new ();
-		readonly ImageView signOutIcon = new (null) { contentMode = ImageView.ContentMode.AspectFit };
+		readonly ImageView signOutIcon = new (null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 		readonly Label signOutLabel = new (null, null!);
 		readonly Label versionLabel = new (null, null!);
 		readonly ColorView hairline;

@@ -7,7 +7,7 @@ namespace IxvoTia
 	public class SettingsHeaderView: AEView
 	{
 		public readonly SettingsController controller;
-		public readonly ImageView imageView = new (null) { contentMode = ImageView.ContentMode.AspectFill };
+		public readonly ImageView imageView = new (null) { contentMode = ImageView.ContentMode.scaleAspectFill };
 		public readonly Label nameLabel = new (null, null!);
 
 		public SettingsHeaderView(SettingsController controller) {

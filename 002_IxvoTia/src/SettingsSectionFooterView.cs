@@ -10,7 +10,7 @@ namespace IxvoTia
 	public class SettingsSectionFooterView: AEView
 	{
 		readonly double noteWidth;
-		public readonly Label label = new (null, null!) { numberOfLines = 0, verticalAlignment = Label.VerticalPlacement.Top };
+		public readonly Label label = new (null, null!) { numberOfLines = 0, verticalAlignment = Label.VerticalPlacement.top };
 
 		public SettingsSectionFooterView(string note, double width) {
 			noteWidth = width;

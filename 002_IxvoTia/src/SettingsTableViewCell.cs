@@ -53,7 +53,7 @@ namespace IxvoTia
 		public override void layoutSubviews()
 		{
 			// The pen is set during layout so it follows the current theme and scale.
-			label.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle, Alignment.Left);
+			label.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle, Alignment.left);
 			label.left(x: ScreenSettings.rowInset, width: width - 2 * ScreenSettings.rowInset, height: Units.s(20), inside: this);
 		}
 	}

@@ -155,7 +155,7 @@ namespace IxvoTia
             base.viewDidLoad();
             title = StringAcheron.localized("Settings");
             if (navigationController != null)
-                navigationController.navigationBar.titlePen = new Pen(FontDaltalia.book(17 * Units.S), Theme.textTitle, Alignment.Center);
+                navigationController.navigationBar.titlePen = new Pen(FontDaltalia.book(17 * Units.S), Theme.textTitle, Alignment.center);
 
             // Set this here to handle iPad sidebar better
             controller.vc = this;
@@ -183,7 +183,7 @@ namespace IxvoTia
             tableView.Background = null;
             tableView.cardColor = Theme.backControl;
             tableView.separatorColor = usesDesktopSidebar ? ColorAcheron.clear : Theme.separator;
-            tableView.selectionColor = ColorAcheron.alpha(ColorDaltalia.daltaliaAccent, 0.24);
+            tableView.selectionColor = ColorAcheron.alpha(ColorMitra.mitraAccent, 0.24);
             headerView.load();
             tableView.rowHeight = usesDesktopSidebar ? Units.s(34) : Units.s(44);
             if (usesDesktopSidebar)
@@ -276,7 +276,7 @@ namespace IxvoTia
             {
                 var selected = item == selectedItem;
                 var subscription = item == SettingsItem.subscription;
-                cell.textLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), selected ? Theme.textSelect : subscription ? Theme.textTitle : Theme.textBold, Alignment.Left);
+                cell.textLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), selected ? Theme.textSelect : subscription ? Theme.textTitle : Theme.textBold, Alignment.left);
                 cell.iconView.tintColor = selected ? Theme.textSelect : subscription ? Theme.textSubtle : Theme.textBold;
                 cell.iconSize = Units.s(16);
                 cell.iconPadding = Units.s(10);

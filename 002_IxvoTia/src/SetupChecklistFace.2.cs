@@ -211,13 +211,13 @@ namespace IxvoTia
 
             iconBackgroundView.topLeft(Units.s(16), Units.s(16),
                 Units.s(34), Units.s(34));
-            ViewDaltaliaTheme.applyFixedCorners(iconBackgroundView, Units.s(11));
+            ViewMitraTheme.applyFixedCorners(iconBackgroundView, Units.s(11));
             iconView.center(0, 0, Units.s(18), Units.s(18));
             titleLabel.topLeft(iconBackgroundView.trailingEdge + Units.s(12),
                 Units.s(16), titleWidth(width), titleHeight(width));
             progressView.topRight(-Units.s(16), Units.s(16),
                 Units.s(62), Units.s(26));
-            ViewDaltaliaTheme.applyFixedCorners(progressView, Units.s(11));
+            ViewMitraTheme.applyFixedCorners(progressView, Units.s(11));
             progressLabel.topLeft(0, 0, progressView.width, progressView.height);
             bodyLabel.topLeft(titleLabel.leadingEdge, titleLabel.bottomEdge + Units.s(6),
                 bodyWidth(width), bodyHeight(width));

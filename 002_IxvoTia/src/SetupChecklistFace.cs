@@ -17,7 +17,7 @@ namespace IxvoTia
 	{
 		public SetupChecklistFace(Action<ChecklistStep> onStep, Action onAdvance,
 			Action<ChecklistStep> onMarkDone, Action<ChecklistStep> onSkip)
-			: base("📲", "", "", "Set Up".localized())
+			: base("📲", "", "", "Set Up".localized)
 		{
 			this.onStep = onStep;
 			this.onAdvance = onAdvance;
@@ -25,7 +25,7 @@ namespace IxvoTia
 			this.onSkip = onSkip;
 			this.addSubview(this.progressView);
 			this.progressView.addSubview(this.progressLabel);
-			this.laterButton.title = "Later".localized();
+			this.laterButton.title = "Later".localized;
 			this.laterButton.addAction(() => {
 				// cycle is bumped before onAdvance runs, so any load it causes already picks the
 				// next step.
@@ -33,7 +33,7 @@ namespace IxvoTia
 				onAdvance();
 			});
 			this.addSubview(this.laterButton);
-			this.skipButton.title = "Skip".localized();
+			this.skipButton.title = "Skip".localized;
 			this.skipButton.addAction(() => {
 				// This re-checks isSkippable because the handler reads displayedStep when tapped,
 				// not when the button was last shown.
@@ -137,7 +137,7 @@ namespace IxvoTia
 			// cycle 5 and 3 steps left, this shows remaining[2], "3 of 3"; finishing a step
 			// shrinks the list and can move the card to a different step.
 			this.displayedStep = remaining[this.cycle % remaining.Count];
-			this.progressLabel.text = "%d of %d".localized()
+			this.progressLabel.text = "%d of %d".localized
 				.format(remaining.IndexOf(this.displayedStep) + 1, remaining.Count);
 			// With a single step left, Later would show the same step again.
 			this.laterButton.isHidden = remaining.Count < 2;
@@ -150,57 +150,57 @@ namespace IxvoTia
 				(
 					"🔔",
 					"sNotifications",
-					"Turn on notifications".localized(),
-					"Get instant updates on calls and never miss important messages.".localized(),
-					"Turn On".localized()
+					"Turn on notifications".localized,
+					"Get instant updates on calls and never miss important messages.".localized,
+					"Turn On".localized
 				),
 				ChecklistStep.outbound =>
 				(
 					"📲",
 					"Outgoing",
-					"Set up outbound calls".localized(),
-					"Verify your number so Daltalia can place calls for you. People see your caller ID and actually pick up.".localized(),
-					"Set Up".localized()
+					"Set up outbound calls".localized,
+					"Verify your number so Daltalia can place calls for you. People see your caller ID and actually pick up.".localized,
+					"Set Up".localized
 				),
 				ChecklistStep.callAnswering =>
 				(
 					"📞",
 					"sIncomingCalls",
-					"Set up call answering".localized(),
-					"Daltalia can pick up the calls you miss, handle what callers need, and keep you in the loop.".localized(),
-					"Set Up".localized()
+					"Set up call answering".localized,
+					"Daltalia can pick up the calls you miss, handle what callers need, and keep you in the loop.".localized,
+					"Set Up".localized
 				),
 				ChecklistStep.introduceDaltalia =>
 				(
 					"📣",
 					"Megaphone",
-					"Set up Introduce Daltalia".localized(),
-					"Record a short message in your own voice that plays before Daltalia answers, so callers know who they're talking to and how to talk to it.".localized(),
-					"Set Up".localized()
+					"Set up Introduce Daltalia".localized,
+					"Record a short message in your own voice that plays before Daltalia answers, so callers know who they're talking to and how to talk to it.".localized,
+					"Set Up".localized
 				),
 				ChecklistStep.pronunciation =>
 				(
 					"🗣\uFE0F",
 					"waveform",
-					"Name pronunciation".localized(),
-					"Get your name, and the names of the people you talk to most, pronounced right on every call.".localized(),
-					"Teach in Chat".localized()
+					"Name pronunciation".localized,
+					"Get your name, and the names of the people you talk to most, pronounced right on every call.".localized,
+					"Teach in Chat".localized
 				),
 				ChecklistStep.people =>
 				(
 					"🫂",
 					"person.2",
-					"Your important people".localized(),
-					"Tell Daltalia about your friends and family: when to transfer a call to you, who it should speak with differently, and who to block.".localized(),
-					"Set Up in Chat".localized()
+					"Your important people".localized,
+					"Tell Daltalia about your friends and family: when to transfer a call to you, who it should speak with differently, and who to block.".localized,
+					"Set Up in Chat".localized
 				),
 				ChecklistStep.connectors =>
 				(
 					"🧩",
 					"sConnectors",
-					"Connect your apps".localized(),
-					"Connect apps like Slack, Gmail, and Notion so Daltalia can help with your work.".localized(),
-					"Connect Apps".localized()
+					"Connect your apps".localized,
+					"Connect apps like Slack, Gmail, and Notion so Daltalia can help with your work.".localized,
+					"Connect Apps".localized
 				),
 				_ => emailStep()
 			};
@@ -219,9 +219,9 @@ namespace IxvoTia
 			(
 				"✉\uFE0F",
 				"sEmail",
-				(verified ? "Verify your email" : "Add your email").localized(),
-				(verified ? "We'll email you a link to confirm it." : "Get receipts and account notices").localized(),
-				(verified ? "Verify" : "Add").localized()
+				(verified ? "Verify your email" : "Add your email").localized,
+				(verified ? "We'll email you a link to confirm it." : "Get receipts and account notices").localized,
+				(verified ? "Verify" : "Add").localized
 			);
 		}
 
@@ -243,7 +243,7 @@ namespace IxvoTia
 			this.skipButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textMonochrome);
 
 			this.iconBackgroundView.topLeft(Units.s(16), Units.s(16), Units.s(34), Units.s(34));
-			ViewDaltaliaTheme.applyFixedCorners(this.iconBackgroundView, Units.s(11));
+			ViewMitraTheme.applyFixedCorners(this.iconBackgroundView, Units.s(11));
 			this.iconView.center(0, 0, Units.s(18), Units.s(18));
 			this.layoutEmoji();
 
@@ -253,7 +253,7 @@ namespace IxvoTia
 				titleWidth(this.width),
 				titleHeight(this.width));
 			this.progressView.topRight(-Units.s(16), Units.s(16), Units.s(62), Units.s(26));
-			ViewDaltaliaTheme.applyFixedCorners(this.progressView, Units.s(11));
+			ViewMitraTheme.applyFixedCorners(this.progressView, Units.s(11));
 			this.progressLabel.topLeft(0, 0, this.progressView.width, this.progressView.height);
 
 			this.bodyLabel.topLeft(

@@ -17,7 +17,7 @@ namespace IxvoTia {
 				SetupStep.callScreening => "Turn Off Call Screening",
 				SetupStep.doNotDisturbSetup => "Set Up Do Not Disturb",
 				_ => "Allow Mitra in Do Not Disturb",
-			}).localized();
+			}).localized;
 		}
 
 		public static string get_subtitle(this SetupStep step) {
@@ -30,11 +30,11 @@ namespace IxvoTia {
 				SetupStep.callScreening => "Your phone's own assistant can answer calls before Mitra gets a chance to. In the Phone app's settings: on a Pixel, set Call Screen to Basic protection and turn off Take a Message; on a Galaxy, turn off Auto screen calls under Call screening. On other phones, turn off any call screening or automatic answering.",
 				SetupStep.doNotDisturbSetup => "By default, all calls ring you first. If you want control over which contacts can ring you, set up Do Not Disturb.",
 				_ => "In Do Not Disturb, allow calls from Mitra so callbacks still reach you.",
-			}).localized();
+			}).localized;
 		}
 
 		public static string get_settingsButtonTitle(this SetupStep step) {
-			return "Open Settings".localized();
+			return "Open Settings".localized;
 		}
 
 		/// <summary>
@@ -63,9 +63,9 @@ namespace IxvoTia {
 		public readonly SetupVideoCardView? videoCard;
 		public readonly ColorView? iconView;
 		readonly ImageView? glyphView;
-		public readonly AEButton settingsButton = AEButtonMitra.mitraGlass(MitraGlassStyle.regular);
+		public readonly AEButton settingsButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
 		readonly Label settingsLabel = new(null, null);
-		readonly ImageView settingsIcon = new(null) { contentMode = ImageView.ContentMode.aspectFit };
+		readonly ImageView settingsIcon = new(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
 		public readonly AEButton skipButton = AEButtonMitra.mitraCustom();
 		public readonly PageControl pageControl = new();
 		/// <summary>
@@ -85,12 +85,12 @@ namespace IxvoTia {
 				case SetupStep.spamFiltering: videoCard = new("SpamFilteringLight", "SpamFilteringDark", 16.0 / 9); break;
 				case SetupStep.focusModeSetup:
 					iconView = new(ColorAcheron.rgb(0x573ade));
-					glyphView = new(ImageMitra.mitra("moon.fill")) { contentMode = ImageView.ContentMode.aspectFit, tintColor = ColorAcheron.white };
+					glyphView = new(ImageDaltalia.daltalia("moon.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit, tintColor = ColorAcheron.white };
 					iconView.addSubview(glyphView);
 					break;
 				case SetupStep.callScreening:
 					iconView = new(ColorMitra.mitraAccent);
-					glyphView = new(ImageMitra.mitra("PhoneIncoming")) { contentMode = ImageView.ContentMode.aspectFit, tintColor = ColorAcheron.white };
+					glyphView = new(ImageDaltalia.daltalia("PhoneIncoming")) { contentMode = ImageView.ContentMode.scaleAspectFit, tintColor = ColorAcheron.white };
 					iconView.addSubview(glyphView);
 					break;
 				case SetupStep.doNotDisturbSetup: videoCard = new("AndroidDoNotDisturbLight", "AndroidDoNotDisturbDark", 16.0 / 9); break;
@@ -139,18 +139,18 @@ namespace IxvoTia {
 		}
 
 		public void colorSubviews() {
-			titleLabel.pen = new(FontMitra.medium(24 * Units.S), Theme.textBold);
-			subtitleLabel.pen = new(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+			titleLabel.pen = new(FontDaltalia.medium(24 * Units.S), Theme.textBold);
+			subtitleLabel.pen = new(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 			settingsButton.fillColor = Theme.backControl;
-			settingsLabel.pen = new(FontMitra.medium(15 * Units.S), Theme.textBold);
+			settingsLabel.pen = new(FontDaltalia.medium(15 * Units.S), Theme.textBold);
 			settingsIcon.tintColor = Theme.textBold;
 			// Compared with the final entry of the current platform's list, so the same step can
 			// be last on one platform and not another.
 			bool isLastStep = step == SetupStepMitra.get_steps()[^1];
-			skipButton.title = isPromotedToNext ? (isLastStep ? "Done".localized() : "Next".localized()) : "Skip".localized();
+			skipButton.title = isPromotedToNext ? (isLastStep ? "Done".localized : "Next".localized) : "Skip".localized;
 			skipButton.pen = isPromotedToNext
-				? new(FontMitra.medium(15 * Units.S), ColorMitra.mitraAccentText)
-				: new(FontMitra.regular(14 * Units.S), Theme.textSubtle);
+				? new(FontDaltalia.medium(15 * Units.S), ColorMitra.mitraAccentText)
+				: new(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
 			pageControl.currentPageIndicatorTintColor = ColorMitra.mitraAccent;
 			pageControl.pageIndicatorTintColor = Theme.textSubtle.alpha(0.35);
 		}

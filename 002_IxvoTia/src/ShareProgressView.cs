@@ -34,7 +34,7 @@ public class ShareProgressView : AEView
 		{
 			_progress = value;
 			// Progress is a fraction, so 0.42 shows as 42% in the app locale.
-			percentLabel.text = value.ToString("P0", Mitra.appLocale);
+			percentLabel.text = value.ToString("P0", Daltalia.appLocale);
 			setNeedsLayout();
 		}
 	}
@@ -43,7 +43,7 @@ public class ShareProgressView : AEView
 	public override void layoutSubviews()
 	{
 		// The pen is rebuilt on every layout so a theme change picks up the current title color.
-		percentLabel.pen = new Pen(FontMitra.medium(16*Units.S), Theme.textTitle, Alignment.center);
+		percentLabel.pen = new Pen(FontDaltalia.medium(16*Units.S), Theme.textTitle, Alignment.center);
 
 		trackView.center(0, (-15).S(), width - 32.S(), 6.S());
 		trackView.cornerRadius = 3.S();

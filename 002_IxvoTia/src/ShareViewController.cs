@@ -62,7 +62,7 @@ public class ShareViewController: DMViewController, VideoTrimmerViewDelegate
 
 	public void updatePlayButton(bool isPlaying)
 	{
-		playButton.image = ImageMitra.mitra(isPlaying ? "pause.fill" : "play.fill");
+		playButton.image = ImageDaltalia.daltalia(isPlaying ? "pause.fill" : "play.fill");
 		playButton.tintColor = Theme.textBold;
 	}
 
@@ -108,7 +108,7 @@ public class ShareViewController: DMViewController, VideoTrimmerViewDelegate
 	public async void presentShareSheet(Uri url)
 	{
 		// Without a window there is nothing to present the share sheet from.
-		if (Mitra.window is null)
+		if (Daltalia.window is null)
 			return;
 
 		Windows.Storage.StorageFile file;
@@ -175,7 +175,7 @@ public class ShareViewController: DMViewController, VideoTrimmerViewDelegate
 		view.addSubview(progressView);
 
 		// Custom play/pause button
-		playButton.image = ImageMitra.mitra("play.fill");
+		playButton.image = ImageDaltalia.daltalia("play.fill");
 		playButton.alpha = 0;
 		view.addSubview(playButton);
 		playButton.addAction(controller.togglePlayback);
@@ -217,11 +217,11 @@ public class ShareViewController: DMViewController, VideoTrimmerViewDelegate
 	{
 		base.layoutSubviews();
 
-		cancelButton.pen = new Pen(FontMitra.regular(18 * Units.S), Theme.textTitle, Alignment.center);
-		titleLabel.pen = new Pen(FontMitra.book(20 * Units.S), Theme.textTitle, Alignment.center);
-        shareButton.pen = new Pen(FontMitra.medium(18 * Units.S), Theme.textTitle, Alignment.center);
+		cancelButton.pen = new Pen(FontDaltalia.regular(18 * Units.S), Theme.textTitle, Alignment.center);
+		titleLabel.pen = new Pen(FontDaltalia.book(20 * Units.S), Theme.textTitle, Alignment.center);
+        shareButton.pen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textTitle, Alignment.center);
 
-		errorLabel.pen = new Pen(FontMitra.regular(14 * Units.S), Color.rgb(0xFF3030), Alignment.center);
+		errorLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Color.rgb(0xFF3030), Alignment.center);
 
 		var statusBarHeight = safeAreaInsets.top;
 		var homeIndicatorHeight = safeAreaInsets.bottom;

@@ -11,7 +11,7 @@ namespace IxvoTia;
 /// </summary>
 public class SimpleRadioControl : AEView {
 	public readonly IReadOnlyList<string> options;
-	private readonly ColorView selectionLine = new ColorView(ColorDaltalia.daltaliaAccent);
+	private readonly ColorView selectionLine = new ColorView(ColorMitra.mitraAccent);
 	public readonly IReadOnlyList<AEButton> buttons;
 	public readonly double padding;
 	private string _selectedOption = "";
@@ -43,7 +43,7 @@ public class SimpleRadioControl : AEView {
 		this.options = options;
 		this.padding = padding ?? Units.s(16);
 		buttons = options.Select(option => {
-			var button = AEButtonDaltalia.daltaliaCustom();
+			var button = AEButtonMitra.mitraCustom();
 			button.title = option;
 			return button;
 		}).ToList();
@@ -67,7 +67,7 @@ public class SimpleRadioControl : AEView {
 			buttons[buttonIndex].fillColor = isSelected ? Theme.backSelect : Acheron.ColorAcheron.clear;
 			AutomationProperties.SetItemStatus(buttons[buttonIndex], isSelected ? "Selected".localized : "");
 		}
-		selectionLine.backgroundColor = ColorDaltalia.daltaliaAccent;
+		selectionLine.backgroundColor = ColorMitra.mitraAccent;
 		setNeedsLayout();
 	}
 

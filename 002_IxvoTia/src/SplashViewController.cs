@@ -4,7 +4,7 @@ namespace IxvoTia;
 
 public class SplashViewController : AEViewController
 {
-	public readonly ImageView imageView = new ImageView(Mitra.brandLogoImage) { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit };
+	public readonly ImageView imageView = new ImageView(Daltalia.brandLogoImage) { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit };
 
 	public override void viewDidLoad()
 	{

@@ -44,7 +44,7 @@ public class SummaryCell : AEView {
     /// <summary>
     /// A new pen is built on each access, so it picks up the current theme colors.
     /// </summary>
-    private static Pen pen => new(FontMitra.regular(14 * Units.S), Theme.textBold, Alignment.left);
+    private static Pen pen => new(FontDaltalia.regular(14 * Units.S), Theme.textBold, Alignment.left);
 
     private static Size labelSize(string text, double width) {
         return pen.size(text, width - Units.s(48));

@@ -72,7 +72,7 @@ static class SystemSettings
                 (target == AppSettingsTarget.notifications
                     ? "Mitra couldn't find your desktop's settings app. Open its Notifications settings to allow Mitra's."
                     : "Mitra couldn't find your desktop's settings app. Open its Sound or Privacy settings to choose what Mitra can use.").localized)
-            .addAction("OK".localized, Alert.ActionStyle.Normal)
+            .addAction("OK".localized, Alert.ActionStyle.@default)
             .present();
     }
 

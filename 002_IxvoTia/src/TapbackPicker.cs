@@ -42,8 +42,8 @@ public class TapbackPicker : AEView
 
 	private static GlassView surface()
 	{
-		if(!Theme.isDark) return GlassView.glass(MitraGlassStyle.regular, false, Acheron.ColorAcheron.white);
-		return GlassView.glass(MitraGlassStyle.regular, false);
+		if(!Theme.isDark) return GlassView.glass(DaltaliaGlassStyle.regular, false, Acheron.ColorAcheron.white);
+		return GlassView.glass(DaltaliaGlassStyle.regular, false);
 	}
 
 	private TapbackPicker(Tapback? chosen, List<Item> items, Windows.Foundation.Rect anchor, double floor, Action<Tapback?> onPick)
@@ -59,7 +59,7 @@ public class TapbackPicker : AEView
 		};
 		this.strip = new TapbackStrip();
 		this.buttons = new List<Acheron.AEButton>();
-		this.moreButton = new Acheron.AEButton(null!, ImageMitra.mitra("plus"));
+		this.moreButton = new Acheron.AEButton(null!, ImageDaltalia.daltalia("plus"));
 		this.menu = surface();
 		this.rows = new List<Acheron.AEButton>();
 		this.rowLabels = new List<Label>();
@@ -107,7 +107,7 @@ public class TapbackPicker : AEView
 		{
 			var item = items[i];
 			var label = new Label() { text = item.title, IsHitTestVisible = false };
-			var icon = new ImageView(null!) { image = item.image, tintColor = Theme.textAssistant, contentMode = ImageView.ContentMode.aspectFit, IsHitTestVisible = false };
+			var icon = new ImageView(null!) { image = item.image, tintColor = Theme.textAssistant, contentMode = ImageView.ContentMode.scaleAspectFit, IsHitTestVisible = false };
 			var row = new Acheron.AEButton(null!);
 			row.addSubview(label);
 			row.addSubview(icon);
@@ -211,7 +211,7 @@ public class TapbackPicker : AEView
 		for(var i = 0; i < rows.Count; i++)
 		{
 			rows[i].topLeft(0, 48.0.s * i, rowHeight, 48.0.s);
-			rowLabels[i].pen = new Pen(FontMitra.regular(15 * Units.S), Theme.textAssistant, Alignment.left);
+			rowLabels[i].pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textAssistant, Alignment.left);
 			rowLabels[i].left(16.0.s, 0, rowHeight - 64.0.s, 48.0.s);
 			rowIcons[i].right(-16.0.s, 0, 20.0.s, 20.0.s);
 		}

@@ -12,7 +12,7 @@ namespace IxvoTia
 		private System.Action onTap;
 
 		/// <summary>A new instance of the cell.</summary>
-		public TargetCell () : base (AETableViewCell.Style.normal)
+		public TargetCell () : base (AETableViewCell.Style.@default)
 		{
 			this.button = AEButtonMitra.mitraCustom ();
 			this.titleLabel = new Label { text = "Target, in tokens".localized };
@@ -41,10 +41,10 @@ namespace IxvoTia
 		{
 			base.layoutSubviews ();
 
-			this.titleLabel.pen = new Pen (FontMitra.regular (12 * Units.S), Theme.textTitle, Alignment.leading);
+			this.titleLabel.pen = new Pen (FontDaltalia.regular (12 * Units.S), Theme.textTitle, Alignment.leading);
 
 			// The pen is set before measuring, because the width below is measured with it.
-			this.button.pen = new Pen (FontMitra.medium (12 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
+			this.button.pen = new Pen (FontDaltalia.medium (12 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
 
 			// The button fits its title plus 16 units of padding. The label gets the rest of the
 			// row.

@@ -22,7 +22,7 @@ namespace IxvoTia {
         /// <summary>
         /// Prefilled from the user's own number, falling back to empty when it has no E.164 form.
         /// </summary>
-        string phone = StringMitra.toE164(Observers.user.phoneNumber) ?? "";
+        string phone = StringDaltalia.toE164(Observers.user.phoneNumber) ?? "";
         string code = "";
         string password = "";
         bool revealsPassword = false;
@@ -49,18 +49,18 @@ namespace IxvoTia {
             switch (step) {
             case "code":
                 switch (status?.codeType) {
-                case "sms": return "Telegram texted you a login code.".localized();
-                case "call": return "Telegram is calling you with a login code.".localized();
-                case "email": return "Telegram emailed you a login code.".localized();
-                case "fragment": return "Telegram sent a login code through Fragment.".localized();
-                default: return "Telegram sent a login code to the “Telegram” chat in your Telegram app.".localized();
+                case "sms": return "Telegram texted you a login code.".localized;
+                case "call": return "Telegram is calling you with a login code.".localized;
+                case "email": return "Telegram emailed you a login code.".localized;
+                case "fragment": return "Telegram sent a login code through Fragment.".localized;
+                default: return "Telegram sent a login code to the “Telegram” chat in your Telegram app.".localized;
                 }
             case "password":
-                var note = "Your account has two-step verification. Enter the password you set in Telegram.".localized();
+                var note = "Your account has two-step verification. Enter the password you set in Telegram.".localized;
                 // The hint is appended only when it is non-empty, so a blank hint never shows a
                 // dangling "Hint:".
-                return status?.hint is { Length: > 0 } ? note + " " + "Hint: %@".localized().format(status.hint) : note;
-            default: return "Telegram sends you a login code. No computer needed. The first sign-in can take a couple of minutes.".localized();
+                return status?.hint is { Length: > 0 } ? note + " " + "Hint: %@".localized.format(status.hint) : note;
+            default: return "Telegram sends you a login code. No computer needed. The first sign-in can take a couple of minutes.".localized;
             }
         }
 
@@ -197,14 +197,14 @@ namespace IxvoTia {
                 bool wasSubmittable = canSubmit;
                 switch (step) {
                 case "code":
-                    fieldCell.load("Login code".localized(), code, revealable: false, secure: false, keyboard: TextField.KeyboardType.Plain);
+                    fieldCell.load("Login code".localized, code, revealable: false, secure: false, keyboard: TextField.KeyboardType.Plain);
                     fieldCell.onChanged = text => {
                         code = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
                     };
                     break;
                 case "password":
-                    fieldCell.load("Password".localized(), password, revealable: true, secure: !revealsPassword, keyboard: TextField.KeyboardType.Plain);
+                    fieldCell.load("Password".localized, password, revealable: true, secure: !revealsPassword, keyboard: TextField.KeyboardType.Plain);
                     fieldCell.onChanged = text => {
                         password = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
@@ -212,7 +212,7 @@ namespace IxvoTia {
                     fieldCell.onToggleReveal = () => { revealsPassword = !revealsPassword; tableView.reloadData(); };
                     break;
                 default:
-                    fieldCell.load("Phone number".localized(), phone, revealable: false, secure: false, keyboard: TextField.KeyboardType.Phone);
+                    fieldCell.load("Phone number".localized, phone, revealable: false, secure: false, keyboard: TextField.KeyboardType.phone);
                     fieldCell.onChanged = text => {
                         phone = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
@@ -225,17 +225,17 @@ namespace IxvoTia {
             cell.accessoryType = AETableViewCell.Accessory.none;
             if (sections[indexPath.section] == Section.action) {
                 cell.textLabel.text = step switch {
-                    "code" => busy ? "Checking…".localized() : "Continue".localized(),
-                    "password" => busy ? "Signing in…".localized() : "Sign in".localized(),
-                    _ => busy ? "Sending a code…".localized() : "Send code".localized()
+                    "code" => busy ? "Checking…".localized : "Continue".localized,
+                    "password" => busy ? "Signing in…".localized : "Sign in".localized,
+                    _ => busy ? "Sending a code…".localized : "Send code".localized
                 };
-                cell.textLabel.pen = new Pen(FontMitra.regular(12 * Units.S), color: canSubmit ? Theme.checkmarkTint : Theme.textSubtle, alignment: Alignment.left);
+                cell.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), color: canSubmit ? Theme.checkmarkTint : Theme.textSubtle, alignment: Alignment.left);
                 return cell;
             }
             cell.textLabel.text = sections[indexPath.section] == Section.restart
-                ? "Use a different number".localized()
-                : status?.nextType == "call" ? "Call me with the code instead".localized() : "Text me the code instead".localized();
-            cell.textLabel.pen = new Pen(FontMitra.regular(12 * Units.S), color: busy ? Theme.textSubtle : Theme.textBold, alignment: Alignment.left);
+                ? "Use a different number".localized
+                : status?.nextType == "call" ? "Call me with the code instead".localized : "Text me the code instead".localized;
+            cell.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), color: busy ? Theme.textSubtle : Theme.textBold, alignment: Alignment.left);
             return cell;
         }
 
@@ -245,7 +245,7 @@ namespace IxvoTia {
             setBusy(false);
             // An invalid number gets its own example of the expected format; other reasons go
             // through ConnectorErrorCopy.
-            new Alert("Couldn’t connect Telegram".localized(), reason == "invalid_phone" ? "Enter your Telegram number with its country code, like +1 415 555 0101.".localized() : ConnectorErrorCopy.message(reason)).addAction("OK".localized()).present(this);
+            new Alert("Couldn’t connect Telegram".localized, reason == "invalid_phone" ? "Enter your Telegram number with its country code, like +1 415 555 0101.".localized : ConnectorErrorCopy.message(reason)).addAction("OK".localized).present(this);
         }
 
         enum Section { field, action, resend, restart }

@@ -31,7 +31,7 @@ public class Theme {
     public static Palette current {
         // Before a window exists the screen's appearance decides, so colors requested during
         // startup still follow the system setting.
-        get => Mitra.window?.ActualTheme == Microsoft.UI.Xaml.ElementTheme.Dark || (Mitra.window == null && Acheron.Screen.isDark) ? darkTheme : lightTheme;
+        get => Daltalia.window?.ActualTheme == Microsoft.UI.Xaml.ElementTheme.Dark || (Daltalia.window == null && Acheron.Screen.isDark) ? darkTheme : lightTheme;
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class Theme {
     }
 
     public static void applyUserInterfaceStyle() {
-        var window = Mitra.window;
+        var window = Daltalia.window;
         // Without a window the option is still saved and cached; it takes effect when
         // applyUserInterfaceStyle runs again with a window.
         if (window == null) return;
@@ -117,7 +117,7 @@ public class Theme {
 
     public static bool isDark => current is DarkTheme;
 
-    public static MitraGlassStyle glassStyle { get => current.glassStyle; }
+    public static DaltaliaGlassStyle glassStyle { get => current.glassStyle; }
     /// <summary>
     /// Every video name gets the "Mac" suffix, so DarkTheme's "WaveDark" loads the file
     /// WaveDarkMac.
@@ -202,7 +202,7 @@ public class DarkTheme : Palette {
     public override Color textActive { get => ColorAcheron.white; }
     public override Color textActiveSub { get => ColorAcheron.alpha(ColorAcheron.white, 0.7); }
     public override Color anchorIcon { get => ColorAcheron.alpha(Color.mitraCream, 0.8); }
-    public override MitraGlassStyle glassStyle { get => MitraGlassStyle.regular; }
+    public override DaltaliaGlassStyle glassStyle { get => DaltaliaGlassStyle.regular; }
     public override string videoName { get => "WaveDark"; }
     public override Microsoft.UI.Xaml.ElementTheme userInterfaceStyle { get => Microsoft.UI.Xaml.ElementTheme.Dark; }
 }

@@ -11,7 +11,7 @@ namespace IxvoTia
 		private List<Label> values = new List<Label> ();
 
 		/// <summary>A new instance of the cell.</summary>
-		public TierTableCell () : base (AETableViewCell.Style.normal)
+		public TierTableCell () : base (AETableViewCell.Style.@default)
 		{
 		}
 
@@ -26,7 +26,7 @@ namespace IxvoTia
 			// the rows read "Up to 8000", "8000–32000" and "Over 32000", in compact form.
 			this.titles = tiers.Select ((tier, i) => new Label { text = title (i == 0 ? null : tiers [i - 1].upTo, tier.upTo) }).ToList ();
 			// Up to two decimals, so 1.5 shows as "1.5" and 2 as "2".
-			this.values = tiers.Select (tier => new Label { text = tier.creditsPerMinute.ToString ("#,##0.##", Mitra.appLocale) }).ToList ();
+			this.values = tiers.Select (tier => new Label { text = tier.creditsPerMinute.ToString ("#,##0.##", Daltalia.appLocale) }).ToList ();
 
 			for (int i = 0; i < tiers.Count; i++)
 			{
@@ -46,10 +46,10 @@ namespace IxvoTia
 
 			for (int i = 0; i < this.titles.Count; i++)
 			{
-				this.titles [i].pen = new Pen (FontMitra.regular (13 * Units.S), Theme.textSubtle, Alignment.leading);
+				this.titles [i].pen = new Pen (FontDaltalia.regular (13 * Units.S), Theme.textSubtle, Alignment.leading);
 				this.titles [i].topLeft (ScreenSettings.rowInset, Units.s (8) + i * Units.s (28), contentWidth - Units.s (100), Units.s (28));
 				// Prices sit against the far edge, which is the left one in right-to-left layouts.
-				this.values [i].pen = new Pen (FontMitra.regular (13 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+				this.values [i].pen = new Pen (FontDaltalia.regular (13 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 				// The 96-wide price column and the title width of content minus 100 leave a 4-unit
 				// gap.
 				this.values [i].topRight (-ScreenSettings.rowInset, Units.s (8) + i * Units.s (28), Units.s (96), Units.s (28));
@@ -67,7 +67,7 @@ namespace IxvoTia
 
 		private static string tokens (double value)
 		{
-			return NumberFormatter.compact (value, Mitra.appLocale);
+			return NumberFormatter.compact (value, Daltalia.appLocale);
 		}
 
 		private static string title (double? lower, double? upper)

@@ -1,6 +1,6 @@
 namespace IxvoTia;
 
-using DaltaliaCore;
+using Acheron;
 
 public static class TimestampHelper
 {

@@ -242,7 +242,7 @@ namespace IxvoTia
 
                 //! the assistant behind the current chat names the permission
                 //! prompt; falls back to the generic "Daltalia" outside one
-                var label = DaltaliaWebPresenter.assistantName(
+                var label = MitraWebPresenter.assistantName(
                                 command.GetValueOrDefault("assistant_id") is {} hinted
                                 && Guid.TryParse(hinted, out _)
                                     ? hinted.ToLowerInvariant()

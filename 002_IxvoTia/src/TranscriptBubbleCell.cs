@@ -12,9 +12,9 @@ public static class TranscriptFunctions
 	{
 		var secondary = secondaryColor ?? textTimestamp;
 		var text = new AttributedString();
-		var primary = new TextAttributes { font = FontMitra.regular(18 * Units.S), color = primaryColor };
-		var translated = new TextAttributes { font = FontMitra.regular(15 * Units.S), color = secondary };
-		var label = new TextAttributes { font = FontMitra.medium(12 * Units.S), color = secondary };
+		var primary = new TextAttributes { font = FontDaltalia.regular(18 * Units.S), color = primaryColor };
+		var translated = new TextAttributes { font = FontDaltalia.regular(15 * Units.S), color = secondary };
+		var label = new TextAttributes { font = FontDaltalia.medium(12 * Units.S), color = secondary };
 
 		// A translated line shows the translation large, then a small "Original" caption (with the
 		// language name when known), then the original in smaller text.
@@ -25,7 +25,7 @@ public static class TranscriptFunctions
 			var language = line.sourceLanguage?.Trim() ?? "";
 			// A blank or whitespace-only source language leaves the caption without a language
 			// name.
-			var languageName = language.Length == 0 ? null : Mitra.localizedLanguageName(language);
+			var languageName = language.Length == 0 ? null : Daltalia.localizedLanguageName(language);
 			text.append(languageName is not null
 				? $"\n\n{originalLabel} · {languageName}\n"
 				: $"\n\n{originalLabel}\n", label);
@@ -152,7 +152,7 @@ public static class TranscriptFunctions
 
 public class TranscriptBubbleCell : AEView
 {
-	public readonly ImageView mitraAvatarView = new(null!) { contentMode = ImageView.ContentMode.AspectFill };
+	public readonly ImageView mitraAvatarView = new(null!) { contentMode = ImageView.ContentMode.scaleAspectFill };
 	public readonly CombinedAvatarView combinedAvatarView = new(null, true);
 	public readonly AttributedLabel label = new() { numberOfLines = 0 };
 	public readonly Label timeLabel = new(null!, null!);
@@ -176,7 +176,7 @@ public class TranscriptBubbleCell : AEView
 	{
 		// Only non-user rows show the app icon, so an icon change never overwrites a caller's
 		// avatar.
-		if (!this.isUserMessage) this.mitraAvatarView.image = Mitra.appIconImage;
+		if (!this.isUserMessage) this.mitraAvatarView.image = Daltalia.appIconImage;
 	}
 
 	public void load(CallDelegate call, TranscriptLine line, bool dimmed = false)
@@ -202,7 +202,7 @@ public class TranscriptBubbleCell : AEView
 			// With no assistant for the line or the call, the app icon is shown instead.
 			this.mitraAvatarView.image = line.assistant(call.assistantId) is { } assistant
 				? AssistantAvatar.image(assistant.avatar, assistant.name, Units.s(24))
-				: Mitra.appIconImage;
+				: Daltalia.appIconImage;
 		}
 		this.setNeedsLayout();
 	}
@@ -227,7 +227,7 @@ public class TranscriptBubbleCell : AEView
 	public override void layoutSubviews()
 	{
 		this.cornerRadius = Units.s(12);
-		this.timeLabel.pen = new Pen(FontMitra.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
+		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
 
 		var avatarSize = Units.s(24);
 		this.mitraAvatarView.topLeft(Units.s(4), Units.s(4), avatarSize, avatarSize);

@@ -232,7 +232,7 @@ public class TranscriptTableView : AETableView, AETableViewDataSource, AETableVi
 				// assistant, then the default avatar.
 				if (new[] { ended.participant_phone, ended.phone_number }.FirstOrDefault(phone => !string.IsNullOrEmpty(phone)) is { } endedPhone) Contact.setProfileImage(endedPhone, disconnectionCell.avatarView);
 				else if (activeAssistant(ended) is { } endedAssistant) disconnectionCell.setAssistantAvatar(endedAssistant);
-				else disconnectionCell.setDaltaliaAvatar();
+				else disconnectionCell.setMitraAvatar();
 			}
 			else disconnectionCell.load(disconnectionReason ?? call.resolvedName);
 			return disconnectionCell;

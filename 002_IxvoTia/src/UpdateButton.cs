@@ -22,7 +22,7 @@ internal sealed class UpdateButton : AEButton
 		image = Image.named("MacUpdateDownload")?.withRenderingMode(true);
 		tintColor = ColorAcheron.white;
 		title = "Update".localized;
-		titleLabel.pen = new Pen(FontMitra.medium(12 * Units.S), ColorAcheron.white);
+		titleLabel.pen = new Pen(FontDaltalia.medium(12 * Units.S), ColorAcheron.white);
 		titleLabel.alpha = 0;
 		AutomationProperties.SetName(this, "Update".localized);
 		PointerEntered += (_, _) => hover(true);
@@ -75,7 +75,7 @@ internal sealed class UpdateButton : AEButton
 		{
 		base.layoutSubviews();
 		// The pen is rebuilt on every layout so a changed Units.S takes effect.
-		titleLabel.pen = new Pen(FontMitra.medium(12 * Units.S), ColorAcheron.white);
+		titleLabel.pen = new Pen(FontDaltalia.medium(12 * Units.S), ColorAcheron.white);
 		ViewAcheron.center(imageView, 0, 0, Units.s(14), Units.s(14), false);
 		ViewAcheron.topLeft(titleLabel, 0, 0, this.width, this.height, false);
 		}

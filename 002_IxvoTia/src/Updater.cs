@@ -288,7 +288,7 @@ static class Updater
             || kind is not (Kind.deb or Kind.rpm or Kind.pacman)
             || command("pkexec") == null)
         {
-            DaltaliaWebPresenter.open(new(downloadPage));
+            MitraWebPresenter.open(new(downloadPage));
         }
     }
 

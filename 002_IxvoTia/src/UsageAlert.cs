@@ -13,7 +13,7 @@ namespace IxvoTia
 		{
 			UsageSummary usage;
 			try {
-				usage = await MitraAPI.fetchUsage ();
+				usage = await DaltaliaAPI.fetchUsage ();
 			} catch (Exception e) {
 				usage = null;
 			}
@@ -35,34 +35,34 @@ namespace IxvoTia
 			else {
 				var resetDate = usage?.resetDate;
 				text = resetDate != null
-					? StringAcheron.format (StringAcheron.get_localized ("You’ve used this week’s chat usage. It resets %@. Incoming calls still work."), resetDate.Value.format (DateTemplate.bestPattern ("yMMMdjmm", Mitra.appLocale), Mitra.appLocale))
+					? StringAcheron.format (StringAcheron.get_localized ("You’ve used this week’s chat usage. It resets %@. Incoming calls still work."), resetDate.Value.format (DateTemplate.bestPattern ("yMMMdjmm", Daltalia.appLocale), Daltalia.appLocale))
 					: StringAcheron.get_localized ("You’ve used this week’s chat usage. Incoming calls still work.");
 			}
-			var alert = new Alert (StringAcheron.get_localized ("Out of Chat Usage"), text, Alert.Style.Alert);
+			var alert = new Alert (StringAcheron.get_localized ("Out of Chat Usage"), text, Alert.Style.alert);
 			// The reset action appears only when at least one free reset remains. A null summary
 			// counts as zero.
 			if ((usage?.resets ?? 0) > 0)
-				alert.addAction (StringAcheron.get_localized ("Use Free Reset"), Alert.ActionStyle.Default, () => useReset (presenter));
+				alert.addAction (StringAcheron.get_localized ("Use Free Reset"), Alert.ActionStyle.@default, () => useReset (presenter));
 			// Upgrade and Buy Credits are mutually exclusive, so exactly one of them is always
 			// offered.
 			if (!subscriber)
-				alert.addAction (StringAcheron.get_localized ("Upgrade"), Alert.ActionStyle.Default, upgrade);
+				alert.addAction (StringAcheron.get_localized ("Upgrade"), Alert.ActionStyle.@default, upgrade);
 			if (subscriber)
-				alert.addAction (StringAcheron.get_localized ("Buy Credits"), Alert.ActionStyle.Default, () => presentBuyCredits (presenter, () => say (StringAcheron.get_localized ("Something went wrong. Please try again."), presenter)));
-			alert.addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Cancel, null);
+				alert.addAction (StringAcheron.get_localized ("Buy Credits"), Alert.ActionStyle.@default, () => presentBuyCredits (presenter, () => say (StringAcheron.get_localized ("Something went wrong. Please try again."), presenter)));
+			alert.addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.cancel, null);
 			alert.present (presenter);
 		}
 
 		public static void presentBuyCredits (AEViewController presenter, Action onFailure)
 		{
 			var amounts = new int[] { 100, 500, 1000, 5000, 10000 };
-			var alert = new Alert (StringAcheron.get_localized ("Buy Credits"), StringAcheron.get_localized ("Credits are used automatically once your weekly chat usage runs out. They never expire."), Alert.Style.Alert);
+			var alert = new Alert (StringAcheron.get_localized ("Buy Credits"), StringAcheron.get_localized ("Credits are used automatically once your weekly chat usage runs out. They never expire."), Alert.Style.alert);
 			// Each closure captures its own loop variable, so every button buys the amount on its
 			// label.
 			foreach (int amount in amounts) {
-				alert.addAction (StringAcheron.format (StringAcheron.get_localized ("%lld credits"), amount), Alert.ActionStyle.Default, () => buy (amount, onFailure));
+				alert.addAction (StringAcheron.format (StringAcheron.get_localized ("%lld credits"), amount), Alert.ActionStyle.@default, () => buy (amount, onFailure));
 			}
-			alert.addAction (StringAcheron.get_localized ("Cancel"), Alert.ActionStyle.Cancel, null);
+			alert.addAction (StringAcheron.get_localized ("Cancel"), Alert.ActionStyle.cancel, null);
 			alert.present (presenter);
 		}
 
@@ -93,7 +93,7 @@ namespace IxvoTia
 
 		static void say (string message, AEViewController presenter)
 		{
-			new Alert (null, message, Alert.Style.Alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.Default, null).present (presenter);
+			new Alert (null, message, Alert.Style.alert).addAction (StringAcheron.get_localized ("OK"), Alert.ActionStyle.@default, null).present (presenter);
 		}
 	}
 }

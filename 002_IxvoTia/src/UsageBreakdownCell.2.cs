@@ -16,7 +16,7 @@ namespace IxvoTia
 		List<Acheron.Label> titleLabels = new();
 		List<Acheron.Label> percentLabels = new();
 
-		public UsageBreakdownCell() : base(Acheron.AETableViewCell.Style.basic)
+		public UsageBreakdownCell() : base(Acheron.AETableViewCell.Style.@default)
 		{
 			Acheron.ViewAcheron.addSubview(this, bar);
 		}
@@ -100,7 +100,7 @@ namespace IxvoTia
 		/// </summary>
 		static Windows.UI.Color color(string kind) => kind switch
 		{
-			"messages" => ColorDaltalia.daltaliaAccent,
+			"messages" => ColorMitra.mitraAccent,
 			"calls" => Acheron.ColorAcheron.rgb(0x34c759),
 			"connectors" => Acheron.ColorAcheron.rgb(0xff9500),
 			"background" => Acheron.ColorAcheron.rgb(0xaf52de),

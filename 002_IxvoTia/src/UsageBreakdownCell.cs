@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Windows.UI;
 using Acheron;
-using IxvoTia.Proto;
 using SkiaSharp;
 using static Acheron.Units;
 using static System.Linq.Enumerable;

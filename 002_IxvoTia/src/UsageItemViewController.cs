@@ -179,7 +179,7 @@ class UsageItemHeaderCell : DMTableViewCell
     {
         // Shared by height() and layoutSubviews so the measured and drawn title use the same font
         // and width.
-        return new Pen(FontDaltalia.regular(15 * Units.S), Theme.textTitle, Alignment.Left);
+        return new Pen(FontDaltalia.regular(15 * Units.S), Theme.textTitle, Alignment.left);
     }
 
     private static
@@ -204,9 +204,9 @@ class UsageItemHeaderCell : DMTableViewCell
         base.layoutSubviews();
         // Pens are built in layout, not the constructor, so they pick up current theme colors on
         // each reload.
-        creditsLabel.pen = new Pen(FontDaltalia.book(28 * Units.S), Theme.textBold, Alignment.Left);
+        creditsLabel.pen = new Pen(FontDaltalia.book(28 * Units.S), Theme.textBold, Alignment.left);
         titleLabel.pen = titlePen();
-        detailLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.Left);
+        detailLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
         creditsLabel.topLeft(ScreenSettings.rowInset, Units.s(16), textWidth(width), Units.s(36));
         titleLabel.topLeft(
             ScreenSettings.rowInset,

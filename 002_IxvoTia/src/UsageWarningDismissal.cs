@@ -5,8 +5,6 @@ using Windows.Security.Cryptography;
 using System.Numerics;
 using System.Collections.Concurrent;
 using Windows.UI;
-using RuntimeApp;
-
 namespace IxvoTia
 {
     /// <summary>

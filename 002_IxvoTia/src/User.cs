@@ -4,9 +4,9 @@ namespace IxvoTia;
 
 public class User : Observed
 {
-  public MitraUser raw;
+  public DaltaliaUser raw;
 
-  public User(MitraUser raw)
+  public User(DaltaliaUser raw)
   {
     this.raw = raw;
   }

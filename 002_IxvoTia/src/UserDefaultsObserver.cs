@@ -1,8 +1,6 @@
 using Acheron;
 using Windows.System.UserProfile;
 using System.Text.Json;
-using Daltalia.Generated.Api;
-
 namespace IxvoTia;
 public class UserDefaultsObserver
 {

@@ -150,7 +150,7 @@ namespace IxvoTia {
 				var label = priorityTitle (index);
 				if (label == null) continue;
 				var chosen = index;
-				alert.addAction (label, Alert.ActionStyle.normal, () => {
+				alert.addAction (label, Alert.ActionStyle.@default, () => {
 					draftPosition = chosen;
 					tableView.reloadData (); refreshSave ();
 				});
@@ -336,13 +336,13 @@ namespace IxvoTia {
 			// login gets its name from its site further down.
 			if (itemName.Length == 0 && draft.kind != VaultEntryKind.login && draft.kind != VaultEntryKind.creditCard) itemName = draft.kind.title;
 			if (draft.kind == VaultEntryKind.creditCard && itemName.Length == 0) {
-				new Alert ("Name required".localized, "Give this entry a name so Daltalia can refer to it, like \"Chase\".".localized).addAction ("OK".localized, Alert.ActionStyle.normal, null).present (this);
+				new Alert ("Name required".localized, "Give this entry a name so Daltalia can refer to it, like \"Chase\".".localized).addAction ("OK".localized, Alert.ActionStyle.@default, null).present (this);
 				return;
 			}
 			if (isLogin) {
 				var site = origin (draftWebsite);
 				if (site == null) {
-					new Alert ("Website".localized, "Enter the site this login is for, like \"github.com\".".localized).addAction ("OK".localized, Alert.ActionStyle.normal, null).present (this);
+					new Alert ("Website".localized, "Enter the site this login is for, like \"github.com\".".localized).addAction ("OK".localized, Alert.ActionStyle.@default, null).present (this);
 					return;
 				}
 				draft.origin = site;
@@ -438,7 +438,7 @@ namespace IxvoTia {
 		{
 			saving = false;
 			refreshSave ();
-			new Alert ("Unavailable".localized).addAction ("OK".localized, Alert.ActionStyle.normal, null).present (this);
+			new Alert ("Unavailable".localized).addAction ("OK".localized, Alert.ActionStyle.@default, null).present (this);
 		}
 
 		static string placeholder (Field row) => row switch {
@@ -527,7 +527,7 @@ namespace IxvoTia {
 				field.placeholder = "Field name".localized; field.capitalizesWords = true;
 			});
 			alert.addAction ("Cancel".localized, Alert.ActionStyle.cancel, null);
-			alert.addAction ("Add".localized, Alert.ActionStyle.normal, () => {
+			alert.addAction ("Add".localized, Alert.ActionStyle.@default, () => {
 				var name = alert.textFields.FirstOrDefault ()?.text.Trim () ?? "";
 				if (name.Length == 0) return;
 				// Labels are cut to 100 characters. An existing label, ignoring case, is not added

@@ -94,10 +94,10 @@ public static class VaultKeyring
 
     // The most recently seen other device that holds the account key. Never
     // this device's own entry.
-    public static AccountDevice holder(MitraUser user)
+    public static AccountDevice holder(DaltaliaUser user)
     {
       return user.devices
-        .Where(device => device.id != MitraAPI.deviceId
+        .Where(device => device.id != DaltaliaAPI.deviceId
                       && device.vaultKeyId != null
                       && device.vaultKeyId == user.vaultKeyId)
         .MaxBy(device => device.lastSeen ?? Date.distantPast);
@@ -117,7 +117,7 @@ public static class VaultKeyring
     {
       DispatchQueue.main.async(async () =>
       {
-        MitraUser user = Observers.user.user?.raw;
+        DaltaliaUser user = Observers.user.user?.raw;
         // The busy flag lets only one sync run at a time; a refresh that arrives mid-sync is
         // dropped, not queued.
         if(busy || MitraDelegate.appReady == false || user == null || Observers.user.userId.Length == 0) return;
@@ -154,19 +154,19 @@ public static class VaultKeyring
     {
       byte[] legacyKey = VaultCrypto.legacyKey;
       if(legacyKey == null) return;
-      await MitraAPI.claimVaultKey(VaultKeyShare.keyId(legacyKey));
-      MitraAPI.syncPermissions(null, null);
+      await DaltaliaAPI.claimVaultKey(VaultKeyShare.keyId(legacyKey));
+      DaltaliaAPI.syncPermissions(null, null);
     }
 
     // Offers the account key to a device seen in the last two weeks that doesn't
     // hold it yet. Shown with the code the arriving device displays.
-    static void approve(MitraUser user, string accountKeyId)
+    static void approve(DaltaliaUser user, string accountKeyId)
     {
       // 1209600 seconds is 14 × 24 × 3600, which is two weeks.
       Date recent = Date.now - 1209600.0;   // two weeks
 
       // Only while active, and never over a dialog that's already on screen.
-      if(ApplicationLifecycle.applicationState == ApplicationState.Active
+      if(ApplicationLifecycle.applicationState == ApplicationState.active
         && AEWindow.current?.XamlRoot is Microsoft.UI.Xaml.XamlRoot xamlRoot
         && Microsoft.UI.Xaml.Media.VisualTreeHelper.GetOpenPopupsForXamlRoot(xamlRoot)
              .Any(popup => popup.Child is Microsoft.UI.Xaml.Controls.ContentDialog) == false)
@@ -179,7 +179,7 @@ public static class VaultKeyring
           // Skips this device, devices dismissed with Not Now, devices not seen within two weeks,
           // devices that hold the key or already have a box for it, and devices with no public
           // key.
-          if(device.id == MitraAPI.deviceId
+          if(device.id == DaltaliaAPI.deviceId
             || notNow.Contains(device.id)
             || (device.lastSeen ?? Date.distantPast) <= recent
             || device.vaultKeyId == accountKeyId || device.vaultKeyBoxKid == accountKeyId
@@ -199,8 +199,8 @@ public static class VaultKeyring
           new Alert(StringAcheron.format("Allow “%@” to use your saved logins?".localized, DevicesViewController.name(device)),
             StringAcheron.format("Make sure it shows this code:\n%@".localized,
               VaultKeyShare.verificationCode(arriving)))
-          .addAction("Not Now".localized, Alert.ActionStyle.Cancel, () => notNow.Add(device.id))
-          .addAction("Allow".localized, Alert.ActionStyle.Default, () => grant(device.id, accountKeyId, box))
+          .addAction("Not Now".localized, Alert.ActionStyle.cancel, () => notNow.Add(device.id))
+          .addAction("Allow".localized, Alert.ActionStyle.@default, () => grant(device.id, accountKeyId, box))
           .present();
           // Only the first eligible device is shown, even if later ones also qualify.
           return;   // one dialog at a time — the next sync brings the next
@@ -214,10 +214,10 @@ public static class VaultKeyring
       {
         try
         {
-          await MitraAPI.grantVaultKey(deviceId, keyId, box);
+          await DaltaliaAPI.grantVaultKey(deviceId, keyId, box);
           // Polls right after granting so the new box shows up in the user's devices without
           // waiting.
-          Mitra.deltaPoller.poll(null);
+          Daltalia.deltaPoller.poll(null);
         }
         catch(Exception error)
         {
@@ -227,17 +227,17 @@ public static class VaultKeyring
     }
 
     // Pulls the account key out of the box waiting for this device and holds it.
-    static void adopt(MitraUser user, string accountKeyId)
+    static void adopt(DaltaliaUser user, string accountKeyId)
     {
-      AccountDevice own = user.devices.FirstOrDefault(device => device.id == MitraAPI.deviceId);
+      AccountDevice own = user.devices.FirstOrDefault(device => device.id == DaltaliaAPI.deviceId);
       if(own == null || own.vaultKeyBoxKid != accountKeyId) return;
       if(own.vaultKeyBox is string box == false) return;
       if(deviceKey is byte[] ownKey == false) return;
 
       // The box is opened with this device's own key, its user id and its device id, which match
       // what the holder passed to seal.
-      VaultCrypto.storeSharedKey(VaultKeyShare.open(box, accountKeyId, ownKey, Observers.user.userId, MitraAPI.deviceId));
-      MitraAPI.syncPermissions(null, null);
+      VaultCrypto.storeSharedKey(VaultKeyShare.open(box, accountKeyId, ownKey, Observers.user.userId, DaltaliaAPI.deviceId));
+      DaltaliaAPI.syncPermissions(null, null);
     }
 
     // Once per account key: re-seal the rows under the legacy key with the
@@ -256,7 +256,7 @@ public static class VaultKeyring
       // it.
       if(legacyKey == null || VaultKeyShare.keyId(legacyKey) == accountKeyId) return;
 
-      await MitraAPI.resealVault(legacyKey, key);
+      await DaltaliaAPI.resealVault(legacyKey, key);
       // The flag is set only after the upload succeeds; if the upload throws, the next sync tries
       // again.
       Acheron.UserDefaults.standard.@set(accountKeyId, done);

@@ -56,9 +56,9 @@ public class VaultKindPickerViewController : SettingsTableViewController
 /// <summary>A category row: colored icon tile, title, and chevron.</summary>
 class VaultKindCell : DMTableViewCell
 {
-    readonly ImageView tileView = new ImageView(null) { contentMode = ImageView.ContentMode.aspectFill };
+    readonly ImageView tileView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFill };
     readonly Label titleLabel = new Label();
-    readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode()) { contentMode = ImageView.ContentMode.aspectFit };
+    readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode()) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
     public VaultKindCell() : base()
     {
@@ -94,7 +94,7 @@ class VaultKindCell : DMTableViewCell
         tileView.left(inset, y: 0, Units.s(28), Units.s(28));
         tileView.cornerRadius = Units.s(28) * 0.22;
         chevron.right(-inset, y: 0, Units.s(16), Units.s(16));
-        titleLabel.pen = new Pen(FontMitra.medium(14 * Units.S), Theme.textBold, Alignment.left);
+        titleLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textBold, Alignment.left);
         // Width left for the title after the tile, gap, trailing inset and chevron room; clamped
         // at 0 so a narrow cell never gets a negative width.
         titleLabel.left(titleLeft, y: 0, Math.Max(0, this.width - titleLeft - inset - Units.s(24)), Units.s(22));

@@ -91,7 +91,7 @@ public class VaultViewController : SettingsTableViewController {
 		navigationItem.rightBarButtonItems = new[] { moreMenuButton };
 
 		searchBar.placeholder = StringAcheron.format("Search %@".localized, "Credentials Vault".localized.ToLower(Localization.locale));
-		SearchBarDaltalia.applyCapsuleField(searchBar);
+		SearchBarMitra.applyCapsuleField(searchBar);
 		searchBar.onTextChange = text => {
 			searchQuery = text.Trim();
 			reloadList();
@@ -273,10 +273,10 @@ public class VaultViewController : SettingsTableViewController {
 
 /// A vault item row: its name and a subtitle, with its kind's icon and a chevron.
 class VaultItemCell : DMTableViewCell {
-	readonly ImageView iconView = new() { contentMode = ImageView.ContentMode.aspectFit };
+	readonly ImageView iconView = new() { contentMode = ImageView.ContentMode.scaleAspectFit };
 	readonly Label titleLabel = new();
 	readonly Label subtitleLabel = new() { numberOfLines = 0 };
-	readonly ImageView chevron = new(Image.named("sChevron")?.withRenderingMode(renderTemplate: true)) { contentMode = ImageView.ContentMode.aspectFit };
+	readonly ImageView chevron = new(Image.named("sChevron")?.withRenderingMode(renderTemplate: true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
 	static Pen subtitlePen => new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
 

@@ -21,8 +21,8 @@ public class VerifyCallerIdViewController : AEViewController
 	VerifyItemView checkItem1 = new VerifyItemView(StringAcheron.localized("People see your number when Daltalia calls"));
 	VerifyItemView checkItem2 = new VerifyItemView(StringAcheron.localized("Your own calls are never affected"));
 	VerifyItemView checkItem3 = new VerifyItemView("");
-	AEButton startButton = AEButtonDaltalia.daltaliaGlass(DaltaliaGlassStyle.regular);
-	AEButton cancelButton = AEButtonDaltalia.daltaliaSystem();
+	AEButton startButton = AEButtonMitra.mitraGlass(DaltaliaGlassStyle.regular);
+	AEButton cancelButton = AEButtonMitra.mitraSystem();
 
 	AEView callingContainer = new AEView();
 	AEScrollView callingScrollView = new AEScrollView(null);
@@ -247,7 +247,7 @@ public class VerifyCallerIdViewController : AEViewController
 	{
 		ViewAcheron.set_backgroundColor(view, Theme.backMain);
 		foreach (VerifyItemView item in new VerifyItemView[] { checkItem1, checkItem2, checkItem3 })
-			item.imageView.tintColor = ColorDaltalia.daltaliaAccent;
+			item.imageView.tintColor = ColorMitra.mitraAccent;
 		startButton.fillColor = Theme.backControl;
 		startButton.tintColor = Theme.textTitle;
 		ViewAcheron.set_backgroundColor(codeDisplayBg, Theme.backControl);

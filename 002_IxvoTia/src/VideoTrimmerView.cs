@@ -297,7 +297,7 @@ public class VideoTrimmerView : AEView {
             IsHitTestVisible = false;
             background = new Border { IsHitTestVisible = false };
             chevronView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
-            chevronView.image = ImageMitra.mitra(direction == Direction.left ? "chevron.compact.left" : "chevron.compact.right");
+            chevronView.image = ImageDaltalia.daltalia(direction == Direction.left ? "chevron.compact.left" : "chevron.compact.right");
             if (direction == Direction.left) {
                 chevronView.RenderTransformOrigin = new Point(0.5, 0.5);
                 // This mirrors the chevron horizontally around its own center.

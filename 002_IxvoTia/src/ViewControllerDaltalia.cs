@@ -47,7 +47,7 @@ public static class ViewControllerDaltalia
 	{
 		// The field is applied before installing, so the installed bar already has the desktop
 		// field.
-		SearchBarDaltalia.applyDesktopField(searchBar);
+		SearchBarMitra.applyDesktopField(searchBar);
 		controller.setPageSearchController(searchBar);
 	}
 }

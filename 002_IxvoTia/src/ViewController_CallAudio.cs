@@ -100,7 +100,7 @@ namespace IxvoTia
         public void alert(string message)
         {
             var alert = new Alert(null, message, Alert.Style.alert);
-            alert.addAction("OK".localized(), Alert.ActionStyle.defaultStyle);
+            alert.addAction("OK".localized, Alert.ActionStyle.@default);
             alert.present(this);
         }
 
@@ -127,8 +127,8 @@ namespace IxvoTia
         void confirmRemove(CallAudioStruct audio)
         {
             var alert = new Alert(null, "Are you sure you want to delete \"%@\"? This cannot be undone.".localizedFormat(CallAudioChoice.label(audio, kind)), Alert.Style.alert);
-            alert.addAction("Cancel".localized(), Alert.ActionStyle.cancel);
-            alert.addAction("Remove".localized(), Alert.ActionStyle.destructive, () => controller.remove(audio));
+            alert.addAction("Cancel".localized, Alert.ActionStyle.cancel);
+            alert.addAction("Remove".localized, Alert.ActionStyle.destructive, () => controller.remove(audio));
             alert.present(this);
         }
 
@@ -151,7 +151,7 @@ namespace IxvoTia
                 if (ok) return;
                 selection = previous;
                 tableView.reloadData();
-                alert("This setting couldn’t be saved. Please try again.".localized());
+                alert("This setting couldn’t be saved. Please try again.".localized);
             });
         }
 
@@ -250,7 +250,7 @@ namespace IxvoTia
             if (indexPath.section != 0 || rows[indexPath.row] is not Row.Custom custom) return false;
 
             var menu = new Menu();
-            menu.add("Remove".localized(), () => confirmRemove(custom.audio), "\uE74D", true);
+            menu.add("Remove".localized, () => confirmRemove(custom.audio), "\uE74D", true);
             menu.present(cell);
             return true;
         }
@@ -266,7 +266,7 @@ namespace IxvoTia
             {
                 // Same row the contact rule editor uses.
                 var fileCell = tableView.dequeue("cell", () => new ContactRuleEditorViewController.RuleEditorCell());
-                fileCell.load("Choose Audio File…".localized(), null, null, null, false, true);
+                fileCell.load("Choose Audio File…".localized, null, null, null, false, true);
                 fileCell.accessoryType = AETableViewCell.Accessory.disclosureIndicator;
                 return fileCell;
             }
@@ -278,7 +278,7 @@ namespace IxvoTia
             {
                 Row.Inherit => ("Default (%@)".localizedFormat(CallAudioChoice.label(settingsChoice, kind)), chosen == null),
                 Row.BuiltIn => (inherits ? kind.soundName() : "Default (%@)".localizedFormat(kind.soundName()), CallAudioChoice.same(CallAudioChoice.builtIn, chosen)),
-                Row.Off => ("Off".localized(), CallAudioChoice.same(CallAudioChoice.off, chosen)),
+                Row.Off => ("Off".localized, CallAudioChoice.same(CallAudioChoice.off, chosen)),
                 Row.Custom custom => (CallAudioChoice.label(custom.audio, kind), CallAudioChoice.same(custom.audio, chosen)),
                 _ => ("", false),
             };
@@ -324,7 +324,7 @@ namespace IxvoTia
             titleLabel.text = title;
             checkmarkView.tintColor = Theme.checkmarkTint;
             checkmarkView.alpha = check ? 1 : 0;
-            AutomationProperties.SetItemStatus(this, check ? "Selected".localized() : "");
+            AutomationProperties.SetItemStatus(this, check ? "Selected".localized : "");
 
             // Which sound this row plays. A row that plays nothing has no player.
             var identity = clip == null ? null : (CallAudioChoice.isCustom(clip) ? clip.path ?? "" : $"callAudio.{kind}");

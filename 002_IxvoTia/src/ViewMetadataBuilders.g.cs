@@ -171,7 +171,7 @@ namespace IxvoTia
 		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111", Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
 		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 		{
-			var typeBuilder = parent ?? new global::Uno.UI.DataBinding.BindableType(typeMetadataProviderIndex: 121, backingType: typeof(global::IxvoTia.DaltaliaCircle));
+			var typeBuilder = parent ?? new global::Uno.UI.DataBinding.BindableType(typeMetadataProviderIndex: 121, backingType: typeof(global::IxvoTia.MitraCircle));
 			global::IxvoTia.MetadataBuilder_001.Build(typeBuilder);
 			if(parent is null)
 			{
@@ -180,7 +180,7 @@ namespace IxvoTia
 			return typeBuilder;
 		}
 
-		private static object CreateInstance() => new global::IxvoTia.DaltaliaCircle();
+		private static object CreateInstance() => new global::IxvoTia.MitraCircle();
 	}
 }
 

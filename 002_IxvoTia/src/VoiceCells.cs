@@ -5,7 +5,7 @@ namespace IxvoTia;
 /// </summary>
 public class VoiceCell : AETableViewCell
 {
-    public VoiceCell() : base(AETableViewCell.Style.normal)
+    public VoiceCell() : base(AETableViewCell.Style.@default)
     {
         horizontalInset = ScreenSettings.rowInset;
     }
@@ -49,9 +49,9 @@ public class NameValueCell : VoiceCell
     {
         base.layoutSubviews();
         // Value text aligns to the trailing edge, so it flips to left under right-to-left layout.
-        var emphasisPen = new Pen(FontMitra.medium(13.s), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-        var subtlePen = new Pen(FontMitra.regular(12.s), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-        nameLabel.pen = new Pen(FontMitra.regular(13.s), Theme.textTitle, Alignment.leftCenter);
+        var emphasisPen = new Pen(FontDaltalia.medium(13.s), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+        var subtlePen = new Pen(FontDaltalia.regular(12.s), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+        nameLabel.pen = new Pen(FontDaltalia.regular(13.s), Theme.textTitle, Alignment.leftCenter);
         valueLabel.pen = swapEmphasis ? subtlePen : emphasisPen;
 
         // Trailing space kept clear: the row inset plus 24 when an accessory is shown.

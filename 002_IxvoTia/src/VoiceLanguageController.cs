@@ -71,7 +71,7 @@ public class VoiceLanguageController
 
     string tempSex = page.tempSex.ToLowerInvariant();
     string ethnicity = AssistantVoicePickerViewController.clipAccent(page.tempEthnicity);
-    string storagePath = $"default/{tempSex}-{ethnicity}-{Mitra.getIsoFromLanguage(page.tempLanguage)}.mp3";
+    string storagePath = $"default/{tempSex}-{ethnicity}-{Daltalia.getIsoFromLanguage(page.tempLanguage)}.mp3";
 
     // The order of these branches matters. The custom path is assigned last, so it overrides the
     // live path, which overrides the default path built above.
@@ -82,7 +82,7 @@ public class VoiceLanguageController
       // With no live sample slug for the selected voice, the default standard-voice path is kept.
       if (liveSampleSlug != null)
       {
-        storagePath = $"default/gpt-live-1/{liveSampleSlug}-{Mitra.getIsoFromLanguage(page.tempLanguage)}.wav";
+        storagePath = $"default/gpt-live-1/{liveSampleSlug}-{Daltalia.getIsoFromLanguage(page.tempLanguage)}.wav";
       }
     }
 
@@ -92,10 +92,10 @@ public class VoiceLanguageController
         .FirstOrDefault(candidate => candidate.raw.name == page.selectedCustomVoice)
         ?.raw.providerId ?? "abc";
 
-      storagePath = Observers.user.userId + "/" + clipProviderId + "-" + Mitra.getIsoFromLanguage(page.tempLanguage) + ".mp3";
+      storagePath = Observers.user.userId + "/" + clipProviderId + "-" + Daltalia.getIsoFromLanguage(page.tempLanguage) + ".mp3";
     }
 
-    MitraAPI.signMediaURL(storagePath, resolved =>
+    DaltaliaAPI.signMediaURL(storagePath, resolved =>
     {
       DispatchQueue.main.async(() =>
       {
@@ -209,7 +209,7 @@ public class VoiceLanguageController
       page.previewCell.applyButton.isEnabled = false;
     }
 
-    string languageIso = Mitra.getIsoFromLanguage(page.tempLanguage);
+    string languageIso = Daltalia.getIsoFromLanguage(page.tempLanguage);
     string voice = page.isUsingPersonalVoice ? page.selectedCustomVoice :
                    page.isUsingPremiumVoice ? page.selectedPremiumVoice :
                    $"{page.tempSex} {page.tempEthnicity}";
@@ -219,7 +219,7 @@ public class VoiceLanguageController
     // voiceId becomes null when the voice is not found in the index.
     page.assistant.voiceId = Observers.voices.voiceRow(voice)?.raw.id;
 
-    MitraAPI.setVoice(voice, languageIso, () =>
+    DaltaliaAPI.setVoice(voice, languageIso, () =>
     {
       // API callbacks are marshalled to the main queue before touching the UI or the user model.
       DispatchQueue.main.async(() =>
@@ -321,12 +321,12 @@ public class VoiceLanguageController
         page.tableView.reloadData();
 
         // The server receives both the deleted clone's id and the replacement's id.
-        MitraAPI.deleteVoiceClone(deletedVoice.raw.id, replacementVoice.raw.id, () =>
+        DaltaliaAPI.deleteVoiceClone(deletedVoice.raw.id, replacementVoice.raw.id, () =>
         {
           // Only update the user's voice if the deleted clone was the inherited voice.
           if (Observers.user.inheritedVoiceName != name) { return; }
 
-          MitraAPI.setVoice(replacementName, Observers.user.agent_language, () =>
+          DaltaliaAPI.setVoice(replacementName, Observers.user.agent_language, () =>
           {
             DispatchQueue.main.async(() =>
             {

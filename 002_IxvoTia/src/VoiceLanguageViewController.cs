@@ -39,20 +39,20 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         }
         premiumEthnicity = Observers.voices.premiumAccents(premiumSex).FirstOrDefault() ?? premiumEthnicity;
     }
-    public VoiceTabCell voiceTabCell { get; private set; } = new(["Standard".localized(), "Custom".localized()]);
+    public VoiceTabCell voiceTabCell { get; private set; } = new(["Standard".localized, "Custom".localized]);
 
     List<string> tabOptions => Observers.voices.premiumVoices.Count == 0
-        ? ["Standard".localized(), "Custom".localized()]
-        : ["Standard".localized(), "Live".localized(), "Custom".localized()];
+        ? ["Standard".localized, "Custom".localized]
+        : ["Standard".localized, "Live".localized, "Custom".localized];
 
     string selectedTab =>
-        isUsingPersonalVoice ? "Custom".localized() : isUsingPremiumVoice ? "Live".localized() : "Standard".localized();
+        isUsingPersonalVoice ? "Custom".localized : isUsingPremiumVoice ? "Live".localized : "Standard".localized;
 
     string tabNote => isUsingPersonalVoice
-        ? "Custom voices use a voice you create from a recording. They work like Standard voices: words are transcribed, the assistant thinks, then the reply is spoken in your custom voice.".localized()
+        ? "Custom voices use a voice you create from a recording. They work like Standard voices: words are transcribed, the assistant thinks, then the reply is spoken in your custom voice.".localized
         : !isUsingPremiumVoice
-            ? "Standard voices work in three steps: words are transcribed, the assistant thinks, then the reply is spoken. The widest choice of voices and languages and the steadiest speaker tracking; replies take about a second longer.".localized()
-            : "Live voices listen and speak at the same time, so replies come faster and sound more natural. Fewer voices to pick from, and on a group call the assistant can't yet tell who is talking.".localized();
+            ? "Standard voices work in three steps: words are transcribed, the assistant thinks, then the reply is spoken. The widest choice of voices and languages and the steadiest speaker tracking; replies take about a second longer.".localized
+            : "Live voices listen and speak at the same time, so replies come faster and sound more natural. Fewer voices to pick from, and on a group call the assistant can't yet tell who is talking.".localized;
 
     static Acheron.Pen tabNotePen =>
         new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
@@ -85,25 +85,25 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
     ];
 
     List<(string, List<SettingsItem>)> standardSections => [
-        ("Current Voice".localized(), [SettingsItem.vlCurrentVoice]),
+        ("Current Voice".localized, [SettingsItem.vlCurrentVoice]),
         ("", [SettingsItem.vlTabs]),
-        ("Voice".localized(), [SettingsItem.vlIdentity, SettingsItem.vlAccent]),
-        ("Language".localized(), [SettingsItem.vlLanguage]),
-        ("Preview".localized(), [SettingsItem.vlPreview]),
+        ("Voice".localized, [SettingsItem.vlIdentity, SettingsItem.vlAccent]),
+        ("Language".localized, [SettingsItem.vlLanguage]),
+        ("Preview".localized, [SettingsItem.vlPreview]),
     ];
 
     List<(string, List<SettingsItem>)> customSections {
         get {
             var names = Observers.voices.voices.Select(voice => voice.raw.name).OfType<string>().ToList();
             var sections = new List<(string, List<SettingsItem>)> {
-                ("Current Voice".localized(), [SettingsItem.vlCurrentVoice]),
+                ("Current Voice".localized, [SettingsItem.vlCurrentVoice]),
                 ("", [SettingsItem.vlTabs]),
-                ("Voice".localized(), names.Select(name => SettingsItem.vlVoiceItem(name)).ToList()),
-                ("Language".localized(), [SettingsItem.vlLanguage]),
+                ("Voice".localized, names.Select(name => SettingsItem.vlVoiceItem(name)).ToList()),
+                ("Language".localized, [SettingsItem.vlLanguage]),
             };
             // Preview is shown only once a custom voice is selected. This makes the section count
             // vary, and footers are keyed to the last section index.
-            if (selectedCustomVoice.Length > 0) sections.Add(("Preview".localized(), [SettingsItem.vlPreview]));
+            if (selectedCustomVoice.Length > 0) sections.Add(("Preview".localized, [SettingsItem.vlPreview]));
             return sections;
         }
     }
@@ -150,8 +150,8 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
             ? Observers.voices.premiumSexes.Select(capitalized).ToList()
             : sexOptions;
         presentPicker(new PickerViewController(
-            "Select Identity".localized(), options, capitalized(premium ? premiumSex : tempSex),
-            null, option => option.localized(), null,
+            "Select Identity".localized, options, capitalized(premium ? premiumSex : tempSex),
+            null, option => option.localized, null,
             selected => {
                 if (premium) {
                     // Identity is stored in lowercase and shown through capitalized(), the same
@@ -170,7 +170,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
     void showAccentPicker() {
         var premium = isUsingPremiumVoice;
         presentPicker(new PickerViewController(
-            "Select Accent".localized(),
+            "Select Accent".localized,
             premium ? Observers.voices.premiumAccents(premiumSex) : VoicesObserver.getAccents(tempSex),
             premium ? premiumEthnicity : tempEthnicity, null, VoicesObserver.localizedAccent, null,
             selected => {
@@ -182,7 +182,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
 
     void showLanguagePicker() {
         presentPicker(new PickerViewController(
-            "Select Language (Phone Call)".localized(), languageOptions, tempLanguage, null,
+            "Select Language (Phone Call)".localized, languageOptions, tempLanguage, null,
             Daltalia.localizedLanguageName, null,
             selected => { tempLanguage = selected; tableView.reloadData(); }));
     }
@@ -223,7 +223,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
     public override void setupSubviews() {
         base.setupSubviews();
         controller.vc = this;
-        title = "Voice".localized();
+        title = "Voice".localized;
         tableView.dataSource = this;
         tableView.@delegate = this;
         tableView.Background = null;
@@ -256,7 +256,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         tableView.cardColor = Theme.backControl;
         tableView.separatorColor = Theme.separator;
         tableView.separatorInsetLeft = ScreenSettings.rowInset;
-        tableView.selectionColor = ColorDaltalia.daltaliaAccent.alpha(0.24);
+        tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
         tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textHeader);
         previewCell?.colorSubviews();
     }
@@ -289,10 +289,10 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
 
     class AddVoiceFooter : AEView {
         readonly ImageView iconView = new(ImageDaltalia.daltalia("plus.circle.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
-        readonly Label label = new() { text = "Add New Voice".localized() };
+        readonly Label label = new() { text = "Add New Voice".localized };
 
         public AddVoiceFooter() {
-            iconView.tintColor = ColorDaltalia.daltaliaAccentText;
+            iconView.tintColor = ColorMitra.mitraAccentText;
             addSubview(iconView);
             addSubview(label);
             Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(this, label.text);
@@ -319,7 +319,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         // Only custom voice rows with a name support long-press delete. Returning false lets other
         // rows handle the press normally.
         if (sections[indexPath.section].Item2[indexPath.row] is not SettingsItem.VlVoiceItem { name: { } name }) return false;
-        new Menu().add("Delete".localized(), () => controller.onDeleteVoice(name), "\ue74d", true, false, null, null).present(cell);
+        new Menu().add("Delete".localized, () => controller.onDeleteVoice(name), "\ue74d", true, false, null, null).present(cell);
         return true;
     }
 
@@ -383,10 +383,10 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
                         cell.load(VoicesObserver.localizedVoiceName(selectedVoiceName), "", true, null);
                         break;
                     case SettingsItem.VlIdentity _:
-                        cell.load("Identity".localized(), capitalized(isUsingPremiumVoice ? premiumSex : tempSex).localized(), false, showIdentityPicker);
+                        cell.load("Identity".localized, capitalized(isUsingPremiumVoice ? premiumSex : tempSex).localized, false, showIdentityPicker);
                         break;
                     case SettingsItem.VlAccent _:
-                        cell.load("Accent".localized(), VoicesObserver.localizedAccent(isUsingPremiumVoice ? premiumEthnicity : tempEthnicity), false, showAccentPicker);
+                        cell.load("Accent".localized, VoicesObserver.localizedAccent(isUsingPremiumVoice ? premiumEthnicity : tempEthnicity), false, showAccentPicker);
                         break;
                     case SettingsItem.VlLanguage _:
                         // The Language section header already names the row, so its title here is

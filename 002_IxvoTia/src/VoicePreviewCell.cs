@@ -40,7 +40,7 @@ public class VoicePreviewCell : VoiceCell
     public void colorSubviews()
     {
         previewContainer.applyGlass(Theme.glassStyle);
-        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontMitra.medium(13.s), Theme.textTitle);
+        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textTitle);
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ public class VoicePreviewCell : VoiceCell
         animate(0.25, action: () =>
         {
             applyButton.title = "Applying...".localized;
-            applyButton.pen = new Pen(FontMitra.medium(13.s), Theme.textSubtle);
+            applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textSubtle);
             applyButton.alpha = 0.7;
         });
     }

@@ -28,7 +28,7 @@ public class WelcomeView: AEView {
 	public override void layoutSubviews() {
 		// The pen is rebuilt on every layout so theme changes reach the label; colorSubviews
 		// relies on this by only requesting layout.
-		greetingLabel.pen = new Pen(FontMitra.book(22d * Units.S), Theme.textBold, Alignment.Center);
+		greetingLabel.pen = new Pen(FontDaltalia.book(22d * Units.S), Theme.textBold, Alignment.center);
 		var greetingHeight = greetingLabel.textHeight(width - Units.s(60d));
 		// Centres the label vertically on greetingAnchor, a fraction of the view's height: with
 		// height 800 and anchor 0.45 the label is centred at 360.

@@ -123,11 +123,11 @@ namespace IxvoTia
       switch (section)
       {
         case Section.request:
-          return "WhatsApp gives you a code to enter on your phone. No Mac needed. The first link can take a couple of minutes.".localized();
+          return "WhatsApp gives you a code to enter on your phone. No Mac needed. The first link can take a couple of minutes.".localized;
         case Section.code:
           return expired
-            ? "WhatsApp codes last a few minutes. Get a new one when you’re ready to enter it.".localized()
-            : "In WhatsApp on your phone, go to Settings > Linked devices > Link a device > Link with phone number instead, and enter this code.".localized();
+            ? "WhatsApp codes last a few minutes. Get a new one when you’re ready to enter it.".localized
+            : "In WhatsApp on your phone, go to Settings > Linked devices > Link a device > Link with phone number instead, and enter this code.".localized;
         default:
           return null;
       }
@@ -180,8 +180,8 @@ namespace IxvoTia
         asksNumber = true;
         status = null;
         setBusy(false);
-        new Alert("Couldn’t link WhatsApp".localized(), ConnectorErrorCopy.message(reason)).addAction(
-          "OK".localized(), Alert.ActionStyle.normal).present(this);
+        new Alert("Couldn’t link WhatsApp".localized, ConnectorErrorCopy.message(reason)).addAction(
+          "OK".localized, Alert.ActionStyle.@default).present(this);
       });
     }
 
@@ -371,7 +371,7 @@ namespace IxvoTia
       if (sections[indexPath.section] is Section.number)
       {
         var field = tableView.dequeue<VaultFieldCell>("field", () => new VaultFieldCell());
-        field.load("Phone number".localized(), phone, false, false, TextField.KeyboardType.phone);
+        field.load("Phone number".localized, phone, false, false, TextField.KeyboardType.phone);
         field.onChanged = text =>
         {
           // Reload only when the number turns valid or invalid; reloading on every keystroke would
@@ -389,7 +389,7 @@ namespace IxvoTia
         // The number the code is for; changed with the row below.
         var cell = tableView.dequeue<DMTableViewCell>("value", () => new DMTableViewCell(AETableViewCell.Style.value1));
         cell.accessoryType = AETableViewCell.Accessory.none;
-        cell.textLabel.text = "Phone number".localized();
+        cell.textLabel.text = "Phone number".localized;
         cell.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold, Alignment.natural);
         cell.detailTextLabel.text = Daltalia.formatPhoneNumber(phone);
         cell.detailTextLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle,
@@ -398,32 +398,32 @@ namespace IxvoTia
         return cell;
       }
 
-      var info = tableView.dequeue<DMTableViewCell>("cell", () => new DMTableViewCell(AETableViewCell.Style.plain));
+      var info = tableView.dequeue<DMTableViewCell>("cell", () => new DMTableViewCell(AETableViewCell.Style.@default));
       info.accessoryType = AETableViewCell.Accessory.none;
 
       if (sections[indexPath.section] == Section.request)
       {
         var send = !busy && e164(phone) != null;
         // The label reads "Get a new code" only when a code was already received.
-        info.textLabel.text = busy ? "Getting a code…".localized()
-          : (status?.code != null ? "Get a new code".localized() : "Get code".localized());
+        info.textLabel.text = busy ? "Getting a code…".localized
+          : (status?.code != null ? "Get a new code".localized : "Get code".localized);
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S),
           send ? Theme.checkmarkTint : Theme.textSubtle, Alignment.natural);
       }
       else if (sections[indexPath.section] == Section.phone)
       {
-        info.textLabel.text = "Use a different number".localized();
+        info.textLabel.text = "Use a different number".localized;
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S),
           busy ? Theme.textSubtle : Theme.checkmarkTint, Alignment.natural);
       }
       else if (indexPath.row == 0 && expired)
       {
-        info.textLabel.text = "That code expired. Get a new one.".localized();
+        info.textLabel.text = "That code expired. Get a new one.".localized;
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.center);
       }
       else if (expired)
       {
-        info.textLabel.text = busy ? "Getting a code…".localized() : "Get a new code".localized();
+        info.textLabel.text = busy ? "Getting a code…".localized : "Get a new code".localized;
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S),
           busy ? Theme.textSubtle : Theme.checkmarkTint, Alignment.natural);
       }
@@ -435,12 +435,12 @@ namespace IxvoTia
       }
       else if (indexPath.row == 0)
       {
-        info.textLabel.text = "Getting a code…".localized();
+        info.textLabel.text = "Getting a code…".localized;
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.center);
       }
       else
       {
-        info.textLabel.text = "Waiting for your phone…".localized();
+        info.textLabel.text = "Waiting for your phone…".localized;
         info.textLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
       }
 

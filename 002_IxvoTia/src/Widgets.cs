@@ -21,8 +21,6 @@ using Windows.Storage.Streams;
 using Windows.System;
 using Windows.UI;
 using Windows.UI.Core;
-using Daltalia;
-
 namespace IxvoTia;
 
 // Waveform bars for an audio clip, rendered as tiny ColorViews: bars before progress take the
@@ -206,7 +204,7 @@ public class SeekableWaveformView: AEView
 
     private void paint()
     {
-        var accent = ColorDaltalia.daltaliaAccent;
+        var accent = ColorMitra.mitraAccent;
         var played = Theme.textTimestamp.alpha(0.35);
         for (int i = 0; i < bars.Count; i++)
             bars[i].backgroundColor = progress > 0 && (double)i / bars.Count < progress ? accent : played;

@@ -22,14 +22,14 @@ public static class CallAudioKindExtensions
 
     public static string title(this CallAudioKind kind) => kind switch
     {
-        CallAudioKind.hold => "Hold Music".localized(),
-        _ => "Background Audio".localized(),
+        CallAudioKind.hold => "Hold Music".localized,
+        _ => "Background Audio".localized,
     };
 
     public static string soundName(this CallAudioKind kind) => kind switch
     {
-        CallAudioKind.hold => "Calm instrumental".localized(),
-        _ => "Office ambience".localized(),
+        CallAudioKind.hold => "Calm instrumental".localized,
+        _ => "Office ambience".localized,
     };
 }
 
@@ -46,7 +46,7 @@ public static class CallAudioChoice
 
     public static string label(this CallAudioStruct audio, CallAudioKind kind)
     {
-        if (audio.isOff()) return "Off".localized();
+        if (audio.isOff()) return "Off".localized;
         // Without a stored name, the last '/' segment of the path is used, e.g. "a/b/song.mp3"
         // gives "song.mp3".
         if (audio.isCustom()) return audio.name ?? (audio.path ?? "").Split('/').Last();
@@ -57,7 +57,7 @@ public static class CallAudioChoice
     /// Hold kind is passed only for label's fallback, which is never reached here since built-in
     /// returns "Default".
     /// </summary>
-    public static string summary(this CallAudioStruct audio) => (audio.isOff() || audio.isCustom()) ? audio.label(CallAudioKind.hold) : "Default".localized();
+    public static string summary(this CallAudioStruct audio) => (audio.isOff() || audio.isCustom()) ? audio.label(CallAudioKind.hold) : "Default".localized;
 
     public static bool same(this CallAudioStruct audio, CallAudioStruct other)
     {
@@ -74,8 +74,8 @@ public class CallAudioController
 {
     public CallAudioViewController? vc;
 
-    private static string tooBig => "Daltalia couldn’t use that file. Try a different audio file.".localized();
-    private static string uploadFailed => "That audio file couldn’t be uploaded. Please try again.".localized();
+    private static string tooBig => "Daltalia couldn’t use that file. Try a different audio file.".localized;
+    private static string uploadFailed => "That audio file couldn’t be uploaded. Please try again.".localized;
 
     /// <summary>
     /// Pickers need an owning window on desktop; IntPtr.Zero when no window exists.
@@ -151,7 +151,7 @@ public class CallAudioController
         }),
         _ => DispatchQueue.main.async(() =>
         {
-            fail("That audio file couldn’t be removed. Please try again.".localized());
+            fail("That audio file couldn’t be removed. Please try again.".localized);
         }));
     }
 }
