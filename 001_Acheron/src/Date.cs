@@ -1,4 +1,7 @@
-using static ICU;
+using static Acheron.ICU;
+
+namespace Acheron;
+
 
 /// <summary>
 /// A point in time as seconds since 1970 UTC in a double; equality and ordering compare that double

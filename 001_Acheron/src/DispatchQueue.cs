@@ -2,13 +2,16 @@ using System.Collections.Concurrent;
 using System.Threading;
 using Microsoft.UI.Dispatching;
 
+namespace Acheron;
+
+
 /// <summary>
 /// Runs work on the UI dispatcher, on the shared thread pool, or on one dedicated background thread
 /// per serial queue.
 /// </summary>
 public class DispatchQueue
 {
-	public static readonly DispatchQueue main = new DispatchQueue(() => Acheron.dispatcher);
+	public static readonly DispatchQueue main = new DispatchQueue(() => AcheronApp.dispatcher);
 	private static readonly DispatchQueue globalQueue = new DispatchQueue();
 
 	private readonly Func<DispatcherQueue?>? dispatcher;
@@ -50,7 +53,7 @@ public class DispatchQueue
 		{
 			// If the dispatcher is not available yet the action is dropped; once the app is
 			// closed, queued actions are skipped.
-			dispatcher()?.TryEnqueue(() => { if (!Acheron.closed) action(); });
+			dispatcher()?.TryEnqueue(() => { if (!AcheronApp.closed) action(); });
 		}
 		else if (work is not null)
 		{
@@ -81,7 +84,7 @@ public class DispatchQueue
 				// The handler unhooks itself so the timer and its closure are not kept alive after
 				// the one tick.
 				timer.Tick -= fire;
-				if (!Acheron.closed) action();
+				if (!AcheronApp.closed) action();
 			};
 			timer.Tick += fire;
 			timer.Start();

@@ -1,3 +1,5 @@
+namespace Acheron;
+
 /// <summary>
 /// A block that can be cancelled before it runs; cancelling once it has started does not stop it.
 /// </summary>

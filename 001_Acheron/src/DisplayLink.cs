@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using Microsoft.UI.Xaml.Media;
 
+namespace Acheron;
+
+
 /// <summary>
 /// Calls tick once per rendered frame until invalidate is called.
 /// </summary>
@@ -26,7 +29,7 @@ public class DisplayLink
 
 	private void render(object? sender, object? e)
 	{
-		if (!Acheron.closed) tick();
+		if (!AcheronApp.closed) tick();
 	}
 
 	public void invalidate()

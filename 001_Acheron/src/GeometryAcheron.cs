@@ -1,5 +1,8 @@
 using Windows.Foundation;
 
+namespace Acheron;
+
+
 public static class GeometryAcheron
 {
 	/// <summary>Creates a Rect, not allowing negative sizes (unlike the Rect constructor).</summary>

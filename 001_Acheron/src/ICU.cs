@@ -1,5 +1,8 @@
 using System.Runtime.InteropServices;
-using static ICULinux;
+using static Acheron.ICULinux;
+
+namespace Acheron;
+
 
 /// <summary>
 /// Caches native ICU plural rules per locale and date formats per pattern and locale; the handles

@@ -1,4 +1,7 @@
-using static ICULinux;
+using static Acheron.ICULinux;
+
+namespace Acheron;
+
 
 /// <summary>
 /// Caches ICU date-pattern generators per locale and best patterns per skeleton and locale; one

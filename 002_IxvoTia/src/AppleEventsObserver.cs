@@ -56,7 +56,7 @@ namespace IxvoTia
 				// The file name uses a SHA-256 hex digest of the user id, so each user gets a
 				// separate file.
 				string hash = Convert.ToHexStringLower (SHA256.HashData (Encoding.UTF8.GetBytes (userId)));
-				return Path.Combine (Acheron.Acheron.directory, $"apple-events-{hash}.json");
+				return Path.Combine (Acheron.AcheronApp.directory, $"apple-events-{hash}.json");
 			}
 		}
 

@@ -229,7 +229,7 @@ public static class AssistantAvatar
         // SHA-256 hex gives a fixed 64-character file name that is valid on any file system,
         // whatever characters the URL holds.
         string digest = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(urlString)));
-        return Path.Combine(Acheron.Acheron.directory, "AssistantAvatarCache", digest + ".png");
+        return Path.Combine(Acheron.AcheronApp.directory, "AssistantAvatarCache", digest + ".png");
     }
 
     private static void fetch(string urlString)

@@ -587,7 +587,7 @@ public class ChatController {
     try {
       // Each file is copied into its own uuid folder, so two files with the same name never
       // collide.
-      var safeDir = Path.Combine(Acheron.Acheron.directory, "Documents", StringAcheron.uuid());
+      var safeDir = Path.Combine(Acheron.AcheronApp.directory, "Documents", StringAcheron.uuid());
       Directory.CreateDirectory(safeDir);
       var filename = Path.GetFileName(url.LocalPath);
       var finalPath = Path.Combine(safeDir, filename);

@@ -582,7 +582,7 @@ public class DashboardViewController: AEViewController, DaltaliaRootShell
 	static async void copyAndProcess(StorageFile file, ChatController? chatController)
 	{
 		// Copy into Daltalia's own Documents folder before handing the file to the chat.
-		var documents = Path.Combine(Acheron.Acheron.directory, "Documents");
+		var documents = Path.Combine(Acheron.AcheronApp.directory, "Documents");
 		Directory.CreateDirectory(documents);
 		// The uuid prefix keeps files with the same name from different drops apart, while the
 		// original name is kept at the end.

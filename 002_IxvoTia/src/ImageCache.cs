@@ -244,7 +244,7 @@ public class ImageCache
 
 	private ImageCache()
 	{
-		diskCacheDirectory = Path.Combine(Acheron.Acheron.directory, "Caches", "ImageCache");
+		diskCacheDirectory = Path.Combine(Acheron.AcheronApp.directory, "Caches", "ImageCache");
 		Directory.CreateDirectory(diskCacheDirectory);
 		knownSizesPath = Path.Combine(diskCacheDirectory, "known-sizes.json");
 		knownSizes = readKnownSizes(knownSizesPath);

@@ -385,7 +385,7 @@ public partial class LiveCallController
     {
         get
         {
-            var directory = Path.Combine(Acheron.Acheron.directory, "Documents");
+            var directory = Path.Combine(Acheron.AcheronApp.directory, "Documents");
             Directory.CreateDirectory(directory);
             return directory;
         }

@@ -514,7 +514,7 @@ public class LiveCallViewController : AEViewController
             // Copy videos into the app's own Documents folder first, so the attachment and its
             // thumbnail point at a stable local path.
             string relativePath = StringAcheron.uuid() + file.FileType;
-            string destinationUrlString = Path.Combine(Acheron.Acheron.directory, "Documents", relativePath);
+            string destinationUrlString = Path.Combine(Acheron.AcheronApp.directory, "Documents", relativePath);
 
             try
             {

@@ -56,7 +56,7 @@ public sealed class MessageCardMapThumbnailLoader
     public static readonly MessageCardMapThumbnailLoader shared = new();
 
     private static string legacyDiskDirectory
-        => Path.Combine(Acheron.Acheron.directory, "Caches", "MessageCardMaps");
+        => Path.Combine(Acheron.AcheronApp.directory, "Caches", "MessageCardMaps");
 
     public sealed record Result(Image image, double latitude, double longitude, string title, string subtitle);
 

@@ -196,7 +196,7 @@ public class MitraDelegate : AEApplication
     {
         var executablePath = Environment.ProcessPath ?? "";
 
-        if (Acheron.Acheron.packaged || executablePath.Length == 0)
+        if (Acheron.AcheronApp.packaged || executablePath.Length == 0)
         {
             return;
         }

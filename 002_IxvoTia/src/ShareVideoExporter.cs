@@ -585,7 +585,7 @@ public static class ShareVideoExporter
                 // Each overlay is rendered at its own frame size in local coordinates. The frame
                 // then positions it in the video.
                 using ( CanvasRenderTarget surface = ImageRendererSurface.renderSurface( new Size( overlay.frame.Width, overlay.frame.Height ), overlay.draw ) )
-                    await surface.SaveAsync( overlayPath, CanvasBitmapFileFormat.Gif );
+                    await surface.SaveAsync( overlayPath, CanvasBitmapFileFormat.Png );
                 // Temp images are only registered after a successful save. They are deleted in the
                 // finally block whatever the outcome.
                 tempFiles.Add( overlayPath );

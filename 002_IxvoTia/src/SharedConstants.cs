@@ -42,7 +42,7 @@ namespace IxvoTia
 
 		// MARK: - Assistant avatars
 
-		static string container => Path.Combine(Acheron.Acheron.directory, "AppGroup");
+		static string container => Path.Combine(Acheron.AcheronApp.directory, "AppGroup");
 
 		// The container's `AssistantAvatars/<ID>.png` file for an assistant.
 		public static string assistantAvatarURL(string assistantId)

@@ -41,12 +41,12 @@ public abstract class AEApplication: Application, IXamlMetadataProvider
 		Resources.MergedDictionaries.Add(new XamlControlsResources());
 		// The dispatcher is taken here, on the UI thread, so other code can get back onto that
 		// thread.
-		Acheron.dispatcher = DispatcherQueue.GetForCurrentThread();
+		AcheronApp.dispatcher = DispatcherQueue.GetForCurrentThread();
 		window = new Window();
 		window.Closed += (_, _) => {
 			// Closing the window ends the app; should shutdown stall, the process is
 			// killed after five seconds.
-			Acheron.closed = true;
+			AcheronApp.closed = true;
 			// The timer runs on a background thread so it never holds the process open; if
 			// shutdown finishes first, it dies with it.
 			new Thread(() => {

@@ -28,7 +28,7 @@ namespace Acheron
 		public double spacing = Units.s(6), disabledAlpha = 0.35;
 		public AEButton(string title = null, Image image = null)
 		{
-			titleLabel.pen = new Pen(size: 0);
+			titleLabel.pen = new Pen(Font.system(0));
 			this.addSubview(highlight);
 			this.addSubview(imageView);
 			this.addSubview(titleLabel);

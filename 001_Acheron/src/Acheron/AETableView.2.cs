@@ -507,7 +507,7 @@ public class AETableView : AEView
 
         private void paint()
         {
-            var card = table.style == Style.insetGrouped ? table.cardColor : ColorAcheron.clear;
+            var card = table.style == AETableView.Style.insetGrouped ? table.cardColor : ColorAcheron.clear;
 
             // The selection colour is blended over the card colour.
             var selectedColor = pressed ? ColorAcheron.blend(card, ColorAcheron.alpha(table.selectionColor, 1), table.selectionColor.A / 255d * 1.5)
@@ -516,18 +516,18 @@ public class AETableView : AEView
             var selected = selectable ? selectedColor : card;
 
             // A plain list has no card to blend over: the highlight is the selection colour itself.
-            if (table.style == Style.plain && (pressed || hovered) && selectable)
+            if (table.style == AETableView.Style.plain && (pressed || hovered) && selectable)
                 selected = ColorAcheron.alpha(table.selectionColor, table.selectionColor.A / 255d * (pressed ? 1.5 : 0.6));
 
             this.card.Background = new SolidColorBrush(selected);
 
-            var top = table.style == Style.insetGrouped && first ? table.cardRadius : 0;
-            var bottom = table.style == Style.insetGrouped && last ? table.cardRadius : 0;
+            var top = table.style == AETableView.Style.insetGrouped && first ? table.cardRadius : 0;
+            var bottom = table.style == AETableView.Style.insetGrouped && last ? table.cardRadius : 0;
             this.card.CornerRadius = new CornerRadius(top, top, bottom, bottom);
 
             separator.backgroundColor = table.separatorColor;
             // The last row of a section and every row of a plain list draw no separator.
-            separator.isHidden = last || table.style == Style.plain;
+            separator.isHidden = last || table.style == AETableView.Style.plain;
         }
 
         public override void layoutSubviews()

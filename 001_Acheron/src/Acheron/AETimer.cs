@@ -16,7 +16,7 @@ public class AETimer {
 	public AETimer() {
 		// Ticks arriving after the app is closed are dropped.
 		onTick = (_, _) => {
-			if (!Acheron.closed)
+			if (!AcheronApp.closed)
 				this.tick();
 		};
 	}
@@ -35,7 +35,7 @@ public class AETimer {
 		// re-armed the timer.
 		generation++;
 		if (timer == null) {
-			timer = Acheron.dispatcher.CreateTimer();
+			timer = AcheronApp.dispatcher.CreateTimer();
 			// One-shot timer re-armed per tick, so the interval can change between ticks and a
 			// slow closure never queues overlapping ticks.
 			timer.IsRepeating = false;

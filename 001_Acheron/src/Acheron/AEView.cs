@@ -26,6 +26,23 @@ namespace Acheron
 			set;
 		}
 
+		// The toolkit's UIElement extension members, callable bare inside a view's own code.
+		public double width => ((UIElement)this).width;
+		public double height => ((UIElement)this).height;
+		public Rect frame { get => ((UIElement)this).frame; set => ((UIElement)this).frame = value; }
+		public UIElement superview => ((UIElement)this).superview;
+		public bool isHidden { get => ((UIElement)this).isHidden; set => ((UIElement)this).isHidden = value; }
+		public double alpha { get => ((UIElement)this).alpha; set => ((UIElement)this).alpha = value; }
+		public Color? backgroundColor { get => ((UIElement)this).backgroundColor; set => ((UIElement)this).backgroundColor = value; }
+		public double cornerRadius { get => ((UIElement)this).cornerRadius; set => ((UIElement)this).cornerRadius = value; }
+		public double borderWidth { get => ((UIElement)this).borderWidth; set => ((UIElement)this).borderWidth = value; }
+		public Color borderColor { get => ((UIElement)this).borderColor; set => ((UIElement)this).borderColor = value; }
+		public ViewTransform transform { get => ((UIElement)this).transform; set => ((UIElement)this).transform = value; }
+		public void addSubview(UIElement view) => ((Panel)this).addSubview(view);
+		public void insertSubview(UIElement view, int at) => ((Panel)this).insertSubview(view, at);
+		public void bringSubviewToFront(UIElement view) => ((Panel)this).bringSubviewToFront(view);
+		public void addAction(Action action) => ((UIElement)this).addAction(action);
+
 		public AEView()
 		{
 			Background = new SolidColorBrush(Microsoft.UI.Colors.Transparent);

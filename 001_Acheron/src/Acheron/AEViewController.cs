@@ -314,7 +314,7 @@ owners = new();
 		AEWindow.current?.dismiss(target, animated, completion);
 	}
 
-	internal void forwardAppearance(bool appearing, bool did, bool animated)
+	internal void forwardAppearance(bool appearing, bool did = false, bool animated = false)
 	{
 		if (appearing) {
 			if (did) {

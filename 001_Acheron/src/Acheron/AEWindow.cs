@@ -397,7 +397,7 @@ public class AEWindow : AEView
 			lastPress = e.GetCurrentPoint(this).Position;
 			// The back mouse button is handled only when some controller consumed the back
 			// request.
-			if (e.GetCurrentPoint(this).Properties.IsXButton1Pressed) e.Handled = goBack();
+			if (e.GetCurrentPoint(this).Properties.IsXButton1Pressed) e.Handled = this.goBack();
 		}
 		// Also observe presses that are marked handled.
 		AddHandler(PointerPressedEvent, new PointerEventHandler(record), handledEventsToo: true);

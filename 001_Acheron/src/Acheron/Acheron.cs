@@ -7,7 +7,7 @@ using Application = Microsoft.UI.Xaml.Application;
 
 namespace Acheron;
 
-public static class Acheron {
+public static class AcheronApp {
 	/// <summary>
 	/// Not used by the shown code.
 	/// </summary>

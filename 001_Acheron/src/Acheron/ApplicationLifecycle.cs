@@ -21,7 +21,7 @@ public static class ApplicationLifecycle {
 
 	extension(Microsoft.UI.Xaml.WindowActivatedEventArgs e) {
 		// Both CodeActivated and PointerActivated count as active; only Deactivated is inactive.
-		public bool isActive => e.WindowActivationState != CoreWindowActivationState.Deactivated;
+		public bool isActive => e.WindowActivationState != Microsoft.UI.Xaml.WindowActivationState.Deactivated;
 	}
 	
 	public static void observe(Window window) {

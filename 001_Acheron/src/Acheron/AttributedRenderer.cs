@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Media;
+using TextDecorations = Windows.UI.Text.TextDecorations;
 
 namespace Acheron;
 
@@ -23,7 +24,7 @@ internal static class AttributedRenderer
 
     /// Builds `block` from `text`: one Paragraph per line, with Run, Hyperlink and InlineUIContainer inlines,
     /// TextHighlighter ranges for background colors, and a spacer for the first tab of a paragraph with a tab stop.
-    public static void build(AttributedString text, RichTextBlock block, System.Action<System.Uri>? onLink)
+    public static void build(AttributedString text, RichTextBlock block, System.Action<System.Uri>? onLink = null)
     {
         block.TextReadingOrder = TextReadingOrder.DetectFromContent;
         block.Blocks.Clear();
@@ -32,7 +33,7 @@ internal static class AttributedRenderer
         var runs = text.runs();
         // The block's own foreground takes the colour of the last run, or black when there are no
         // runs or that run has no colour.
-        block.Foreground = new SolidColorBrush(runs.Count > 0 ? runs[runs.Count - 1].Item3.color ?? ColorAcheron.get_black() : ColorAcheron.get_black());
+        block.Foreground = new SolidColorBrush(runs.Count > 0 ? runs[runs.Count - 1].Item3.color ?? ColorAcheron.black : ColorAcheron.black);
 
         var inlinedText = text.@string;
         int insertedLength = 0;
@@ -139,7 +140,7 @@ internal static class AttributedRenderer
     {
         if (attributes.attachment is { } attachment)
         {
-            var image = new Image
+            var image = new Microsoft.UI.Xaml.Controls.Image
             {
                 Source = attachment.image.source(tint: attachment.tint),
                 Width = attachment.size.Width,
@@ -158,7 +159,7 @@ internal static class AttributedRenderer
             FontSize = System.Math.Max(1, font.size),
             FontWeight = attributes.thickened ? Microsoft.UI.Text.FontWeights.Bold : font.weight,
             FontStyle = font.style,
-            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.get_black())
+            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.black)
         };
         // A linked run is not underlined itself; the Hyperlink's UnderlineStyle controls it, so it
         // is not drawn twice.
@@ -172,7 +173,7 @@ internal static class AttributedRenderer
         var hyperlink = new Hyperlink
         {
             UnderlineStyle = attributes.underline ? UnderlineStyle.Single : UnderlineStyle.None,
-            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.get_black())
+            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.black)
         };
         hyperlink.Inlines.Add(run);
         hyperlink.Click += (_, _) => onLink?.Invoke(link);
@@ -184,7 +185,7 @@ internal static class AttributedRenderer
         var highlighter = new TextHighlighter
         {
             Background = new SolidColorBrush(attributes.background!.Value),
-            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.get_black())
+            Foreground = new SolidColorBrush(attributes.color ?? ColorAcheron.black)
         };
         highlighter.Ranges.Add(new TextRange { StartIndex = start, Length = length });
         block.TextHighlighters.Add(highlighter);

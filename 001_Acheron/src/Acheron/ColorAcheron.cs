@@ -36,3 +36,13 @@ public static class ColorAcheron {
 	/// </summary>
 	public static Color tint(this Color color, double percent) => color.blend(Microsoft.UI.Colors.White, percent);
 }
+
+/// <summary>The toolkit colours named on Color itself, as callers write them.</summary>
+public static class ColorAcheronStatics {
+	extension(Color) {
+		public static Color white => ColorAcheron.white;
+		public static Color black => ColorAcheron.black;
+		public static Color clear => ColorAcheron.clear;
+		public static Color rgb(uint hex) => ColorAcheron.rgb(hex);
+	}
+}

@@ -167,7 +167,7 @@ public partial class FilePickers: DispatchProxy
 	{
 		// Saving never goes through openThroughPortal. When the portal is present, file() hands
 		// saving to Uno's extension.
-		if (kind != Kind.save && await portal() && await openThroughPortal(kind) is string[] picked) return picked;
+		if (kind != Kind.save && await portalAvailable() && await openThroughPortal(kind) is string[] picked) return picked;
 
 		if (!GtkThread.available)
 		{
@@ -384,7 +384,7 @@ public partial class FilePickers: DispatchProxy
 
 	async Task<StorageFile?> file(MethodInfo method, object?[]? args, Kind kind)
 	{
-		if (kind == Kind.save && await portal())
+		if (kind == Kind.save && await portalAvailable())
 		{
 			// A portal save may return a name without an extension. When adding one changes the
 			// path, a StorageFile for the new path is returned instead.

@@ -45,11 +45,11 @@ internal static class FontConfig
 
 		try
 		{
-			// Acheron.directory is created before writing because WriteAllText does not create
+			// AcheronApp.directory is created before writing because WriteAllText does not create
 			// missing folders.
-			Directory.CreateDirectory(Acheron.directory);
+			Directory.CreateDirectory(AcheronApp.directory);
 
-			var path = Path.Combine(Acheron.directory, "fonts.conf");
+			var path = Path.Combine(AcheronApp.directory, "fonts.conf");
 			var contents = string.Join('\n', lines) + "\n";
 
 			// Only a change is written, so that processes sharing the file do not rewrite the same bytes under each other.

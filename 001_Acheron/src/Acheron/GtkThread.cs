@@ -28,7 +28,6 @@ public static class GtkThread
 		}
 
 		GLib.Idle.Add(
-			GLib.Priority.Default,
 			new GLib.IdleHandler(() =>
 			{
 				try
@@ -42,7 +41,7 @@ public static class GtkThread
 
 				// Returning false removes the idle source, so the work runs exactly once.
 				return false;
-			}));
+			}), GLib.Priority.Default);
 
 		return completion.Task;
 	}
@@ -65,7 +64,6 @@ public static class GtkThread
 		}
 
 		GLib.Idle.Add(
-			GLib.Priority.Default,
 			new GLib.IdleHandler(() =>
 			{
 				try
@@ -80,7 +78,7 @@ public static class GtkThread
 				}
 
 				return false;
-			}));
+			}), GLib.Priority.Default);
 	}
 
 	static readonly Lazy<bool> started = new(() =>

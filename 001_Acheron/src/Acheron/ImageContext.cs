@@ -41,6 +41,18 @@ namespace Acheron
         /// stride is 40 and the array needs at least 120 bytes. The data is copied, so the array
         /// can be reused once this returns.
         /// </summary>
+        internal static byte[] bytes(SkiaSharp.SKSurface surface, int width, int height)
+        {
+            var pixels = new byte[width * height * 4];
+            unsafe
+            {
+                fixed (byte* p = pixels)
+                    surface.ReadPixels(new SkiaSharp.SKImageInfo(width, height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Premul), (System.IntPtr)p, width * 4, 0, 0);
+            }
+            return pixels;
+        }
+
+        /// <summary>The same layout read back: premultiplied BGRA rows of the surface's pixels.</summary>
         internal static SkiaSharp.SKImage image(byte[] pixels, int width, int height)
         {
             unsafe
@@ -109,8 +121,8 @@ namespace Acheron
                     return;
                 }
                 // Raw pixels take precedence over encoded data; with neither, nothing is drawn.
-                using (var skImage = image.pixels != null
-                    ? ImageContext.image(image.pixels, image.pixelWidth, image.pixelHeight)
+                using (var skImage = image.rgba != null
+                    ? ImageContext.image(image.rgba, image.pixelWidth, image.pixelHeight)
                     : image.data != null ? SkiaSharp.SKImage.FromEncodedData(image.data) : null)
                 {
                     if (skImage == null) return;

@@ -15,7 +15,7 @@ public static class ImagePNG
 			return data;
 		}
 
-		var pixels = image.pixels;
+		var pixels = image.rgba;
 
 		if (pixels is null)
 		{

@@ -1,3 +1,4 @@
+using Uno.UI.Hosting;
 using System;
 using System.IO;
 using System.Reflection;

@@ -3,7 +3,7 @@ namespace Acheron;
 // Logging is best-effort diagnostics; it must never turn an I/O hiccup into application failure.
 // One previous log is retained; opening the log moves the last one aside.
 public static class Log {
-    public static string path => Path.Combine(Acheron.directory, "log.txt");
+    public static string path => Path.Combine(AcheronApp.directory, "log.txt");
 
     static readonly object gate = new();
     static StreamWriter? writer;
@@ -22,10 +22,10 @@ public static class Log {
 
     static StreamWriter open() {
         // A failed rotation is ignored; logging then appends to the existing file.
-        Directory.CreateDirectory(Acheron.directory);
+        Directory.CreateDirectory(AcheronApp.directory);
         try {
             if (File.Exists(path))
-                File.Move(path, Path.Combine(Acheron.directory, "log.previous.txt"), overwrite: true);
+                File.Move(path, Path.Combine(AcheronApp.directory, "log.previous.txt"), overwrite: true);
         } catch (IOException) {
         }
         // The share flags let other processes read, write or delete the log while it is open.

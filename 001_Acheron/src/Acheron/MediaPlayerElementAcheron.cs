@@ -1,4 +1,3 @@
-using Uno.UI.Runtime.Skia;
 
 using Microsoft.UI.Xaml.Controls;
 using Windows.Media.Playback;

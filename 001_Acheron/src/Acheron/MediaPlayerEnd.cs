@@ -57,7 +57,8 @@ namespace Acheron
             // A looping track has already restarted, so it neither reports an end nor advances the
             // queue.
             if (loopingTrack) return;
-            player.PlaybackSession.PlaybackState = Windows.Media.Playback.MediaPlaybackState.Paused;
+            // Uno 7 keeps the setter internal; the extension that plays the media still reports the state.
+            typeof(Windows.Media.Playback.MediaPlaybackSession).GetProperty("PlaybackState")!.SetValue(player.PlaybackSession, Windows.Media.Playback.MediaPlaybackState.Paused);
             extension.Events?.RaiseMediaEnded();
             extension.NextTrack();
         }

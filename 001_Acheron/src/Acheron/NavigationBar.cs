@@ -17,7 +17,7 @@ public class NavigationBar: AEView
 {
     readonly AENavigationController controller;
     public Pen titlePen { get => titleLabel.pen; set => titleLabel.pen = value; }
-    readonly Label titleLabel = new(new(Font.boldSystem((15 * Units.S)), alignment: Alignment.center, lineSpacingSize: 1));
+    readonly Label titleLabel = new(new(Font.boldSystem((15 * Units.S)), alignment: Alignment.center, lineSpacing: 1));
     readonly BarButton backButton;
     List<BarButton> leftButtons = new(), rightButtons = new();
     UIElement titleView;

@@ -1,4 +1,3 @@
-using CoreGraphics;
 using Microsoft.UI;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml.Controls;

@@ -15,7 +15,7 @@ public class SearchBar : AEView
 
     private readonly ColorView capsule = new(ColorAcheron.alpha(ColorAcheron.black, 0.06));
     private readonly ImageView magnifier = new(searchGlyph) { contentMode = ImageView.ContentMode.scaleAspectFit };
-    public readonly TextField textField = new(wrap: false);
+    public readonly TextField textField = new(multiline: false);
     private readonly ImageView clearButton = new(clearGlyph) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
     public Action<string> onTextChange = _ => { };

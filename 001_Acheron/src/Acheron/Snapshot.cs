@@ -25,7 +25,7 @@ public static class Snapshot
 		var openRequest = System.IO.Path.Combine(folder, "open.request");
 		// The timer is kept in a static field so it stays referenced after watch returns and keeps
 		// ticking.
-		timer = Acheron.dispatcher.CreateTimer();
+		timer = AcheronApp.dispatcher.CreateTimer();
 		timer.Interval = System.TimeSpan.FromMilliseconds(400);
 		var busy = false;
 		timer.Tick += async (_, _) =>

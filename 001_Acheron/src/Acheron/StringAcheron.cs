@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using Uno.UI.Runtime.Skia;
 
 namespace Acheron;
 

@@ -26,7 +26,7 @@ public class UserDefaults
 
 	public UserDefaults(string name)
 	{
-		path = Path.Combine(Acheron.directory, name + ".json");
+		path = Path.Combine(AcheronApp.directory, name + ".json");
 		try
 		{
 			// Reading happens once; later changes live in memory and are written through on every

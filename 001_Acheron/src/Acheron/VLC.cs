@@ -28,6 +28,10 @@ public static partial class VLC {
 	static readonly Lazy<IntPtr> parseWithOptions = new(() =>
 		NativeLibrary.TryLoad("libvlc.so.5", out var library) && NativeLibrary.TryGetExport(library, "libvlc_media_parse_with_options", out var symbol) ? symbol : IntPtr.Zero);
 
+	/// <summary>Calls libvlc_media_parse_with_options; 0 when the parse started, -1 when nothing will report.</summary>
+	static unsafe int start(IntPtr media, MediaParseOptions options, int timeout) =>
+		((delegate* unmanaged[Cdecl]<IntPtr, MediaParseOptions, int, int>)parseWithOptions.Value)(media, options, timeout);
+
 	/// <summary>
 	/// Tries the avformat demuxer first and falls back to any other.
 	/// </summary>

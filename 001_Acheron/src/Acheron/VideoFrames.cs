@@ -173,7 +173,8 @@ internal sealed class VideoPresenter : IMediaPlayerPresenterExtension
     {
         this.presenter = presenter;
         canvas = new Canvas(this);
-        ((Border)presenter).Child = canvas;
+        // Uno 7 keeps the presenter's Child internal (its presenter is no longer a Border).
+        typeof(MediaPlayerPresenter).GetProperty("Child", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.SetValue(presenter, canvas);
     }
 
     public uint NaturalVideoWidth => frames?.naturalWidth ?? 0;

@@ -26,7 +26,7 @@ namespace Acheron
 		/// Creates the state on first access; readers that must not allocate use TryGetValue
 		/// instead.
 		/// </summary>
-		internal static ViewState state(UIElement view) => states.GetValue(view, _ => new ViewState());
+		internal static ViewState state(this UIElement view) => states.GetValue(view, _ => new ViewState());
 
 		internal static void recolorBorder(UIElement view, Func<Color, Color> resolve)
 		{

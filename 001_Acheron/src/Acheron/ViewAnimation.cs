@@ -117,7 +117,7 @@ public static class ViewAnimation
             frame = with.TransformToVisual(window).TransformBounds(new(0, 0, ViewAcheron.get_width(with), ViewAcheron.get_height(with)));
         }
         catch (ArgumentException) { animations(); completion?.Invoke(); return; }   // detached mid-flight
-        Image cover = new()
+        Microsoft.UI.Xaml.Controls.Image cover = new()
         {
             Source = bitmap, Stretch = Stretch.Fill, IsHitTestVisible = false,
         };

@@ -1,6 +1,5 @@
 using System.Numerics;
 
-using Uno.UI.Runtime.Skia;
 
 using Microsoft.UI.Composition;
 using Windows.Foundation;

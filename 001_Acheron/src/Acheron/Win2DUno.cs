@@ -4,7 +4,6 @@ using System.Reflection;
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Effects;
 using Microsoft.Graphics.Canvas.Geometry;
-using Microsoft.Graphics.Canvas.UI.Xaml;
 using SkiaSharp;
 using Windows.Foundation;
 using Windows.Storage.Streams;
@@ -39,8 +38,9 @@ public static class Win2DUno {
 		geometry.Combine(other, transform, combine);
 
 	/// <summary>The Skia path behind a geometry, read from its private field.</summary>
-	internal static unsafe SKPath? get_skiaPath(CanvasGeometry geometry) =>
-		(SKPath?)pathField.GetValue(geometry);
+	extension(CanvasGeometry geometry) {
+		internal SKPath? skiaPath => (SKPath?)pathField.GetValue(geometry);
+	}
 
 	/// <summary>Loads a bitmap from a stream; the DPI is not used.</summary>
 	public static IAsyncOperation<CanvasBitmap> LoadAsync(CanvasDevice device, IRandomAccessStream stream, float dpi) =>

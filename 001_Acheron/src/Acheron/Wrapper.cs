@@ -39,7 +39,7 @@ public class Wrapper {
 		if (method != Method.get || @params is null || @params.Count == 0)
 			return url;
 		string query = string.Join("&", @params.Select(param =>
-			Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(param.Value == null ? "" : param.Value.description())));
+			Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(param.Value == null ? "" : StringAcheron.description(param.Value))));
 		// Any query already on the base is kept and the params are appended after "&"; Query
 		// includes the leading "?", which is why a length of 1 counts as empty.
 		return new UriBuilder(url) { Query = url.Query.Length > 1 ? url.Query.Substring(1) + "&" + query : query }.Uri;

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Acheron.Extensions;
 using Microsoft.UI.Xaml;
 using SkiaSharp;
 
@@ -245,7 +244,7 @@ public static class X11 {
 		int[] sizes = [256, 128, 64, 48, 32, 24, 16];
 
 		foreach (int size in sizes) {
-			using SKBitmap? scaled = original.Resize(new(size, size, SKColorType.Bgra8888, SKAlphaType.Unpremul), new(SKCubicResampler.Mitchell));
+			using SKBitmap? scaled = original.Resize(new SKImageInfo(size, size, SKColorType.Bgra8888, SKAlphaType.Unpremul), new SKSamplingOptions(SKCubicResampler.Mitchell));
 			if (scaled is null) continue;
 
 			// Each image in _NET_WM_ICON is width, height, then width × height pixels.

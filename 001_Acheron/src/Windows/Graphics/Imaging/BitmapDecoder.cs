@@ -28,6 +28,39 @@ namespace Windows.Graphics.Imaging {
 		/// Origins from LeftTop onward swap the axes, so width and height trade places for them.
 		/// </summary>
 		bool rotated => origin >= SKEncodedOrigin.LeftTop;
+		public uint OrientedPixelWidth => (uint)(rotated ? info.Height : info.Width);
+		public uint OrientedPixelHeight => (uint)(rotated ? info.Width : info.Height);
+		/// <summary>
+		/// Decodes the buffered data again; upright applies the EXIF origin, and a transform with both scaled sides set
+		/// resizes to them.
+		/// </summary>
+		SKBitmap decode(bool upright, BitmapTransform transform) {
+			var bitmap = SKBitmap.Decode(data) ?? throw new COMException("No decoder for this image.", unchecked((int) 0x88982F50));
+			if(upright && origin != SKEncodedOrigin.TopLeft) {
+				int w = bitmap.Width, h = bitmap.Height;
+				var oriented = new SKBitmap(rotated ? h : w, rotated ? w : h, bitmap.ColorType, bitmap.AlphaType);
+				using(var canvas = new SKCanvas(oriented)) {
+					canvas.SetMatrix(origin switch {
+						SKEncodedOrigin.TopRight => new SKMatrix(-1, 0, w, 0, 1, 0, 0, 0, 1),
+						SKEncodedOrigin.BottomRight => new SKMatrix(-1, 0, w, 0, -1, h, 0, 0, 1),
+						SKEncodedOrigin.BottomLeft => new SKMatrix(1, 0, 0, 0, -1, h, 0, 0, 1),
+						SKEncodedOrigin.LeftTop => new SKMatrix(0, 1, 0, 1, 0, 0, 0, 0, 1),
+						SKEncodedOrigin.RightTop => new SKMatrix(0, -1, h, 1, 0, 0, 0, 0, 1),
+						SKEncodedOrigin.RightBottom => new SKMatrix(0, -1, h, -1, 0, w, 0, 0, 1),
+						_ => new SKMatrix(0, 1, 0, -1, 0, w, 0, 0, 1),
+					});
+					canvas.DrawBitmap(bitmap, 0, 0);
+				}
+				bitmap.Dispose();
+				bitmap = oriented;
+			}
+			if(transform.ScaledWidth > 0 && transform.ScaledHeight > 0) {
+				var scaled = bitmap.Resize(new SKImageInfo((int) transform.ScaledWidth, (int) transform.ScaledHeight, bitmap.ColorType, bitmap.AlphaType), new SKSamplingOptions(SKCubicResampler.Mitchell));
+				bitmap.Dispose();
+				bitmap = scaled;
+			}
+			return bitmap;
+		}
 		public Task<PixelDataProvider> GetPixelDataAsync(BitmapPixelFormat format, BitmapAlphaMode alpha, BitmapTransform transform, ExifOrientationMode exif, ColorManagementMode color)
 			=> Task.Run(() => {
 				using(var bitmap = decode(exif == ExifOrientationMode.RespectExifOrientation, transform)) return new PixelDataProvider(BitmapPixels.read(bitmap, format, alpha));

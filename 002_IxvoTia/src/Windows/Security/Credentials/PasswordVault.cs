@@ -261,7 +261,7 @@ namespace Windows.Security.Credentials
             /// </summary>
             private static readonly object gate = new();
 
-            private static string path => Path.Combine(Acheron.Acheron.directory, "credentials.json");
+            private static string path => Path.Combine(Acheron.AcheronApp.directory, "credentials.json");
 
             private static Dictionary<string, string> read()
             {
@@ -280,7 +280,7 @@ namespace Windows.Security.Credentials
 
             private static void write(Dictionary<string, string> entries)
             {
-                Directory.CreateDirectory(Acheron.Acheron.directory);
+                Directory.CreateDirectory(Acheron.AcheronApp.directory);
                 var file = path + ".tmp";
                 // The file is created empty and restricted to 0600 before any secret is written
                 // into it. The move then replaces the old file in one step.
