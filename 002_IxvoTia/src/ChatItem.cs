@@ -60,11 +60,11 @@ public class ChatItem
 	/// <summary>
 	/// Each access builds a new pen scaled by Units.S.
 	/// </summary>
-	public static Pen bodyPen => new Pen(FontDaltalia.regular(17 * Units.S), minimumLineHeight: 4.0.s);
+	public static Pen bodyPen => new Pen(FontDaltalia.regular(17 * Units.S), minimumLineHeight: 4.0.s());
 	/// <summary>
 	/// The body font's family at the same size, italic.
 	/// </summary>
-	public static Pen thinkingPen => new Pen(new Font(FontDaltalia.regular(17 * Units.S).family, 17 * Units.S, null, Windows.UI.Text.FontStyle.Italic), minimumLineHeight: 4.0.s);
+	public static Pen thinkingPen => new Pen(new Font(FontDaltalia.regular(17 * Units.S).family, 17 * Units.S, null, Windows.UI.Text.FontStyle.Italic), minimumLineHeight: 4.0.s());
 	/// The reply quote above a message, smaller than the body so it reads as secondary.
 	public static Pen quotePen => new Pen(FontDaltalia.regular(13 * Units.S));
 	/// <summary>

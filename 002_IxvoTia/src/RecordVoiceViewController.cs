@@ -230,59 +230,59 @@ public class RecordVoiceViewController : DMViewController
     public override void layoutSubviews()
     {
         // 20 per side, so content widths are view.width minus 40 scaled points.
-        double padding = 20.s * 2;
-        double buttonHeight = 60.s;
+        double padding = 20.s() * 2;
+        double buttonHeight = 60.s();
         // Two buttons share the width after 20 outer margin on each side and a 20 gap: (width −
         // 60) / 2.
-        double halfWidth = (view.width - 60.s) / 2;
+        double halfWidth = (view.width - 60.s()) / 2;
 
-        titleLabel.pen = new Pen(FontDaltalia.book(22.s), Theme.textBold, Alignment.center);
-        subtitleLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
+        titleLabel.pen = new Pen(FontDaltalia.book(22.s()), Theme.textBold, Alignment.center);
+        subtitleLabel.pen = new Pen(FontDaltalia.regular(14.s()), Theme.textBold.alpha(0.8), Alignment.center);
 
-        languageButton.pen = new Pen(FontDaltalia.medium(16.s), Theme.textBold, Alignment.center);
+        languageButton.pen = new Pen(FontDaltalia.medium(16.s()), Theme.textBold, Alignment.center);
 
-        promptHintLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
-        promptSentenceLabel.pen = new Pen(FontDaltalia.regular(14.s), Theme.textBold.alpha(0.8), Alignment.center);
+        promptHintLabel.pen = new Pen(FontDaltalia.regular(14.s()), Theme.textBold.alpha(0.8), Alignment.center);
+        promptSentenceLabel.pen = new Pen(FontDaltalia.regular(14.s()), Theme.textBold.alpha(0.8), Alignment.center);
 
-        durationLabel.pen = new Pen(FontDaltalia.regular(16.s), Theme.textBold, Alignment.center);
-        warningLabel.pen = new Pen(FontDaltalia.regular(14.s), ColorMitra.mitraSwipeDelete(), Alignment.center);
+        durationLabel.pen = new Pen(FontDaltalia.regular(16.s()), Theme.textBold, Alignment.center);
+        warningLabel.pen = new Pen(FontDaltalia.regular(14.s()), ColorMitra.mitraSwipeDelete(), Alignment.center);
 
-        redoButton.pen = new Pen(FontDaltalia.medium(16.s), ColorMitra.mitraAccentText(), Alignment.center);
-        recordButton.pen = new Pen(FontDaltalia.medium(16.s), Colors.white, Alignment.center);
-        nextButton.pen = new Pen(FontDaltalia.medium(18.s), Theme.textTitle, Alignment.center);
+        redoButton.pen = new Pen(FontDaltalia.medium(16.s()), ColorMitra.mitraAccentText(), Alignment.center);
+        recordButton.pen = new Pen(FontDaltalia.medium(16.s()), Colors.white, Alignment.center);
+        nextButton.pen = new Pen(FontDaltalia.medium(18.s()), Theme.textTitle, Alignment.center);
 
-        redoButton.imageSize = 18.s;
-        recordButton.imageSize = 18.s;
+        redoButton.imageSize = 18.s();
+        recordButton.imageSize = 18.s();
 
         // title
-        titleLabel.top(0, Screen.safeTop + 80.s, view.width - padding, Math.Ceiling(titleLabel.textHeight(view.width - padding)));
+        titleLabel.top(0, Screen.safeTop + 80.s(), view.width - padding, Math.Ceiling(titleLabel.textHeight(view.width - padding)));
 
         // subtitle
-        subtitleLabel.top(0, titleLabel.bottomEdge + 8.s, view.width, 20.s);
+        subtitleLabel.top(0, titleLabel.bottomEdge + 8.s(), view.width, 20.s());
 
         // language button
-        languageButton.top(0, subtitleLabel.bottomEdge + 20.s, 160.s, 44.s);
+        languageButton.top(0, subtitleLabel.bottomEdge + 20.s(), 160.s(), 44.s());
 
         // prompt hint
-        promptHintLabel.top(0, languageButton.bottomEdge + 30.s, view.width - padding, Math.Ceiling(promptHintLabel.textHeight(view.width - padding)));
-        promptSentenceLabel.top(0, promptHintLabel.bottomEdge + 8.s, view.width - padding, Math.Ceiling(promptSentenceLabel.textHeight(view.width - padding)));
+        promptHintLabel.top(0, languageButton.bottomEdge + 30.s(), view.width - padding, Math.Ceiling(promptHintLabel.textHeight(view.width - padding)));
+        promptSentenceLabel.top(0, promptHintLabel.bottomEdge + 8.s(), view.width - padding, Math.Ceiling(promptSentenceLabel.textHeight(view.width - padding)));
 
         // buttons — redo on left, record on right
-        redoButton.topLeft(padding / 2, promptSentenceLabel.bottomEdge + 40.s, halfWidth, buttonHeight);
+        redoButton.topLeft(padding / 2, promptSentenceLabel.bottomEdge + 40.s(), halfWidth, buttonHeight);
         redoButton.radius = buttonHeight / 2;
 
         // With a take, record sits at the right margin beside Redo. Without one it is offset so
         // the single button is centred horizontally.
-        recordButton.topRight(recordedURL is not null ? -padding / 2 : -(view.width - halfWidth) / 2, promptSentenceLabel.bottomEdge + 40.s, halfWidth, buttonHeight);
+        recordButton.topRight(recordedURL is not null ? -padding / 2 : -(view.width - halfWidth) / 2, promptSentenceLabel.bottomEdge + 40.s(), halfWidth, buttonHeight);
         recordButton.radius = buttonHeight / 2;
 
         // duration, warning
-        durationLabel.top(0, recordButton.bottomEdge + 16.s, view.width, 24.s);
-        warningLabel.top(0, durationLabel.bottomEdge + 8.s, view.width - padding, Math.Ceiling(warningLabel.textHeight(view.width - padding)));
+        durationLabel.top(0, recordButton.bottomEdge + 16.s(), view.width, 24.s());
+        warningLabel.top(0, durationLabel.bottomEdge + 8.s(), view.width - padding, Math.Ceiling(warningLabel.textHeight(view.width - padding)));
 
         // next button
-        nextButton.top(0, Math.Max(view.height - 164.s, warningLabel.bottomEdge + 16.s), 200.s, 56.s);
-        nextButton.radius = 56.s / 2;
+        nextButton.top(0, Math.Max(view.height - 164.s(), warningLabel.bottomEdge + 16.s()), 200.s(), 56.s());
+        nextButton.radius = 56.s() / 2;
     }
 
     // ========================================

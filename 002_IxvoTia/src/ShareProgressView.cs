@@ -45,13 +45,13 @@ public class ShareProgressView : AEView
 		// The pen is rebuilt on every layout so a theme change picks up the current title color.
 		percentLabel.pen = new Pen(FontDaltalia.medium(16*Units.S), Theme.textTitle, Alignment.center);
 
-		trackView.center(0, (-15).S(), width - 32.S(), 6.S());
-		trackView.cornerRadius = 3.S();
+		trackView.center(0, (-15).s(), width - 32.s(), 6.s());
+		trackView.cornerRadius = 3.s();
 		// Fill width scales with progress against the track; 0.5 on a 300-wide track gives 150.
 		fillView.topLeft(0, 0, progress * trackView.width, trackView.height);
-		fillView.cornerRadius = 3.S();
+		fillView.cornerRadius = 3.s();
 		// The label sits 15 below center while the track sits 15 above, keeping both stacked
 		// around the middle.
-		percentLabel.center(0, 15.S(), width, 24.S());
+		percentLabel.center(0, 15.s(), width, 24.s());
 	}
 }

@@ -171,27 +171,27 @@ public class TapbackPicker : AEView
 	{
 		base.layoutSubviews();
 
-		var inner = 8.0.s;
-		var diameter = 42.0.s;
-		var size = 44.0.s;
+		var inner = 8.0.s();
+		var diameter = 42.0.s();
+		var size = 44.0.s();
 		// Room for seven and a half slots plus padding (8 * 2 + 44 * 7.5 = 346 before scaling),
 		// capped at the overlay width less 16.
-		var width = Math.Min(inner * 2 + size * 7.5, this.width - 16.0.s);
+		var width = Math.Min(inner * 2 + size * 7.5, this.width - 16.0.s());
 		var height = inner * 2 + diameter;
-		var rowHeight = 230.0.s;
-		var moreTotal = 48.0.s * rows.Count;
+		var rowHeight = 230.0.s();
+		var moreTotal = 48.0.s() * rows.Count;
 
-		var (y, menuTop) = stack(anchor.Top, anchor.Bottom, 8.0.s, floor - 8.0.s, height, moreTotal, 10.0.s);
+		var (y, menuTop) = stack(anchor.Top, anchor.Bottom, 8.0.s(), floor - 8.0.s(), height, moreTotal, 10.0.s());
 		var x = leadingX(width);
 
 		capsule.topLeft(x, y, width, height, animate: true);
 		ViewMitraTheme.applyCapsuleCorners(capsule);
-		capsule.borderWidth = 0.5.s;
+		capsule.borderWidth = 0.5.s();
 		scroller.topLeft(0, 0, width, height);
 
 		// The extra 40 covers the more button (2 offset + 38 wide); ten emoji give 16 + 440 + 40 =
 		// 496.
-		strip.stripWidth = inner * 2 + size * buttons.Count + 40.0.s;
+		strip.stripWidth = inner * 2 + size * buttons.Count + 40.0.s();
 		strip.InvalidateMeasure();
 		for(var i = 0; i < buttons.Count; i++)
 		{
@@ -200,23 +200,23 @@ public class TapbackPicker : AEView
 			buttons[i].pen = new Pen(Font.system(22 * Units.S), Theme.textAssistant, Alignment.center);
 		}
 		// Offset by 2 so the 38-point button centres in the same 42-point cell as the emoji.
-		moreButton.topLeft(inner + size * buttons.Count + 2.0.s, inner + 2.0.s, 38.0.s, 38.0.s);
-		moreButton.cornerRadius = 19.0.s;
-		moreButton.imageSize = 17.0.s;
-		sheet?.center(width: Math.Min(400.0.s, this.width - 32.0.s), height: Math.Min(460.0.s, this.height - 32.0.s));
+		moreButton.topLeft(inner + size * buttons.Count + 2.0.s(), inner + 2.0.s(), 38.0.s(), 38.0.s());
+		moreButton.cornerRadius = 19.0.s();
+		moreButton.imageSize = 17.0.s();
+		sheet?.center(width: Math.Min(400.0.s(), this.width - 32.0.s()), height: Math.Min(460.0.s(), this.height - 32.0.s()));
 
 		menu.topLeft(leadingX(rowHeight), menuTop, rowHeight, moreTotal, animate: true);
-		menu.cornerRadius = 14.0.s;
-		menu.borderWidth = 0.5.s;
+		menu.cornerRadius = 14.0.s();
+		menu.borderWidth = 0.5.s();
 		for(var i = 0; i < rows.Count; i++)
 		{
-			rows[i].topLeft(0, 48.0.s * i, rowHeight, 48.0.s);
+			rows[i].topLeft(0, 48.0.s() * i, rowHeight, 48.0.s());
 			rowLabels[i].pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textAssistant, Alignment.left);
-			rowLabels[i].left(16.0.s, 0, rowHeight - 64.0.s, 48.0.s);
-			rowIcons[i].right(-16.0.s, 0, 20.0.s, 20.0.s);
+			rowLabels[i].left(16.0.s(), 0, rowHeight - 64.0.s(), 48.0.s());
+			rowIcons[i].right(-16.0.s(), 0, 20.0.s(), 20.0.s());
 		}
 		for(var i = 0; i < separators.Count; i++)
-			separators[i].topLeft(0, 48.0.s * (i + 1), rowHeight, 0.5.s);
+			separators[i].topLeft(0, 48.0.s() * (i + 1), rowHeight, 0.5.s());
 	}
 
 	private double leadingX(double width)
@@ -225,7 +225,7 @@ public class TapbackPicker : AEView
 		var x = Acheron.Screen.layoutIsRTL ? this.anchor.Right - width : this.anchor.Left;
 		// Kept 8 from each side; the right-edge limit is applied last, so it wins when the width
 		// does not fit.
-		return Math.Min(Math.Max(x, 8.0.s), this.width - width - 8.0.s);
+		return Math.Min(Math.Max(x, 8.0.s()), this.width - width - 8.0.s());
 	}
 
 	// Puts the menu below the bubble when it fits above the floor and above the bubble otherwise,

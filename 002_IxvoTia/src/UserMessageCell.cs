@@ -9,9 +9,9 @@ public class UserMessageCell: MessageCell
 
 	public override BubblePositionHelper.Side bubbleSide => BubblePositionHelper.Side.trailing;
 
-	public override double bubblePadH => 12.0.s;
+	public override double bubblePadH => 12.0.s();
 
-	public override double bubblePadV => 8.0.s;
+	public override double bubblePadV => 8.0.s();
 
 	private readonly TapbackBadge tapbackBadge = new TapbackBadge();
 
@@ -66,6 +66,6 @@ public class UserMessageCell: MessageCell
 		base.layoutSubviews();
 		// The badge overlaps the bubble's leading top corner: 14 past the leading edge, 22 above
 		// the top.
-		tapbackBadge.topLeft(this.bubbleView.leadingEdge - 14.0.s, this.bubbleView.topEdge - 22.0.s, 36.0.s, 36.0.s);
+		tapbackBadge.topLeft(this.bubbleView.leadingEdge - 14.0.s(), this.bubbleView.topEdge - 22.0.s(), 36.0.s(), 36.0.s());
 	}
 }

@@ -49,20 +49,20 @@ public class NameValueCell : VoiceCell
     {
         base.layoutSubviews();
         // Value text aligns to the trailing edge, so it flips to left under right-to-left layout.
-        var emphasisPen = new Pen(FontDaltalia.medium(13.s), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-        var subtlePen = new Pen(FontDaltalia.regular(12.s), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-        nameLabel.pen = new Pen(FontDaltalia.regular(13.s), Theme.textTitle, Alignment.leftCenter);
+        var emphasisPen = new Pen(FontDaltalia.medium(13.s()), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+        var subtlePen = new Pen(FontDaltalia.regular(12.s()), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
+        nameLabel.pen = new Pen(FontDaltalia.regular(13.s()), Theme.textTitle, Alignment.leftCenter);
         valueLabel.pen = swapEmphasis ? subtlePen : emphasisPen;
 
         // Trailing space kept clear: the row inset plus 24 when an accessory is shown.
-        double reservedBack = ScreenSettings.rowInset + (accessoryType == AETableViewCell.Accessory.none ? 0 : 24.s);
+        double reservedBack = ScreenSettings.rowInset + (accessoryType == AETableViewCell.Accessory.none ? 0 : 24.s());
 
         // Value width is its measured text plus 2 of slack, capped at half the cell. The name
         // label gets what remains, less an 8 gap.
-        double valueWidth = valueLabel.isHidden ? 0 : Math.Min(valueLabel.pen.size(valueLabel.text ?? "").Width + 2.s, this.width / 2);
-        valueLabel.right(-reservedBack, 0, valueWidth, 20.s);
+        double valueWidth = valueLabel.isHidden ? 0 : Math.Min(valueLabel.pen.size(valueLabel.text ?? "").Width + 2.s(), this.width / 2);
+        valueLabel.right(-reservedBack, 0, valueWidth, 20.s());
 
-        double nameWidth = this.width - ScreenSettings.rowInset - reservedBack - valueWidth - 8.s;
-        nameLabel.left(ScreenSettings.rowInset, 0, nameWidth, 20.s);
+        double nameWidth = this.width - ScreenSettings.rowInset - reservedBack - valueWidth - 8.s();
+        nameLabel.left(ScreenSettings.rowInset, 0, nameWidth, 20.s());
     }
 }

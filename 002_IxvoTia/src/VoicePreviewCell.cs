@@ -40,7 +40,7 @@ public class VoicePreviewCell : VoiceCell
     public void colorSubviews()
     {
         previewContainer.applyGlass(Theme.glassStyle);
-        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textTitle);
+        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontDaltalia.medium(13.s()), Theme.textTitle);
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ public class VoicePreviewCell : VoiceCell
         animate(0.25, action: () =>
         {
             applyButton.title = "Applying...".localized;
-            applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textSubtle);
+            applyButton.pen = new Pen(FontDaltalia.medium(13.s()), Theme.textSubtle);
             applyButton.alpha = 0.7;
         });
     }
@@ -77,10 +77,10 @@ public class VoicePreviewCell : VoiceCell
     {
         base.layoutSubviews();
         // Play button sits exactly over its glass backdrop with the same frame.
-        previewContainer.left(16.s, 0, 48.s, 36.s);
-        ViewMitraTheme.applyFixedCorners(previewContainer, 10.s);
-        playButton.left(16.s, 0, 48.s, 36.s);
+        previewContainer.left(16.s(), 0, 48.s(), 36.s());
+        ViewMitraTheme.applyFixedCorners(previewContainer, 10.s());
+        playButton.left(16.s(), 0, 48.s(), 36.s());
         // Width leaves 16 + 48 for the play area, a 12 gap and a 16 trailing margin: 92 in total.
-        applyButton.right(-16.s, 0, this.width - 92.s, 36.s);
+        applyButton.right(-16.s(), 0, this.width - 92.s(), 36.s());
     }
 }

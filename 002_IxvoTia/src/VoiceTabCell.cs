@@ -23,6 +23,6 @@ public class VoiceTabCell : VoiceCell
     public override void layoutSubviews()
     {
         base.layoutSubviews();
-        radioControl.center(0, 0, this.width - 32.s, 34.s);
+        radioControl.center(0, 0, this.width - 32.s(), 34.s());
     }
 }

@@ -18,6 +18,9 @@ public static class StringAcheron
 		public string capitalize => (text.Length > 0) ? text[..1].ToUpperInvariant() + text[1..] : "";
 	}
 
+	/// <summary>The localized text of a key, for callers that name the class.</summary>
+	public static string localized(string text) => Localization.localized(text);
+
 	// Index of the first occurrence, or null when absent.
 	public static int? loc(this string text, string of, int after = 0)
 	{
@@ -176,5 +179,15 @@ public static class StringAcheron
 		// 3 gives "3.0"; NaN and infinities, and exponent forms such as "1E+20", are returned as
 		// produced.
 		return double.IsFinite(number) && !text.Contains('.') && !text.Contains('E') ? text + ".0" : text;
+	}
+}
+
+/// <summary>String members called on the text itself.</summary>
+public static class StringAcheronFormat
+{
+	extension(string text)
+	{
+		/// <summary>printf-style formatting of this text, as StringAcheron.format.</summary>
+		public string format(params object?[] args) => StringAcheron.format(text, args);
 	}
 }

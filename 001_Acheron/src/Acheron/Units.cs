@@ -8,3 +8,19 @@ public static class Units
 
     public static double S => Screen.scale;
 }
+
+/// <summary>Lengths scaled from a number itself: 16.s() and 16.S are Units.s(16).</summary>
+public static class UnitsAcheron
+{
+    extension(double x)
+    {
+        public double s() => Units.s(x);
+        public double S => Units.s(x);
+    }
+
+    extension(int x)
+    {
+        public double s() => Units.s(x);
+        public double S => Units.s(x);
+    }
+}

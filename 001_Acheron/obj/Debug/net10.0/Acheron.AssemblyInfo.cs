@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+15a47e6e2e4a378cfaa76407905fcefa0986acb7")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+21bba1b4f6736a450513dd4066755abfe908684b")]
 [assembly: System.Reflection.AssemblyProductAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
