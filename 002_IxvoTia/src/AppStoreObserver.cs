@@ -370,6 +370,11 @@ public class AppStoreObserver {
     }
 
     /// <summary>
+    /// The credit and top-up prices come with the catalog, so they load with it.
+    /// </summary>
+    public Task ensureBillingPrices() => ensureProductsLoaded();
+
+    /// <summary>
     /// Whether this purchase of `to` would be charged half: the caller is
     /// eligible for the referral discount, has no active paid subscription,
     /// and `to` is a monthly plan.

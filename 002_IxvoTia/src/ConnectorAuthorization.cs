@@ -17,7 +17,7 @@ public abstract record ConnectorOAuthCallback {
   public static ConnectorOAuthCallback? fromURL(Uri url, ConnectorProvider expectedProvider, string expectedConnectionId) {
     // Only links with the app's own scheme and the connectors host are read; anything else gives
     // null, which the caller reports as an invalid callback.
-    if (url.Scheme.ToLowerInvariant() != "daltalia" || url.Host.ToLowerInvariant() != "connectors") return null;
+    if (url.Scheme.ToLowerInvariant() != "mitra" || url.Host.ToLowerInvariant() != "connectors") return null;
     var query = new Dictionary<string, string>();
     foreach (var pair in url.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) {
       var equals = pair.IndexOf('=');
@@ -259,7 +259,7 @@ public partial class ConnectorAuthorizationController {
 
   void presentWebAuthorization(ConnectorAuthorization authorization, ConnectorProvider provider, Uri url) {
     WebAuthenticationSession? webSession = null;
-    webSession = new WebAuthenticationSession(url, callbackURLScheme: "daltalia",
+    webSession = new WebAuthenticationSession(url, callbackURLScheme: "mitra",
       (callbackURL, error) => DispatchQueue.main.@async(() => {
         // The callback arrives on another thread and may belong to a session that was replaced or
         // released. Only the session still stored here may finish, which keeps finish to one call

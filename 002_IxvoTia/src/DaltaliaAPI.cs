@@ -250,6 +250,33 @@ namespace IxvoTia
         }
 
         /// <summary>
+        /// What a phone call's context costs now (tokens, parts, tiers) and the compaction
+        /// setting. The answer is kept as CallContextSummary.latest.
+        /// </summary>
+        public static async Task<CallContextSummary> fetchCallContext()
+        {
+            var summary = CallContextSummary.from(await dataWrapper.rows("device/user/callContext") as Dictionary<string, object>)
+                ?? throw new DataWrapper.RequestFailed("callContext: undecodable");
+            CallContextSummary.latest = summary;
+            return summary;
+        }
+
+        /// <summary>
+        /// Turns context compaction on or off with the token target to compact to; the answer is
+        /// the call context as it stands after the change.
+        /// </summary>
+        public static async Task<CallContextSummary> setContextCompaction(bool on, int target)
+        {
+            var summary = CallContextSummary.from(await dataWrapper.rows("device/user/setContextCompaction", new Dictionary<string, object?>
+            {
+                ["on"] = on,
+                ["target"] = target,
+            }) as Dictionary<string, object>) ?? throw new DataWrapper.RequestFailed("setContextCompaction: undecodable");
+            CallContextSummary.latest = summary;
+            return summary;
+        }
+
+        /// <summary>
         /// Fire-and-forget variant of userBodySet that reports through callbacks on the main queue.
         /// </summary>
         private static void userBodySet(List<string> path, object? value, Action? success, Action? failure)
@@ -1914,6 +1941,15 @@ namespace IxvoTia
         public static void fetchReferralInfo(Action<Dictionary<string, object?>> success, Action<string>? failure)
         {
             accountWrapper.fetchReferralInfo(success, failure);
+        }
+
+        /// <summary>
+        /// Redeems a friend's referral code for a signed-in account; the answer says whether it was
+        /// applied.
+        /// </summary>
+        public static void redeemReferralCode(string code, Action<Dictionary<string, object>> success, Action<string> failure)
+        {
+            accountWrapper.requestJSON("redeemReferralCode", Acheron.Wrapper.Method.post, new Dictionary<string, object> { ["code"] = code }, true, null, success, failure);
         }
 
         public static Task<string> generateWelcomeMessage()

@@ -144,8 +144,7 @@ public class MitraDelegate : AEApplication
         _ => null,
     };
 
-    [STAThread]
-    static void Main()
+    public static void main()
     {
         initializeCOM();
 

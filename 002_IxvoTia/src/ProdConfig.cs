@@ -73,7 +73,7 @@ public static class Config {
     /// access.
     /// </summary>
     static readonly Lazy<ProdConfig> configuration = new(() =>
-            new ProdConfig()
+            LaunchArg.@bool("newData") ? new NewDataConfig() : new ProdConfig()
         );
 
     public static string accountServiceURLString => configuration.Value.accountServiceURLString;

@@ -128,6 +128,45 @@ public static class StripeBilling
         return (usage, card);
     }
 
+    // The catalog's usageCredits price is what 100 credits cost; without a catalog, 1000 cents
+    // in USD.
+    private static BillingPrice creditUnitPrice => Observers.appStore.billingPrices?.GetValueOrDefault("usageCredits");
+
+    // A reload or top-up amount (cents) as money in the catalog's currency; whole amounts show no
+    // decimals.
+    public static string price(int cents)
+        => BillingPrice.formatted((decimal)cents / 100, creditUnitPrice?.currency.ToUpperInvariant() ?? "USD", cents % 100 == 0 ? 0 : 2);
+
+    // The credits an amount (cents) adds at the catalog's credit price: at 1000 cents per 100
+    // credits, 500 cents add 50 credits.
+    public static double creditsAdded(int cents) => cents * 100.0 / (creditUnitPrice?.amount ?? 1000);
+
+    // One page of a usage folder's rows; a null cursor asks for the first page.
+    public static async Task<UsageItemsPage> usageItems(string group, string cursor)
+    {
+        var path = "usage/items?group=" + Uri.EscapeDataString(group)
+                   + (cursor != null ? "&cursor=" + Uri.EscapeDataString(cursor) : "");
+        return UsageItemsPage.from(await request(path) as Dictionary<string, object>
+                                   ?? throw new FormatException("billing/usage/items"));
+    }
+
+    // The chat models an assistant can use, once loaded; null before.
+    public static ChatModelList chatModelList { get; private set; }
+
+    // Loads the chat model list. A failure keeps the list loaded before, if any.
+    public static async Task loadChatModels()
+    {
+        try
+        {
+            chatModelList = ChatModelList.from(await request("chat-models") as Dictionary<string, object>
+                                               ?? throw new FormatException("billing/chat-models"));
+        }
+        catch (Exception e)
+        {
+            Log.print("StripeBilling: chat models not loaded: " + e.Message);
+        }
+    }
+
     // Opens an address in the browser.
     private static async Task browse(string text)
     {
