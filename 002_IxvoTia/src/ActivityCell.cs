@@ -105,8 +105,8 @@ namespace IxvoTia
 			Acheron.ViewAcheron.center(bubbleView, 0, 0, this.width - Units.s(16), this.height - Units.s(6));
 
 			ViewMitraTheme.applyFixedCorners(bubbleView, Units.s(6));
-			(nameLabel).pen = new Acheron.Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Acheron.Alignment.leading);
-			(titleLabel).pen = new Acheron.Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Acheron.Alignment.leading);
+			(nameLabel).pen = new Acheron.Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Acheron.Alignment.natural);
+			(titleLabel).pen = new Acheron.Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Acheron.Alignment.natural);
 			(dayLabel).pen = new Acheron.Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Acheron.Screen.layoutIsRTL ? Acheron.Alignment.left : Acheron.Alignment.right);
 
 			var avatarSize = /* 36.s */Units.s(36);

@@ -365,7 +365,7 @@ namespace IxvoTia
             public override void layoutSubviews()
             {
                 // The pen is set in layout so font scale and theme are current each pass.
-                label.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Leading);
+                label.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.natural);
                 icon.left(Units.s(10), sizeToFit: false, width: Units.s(24), height: Units.s(24));
                 icon.cornerRadius = Units.s(4);
                 // The label fills the width left after the icon, with a 10 margin each side of the
@@ -863,8 +863,8 @@ namespace IxvoTia
 
         public override void layoutSubviews()
         {
-            fileNameLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Leading);
-            timeLabel.pen = new(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, alignment: Alignment.Leading);
+            fileNameLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.natural);
+            timeLabel.pen = new(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, alignment: Alignment.natural);
             var metrics = measure(width);
             var horizontalPadding = Units.s(16);
             double contentSpacing = Units.s(10);

@@ -85,7 +85,7 @@ public class ArchivedChatViewController :
         chatTableView.onCollaborationTapped = collaboration =>
         {
             var navigationController = new AENavigationController(new CollaborationViewController(collaboration, assistant.id));
-            navigationController.modalPresentationStyle = ModalPresentationStyle.formSheet;
+            navigationController.modalPresentationStyle = ModalPresentationStyle.pageSheet;
             navigationController.sheetDetents = [SheetDetent.medium, SheetDetent.large];
             present(navigationController, true);
         };

@@ -43,7 +43,7 @@ internal sealed class AssistantAudioCell : AEView {
     titleLabel.pen = new Pen(
       FontDaltalia.medium(14 * Units.S),
       Theme.textTitle,
-      Alignment.topLeft
+      Alignment.left
     );
     ViewAcheron.topLeft(titleLabel, Units.s(20), 0, ViewAcheron.get_width(this) - Units.s(40), Units.s(20));
     if (audioView is null) { return; }

@@ -487,7 +487,7 @@ namespace IxvoTia
 				{
 					AEViewController presentedViewController = new PlayerViewController(url)
 					{
-						modalPresentationStyle = ModalPresentationStyle.formSheet
+						modalPresentationStyle = ModalPresentationStyle.pageSheet
 					};
 					present(presentedViewController);
 				});

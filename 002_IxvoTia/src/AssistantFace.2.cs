@@ -98,9 +98,9 @@ public class AssistantFace: Face
     public override void layoutSubviews()
     {
         nameLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle,
-                                Alignment.leftCenter, lineCount: 1, isSelectable: false);
+                                Alignment.left, lineCount: 1, isSelectable: false);
         topicLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle,
-                                 Alignment.leftCenter, lineCount: 1, isSelectable: false);
+                                 Alignment.left, lineCount: 1, isSelectable: false);
         todayLabel.pen = new Pen(FontDaltalia.medium(12 * Units.S), Theme.textSubtle,
                                  Alignment.center, willWrap: false, isSelectable: false);
         avatarView.topLeft(16.s(), 16.s(), 44.s(), 44.s());

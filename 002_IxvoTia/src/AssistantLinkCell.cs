@@ -122,8 +122,8 @@ internal sealed class AssistantLinkCell : AEView {
     ViewAcheron.set_cornerRadius(contentView, Units.s(18));
     ViewAcheron.set_backgroundColor(previewImageView, hasPreviewImage ? ColorAcheron.clear : Theme.backSelect);
     fallbackLabel.pen = new Pen(FontDaltalia.medium(25 * Units.S), ColorMitra.get_mitraAccent(), Alignment.center);
-    titleLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.topLeft);
-    subtitleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.topLeft);
+    titleLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.left);
+    subtitleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.left);
     chevronView.tintColor = Theme.textSubtle;
     ViewAcheron.left(previewImageView, Units.s(10), 0, Units.s(72), Units.s(72));
     ViewAcheron.set_cornerRadius(previewImageView, Units.s(12));

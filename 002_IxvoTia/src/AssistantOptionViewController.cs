@@ -61,7 +61,7 @@ public class AssistantOptionViewController : DMViewController, AETableViewDataSo
 	{
 		base.layoutSubviews();
 
-		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
+		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.natural);
 
 		double dialogWidth = Math.Min(this.view.width - Units.s(48), Units.s(520));
 		this.tableView.rowHeight = Units.s(56);
@@ -141,7 +141,7 @@ internal sealed class AssistantOptionCell : DMTableViewCell
 	{
 		base.layoutSubviews();
 
-		this.titleLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.firstBaseline);
+		this.titleLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.natural);
 		this.valueLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle,
 			Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 		this.checkView.tintColor = Theme.checkmarkTint;

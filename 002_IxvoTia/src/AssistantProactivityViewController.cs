@@ -41,7 +41,7 @@ public class AssistantProactivityViewController : DMViewController, AETableViewD
 	{
 		base.layoutSubviews();
 
-		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
+		this.noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.natural);
 
 		double dialogWidth = Math.Min(this.view.width - Units.s(48), Units.s(520));
 		this.tableView.rowHeight = Units.s(72);
@@ -128,8 +128,8 @@ internal sealed class AssistantProactivityCell : DMTableViewCell
 	{
 		base.layoutSubviews();
 
-		this.titleLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.firstBaseline);
-		this.detailLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
+		this.titleLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.natural);
+		this.detailLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.natural);
 		this.checkView.tintColor = Theme.checkmarkTint;
 
 		double left = Units.s(20);

@@ -88,9 +88,9 @@ public class AssistantTopicEditorViewController : DMViewController, AETableViewD
 	{
 		base.layoutSubviews();
 
-		this.topicLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
-		this.topicField.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.firstBaseline);
-		this.suggestionsLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.firstBaseline);
+		this.topicLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
+		this.topicField.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.natural);
+		this.suggestionsLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.natural);
 
 		this.topicRow.top(0,
 			ViewControllerDaltalia.get_navBarHeight(this) + Units.s(24),
@@ -143,7 +143,7 @@ public class AssistantTopicEditorViewController : DMViewController, AETableViewD
 
 		string suggestion = this.suggestions[indexPath.row];
 		cell.textLabel.text = suggestion;
-		cell.textLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.firstBaseline);
+		cell.textLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.natural);
 		cell.accessoryTint = Theme.checkmarkTint;
 		// Checkmarks only refresh on reloadData, which runs after editing ends or a row is picked,
 		// not on each keystroke.

@@ -420,7 +420,7 @@ public class AssistantHeaderView : AEView
   /// <summary>Lays out the avatar and the 18-unit medium-weight name.</summary>
   public override void layoutSubviews()
   {
-    nameLabel.pen = new Pen(FontDaltalia.medium(18.0 * Units.S), Theme.textTitle, Alignment.leftMiddle);
+    nameLabel.pen = new Pen(FontDaltalia.medium(18.0 * Units.S), Theme.textTitle, Alignment.left);
     imageView.left(Units.s(20.0), 0, Units.s(48.0), Units.s(48.0));
     // Half the 48-unit side, so the avatar is drawn as a circle.
     imageView.cornerRadius = Units.s(24.0);
@@ -476,8 +476,8 @@ public class AssistantNameEditorViewController : DMViewController
   public override void layoutSubviews()
   {
     base.layoutSubviews();
-    nameLabel.pen = new Pen(FontDaltalia.regular(12.0 * Units.S), Theme.textSubtle, Alignment.leftMiddle);
-    nameField.pen = new Pen(FontDaltalia.medium(16.0 * Units.S), Theme.textBold, Alignment.leftMiddle);
+    nameLabel.pen = new Pen(FontDaltalia.regular(12.0 * Units.S), Theme.textSubtle, Alignment.left);
+    nameField.pen = new Pen(FontDaltalia.medium(16.0 * Units.S), Theme.textBold, Alignment.left);
     // A 24-unit margin on each side, capped at 520 units wide. At 400 units of screen width that
     // gives min(352, 520) = 352.
     nameRow.top(0, this.navBarHeight + Units.s(24.0), Math.Min(view.width - Units.s(48.0), Units.s(520.0)), Units.s(68.0));

@@ -234,7 +234,7 @@ public class AssistantVoicePickerViewController : DMTableViewController {
         var voice = voices[indexPath.row];
         cell.textLabel!.text = VoicesObserver.localizedVoiceName(voice);
         cell.textLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold,
-            Alignment.minToMax);
+            Alignment.natural);
         cell.horizontalInset = ScreenSettings.rowInset;
         cell.accessoryTint = Theme.checkmarkTint;
         cell.accessoryType = voice == selected

@@ -118,7 +118,7 @@ public class AttachmentDeckCell : ChatCell
         cardRotations.Clear();
         attachments.Clear();
         imageUrls.Clear();
-        alignment = Alignment.trailing;
+        alignment = Alignment.right;
         timestampView.text = null;
         ViewAcheron.set_alpha(timestampView, 0);
         timestampView.Translation = Vector3.Zero;
@@ -144,7 +144,7 @@ public class AttachmentDeckCell : ChatCell
         messageId = message.id;
         var images = message.images ?? new List<string>();
         var attList = message.attachments ?? new List<string>();
-        configure(images, attList, message.created_at, attachmentBubblePosition, Alignment.trailing);
+        configure(images, attList, message.created_at, attachmentBubblePosition, Alignment.right);
         setTopPadding(topPad);
         reconcileBookedHeight(bookedContentHeight, images, attList);
     }
@@ -155,7 +155,7 @@ public class AttachmentDeckCell : ChatCell
         IndexPath indexPath, BubblePosition bubblePosition, double topPad, double bookedContentHeight)
     {
         messageId = message.id;
-        configure(imageURLs, attachmentURLs, message.created_at, bubblePosition, Alignment.leading);
+        configure(imageURLs, attachmentURLs, message.created_at, bubblePosition, Alignment.natural);
         setTopPadding(topPad);
         reconcileBookedHeight(bookedContentHeight, imageURLs, attachmentURLs);
     }
@@ -197,7 +197,7 @@ public class AttachmentDeckCell : ChatCell
 
     private void applyCorners(UIElement view, BubblePosition position)
     {
-        var side = alignment == Alignment.leading
+        var side = alignment == Alignment.natural
             ? BubblePositionHelper.Side.leading
             : BubblePositionHelper.Side.trailing;
         var corners = BubblePositionHelper.corners(position, side, Units.s(16));
@@ -239,7 +239,7 @@ public class AttachmentDeckCell : ChatCell
         cardRotations.Clear();
         attachments.Clear();
 
-        var side = alignment == Alignment.leading ? BubblePositionHelper.Side.leading : BubblePositionHelper.Side.trailing;
+        var side = alignment == Alignment.natural ? BubblePositionHelper.Side.leading : BubblePositionHelper.Side.trailing;
         var isStack = count > 1;
         var aspect = Message.measuredTableWidth;
 
@@ -507,7 +507,7 @@ public class AttachmentDeckCell : ChatCell
     {
         base.layoutSubviews();
         var size = frontCardSize;
-        if (alignment == Alignment.trailing)
+        if (alignment == Alignment.right)
             ViewAcheron.topRight(cardStackView, -Units.s(16), topPaddingValue, size.Width, size.Height);
         else
             ViewAcheron.topLeft(cardStackView, Units.s(16), topPaddingValue, size.Width, size.Height);
@@ -524,7 +524,7 @@ public class AttachmentDeckCell : ChatCell
                     ViewAcheron.center(card, 0, 0, size.Width, size.Height);
                     ViewAcheron.center(iv, 0, 0, fit.Width, fit.Height);
                 }
-                else if (alignment == Alignment.trailing)
+                else if (alignment == Alignment.right)
                     ViewAcheron.right(iv, 0, 0, fit.Width, fit.Height);
                 else
                     ViewAcheron.left(iv, 0, 0, fit.Width, fit.Height);
@@ -543,7 +543,7 @@ public class AttachmentDeckCell : ChatCell
         ViewAcheron.set_backgroundColor(totalCountLabel, Theme.backControl);
         totalCountLabel.pen = new Pen(Font.boldSystem(14 * Units.S), Theme.textTitle, Acheron.Alignment.center);
 
-        timestampView.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textChatMeta, Acheron.Alignment.leading);
+        timestampView.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textChatMeta, Acheron.Alignment.natural);
         var tsSize = timestampView.pen.size(timestampView.text ?? "");
         var tsWidth = Math.Max(Units.s(40), tsSize.Width);
         // The timestamp is vertically centred on the deck and is at least 40 scaled units wide.

@@ -20,7 +20,7 @@ public class AutoReloadViewController : DMViewController {
 		new Alert(
 			StringAcheron.localized("Are you sure?"),
 			StringAcheron.localized("If you turn off automatic reload, you may be blocked the next time you reach a usage limit."),
-			Alert.Style.action
+			Alert.Style.actionSheet
 		).addAction(StringAcheron.localized("Keep it on"))
 			.addAction(StringAcheron.localized("Turn off automatic reload"), Alert.ActionStyle.destructive, onConfirm)
 			.present(from);

@@ -232,7 +232,7 @@ public class AutoReloadViewController : DMViewController
 	{
 		var bubble = new InfoBubbleViewController(text)
 		{
-			modalPresentationStyle = ModalPresentationStyle.FormSheet,
+			modalPresentationStyle = ModalPresentationStyle.pageSheet,
 			popoverSourceView = belowInfoButton,
 			popoverPlacement = FlyoutPlacementMode.Top,
 		};

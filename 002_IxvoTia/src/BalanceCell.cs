@@ -51,7 +51,7 @@ internal sealed class BalanceCell : DMTableViewCell
 
     private static readonly ParagraphStyle centered = new()
     {
-        alignment = Alignment.centre,
+        alignment = Alignment.center,
     };
 
     private static readonly Windows.UI.Color orange = ColorAcheron.rgb(0xFF9500);
@@ -128,7 +128,7 @@ internal sealed class BalanceCell : DMTableViewCell
         }
 
         var w = width - ScreenSettings.rowInset * 2;
-        titleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.centre);
+        titleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
         titleLabel.topLeft(ScreenSettings.rowInset, Units.s(16), w, Units.s(18));
         valueLabel.attributedText = emphasized("%1$@ of %2$@".localized, hero.left, hero.total,
             new TextAttributes
@@ -163,12 +163,12 @@ internal sealed class BalanceCell : DMTableViewCell
         // The fill width scales with the ratio: a track of 300 at ratio 0.25 gives 75.
         fill.topLeft(0, 0, track.width * hero.ratio, track.height);
         fill.cornerRadius = Units.s(4);
-        noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), noteColor, Alignment.centre);
+        noteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), noteColor, Alignment.center);
         noteLabel.topLeft(ScreenSettings.rowInset, track.bottomEdge + Units.s(10), w, BalanceCell.noteHeight(hero.note, w));
         var buttonWidth = Units.s(150);                           // not the full width
         // The title must fit within 150 minus 24 on each side, which is 102.
         actionButton.pen = PenFitting.fitting(
-            new Pen(FontDaltalia.medium(15 * Units.S), ColorAcheron.white, Alignment.centre),
+            new Pen(FontDaltalia.medium(15 * Units.S), ColorAcheron.white, Alignment.center),
             hero.action,
             buttonWidth - 2 * Units.s(24),
             0.7);

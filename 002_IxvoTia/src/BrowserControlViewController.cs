@@ -44,7 +44,7 @@ namespace IxvoTia
 			this.assistantId = assistantId; this.taskId = taskId;
 			controller = new BrowserControlController(assistantId, taskId, needsUser);
 			controller.vc = this;
-			modalPresentationStyle = ModalPresentationStyle.automatic;
+			modalPresentationStyle = ModalPresentationStyle.pageSheet;
 			preferredContentSize = desktopSize;
 		}
 

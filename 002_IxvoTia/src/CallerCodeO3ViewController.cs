@@ -219,12 +219,12 @@ namespace IxvoTia
                 label.pen = new Pen(
                     FontDaltalia.regular(16 * Units.S),
                     Theme.textTitle,
-                    alignment: Acheron.Alignment.topLeft);
+                    alignment: Acheron.Alignment.left);
             }
             callerLabel.pen = new Pen(
                 FontDaltalia.regular(15 * Units.S),
                 Theme.textTitle,
-                alignment: Acheron.Alignment.topLeft);
+                alignment: Acheron.Alignment.left);
             foreach (Label badge in badges)
             {
                 badge.pen = new Pen(

@@ -412,7 +412,7 @@ public class ChangePhoneNumberViewController : AEViewController
                 "Disable Call Forwarding".localized,
                 "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized,
                 Alert.Style.alert);
-            alert.addAction("OK".localized, Alert.ActionStyle.preferred, () => showStep(Step.enterNumber, true));
+            alert.addAction("OK".localized, Alert.ActionStyle.@default, () => showStep(Step.enterNumber, true));
             alert.present(this);
             return;
         }
@@ -799,7 +799,7 @@ public class ChangePhoneNumberViewController : AEViewController
     void showError(string message)
     {
         var alert = new Alert("Error".localized, message, Alert.Style.alert);
-        alert.addAction("OK".localized, Alert.ActionStyle.preferred);
+        alert.addAction("OK".localized, Alert.ActionStyle.@default);
         alert.present(this);
     }
 

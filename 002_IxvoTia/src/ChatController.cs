@@ -540,7 +540,7 @@ public class ChatController {
       return;
     }
     var wrapper = new AENavigationController(editor) {
-      modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+      modalPresentationStyle = ModalPresentationStyle.popover,
       preferredContentSize = new Windows.Foundation.Size(Units.s(560), Units.s(460))
     };
     editor.navigationItem.leftBarButtonItem = new BarButtonItem(StringAcheron.get_localized("Cancel"), null, null, BarButtonItem.Style.plain, () => editor.dismiss(true));
@@ -749,7 +749,7 @@ public class ChatController {
     vc.present(
       new CreditTopUpPopupViewController {
         outOfCredits = Observers.user.creditsLeft <= 0,
-        modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+        modalPresentationStyle = ModalPresentationStyle.popover,
         preferredContentSize = CreditTopUpPopupViewController.desktopSize
       }
     );

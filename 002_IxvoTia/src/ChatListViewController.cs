@@ -495,7 +495,7 @@ namespace IxvoTia
 			presentingNewAssistant = true;
 			var detailVC = new AssistantViewController(null);
 			var navController = new AENavigationController(detailVC);
-			navController.modalPresentationStyle = ModalPresentationStyle.formSheet;
+			navController.modalPresentationStyle = ModalPresentationStyle.pageSheet;
 			navController.preferredContentSize = new Size(Units.s(560), Units.s(500));
 			detailVC.onSave = draft =>
 			{
@@ -526,7 +526,7 @@ namespace IxvoTia
 		{
 			var vc = new AssistantDetailViewController(assistant.id);
 			var navController = new AENavigationController(vc);
-			navController.modalPresentationStyle = ModalPresentationStyle.formSheet;
+			navController.modalPresentationStyle = ModalPresentationStyle.pageSheet;
 			navController.preferredContentSize = new Size(Units.s(600), Units.s(700));
 			present(navController);
 		}

@@ -62,7 +62,7 @@ namespace IxvoTia {
 
 		public static Pen bodyPen => new(
 			FontDaltalia.regular( 17 * Units.S ),
-			alignment: Alignment.Leading,
+			alignment: Alignment.natural,
 			lineSpacing: Units.s( 4 )
 		);
 
@@ -72,13 +72,13 @@ namespace IxvoTia {
 		/// </summary>
 		public static Pen thinkingPen => new(
 			new Font( FontDaltalia.regular( 17 * Units.S ).family, 17 * Units.S, null, Windows.UI.Text.FontStyle.Italic ),
-			alignment: Alignment.Leading,
+			alignment: Alignment.natural,
 			lineSpacing: Units.s( 4 )
 		);
 
 		public static Pen quotePen => new(
 			FontDaltalia.regular( 13 * Units.S ),
-			alignment: Alignment.Leading
+			alignment: Alignment.natural
 		);
 
 		public static Font previewFont => FontDaltalia.regular( 13 * Units.S );

@@ -234,7 +234,7 @@ namespace IxvoTia {
 				rowLabels[index].pen = new Pen(
 					font: FontDaltalia.regular( 15 * Units.S ),
 					foregroundColor: Theme.textAssistant,
-					alignment: Alignment.Leading
+					alignment: Alignment.natural
 				);
 				rowLabels[index].left( Units.s( 16 ), 0, rowWidth - Units.s( 64 ), rowHeight );
 				rowIcons[index].right( -Units.s( 16 ), 0, Units.s( 20 ), Units.s( 20 ) );

@@ -549,7 +549,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
                 break;
             case AttachmentDeckCell d:
                 d.updateTimestampReveal(timestampRevealProgress);
-                if (d.alignment == AttachmentDeckCell.Alignment.trailing) d.applyTimestampShift(shift);
+                if (d.alignment == AttachmentDeckCell.Alignment.right) d.applyTimestampShift(shift);
                 break;
             case MessageCardCell c:
                 c.updateTimestampReveal(timestampRevealProgress);
@@ -1570,7 +1570,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
                         DispatchQueue.main.@async(() => {
                             if (!(topPresenter() is { } presenter)) return;
                             AEViewController player = new PlayerViewController(resolvedURL);
-                            player.modalPresentationStyle = ModalPresentationStyle.overCurrentContext;
+                            player.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
                             presenter.present(player, true);
                         });
                     });

@@ -72,7 +72,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	public void markVisibleMessagesAsRead(bool? atBottom = null) {
 		if (Daltalia.rootShell?.isChatVisible != true || isChatListOpen) return;
 		if (!(atBottom ?? chatSpace.isAtBottom)) return;
-		if (ApplicationLifecycle.applicationState != Acheron.ApplicationState.foreground) return;
+		if (ApplicationLifecycle.applicationState != Acheron.ApplicationState.active) return;
 
 		var assistantId = chatSpace.currentAssistantId;
 		// Skips the write when nothing is unread, so frequent scroll callbacks cause no repeated

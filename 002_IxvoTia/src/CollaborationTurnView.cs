@@ -137,7 +137,7 @@ public sealed class CollaborationTurnView : AEView
 		this.bodyLabel.topLeft( Units.s( 12 ), Units.s( 12 ), this.bubble.width - Units.s( 24 ), this.labelSize( this.width ).Height );
 
 		// Timestamp at the trailing edge, vertically centred on the bubble
-		this.timestampLabel.pen = new Pen( FontDaltalia.regular( 12 * Units.S ), Theme.textChatMeta, alignment: Alignment.trailing );
+		this.timestampLabel.pen = new Pen( FontDaltalia.regular( 12 * Units.S ), Theme.textChatMeta, alignment: Alignment.right );
 		var timestampSize = this.timestampLabel.pen.size( this.timestampLabel.text ?? "" );
 		// A minimum width of 40 units keeps the timestamp from collapsing for an empty or short
 		// text.

@@ -148,8 +148,8 @@ namespace IxvoTia
             var consentLabelWidth = view.width - Units.s(20) * 2 - Units.s(44);
 
             titleLabel.pen = new Pen(FontDaltalia.book(22 * Units.S), Theme.textBold, alignment: Alignment.center);
-            consentLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold, alignment: Alignment.edgesFit);
-            termsLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold, alignment: Alignment.edgesFit);
+            consentLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold, alignment: Alignment.natural);
+            termsLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textBold, alignment: Alignment.natural);
             termsButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), ColorMitra.mitraAccentText, alignment: Alignment.center);
             privacyButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), ColorMitra.mitraAccentText, alignment: Alignment.center);
             submitButton.pen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textTitle, alignment: Alignment.center);

@@ -75,7 +75,7 @@ public class ConnectingStatusView : AEView {
         Font font = FontDaltalia.medium(16 * Units.S);
         Color baseColor = Theme.isDark ? ColorMitra.mitraBeige : ColorMitra.mitraPeach;
         AttributedString output = new AttributedString();
-        Pen measure = new Pen(font, null, Alignment.topLeading);
+        Pen measure = new Pen(font, null, Alignment.natural);
         // The floor of 1 keeps the position division finite when the text measures zero width.
         double fullWidth = Math.Max(1, measure.size(text).Width);
         double x = 0;

@@ -215,7 +215,7 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.FormSheet };
+      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
       from.present(navigationController, animated: true);
     }
   }

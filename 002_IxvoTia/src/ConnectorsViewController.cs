@@ -130,8 +130,8 @@ public class ConnectorsViewController : SettingsTableViewController
 	public override void layoutSubviews()
 	{
 		base.layoutSubviews();
-		nothingLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, alignment: Alignment.centered);
-		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, alignment: Alignment.centered);
+		nothingLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, alignment: Alignment.center);
+		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, alignment: Alignment.center);
 		nothingLabel.top(0, Units.s(420), Units.s(250), Units.s(20), false);
 		emptyLabel.top(0, Units.s(448.5), Units.s(314), Units.s(20), false);
 	}

@@ -36,7 +36,7 @@ namespace IxvoTia
 
 		public override void layoutSubviews()
 		{
-			nameLabel.pen = new Pen(FontDaltalia.book(28 * Units.S), Theme.textTitle, Alignment.centerTop);
+			nameLabel.pen = new Pen(FontDaltalia.book(28 * Units.S), Theme.textTitle, Alignment.center);
 			imageView.top(0, Units.s(68.0), Units.s(144.0), Units.s(144.0));
 			// Radius is half the 144 side, making the avatar circular.
 			imageView.cornerRadius = Units.s(72.0);

@@ -1060,7 +1060,7 @@ namespace IxvoTia
             public override void layoutSubviews()
             {
                 base.layoutSubviews();
-                titleLabel.pen = new Pen(font: FontDaltalia.regular(13 * Units.S), color: Theme.checkmarkTint, alignment: Alignment.leading);
+                titleLabel.pen = new Pen(font: FontDaltalia.regular(13 * Units.S), color: Theme.checkmarkTint, alignment: Alignment.natural);
                 plusView.left(ScreenSettings.rowInset, 0, Units.s(16), Units.s(16));
                 titleLabel.left(plusView.trailingEdge + Units.s(10), 0, this.width - plusView.trailingEdge - Units.s(10) - ScreenSettings.rowInset, Units.s(20));
             }
@@ -1453,7 +1453,7 @@ namespace IxvoTia
         {
             base.colorSubviews();
             deleteSelectedButton.pen = new Pen(font: FontDaltalia.medium(15 * Units.S), color: Theme.textBold, alignment: Alignment.center);
-            tableView.headerPen = new Pen(font: FontDaltalia.medium(14 * Units.S), color: Theme.textSubtle, alignment: Alignment.leading);
+            tableView.headerPen = new Pen(font: FontDaltalia.medium(14 * Units.S), color: Theme.textSubtle, alignment: Alignment.natural);
         }
 
         bool showsSearchEmpty;

@@ -49,7 +49,7 @@ public class CreditTopUpPopupViewController : DMViewController
     public CreditPack? selectedPack => CreditPackAppStoreObserver.pack(multiplier) ?? CreditPack.@base;
 
     public void showAlert(string title, string message) =>
-        new Alert(title, message, Alert.Style.dialog)
+        new Alert(title, message, Alert.Style.alert)
             .addAction("OK".localized, Alert.ActionStyle.@default)
             .present(this);
 

@@ -56,7 +56,7 @@ public class CreditTopUpViewController : DMViewController
                 var message = pack.creditsTitle + " " + "added to your account.".localized
                     + " " + CallTime.topUpValidityText;
                 new Alert ("Purchase complete".localized, message)
-                    .addAction ("OK".localized, Alert.ActionStyle.Recommended, () => { navigationController?.popViewController (true); })
+                    .addAction ("OK".localized, Alert.ActionStyle.@default, () => { navigationController?.popViewController (true); })
                     .present (this);
                 break;
             case AppStoreObserver.PurchaseResult.Cancelled _:
@@ -65,7 +65,7 @@ public class CreditTopUpViewController : DMViewController
             // null message shows nothing.
             case AppStoreObserver.PurchaseResult.Failed { message: { } failureMessage }:
                 new Alert ("Purchase Failed".localized, failureMessage)
-                    .addAction ("OK".localized, Alert.ActionStyle.Recommended, null)
+                    .addAction ("OK".localized, Alert.ActionStyle.@default, null)
                     .present (this);
                 break;
         }

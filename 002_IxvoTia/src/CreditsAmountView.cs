@@ -64,7 +64,7 @@ public class CreditsAmountView : AEView
 		// split around it so only the amount gets the large font.
 		var label = StringAcheron.format(format, "\uE000");
 		var token = label.IndexOf("\uE000", StringComparison.Ordinal);
-		var paragraph = new ParagraphStyle { alignment = Alignment.horizontalCenter };
+		var paragraph = new ParagraphStyle { alignment = Alignment.center };
 		var rest = new TextAttributes { font = FontDaltalia.regular(17 * Units.S * fit), color = Theme.textSubtle, paragraph = paragraph };
 		var text = new AttributedString();
 		// A translation without the placeholder shows just its text, with no number.
@@ -96,7 +96,7 @@ public class CreditsAmountView : AEView
 		var contentWidth = width - Units.s(32);
 		amountLabel.attributedText = fittedAmountText(contentWidth);
 		amountLabel.top(0, showsCalls ? Units.s(20) : Units.s(24), contentWidth, Units.s(52));
-		callsLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textTitle, Alignment.horizontalCenter);
+		callsLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textTitle, Alignment.center);
 		callsLabel.top(0, amountLabel.bottomEdge + Units.s(4), contentWidth, Units.s(22));
 	}
 }

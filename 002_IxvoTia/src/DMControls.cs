@@ -250,7 +250,7 @@ namespace IxvoTia
 			tableView.cardColor = Theme.backControl;
 			tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
 			
-			tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textHeader, Alignment.leading);
+			tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textHeader, Alignment.natural);
 		}
 		
 		public override void layoutSubviews()

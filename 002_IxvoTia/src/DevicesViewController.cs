@@ -88,7 +88,7 @@ namespace IxvoTia
             var alert = new Alert(name(device), style: Alert.Style.actionSheet) { sourceView = cell };
             if (!isPrimary)
             {
-                alert.addAction("Make Primary".localized, Alert.ActionStyle.all,
+                alert.addAction("Make Primary".localized, Alert.ActionStyle.@default,
                     () => update(() => DaltaliaAPI.setPrimaryDevice(device.id)));
             }
             if (!isCurrent)
@@ -115,7 +115,7 @@ namespace IxvoTia
             catch (Exception)
             {
                 new Alert("Error".localized, "Couldn't update your devices. Please try again.".localized, Alert.Style.alert)
-                    .addAction("OK".localized, Alert.ActionStyle.all, null)
+                    .addAction("OK".localized, Alert.ActionStyle.@default, null)
                     .present(this);
             }
         }

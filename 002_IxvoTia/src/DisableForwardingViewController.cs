@@ -171,7 +171,7 @@ namespace IxvoTia
         public void presentCarrierForwardingInstructions(AnsweringMode mode, Action onDismiss = null)
         {
             var alert = new Alert("Disable Call Forwarding".localized, "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized, Alert.Style.alert);
-            alert.addAction("OK".localized, Alert.ActionStyle.all, () => { onDismiss?.Invoke(); finishTurnOff(); });
+            alert.addAction("OK".localized, Alert.ActionStyle.@default, () => { onDismiss?.Invoke(); finishTurnOff(); });
             alert.present(this);
         }
 
@@ -199,7 +199,7 @@ namespace IxvoTia
         public void presentError(string title, string message)
         {
             var alert = new Alert(title, message, Alert.Style.alert);
-            alert.addAction("OK".localized, Alert.ActionStyle.all);
+            alert.addAction("OK".localized, Alert.ActionStyle.@default);
             alert.present(this);
         }
 

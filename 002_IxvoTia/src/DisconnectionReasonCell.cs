@@ -136,8 +136,8 @@ public class DisconnectionReasonCell : AEView
 
 	public override void layoutSubviews()
 	{
-		this.reasonLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), textTitle, Alignment.Leading);
-		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
+		this.reasonLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), textTitle, Alignment.natural);
+		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.right);
 
 		var iconPadding = Units.s(14);
 		var avatarSize = Units.s(24);

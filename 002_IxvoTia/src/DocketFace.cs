@@ -178,7 +178,7 @@ public class DocketFace : Face
     {
         titleLabel.pen = new Pen(FontDaltalia.medium(14 * S), Theme.textTitle, Alignment.natural);
         emptyLabel.pen = new Pen(FontDaltalia.regular(12 * S), Theme.textSubtle, Alignment.natural);
-        countLabel.pen = new Pen(FontDaltalia.medium(12 * S), Theme.textSubtle, Alignment.bottomCenter);
+        countLabel.pen = new Pen(FontDaltalia.medium(12 * S), Theme.textSubtle, Alignment.center);
         // A hidden chip takes no width, and the title then spans the full width.
         double chipWidth = progressView.isHidden ? 0 : Math.Ceiling(countLabel.pen.size(countLabel.text ?? "").Width) + s(16);
         progressView.topRight(-s(16), s(12), chipWidth, s(26));

@@ -137,7 +137,7 @@ public class DocketRowView : AEView
         nameLabel.pen = namePen;
         detailLabel.pen = detailPen;
         timeLabel.pen = new Pen(FontDaltalia.medium(13 * S), isOverdue ? Theme.textButton : Theme.textBold,
-                                Screen.layoutIsRTL ? Alignment.bottomLeft : Alignment.bottomRight);
+                                Screen.layoutIsRTL ? Alignment.left : Alignment.right);
 
         // The check, on the leading edge.
         checkRing.topLeft(s(16), s(12), s(18), s(18));

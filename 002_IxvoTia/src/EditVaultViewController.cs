@@ -36,7 +36,7 @@ internal class VaultNoteCell : DMTableViewCell
       this.field.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textBold,
-         Alignment.topLeft);
+         Alignment.left);
       this.topLeft(this.field,
          ScreenSettings.rowInset,
          Units.s(12.0),
@@ -67,7 +67,7 @@ internal class VaultAddFieldCell : DMTableViewCell
       this.label.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          ColorMitra.mitraAccentText,
-         Alignment.topLeft);
+         Alignment.left);
       this.left(this.plusView, ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
       this.left(this.label,
          this.plusView.trailingEdge + Units.s(10.0),
@@ -116,7 +116,7 @@ internal class VaultPriorityCell : DMTableViewCell
       this.titleLabel.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textBold,
-         Alignment.topLeft);
+         Alignment.left);
       this.placeLabel.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textSubtle,
@@ -153,7 +153,7 @@ internal class VaultDeleteCell : DMTableViewCell
       this.deleteLabel.pen = new Pen(
          FontDaltalia.medium(13.0 * Units.S),
          ColorMitra.mitraSwipeDelete,
-         Alignment.topLeft);
+         Alignment.left);
       // The label is as wide as its measured text plus 2 units of slack, capped at the width minus
       // 72 so long translations cannot push the icon off the row.
       double textWidth = Math.Min(
@@ -204,7 +204,7 @@ public class VaultFieldCell : DMTableViewCell
    }
 
    public void load(string placeholder, string text, bool secure, bool showsReveal,
-      TextField.KeyboardType keyboardType = TextField.KeyboardType.defaultKeyboard,
+      TextField.KeyboardType keyboardType = TextField.KeyboardType.@default,
       System.Func<string, string>? format = null, bool invalid = false,
       bool capitalizesWords = false, string? title = null)
    {
@@ -254,7 +254,7 @@ public class VaultFieldCell : DMTableViewCell
       this.field.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          this.invalid ? ColorMitra.mitraSwipeDelete : Theme.textBold,
-         Alignment.topLeft);
+         Alignment.left);
       this.revealButton.pen = PenFitting.fitting(new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          ColorMitra.mitraAccentText,
@@ -264,11 +264,11 @@ public class VaultFieldCell : DMTableViewCell
       // A hidden reveal button takes no width, so the field extends to the trailing inset.
       double revealWidth = this.revealButton.isHidden ? 0 : Units.s(104.0);
       // The title is sized to its measured text plus 2 units, but never beyond half the row.
-      double titleWidth = this.titleLabel.isHidden ? 0 : Math.Min(new Pen(FontDaltalia.regular(13.0 * Units.S), Theme.textSubtle, Alignment.topLeft).size(this.titleLabel.text ?? "").Width + Units.s(2.0), this.width * 0.5);
+      double titleWidth = this.titleLabel.isHidden ? 0 : Math.Min(new Pen(FontDaltalia.regular(13.0 * Units.S), Theme.textSubtle, Alignment.left).size(this.titleLabel.text ?? "").Width + Units.s(2.0), this.width * 0.5);
       this.titleLabel.pen = PenFitting.fitting(new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textSubtle,
-         Alignment.topLeft),
+         Alignment.left),
          this.titleLabel.text ?? "",
          titleWidth);
       // The 12-unit gap and the title width are added only when the title is visible; otherwise

@@ -81,7 +81,7 @@ namespace IxvoTia {
 			primaryButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorAcheron.white, Alignment.center);
 			primaryButton.radius = Units.s(8);
 			secondaryButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.center);
-			emailField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton, Alignment.leading);
+			emailField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton, Alignment.natural);
 			emailView.cornerRadius = Units.s(8);
 			
 			instructionLabel.top(0, Units.s(96), contentWidth, Units.s(64));

@@ -301,7 +301,7 @@ namespace IxvoTia
 		void showAlert(string message)
 		{
 			var alert = new Alert("Error".localized, message);
-			alert.addAction("OK".localized, Alert.ActionStyle.preferred, null);
+			alert.addAction("OK".localized, Alert.ActionStyle.@default, null);
 			alert.present(this);
 		}
 

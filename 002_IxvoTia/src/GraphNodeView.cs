@@ -294,7 +294,7 @@ public class GraphNodeView : AEView
         icon.cornerRadius = iconFills ? node.radius : 0;
 
         var labelFont = FontDaltalia.medium(10 * Units.S);
-        label.pen = new Pen(labelFont, Theme.textBold, Alignment.top);
+        label.pen = new Pen(labelFont, Theme.textBold, Alignment.natural);
         label.top(0, diameter + Units.s(4), this.width, Units.s(28));
     }
 

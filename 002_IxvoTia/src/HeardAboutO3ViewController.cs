@@ -143,11 +143,11 @@ namespace IxvoTia {
 			// Measured with the medium font of the chosen state, so an option's height does not
 			// change when it is picked. The label is 56 narrower for the insets and the check
 			// mark. The height is the text plus 12, but at least 40.
-			return Math.Max(Units.s(40), Math.Ceiling(new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.leading).size(label.text ?? "", width - Units.s(56), 0).Height) + Units.s(12));
+			return Math.Max(Units.s(40), Math.Ceiling(new Pen(FontDaltalia.medium(17 * Units.S), Theme.textTitle, Alignment.natural).size(label.text ?? "", width - Units.s(56), 0).Height) + Units.s(12));
 		}
 		
 		public override void layoutSubviews() {
-			label.pen = new Pen(isChosen ? FontDaltalia.medium(17 * Units.S) : FontDaltalia.regular(17 * Units.S), isChosen ? Theme.textTitle : Theme.textBold, Alignment.leading);
+			label.pen = new Pen(isChosen ? FontDaltalia.medium(17 * Units.S) : FontDaltalia.regular(17 * Units.S), isChosen ? Theme.textTitle : Theme.textBold, Alignment.natural);
 			label.left(Units.s(16), 0, width - Units.s(56), height);
 			checkView.right(-Units.s(16), 0, Units.s(16), Units.s(16));
 		}

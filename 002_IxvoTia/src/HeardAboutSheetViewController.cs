@@ -115,7 +115,7 @@ public class HeardAboutSheetViewController : DMViewController
         if (!isUnanswered || presenter.presentedViewController != null) return;
         HeardAboutSheetViewController sheet = new HeardAboutSheetViewController()
         {
-            modalPresentationStyle = ModalPresentationStyle.formSheet,
+            modalPresentationStyle = ModalPresentationStyle.pageSheet,
             sheetDetents = [SheetDetent.@fixed(preferredHeight)]
         };
         presenter.present(sheet, animated: true, completion: null);

@@ -770,7 +770,7 @@ public class LiveCallViewController : AEViewController
         double bottomReserveY = safeAreaInsets.bottom + Units.s(12);
         controlsView.bottom(0, -bottomReserveY, view.width, controlsView.requiredHeight, fillAll: false);
 
-        double statusHeight = new Pen(FontDaltalia.regular(18 * Units.S), null, Acheron.Alignment.leading).size("Ag").Height;
+        double statusHeight = new Pen(FontDaltalia.regular(18 * Units.S), null, Acheron.Alignment.natural).size("Ag").Height;
         // The connecting status sits one text line plus Units.s(32) above the controls, with a
         // Units.s(16) gap and Units.s(4) nudged back down.
         connectingView.topLeft(Units.s(16),

@@ -84,7 +84,7 @@ public class LiveTranscriptBubbleCell : AEView {
         // Clipping to the row bounds keeps the shifted bubble and the sliding timestamp inside the
         // row.
         Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry { Rect = new Rect(0, 0, this.width, this.height) };
-        timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, Alignment.topLeading);
+        timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, Alignment.natural);
         bubbleView.topLeft(0, 0, this.width, this.height);
         double avatarSize = Units.s(24);
         daltaliaAvatarView.topLeft(Units.s(4), Units.s(4), avatarSize, avatarSize);

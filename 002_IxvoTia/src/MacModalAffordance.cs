@@ -22,7 +22,7 @@ public static class MacModalAffordance
         // Adds a close button to form-sheet navigation controllers just before they are shown.
         AEWindow.willPresent = controller =>
         {
-            if (controller.modalPresentationStyle != ModalPresentationStyle.formSheet ||
+            if (controller.modalPresentationStyle != ModalPresentationStyle.pageSheet ||
                 controller is not AENavigationController navigation)
             {
                 return;

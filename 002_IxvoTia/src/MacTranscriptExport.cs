@@ -97,7 +97,7 @@ namespace IxvoTia {
             new Alert(
                 title,
                 message,
-                Alert.Style.Informational
+                Alert.Style.alert
             ).addAction(Acheron.StringAcheron.get_localized("OK"), Alert.ActionStyle.@default, null).present();
         }
     }

@@ -83,8 +83,8 @@ namespace IxvoTia
             var left = isInSelectionMode ? (inset + Units.s(36d)) : inset;
             var right = isInSelectionMode ? inset : (inset + Units.s(26d));
 
-            titleLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.VerticalCenterLeft);
-            updatedLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.VerticalCenterLeft);
+            titleLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold, Alignment.left);
+            updatedLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.left);
 
             selectCircle.left(inset, 0, Units.s(24d), Units.s(24d));
             chevron.right(-inset, 0, Units.s(16d), Units.s(16d));

@@ -155,7 +155,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 		view.backgroundColor = Theme.backMain;
 		tableView.cardColor = Theme.backControl;
 		tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
-		tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.topLeft);
+		tableView.headerPen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textSubtle, Alignment.left);
 		deleteSelectedButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textBold);
 	}
 

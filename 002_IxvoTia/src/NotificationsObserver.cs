@@ -150,7 +150,7 @@ public class NotificationsObserver
 
             var assistantId = message.raw.assistantId;
             // No banner is shown for the chat the user is looking at right now.
-            if (ApplicationLifecycle.applicationState == ApplicationState.foreground
+            if (ApplicationLifecycle.applicationState == ApplicationState.active
                 && (Daltalia.rootShell?.isChatVisible ?? false)
                 && Daltalia.currentAssistantId == assistantId)
                 continue;

@@ -18,7 +18,7 @@ namespace IxvoTia {
 			get {
 				// The width 274 must match the label's width in layoutSubviews; the height is
 				// never less than 20.
-				return Math.Max(Math.Ceiling(new Pen(FontDaltalia.regular(14 * Units.S), Theme.textBold, Alignment.leading).size(label.text ?? "", Units.s(274), 0).Height), Units.s(20));
+				return Math.Max(Math.Ceiling(new Pen(FontDaltalia.regular(14 * Units.S), Theme.textBold, Alignment.natural).size(label.text ?? "", Units.s(274), 0).Height), Units.s(20));
 			}
 		}
 		

@@ -230,10 +230,10 @@ public sealed class OnboardingPlanViewController : DMViewController
 		var wide = this.wide;
 		freeCard.compact = !wide;
 		proCard.compact = !wide;
-		titleLabel.pen = new Pen(FontDaltalia.medium((wide ? 32 : 26) * Units.S), Theme.textTitle, Alignment.horizontalCenter);
-		subtitleLabel.pen = new Pen(FontDaltalia.regular(17 * Units.S), Theme.textSubtle, Alignment.horizontalCenter);
-		termsButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.horizontalCenter);
-		privacyButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.horizontalCenter);
+		titleLabel.pen = new Pen(FontDaltalia.medium((wide ? 32 : 26) * Units.S), Theme.textTitle, Alignment.center);
+		subtitleLabel.pen = new Pen(FontDaltalia.regular(17 * Units.S), Theme.textSubtle, Alignment.center);
+		termsButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
+		privacyButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center);
 		scrollView.topLeft(0, 0, view.width, view.height);
 		// Sized provisionally at view height, then resized at the end once the last button's
 		// bottom is known.
@@ -254,7 +254,7 @@ public sealed class OnboardingPlanViewController : DMViewController
 		proCard.topLeft(wide ? cardWidth + Units.s(24) : 0,
 			wide ? freeCard.topEdge : freeCard.bottomEdge + Units.s(20), cardWidth,
 			wide ? wideHeight : proCard.requiredHeight(cardWidth));
-		finePrintLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.horizontalCenter);
+		finePrintLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.center);
 		finePrintLabel.top(0, proCard.bottomEdge + Units.s(20), w, Math.Ceiling(finePrintLabel.textHeight(w)));
 		var termsWidth = Math.Ceiling(termsButton.pen.size(termsButton.title ?? "").Width) + Units.s(16);
 		var privacyWidth = Math.Ceiling(privacyButton.pen.size(privacyButton.title ?? "").Width) + Units.s(16);
@@ -384,7 +384,7 @@ sealed class OnboardingPlanCard : AEView
 		featuresLabel.pen = featuresPen;
 		button.pen = new Pen(FontDaltalia.medium(16 * Units.S),
 			primary ? Theme.backMain : (unavailable ? Theme.textSubtle : Theme.textTitle),
-			Alignment.horizontalCenter);
+			Alignment.center);
 		button.radius = Units.s(25);
 		titleLabel.topLeft(Units.s(24), Units.s(compact ? 20 : 24), textWidth, heights[0]);
 		priceLabel.topLeft(Units.s(24), titleLabel.bottomEdge + Units.s(compact ? 12 : 24), textWidth, heights[1]);

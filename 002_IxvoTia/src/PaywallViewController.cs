@@ -322,15 +322,15 @@ public class PaywallViewController : DMViewController
 
         dismissButton.topLeft(0, 12.s(), 24.s(), 24.s());
 
-        titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.top);
+        titleLabel.pen = new Pen(FontDaltalia.book(26 * Units.S), Theme.textTitle, Alignment.natural);
         titleLabel.top(0, isDesktopSettingsPage ? 24.s() : 52.s(), width, Math.Ceiling(titleLabel.textHeight(width)));
 
-        referralTrialLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textTitle, Alignment.top);
+        referralTrialLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textTitle, Alignment.natural);
         // The extra 12 gap and the label height both collapse to zero when hidden, so later rows
         // move up.
         referralTrialLabel.top(0, titleLabel.bottomEdge + 12.s() + (referralTrialLabel.isHidden ? 0 : 12.s()), width, referralTrialLabel.isHidden ? 0 : Math.Ceiling(referralTrialLabel.textHeight(width)));
 
-        outOfCreditsLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.top);
+        outOfCreditsLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.natural);
         // Height is zero when hidden, so the toggle sits right under the previous label.
         outOfCreditsLabel.top(0, referralTrialLabel.bottomEdge, width, outOfCreditsLabel.isHidden ? 0 : Math.Ceiling(outOfCreditsLabel.textHeight(width)));
 
@@ -343,14 +343,14 @@ public class PaywallViewController : DMViewController
         monthlySelect.topLeft(0, creditsView.bottomEdge + 24.s(), annualSelect.isHidden ? width : (width - 16.s()) / 2, 112.s());
         annualSelect.topRight(0, monthlySelect.topEdge, (width - 16.s()) / 2, 112.s());
 
-        drawNoteLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.top);
+        drawNoteLabel.pen = new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle, Alignment.natural);
         drawNoteLabel.top(0, monthlySelect.bottomEdge + 12.s(), width, Math.Ceiling(drawNoteLabel.textHeight(width)));
 
         subscribeButton.pen = new Pen(FontDaltalia.medium(17 * Units.S), ColorAcheron.white);
         subscribeButton.radius = 8.s();
         subscribeButton.top(0, drawNoteLabel.bottomEdge + 24.s(), width, 48.s());
 
-        finePrintLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Alignment.top);
+        finePrintLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textSubtle, Alignment.natural);
         finePrintLabel.top(0, subscribeButton.bottomEdge + 16.s(), width, Math.Ceiling(finePrintLabel.textHeight(width)));
 
         termsOfUseButton.sizeToFit();

@@ -82,7 +82,7 @@ public static class ReferralInviteCardRenderer
 
             Pen codePen = new(FontDaltalia.medium(66),
                 color: cream,
-                alignment: Alignment.Leading,
+                alignment: Alignment.natural,
                 characterSpacing: 5);
             Size codeSize = codePen.size(code);
             // Pill width tracks the code's measured width plus 75pt padding each side, so long
@@ -121,7 +121,7 @@ public static class ReferralInviteCardRenderer
             const string footer = "getmitra.com";
             Pen footerPen = new(FontDaltalia.regular(38),
                 color: ColorAcheron.alpha(cream, 0.8),
-                alignment: Alignment.Leading,
+                alignment: Alignment.natural,
                 characterSpacing: 2);
             Size footerSize = footerPen.size(footer);
             ImageContextShadow.shadow(context, shadowColor, 18, new Point(0, 4), shadowed =>

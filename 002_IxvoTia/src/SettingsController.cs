@@ -15,7 +15,7 @@ public class SettingsController
 
 	public void onSubscriptionTapped()
 	{
-		new PaywallViewController { manageMode = Observers.appStore.isPaidSubscriber, modalPresentationStyle = ModalPresentationStyle.medium }
+		new PaywallViewController { manageMode = Observers.appStore.isPaidSubscriber, modalPresentationStyle = ModalPresentationStyle.pageSheet }
 			.show(vc);
 	}
 	public void onAccountTapped() { vc.showDetail(new AccountViewController(AccountViewController.Page.account)); }

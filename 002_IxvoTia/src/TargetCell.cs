@@ -41,7 +41,7 @@ namespace IxvoTia
 		{
 			base.layoutSubviews ();
 
-			this.titleLabel.pen = new Pen (FontDaltalia.regular (12 * Units.S), Theme.textTitle, Alignment.leading);
+			this.titleLabel.pen = new Pen (FontDaltalia.regular (12 * Units.S), Theme.textTitle, Alignment.natural);
 
 			// The pen is set before measuring, because the width below is measured with it.
 			this.button.pen = new Pen (FontDaltalia.medium (12 * Units.S), ColorMitra.mitraAccentText, Alignment.center);

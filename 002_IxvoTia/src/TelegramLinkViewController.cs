@@ -197,14 +197,14 @@ namespace IxvoTia {
                 bool wasSubmittable = canSubmit;
                 switch (step) {
                 case "code":
-                    fieldCell.load("Login code".localized, code, revealable: false, secure: false, keyboard: TextField.KeyboardType.Plain);
+                    fieldCell.load("Login code".localized, code, revealable: false, secure: false, keyboard: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         code = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
                     };
                     break;
                 case "password":
-                    fieldCell.load("Password".localized, password, revealable: true, secure: !revealsPassword, keyboard: TextField.KeyboardType.Plain);
+                    fieldCell.load("Password".localized, password, revealable: true, secure: !revealsPassword, keyboard: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         password = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();

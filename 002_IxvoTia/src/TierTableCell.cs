@@ -46,7 +46,7 @@ namespace IxvoTia
 
 			for (int i = 0; i < this.titles.Count; i++)
 			{
-				this.titles [i].pen = new Pen (FontDaltalia.regular (13 * Units.S), Theme.textSubtle, Alignment.leading);
+				this.titles [i].pen = new Pen (FontDaltalia.regular (13 * Units.S), Theme.textSubtle, Alignment.natural);
 				this.titles [i].topLeft (ScreenSettings.rowInset, Units.s (8) + i * Units.s (28), contentWidth - Units.s (100), Units.s (28));
 				// Prices sit against the far edge, which is the left one in right-to-left layouts.
 				this.values [i].pen = new Pen (FontDaltalia.regular (13 * Units.S), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);

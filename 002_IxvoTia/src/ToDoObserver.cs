@@ -250,7 +250,7 @@ namespace IxvoTia
                             ?? "Daltalia".localized;
 
                 var prompt = new PermissionPromptViewController(permType, action, command, label, notificationTitle, notificationBody);
-                prompt.modalPresentationStyle = ModalPresentationStyle.overCurrentContext;
+                prompt.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
                 // The prompt cannot be dismissed by swiping; it ends only through onResult.
                 prompt.isModalInPresentation = true;
                 prompt.sheetDetents = new[] { SheetDetent.@fixed(PermissionPromptViewController.preferredHeight(permType, action, command, label, notificationTitle, notificationBody)) };

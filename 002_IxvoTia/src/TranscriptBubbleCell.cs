@@ -227,7 +227,7 @@ public class TranscriptBubbleCell : AEView
 	public override void layoutSubviews()
 	{
 		this.cornerRadius = Units.s(12);
-		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.Trailing);
+		this.timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), textTimestamp, Alignment.right);
 
 		var avatarSize = Units.s(24);
 		this.mitraAvatarView.topLeft(Units.s(4), Units.s(4), avatarSize, avatarSize);

@@ -88,7 +88,7 @@ public static class VaultEntryKindPresentation {
 			"phone" => TextField.KeyboardType.phone,
 			"routingNumber" or "accountNumber" or "ssn" => TextField.KeyboardType.number,
 			"website" => TextField.KeyboardType.url,
-			_ => TextField.KeyboardType.standard,
+			_ => TextField.KeyboardType.@default,
 		};
 
 		/// Whether the field's on-screen keyboard should capitalize as you type: names and addresses

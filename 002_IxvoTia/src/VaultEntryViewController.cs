@@ -652,7 +652,7 @@ namespace IxvoTia {
 				Field.username => TextField.KeyboardType.email,
 				Field.website => TextField.KeyboardType.url,
 				Field.cardNumber or Field.expiry or Field.securityCode => TextField.KeyboardType.number,
-				_ => TextField.KeyboardType.normal
+				_ => TextField.KeyboardType.@default
 			};
 			var cell2 = tableView.dequeue ($"field{field}", () => new VaultFieldCell ());
 			cell2.load (placeholder (field), value (field),

@@ -121,8 +121,8 @@ public class VaultViewController : SettingsTableViewController {
 
 	public override void layoutSubviews() {
 		base.layoutSubviews();
-		nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.topCenter);
-		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.topCenter);
+		nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.center);
+		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.center);
 
 		var sideInset = Units.s(20);
 		var labelWidth = view.width - 2 * sideInset;

@@ -34,7 +34,7 @@ public class VerifyCallerIdViewController : AEViewController
 	public static VerifyCallerIdViewController sheet(AEViewController presenter)
 	{
 		// The presenter argument is not used here; the caller presents the returned sheet itself.
-		return new VerifyCallerIdViewController { modalPresentationStyle = ModalPresentationStyle.sheet };
+		return new VerifyCallerIdViewController { modalPresentationStyle = ModalPresentationStyle.pageSheet };
 	}
 
 	public override void viewDidLoad()

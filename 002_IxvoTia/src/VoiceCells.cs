@@ -51,7 +51,7 @@ public class NameValueCell : VoiceCell
         // Value text aligns to the trailing edge, so it flips to left under right-to-left layout.
         var emphasisPen = new Pen(FontDaltalia.medium(13.s()), Theme.textBold, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
         var subtlePen = new Pen(FontDaltalia.regular(12.s()), Theme.textSubtle, Screen.layoutIsRTL ? Alignment.left : Alignment.right);
-        nameLabel.pen = new Pen(FontDaltalia.regular(13.s()), Theme.textTitle, Alignment.leftCenter);
+        nameLabel.pen = new Pen(FontDaltalia.regular(13.s()), Theme.textTitle, Alignment.left);
         valueLabel.pen = swapEmphasis ? subtlePen : emphasisPen;
 
         // Trailing space kept clear: the row inset plus 24 when an accessory is shown.

@@ -137,7 +137,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(text.ToLowerInvariant());
 
     void presentPicker(PickerViewController picker) {
-        picker.modalPresentationStyle = ModalPresentationStyle.Sheet;
+        picker.modalPresentationStyle = ModalPresentationStyle.pageSheet;
         picker.sheetDetents = [SheetDetent.medium, SheetDetent.large];
         present(picker);
     }

@@ -139,7 +139,7 @@ namespace IxvoTia
             var tool = Chromium.installer();
             // With no installer available, the user is only told to install a browser.
             if (tool == null) { needsBrowser(); return; }
-            new Alert(StringAcheron.get_localized("WhatsApp Needs Chromium"), StringAcheron.get_localized("On Linux, Mitra runs WhatsApp in Chromium. Install it now? Your computer will ask for your password."), Alert.Style.Warning)
+            new Alert(StringAcheron.get_localized("WhatsApp Needs Chromium"), StringAcheron.get_localized("On Linux, Mitra runs WhatsApp in Chromium. Install it now? Your computer will ask for your password."), Alert.Style.alert)
                 .addAction(StringAcheron.get_localized("Not Now"), Alert.ActionStyle.cancel)
                 .addAction(StringAcheron.get_localized("Install Chromium"), Alert.ActionStyle.@default, () => this.installChromium(tool))
                 .present();
@@ -166,7 +166,7 @@ namespace IxvoTia
 
         private static void needsBrowser()
         {
-            new Alert(StringAcheron.get_localized("WhatsApp Needs Chrome"), StringAcheron.get_localized("On Linux, Mitra runs WhatsApp in Google Chrome or Chromium. Install one, then try again."), Alert.Style.Warning)
+            new Alert(StringAcheron.get_localized("WhatsApp Needs Chrome"), StringAcheron.get_localized("On Linux, Mitra runs WhatsApp in Google Chrome or Chromium. Install one, then try again."), Alert.Style.alert)
                 .addAction(StringAcheron.get_localized("OK"), Alert.ActionStyle.cancel)
                 .present();
         }
