@@ -19,24 +19,12 @@ namespace IxvoTia
 		{
 			// With a parent, this fills in the caller's entry rather than creating one, so a
 			// derived type picks up these members under its own type.
-			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 5, type: typeof(global::Microsoft.UI.Xaml.Media.Projection));
-			// The activator is added only for a standalone Projection entry; otherwise a derived
-			// entry would be given one that creates the wrong type.
-			if (parent is null)
-			{
-				bindableType.AddActivator(CreateInstance);
-			}
-			// Dispatcher, DispatcherQueue and IsStoreInitialized are read-only for binding because
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(estimatedPropertySize: 5, sourceType: typeof(global::Microsoft.UI.Xaml.Media.Projection));
+			// Dispatcher and DispatcherQueue are read-only for binding because
 			// the setter is null.
-			bindableType.AddProperty(name: "Dispatcher", type: typeof(global::Windows.UI.Core.CoreDispatcher), getter: GetDispatcher, setter: null);
-			bindableType.AddProperty(name: "DispatcherQueue", type: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), getter: GetDispatcherQueue, setter: null);
-			bindableType.AddProperty(name: "IsStoreInitialized", type: typeof(bool), getter: GetIsStoreInitialized, setter: null);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.Projection.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.Projection.TemplatedParentProperty);
+			bindableType.AddProperty(name: "Dispatcher", propertyType: typeof(global::Windows.UI.Core.CoreDispatcher), getter: GetDispatcher, setter: null);
+			bindableType.AddProperty(name: "DispatcherQueue", propertyType: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), getter: GetDispatcherQueue, setter: null);
 			return bindableType;
-
-			static object CreateInstance()
-				=> new global::Microsoft.UI.Xaml.Media.Projection();
 
 			// The precedence argument is ignored; the plain property value is returned.
 			static object GetDispatcher(object instance, global::System.Nullable<global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences> precedence)
@@ -45,8 +33,6 @@ namespace IxvoTia
 			static object GetDispatcherQueue(object instance, global::System.Nullable<global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences> precedence)
 				=> ((global::Microsoft.UI.Xaml.Media.Projection)instance).DispatcherQueue;
 
-			static object GetIsStoreInitialized(object instance, global::System.Nullable<global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences> precedence)
-				=> ((global::Microsoft.UI.Xaml.Media.Projection)instance).IsStoreInitialized;
 		}
 	}
 }

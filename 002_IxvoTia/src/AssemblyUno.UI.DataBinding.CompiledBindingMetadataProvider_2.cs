@@ -16,7 +16,7 @@ namespace IxvoTia
 			Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
 		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 		{
-			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 6, type: typeof(global::Microsoft.UI.Xaml.Media.Matrix3DProjection));
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(estimatedPropertySize: 6, sourceType: typeof(global::Microsoft.UI.Xaml.Media.Matrix3DProjection));
 			// The base members are added first, so the type's own property is registered after
 			// them on the same entry.
 			global::IxvoTia.MetadataBuilder_481.Build(bindableType);

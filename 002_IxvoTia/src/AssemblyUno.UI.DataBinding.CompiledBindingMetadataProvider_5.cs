@@ -17,7 +17,7 @@ namespace IxvoTia
 			Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
 		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 		{
-			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 9, type: typeof(global::Microsoft.UI.Xaml.Media.PathFigure));
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(estimatedPropertySize: 9, sourceType: typeof(global::Microsoft.UI.Xaml.Media.PathFigure));
 			// The activator is added only when this builder creates the entry; a caller-supplied
 			// entry keeps its own.
 			if (parent is null)
@@ -25,17 +25,14 @@ namespace IxvoTia
 				bindableType.AddActivator(CreateInstance);
 			}
 			// These three members have no setter, so a binding can read them but never write them.
-			bindableType.AddProperty(name: "Dispatcher", type: typeof(global::Windows.UI.Core.CoreDispatcher), getter: GetDispatcher, setter: null);
-			bindableType.AddProperty(name: "DispatcherQueue", type: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), getter: GetDispatcherQueue, setter: null);
-			bindableType.AddProperty(name: "IsStoreInitialized", type: typeof(bool), getter: GetIsStoreInitialized, setter: null);
+			bindableType.AddProperty(name: "Dispatcher", propertyType: typeof(global::Windows.UI.Core.CoreDispatcher), getter: GetDispatcher, setter: null);
+			bindableType.AddProperty(name: "DispatcherQueue", propertyType: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), getter: GetDispatcherQueue, setter: null);
 			// StartPoint, Segments, IsFilled and IsClosed are registered through their dependency
 			// properties, so they can be both read and written.
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.StartPointProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.SegmentsProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.IsFilledProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.IsClosedProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Media.PathFigure.TemplatedParentProperty);
 			return bindableType;
 
 			static object CreateInstance()
@@ -49,8 +46,6 @@ namespace IxvoTia
 			static object GetDispatcherQueue(object instance, global::System.Nullable<global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences> precedence)
 				=> ((global::Microsoft.UI.Xaml.Media.PathFigure)instance).DispatcherQueue;
 
-			static object GetIsStoreInitialized(object instance, global::System.Nullable<global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences> precedence)
-				=> ((global::Microsoft.UI.Xaml.Media.PathFigure)instance).IsStoreInitialized;
 		}
 	}
 }

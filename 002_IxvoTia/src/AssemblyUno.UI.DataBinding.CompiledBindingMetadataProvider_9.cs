@@ -1,8 +1,8 @@
 namespace IxvoTia
 {
 	/// <summary>
-	/// Builds PlaneProjection on top of Projection, so Dispatcher, DispatcherQueue,
-	/// IsStoreInitialized, DataContext and TemplatedParent come from MetadataBuilder_481.
+	/// Builds PlaneProjection on top of Projection, so Dispatcher and DispatcherQueue
+	/// come from MetadataBuilder_481.
 	/// </summary>
 	internal static class MetadataBuilder_488
 	{
@@ -17,7 +17,7 @@ namespace IxvoTia
 			Justification = "`typeof(Type)` emits IL2111 because of `Type.TypeInitializer`, which is not used.")]
 		internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 		{
-			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(arity: 18, type: typeof(global::Microsoft.UI.Xaml.Media.PlaneProjection));
+			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(estimatedPropertySize: 18, sourceType: typeof(global::Microsoft.UI.Xaml.Media.PlaneProjection));
 			// The Projection members are added first, using this entry as the parent, so they are
 			// not registered under the Projection type.
 			global::IxvoTia.MetadataBuilder_481.Build(bindableType);

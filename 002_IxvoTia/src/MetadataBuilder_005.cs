@@ -149,13 +149,6 @@ namespace IxvoTia
 				typeof(global::Microsoft.UI.Dispatching.DispatcherQueue),
 				GetDispatcherQueue,
 				null);
-			// IsStoreInitialized is read-only here, so it can be observed through binding but
-			// never forced.
-			bindableType.AddProperty(
-				"IsStoreInitialized",
-				typeof(bool),
-				GetIsStoreInitialized,
-				null);
 			// These overloads take the registered DependencyProperty itself rather than a getter
 			// and setter pair. Reads and writes for these names go through the dependency property
 			// system, not through the accessor methods in this class.
@@ -207,9 +200,6 @@ namespace IxvoTia
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.ContextFlyoutProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.KeyboardAcceleratorPlacementModeProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.KeyboardAcceleratorPlacementTargetProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.EventsBubblingInManagedCodeProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.UIElement.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -439,11 +429,6 @@ namespace IxvoTia
 		private static object GetDispatcherQueue(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence)
 		{
 			return ((global::Microsoft.UI.Xaml.UIElement)instance).DispatcherQueue;
-		}
-
-		private static object GetIsStoreInitialized(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence)
-		{
-			return ((global::Microsoft.UI.Xaml.UIElement)instance).IsStoreInitialized;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace IxvoTia
 			// Index 32 is used when this type is built directly, the only way shown here.
 			var res = parent ?? new global::Uno.UI.DataBinding.BindableType(
 				32//typeIndex: 32
-				, type: typeof (global::Acheron.InlineUIContainer)
+				, sourceType: typeof (global::Acheron.InlineUIContainer)
 			);
 			
 			// Adds the Span, Inline and TextElement members, in that order, to the same entry.

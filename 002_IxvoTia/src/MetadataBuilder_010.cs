@@ -24,7 +24,7 @@ namespace IxvoTia
 			// own entry.
 			var res = parent ?? new global::Uno.UI.DataBinding.BindableType(
 				31//typeIndex: 31
-				, type: typeof (global::Microsoft.UI.Xaml.Documents.Span)
+				, sourceType: typeof (global::Microsoft.UI.Xaml.Documents.Span)
 			);
 			
 			// Base members go first, through Inline and then TextElement.

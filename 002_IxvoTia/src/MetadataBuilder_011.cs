@@ -23,7 +23,7 @@ namespace IxvoTia
 			// created in a single call.
 			var res = parent ?? new global::Uno.UI.DataBinding.BindableType(
 				30//typeIndex: 30
-				, type: typeof (global::Microsoft.UI.Xaml.Documents.Inline)
+				, sourceType: typeof (global::Microsoft.UI.Xaml.Documents.Inline)
 			);
 			
 			// Fills the Inline entry with all TextElement members.

@@ -24,7 +24,7 @@ namespace IxvoTia
 			// its own entry in, so this one is made only for TextElement itself.
 			var res = parent ?? new global::Uno.UI.DataBinding.BindableType(
 				30//typeIndex: 30
-				, type: typeof (global::Microsoft.UI.Xaml.Documents.TextElement)
+				, sourceType: typeof (global::Microsoft.UI.Xaml.Documents.TextElement)
 			);
 			
 			// The four text positions are read-only: each has a getter and a null setter.
@@ -32,14 +32,13 @@ namespace IxvoTia
 			res.AddProperty("ContentStart", typeof(global::Microsoft.UI.Xaml.Documents.TextPointer), GetContentStart, null );
 			res.AddProperty("ElementEnd", typeof(global::Microsoft.UI.Xaml.Documents.TextPointer), GetElementEnd, null );
 			res.AddProperty("ElementStart", typeof(global::Microsoft.UI.Xaml.Documents.TextPointer), GetElementStart, null );
-			// Name and XamlRoot are writable; their setters cast without a null check, so null is
-			// assigned through while any other type throws InvalidCastException.
-			res.AddProperty("Name", typeof(string), GetName, SetName );
+			// XamlRoot is writable (Name's setter is internal in Uno 7); its setter casts without a null
+			// check, so null is assigned through while any other type throws InvalidCastException.
+			res.AddProperty("Name", typeof(string), GetName, null );
 			res.AddProperty("XamlRoot", typeof(global::Microsoft.UI.Xaml.XamlRoot), GetXamlRoot, SetXamlRoot );
-			// Dispatcher, DispatcherQueue and IsStoreInitialized are read-only for binding.
+			// Dispatcher and DispatcherQueue are read-only for binding.
 			res.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), GetDispatcher, null );
 			res.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null );
-			res.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null );
 			// The access-key, key-tip and text-format properties are registered through their
 			// DependencyProperty fields rather than delegates.
 			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.AccessKeyProperty);
@@ -61,9 +60,6 @@ namespace IxvoTia
 			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.TextDecorationsProperty);
 			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.BaseLineAlignmentProperty);
 			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.AllowFocusOnInteractionProperty);
-			// DataContext and TemplatedParent are added last, after the members above.
-			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.DataContextProperty);
-			res.AddProperty(Microsoft.UI.Xaml.Documents.TextElement.TemplatedParentProperty);
 			return res;
 		}
 		/// <summary>
@@ -75,11 +71,9 @@ namespace IxvoTia
 		private static object GetElementEnd(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).ElementEnd;
 		private static object GetElementStart(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).ElementStart;
 		private static object GetName(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).Name;
-		private static void SetName(object instance, object value, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).Name = (string)value;
 		private static object GetXamlRoot(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).XamlRoot;
 		private static void SetXamlRoot(object instance, object value, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).XamlRoot = (Microsoft.UI.Xaml.XamlRoot)value;
 		private static object GetDispatcher(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).Dispatcher;
 		private static object GetDispatcherQueue(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).DispatcherQueue;
-		private static object GetIsStoreInitialized(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Documents.TextElement) instance).IsStoreInitialized;
 	}
 }

@@ -46,11 +46,6 @@ namespace IxvoTia
             
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
             
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
-			// DataContext and TemplatedParent are registered by dependency property instead of by
-			// accessor pair.
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Style.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Style.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -114,12 +109,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.Style)instance;
 			return xinstance.DispatcherQueue;
-
-		}
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.Style)instance;
-			return xinstance.IsStoreInitialized;
 
 		}
 

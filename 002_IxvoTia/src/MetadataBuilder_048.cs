@@ -31,17 +31,12 @@ namespace IxvoTia
 				bindableType.AddActivator(CreateInstance);
 			}
             
-			// Dispatcher, DispatcherQueue and IsStoreInitialized are read-only through this
+			// Dispatcher and DispatcherQueue are read-only through this
 			// metadata because their setters are null.
 			bindableType.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), GetDispatcher, null);
             
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
             
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
-			// These two are registered as dependency properties, so reads and writes go through
-			// the property system rather than through accessor delegates.
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.TriggerAction.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.TriggerAction.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -62,12 +57,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.TriggerAction)instance;
 			return xinstance.DispatcherQueue;
-
-		}
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.TriggerAction)instance;
-			return xinstance.IsStoreInitialized;
 
 		}
 

@@ -31,8 +31,8 @@ namespace IxvoTia
 				bindableType.AddActivator(CreateInstance);
 			}
             
-			// Name is the only member with a setter. Every other accessor pair here is read-only.
-			bindableType.AddProperty("Name", typeof(string), GetName, SetName);
+			// Every accessor pair here is read-only (Name's setter is internal in Uno 7).
+			bindableType.AddProperty("Name", typeof(string), GetName, null);
             
 			bindableType.AddProperty("Setters", typeof(global::Microsoft.UI.Xaml.SetterBaseCollection), GetSetters, null);
             
@@ -44,12 +44,9 @@ namespace IxvoTia
             
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
             
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
 			// Storyboard is registered as a dependency property, so it can be set through binding
 			// even though it has no accessor pair here.
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualState.StoryboardProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualState.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualState.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -63,16 +60,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.VisualState)instance;
 			return xinstance.Name;
-
-		}
-		/// <summary>
-		/// The value is cast to string. Null passes through to Name, and a value of any other type
-		/// throws.
-		/// </summary>
-		private static void SetName(object instance, object value, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.VisualState)instance;
-			xinstance.Name = (string)value;
 
 		}
 		private static object GetSetters(object instance, DependencyPropertyValuePrecedences? precedence)
@@ -97,12 +84,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.VisualState)instance;
 			return xinstance.DispatcherQueue;
-
-		}
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.VisualState)instance;
-			return xinstance.IsStoreInitialized;
 
 		}
 

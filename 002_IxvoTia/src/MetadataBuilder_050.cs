@@ -35,19 +35,16 @@ namespace IxvoTia
 			// it.
 			bindableType.AddProperty("CurrentState", typeof(global::Microsoft.UI.Xaml.VisualState), GetCurrentState, null);
             
-			bindableType.AddProperty("Name", typeof(string), GetName, SetName);
+			bindableType.AddProperty("Name", typeof(string), GetName, null);
             
 			bindableType.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), GetDispatcher, null);
             
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
             
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
 			// States and Transitions are registered as dependency properties rather than through
 			// accessors.
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateGroup.StatesProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateGroup.TransitionsProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateGroup.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateGroup.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -69,16 +66,6 @@ namespace IxvoTia
 			return xinstance.Name;
 
 		}
-		/// <summary>
-		/// The value is cast to string. Null passes through to Name, and a value of any other type
-		/// throws.
-		/// </summary>
-		private static void SetName(object instance, object value, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.VisualStateGroup)instance;
-			xinstance.Name = (string)value;
-
-		}
 		private static object GetDispatcher(object instance, DependencyPropertyValuePrecedences? precedence)
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.VisualStateGroup)instance;
@@ -89,12 +76,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.VisualStateGroup)instance;
 			return xinstance.DispatcherQueue;
-
-		}
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.VisualStateGroup)instance;
-			return xinstance.IsStoreInitialized;
 
 		}
 

@@ -35,13 +35,10 @@ namespace IxvoTia
             
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
             
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
 			// VisualStateGroups and CustomVisualStateManager are registered by their dependency
 			// property fields, so binding reads and writes them through the property system.
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateManager.VisualStateGroupsProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateManager.CustomVisualStateManagerProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateManager.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.VisualStateManager.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -62,12 +59,6 @@ namespace IxvoTia
 		{
 			var xinstance = (global::Microsoft.UI.Xaml.VisualStateManager)instance;
 			return xinstance.DispatcherQueue;
-
-		}
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			var xinstance = (global::Microsoft.UI.Xaml.VisualStateManager)instance;
-			return xinstance.IsStoreInitialized;
 
 		}
 

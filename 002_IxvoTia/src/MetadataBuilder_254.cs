@@ -16,7 +16,7 @@ internal static class MetadataBuilder_254
 		// With a null parent a new Layout entry is made; otherwise the caller's object is filled
 		// in place.
 		var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(6,
-			type: typeof(global::Microsoft.UI.Xaml.Controls.Layout)
+			sourceType: typeof(global::Microsoft.UI.Xaml.Controls.Layout)
 		);
 		// Only a Layout entry built here gets an activator that creates a plain Layout.
 		if (parent is null)
@@ -24,21 +24,15 @@ internal static class MetadataBuilder_254
 			bindableType.AddActivator(CreateInstance);
 		}
 		// The plain properties here are read-only through binding, because each setter is null.
-		bindableType.AddProperty("IndexBasedLayoutOrientation", type: typeof(global::Microsoft.UI.Xaml.Controls.IndexBasedLayoutOrientation),
+		bindableType.AddProperty("IndexBasedLayoutOrientation", propertyType: typeof(global::Microsoft.UI.Xaml.Controls.IndexBasedLayoutOrientation),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.Layout)instance).IndexBasedLayoutOrientation,
 			setter: null);
-		bindableType.AddProperty("Dispatcher", type: typeof(global::Windows.UI.Core.CoreDispatcher),
+		bindableType.AddProperty("Dispatcher", propertyType: typeof(global::Windows.UI.Core.CoreDispatcher),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.Layout)instance).Dispatcher,
 			setter: null);
-		bindableType.AddProperty("DispatcherQueue", type: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue),
+		bindableType.AddProperty("DispatcherQueue", propertyType: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.Layout)instance).DispatcherQueue,
 			setter: null);
-		bindableType.AddProperty("IsStoreInitialized", type: typeof(bool),
-			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.Layout)instance).IsStoreInitialized,
-			setter: null);
-		// DataContext and TemplatedParent are added as dependency properties.
-		bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Layout.DataContextProperty);
-		bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Layout.TemplatedParentProperty);
 		return bindableType;
 	}
 

@@ -16,7 +16,7 @@ internal static class MetadataBuilder_255
 		// A passed-in parent is filled rather than replaced, so the caller keeps ownership of that
 		// entry.
 		var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(7,
-			type: typeof(global::Microsoft.UI.Xaml.Controls.LayoutContext)
+			sourceType: typeof(global::Microsoft.UI.Xaml.Controls.LayoutContext)
 		);
 		// The activator is added only when no parent is passed, so a derived type keeps its own
 		// constructor.
@@ -26,26 +26,19 @@ internal static class MetadataBuilder_255
 		}
 		// LayoutState is the only plain property here with a setter. Any object can be stored in
 		// it, since its declared type is object.
-		bindableType.AddProperty("LayoutState", type: typeof(object),
+		bindableType.AddProperty("LayoutState", propertyType: typeof(object),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).LayoutState,
 			setter: static (instance, value, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).LayoutState = value);
 		// Indent and the dispatcher values can be read but not set through binding.
-		bindableType.AddProperty("Indent", type: typeof(int),
+		bindableType.AddProperty("Indent", propertyType: typeof(int),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).Indent,
 			setter: null);
-		bindableType.AddProperty("Dispatcher", type: typeof(global::Windows.UI.Core.CoreDispatcher),
+		bindableType.AddProperty("Dispatcher", propertyType: typeof(global::Windows.UI.Core.CoreDispatcher),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).Dispatcher,
 			setter: null);
-		bindableType.AddProperty("DispatcherQueue", type: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue),
+		bindableType.AddProperty("DispatcherQueue", propertyType: typeof(global::Microsoft.UI.Dispatching.DispatcherQueue),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).DispatcherQueue,
 			setter: null);
-		bindableType.AddProperty("IsStoreInitialized", type: typeof(bool),
-			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LayoutContext)instance).IsStoreInitialized,
-			setter: null);
-		// DataContext and TemplatedParent are added as dependency properties, as in the Layout
-		// builder.
-		bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.LayoutContext.DataContextProperty);
-		bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.LayoutContext.TemplatedParentProperty);
 		return bindableType;
 	}
 

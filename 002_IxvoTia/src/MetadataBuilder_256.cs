@@ -14,7 +14,7 @@ internal static class MetadataBuilder_256
 	internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 	{
 		var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(14,
-			type: typeof(global::Microsoft.UI.Xaml.Controls.LinedFlowLayout)
+			sourceType: typeof(global::Microsoft.UI.Xaml.Controls.LinedFlowLayout)
 		);
 		// Running the VirtualizingLayout builder first also pulls in the Layout members through
 		// it.
@@ -26,10 +26,10 @@ internal static class MetadataBuilder_256
 			bindableType.AddActivator(CreateInstance);
 		}
 		// The requested-range values are getter-only through binding.
-		bindableType.AddProperty("RequestedRangeLength", type: typeof(int),
+		bindableType.AddProperty("RequestedRangeLength", propertyType: typeof(int),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LinedFlowLayout)instance).RequestedRangeLength,
 			setter: null);
-		bindableType.AddProperty("RequestedRangeStartIndex", type: typeof(int),
+		bindableType.AddProperty("RequestedRangeStartIndex", propertyType: typeof(int),
 			getter: static (instance, precedence) => ((global::Microsoft.UI.Xaml.Controls.LinedFlowLayout)instance).RequestedRangeStartIndex,
 			setter: null);
 		// The line and spacing settings are added as dependency properties.

@@ -14,7 +14,7 @@ internal static class MetadataBuilder_257
 	internal static global::Uno.UI.DataBinding.IBindableType Build(global::Uno.UI.DataBinding.BindableType parent)
 	{
 		var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(6,
-			type: typeof(global::Microsoft.UI.Xaml.Controls.VirtualizingLayout)
+			sourceType: typeof(global::Microsoft.UI.Xaml.Controls.VirtualizingLayout)
 		);
 		// The Layout members are added into this entry, so VirtualizingLayout binds the same
 		// properties as Layout.

@@ -20,7 +20,7 @@ namespace IxvoTia
 		[global::System.Diagnostics.CodeAnalysis.UnconditionalSuppressMessage("Trimming", "IL2111")]
 		internal static global::Uno.UI.DataBinding.IBindableType Build()
 		{
-			global::Uno.UI.DataBinding.BindableType bindableType;
+			global::Uno.UI.DataBinding.IBindableType bindableType;
 			bindableType = Build(parent: null);
 
 			return bindableType;
@@ -73,11 +73,11 @@ namespace IxvoTia
 				bindableType.AddActivator(CreateInstance);
 			}
 			// Properties registered with a null setter are read-only to bindings.
-			bindableType.AddProperty(property: "ItemCount", propertyType: typeof(int), getter: GetItemCount, setter: null);
-			bindableType.AddProperty(property: "LayoutOrigin", propertyType: typeof(global::Windows.Foundation.Point), getter: GetLayoutOrigin, setter: SetLayoutOrigin);
-			bindableType.AddProperty(property: "VisibleRect", propertyType: typeof(global::Windows.Foundation.Rect), getter: GetVisibleRect, setter: null);
-			bindableType.AddProperty(property: "RealizationRect", propertyType: typeof(global::Windows.Foundation.Rect), getter: GetRealizationRect, setter: null);
-			bindableType.AddProperty(property: "RecommendedAnchorIndex", propertyType: typeof(int), getter: GetRecommendedAnchorIndex, setter: null);
+			bindableType.AddProperty(name: "ItemCount", propertyType: typeof(int), getter: GetItemCount, setter: null);
+			bindableType.AddProperty(name: "LayoutOrigin", propertyType: typeof(global::Windows.Foundation.Point), getter: GetLayoutOrigin, setter: SetLayoutOrigin);
+			bindableType.AddProperty(name: "VisibleRect", propertyType: typeof(global::Windows.Foundation.Rect), getter: GetVisibleRect, setter: null);
+			bindableType.AddProperty(name: "RealizationRect", propertyType: typeof(global::Windows.Foundation.Rect), getter: GetRealizationRect, setter: null);
+			bindableType.AddProperty(name: "RecommendedAnchorIndex", propertyType: typeof(int), getter: GetRecommendedAnchorIndex, setter: null);
 
 			return bindableType;
 		}

@@ -4,11 +4,9 @@ using System;
 using Uno.UI.DataBinding;
 using Windows.UI.Core;
 using Microsoft.UI.Dispatching;
-using IxvoTia.Views;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml;
-using Daltalia.Views;
 
 namespace IxvoTia
 {
@@ -40,17 +38,14 @@ namespace IxvoTia
 				bindableType.AddActivator(CreateInstance);
 			}
 
-			// These three are registered read-only: the setter is null, so bindings can read them
+			// These two are registered read-only: the setter is null, so bindings can read them
 			// but never write them.
 			bindableType.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), GetDispatcher, null);
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
-			bindableType.AddProperty("IsStoreInitialized", typeof(global::System.Boolean), GetIsStoreInitialized, null);
 			// Dependency properties go in by their property object, so reads and writes pass
 			// through the property system rather than through a getter delegate.
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings.IconWidthProperty);
 			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings.SmallerIconWidthProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings.TemplatedParentProperty);
 
 			return bindableType;
 		}
@@ -74,9 +69,5 @@ namespace IxvoTia
 			return ((global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings)instance).DispatcherQueue;
 		}
 
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence)
-		{
-			return ((global::Microsoft.UI.Xaml.Controls.Primitives.NavigationViewItemPresenterTemplateSettings)instance).IsStoreInitialized;
-		}
 	}
 }

@@ -30,20 +30,12 @@ namespace IxvoTia
 				typeof(global::Microsoft.UI.Xaml.Media.Media3D.Transform3D)
 			);
 
-			// Dispatcher, DispatcherQueue and IsStoreInitialized are plain properties, so each is
+			// Dispatcher and DispatcherQueue are plain properties, so each is
 			// registered by name with a getter and a null setter, which makes them read-only to
 			// bindings.
 			metadata.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), getter: GetDispatcher, setter: null);
 
 			metadata.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), getter: GetDispatcherQueue, setter: null);
-
-			metadata.AddProperty("IsStoreInitialized", typeof(bool), getter: GetIsStoreInitialized, setter: null);
-
-			// DataContext and TemplatedParent are dependency properties and are registered
-			// directly.
-			metadata.AddProperty(global::Microsoft.UI.Xaml.Media.Media3D.Transform3D.DataContextProperty);
-
-			metadata.AddProperty(global::Microsoft.UI.Xaml.Media.Media3D.Transform3D.TemplatedParentProperty);
 
 			return metadata;
 		}
@@ -55,8 +47,6 @@ namespace IxvoTia
 		private static object GetDispatcher(object instance, DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Media.Media3D.Transform3D)instance).Dispatcher;
 
 		private static object GetDispatcherQueue(object instance, DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Media.Media3D.Transform3D)instance).DispatcherQueue;
-
-		private static object GetIsStoreInitialized(object instance, DependencyPropertyValuePrecedences? precedence) => ((global::Microsoft.UI.Xaml.Media.Media3D.Transform3D)instance).IsStoreInitialized;
 
 	}
 

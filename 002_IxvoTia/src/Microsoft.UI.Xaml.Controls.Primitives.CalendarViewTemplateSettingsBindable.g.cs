@@ -27,13 +27,6 @@ namespace IxvoTia
 		internal static global::Uno.UI.DataBinding.IBindableType Build(Uno.UI.DataBinding.BindableType parent)
 		{
 			var bindableType = parent ?? new global::Uno.UI.DataBinding.BindableType(20, typeof(global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings));
-			if(parent is null)
-			{
-				// If the type, or any base type doesn't implement OnPropertyChanged,
-				// stick with Uno.UI.UI.DataBinding.DependencyObjectStore.PropertyChanged
-				// to receive property change notifications.
-				bindableType.AddActivator(() => new global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings());
-			}
 			bindableType.AddProperty("MinViewWidth", typeof(double), GetMinViewWidth, null);
 			bindableType.AddProperty("HeaderText", typeof(string), GetHeaderText, null);
 			bindableType.AddProperty("WeekDay1", typeof(string), GetWeekDay1, null);
@@ -51,9 +44,6 @@ namespace IxvoTia
 			bindableType.AddProperty("CenterY", typeof(double), GetCenterY, null);
 			bindableType.AddProperty("Dispatcher", typeof(global::Windows.UI.Core.CoreDispatcher), GetDispatcher, null);
 			bindableType.AddProperty("DispatcherQueue", typeof(global::Microsoft.UI.Dispatching.DispatcherQueue), GetDispatcherQueue, null);
-			bindableType.AddProperty("IsStoreInitialized", typeof(bool), GetIsStoreInitialized, null);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings.DataContextProperty);
-			bindableType.AddProperty(global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings.TemplatedParentProperty);
 			return bindableType;
 		}
 
@@ -108,7 +98,5 @@ namespace IxvoTia
 		private static object GetDispatcherQueue(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence)
 			=> ((global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings)instance).DispatcherQueue;
 
-		private static object GetIsStoreInitialized(object instance, global::Microsoft.UI.Xaml.DependencyPropertyValuePrecedences? precedence)
-			=> ((global::Microsoft.UI.Xaml.Controls.Primitives.CalendarViewTemplateSettings)instance).IsStoreInitialized;
 	}
 }
