@@ -22,7 +22,7 @@ static class NetworkLocation
     static HttpClient client()
     {
         HttpClient client = new();
-        client.DefaultRequestHeaders.UserAgent.ParseAdd("Mitra/" + IxvoTia.Mitra.version + " (Linux)");
+        client.DefaultRequestHeaders.UserAgent.ParseAdd("Mitra/" + IxvoTia.Daltalia.version + " (Linux)");
         return client;
     }
 
