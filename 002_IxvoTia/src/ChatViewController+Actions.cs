@@ -15,7 +15,7 @@ public partial class ChatViewController {
 			hasPhoneLine = result == LaunchQuerySupportStatus.Available;
 		}
 		new Menu()
-			.add("In-App Call".localized, controller.onAudioCallTapped, symbol: "\uE720")
+			.add("In-App Call".localized, controller.onAudioCallTapped, glyph: "\uE720")
 			.add("Phone Call".localized, controller.onPhoneCallTapped, "\uE717", false, !hasPhoneLine, hasPhoneLine ? null : "Unavailable".localized)
 			.present(desktopCallButton);
 	}

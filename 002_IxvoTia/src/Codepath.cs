@@ -3,58 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 namespace IxvoTia
 {
-public sealed record UsageWarnings: IEquatable<UsageWarnings>
-{
-  public UsageWarningDismissal chat { get; set; }
-
-  public UsageWarningDismissal calls { get; set; }
-
-  /// <summary>
-  /// Writes only the warnings that are set. An absent key reads back as null, so a null warning
-  /// survives a round trip.
-  /// </summary>
-  public Dictionary<String, object> toJSON() {
-    var atts = new Dictionary<String, object>();
-    if (this.chat != null) { atts["chat"] = this.chat.toJSON(); }
-    if (this.calls != null) { atts["calls"] = this.calls.toJSON(); }
-    return atts;
-  }
-  /// <summary>
-  /// Only the keys "chat" and "calls" are read; anything else in the dictionary is ignored.
-  /// </summary>
-  public static UsageWarnings fromJSON(Dictionary<String, object> atts) {
-    return new UsageWarnings() {
-      chat = Structs.body(Structs.field(atts, "chat"), UsageWarningDismissal.fromJSON),
-      calls = Structs.body(Structs.field(atts, "calls"), UsageWarningDismissal.fromJSON)
-    };
-  }
-}
-public sealed record ReloadCharge: IEquatable<ReloadCharge>
-{
-  public string at { get; set; }
-
-  public int? credits { get; set; }
-
-  public string kind { get; set; }
-
-  public int? cents { get; set; }
-
-  public Dictionary<String, object> toJSON() {
-    var atts = new Dictionary<String, object>();
-    if (this.at != null) { atts["at"] = this.at; }
-    // A non-null int? is boxed as a plain int, so readers of the dictionary see int, never
-    // Nullable<int>.
-    if (this.credits != null) { atts["credits"] = this.credits; }
-    if (this.kind != null) { atts["kind"] = this.kind; }
-    if (this.cents != null) { atts["cents"] = this.cents; }
-    return atts;
-  }
-  public static ReloadCharge fromJSON(Dictionary<String, object> atts) {
-    return new ReloadCharge() {
-      at = Structs.str(Structs.field(atts, "at")), credits = Structs.integer(Structs.field(atts, "credits")), kind = Structs.str(Structs.field(atts, "kind")), cents = Structs.integer(Structs.field(atts, "cents"))
-    };
-  }
-}
 /// <summary>
 /// Record equality compares every property, so two events differing only in receivedAt are not
 /// equal.

@@ -127,7 +127,7 @@ namespace IxvoTia
         private List<SectionKind> sectionLayout = [];
 
         private ContactDetailViewController(MemorySubject subject, string path, MemoryStore store, MemorySubjectController controller, bool allowsMemoryEditing)
-            : base(showsLargeTitle: true)
+            : base()
         {
             this.subject = subject;
             currentPath = path;
@@ -138,7 +138,7 @@ namespace IxvoTia
             lastParsedContext = store.serializedContext() ?? "";
         }
 
-        public ContactDetailViewController(MemorySubject subject, bool allowsMemoryEditing = true) : base(showsLargeTitle: true)
+        public ContactDetailViewController(MemorySubject subject, bool allowsMemoryEditing = true) : base()
         {
             this.subject = subject;
             currentPath = "";
@@ -270,7 +270,7 @@ namespace IxvoTia
 
         void updateSelectionNavigationItems()
         {
-            var doneButton = new BarButtonItem(title: null, image: ImageDaltalia.daltalia("checkmark"), imageCode: null, style: BarButtonItem.Style.plain, action: onDoneTapped) { tintColor = Theme.textBold };
+            var doneButton = new BarButtonItem(title: null, image: ImageDaltalia.daltalia("checkmark"), glyph: null, style: BarButtonItem.Style.plain, action: onDoneTapped) { tintColor = Theme.textBold };
             var items = selectedTransferItems();
             var menu = transferMenu(items);
             navigationItem.rightBarButtonItems = menu == null
@@ -550,7 +550,7 @@ namespace IxvoTia
                         titleSortOrder == TitleSortOrder.ascending ? "\uE73E" : null)
                     .add("Z to A".localized, () => setTitleSortOrder(TitleSortOrder.descending),
                         titleSortOrder == TitleSortOrder.descending ? "\uE73E" : null),
-                    imageCode: "\uE8CB");
+                    glyph: "\uE8CB");
             }
 
             if (isRootLevel)
@@ -560,10 +560,10 @@ namespace IxvoTia
                         viewMode == ViewMode.directory ? "\uE73E" : null)
                     .add("Map".localized, () => setViewMode(ViewMode.map),
                         viewMode == ViewMode.map ? "\uE73E" : null),
-                    imageCode: "\uE8A9");
+                    glyph: "\uE8A9");
             }
 
-            var menuButton = new BarButtonItem(title: null, image: null, imageCode: "\uE712", style: BarButtonItem.Style.plain, action: null);
+            var menuButton = new BarButtonItem(title: null, image: null, glyph: "\uE712", style: BarButtonItem.Style.plain, action: null);
             menuButton.accessibilityLabel = "More".localized;
             menuButton.action = () => BarButtonItemMenu.presentMenu(menuButton, menu);
             navigationItem.rightBarButtonItems = [menuButton];
@@ -1235,7 +1235,7 @@ namespace IxvoTia
             };
             options.AddRange(BrowserPermissionMode.allCases.Select(mode => (mode.title, (BrowserPermissionMode?)mode)));
             foreach (var (title, mode) in options)
-                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.@default, action: () => setDaltaliaAccess(mode, group));
+                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.@default, handler: () => setDaltaliaAccess(mode, group));
             alert.addAction("Cancel".localized, style: Alert.ActionStyle.cancel);
             alert.present(this);
         }
@@ -1557,7 +1557,7 @@ namespace IxvoTia
             {
                 case SectionKind.PhoneNumbers:
                 {
-                    var cell = tableView.dequeue<ContactDetailCell>(reuseIdentifier: "phoneCell", create: () => new ContactDetailCell());
+                    var cell = tableView.dequeue<ContactDetailCell>(identifier: "phoneCell", make: () => new ContactDetailCell());
                     cell.load(phoneTitle(indexPath.row), phoneWindows(indexPath.row));
                     return cell;
                 }
@@ -1566,17 +1566,17 @@ namespace IxvoTia
                 {
                     if (indexPath.row == daltaliaRowIndex)
                     {
-                        var cell = tableView.dequeue<ContactDetailCell>(reuseIdentifier: "phoneCell", create: () => new ContactDetailCell());
+                        var cell = tableView.dequeue<ContactDetailCell>(identifier: "phoneCell", make: () => new ContactDetailCell());
                         cell.load("Allow messages to my Daltalia".localized, daltaliaWindows);
                         return cell;
                     }
                     if (this.road(indexPath.row) is { } road)
                     {
-                        var cell = tableView.dequeue<ContactDetailCell>(reuseIdentifier: "phoneCell", create: () => new ContactDetailCell());
+                        var cell = tableView.dequeue<ContactDetailCell>(identifier: "phoneCell", make: () => new ContactDetailCell());
                         cell.load(roadWindowLabel(road), ruleWindows(road));
                         return cell;
                     }
-                    return tableView.dequeue<AddRuleCell>(reuseIdentifier: "addRuleCell", create: () => new AddRuleCell());
+                    return tableView.dequeue<AddRuleCell>(identifier: "addRuleCell", make: () => new AddRuleCell());
                 }
 
                 default:
@@ -1587,13 +1587,13 @@ namespace IxvoTia
                     {
                         case FolderItem folder:
                         {
-                            var cell = tableView.dequeue<FolderCell>(reuseIdentifier: "folderCell", create: () => new FolderCell());
+                            var cell = tableView.dequeue<FolderCell>(identifier: "folderCell", make: () => new FolderCell());
                             cell.configure(folder);
                             return cell;
                         }
                         case KnowledgeSourceWrapper wrapper:
                         {
-                            var cell = tableView.dequeue<KnowledgeSourceCell>(reuseIdentifier: "knowledgeSourceCell", create: () => new KnowledgeSourceCell());
+                            var cell = tableView.dequeue<KnowledgeSourceCell>(identifier: "knowledgeSourceCell", make: () => new KnowledgeSourceCell());
                             cell.configure(wrapper.source, wrapper.displayTitle);
                             cell.isInSelectionMode = isSelecting;
                             cell.isMemorySelected = store.selectedSourceTitles.Contains(wrapper.source.memoryTitle);
@@ -1602,7 +1602,7 @@ namespace IxvoTia
                         }
                         case MemoryDocumentWrapper wrapper:
                         {
-                            var cell = tableView.dequeue<MemoryDocumentCell>(reuseIdentifier: "memoryDocumentCell", create: () => new MemoryDocumentCell());
+                            var cell = tableView.dequeue<MemoryDocumentCell>(identifier: "memoryDocumentCell", make: () => new MemoryDocumentCell());
                             cell.configure(wrapper.group, wrapper.displayTitle);
                             cell.isInSelectionMode = isSelecting;
                             var selected = wrapper.group.memories
@@ -1613,14 +1613,14 @@ namespace IxvoTia
                         }
                         case string memoryText:
                         {
-                            var cell = tableView.dequeue<MemoryCell>(reuseIdentifier: "memoryCell", create: () => new MemoryCell());
+                            var cell = tableView.dequeue<MemoryCell>(identifier: "memoryCell", make: () => new MemoryCell());
                             cell.load(memoryText);
                             cell.isInSelectionMode = isSelecting;
                             cell.isMemorySelected = store.selectedMemories.Contains(new SelectedMemory(fullTitle(cachedMemorySections[section.index].SectionTitle), memoryText));
                             return cell;
                         }
                         default:
-                            return tableView.dequeue<MemoryCell>(reuseIdentifier: "memoryCell", create: () => new MemoryCell());
+                            return tableView.dequeue<MemoryCell>(identifier: "memoryCell", make: () => new MemoryCell());
                     }
                 }
             }
@@ -1752,7 +1752,7 @@ namespace IxvoTia
                     }
                     else if (Uri.TryCreate(wrapper.source.url, UriKind.Absolute, out var url))
                     {
-                        ApplicationDaltalia.openDaltalia(uri: url);
+                        ApplicationDaltalia.openDaltalia(url);
                     }
                     break;
                 }
@@ -1842,7 +1842,7 @@ namespace IxvoTia
                 title: "Forget Memory".localized,
                 message: "Are you sure you want Daltalia to forget this memory? This cannot be undone.".localized
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, action: () =>
+             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () =>
              {
                  var groupIndex = memoryGroups.FindIndex(group => group.memoryTitle == groupTitle);
                  if (groupIndex < 0) return;
@@ -1859,7 +1859,7 @@ namespace IxvoTia
                 title: "Forget Document".localized,
                 message: "Are you sure you want Daltalia to forget “%@”? This cannot be undone.".localized.format(group.leafTitle)
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, action: () => deleteDocument(group))
+             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () => deleteDocument(group))
              .present(this);
         }
 
@@ -1880,7 +1880,7 @@ namespace IxvoTia
                 title: "Forget Folder".localized,
                 message: "Are you sure you want Daltalia to forget “%@” and everything inside it? This cannot be undone.".localized.format(folder.name)
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, action: () => deleteFolder(folder))
+             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: () => deleteFolder(folder))
              .present(this);
         }
 
@@ -1908,7 +1908,7 @@ namespace IxvoTia
                 title: "Remove Knowledge Source".localized,
                 message: "Are you sure you want to delete \"%@\"? This cannot be undone.".localized.format(source.memoryTitle)
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Remove".localized, style: Alert.ActionStyle.destructive, action: () =>
+             .addAction("Remove".localized, style: Alert.ActionStyle.destructive, handler: () =>
              {
                  store.knowledgeSources.RemoveAll(candidate => candidate.memoryTitle == source.memoryTitle);
                  updateFilteredGroups();
@@ -1926,7 +1926,7 @@ namespace IxvoTia
                     ? "Are you sure you want Daltalia to forget the selected memory? This cannot be undone.".localized
                     : "Are you sure you want Daltalia to forget the selected memories? This cannot be undone.".localized
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, action: removeSelectedMemories)
+             .addAction("Forget".localized, style: Alert.ActionStyle.destructive, handler: removeSelectedMemories)
              .present(this);
         }
 
@@ -1936,7 +1936,7 @@ namespace IxvoTia
                 title: "Clear All Memories".localized,
                 message: "Are you sure you want to clear all memories? This cannot be undone.".localized
             ).addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-             .addAction("Clear All".localized, style: Alert.ActionStyle.destructive, action: () =>
+             .addAction("Clear All".localized, style: Alert.ActionStyle.destructive, handler: () =>
              {
                  if (isAssistantMemoryUpdateActive) return;
                  if (isSelecting)

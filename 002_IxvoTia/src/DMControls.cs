@@ -1,5 +1,6 @@
 using System;
 using Acheron;
+using Microsoft.UI.Xaml;
 
 namespace IxvoTia
 {
@@ -34,7 +35,7 @@ namespace IxvoTia
 			desktopSearchBar = incoming;
 			// The fade exists only while a search bar exists, so the two are always installed and
 			// removed together.
-			desktopSearchFade = incoming == null ? null : new FringeView(Units.s(24), 1) { isHitTestVisible = false };
+			desktopSearchFade = incoming == null ? null : new FringeView(Units.s(24), 1) { IsHitTestVisible = false };
 			// The fade is added before the bar so the bar sits above it; layout also brings them
 			// to the front in this same order.
 			if (desktopSearchFade != null)
@@ -82,7 +83,7 @@ namespace IxvoTia
 			colorNavigationBar();
 			if (showsFringeOnTabSwitch)
 			{
-				topFringeView.isHitTestVisible = false;
+				topFringeView.IsHitTestVisible = false;
 				topFringeView.fadeHeight = 20;
 				topFringeView.alpha = 0;
 				
@@ -200,12 +201,12 @@ namespace IxvoTia
 		{
 			private readonly ColorView focusBackground;
 			
-			public DMTableViewCell(Style style = Style.style) : base(style)
+			public DMTableViewCell(Style style = Style.@default) : base(style)
 			{
 				focusBackground = new ColorView(ColorMitra.mitraAccent.alpha(0.24));
 				accessoryTint = Theme.checkmarkTint;
 				horizontalInset = ScreenSettings.rowInset;
-				focusBackground.isHitTestVisible = false;
+				focusBackground.IsHitTestVisible = false;
 				focusBackground.isHidden = true;
 				insertSubview(focusBackground, 0);
 			}
@@ -487,7 +488,7 @@ namespace IxvoTia
 
 		public DesktopComposerFade()
 		{
-			isHitTestVisible = false;
+			IsHitTestVisible = false;
 			addSubview(gradientView);
 			colorSubviews();
 			ActualThemeChanged += (_, _) => colorSubviews();

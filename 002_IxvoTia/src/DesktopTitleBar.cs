@@ -73,15 +73,15 @@ public class DesktopTitleBar : AETitleBar
                 // The chat section is activated first so the chat view controller exists before an
                 // assistant is created.
                 dashboard.chatViewController?.chatListVC.createAssistant();
-            }, keyboardShortcut: "Ctrl+N")
-            .add("Export Transcript…".localized, MacTranscriptExport.exportCurrentThread, keyboardShortcut: "Ctrl+Shift+E")
+            }, shortcut: "Ctrl+N")
+            .add("Export Transcript…".localized, MacTranscriptExport.exportCurrentThread, shortcut: "Ctrl+Shift+E")
             .addSeparator()
-            .add("Chat".localized, () => dashboard.activate(ShellSection.chat), keyboardShortcut: "Ctrl+1")
-            .add("Home".localized, () => dashboard.activate(ShellSection.home), keyboardShortcut: "Ctrl+2")
-            .add("Calls".localized, () => dashboard.activate(ShellSection.activity), keyboardShortcut: "Ctrl+3")
-            .add("Show Assistants".localized, dashboard.searchAssistants, keyboardShortcut: "Ctrl+L")
+            .add("Chat".localized, () => dashboard.activate(ShellSection.chat), shortcut: "Ctrl+1")
+            .add("Home".localized, () => dashboard.activate(ShellSection.home), shortcut: "Ctrl+2")
+            .add("Calls".localized, () => dashboard.activate(ShellSection.activity), shortcut: "Ctrl+3")
+            .add("Show Assistants".localized, dashboard.searchAssistants, shortcut: "Ctrl+L")
             .addSeparator()
-            .add("Settings".localized + "…", () => dashboard.activate(ShellSection.settings), keyboardShortcut: "Ctrl+,")
+            .add("Settings".localized + "…", () => dashboard.activate(ShellSection.settings), shortcut: "Ctrl+,")
             .present(moreButton, navigate: true);
     }
 

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+e35a1d8a7932cff7b4aae5cec3827461d9a9fc81")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+15a47e6e2e4a378cfaa76407905fcefa0986acb7")]
 [assembly: System.Reflection.AssemblyProductAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Acheron")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
