@@ -65,7 +65,7 @@ public class ChatController {
   }
 
   public void enterDraftThread() {
-    vc.chatSpace.apply(ChatCommand.setAssistant(null));
+    vc.chatSpace.apply([ChatCommand.setAssistant(null)]);
     vc.refreshComposerPlaceholder(null);
     var receptionistId = Observers.assistants.receptionistId;
     if (receptionistId != null) {
@@ -243,7 +243,7 @@ public class ChatController {
       // value, so a send that never added one removes nothing.
       if (pendingMessageId is { } failedId) {
         Observers.messages.removePending(targetId, failedId);
-        vc.chatSpace.apply(ChatCommand.cancelPending(failedId));
+        vc.chatSpace.apply([ChatCommand.cancelPending(failedId)]);
       }
       // Puts the text, attachments and reply target back into the composer so a failed send loses
       // nothing. The values were captured before clearInput wiped the shared state.
@@ -288,7 +288,7 @@ public class ChatController {
           (vc.presentedViewController ?? vc).present(browser);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -321,7 +321,7 @@ public class ChatController {
           Daltalia.rootShell?.activityViewController?.navigateTo(observable);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -329,7 +329,7 @@ public class ChatController {
       // The editor's onClose calls finish. editorPresented keeps the finally block from running
       // finish a second time while the editor is still open.
       var editorPresented = false;
-      Action finish = () => vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+      Action finish = () => vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       try {
         if (vc.chatSpace.currentAssistantId != assistantId) {
           return;
@@ -420,7 +420,7 @@ public class ChatController {
         selection.connectorChanges = trustedCardActions.takeConnectorChanges();
         await sendCardAction(selection, assistantId);
       } else {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -433,13 +433,13 @@ public class ChatController {
     var userMessage = selection.responseText.Trim();
     try {
       if (refuseIfAccessPaused()) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       // Blank ids or a blank response after trimming are rejected before any user check. Only the
       // card selection is cleared; finishCardAction still runs in the finally block.
       if (cardId.Length == 0 || actionId.Length == 0 || userMessage.Length == 0) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       var userId = Observers.user.userId;
@@ -523,14 +523,14 @@ public class ChatController {
         currentMessageId,
         messageData.id,
         sentAt.timeIntervalSince1970,
-        inProgressCall: true,
+        express: true,
         onDequeued: () => dequeued.TrySetResult());
       Postman.endMessageInsert(insertReservationId);
       // Waits until the outbox has dequeued the post, so the finally block marks the card action
       // finished only after delivery starts.
       await dequeued.Task;
     } finally {
-      vc.chatSpace.apply(ChatCommand.finishCardAction(assistantId, cardId));
+      vc.chatSpace.apply([ChatCommand.finishCardAction(assistantId, cardId)]);
     }
   }
 
@@ -940,7 +940,7 @@ public class ChatController {
           Observers.messages.releaseTapback(messageId);
         }
       },
-      error: () => {
+      failure: () => {
         if (pendingTapbacks.ContainsKey(messageId)) {
           // A newer tap took over — its own save outcome decides the display.
           return;

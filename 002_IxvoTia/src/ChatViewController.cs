@@ -43,7 +43,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	}
 	double _safeTopHeight = Screen.safeTop;
 
-	static ChatAnimation defaultChatAnimation => new ChatAnimation(0.25);
+	static ChatAnimation defaultChatAnimation => new ChatAnimation(0.25, ChatAnimation.Curve.easeInOut);
 
 	public readonly ChatListViewController chatListVC = new ChatListViewController();
 
@@ -145,12 +145,12 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	double chatTopInset => safeTopHeight + daltaliaView.headerBottomOffset + 10.0.s() + (usesDesktopSidebar ? 16.0.s() : 0);
 
 	void applyChatInsets(double bottom, ChatAnimation animation = null) {
-		chatSpace.apply(ChatCommand.setInsets(
+		chatSpace.apply([ChatCommand.setInsets(
 			chatTopInset,
 			bottom,
 			animation,
 			true
-		));
+		)]);
 	}
 
 	void layoutWelcomeView() {
@@ -315,7 +315,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	public void showWelcomeState(string greeting) {
 		welcomeView.configure(greeting);
 		welcomeView.alpha = 1;
-		chatSpace.apply(ChatCommand.setHidden(true));
+		chatSpace.apply([ChatCommand.setHidden(true)]);
 		layoutScrollToBottomButton();
 	}
 
@@ -371,7 +371,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		// The chat is reloaded and the header refreshed only on a real switch, so reselecting
 		// keeps the scroll position.
 		if (assistantId != chatSpace.currentAssistantId) {
-			chatSpace.apply(ChatCommand.setAssistant(assistantId));
+			chatSpace.apply([ChatCommand.setAssistant(assistantId)]);
 			refreshAssistantHeader();
 		}
 		Observers.assistants.markAsRead(assistantId, true);
@@ -419,14 +419,14 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		greetingAssistantId = null;
 		// The chat is unhidden at alpha 0 and scrolled to the bottom before the crossfade, so it
 		// appears already in place.
-		chatSpace.apply([ChatCommand.refreshAppearance, ChatCommand.setHidden(false), ChatCommand.setAlpha(0), ChatCommand.scrollToBottom(false)]);
+		chatSpace.apply([ChatCommand.refreshAppearance, ChatCommand.setHidden(false), ChatCommand.setAlpha(0), ChatCommand.scrollToBottom(false, null)]);
 		// Lays out now so the scroll position is settled before the animation starts.
 		chatSpace.layoutIfNeeded();
 		ViewAnimation.animate(
 			0.25,
 			() => {
 				welcomeView.alpha = 0;
-				chatSpace.apply(ChatCommand.setAlpha(1));
+				chatSpace.apply([ChatCommand.setAlpha(1)]);
 			},
 			() => {
 				// Runs after the fade so the label is visible again for the next welcome state
@@ -496,13 +496,13 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		chatSpace.onCardAction = selection => {
 			var assistantId = chatSpace.currentAssistantId;
 			if (assistantId == null) {
-				chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+				chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
 				return;
 			}
 			// Browser actions leave the card unresolved so it can be used again; every other
 			// action resolves it before being handled.
 			if (selection.kind != "browser") {
-				chatSpace.apply(ChatCommand.resolveCard(selection.cardId, selection.actionId));
+				chatSpace.apply([ChatCommand.resolveCard(selection.cardId, selection.actionId)]);
 			}
 			controller.handleCardAction(selection, assistantId);
 		};
@@ -620,7 +620,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		scrollToBottomButton.alpha = 0;
 		frontView.addSubview(scrollToBottomButton);
 		scrollToBottomButton.button.addAction(() => {
-			chatSpace.apply(ChatCommand.scrollToBottom());
+			chatSpace.apply([ChatCommand.scrollToBottom(true, null)]);
 		});
 
 		// Added last so the fringe, toolbar background and toolbar stay above chat content;
