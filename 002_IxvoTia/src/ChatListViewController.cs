@@ -630,7 +630,7 @@ namespace IxvoTia
 		{
 			var assistant = rowSections[indexPath.section - 1].assistants[indexPath.row];
 			(cell as DMTableViewCell)?.setContextMenuHighlighted(true);
-			assistantMenu(assistant).present(cell, onDismiss: () => (cell as DMTableViewCell)?.setContextMenuHighlighted(false));
+			assistantMenu(assistant).present(cell, onClose: () => (cell as DMTableViewCell)?.setContextMenuHighlighted(false));
 			return true;
 		}
 

@@ -141,7 +141,7 @@ namespace IxvoTia {
 
 		void browse() {
 			sheet = new EmojiSheet(
-				currentEmoji: chosen?.emoji,
+				chosen: chosen?.emoji,
 				onPick: emoji => {
 					var tapback = Tapback.fromEmoji( emoji );
 					Tapback.remember( tapback );
@@ -197,7 +197,7 @@ namespace IxvoTia {
 				buttons[index].cornerRadius = cell / 2;
 				buttons[index].pen = new Pen(
 					font: Font.system( 22 * Units.S ),
-					foregroundColor: Theme.textAssistant,
+					color: Theme.textAssistant,
 					alignment: Alignment.center
 				);
 			}
@@ -233,7 +233,7 @@ namespace IxvoTia {
 				rows[index].topLeft( 0, rowHeight * index, rowWidth, rowHeight );
 				rowLabels[index].pen = new Pen(
 					font: FontDaltalia.regular( 15 * Units.S ),
-					foregroundColor: Theme.textAssistant,
+					color: Theme.textAssistant,
 					alignment: Alignment.Leading
 				);
 				rowLabels[index].left( Units.s( 16 ), 0, rowWidth - Units.s( 64 ), rowHeight );

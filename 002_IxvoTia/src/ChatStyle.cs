@@ -1,8 +1,6 @@
 using System.Text.Json;
 using Microsoft.UI;
 using Microsoft.UI.Xaml.Media;
-using Uno.Foundation.Diagnostics.DiagnosticSource;
-using Uno.Foundation.XamlGen;
 using Windows.UI;
 using Windows.UI.Text;
 

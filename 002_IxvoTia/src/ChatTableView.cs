@@ -976,7 +976,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
         // count, the existing cell is reloaded in place instead of animating an insert.
         if (summary.Length <= 0 && index >= 0 && newIndex == index && oldCount == flatItems.Count && existingCell != null) {
             var path = new IndexPath(0, index);
-            existingCell.loadAsThinking(message, message.parseReasoningSummary()?.summary, path, determineBubblePosition(path), flatItems[index].topPad, oldMessage?.parseReasoningSummary()?.summary);
+            existingCell.loadAsThinking(message, message.parseReasoningSummary()?.summary, path, determineBubblePosition(path), flatItems[index].topPad, oldMessage?.parseReasoningSummary()?.summary, false);
             completion();
             return;
         }
@@ -1474,9 +1474,9 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
             case ChatItem.ItemType.userMessage:
                 var userCell = dequeue<UserMessageCell>("UserMessageCell");
                 userCell.load(message, indexPath, determineBubblePosition(indexPath),
-                    replyHandler: onReplyToMessage != null ? m => onReplyToMessage?.Invoke(m) : null,
-                    copyHandler: m => onCopyMessage?.Invoke(m),
-                    contextMenuHandler: m => onContextMenuForMessage?.Invoke(m),
+                    onReplyToMessage: onReplyToMessage != null ? m => onReplyToMessage?.Invoke(m) : null,
+                    onCopyMessage: m => onCopyMessage?.Invoke(m),
+                    onContextMenuForMessage: m => onContextMenuForMessage?.Invoke(m),
                     topPad: item.topPad,
                     intrinsicLabelSize: item.intrinsicLabelSize,
                     replyContext: replyContext(message));
@@ -1505,8 +1505,8 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
             case ChatItem.ItemType.assistantMessage:
                 var messageCell = dequeue<AssistantMessageCell>("AssistantMessageCell");
                 messageCell.load(message, indexPath,
-                    replyHandler: onReplyToMessage != null ? m => onReplyToMessage?.Invoke(m) : null,
-                    spinAdopter: audioPlaybackManager,
+                    onReplyToMessage: onReplyToMessage != null ? m => onReplyToMessage?.Invoke(m) : null,
+                    audioPlaybackManager: audioPlaybackManager,
                     bubblePosition: determineBubblePosition(indexPath),
                     topPad: item.topPad,
                     intrinsicLabelSize: item.intrinsicLabelSize,
@@ -1541,7 +1541,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
                 break;
             default:
                 var thinkingCell = dequeue<AssistantMessageCell>("AssistantMessageCell");
-                thinkingCell.loadAsThinking(message, message.parseReasoningSummary()?.summary, indexPath, determineBubblePosition(indexPath), item.topPad);
+                thinkingCell.loadAsThinking(message, message.parseReasoningSummary()?.summary, indexPath, determineBubblePosition(indexPath), item.topPad, null, false);
                 armPendingFadeIfNeeded(thinkingCell, message.id);
                 newCell = thinkingCell;
                 break;

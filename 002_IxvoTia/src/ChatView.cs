@@ -1,5 +1,4 @@
 using Acheron;
-using Uno.Foundation.XamlGen;
 using Windows.UI.Text;
 
 namespace IxvoTia
@@ -12,5 +11,8 @@ namespace IxvoTia
 			// are null until it has run.
 			this.InitializeComponent ();
 		}
+
+		// The paired markup is not part of this build, so there is no generated tree to build.
+		partial void InitializeComponent ();
 	}
 }

@@ -1,4 +1,7 @@
 using Acheron;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
 
 namespace IxvoTia;
 
@@ -21,7 +24,7 @@ public sealed class CollaborationCell : ChatCell
     readonly TypingDots typing = new();
     readonly ImageView chevron = new(ImageDaltalia.daltalia("chevron.forward"))
     {
-        contentMode = ContentMode.scaleAspectFit,
+        contentMode = ImageView.ContentMode.scaleAspectFit,
     };
 
     public CollaborationCell()

@@ -39,7 +39,7 @@ public sealed class CollaborationParticipantsView : AEView
         while (badges.Count > visible) { badges[^1].removeFromSuperview(); badges.RemoveAt(badges.Count - 1); }
         while (avatars.Count < visible)
         {
-            var imageView = new ImageView(null) { contentMode = ContentMode.scaleAspectFill };
+            var imageView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFill };
             addSubview(imageView);
             avatars.Add(imageView);
         }

@@ -74,7 +74,7 @@ public sealed class CollaborationTurnView : AEView
 		this.bodyLabel.onLink = url => LinkTapHelper.handleTap( url, this.bodyLabel, this.speaker?.name );
 
 		// Transcript timestamp: hidden until revealed by horizontal swipe
-		this.timestampLabel.configureTimestampLabel();
+		TimestampHelper.configureTimestampLabel( this.timestampLabel );
 
 		this.bubble.contentView.addSubview( this.bodyLabel );
 
@@ -99,7 +99,7 @@ public sealed class CollaborationTurnView : AEView
 
 	public void updateTimestampReveal( double progress )
 	{
-		this.timestampLabel.applyReveal( progress, 60 );
+		TimestampHelper.applyReveal( this.timestampLabel, progress, 60 );
 	}
 
 	/// <summary>

@@ -21,7 +21,7 @@ public sealed class CollaborationViewController : DMViewController
 	{
 		get
 		{
-			if ( this.collaboration.state is not AssistantCollaboration.State.working )
+			if ( this.collaboration.state is not AssistantCollaboration.State.active )
 				return null;
 
 			return this.collaboration.turns.LastOrDefault()?.destination ?? this.collaboration.recipient;
@@ -136,8 +136,8 @@ public sealed class CollaborationViewController : DMViewController
 			// Example: three turns by one speaker on one day become top, middle, bottom; a single
 			// turn is alone.
 			var position = continuesSpeaker
-				? ( followedBySame ? BubblePosition.middle : BubblePosition.bottom )
-				: ( followedBySame ? BubblePosition.top : BubblePosition.alone );
+				? ( followedBySame ? BubblePosition.middle : BubblePosition.last )
+				: ( followedBySame ? BubblePosition.first : BubblePosition.single );
 
 			this.turnViews[i].load( turn, !continuesSpeaker, position );
 			this.dateLabels[i].isHidden = !starts[i];
@@ -176,7 +176,7 @@ public sealed class CollaborationViewController : DMViewController
 				this.timestampRevealProgress = from * ( 1 - t );
 				this.applyTimestampReveal();
 			},
-				timing: Tween.spring( dampingRatio: 0.7 ) );
+				timing: Tween.spring( damping: 0.7 ) );
 		} );
 		this.timestampRelease = release;
 		DispatchQueue.main.asyncAfter( 0.15, release );
@@ -193,7 +193,7 @@ public sealed class CollaborationViewController : DMViewController
 	/// stop request is in flight.
 	/// </summary>
 	bool canStop => this.collaboration.isMitraToMitra && !this.isStopping
-		&& this.collaboration.state is AssistantCollaboration.State.starting or AssistantCollaboration.State.working;
+		&& this.collaboration.state is AssistantCollaboration.State.waiting or AssistantCollaboration.State.active;
 
 	void confirmStop()
 	{
