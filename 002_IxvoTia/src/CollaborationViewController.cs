@@ -176,7 +176,7 @@ public sealed class CollaborationViewController : DMViewController
 				this.timestampRevealProgress = from * ( 1 - t );
 				this.applyTimestampReveal();
 			},
-				timing: Tween.spring( damping: 0.7 ) );
+				curve: Tween.spring( damping: 0.7 ) );
 		} );
 		this.timestampRelease = release;
 		DispatchQueue.main.asyncAfter( 0.15, release );

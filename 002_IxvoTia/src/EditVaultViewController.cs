@@ -37,7 +37,7 @@ internal class VaultNoteCell : DMTableViewCell
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textBold,
          Alignment.topLeft);
-      this.topLeft(this.field,
+      this.field.topLeft(
          ScreenSettings.rowInset,
          Units.s(12.0),
          this.width - 2 * ScreenSettings.rowInset,
@@ -68,8 +68,8 @@ internal class VaultAddFieldCell : DMTableViewCell
          FontDaltalia.regular(13.0 * Units.S),
          ColorMitra.mitraAccentText,
          Alignment.topLeft);
-      this.left(this.plusView, ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
-      this.left(this.label,
+      this.plusView.left(ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
+      this.label.left(
          this.plusView.trailingEdge + Units.s(10.0),
          0,
          this.width - this.plusView.trailingEdge - Units.s(10.0) - ScreenSettings.rowInset,
@@ -124,10 +124,10 @@ internal class VaultPriorityCell : DMTableViewCell
       // The two labels share the row width left after both insets and the 24-unit chevron slot.
       // With a width of 400, an inset of 16 and s(24) = 24, each gets (400 - 32 - 24) / 2 = 172.
       double halfWidth = (this.width - 2 * ScreenSettings.rowInset - Units.s(24.0)) / 2.0;
-      this.right(this.chevron, -ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
-      this.left(this.titleLabel, ScreenSettings.rowInset, 0, halfWidth, this.height);
+      this.chevron.right(-ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
+      this.titleLabel.left(ScreenSettings.rowInset, 0, halfWidth, this.height);
       // Ends 24 units before the inset so the value stops short of the chevron.
-      this.right(this.placeLabel, -ScreenSettings.rowInset - Units.s(24.0), 0, halfWidth, this.height);
+      this.placeLabel.right(-ScreenSettings.rowInset - Units.s(24.0), 0, halfWidth, this.height);
    }
 }
 
@@ -162,8 +162,8 @@ internal class VaultDeleteCell : DMTableViewCell
       double contentWidth = Units.s(24.0) + Units.s(8.0) + textWidth;
       // Icon, 8-unit gap and text are centred as one group. A 300-wide row with 60 units of text
       // gives contentWidth 92 and puts the icon at x = 104.
-      this.left(this.iconView, (this.width - contentWidth) / 2, 0, Units.s(24.0), Units.s(24.0));
-      this.left(this.deleteLabel,
+      this.iconView.left((this.width - contentWidth) / 2, 0, Units.s(24.0), Units.s(24.0));
+      this.deleteLabel.left(
          this.iconView.trailingEdge + Units.s(8.0),
          0,
          textWidth,
@@ -260,7 +260,7 @@ public class VaultFieldCell : DMTableViewCell
          ColorMitra.mitraAccentText,
          Alignment.center),
          this.revealButton.title ?? "",
-         Units.s(104.0));
+         Units.s(104.0), 0.5);
       // A hidden reveal button takes no width, so the field extends to the trailing inset.
       double revealWidth = this.revealButton.isHidden ? 0 : Units.s(104.0);
       // The title is sized to its measured text plus 2 units, but never beyond half the row.
@@ -270,18 +270,18 @@ public class VaultFieldCell : DMTableViewCell
          Theme.textSubtle,
          Alignment.topLeft),
          this.titleLabel.text ?? "",
-         titleWidth);
+         titleWidth, 0.5);
       // The 12-unit gap and the title width are added only when the title is visible; otherwise
       // the field starts right at the inset.
       double titleGap = this.titleLabel.isHidden ? 0 : titleWidth + Units.s(12.0);
 
-      this.left(this.titleLabel, ScreenSettings.rowInset, 0, titleWidth, this.height);
-      this.left(this.field,
+      this.titleLabel.left(ScreenSettings.rowInset, 0, titleWidth, this.height);
+      this.field.left(
          ScreenSettings.rowInset + titleGap,
          0,
          this.width - 2 * ScreenSettings.rowInset - revealWidth - titleGap,
          this.height);
-      this.right(this.revealButton, -ScreenSettings.rowInset, 0, revealWidth, this.height);
+      this.revealButton.right(-ScreenSettings.rowInset, 0, revealWidth, this.height);
    }
 }
 
