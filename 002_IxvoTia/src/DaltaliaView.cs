@@ -104,7 +104,7 @@ public class DaltaliaView : AEView {
     refreshContent();
   }
 
-  public void load(Daltalia.Rpc.Logic.Assistants.Interfaces.Assistant? assistant) {
+  public void load(Assistant? assistant) {
     loadedAvatarName = assistant?.name is { Length: > 0 } n ? n : "Daltalia".localized;
     loadedAvatarId = assistant?.avatar ?? AssistantAvatar.defaultId;
     refreshContent();
