@@ -17,6 +17,8 @@ public sealed record AssistantBody
 
     public string? model { get; set; }
 
+    public string? thinking { get; set; }
+
     public List<MemoryStruct>? memory { get; set; }
 
     public int? askBudget { get; set; }
@@ -64,6 +66,11 @@ public sealed record AssistantBody
         if (model is not null)
         {
             result["model"] = model;
+        }
+
+        if (thinking is not null)
+        {
+            result["thinking"] = thinking;
         }
 
         if (memory is not null)
@@ -128,7 +135,7 @@ public sealed record AssistantBody
 
     /// <summary>
     /// Keys are read in camelCase first, with the snake_case spelling as the fallback where one is
-    /// given; topic, avatar, instructions, model, memory, diary and proactivity have one spelling
+    /// given; topic, avatar, instructions, model, thinking, memory, diary and proactivity have one spelling
     /// only.
     /// </summary>
     public static AssistantBody fromJSON(Dictionary<string, object?> atts)
@@ -139,6 +146,7 @@ public sealed record AssistantBody
             avatar = Structs.str(Structs.field(atts, "avatar", null)),
             instructions = Structs.str(Structs.field(atts, "instructions", null)),
             model = Structs.str(Structs.field(atts, "model", null)),
+            thinking = Structs.str(Structs.field(atts, "thinking", null)),
             memory = Structs.list(
                 Structs.field(atts, "memory", null),
                 static value => Structs.body(value, MemoryStruct.fromJSON)
