@@ -72,34 +72,51 @@ public static class Daltalia
     public static void launch()
     {
         Updater.start();
-        boot = new BootPond();
-        boot.start();
+        startBoot();
     }
 
     /// <summary>
     /// Boots again from the start, for example after a load failure. Observers are reset first,
     /// which bumps Observers.generation, so work of the earlier boot is dropped when it lands.
+    /// The same user stays signed in, so the finished onboarding and the open assistant, which the
+    /// reset clears from the user defaults, are kept.
     /// </summary>
     public static void restartBoot()
+    {
+        var onboarded = isOnboardingComplete;
+        var assistantId = currentAssistantId;
+        endSession();
+        isOnboardingComplete = onboarded;
+        currentAssistantId = assistantId;
+        startBoot();
+    }
+
+    /// <summary>
+    /// Local sign-out: the session ends, user-scoped state is cleared and the boot runs again,
+    /// which finds no signed-in user and shows onboarding. The observers are reset while the old
+    /// user is still signed in, since the reset reads the old user id.
+    /// </summary>
+    public static void logout()
+    {
+        endSession();
+        Firebase.signOut();
+        SharedConstants.clearUserScopedData();
+        startBoot();
+    }
+
+    static void endSession()
     {
         MitraDelegate.markAppNotReady();
         deltaPoller.stop();
         DaltaliaAPI.resetInitialDataLoadFailed();
         Observers.reset();
         dashboardController = null;
-        boot = new BootPond();
-        boot.start();
     }
 
-    /// <summary>
-    /// Local sign-out: the session ends, user-scoped state is cleared and the boot runs again,
-    /// which finds no signed-in user and shows onboarding.
-    /// </summary>
-    public static void logout()
+    static void startBoot()
     {
-        Firebase.signOut();
-        SharedConstants.clearUserScopedData();
-        restartBoot();
+        boot = new BootPond();
+        boot.start();
     }
 
     /// <summary>
