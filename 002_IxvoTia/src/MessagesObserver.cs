@@ -143,6 +143,7 @@ namespace IxvoTia
 		{
 			var touched = new HashSet<string>();
 			var exchanges = new HashSet<string>();
+			var previewsChanged = false;
 			if (forcePublish != null) touched.Add(key(forcePublish));
 			foreach (var incoming in observeds)
 			{
@@ -168,7 +169,17 @@ namespace IxvoTia
 				touched.Add(threadKey);
 				if (incoming.isExchange) exchanges.Add(threadKey);
 				if (isNew && !incoming.syncPending) countNew(thread, stored);
+				// The assistant's preview line follows its newest showable message.
+				if (!incoming.syncPending && incoming.showsInPreview
+					&& Observers.assistants.assistant(incoming.raw.assistantId) is { } assistant
+					&& (assistant.lastMessageAt is not { } previewAt || incoming.raw.createdAt >= previewAt))
+				{
+					assistant.lastMessage = incoming.message;
+					assistant.lastMessageAt = incoming.raw.createdAt;
+					previewsChanged = true;
+				}
 			}
+			if (previewsChanged) Observers.assistants.onIndexLoaded();
 			foreach (var threadKey in touched) publish(threadKey);
 			// Collaborations are rebuilt from all their rows, so a new exchange row refreshes them
 			// for threads someone is watching.
