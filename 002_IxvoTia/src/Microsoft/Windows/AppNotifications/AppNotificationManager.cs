@@ -137,7 +137,7 @@ public sealed class AppNotificationManager
         writer.WriteString("Mitra");
         writer.WriteUInt32(replaces);
         // Icon named after the desktop file
-        writer.WriteString(Path.GetFileNameWithoutExtension(Taskbar.desktopFile));
+        writer.WriteString(Path.GetFileNameWithoutExtension(Microsoft.Windows.AppLifecycle.ActivationRegistrationManager.desktopFile));
         writer.WriteString(notification.texts.FirstOrDefault() ?? "");
         // With body-markup the server parses the body as markup, so message text is escaped to
         // stay literal.
@@ -145,7 +145,7 @@ public sealed class AppNotificationManager
         // Action pairs: "default" for a click, and inline reply where supported
         ArrayStart actions = writer.WriteArrayStart(DBusType.String);
         writer.WriteString("default");
-        writer.WriteString("Open".get_localized());
+        writer.WriteString("Open".localized);
         if (inlineable)
         {
             writer.WriteString("inline-reply");
@@ -156,7 +156,7 @@ public sealed class AppNotificationManager
         ArrayStart hints = writer.WriteDictionaryStart();
         writer.WriteDictionaryEntryStart();
         writer.WriteString("desktop-entry");
-        writer.WriteVariantString(Path.GetFileNameWithoutExtension(Taskbar.desktopFile));
+        writer.WriteVariantString(Path.GetFileNameWithoutExtension(Microsoft.Windows.AppLifecycle.ActivationRegistrationManager.desktopFile));
         writer.WriteDictionaryEntryStart();
         writer.WriteString("category");
         writer.WriteVariantString("im.received");
@@ -209,7 +209,7 @@ public sealed class AppNotificationManager
             AppNotification notification = this.notification(signal.Item1);
             if (notification is not null)
                 invoke(notification.arguments);
-        });
+        }, ObserverFlags.None);
         await bus.AddMatchAsync(match("NotificationReplied"), static (message, _) =>
         {
             Reader reader = message.GetBodyReader();
@@ -227,7 +227,7 @@ public sealed class AppNotificationManager
                 {
                     [button.inputId ?? input] = signal.Item2
                 });
-        });
+        }, ObserverFlags.None);
         await bus.AddMatchAsync(match("NotificationClosed"), static (message, _) => message.GetBodyReader().ReadUInt32(), (error, id, _, _) =>
         {
             if (error is not null)
@@ -242,7 +242,7 @@ public sealed class AppNotificationManager
                 if (tagged.TryGetValue(key, out uint shownId) && shownId == id)
                     tagged.Remove(key);
             }
-        });
+        }, ObserverFlags.None);
     }
 
     AppNotification notification(uint id)

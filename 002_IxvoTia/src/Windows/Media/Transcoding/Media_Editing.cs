@@ -285,7 +285,7 @@ namespace Windows.Media.Editing
 					"-hide_banner", "-nostdin", "-y", "-loglevel", "error",
 					"-progress", "pipe:1", "-nostats", "-f", "concat", "-safe", "0", "-i", clipList,
 				};
-				var filters = new System.Text.StringBuilder(
+				var filters = new global::System.Text.StringBuilder(
 					$"[0:v]scale={width}:{height}:force_original_aspect_ratio=decrease,pad={width}:{height}:(ow-iw)/2:(oh-ih)/2,setsar=1,fps={fps}");
 				int index = 1;
 				var overlays = OverlayLayers.SelectMany(layer => layer.Overlays).ToList();
@@ -341,7 +341,7 @@ namespace Windows.Media.Editing
 		/// <summary>Clip list with trims as concat directives.</summary>
 		private static string concat(List<MediaClip> clips)
 		{
-			var text = new System.Text.StringBuilder("ffconcat version 1.0\n");
+			var text = new global::System.Text.StringBuilder("ffconcat version 1.0\n");
 			foreach (var clip in clips)
 			{
 				text.Append($"file {quote(clip.path)}\n");
@@ -406,7 +406,7 @@ namespace Windows.Media.Editing
 				// after every frame is drawn, even if cancelled.
 				foreach (var image in images.Values) image.Dispose();
 			}
-			var text = new System.Text.StringBuilder("ffconcat version 1.0\n");
+			var text = new global::System.Text.StringBuilder("ffconcat version 1.0\n");
 			foreach (var (frame, held) in run)
 				text.Append($"file {quote(frame)}\nduration {number(held)}\n");
 			// The concat demuxer ignores the duration of the last entry, so the final frame is

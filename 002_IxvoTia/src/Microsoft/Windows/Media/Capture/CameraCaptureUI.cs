@@ -7,7 +7,7 @@ namespace Microsoft.Windows.Media.Capture;
 // Typed picker on linux: the camera window in the GTK process for photos, the file picker otherwise
 public sealed class CameraCaptureUI(Microsoft.UI.WindowId window)
 {
-    public async Task<Windows.Storage.StorageFile> CaptureFileAsync(CameraCaptureUIMode mode)
+    public async Task<global::Windows.Storage.StorageFile> CaptureFileAsync(CameraCaptureUIMode mode)
     {
         if (mode != CameraCaptureUIMode.Video && GtkThread.available)
         {
@@ -18,8 +18,8 @@ public sealed class CameraCaptureUI(Microsoft.UI.WindowId window)
                 (CameraWindow.Outcome outcome, string path) = await new CameraWindow(device).run();
                 // A capture without a path is treated like a failure and falls through to the
                 // picker.
-                if (outcome is CameraWindow.Outcome.captured && path is not null)
-                    return await Windows.Storage.StorageFile.GetFileFromPathAsync(path);
+                if (outcome is CameraWindow.Outcome.photo && path is not null)
+                    return await global::Windows.Storage.StorageFile.GetFileFromPathAsync(path);
                 if (outcome is CameraWindow.Outcome.canceled)
                     return null;
                 // Failed: fall through to the picker
