@@ -41,9 +41,9 @@ internal sealed class AssistantAudioCell : AEView {
 
   public override void layoutSubviews() {
     titleLabel.pen = new Pen(
-      FontMitra.medium(14 * Units.S),
+      FontDaltalia.medium(14 * Units.S),
       Theme.textTitle,
-      Alignment.topLeft
+      Alignment.left
     );
     ViewAcheron.topLeft(titleLabel, Units.s(20), 0, ViewAcheron.get_width(this) - Units.s(40), Units.s(20));
     if (audioView is null) { return; }

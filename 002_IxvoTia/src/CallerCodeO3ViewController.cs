@@ -54,8 +54,8 @@ namespace IxvoTia
             codeCard = new AEView();
             answerView = new AEView();
             declineView = new AEView();
-            answerIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.aspectFit };
-            declineIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.aspectFit };
+            answerIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
+            declineIcon = new ImageView(ImageDaltalia.daltalia("phone.fill")) { contentMode = ImageView.ContentMode.scaleAspectFit };
             tapDot = new AEView() { IsHitTestVisible = false };
         }
 
@@ -219,12 +219,12 @@ namespace IxvoTia
                 label.pen = new Pen(
                     FontDaltalia.regular(16 * Units.S),
                     Theme.textTitle,
-                    alignment: Acheron.Alignment.topLeft);
+                    alignment: Acheron.Alignment.left);
             }
             callerLabel.pen = new Pen(
                 FontDaltalia.regular(15 * Units.S),
                 Theme.textTitle,
-                alignment: Acheron.Alignment.topLeft);
+                alignment: Acheron.Alignment.left);
             foreach (Label badge in badges)
             {
                 badge.pen = new Pen(

@@ -120,7 +120,7 @@ namespace IxvoTia
             get => store.isSelecting;
             set => store.isSelecting = value;
         }
-        readonly AEButton deleteSelectedButton = AEButtonDaltalia.daltaliaSystem();
+        readonly AEButton deleteSelectedButton = AEButtonMitra.mitraSystem();
         readonly AEView bottomContainer = new();
         KeyboardDanceController? _dance;
         KeyboardDanceController dance => _dance ??= new KeyboardDanceController(this, tableView, () => new ComposerAccessoryView(composerPlaceholder));
@@ -1049,7 +1049,7 @@ namespace IxvoTia
             readonly ImageView plusView = new(ImageDaltalia.daltalia("plus")) { contentMode = ImageView.ContentMode.scaleAspectFit };
             readonly Label titleLabel = new();
 
-            public AddRuleCell() : base(AETableViewCell.Style.regular)
+            public AddRuleCell() : base(AETableViewCell.Style.@default)
             {
                 plusView.tintColor = Theme.checkmarkTint;
                 this.addSubview(plusView);
@@ -1060,7 +1060,7 @@ namespace IxvoTia
             public override void layoutSubviews()
             {
                 base.layoutSubviews();
-                titleLabel.pen = new Pen(font: FontDaltalia.regular(13 * Units.S), color: Theme.checkmarkTint, alignment: Alignment.leading);
+                titleLabel.pen = new Pen(font: FontDaltalia.regular(13 * Units.S), color: Theme.checkmarkTint, alignment: Alignment.natural);
                 plusView.left(ScreenSettings.rowInset, 0, Units.s(16), Units.s(16));
                 titleLabel.left(plusView.trailingEdge + Units.s(10), 0, this.width - plusView.trailingEdge - Units.s(10) - ScreenSettings.rowInset, Units.s(20));
             }
@@ -1235,7 +1235,7 @@ namespace IxvoTia
             };
             options.AddRange(BrowserPermissionMode.allCases.Select(mode => (mode.title, (BrowserPermissionMode?)mode)));
             foreach (var (title, mode) in options)
-                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.normal, action: () => setDaltaliaAccess(mode, group));
+                alert.addAction(current == mode ? title + " ✓" : title, style: Alert.ActionStyle.@default, action: () => setDaltaliaAccess(mode, group));
             alert.addAction("Cancel".localized, style: Alert.ActionStyle.cancel);
             alert.present(this);
         }
@@ -1373,7 +1373,7 @@ namespace IxvoTia
             tableView.separatorColor = Theme.separator;
 
             searchBar.placeholder = "Search memories".localized;
-            SearchBarDaltalia.applyCapsuleField(searchBar);
+            SearchBarMitra.applyCapsuleField(searchBar);
             searchBar.onTextChange = _ =>
             {
                 updateFilteredGroups();
@@ -1453,7 +1453,7 @@ namespace IxvoTia
         {
             base.colorSubviews();
             deleteSelectedButton.pen = new Pen(font: FontDaltalia.medium(15 * Units.S), color: Theme.textBold, alignment: Alignment.center);
-            tableView.headerPen = new Pen(font: FontDaltalia.medium(14 * Units.S), color: Theme.textSubtle, alignment: Alignment.leading);
+            tableView.headerPen = new Pen(font: FontDaltalia.medium(14 * Units.S), color: Theme.textSubtle, alignment: Alignment.natural);
         }
 
         bool showsSearchEmpty;

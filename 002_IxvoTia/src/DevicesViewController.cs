@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acheron;
-using Acheron.Acheron_cs;
 using Microsoft.UI.Xaml;
 
 namespace IxvoTia
@@ -86,10 +85,10 @@ namespace IxvoTia
             var isPrimary = device.id == Observers.user.user?.raw.primaryDeviceId;
             var isCurrent = device.id == DaltaliaAPI.deviceId;
 
-            var alert = new Alert(name(device), style: Alert.Style.action_sheet) { sourceView = cell };
+            var alert = new Alert(name(device), style: Alert.Style.actionSheet) { sourceView = cell };
             if (!isPrimary)
             {
-                alert.addAction("Make Primary".localized, Alert.ActionStyle.all,
+                alert.addAction("Make Primary".localized, Alert.ActionStyle.@default,
                     () => update(() => DaltaliaAPI.setPrimaryDevice(device.id)));
             }
             if (!isCurrent)
@@ -116,7 +115,7 @@ namespace IxvoTia
             catch (Exception)
             {
                 new Alert("Error".localized, "Couldn't update your devices. Please try again.".localized, Alert.Style.alert)
-                    .addAction("OK".localized, Alert.ActionStyle.all, null)
+                    .addAction("OK".localized, Alert.ActionStyle.@default, null)
                     .present(this);
             }
         }

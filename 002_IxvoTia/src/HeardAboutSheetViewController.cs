@@ -11,8 +11,8 @@ public class HeardAboutSheetViewController : DMViewController
     readonly List<HeardAboutOptionView> optionViews;
     Label titleLabel = new Label();
     Label noteLabel = new Label();
-    AEButton doneButton = AEButtonDaltalia.daltaliaGlass();
-    AEButton notNowButton = AEButtonDaltalia.daltaliaSystem();
+    AEButton doneButton = AEButtonMitra.mitraGlass();
+    AEButton notNowButton = AEButtonMitra.mitraSystem();
 
     /// <summary>
     /// Stays null until an option is tapped; Done is disabled until then.
@@ -115,7 +115,7 @@ public class HeardAboutSheetViewController : DMViewController
         if (!isUnanswered || presenter.presentedViewController != null) return;
         HeardAboutSheetViewController sheet = new HeardAboutSheetViewController()
         {
-            modalPresentationStyle = ModalPresentationStyle.formSheet,
+            modalPresentationStyle = ModalPresentationStyle.pageSheet,
             sheetDetents = [SheetDetent.@fixed(preferredHeight)]
         };
         presenter.present(sheet, animated: true, completion: null);

@@ -72,7 +72,7 @@ public static class ReferralInviteCardRenderer
 
             Pen headlinePen = new(FontDaltalia.book(82),
                 color: cream,
-                alignment: Alignment.Center,
+                alignment: Alignment.center,
                 lineSpacing: 6);
             string headline = "Calls handled\nyour way".localized;
             // Rounded up so the draw rect is never a fraction too short to hold the last line.
@@ -82,7 +82,7 @@ public static class ReferralInviteCardRenderer
 
             Pen codePen = new(FontDaltalia.medium(66),
                 color: cream,
-                alignment: Alignment.Leading,
+                alignment: Alignment.natural,
                 characterSpacing: 5);
             Size codeSize = codePen.size(code);
             // Pill width tracks the code's measured width plus 75pt padding each side, so long
@@ -106,14 +106,14 @@ public static class ReferralInviteCardRenderer
             double pitchSize = 36;
             Pen pitchPen = new(FontDaltalia.regular(pitchSize),
                 color: ColorAcheron.alpha(cream, 0.92),
-                alignment: Alignment.Center);
+                alignment: Alignment.center);
             // Shrink from 36 down to at most 22 until the pitch fits its rect.
             while (pitchSize > 22 && pitchPen.size(pitch, pitchRect.Width).Height > pitchRect.Height)
             {
                 pitchSize -= 1;
                 pitchPen = new(FontDaltalia.regular(pitchSize),
                     color: ColorAcheron.alpha(cream, 0.92),
-                    alignment: Alignment.Center);
+                    alignment: Alignment.center);
             }
             ImageContextShadow.shadow(context, shadowColor, 18, new Point(0, 4), shadowed =>
                 shadowed.draw(pitch, pitchRect, pitchPen));
@@ -121,7 +121,7 @@ public static class ReferralInviteCardRenderer
             const string footer = "getmitra.com";
             Pen footerPen = new(FontDaltalia.regular(38),
                 color: ColorAcheron.alpha(cream, 0.8),
-                alignment: Alignment.Leading,
+                alignment: Alignment.natural,
                 characterSpacing: 2);
             Size footerSize = footerPen.size(footer);
             ImageContextShadow.shadow(context, shadowColor, 18, new Point(0, 4), shadowed =>
