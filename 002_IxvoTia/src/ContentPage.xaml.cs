@@ -9,18 +9,10 @@ using System.Security.Cryptography;
 using Acheron;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml.Media.Imaging;
-<<<<<<< HEAD
-=======
-using Uno.Toolkit.UI;
->>>>>>> main
 using System.Collections.Concurrent;
 using System.Numerics;
 using Uno.UI;
 using Microsoft.UI.Xaml.Media;
-<<<<<<< HEAD
-=======
-using Uno.UI.RemoteControl;
->>>>>>> main
 using System.Threading.Channels;
 using System.Text.Json;
 using System.Net.Mime;

@@ -7,10 +7,7 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml;
-<<<<<<< HEAD
 
-=======
->>>>>>> main
 namespace IxvoTia
 {
 	/// <summary>
