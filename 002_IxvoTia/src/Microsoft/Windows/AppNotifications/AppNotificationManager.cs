@@ -137,7 +137,7 @@ public sealed class AppNotificationManager
         writer.WriteString("Mitra");
         writer.WriteUInt32(replaces);
         // Icon named after the desktop file
-        writer.WriteString(Path.GetFileNameWithoutExtension(ActivationRegistrationManager.desktopFile));
+        writer.WriteString(Path.GetFileNameWithoutExtension(Microsoft.Windows.AppLifecycle.ActivationRegistrationManager.desktopFile));
         writer.WriteString(notification.texts.FirstOrDefault() ?? "");
         // With body-markup the server parses the body as markup, so message text is escaped to
         // stay literal.
@@ -156,7 +156,7 @@ public sealed class AppNotificationManager
         ArrayStart hints = writer.WriteDictionaryStart();
         writer.WriteDictionaryEntryStart();
         writer.WriteString("desktop-entry");
-        writer.WriteVariantString(Path.GetFileNameWithoutExtension(ActivationRegistrationManager.desktopFile));
+        writer.WriteVariantString(Path.GetFileNameWithoutExtension(Microsoft.Windows.AppLifecycle.ActivationRegistrationManager.desktopFile));
         writer.WriteDictionaryEntryStart();
         writer.WriteString("category");
         writer.WriteVariantString("im.received");

@@ -377,7 +377,7 @@ internal sealed class Geolocator
 			// error is rethrown, so GeoClue does not keep it.
 			try
 			{
-				await client.set("DesktopId", Path.GetFileNameWithoutExtension(ActivationRegistrationManager.desktopFile));
+				await client.set("DesktopId", Path.GetFileNameWithoutExtension(Microsoft.Windows.AppLifecycle.ActivationRegistrationManager.desktopFile));
 				await client.set("RequestedAccuracyLevel", accuracy);
 				await client.set("DistanceThreshold", distance);
 				client.updates = await bus.AddMatchAsync(
