@@ -22,7 +22,8 @@ namespace IxvoTia
 		public readonly Published<HashSet<string>> memoryUpdatingAssistantIdsFlow = new([]);
 
 		/// <summary>
-		/// Neither deleted nor archived, oldest first.
+		/// Neither deleted nor archived, oldest first. The archived list is newest-changed first;
+		/// screens order either by activity themselves.
 		/// </summary>
 		public List<Assistant> assistants {
 			get => assistantsFlow.value;
@@ -87,7 +88,7 @@ namespace IxvoTia
 		{
 			var live = index.Values.Where(assistant => !assistant.deleted).ToList();
 			assistants = live.Where(assistant => !assistant.archived).OrderBy(assistant => assistant.raw.createdAt).ToList();
-			archivedAssistants = live.Where(assistant => assistant.archived).OrderByDescending(assistant => lastActivityDate(assistant)).ToList();
+			archivedAssistants = live.Where(assistant => assistant.archived).OrderByDescending(assistant => assistant.updatedAt).ToList();
 		}
 
 		/// <summary>
