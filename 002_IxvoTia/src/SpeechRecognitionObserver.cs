@@ -141,6 +141,9 @@ public sealed class SpeechRecognitionObserver
     {
         if (!isDictating) return;
         isDictating = false;
+        // The reader leaves its loop after the chunk it is reading (20 ms), since the session
+        // changed; the stream is closed only once no read is running on it.
+        if (reader is { } thread && thread != Thread.CurrentThread) thread.Join(200);
         stream?.Dispose();
         stream = null;
         reader = null;
@@ -157,7 +160,8 @@ public sealed class SpeechRecognitionObserver
         if (rest.Length > 0 && SpeechEngine.transcribe(rest, rest.Length) is { Length: > 0 } text)
             transcript = new DictationTranscript(join(transcript.finalized, text), "");
         var result = transcript.combined.Trim();
-        // Phrases still being recognised belong to the text that was just sent.
+        // Text of phrases still being recognised would come after the send; it is dropped rather
+        // than shown again in the emptied composer.
         epoch++;
         transcript = DictationTranscript.empty;
         return result;
