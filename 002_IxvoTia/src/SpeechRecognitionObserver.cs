@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Acheron;
 
 namespace IxvoTia;
@@ -58,6 +59,13 @@ public sealed class SpeechRecognitionObserver
     int epoch;
     readonly object phraseLock = new();
     readonly List<byte> phrase = [];
+    /// <summary>
+    /// Phrases are recognised one after another off the reader thread, so recording never waits
+    /// for the engine and the text keeps the order it was spoken in. Both are guarded by
+    /// phraseLock.
+    /// </summary>
+    Task recognition = Task.CompletedTask;
+    readonly List<(int epoch, string? text)> recognized = [];
 
     /// <summary>
     /// Starts dictation when it is off and stops it when it is on. completion gets null on
@@ -123,14 +131,7 @@ public sealed class SpeechRecognitionObserver
         // The last phrase is recognised after the microphone is closed; its text still belongs to
         // this session unless something newer started.
         var rest = takePhrase();
-        if (rest.Length > 0)
-        {
-            new Thread(() =>
-            {
-                var text = SpeechEngine.transcribe(rest, rest.Length);
-                DispatchQueue.main.async(() => appendPhrase(text, current));
-            }) { IsBackground = true, Name = "Dictation phrase" }.Start();
-        }
+        if (rest.Length > 0) recognize(rest, current);
         completion(null);
     }
 
@@ -157,8 +158,12 @@ public sealed class SpeechRecognitionObserver
     public string consumeTranscriptForSend()
     {
         var rest = takePhrase();
-        if (rest.Length > 0 && SpeechEngine.transcribe(rest, rest.Length) is { Length: > 0 } text)
-            transcript = new DictationTranscript(join(transcript.finalized, text), "");
+        if (rest.Length > 0) recognize(rest, epoch);
+        Task waiting;
+        lock (phraseLock) waiting = recognition;
+        // Bounded, so a stuck engine cannot hold the send for long.
+        waiting.Wait(TimeSpan.FromSeconds(5));
+        drainRecognized();
         var result = transcript.combined.Trim();
         // Text of phrases still being recognised would come after the send; it is dropped rather
         // than shown again in the emptied composer.
@@ -192,6 +197,30 @@ public sealed class SpeechRecognitionObserver
         }
     }
 
+    void recognize(byte[] bytes, int phraseEpoch)
+    {
+        lock (phraseLock)
+        {
+            recognition = recognition.ContinueWith(_ =>
+            {
+                var text = SpeechEngine.transcribe(bytes, bytes.Length);
+                lock (phraseLock) recognized.Add((phraseEpoch, text));
+                DispatchQueue.main.async(drainRecognized);
+            }, TaskScheduler.Default);
+        }
+    }
+
+    void drainRecognized()
+    {
+        List<(int epoch, string? text)> done;
+        lock (phraseLock)
+        {
+            done = recognized.ToList();
+            recognized.Clear();
+        }
+        foreach (var (phraseEpoch, text) in done) appendPhrase(text, phraseEpoch);
+    }
+
     static string join(string finalized, string text) => finalized.Length == 0 ? text : finalized.TrimEnd() + " " + text;
 
     void appendPhrase(string? text, int current)
@@ -208,7 +237,7 @@ public sealed class SpeechRecognitionObserver
     }
 
     /// <summary>
-    /// The reader thread: measures each chunk, collects the phrase, and sends a phrase to the
+    /// The reader thread: measures each chunk, collects the phrase, and hands a phrase to the
     /// engine at a pause or when it grows too long.
     /// </summary>
     void capture(Pulse pulse, int current)
@@ -262,10 +291,7 @@ public sealed class SpeechRecognitionObserver
             {
                 heardSpeech = false;
                 quietChunks = 0;
-                var phraseEpoch = epoch;
-                var bytes = takePhrase();
-                var text = SpeechEngine.transcribe(bytes, bytes.Length);
-                DispatchQueue.main.async(() => appendPhrase(text, phraseEpoch));
+                recognize(takePhrase(), epoch);
             }
         }
     }
