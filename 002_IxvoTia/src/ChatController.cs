@@ -18,19 +18,19 @@ public class ChatController {
       // posted asynchronously, so a read right after a background write may still see the old
       // text.
       if (!DispatchQueue.main.isCurrent) {
-        return DispatchQueue.main.sync(() => vc.realAccessoryView.daltaliaField.text);
+        return DispatchQueue.main.sync(() => vc.realAccessoryView.mitraField.text);
       }
-      return vc.realAccessoryView.daltaliaField.text;
+      return vc.realAccessoryView.mitraField.text;
     }
     set {
       if (DispatchQueue.main.isCurrent) {
         foreach (var accessory in vc.accessories) {
-          accessory.daltaliaField.text = value;
+          accessory.mitraField.text = value;
         }
       } else {
         DispatchQueue.main.async(() => {
           foreach (var accessory in vc.accessories) {
-            accessory.daltaliaField.text = value;
+            accessory.mitraField.text = value;
           }
         });
       }
@@ -46,7 +46,7 @@ public class ChatController {
     set {
       _attachments = value;
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.attachments = value;
+        accessory.mitraField.attachments = value;
       }
       vc.reloadAccessory();
     }
@@ -65,7 +65,7 @@ public class ChatController {
   }
 
   public void enterDraftThread() {
-    vc.chatSpace.apply(ChatCommand.setAssistant(null));
+    vc.chatSpace.apply([ChatCommand.setAssistant(null)]);
     vc.refreshComposerPlaceholder(null);
     var receptionistId = Observers.assistants.receptionistId;
     if (receptionistId != null) {
@@ -77,7 +77,7 @@ public class ChatController {
     Observers.speechRecognition.onTranscriptUpdate = transcript => {
       dictationMessage = transcript.combined;
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.setDictationTranscript(transcript);
+        accessory.mitraField.setDictationTranscript(transcript);
       }
       vc.reloadAccessory();
       if (!transcript.isEmpty) {
@@ -90,13 +90,13 @@ public class ChatController {
 
     Observers.speechRecognition.onAudioLevelUpdate = levels => {
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.updateAudioLevels(levels);
+        accessory.mitraField.updateAudioLevels(levels);
       }
     };
 
     Observers.speechRecognition.onPreparingChange = isPreparing => {
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.setDictationPreparing(isPreparing);
+        accessory.mitraField.setDictationPreparing(isPreparing);
       }
     };
 
@@ -243,7 +243,7 @@ public class ChatController {
       // value, so a send that never added one removes nothing.
       if (pendingMessageId is { } failedId) {
         Observers.messages.removePending(targetId, failedId);
-        vc.chatSpace.apply(ChatCommand.cancelPending(failedId));
+        vc.chatSpace.apply([ChatCommand.cancelPending(failedId)]);
       }
       // Puts the text, attachments and reply target back into the composer so a failed send loses
       // nothing. The values were captured before clearInput wiped the shared state.
@@ -288,7 +288,7 @@ public class ChatController {
           (vc.presentedViewController ?? vc).present(browser);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -321,7 +321,7 @@ public class ChatController {
           Daltalia.rootShell?.activityViewController?.navigateTo(observable);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -329,7 +329,7 @@ public class ChatController {
       // The editor's onClose calls finish. editorPresented keeps the finally block from running
       // finish a second time while the editor is still open.
       var editorPresented = false;
-      Action finish = () => vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+      Action finish = () => vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       try {
         if (vc.chatSpace.currentAssistantId != assistantId) {
           return;
@@ -420,7 +420,7 @@ public class ChatController {
         selection.connectorChanges = trustedCardActions.takeConnectorChanges();
         await sendCardAction(selection, assistantId);
       } else {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -433,13 +433,13 @@ public class ChatController {
     var userMessage = selection.responseText.Trim();
     try {
       if (refuseIfAccessPaused()) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       // Blank ids or a blank response after trimming are rejected before any user check. Only the
       // card selection is cleared; finishCardAction still runs in the finally block.
       if (cardId.Length == 0 || actionId.Length == 0 || userMessage.Length == 0) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       var userId = Observers.user.userId;
@@ -523,14 +523,14 @@ public class ChatController {
         currentMessageId,
         messageData.id,
         sentAt.timeIntervalSince1970,
-        inProgressCall: true,
+        express: true,
         onDequeued: () => dequeued.TrySetResult());
       Postman.endMessageInsert(insertReservationId);
       // Waits until the outbox has dequeued the post, so the finally block marks the card action
       // finished only after delivery starts.
       await dequeued.Task;
     } finally {
-      vc.chatSpace.apply(ChatCommand.finishCardAction(assistantId, cardId));
+      vc.chatSpace.apply([ChatCommand.finishCardAction(assistantId, cardId)]);
     }
   }
 
@@ -540,7 +540,7 @@ public class ChatController {
       return;
     }
     var wrapper = new AENavigationController(editor) {
-      modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+      modalPresentationStyle = ModalPresentationStyle.popover,
       preferredContentSize = new Windows.Foundation.Size(Units.s(560), Units.s(460))
     };
     editor.navigationItem.leftBarButtonItem = new BarButtonItem(StringAcheron.get_localized("Cancel"), null, null, BarButtonItem.Style.plain, () => editor.dismiss(true));
@@ -587,7 +587,7 @@ public class ChatController {
     try {
       // Each file is copied into its own uuid folder, so two files with the same name never
       // collide.
-      var safeDir = Path.Combine(Acheron.Acheron.directory, "Documents", StringAcheron.uuid());
+      var safeDir = Path.Combine(Acheron.AcheronApp.directory, "Documents", StringAcheron.uuid());
       Directory.CreateDirectory(safeDir);
       var filename = Path.GetFileName(url.LocalPath);
       var finalPath = Path.Combine(safeDir, filename);
@@ -596,7 +596,7 @@ public class ChatController {
       ChatAttachment.AttachmentType type;
       Image? previewImage = null;
       // An image that fails to decode falls back to a plain file attachment without a preview.
-      switch (AttachmentKindDaltalia.fromExtension(Path.GetExtension(filename).TrimStart('.'))) {
+      switch (AttachmentKindMitra.fromExtension(Path.GetExtension(filename).TrimStart('.'))) {
       case AttachmentKind.image: {
         if (await Image.decode(await File.ReadAllBytesAsync(finalPath)) is { } image) {
           type = ChatAttachment.AttachmentType.image;
@@ -715,7 +715,7 @@ public class ChatController {
         inputMessage = transcript;
         dictatedMessage = transcript;
       } else {
-        inputMessage = vc.realAccessoryView.daltaliaField.text.Trim();
+        inputMessage = vc.realAccessoryView.mitraField.text.Trim();
       }
 
       // An empty send clears the composer only when not dictating, so a blank tap during dictation
@@ -749,7 +749,7 @@ public class ChatController {
     vc.present(
       new CreditTopUpPopupViewController {
         outOfCredits = Observers.user.creditsLeft <= 0,
-        modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+        modalPresentationStyle = ModalPresentationStyle.popover,
         preferredContentSize = CreditTopUpPopupViewController.desktopSize
       }
     );
@@ -785,13 +785,13 @@ public class ChatController {
     stopRecording(() => { });
     clearDictationContent();
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.text = "";
+      accessory.mitraField.text = "";
     }
   }
 
   private void setDictating(bool value) {
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.isDictating = value;
+      accessory.mitraField.isDictating = value;
       accessory.isDictating = value;
     }
   }
@@ -799,7 +799,7 @@ public class ChatController {
   private void clearDictationContent() {
     dictationMessage = "";
     foreach (var accessory in vc.accessories) {
-      accessory.daltaliaField.setDictationTranscript(DictationTranscript.empty);
+      accessory.mitraField.setDictationTranscript(DictationTranscript.empty);
     }
   }
 
@@ -872,7 +872,7 @@ public class ChatController {
   }
 
   public void insertContactMention(Contact contact) {
-    var currentText = vc.realAccessoryView.daltaliaField.textView.text;
+    var currentText = vc.realAccessoryView.mitraField.textView.text;
     // Only the first '@' is used. Everything after it is replaced by the contact name and a
     // trailing space.
     var atIndex = currentText.IndexOf('@');
@@ -880,7 +880,7 @@ public class ChatController {
       var beforeAt = currentText.Substring(0, atIndex + 1);
       var newText = beforeAt + contact.displayName + " ";
       foreach (var accessory in vc.accessories) {
-        accessory.daltaliaField.textView.text = newText;
+        accessory.mitraField.textView.text = newText;
       }
     }
     vc.hideContactMentionsView();
@@ -940,7 +940,7 @@ public class ChatController {
           Observers.messages.releaseTapback(messageId);
         }
       },
-      error: () => {
+      failure: () => {
         if (pendingTapbacks.ContainsKey(messageId)) {
           // A newer tap took over — its own save outcome decides the display.
           return;

@@ -1,4 +1,7 @@
-using DaltaliaCore;
+using Acheron;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
 
 namespace IxvoTia;
 
@@ -14,14 +17,14 @@ public sealed class CollaborationCell : ChatCell
     public static double contentHeight => Units.s(80);
     public long? messageId { get; private set; }
 
-    readonly AEButton surface = AEButtonDaltalia.daltaliaCustom();
+    readonly AEButton surface = AEButtonMitra.mitraCustom();
     readonly CollaborationParticipantsView participants = new();
     readonly Label titleLabel = new();
     readonly Label topicLabel = new();
     readonly TypingDots typing = new();
     readonly ImageView chevron = new(ImageDaltalia.daltalia("chevron.forward"))
     {
-        contentMode = ContentMode.scaleAspectFit,
+        contentMode = ImageView.ContentMode.scaleAspectFit,
     };
 
     public CollaborationCell()

@@ -17,7 +17,7 @@ public abstract record ConnectorOAuthCallback {
   public static ConnectorOAuthCallback? fromURL(Uri url, ConnectorProvider expectedProvider, string expectedConnectionId) {
     // Only links with the app's own scheme and the connectors host are read; anything else gives
     // null, which the caller reports as an invalid callback.
-    if (url.Scheme.ToLowerInvariant() != "daltalia" || url.Host.ToLowerInvariant() != "connectors") return null;
+    if (url.Scheme.ToLowerInvariant() != "mitra" || url.Host.ToLowerInvariant() != "connectors") return null;
     var query = new Dictionary<string, string>();
     foreach (var pair in url.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) {
       var equals = pair.IndexOf('=');
@@ -215,7 +215,7 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.FormSheet };
+      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
       from.present(navigationController, animated: true);
     }
   }
@@ -259,7 +259,7 @@ public partial class ConnectorAuthorizationController {
 
   void presentWebAuthorization(ConnectorAuthorization authorization, ConnectorProvider provider, Uri url) {
     WebAuthenticationSession? webSession = null;
-    webSession = new WebAuthenticationSession(url, callbackURLScheme: "daltalia",
+    webSession = new WebAuthenticationSession(url, callbackURLScheme: "mitra",
       (callbackURL, error) => DispatchQueue.main.@async(() => {
         // The callback arrives on another thread and may belong to a session that was replaced or
         // released. Only the session still stored here may finish, which keeps finish to one call
@@ -347,7 +347,7 @@ public partial class ConnectorAuthorizationController {
       field.isSecureTextEntry = true;
       field.autocorrection = false;
     });
-    alert.addAction("Cancel".localized, style: Alert.ActionStyle.Cancel, () => finish(null, ConnectorAuthorizationController.AuthorizationError.cancelled));
+    alert.addAction("Cancel".localized, style: Alert.ActionStyle.cancel, () => finish(null, ConnectorAuthorizationController.AuthorizationError.cancelled));
     void submit(ConnectorGranolaKeyScope scope) {
       var value = alert.textFields.FirstOrDefault()?.text.Trim() ?? "";
       // The key is trimmed first, so a key of only spaces counts as empty and ends the attempt.
@@ -357,8 +357,8 @@ public partial class ConnectorAuthorizationController {
       }
       ConnectorAPI.submitAPIKey(authorization, value, scope, connection => finish(connection, null), reason => finish(null, error(reason)));
     }
-    alert.addAction("Personal key".localized, style: Alert.ActionStyle.Default, () => submit(ConnectorGranolaKeyScope.personal));
-    alert.addAction("Workspace key".localized, style: Alert.ActionStyle.Default, () => submit(ConnectorGranolaKeyScope.workspace));
+    alert.addAction("Personal key".localized, style: Alert.ActionStyle.@default, () => submit(ConnectorGranolaKeyScope.personal));
+    alert.addAction("Workspace key".localized, style: Alert.ActionStyle.@default, () => submit(ConnectorGranolaKeyScope.workspace));
     alert.present(from);
   }
 

@@ -12,7 +12,7 @@ public static class MacModalAffordance
         // exactly 600.
         get
         {
-            var available = Mitra.window?.view.width ?? Units.s(632);
+            var available = Daltalia.window?.view.width ?? Units.s(632);
             return Math.Min(Units.s(600), available - Units.s(32));
         }
     }
@@ -22,7 +22,7 @@ public static class MacModalAffordance
         // Adds a close button to form-sheet navigation controllers just before they are shown.
         AEWindow.willPresent = controller =>
         {
-            if (controller.modalPresentationStyle != ModalPresentationStyle.formSheet ||
+            if (controller.modalPresentationStyle != ModalPresentationStyle.pageSheet ||
                 controller is not AENavigationController navigation)
             {
                 return;

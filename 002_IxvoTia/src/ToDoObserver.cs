@@ -242,7 +242,7 @@ namespace IxvoTia
 
                 //! the assistant behind the current chat names the permission
                 //! prompt; falls back to the generic "Daltalia" outside one
-                var label = DaltaliaWebPresenter.assistantName(
+                var label = MitraWebPresenter.assistantName(
                                 command.GetValueOrDefault("assistant_id") is {} hinted
                                 && Guid.TryParse(hinted, out _)
                                     ? hinted.ToLowerInvariant()
@@ -250,7 +250,7 @@ namespace IxvoTia
                             ?? "Daltalia".localized;
 
                 var prompt = new PermissionPromptViewController(permType, action, command, label, notificationTitle, notificationBody);
-                prompt.modalPresentationStyle = ModalPresentationStyle.overCurrentContext;
+                prompt.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
                 // The prompt cannot be dismissed by swiping; it ends only through onResult.
                 prompt.isModalInPresentation = true;
                 prompt.sheetDetents = new[] { SheetDetent.@fixed(PermissionPromptViewController.preferredHeight(permType, action, command, label, notificationTitle, notificationBody)) };
