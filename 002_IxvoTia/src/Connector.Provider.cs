@@ -276,7 +276,7 @@ public static class ConnectorProviderExtensions {
 	public static List<ConnectorProvider> firstParty =>
 		allCases.Where(provider =>
 			provider is not (ConnectorProvider.googleWorkspace or ConnectorProvider.microsoft365 or ConnectorProvider.discord)
-				and not (ConnectorProvider.mcp or ConnectorProvider.customMCP)
+				and not ConnectorProvider.mcp
 		).ToList();
 
 	public static bool plaidHiddenPendingProductionApproval => true;

@@ -215,8 +215,8 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.FormSheet };
-      from.present(navigationController, animated: true);
+      var navigation = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.FormSheet };
+      from.present(navigation, animated: true);
     }
   }
 
@@ -373,6 +373,8 @@ public partial class ConnectorAuthorizationController {
 
   public sealed partial class AuthorizationError : Exception {
     public readonly Code code;
+
+    public AuthorizationError(Code code) : base(code.ToString()) { this.code = code; }
 
     public enum Code {
       alreadyRunning,

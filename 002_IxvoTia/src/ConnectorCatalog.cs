@@ -309,7 +309,7 @@ namespace IxvoTia {
         public bool needsAttention {
             get {
                 if (this.liveDesktopIssue != null || this.isMacOffline) return true;
-                return this.connection?.status is ConnectorStatus.needsReauth or ConnectorStatus.paused or ConnectorStatus.error;
+                return this.connection?.status is ConnectorStatus.reauthorizationRequired or ConnectorStatus.suspended or ConnectorStatus.error;
             }
         }
 

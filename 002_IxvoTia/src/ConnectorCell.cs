@@ -92,13 +92,13 @@ namespace IxvoTia
         }
 
         // Trailing offset of the access label: past the chevron (rowInset + 16), then an 8pt gap.
-        public static double accessDx => -(ScreenSettings.get_rowInset() + Units.s(16)) - Units.s(8);
+        public static double accessDx => -(ScreenSettings.rowInset + Units.s(16)) - Units.s(8);
 
         public override void layoutSubviews()
         {
             base.layoutSubviews();
             double tile = Units.s(28);
-            double pad = ScreenSettings.get_rowInset();
+            double pad = ScreenSettings.rowInset;
             double gap = Units.s(4);
             ViewAcheron.left(iconBackgroundView, pad, 0, tile, tile);
             ViewMitraTheme.applyFixedCorners(iconBackgroundView, Units.s(6));
@@ -117,7 +117,7 @@ namespace IxvoTia
                 : !ViewAcheron.get_isHidden(accessLabel) ? ViewAcheron.get_width(this) + accessDx
                 : !ViewAcheron.get_isHidden(openIcon) ? ViewAcheron.get_leadingEdge(openIcon) : ViewAcheron.get_width(this) - pad;
             double titleLeft = pad + tile + Units.s(12);
-            titleLabel.pen = new Pen(FontSettings.get_rowTitle(), Theme.textBold, Alignment.justified, null, 0, 1.0, false, false);
+            titleLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, Alignment.justified, null, 0, 1.0, false, false);
             // Example: accessEdge 300 and titleLeft 56 give the title at most 300-56-8 = 236pt,
             // and a narrower text uses its own width.
             double titleW = Math.Min(titleLabel.pen.size(titleLabel.text ?? "").Width, accessEdge - titleLeft - Units.s(8));

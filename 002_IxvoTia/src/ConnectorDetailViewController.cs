@@ -137,7 +137,7 @@ namespace IxvoTia
             // still counts as supported.
             return account.capabilities.canWrite
                 && !connection.readOnly
-                && connection.providerWriteAccess != ConnectorProviderWriteAccess.unknown
+                && connection.providerWriteAccess != ConnectorProviderWriteAccess.notSupported
                 && connection.providerWriteAccess != ConnectorProviderWriteAccess.unavailable;
         }
 
@@ -532,10 +532,6 @@ namespace IxvoTia
 
         private string accountCaption(ConnectorCatalogItem account)
         {
-            if (account.authFlow == ConnectorAuthFlow.none)
-            {
-                return null;
-            }
             ConnectorStatus? status = account.connection?.status;
             if (!status.HasValue || status.Value == ConnectorStatus.connected)
             {
@@ -605,7 +601,7 @@ namespace IxvoTia
             busySpinner.isHidden = true;
             view.addSubview(busySpinner);
 
-            NotificationCenter.publisher(NotificationAppStoreObserver.get_subscriptionStateDidChange())
+            NotificationCenter.publisher(NotificationAppStoreObserver.subscriptionStateDidChange)
                 .sink(scope, _ => controller.refresh());
 
             refreshTimer.configure(20d, () =>
@@ -619,7 +615,7 @@ namespace IxvoTia
                 controller.refresh();
             });
 
-            NotificationCenter.publisher(ConnectorNotifications.get_desktopMessagingStatusDidChange())
+            NotificationCenter.publisher(ConnectorNotifications.desktopMessagingStatusDidChange)
                 .sink(scope, _ =>
                 {
                     if (view.XamlRoot == null)

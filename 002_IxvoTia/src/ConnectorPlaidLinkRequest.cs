@@ -11,6 +11,8 @@ public sealed partial class ConnectorPlaidLinkError : Exception
 {
     public readonly Code code;
 
+    public ConnectorPlaidLinkError(Code code) : base(code.ToString()) { this.code = code; }
+
     /// <summary>
     /// Each accessor builds a new instance, so thrown errors never share stack state.
     /// </summary>

@@ -29,7 +29,7 @@ public sealed class TelegramLinkWrapper : FirebaseWrapper {
         => send("connectors/telegram/password", new Dictionary<string, object> { ["password"] = password }, 90, success, failure);
 
     void send(string path, Dictionary<string, object> @params, double timeout, Action<TelegramLinkStatus> success, Action<string> failure) {
-        requestJSON(path, ConnectorMethod.Post, @params: @params, retry: true, timeout: timeout, success: json => success(new TelegramLinkStatus(json)), failure: failure);
+        requestJSON(path, ConnectorMethod.post, @params: @params, retry: true, timeout: timeout, success: json => success(new TelegramLinkStatus(json)), failure: failure);
     }
 }
 
@@ -42,12 +42,12 @@ public sealed class WhatsAppLinkWrapper : FirebaseWrapper {
 
     public void link(string phone, Action<WhatsAppLinkStatus> success, Action<string> failure) {
         // Starting the pairing can take up to 270 seconds; status polls get 60.
-        requestJSON("connectors/whatsapp/link", ConnectorMethod.Post, @params: new Dictionary<string, object> { ["phone"] = phone }, retry: true, timeout: 270,
+        requestJSON("connectors/whatsapp/link", ConnectorMethod.post, @params: new Dictionary<string, object> { ["phone"] = phone }, retry: true, timeout: 270,
                     success: json => success(new WhatsAppLinkStatus(json)), failure: failure);
     }
 
     public void status(Action<WhatsAppLinkStatus> success, Action<string> failure) {
-        requestJSON("connectors/whatsapp/status", ConnectorMethod.Post, @params: new Dictionary<string, object>(), retry: true, timeout: 60,
+        requestJSON("connectors/whatsapp/status", ConnectorMethod.post, @params: new Dictionary<string, object>(), retry: true, timeout: 60,
                     success: json => success(new WhatsAppLinkStatus(json)), failure: failure);
     }
 }
@@ -63,7 +63,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
         => ConnectorConnection.fromJSON((Dictionary<string, object>?)json.map("connection") ?? json);
 
     public void catalog(Action<List<ConnectorCatalogItem>, List<string>> success, Action<string> failure) {
-        requestJSON("connectors", ConnectorMethod.Get, retry: true, success: json => {
+        requestJSON("connectors", ConnectorMethod.get, retry: true, success: json => {
             // A missing connectors list counts as empty. One catalog entry may expand into several
             // accounts.
             var services = ((List<Dictionary<string, object>>?)json.maps("connectors") ?? new List<Dictionary<string, object>>())
@@ -79,7 +79,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
     /// which Manual setup shows for copying.
     /// </summary>
     public void probeMcp(string url, Action<McpProbe> success, Action<string> failure) {
-        requestJSON("connectors/mcp/probe", ConnectorMethod.Post, @params: new Dictionary<string, object> { ["url"] = url }, retry: true, timeout: 60,
+        requestJSON("connectors/mcp/probe", ConnectorMethod.post, @params: new Dictionary<string, object> { ["url"] = url }, retry: true, timeout: 60,
                     success: json => {
                         var probe = McpProbe.fromJSON(json);
                         // An answer missing any of the three steps is reported as a failure rather
@@ -100,7 +100,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
         if (!string.IsNullOrEmpty(apiKey)) @params["api_key"] = apiKey;
         if (!string.IsNullOrEmpty(clientId)) @params["client_id"] = clientId;
         if (!string.IsNullOrEmpty(clientSecret)) @params["client_secret"] = clientSecret;
-        requestJSON("connectors/mcp/connect", ConnectorMethod.Post, @params: @params, retry: true, timeout: 60, success: json => {
+        requestJSON("connectors/mcp/connect", ConnectorMethod.post, @params: @params, retry: true, timeout: 60, success: json => {
             var serviceJson = (Dictionary<string, object>?)json.map("connector");
             var service = serviceJson != null ? ConnectorCatalogItem.fromJSON(serviceJson) : null;
             if (service == null) { failure(StringAcheron.get_localized("The connector response was invalid.")); return; }
@@ -116,7 +116,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
     }
 
     void start(string path, Dictionary<string, object> @params, Action<ConnectorStartResult> success, Action<string> failure) {
-        requestJSON(path, ConnectorMethod.Post, @params: @params, retry: true, success: json => {
+        requestJSON(path, ConnectorMethod.post, @params: @params, retry: true, success: json => {
             var result = ConnectorStartResult.fromJSON(json);
             if (result == null) { failure(StringAcheron.get_localized("The connector response was invalid.")); return; }
             success(result);
@@ -124,7 +124,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
     }
 
     void connection(string path, Dictionary<string, object> @params, Action<ConnectorConnection> success, Action<string> failure) {
-        requestJSON(path, ConnectorMethod.Post, @params: @params, retry: true, success: json => {
+        requestJSON(path, ConnectorMethod.post, @params: @params, retry: true, success: json => {
             var connection = connectionOf(json);
             if (connection == null) { failure(StringAcheron.get_localized("The connector response was invalid.")); return; }
             success(connection);
@@ -169,7 +169,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
     public void disconnect(string id, Action<ConnectorConnection> success, Action<string> failure, string expectedGeneration = null) {
         // Unlike the other connection calls, a missing connection here is not a failure: success
         // receives null.
-        requestJSON("connectors/disconnect", ConnectorMethod.Post, @params: withGeneration(new Dictionary<string, object> { ["connector_id"] = id }, expectedGeneration), retry: true, success: json => {
+        requestJSON("connectors/disconnect", ConnectorMethod.post, @params: withGeneration(new Dictionary<string, object> { ["connector_id"] = id }, expectedGeneration), retry: true, success: json => {
             var cj = (Dictionary<string, object>?)json.map("connection");
             success(cj != null ? ConnectorConnection.fromJSON(cj) : null);
         }, failure: failure);
@@ -188,7 +188,7 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
     /// back the raw answer.
     /// </summary>
     public void authorizationBootstrap(ConnectorAuthorization authorization, Action<Dictionary<string, object>> success, Action<string> failure)
-        => requestJSON(authorization.startPath, ConnectorMethod.Post, @params: new Dictionary<string, object> { ["connector_id"] = authorization.connectionId }, retry: true, success: success, failure: failure);
+        => requestJSON(authorization.startPath, ConnectorMethod.post, @params: new Dictionary<string, object> { ["connector_id"] = authorization.connectionId }, retry: true, success: success, failure: failure);
 
     /// <summary>Exchanges the public token server-side before replacing the item.</summary>
     public void completePlaid(ConnectorAuthorization authorization, string publicToken, Action<ConnectorConnection> success, Action<string> failure)

@@ -26,7 +26,7 @@ public class ConnectorsViewController : SettingsTableViewController
 	string searchQuery = "";
 	readonly AETimer refreshTimer = new AETimer();
 	const string sharingInfoSeenKey = "hasSeenConnectorInfoCards";
-	readonly IReadOnlyList<PermissionType> permissionTypes = PermissionTypeDaltalia.allCases;
+	readonly IReadOnlyList<PermissionType> permissionTypes = PermissionTypeDaltalia.get_allCases();
 	List<ConnectorListRow> rows = new List<ConnectorListRow>();
 	readonly BarButtonItem filterButton = new BarButtonItem(null, null, null, default(BarButtonItem.Style), null);
 	List<ConnectorCategory> filterableCategories = new List<ConnectorCategory>();
@@ -44,20 +44,20 @@ public class ConnectorsViewController : SettingsTableViewController
 		var devices = permissionTypes.Select(ConnectorListRow.device).ToList();
 		// Connectors whose auth flow is daltalia are only listed when they link anywhere; providers
 		// unavailable to the user are dropped.
-		var connectors = ConnectorRow.rows(catalog, ConnectorSurfaceExtensions.allCases.ToList()).Where(row => row.item.provider.isAvailableToUser && (row.item.authFlow != ConnectorAuthFlow.daltalia || row.item.linksAnywhere)).SelectMany(row =>
+		var connectors = ConnectorRow.rows(catalog, ConnectorSurface.allCases.ToList()).Where(row => row.item.provider.isAvailableToUser && (row.item.authFlow != ConnectorAuthFlow.desktop || row.item.linksAnywhere)).SelectMany(row =>
 		{
 			// A surface that carries a desktop call app gets a second row right after its
 			// connector row, so the two stay adjacent.
-			if (DesktopCallAppDaltalia.allCases.Cast<DesktopCallApp?>().FirstOrDefault(app => DesktopCallAppDaltalia.carrier(app.Value) == row.surface) is { } app)
+			if (DesktopCallApp.allCases.Cast<DesktopCallApp?>().FirstOrDefault(app => app.Value.carrier == row.surface) is { } app)
 				return new[] { ConnectorListRow.connector(row), ConnectorListRow.desktopCalls(app, row) };
 			return new[] { ConnectorListRow.connector(row) };
 		}).ToList();
-		var all = new List<ConnectorListRow> { ConnectorListRow.phone, ConnectorListRow.browser, ConnectorListRow.daltaliaLink };
+		var all = new List<ConnectorListRow> { ConnectorListRow.phone, ConnectorListRow.browser, ConnectorListRow.mitraLink };
 		all.AddRange(devices);
 		all.AddRange(connectors);
 		// Only categories that actually have rows are offered in the filter, in the order of
 		// allCases.
-		filterableCategories = ConnectorCategoryMitra.allCases.Where(category => all.Any(row => row.category == category)).ToList();
+		filterableCategories = ConnectorCategory.allCases.Where(category => all.Any(row => row.category == category)).ToList();
 		// A filter whose category no longer has any rows is cleared; otherwise the list would stay
 		// empty with no way to pick that category again.
 		if (categoryFilter is { } active && !filterableCategories.Contains(active))
@@ -238,7 +238,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		if (rowData is ConnectorListRow.Connector { row: { } row })
 		{
 			var connectorCell = tableView.dequeue<ConnectorCell>("connectorCell", () => new ConnectorCell());
-			connectorCell.load(row, animated: false);
+			connectorCell.load(row, locked: false);
 			return connectorCell;
 		}
 		var cell = tableView.dequeue<PermissionCell>("permissionCell", () => new PermissionCell());
@@ -308,7 +308,7 @@ public class ConnectorsViewController : SettingsTableViewController
 		// of range.
 		foreach (var index in tableView.visibleIndexPaths.Where(index => index.section < rows.Count))
 			if (rows[index.section] is ConnectorListRow.Connector { row: { } row } && tableView.cellForRow(index) is ConnectorCell cell)
-				cell.load(row, animated: false);
+				cell.load(row, locked: false);
 	}
 
 	public void showError(string message)

@@ -1,4 +1,5 @@
 using Acheron;
+using static IxvoTia.DaltaliaAPI;
 
 namespace IxvoTia;
 

@@ -590,6 +590,7 @@ public partial class DesktopMessaging {
  public enum Kind { unavailable, subscriptionInactive, whatsAppLoading,
  whatsAppReconnect, whatsAppOffline }
  public readonly Kind kind;
+ public Failure(Kind kind) : base(kind.ToString()) { this.kind = kind; }
  }
  static Dictionary<string, object> identity(DesktopMessagingConnection connection) => new() {
  ["connector_id"] = connection.id, ["device_id"] = DaltaliaAPI.deviceId, ["generation"] = connection.generation};

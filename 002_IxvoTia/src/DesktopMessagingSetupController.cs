@@ -23,7 +23,7 @@ public class DesktopMessagingSetupController : SetupRowViewController
     {
         this.provider = provider;
         this.sessionId = sessionId;
-        title = provider.displayName();
+        title = provider.displayName;
         onTap = () => onConnect?.Invoke();
     }
 
@@ -102,9 +102,9 @@ public class DesktopMessagingSetupController : SetupRowViewController
     {
         // Only the not-linked failure for WhatsApp gets a specific hint; every other error shows
         // the generic message.
-        var message = error is DesktopMessaging.Failure failure && failure.kind == DesktopMessaging.FailureKind.notLinked && provider == ConnectorProvider.whatsapp
+        var message = error is DesktopMessaging.Failure failure && failure.kind == DesktopMessaging.Failure.Kind.whatsAppReconnect && provider == ConnectorProvider.whatsapp
             ? "WhatsApp calls go through the WhatsApp account linked in Mitra on your computer. Link WhatsApp first.".localized
             : "Something went wrong. Please try again.".localized;
-        new Alert(provider.displayName(), message, Alert.Style.alert).addAction("OK".localized).present(this);
+        new Alert(provider.displayName, message, Alert.Style.alert).addAction("OK".localized).present(this);
     }
 }

@@ -36,7 +36,7 @@ namespace IxvoTia {
 		
 		public override void colorSubviews() {
 			base.colorSubviews();
-			primaryButton.fillColor = ColorMitra.get_mitraAccent();
+			primaryButton.fillColor = ColorMitra.mitraAccent;
 			linkSpinner.color = ColorAcheron.white;
 			emailView.applyInputSurface();
 		}
