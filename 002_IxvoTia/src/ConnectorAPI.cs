@@ -38,10 +38,9 @@ public static class ConnectorAPI
   public static HashSet<PermissionType> connectedDeviceApps =>
     (deviceAppsOwner == owner ? new HashSet<PermissionType>(deviceApps) : new HashSet<PermissionType>())
       .Concat(Enum.GetValues<PermissionType>().Where(app =>
-        app != PermissionType.none &&
         (app.hasReadWrite
-           ? app.effectiveReadAccess != ConnectorPermission.none || app.effectiveWriteAccess != ConnectorPermission.none
-           : app.effectiveAccessLevel != ConnectorPermission.none))).ToHashSet();
+           ? app.effectiveReadAccess != AccessLevel.never || app.effectiveWriteAccess != AccessLevel.never
+           : app.effectiveAccessLevel != AccessLevel.never))).ToHashSet();
 
   /// <summary>
   /// True with no catalogue loaded yet if any device app is connected; a missing catalogue counts

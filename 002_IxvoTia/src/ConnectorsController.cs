@@ -103,15 +103,15 @@ public class ConnectorsController
             || (forCalls is not null && mode == OutboundCallingMode.never))
         {
             // Linking outside of calls writes the enum's default. Linking for calls writes
-            // askForAll, which lifts a never mode so the link can be used at once.
-            OutboundCallingMode sendingMode = forCalls is null ? default : OutboundCallingMode.askForAll;
+            // ask, which lifts a never mode so the link can be used at once.
+            OutboundCallingMode sendingMode = forCalls is null ? default : OutboundCallingMode.ask;
             carrierApp.callingMode = sendingMode;
             sent[carrierApp.callingKey] = sendingMode.rawValue;
         }
         if (carrierApp.answeringMode is not { } am
             || (forCalls is not null && am == DesktopAnsweringMode.never))
         {
-            DesktopAnsweringMode answeringMode = forCalls is null ? default : DesktopAnsweringMode.askEachTime;
+            DesktopAnsweringMode answeringMode = forCalls is null ? default : DesktopAnsweringMode.missed;
             carrierApp.answeringMode = answeringMode;
             sent[carrierApp.answeringKey] = answeringMode.rawValue;
         }
@@ -120,9 +120,9 @@ public class ConnectorsController
         // Re-linking the same connection id keeps the permissions the user already set. Only a new
         // connection gets them written.
         if (previous is not null && previous.id == c.id) { completion(item); return; }
-        // A link made for calls gets read permission. Any other link gets send permission. The
+        // A link made for calls asks each time. Any other link is always allowed. The
         // same value is passed for both permission arguments.
-        var permissions = forCalls is null ? ConnectorPermission.send : ConnectorPermission.read;
+        var permissions = forCalls is null ? ConnectorPermission.always : ConnectorPermission.ask;
         // If the permission update fails, the item still completes with its unchanged connection,
         // so the flow is never left hanging.
         ConnectorAPI.updatePermissions(c.id, permissions, permissions, updated => completion(item.replacing(updated)), _ => completion(item), c.generation);
@@ -165,9 +165,9 @@ public class ConnectorsController
     /// <summary>Opens the location settings for location and the app's permission settings for everything else.</summary>
     void openSystemSettings(PermissionType type)
     {
-        _ = ApplicationDaltalia.openAppSettings(type == PermissionType.Location
-                                             ? AppSettingsTarget.Location
-                                             : AppSettingsTarget.AppPermissions);
+        ApplicationDaltalia.openAppSettings(type == PermissionType.location
+                                             ? AppSettingsTarget.location
+                                             : AppSettingsTarget.app);
     }
 
     /// <summary>Opens a connected connector's detail screen. `accounts` holds the provider's accounts to show with it.</summary>

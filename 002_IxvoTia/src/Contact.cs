@@ -28,7 +28,7 @@ public class Contact : Observed
 			// formatted instead of name-cased.
 			if (name == phoneNo || name.StartsWith('+'))
 			{
-				return name.formatPhoneNumber();
+				return Daltalia.formatPhoneNumber(name);
 			}
 			else
 			{

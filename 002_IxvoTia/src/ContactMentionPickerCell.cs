@@ -4,7 +4,7 @@ using Microsoft.UI;
 
 using Acheron;
 using static Acheron.ViewAcheron;
-using static Acheron.Geometry;
+using static Acheron.GeometryAcheron;
 
 namespace IxvoTia;
 

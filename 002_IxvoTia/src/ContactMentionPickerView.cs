@@ -7,7 +7,7 @@ using Microsoft.UI.Xaml.Media;
 
 using Acheron;
 using static Acheron.ViewAcheron;
-using static Acheron.Geometry;
+using static Acheron.GeometryAcheron;
 
 namespace IxvoTia;
 

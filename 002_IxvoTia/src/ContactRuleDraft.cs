@@ -48,6 +48,34 @@ namespace IxvoTia
             end = (17, 0);
         }
 
+        /// <summary>
+        /// Reads an existing rule back into a draft: days left out mean every day, and a rule
+        /// without a readable start and end is all day.
+        /// </summary>
+        public ContactRuleDraft(InboundRoadStruct road) : this()
+        {
+            if (road.days != null)
+                days = weekdayCodes.Where(code => road.days.Any(day => (day ?? "").ToLowerInvariant() == code)).ToHashSet();
+            if (clock(road.start) is { } from && clock(road.end) is { } to)
+            {
+                allDay = false;
+                start = from;
+                end = to;
+            }
+            blocked = road.blocked == true;
+            assistantId = road.assistantId;
+            daltalia = BrowserPermissionMode.from(road.daltalia ?? "");
+            recording = road.recording;
+            typingSound = road.typingSound;
+            holdMusic = road.holdMusic;
+            backgroundAudio = road.backgroundAudio;
+            voicemail = road.voicemail;
+            callbacks = road.callbacks;
+            transferTo = road.transferTo;
+            language = road.language;
+            languageLock = road.languageLock;
+        }
+
         public static (int, int)? clock(string raw)
         {
             string[] parts = (raw ?? "").Trim().Split(':');

@@ -6,6 +6,7 @@ using Windows.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Acheron;
+using IndexPath = Acheron.IndexPath;
 
 #nullable enable
 
@@ -414,7 +415,7 @@ namespace IxvoTia
                 case Section.mitra:
                     // Row 0 is Default (null), and rows 1… map to `allCases` shifted by one.
                     // `numberOfRows` adds the same one row, so the two stay aligned.
-                    draft.mitra = indexPath.row is 0 ? null : BrowserPermissionMode.allCases[indexPath.row - 1];
+                    draft.daltalia = indexPath.row is 0 ? null : BrowserPermissionMode.allCases[indexPath.row - 1];
                     break;
                 case Section.recording:
                     // 0 is Default (null), 1 is Record and 2 is Don't record. This must match the
@@ -530,7 +531,7 @@ namespace IxvoTia
         private void chooseTransferContact()
         {
             var picker = new AENavigationController(new IntroductionContactPickerViewController(
-                onPick: group =>
+                onSelected: group =>
                 {
                     // Lowercase, because every other id compared against this field is.
                     draft.transferTo = group.primaryContact.contactKey.ToLowerInvariant();
@@ -538,7 +539,7 @@ namespace IxvoTia
                 },
                 excluding: [personGroupId],
                 // Each contact's line shows its primary phone number.
-                description: group => Daltalia.formatPhoneNumber(group.primaryContact.phoneNumber)));
+                status: group => Daltalia.formatPhoneNumber(group.primaryContact.phoneNumber)));
             picker.sheetDetents = [SheetDetent.medium, SheetDetent.large];
             present(picker);
         }
@@ -628,13 +629,13 @@ namespace IxvoTia
                     cell.load(StringAcheron.format(
                         "Default (%@)".localized,
                         DaltaliaLinkStep.receiving.effectiveMode.title));
-                    selected = draft.mitra is null;
+                    selected = draft.daltalia is null;
                     break;
                 case Section.mitra:
                 {
                     var mode = BrowserPermissionMode.allCases[indexPath.row - 1];
                     cell.load(mode.title);
-                    selected = draft.mitra == mode;
+                    selected = draft.daltalia == mode;
                     break;
                 }
                 case Section.recording:

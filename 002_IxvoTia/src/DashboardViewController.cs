@@ -14,6 +14,7 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using System.IO;
+using Path = System.IO.Path;
 using Acheron;
 using Google.Protobuf;
 using Windows.Foundation;

@@ -1,4 +1,5 @@
 using Acheron;
+using IndexPath = Acheron.IndexPath;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

@@ -1,4 +1,5 @@
 using Acheron;
+using Image = Acheron.Image;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
