@@ -24,7 +24,7 @@ public class ContactsViewController : ListViewController {
     public override bool keepsDesktopSearchInSettings => true;
     public override double desktopSearchWidth => Math.Max(0, tableView.width - 2 * tableView.cardInset);
 
-    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts", useSearch: true) {
+    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts") {
         controller = new ContactsController();
         syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.Plain, onSyncTapped) {
             accessibilityLabel = StringAcheron.localized("Sync")

@@ -21,7 +21,7 @@ public class CreditTopUpPopupController
 		vc?.setPurchaseLoading(false);
 		switch (result)
 		{
-			case AppStoreObserver.PurchaseResult.Success: vc?.dismiss(result: true); break;
+			case AppStoreObserver.PurchaseResult.Success: vc?.dismiss(animated: true); break;
 			// Cancelling keeps the popup open without showing an alert.
 			case AppStoreObserver.PurchaseResult.Cancelled: break;
 			case AppStoreObserver.PurchaseResult.Failed failed: vc?.showAlert("Purchase Failed".localized, failed.message); break;

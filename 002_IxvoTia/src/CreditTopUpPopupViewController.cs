@@ -6,7 +6,7 @@ namespace IxvoTia;
 
 /// <summary>
 /// Pop-up that sells call time as a multiple of the base pack; the multiplier runs from 1 to
-/// CreditPack.maxMultiplier and picks the store pack shown and bought.
+/// CreditPackAppStoreObserver.maxMultiplier and picks the store pack shown and bought.
 /// </summary>
 public class CreditTopUpPopupViewController : DMViewController
 {
@@ -46,7 +46,7 @@ public class CreditTopUpPopupViewController : DMViewController
     /// Falls back to the base pack when the store has no pack for the current multiplier, so the
     /// total and title still show something before products load.
     /// </summary>
-    public CreditPack? selectedPack => CreditPackAppStoreObserver.pack(multiplier) ?? CreditPack.@base;
+    public CreditPack? selectedPack => CreditPackAppStoreObserver.pack(multiplier) ?? CreditPackAppStoreObserver.@base;
 
     public void showAlert(string title, string message) =>
         new Alert(title, message, Alert.Style.dialog)
@@ -98,7 +98,7 @@ public class CreditTopUpPopupViewController : DMViewController
 
         // Products may load after the pop-up opens; re-syncing then fills in the price and enables
         // the purchase button.
-        NotificationCenter.publisher(Notification.productsDidLoad).sink(scope, _ => sync());
+        NotificationCenter.publisher(NotificationAppStoreObserver.productsDidLoad).sink(scope, _ => sync());
         Observers.appStore.ensureProductsLoaded();
 
         view.addSubview(purchaseButton);
@@ -188,7 +188,7 @@ public class CreditTopUpPopupViewController : DMViewController
     {
         // Clamps to 1...maxMultiplier; a tap at either end changes nothing and skips the animated
         // refresh.
-        int value = Math.Max(1, Math.Min(CreditPack.maxMultiplier, multiplier + delta));
+        int value = Math.Max(1, Math.Min(CreditPackAppStoreObserver.maxMultiplier, multiplier + delta));
         if (value == multiplier) return;
         multiplier = value;
         sync(true);
@@ -200,13 +200,13 @@ public class CreditTopUpPopupViewController : DMViewController
     /// </summary>
     void sync(bool animated = false)
     {
-        var pack = selectedPack ?? CreditPack.@base;
+        var pack = selectedPack ?? CreditPackAppStoreObserver.@base;
         string totalCredits = pack.creditsValueTitle;
         multiplierLabel.text = $"{multiplier}×";
         // The stepper buttons disable at the clamp limits, e.g. minus is off at 1× and plus is off
         // at maxMultiplier.
         minusButton.isEnabled = !isPurchasing && multiplier > 1;
-        plusButton.isEnabled = !isPurchasing && multiplier < CreditPack.maxMultiplier;
+        plusButton.isEnabled = !isPurchasing && multiplier < CreditPackAppStoreObserver.maxMultiplier;
         if (animated)
         {
             ViewAnimation.transition(totalLabel, 0.18, () => totalLabel.text = totalCredits, null);

@@ -1,7 +1,9 @@
+using Microsoft.UI.Xaml.Hosting;
+
 namespace IxvoTia;
 
 /// <summary>
-/// Lets the user buy one credit pack multiplied 1 to CreditPack.maxMultiplier times, showing the
+/// Lets the user buy one credit pack multiplied 1 to CreditPackAppStoreObserver.maxMultiplier times, showing the
 /// total and price and closing after a successful purchase.
 /// </summary>
 public class CreditTopUpViewController : DMViewController
@@ -22,13 +24,13 @@ public class CreditTopUpViewController : DMViewController
     /// Falls back to the base pack when the observer has no pack for the current multiplier, so the
     /// title and total always have a value.
     /// </summary>
-    CreditPack selectedPack => CreditPackAppStoreObserver.pack (multiplier) ?? CreditPack.@base;
+    CreditPack selectedPack => CreditPackAppStoreObserver.pack (multiplier) ?? CreditPackAppStoreObserver.@base;
 
     void adjust (int delta)
     {
-        // Keeps the multiplier between 1 and CreditPack.maxMultiplier. With a max of 5, pressing
+        // Keeps the multiplier between 1 and CreditPackAppStoreObserver.maxMultiplier. With a max of 5, pressing
         // plus at 5 gives 5 again, so nothing animates or re-syncs.
-        var clamped = System.Math.Max (1, System.Math.Min (CreditPack.maxMultiplier, multiplier + delta));
+        var clamped = System.Math.Max (1, System.Math.Min (CreditPackAppStoreObserver.maxMultiplier, multiplier + delta));
         if (clamped == multiplier)
             return;
         multiplier = clamped;
@@ -158,7 +160,7 @@ public class CreditTopUpViewController : DMViewController
         var totalCredits = creditsText (pack);
         multiplierLabel.text = multiplier + "×";
         minusButton.isEnabled = !isPurchasing && multiplier > 1;
-        plusButton.isEnabled = !isPurchasing && multiplier < CreditPack.maxMultiplier;
+        plusButton.isEnabled = !isPurchasing && multiplier < CreditPackAppStoreObserver.maxMultiplier;
         captionLabel.isHidden = false;
         if (animated)
             ViewAnimation.transition (totalLabel, 0.18, () => totalLabel.text = totalCredits);
