@@ -104,7 +104,7 @@ public class DaltaliaView : AEView {
     refreshContent();
   }
 
-  public void load(Daltalia.Rpc.Logic.Assistants.Interfaces.Assistant? assistant) {
+  public void load(Assistant? assistant) {
     loadedAvatarName = assistant?.name is { Length: > 0 } n ? n : "Daltalia".localized;
     loadedAvatarId = assistant?.avatar ?? AssistantAvatar.defaultId;
     refreshContent();
@@ -186,7 +186,7 @@ public class DaltaliaView : AEView {
       // the earlier ones, so the first call ends up on top.
       liveCallButton.insertSubview(av, 0);
       callAvatarViews.Add(av);
-      call.setProfileImage(av);
+      Contact.setProfileImage(call, av);
     }
   }
 

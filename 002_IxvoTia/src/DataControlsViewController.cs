@@ -91,7 +91,7 @@ public class DataControlsViewController : SettingsTableViewController {
         // the step.
         vc.isModalInPresentation = true;
         vc.onForwardingDisabled = presentFinalDeleteConfirmation;
-        vc.sheetDetents = new(SheetDetent.@fixed(DisableForwardingViewController.preferredHeight));
+        vc.sheetDetents = [SheetDetent.@fixed(DisableForwardingViewController.preferredHeight)];
         base.present(vc);
     }
 
@@ -116,7 +116,7 @@ public class DataControlsViewController : SettingsTableViewController {
         var vc = new LoadingSheetViewController(message);
         vc.modalPresentationStyle = ModalPresentationStyle.overFullScreen;
         vc.isModalInPresentation = true;
-        vc.sheetDetents = new(SheetDetent.@fixed(LoadingSheetViewController.preferredHeight));
+        vc.sheetDetents = [SheetDetent.@fixed(LoadingSheetViewController.preferredHeight)];
         loadingModal = vc;
         base.present(vc);
     }
@@ -165,7 +165,7 @@ public class DataControlsViewController : SettingsTableViewController {
 
     public override void didSelectRow(AETableView tableView, IndexPath indexPath) {
         var item = sections[indexPath.section].items[indexPath.row];
-        Log.print("Tapped: " + item.display.text);
+        Log.print("Tapped: " + item.display.label);
 
         // Toggle items have no case here, because their cells handle changes through onToggled.
         switch (item) {

@@ -51,7 +51,7 @@ public static class DateDaltalia
 	/// bestPattern turns a skeleton such as "MMMd" into the locale's own field order and
 	/// separators.
 	/// </summary>
-	static string formatTemplate(this Date date, string template) => date.format(template.bestPattern(Localization.locale), Localization.locale);
+	static string formatTemplate(this Date date, string template) => date.format(DateTemplate.bestPattern(template, Localization.locale), Localization.locale);
 
 	// The device locale's 12/24-hour preference, reflected by the time
 	// pattern DateTime.Now itself formats with. Not Localization.locale, which is pinned

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Acheron;
+using static Acheron.Wrapper;
 namespace IxvoTia {
 public partial class DesktopMessaging {
  const string computer = "Linux computer";

@@ -82,7 +82,7 @@ public class DesktopTitleBar : AETitleBar
             .add("Show Assistants".localized, dashboard.searchAssistants, shortcut: "Ctrl+L")
             .addSeparator()
             .add("Settings".localized + "…", () => dashboard.activate(ShellSection.settings), shortcut: "Ctrl+,")
-            .present(moreButton, navigate: true);
+            .present(moreButton);
     }
 
     public override void layoutSubviews()

@@ -49,7 +49,7 @@ static class DesktopUpdater
         var update = await manager.CheckForUpdatesAsync();
         // Null means no newer release on the feed; false tells the caller nothing was downloaded.
         if (update is null) return false;
-        await manager.DownloadUpdatesAsync(update, cancellationToken: cancellation);
+        await manager.DownloadUpdatesAsync(update, cancelToken: cancellation);
         return true;
     }
 }

@@ -137,7 +137,7 @@ namespace IxvoTia
             => SettingsSectionFooterView.height(sections[section].footnote, tableView);
 
         public override bool canSelectRow(AETableView tableView, IndexPath indexPath)
-            => sections[indexPath.section].items[indexPath.row].display.accessory == SettingsItem.Accessory.chevron;
+            => sections[indexPath.section].items[indexPath.row].display.Item4 == SettingsItem.Accessory.chevron;
 
         public override void didSelectRow(AETableView tableView, IndexPath indexPath)
         {

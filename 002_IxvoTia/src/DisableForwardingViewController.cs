@@ -83,7 +83,7 @@ namespace IxvoTia
         {
             base.setupSubviews();
 
-            iconImageView.image = Acheron.Image.named("PhoneForwarding")?.withRenderingMode(isTemplate: true);
+            iconImageView.image = Acheron.Image.named("PhoneForwarding")?.withRenderingMode(template: true);
             base.view.addSubview(iconImageView);
 
             titleLabel.text = "Turn Off Call Answering".localized;

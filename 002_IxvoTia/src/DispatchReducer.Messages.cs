@@ -340,7 +340,7 @@ public class ChatDispatch
 	/// The group separator character keeps the title and fleet parts from running together into the
 	/// same string.
 	/// </summary>
-	static string thinkingFingerprint(Message message) => (message.parseReasoningSummary()?.title) + "\u001D" + message.fleetFingerprint;
+	static string thinkingFingerprint(Message message) => (message.parseReasoningSummary()?.summary) + "\u001D" + message.fleetFingerprint;
 
 	/// <summary>
 	/// Any change in card, interaction, fleet or collaboration data changes this string and
@@ -395,7 +395,7 @@ public class ChatDispatch
 			return false;
 		if (Message.stripMediaMarkdown(message.message).Length > 0)
 			return false;
-		if (message.parseReasoningSummary()?.title != null)
+		if (message.parseReasoningSummary()?.summary != null)
 			return false;
 		if ((message.attachments?.Count ?? 0) > 0)
 			return false;

@@ -118,7 +118,7 @@ namespace IxvoTia {
 			// Only a real change of stage animates; re-applying the same stage updates the copy at
 			// once.
 			if (animated && previousStage != newStage) {
-				noteLabel.transition(0.3, applyStageCopy);
+				ViewAnimation.transition(noteLabel, 0.3, applyStageCopy);
 			}else{
 				applyStageCopy();
 			}
