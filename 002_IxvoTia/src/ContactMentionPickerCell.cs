@@ -50,7 +50,7 @@ internal sealed class ContactMentionPickerCell : AEView {
 	public override void layoutSubviews() {
 		double s16 = Units.s(16d);
 		double s36 = Units.s(36d);
-		left(avatarImageView, s16, 0, s36, s36);
+		avatarImageView.left(s16, 0, s36, s36);
 		// Half of the 36-unit side, so the avatar is drawn as a circle.
 		avatarImageView.cornerRadius = Units.s(18d);
 
@@ -63,7 +63,7 @@ internal sealed class ContactMentionPickerCell : AEView {
 		double gap = Units.s(2d);
 		// The name sits above centre and the phone below it, each shifted by half the other's
 		// height plus the gap, so the pair stays centred as one block.
-		left(nameLabel, s64, -(gap + phoneH) / 2d, width - Units.s(80d), nameH);
-		left(phoneLabel, s64, (gap + nameH) / 2d, width - Units.s(80d), phoneH);
+		nameLabel.left(s64, -(gap + phoneH) / 2d, width - Units.s(80d), nameH);
+		phoneLabel.left(s64, (gap + nameH) / 2d, width - Units.s(80d), phoneH);
 	}
 }

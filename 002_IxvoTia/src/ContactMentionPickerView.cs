@@ -51,14 +51,14 @@ public sealed class ContactMentionPickerView : AEView, AETableViewDataSource, AE
 
 	public override void layoutSubviews() {
 		double inset = Units.s(12d);
-		topLeft(container, inset, 0, width - inset * 2d, height);
+		container.topLeft(inset, 0, width - inset * 2d, height);
 		// Both the platform CornerRadius and the library cornerRadius get the same value.
 		container.CornerRadius = new CornerRadius(Units.s(16d));
 		container.cornerRadius = Units.s(16d);
 		container.BorderThickness = new Thickness(Units.s(0.5));
 		container.BorderBrush = new SolidColorBrush(Theme.separator.alpha(0.5));
 
-		topLeft(tableView, 0, 0, container.width, container.height);
+		tableView.topLeft(0, 0, container.width, container.height);
 		tableView.rowHeight = ContactMentionPickerCell.rowHeight;
 		tableView.separatorInsetLeft = Units.s(52d);
 		tableView.separatorColor = Theme.separator.alpha(0.6);
