@@ -45,23 +45,23 @@ public sealed class WhatsAppCalls
     {
         // A control ("end" / "add") is checked before any recipient validation, so a control
         // request needs only call_id and never starts a new call.
-        var control = @string(arguments, "control");
+        var control = AttributesAcheron.@string(arguments, "control");
         if (control != null) {
             return await perform(control, arguments, sessionId);
         }
-        var recipient = @string(arguments, "recipient");
+        var recipient = AttributesAcheron.@string(arguments, "recipient");
         if (recipient == null || !phone.IsMatch(recipient)) {
             throw new Failure(Failure.Kind.invalid);
         }
-        var conversationId = @string(arguments, "call_id");
+        var conversationId = AttributesAcheron.@string(arguments, "call_id");
         if (conversationId == null || !Guid.TryParse(conversationId, out _)) {
             throw new Failure(Failure.Kind.invalid);
         }
-        var url = @string(arguments, "livekit_url");
+        var url = AttributesAcheron.@string(arguments, "livekit_url");
         if (url == null || !url.StartsWith("wss://", StringComparison.Ordinal)) {
             throw new Failure(Failure.Kind.invalid);
         }
-        var token = @string(arguments, "token");
+        var token = AttributesAcheron.@string(arguments, "token");
         if (token == null || token.Length == 0) {
             throw new Failure(Failure.Kind.invalid);
         }
@@ -77,7 +77,7 @@ public sealed class WhatsAppCalls
         // The call is recorded only after the bridge returns a call id; if the offer throws, no
         // call is held and the exception reaches the caller.
         var started = await DesktopMessaging.shared.whatsAppCall(sessionId, offer);
-        var whatsAppCallId = @string(started, "callId");
+        var whatsAppCallId = AttributesAcheron.@string(started, "callId");
         if (whatsAppCallId == null || whatsAppCallId.Length == 0) {
             throw new Failure(Failure.Kind.invalid);
         }
@@ -86,7 +86,7 @@ public sealed class WhatsAppCalls
         begin(new Call(conversationId, whatsAppCallId, sessionId, identity, url, token, outbound: true));
         return new Dictionary<string, object> {
             ["callId"] = whatsAppCallId,
-            ["state"] = @string(started, "state") ?? "ringing",
+            ["state"] = AttributesAcheron.@string(started, "state") ?? "ringing",
         };
     }
 
@@ -96,7 +96,7 @@ public sealed class WhatsAppCalls
         var current = call;
         // The call_id must name the live call's conversation; the comparison is ordinal and
         // case-sensitive, unlike carries.
-        if (current == null || @string(arguments, "call_id") != current.conversationId) {
+        if (current == null || AttributesAcheron.@string(arguments, "call_id") != current.conversationId) {
             throw new Failure(Failure.Kind.invalid);
         }
         switch (control)
@@ -109,7 +109,7 @@ public sealed class WhatsAppCalls
                 await finish(current.joined ? "ended" : current.outbound ? "unanswered" : "missed");
                 return new Dictionary<string, object> { ["state"] = "ended" };
             case "add":
-                if (@string(arguments, "recipient") is not { } addPhone || !phone.IsMatch(addPhone)) {
+                if (AttributesAcheron.@string(arguments, "recipient") is not { } addPhone || !phone.IsMatch(addPhone)) {
                     throw new Failure(Failure.Kind.invalid);
                 }
                 return await DesktopMessaging.shared.whatsAppCall(current.sessionId, new Dictionary<string, object> { ["action"] = "call_add", ["call_id"] = current.whatsAppCallId, ["recipient"] = addPhone });
@@ -235,10 +235,10 @@ public sealed class WhatsAppCalls
     /// <summary>An incoming call: screened once while ringing and, after the grace, once more.</summary>
     private void incoming(Dictionary<string, object> @event, string sessionId)
     {
-        var callId = @string(@event, "callId");
+        var callId = AttributesAcheron.@string(@event, "callId");
         // An incoming call is ignored while another call is live, and always when it is video or
         // group; only one-to-one voice calls are screened.
-        if (callId == null || callId.Length == 0 || call != null || @bool(@event, "isVideo") == true || @bool(@event, "isGroup") == true) {
+        if (callId == null || callId.Length == 0 || call != null || AttributesAcheron.@bool(@event, "isVideo") == true || AttributesAcheron.@bool(@event, "isGroup") == true) {
             return;
         }
         // The same ring can be reported more than once; only the first report starts screening.
@@ -286,19 +286,19 @@ public sealed class WhatsAppCalls
         // "call" or "phase" is overwritten.
         var body = new Dictionary<string, object>(identity) {
             ["call"] = new Dictionary<string, object> {
-                ["id"] = callId, ["from"] = @string(@event, "from") ?? "", ["phone"] = @string(@event, "phone") ?? "",
+                ["id"] = callId, ["from"] = AttributesAcheron.@string(@event, "from") ?? "", ["phone"] = AttributesAcheron.@string(@event, "phone") ?? "",
             },
             ["phase"] = phase,
         };
         try {
             var decision = await DesktopMessaging.shared.callAPI("incoming", body);
-            switch (@string(decision, "action")) {
+            switch (AttributesAcheron.@string(decision, "action")) {
                 case "wait":
                     return true;
                 case "answer":
-                    if (@string(decision, "call_id") is { } sessionCallId &&
-                        @string(decision, "livekit_url") is { } livekitUrl &&
-                        @string(decision, "token") is { } serverToken &&
+                    if (AttributesAcheron.@string(decision, "call_id") is { } sessionCallId &&
+                        AttributesAcheron.@string(decision, "livekit_url") is { } livekitUrl &&
+                        AttributesAcheron.@string(decision, "token") is { } serverToken &&
                         call == null) {
                         // The call is taken before accepting, so its watcher already runs while
                         // the accept is in flight.
@@ -422,7 +422,7 @@ public sealed class WhatsAppCalls
             var decision = await DesktopMessaging.shared.whatsAppCall(sessionId, new Dictionary<string, object> {
                 ["action"] = "call_state", ["call_id"] = callId,
             });
-            return (@string(decision, "state"), @string(decision, "raw"), @string(decision, "callId"));
+            return (AttributesAcheron.@string(decision, "state"), AttributesAcheron.@string(decision, "raw"), AttributesAcheron.@string(decision, "callId"));
         } catch {
             // default for a nullable tuple is null, meaning the bridge could not be asked.
             return default;
@@ -513,7 +513,7 @@ public sealed class WhatsAppCalls
     /// <summary>Route a message from the WhatsApp page: call audio, room audio, the room closing, or an incoming call.</summary>
     public void whatsAppMessage(Dictionary<string, object> message, string sessionId)
     {
-        switch (@string(message, "type"))
+        switch (AttributesAcheron.@string(message, "type"))
         {
             case "audio":
                 // Distant side: into the call's room.
