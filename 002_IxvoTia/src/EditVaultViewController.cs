@@ -36,8 +36,8 @@ internal class VaultNoteCell : DMTableViewCell
       this.field.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textBold,
-         Alignment.topLeft);
-      this.topLeft(this.field,
+         Alignment.left);
+      this.field.topLeft(
          ScreenSettings.rowInset,
          Units.s(12.0),
          this.width - 2 * ScreenSettings.rowInset,
@@ -67,9 +67,9 @@ internal class VaultAddFieldCell : DMTableViewCell
       this.label.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          ColorMitra.mitraAccentText,
-         Alignment.topLeft);
-      this.left(this.plusView, ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
-      this.left(this.label,
+         Alignment.left);
+      this.plusView.left(ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
+      this.label.left(
          this.plusView.trailingEdge + Units.s(10.0),
          0,
          this.width - this.plusView.trailingEdge - Units.s(10.0) - ScreenSettings.rowInset,
@@ -116,7 +116,7 @@ internal class VaultPriorityCell : DMTableViewCell
       this.titleLabel.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textBold,
-         Alignment.topLeft);
+         Alignment.left);
       this.placeLabel.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textSubtle,
@@ -124,10 +124,10 @@ internal class VaultPriorityCell : DMTableViewCell
       // The two labels share the row width left after both insets and the 24-unit chevron slot.
       // With a width of 400, an inset of 16 and s(24) = 24, each gets (400 - 32 - 24) / 2 = 172.
       double halfWidth = (this.width - 2 * ScreenSettings.rowInset - Units.s(24.0)) / 2.0;
-      this.right(this.chevron, -ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
-      this.left(this.titleLabel, ScreenSettings.rowInset, 0, halfWidth, this.height);
+      this.chevron.right(-ScreenSettings.rowInset, 0, Units.s(16.0), Units.s(16.0));
+      this.titleLabel.left(ScreenSettings.rowInset, 0, halfWidth, this.height);
       // Ends 24 units before the inset so the value stops short of the chevron.
-      this.right(this.placeLabel, -ScreenSettings.rowInset - Units.s(24.0), 0, halfWidth, this.height);
+      this.placeLabel.right(-ScreenSettings.rowInset - Units.s(24.0), 0, halfWidth, this.height);
    }
 }
 
@@ -153,7 +153,7 @@ internal class VaultDeleteCell : DMTableViewCell
       this.deleteLabel.pen = new Pen(
          FontDaltalia.medium(13.0 * Units.S),
          ColorMitra.mitraSwipeDelete,
-         Alignment.topLeft);
+         Alignment.left);
       // The label is as wide as its measured text plus 2 units of slack, capped at the width minus
       // 72 so long translations cannot push the icon off the row.
       double textWidth = Math.Min(
@@ -162,8 +162,8 @@ internal class VaultDeleteCell : DMTableViewCell
       double contentWidth = Units.s(24.0) + Units.s(8.0) + textWidth;
       // Icon, 8-unit gap and text are centred as one group. A 300-wide row with 60 units of text
       // gives contentWidth 92 and puts the icon at x = 104.
-      this.left(this.iconView, (this.width - contentWidth) / 2, 0, Units.s(24.0), Units.s(24.0));
-      this.left(this.deleteLabel,
+      this.iconView.left((this.width - contentWidth) / 2, 0, Units.s(24.0), Units.s(24.0));
+      this.deleteLabel.left(
          this.iconView.trailingEdge + Units.s(8.0),
          0,
          textWidth,
@@ -204,7 +204,7 @@ public class VaultFieldCell : DMTableViewCell
    }
 
    public void load(string placeholder, string text, bool secure, bool showsReveal,
-      TextField.KeyboardType keyboardType = TextField.KeyboardType.defaultKeyboard,
+      TextField.KeyboardType keyboardType = TextField.KeyboardType.@default,
       System.Func<string, string>? format = null, bool invalid = false,
       bool capitalizesWords = false, string? title = null)
    {
@@ -254,34 +254,34 @@ public class VaultFieldCell : DMTableViewCell
       this.field.pen = new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          this.invalid ? ColorMitra.mitraSwipeDelete : Theme.textBold,
-         Alignment.topLeft);
+         Alignment.left);
       this.revealButton.pen = PenFitting.fitting(new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          ColorMitra.mitraAccentText,
          Alignment.center),
          this.revealButton.title ?? "",
-         Units.s(104.0));
+         Units.s(104.0), 0.5);
       // A hidden reveal button takes no width, so the field extends to the trailing inset.
       double revealWidth = this.revealButton.isHidden ? 0 : Units.s(104.0);
       // The title is sized to its measured text plus 2 units, but never beyond half the row.
-      double titleWidth = this.titleLabel.isHidden ? 0 : Math.Min(new Pen(FontDaltalia.regular(13.0 * Units.S), Theme.textSubtle, Alignment.topLeft).size(this.titleLabel.text ?? "").Width + Units.s(2.0), this.width * 0.5);
+      double titleWidth = this.titleLabel.isHidden ? 0 : Math.Min(new Pen(FontDaltalia.regular(13.0 * Units.S), Theme.textSubtle, Alignment.left).size(this.titleLabel.text ?? "").Width + Units.s(2.0), this.width * 0.5);
       this.titleLabel.pen = PenFitting.fitting(new Pen(
          FontDaltalia.regular(13.0 * Units.S),
          Theme.textSubtle,
-         Alignment.topLeft),
+         Alignment.left),
          this.titleLabel.text ?? "",
-         titleWidth);
+         titleWidth, 0.5);
       // The 12-unit gap and the title width are added only when the title is visible; otherwise
       // the field starts right at the inset.
       double titleGap = this.titleLabel.isHidden ? 0 : titleWidth + Units.s(12.0);
 
-      this.left(this.titleLabel, ScreenSettings.rowInset, 0, titleWidth, this.height);
-      this.left(this.field,
+      this.titleLabel.left(ScreenSettings.rowInset, 0, titleWidth, this.height);
+      this.field.left(
          ScreenSettings.rowInset + titleGap,
          0,
          this.width - 2 * ScreenSettings.rowInset - revealWidth - titleGap,
          this.height);
-      this.right(this.revealButton, -ScreenSettings.rowInset, 0, revealWidth, this.height);
+      this.revealButton.right(-ScreenSettings.rowInset, 0, revealWidth, this.height);
    }
 }
 

@@ -385,7 +385,7 @@ public partial class LiveCallController
     {
         get
         {
-            var directory = Path.Combine(Acheron.Acheron.directory, "Documents");
+            var directory = Path.Combine(Acheron.AcheronApp.directory, "Documents");
             Directory.CreateDirectory(directory);
             return directory;
         }
@@ -1199,5 +1199,6 @@ public partial class LiveCallController
     private sealed partial class LiveCallAttachmentException : Exception
     {
         public readonly LiveCallAttachmentError error;
+        public LiveCallAttachmentException(LiveCallAttachmentError error) : base(error.ToString()) => this.error = error;
     }
 }
