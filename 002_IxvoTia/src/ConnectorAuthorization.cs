@@ -17,7 +17,7 @@ public abstract record ConnectorOAuthCallback {
   public static ConnectorOAuthCallback? fromURL(Uri url, ConnectorProvider expectedProvider, string expectedConnectionId) {
     // Only links with the app's own scheme and the connectors host are read; anything else gives
     // null, which the caller reports as an invalid callback.
-    if (url.Scheme.ToLowerInvariant() != "daltalia" || url.Host.ToLowerInvariant() != "connectors") return null;
+    if (url.Scheme.ToLowerInvariant() != "mitra" || url.Host.ToLowerInvariant() != "connectors") return null;
     var query = new Dictionary<string, string>();
     foreach (var pair in url.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)) {
       var equals = pair.IndexOf('=');
@@ -215,7 +215,7 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigation = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.FormSheet };
+      var navigation = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
       from.present(navigation, animated: true);
     }
   }
@@ -259,7 +259,7 @@ public partial class ConnectorAuthorizationController {
 
   void presentWebAuthorization(ConnectorAuthorization authorization, ConnectorProvider provider, Uri url) {
     WebAuthenticationSession? webSession = null;
-    webSession = new WebAuthenticationSession(url, callbackURLScheme: "daltalia",
+    webSession = new WebAuthenticationSession(url, callbackURLScheme: "mitra",
       (callbackURL, error) => DispatchQueue.main.@async(() => {
         // The callback arrives on another thread and may belong to a session that was replaced or
         // released. Only the session still stored here may finish, which keeps finish to one call
@@ -374,7 +374,7 @@ public partial class ConnectorAuthorizationController {
   public sealed partial class AuthorizationError : Exception {
     public readonly Code code;
 
-    public AuthorizationError(Code code) : base(code.ToString()) { this.code = code; }
+    public AuthorizationError(Code code) : base(code.ToString()) => this.code = code;
 
     public enum Code {
       alreadyRunning,

@@ -11,7 +11,7 @@ public sealed partial class ConnectorPlaidLinkError : Exception
 {
     public readonly Code code;
 
-    public ConnectorPlaidLinkError(Code code) : base(code.ToString()) { this.code = code; }
+    public ConnectorPlaidLinkError (Code code) : base (code.ToString ()) => this.code = code;
 
     /// <summary>
     /// Each accessor builds a new instance, so thrown errors never share stack state.
