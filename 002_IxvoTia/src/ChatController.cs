@@ -183,7 +183,7 @@ public class ChatController {
         createdAt: createdAt,
         replyToId: replyToId);
       Daltalia.currentAssistantId = targetId;
-      vc.chatSpace.apply(ChatCommand.adoptAssistant(targetId));
+      vc.chatSpace.apply([ChatCommand.adoptAssistant(targetId)]);
       vc.hideWelcomeState();
       clearInput();
     }
@@ -498,9 +498,9 @@ public class ChatController {
           // Commands are applied in a different order for a duplicate selection than for a
           // failure. Both clear the card selection and cancel the pending bubble.
           if (result is DaltaliaAPI.CardSelectionInsertResult.AlreadySelected) {
-            vc.chatSpace.apply(ChatCommand.clearCardSelection(cardId), ChatCommand.cancelPending(pendingMessageId));
+            vc.chatSpace.apply([ChatCommand.clearCardSelection(cardId), ChatCommand.cancelPending(pendingMessageId)]);
           } else {
-            vc.chatSpace.apply(ChatCommand.cancelPending(pendingMessageId), ChatCommand.clearCardSelection(cardId));
+            vc.chatSpace.apply([ChatCommand.cancelPending(pendingMessageId), ChatCommand.clearCardSelection(cardId)]);
           }
         }
         if (result is DaltaliaAPI.CardSelectionInsertResult.Failed) {
@@ -1018,7 +1018,7 @@ public class ChatController {
     DaltaliaAPI.preparePhoneCall(
       assistantId,
       success: () => ApplicationDaltalia.openDaltalia(url),
-      error: message => {
+      failure: message => {
         Log.print("ChatController: failed to prepare phone call: " + message);
         vc.showServerError();
       });

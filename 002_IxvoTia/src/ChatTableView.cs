@@ -549,7 +549,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
                 break;
             case AttachmentDeckCell d:
                 d.updateTimestampReveal(timestampRevealProgress);
-                if (d.alignment == AttachmentDeckCell.Alignment.right) d.applyTimestampShift(shift);
+                if (d.alignment == AttachmentDeckCell.Alignment.trailing) d.applyTimestampShift(shift);
                 break;
             case MessageCardCell c:
                 c.updateTimestampReveal(timestampRevealProgress);

@@ -121,7 +121,7 @@ public class ConfirmVoiceController
             : $"{Observers.user.name} ({existingClones.Count})";
 
          DaltaliaAPI.cloneVoice(gcsPath, finalName, Daltalia.getIsoFromLanguage(selectedLanguage),
-            onSuccess: () =>
+            success: () =>
             {
                Acheron.DispatchQueue.main.async(() =>
                {
@@ -134,7 +134,7 @@ public class ConfirmVoiceController
                   onComplete?.Invoke(finalName);
                });
             },
-            onError: () =>
+            failure: () =>
             {
                Acheron.DispatchQueue.main.async(() =>
                {

@@ -198,7 +198,7 @@ public class ContactsViewController : ListViewController {
         if (group.contacts.Any(contact => Contact.isTheUser(contact.phoneKey)))
             return false;
 
-        new Menu().add(StringAcheron.localized("Delete"), () => showDeleteConfirmation(group), icon: "\ue74d", destructive: true).present(cell);
+        new Menu().add(StringAcheron.localized("Delete"), () => showDeleteConfirmation(group), glyph: "\ue74d", destructive: true).present(cell);
         return true;
     }
 
