@@ -26,7 +26,7 @@ public class ConnectorsViewController : SettingsTableViewController
 	string searchQuery = "";
 	readonly AETimer refreshTimer = new AETimer();
 	const string sharingInfoSeenKey = "hasSeenConnectorInfoCards";
-	readonly IReadOnlyList<PermissionType> permissionTypes = PermissionType.allCases;
+	readonly IReadOnlyList<PermissionType> permissionTypes = PermissionTypeDaltalia.allCases;
 	List<ConnectorListRow> rows = new List<ConnectorListRow>();
 	readonly BarButtonItem filterButton = new BarButtonItem(null, null, null, default(BarButtonItem.Style), null);
 	List<ConnectorCategory> filterableCategories = new List<ConnectorCategory>();

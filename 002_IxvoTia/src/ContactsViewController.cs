@@ -26,7 +26,7 @@ public class ContactsViewController : ListViewController {
 
     public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts") {
         controller = new ContactsController();
-        syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.Plain, onSyncTapped) {
+        syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.plain, onSyncTapped) {
             accessibilityLabel = StringAcheron.localized("Sync")
         };
     }

@@ -55,7 +55,7 @@ public class CountryCodePicker : AEView
 		// Preselect the chosen region (the modal lists regions alphabetically, not codes).
 		modal.selectedRegionCode = regionCode;
 		modal.sheetDetents = [SheetDetent.medium, SheetDetent.large];
-		parentViewController?.present(modal, true);
+		this.parentViewController?.present(modal, true);
 	}
 
 	public override void layoutSubviews()

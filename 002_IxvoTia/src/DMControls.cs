@@ -232,7 +232,7 @@ namespace IxvoTia
 		public readonly AETableView tableView;
 		
 		public DMTableViewController(bool grouped = false){
-			tableView = new AETableView(grouped ? AETableView.Style.grouped : AETableView.Style.plain);
+			tableView = new AETableView(grouped ? AETableView.Style.insetGrouped : AETableView.Style.plain);
 		}
 		
 		public override void setupSubviews() {

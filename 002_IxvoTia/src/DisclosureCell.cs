@@ -33,7 +33,7 @@ internal sealed class DisclosureCell : DMTableViewCell
         this.tinted = tinted;
         this.subtle = subtle;
         // Without a chevron, layout also drops its 24 of trailing space.
-        accessoryType = subtle || !opens ? Acheron.AETableViewCell.Accessory.none : Acheron.AETableViewCell.Accessory.chevron;
+        accessoryType = subtle || !opens ? Acheron.AETableViewCell.Accessory.none : Acheron.AETableViewCell.Accessory.disclosureIndicator;
         // The screen reader hears the title and value together, such as "Title, Value", or just
         // the title when there is no value.
         Microsoft.UI.Xaml.Automation.AutomationProperties.SetName(this, string.IsNullOrEmpty(value) ? title : title + ", " + value);
