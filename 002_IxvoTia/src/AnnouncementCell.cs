@@ -226,7 +226,7 @@ namespace IxvoTia
             {
                 font = FontDaltalia.regular(14 * Units.S),
                 // plum blended slightly towards white so the link is more legible
-                color = ColorAcheron.blend(Color.daltaliaPlum, ColorAcheron.white, 0.2),
+                color = ColorAcheron.blend(ColorMitra.mitraPlum, ColorAcheron.white, 0.2),
                 underline = true,
                 link = url,
                 paragraph = new ParagraphStyle { alignment = Alignment.center },
@@ -756,7 +756,7 @@ namespace IxvoTia
 
             var style = new MessageTextProcessor.Style(
                 Theme.textTitle,
-                Color.daltaliaPlum,
+                ColorMitra.mitraPlum,
                 FontDaltalia.regular(14 * Units.S),
                 FontDaltalia.medium(15 * Units.S),
                 true

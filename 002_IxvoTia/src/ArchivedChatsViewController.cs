@@ -126,7 +126,7 @@ public class ArchivedChatsViewController :
     {
         base.colorSubviews();
 
-        tableView.selectionColor = Color.daltaliaAccent.alpha(0.24);
+        tableView.selectionColor = ColorMitra.mitraAccent.alpha(0.24);
     }
 
     public override void layoutSubviews()

@@ -45,7 +45,7 @@ public class AudioControls : GlassView
 		ViewMitraTheme.applyDesktopInputSurface(this);
 		contentView.addSubview(timeSoFar);
 		contentView.addSubview(timeRemaining);
-		slider.Foreground = new SolidColorBrush(Color.daltaliaAccent);
+		slider.Foreground = new SolidColorBrush(ColorMitra.mitraAccent);
 		// Registered with handledEventsToo so the press is seen even though the slider handles it
 		// itself.
 		slider.AddHandler(UIElement.PointerPressedEvent, new PointerEventHandler((_, _) => tracking = true), true);

@@ -41,14 +41,14 @@ public class DazzleView : AEView
 	/// Width needed for the text at the badge font, rounded up, plus 8 units of padding on each
 	/// side.
 	/// </summary>
-	public double fittingWidth => Math.Ceiling(new Pen(FontDaltalia.regular(11 * Units.S), Color.daltaliaAccent, Alignment.left).size(text).Width) + Units.s(16);
+	public double fittingWidth => Math.Ceiling(new Pen(FontDaltalia.regular(11 * Units.S), ColorMitra.mitraAccent, Alignment.left).size(text).Width) + Units.s(16);
 
 	public override void layoutSubviews()
 	{
-		label.pen = new Pen(FontDaltalia.regular(11 * Units.S), Color.daltaliaAccent, Alignment.center);
+		label.pen = new Pen(FontDaltalia.regular(11 * Units.S), ColorMitra.mitraAccent, Alignment.center);
 		// Label starts 3 units down to nudge the text visually to the centre.
 		label.topLeft(0, Units.s(3), this.width, this.height - Units.s(3));
-		border.Stroke = new SolidColorBrush(Color.daltaliaAccent);
+		border.Stroke = new SolidColorBrush(ColorMitra.mitraAccent);
 		border.StrokeThickness = Units.s(1);
 		border.RadiusX = Units.s(8);
 		border.RadiusY = Units.s(8);

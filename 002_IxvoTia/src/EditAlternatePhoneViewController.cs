@@ -212,7 +212,7 @@ namespace IxvoTia {
             view.addSubview(outboundContainer);
             
             outboundIconView.image = ImageDaltalia.daltalia("phone.arrow.up.right");
-            outboundIconView.tintColor = Color.daltaliaAccentText;
+            outboundIconView.tintColor = ColorMitra.mitraAccentText;
             outboundContainer.addSubview(outboundIconView);
             
             outboundTitleLabel.text = "Set Calling Identity".localized;
@@ -494,7 +494,7 @@ namespace IxvoTia {
         private void resetRemoveButton() {
             removeButton.isEnabled = true;
             removeButton.title = "Remove Number".localized;
-            removeButton.pen = removeButton.pen.clone(null, Color.daltaliaAccentText);
+            removeButton.pen = removeButton.pen.clone(null, ColorMitra.mitraAccentText);
             continueButton.isEnabled = true;
             numberCancelButton.isEnabled = true;
             phoneNumberField.isUserInteractionEnabled = true;
@@ -658,7 +658,7 @@ namespace IxvoTia {
             callingNoteLabel.pen = notePen;
             outboundTitleLabel.pen = titlePen;
             outboundNoteLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textBold.alpha(0.8), Alignment.center);
-            sameNumberLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Color.daltaliaAccentText, Alignment.center);
+            sameNumberLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
             
             codeLabel.pen = new Pen(FontDaltalia.medium(42 * Units.S), Theme.textTitle, Alignment.center);
             
@@ -669,7 +669,7 @@ namespace IxvoTia {
             phoneNumberBg.backgroundColor = Theme.backControl;
             codeDisplayBg.backgroundColor = Theme.backControl;
             
-            removeButton.pen = new Pen(FontDaltalia.medium(16 * Units.S), Color.daltaliaAccentText, Alignment.center);
+            removeButton.pen = new Pen(FontDaltalia.medium(16 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
             foreach (var button in new[] { numberCancelButton, verifyCancelButton }) {
                 button.pen = buttonPen;
             }

@@ -78,7 +78,8 @@ public class FirebaseWrapper: Wrapper
 		bool requiresAuth = true,
 		double? timeout = null,
 		Action<byte[]>? success = null,
-		Action<string>? failure = null)
+		Action<string>? failure = null,
+		bool retry = false)
 	{
 		// Runs as async void so callers return at once; errors never escape because both outcomes
 		// are caught and posted to the main queue.
@@ -86,9 +87,18 @@ public class FirebaseWrapper: Wrapper
 		{
 			try
 			{
-				byte[] bytes = await this
-					.data(path, method, @params, requiresAuth, timeout)
-					.ConfigureAwait(false);
+				byte[] bytes;
+				try
+				{
+					bytes = await this
+						.data(path, method, @params, requiresAuth, timeout)
+						.ConfigureAwait(false);
+				}
+				// A request marked retry is sent once more before its failure is reported.
+				catch (Exception) when (retry)
+				{
+					bytes = await this.data(path, method, @params, requiresAuth, timeout).ConfigureAwait(false);
+				}
 				DispatchQueue.main.@async(() => success?.Invoke(bytes));
 			}
 			catch (Exception error)
@@ -107,7 +117,8 @@ public class FirebaseWrapper: Wrapper
 		bool requiresAuth = true,
 		double? timeout = null,
 		Action<Dictionary<string, object>>? success = null,
-		Action<string>? failure = null)
+		Action<string>? failure = null,
+		bool retry = false)
 	{
 		this.requestData(
 			path,
@@ -115,6 +126,7 @@ public class FirebaseWrapper: Wrapper
 			@params: @params,
 			requiresAuth: requiresAuth,
 			timeout: timeout,
+			retry: retry,
 			success: bytes =>
 			{
 				// An empty response body counts as success with an empty dictionary rather than as

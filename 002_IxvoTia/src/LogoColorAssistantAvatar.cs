@@ -17,14 +17,14 @@ public static class LogoColorAssistantAvatar
         // the rendered color.
         public Color color => logoColor switch
         {
-            AssistantAvatar.LogoColor.clay => Color.daltaliaPeach,
-            AssistantAvatar.LogoColor.parchment => Color.daltaliaPear,
-            AssistantAvatar.LogoColor.plum => Color.daltaliaPlum,
-            AssistantAvatar.LogoColor.mauve => Color.daltaliaAccent,
-            AssistantAvatar.LogoColor.smoke => Color.daltaliaGrey,
-            AssistantAvatar.LogoColor.black => Color.daltaliaBlack,
-            AssistantAvatar.LogoColor.sand => Color.daltaliaLavender,
-            _ => Color.daltaliaBeige
+            AssistantAvatar.LogoColor.clay => ColorMitra.mitraPeach,
+            AssistantAvatar.LogoColor.parchment => ColorMitra.mitraPear,
+            AssistantAvatar.LogoColor.plum => ColorMitra.mitraPlum,
+            AssistantAvatar.LogoColor.mauve => ColorMitra.mitraAccent,
+            AssistantAvatar.LogoColor.smoke => ColorMitra.mitraGrey,
+            AssistantAvatar.LogoColor.black => ColorMitra.mitraBlack,
+            AssistantAvatar.LogoColor.sand => ColorMitra.mitraLavender,
+            _ => ColorMitra.mitraBeige
         };
 
         public string displayName => logoColor switch
@@ -42,8 +42,8 @@ public static class LogoColorAssistantAvatar
         // The sigil's ink color over this background: light ink on
         // the two dark backgrounds, the default dark ink on every other color.
         public Color inkColor => logoColor is AssistantAvatar.LogoColor.plum or AssistantAvatar.LogoColor.black
-            ? Color.daltaliaBeige
-            : Color.daltaliaBlack;
+            ? ColorMitra.mitraBeige
+            : ColorMitra.mitraBlack;
     }
 
     public static AssistantAvatar.LogoColor? from(string rawValue)

@@ -368,9 +368,9 @@ public static class ShareVideoExporter
             double disappear = i == timings.Count - 1 ? videoDuration : timing.disappearAt;
 
             Color bubbleColor = line.isUser
-                ? Color.daltaliaPear.alpha( 0.5 )
-                : Color.daltaliaPlum.alpha( 0.5 );
-            Color textColor = line.isUser ? Color.daltaliaBlack : Color.daltaliaBeige;
+                ? ColorMitra.mitraPear.alpha( 0.5 )
+                : ColorMitra.mitraPlum.alpha( 0.5 );
+            Color textColor = line.isUser ? ColorMitra.mitraBlack : ColorMitra.mitraBeige;
             List<Redaction> redactions = lineRedactions[ timing.filteredIndex ];
 
             double centreYOffset;
@@ -449,8 +449,8 @@ public static class ShareVideoExporter
     {
         bool isDark = Theme.isDark;
         string templateName = isDark ? "WaveDark" : "WaveLight";
-        Color textBold = isDark ? Color.daltaliaBeige : Color.daltalia7F6A5F;
-        Color textTitle = isDark ? Color.daltaliaWhite : Color.daltalia1A0500;
+        Color textBold = isDark ? ColorMitra.mitraBeige : ColorMitra.mitra7F6A5F;
+        Color textTitle = isDark ? ColorMitra.mitraWhite : ColorMitra.mitra1A0500;
 
         string titleString = call.title ?? StringAcheron.format( "Daltalia & %@".localized, new Call( call ).resolvedName );
         if ( titleOverride?.Trim() is { Length: > 0 } trimmedOverride )

@@ -69,7 +69,7 @@ public class Theme {
     /// Must run before any palette color is read through named, since values is filled only here.
     /// </summary>
     static Theme() {
-        var plain = new HashSet<uint>(new Color[] { ColorAcheron.white, ColorAcheron.black, Color.mitraBeige, Color.mitraBlack, Color.mitraPeach, Color.mitraPear, Color.mitraPlum, Color.mitraLive, Color.mitraSwitch, Color.mitraGrey, Color.mitraWhite, Color.mitraLavender, Color.mitraPitch, Color.mitraB8A9A1, Color.mitraE8D5CB, Color.mitra1C1A18, Color.mitra820000, Color.mitraSwipeDelete, Color.mitraSwipeArchive, Color.mitra1C1C1E, Color.mitraCream, Color.mitra1A0500, Color.mitra4D382D, Color.mitraC0A091, Color.mitra7F6A5F, Color.mitra29272A }.Select(rgb));
+        var plain = new HashSet<uint>(new Color[] { ColorAcheron.white, ColorAcheron.black, ColorMitra.mitraBeige, ColorMitra.mitraBlack, ColorMitra.mitraPeach, ColorMitra.mitraPear, ColorMitra.mitraPlum, ColorMitra.mitraLive, ColorMitra.mitraSwitch, ColorMitra.mitraGrey, ColorMitra.mitraWhite, ColorMitra.mitraLavender, ColorMitra.mitraPitch, ColorMitra.mitraB8A9A1, ColorMitra.mitraE8D5CB, ColorMitra.mitra1C1A18, ColorMitra.mitra820000, ColorMitra.mitraSwipeDelete, ColorMitra.mitraSwipeArchive, ColorMitra.mitra1C1C1E, ColorMitra.mitraCream, ColorMitra.mitra1A0500, ColorMitra.mitra4D382D, ColorMitra.mitraC0A091, ColorMitra.mitra7F6A5F, ColorMitra.mitra29272A }.Select(rgb));
         // Only properties of type Color on Palette are claimed; an override in DarkTheme is picked
         // up through the same property name.
         foreach (PropertyInfo property in typeof(Palette).GetProperties().Where(property => property.PropertyType == typeof(Color))) {
@@ -179,7 +179,7 @@ public class Theme {
 public class DarkTheme : Palette {
     public override Color textMonochrome { get => ColorAcheron.white; }
     public override Color linkTint { get => ColorAcheron.rgb(0xC4A9B4); }
-    public override Color checkmarkTint { get => Color.mitraBeige; }
+    public override Color checkmarkTint { get => ColorMitra.mitraBeige; }
     public override Color textSubtle { get => ColorAcheron.rgb(0x928681); }
     public override Color textHeader { get => ColorAcheron.rgb(0xCFBEB5); }
     public override Color textButton { get => ColorAcheron.rgb(0xBBACA4); }
@@ -193,15 +193,15 @@ public class DarkTheme : Palette {
     public override Color textSelect { get => ColorAcheron.white; }
     public override Color backMain { get => ColorAcheron.rgb(0x0D0C0D); }
     public override Color backPopup { get => ColorAcheron.rgb(0x19181A); }
-    public override Color backSelect { get => Color.mitraAccent; }
+    public override Color backSelect { get => ColorMitra.mitraAccent; }
     public override Color backControl { get => ColorAcheron.rgb(0x232021); }
-    public override Color backCall { get => Color.mitra1C1C1E; }
+    public override Color backCall { get => ColorMitra.mitra1C1C1E; }
     public override Color textTimestamp { get => ColorAcheron.rgb(0x7A706B); }
     public override Color separator { get => ColorAcheron.rgb(0x201E1E); }
-    public override Color backActive { get => Color.mitraPlum; }
+    public override Color backActive { get => ColorMitra.mitraPlum; }
     public override Color textActive { get => ColorAcheron.white; }
     public override Color textActiveSub { get => ColorAcheron.alpha(ColorAcheron.white, 0.7); }
-    public override Color anchorIcon { get => ColorAcheron.alpha(Color.mitraCream, 0.8); }
+    public override Color anchorIcon { get => ColorAcheron.alpha(ColorMitra.mitraCream, 0.8); }
     public override DaltaliaGlassStyle glassStyle { get => DaltaliaGlassStyle.regular; }
     public override string videoName { get => "WaveDark"; }
     public override Microsoft.UI.Xaml.ElementTheme userInterfaceStyle { get => Microsoft.UI.Xaml.ElementTheme.Dark; }
