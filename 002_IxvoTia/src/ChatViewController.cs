@@ -102,14 +102,14 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		var field = realAccessoryView.mitraField;
 		var topLeft = field.convert(new Rect(0, 0, field.width, field.height), frontView);
 		desktopComposerFade.bottom(
-			right: 0,
-			bottom: 0,
+			dx: 0,
+			dy: 0,
 			width: frontView.width,
 			height: frontView.height - (topLeft.Y + (topLeft.Height / 2.0))
 		);
 		scrollToBottomButton.top(
-			x: 0.0,
-			y: topLeft.Y - 48.0.s(),
+			dx: 0.0,
+			dy: topLeft.Y - 48.0.s(),
 			width: 32.0.s(),
 			height: 32.0.s()
 		);
@@ -158,8 +158,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		welcomeView.greetingAnchor = 0.45;
 		// Fills the space between the toolbar and the composer.
 		welcomeView.topLeft(
-			x: 0.0,
-			y: toolbar.bottomEdge,
+			dx: 0.0,
+			dy: toolbar.bottomEdge,
 			width: view.width,
 			height: screenHeight - accessoryHeight - toolbar.bottomEdge
 		);
@@ -254,8 +254,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		if (!isMentionsShowing || contactMentionPickerView is not { } view || view.superview == null || view.contacts.Count == 0) return;
 
 		view.bottom(
-			right: 0,
-			bottom: -accessoryHeight + 8.0.s(),
+			dx: 0,
+			dy: -accessoryHeight + 8.0.s(),
 			width: frontView.width,
 			height: view.fittingHeight(frontView.width)
 		);
@@ -655,8 +655,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		screenHeight = view.height;
 
 		toolbar.top(
-			x: 0.0,
-			y: safeTopHeight + (safeTopHeight == 0 ? 16.0.s() : 0),
+			dx: 0.0,
+			dy: safeTopHeight + (safeTopHeight == 0 ? 16.0.s() : 0),
 			width: view.width,
 			height: 44.0.s()
 		);
@@ -666,8 +666,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		(desktopCallButton as Microsoft.UI.Xaml.Controls.Grid).BorderThickness = new Microsoft.UI.Xaml.Thickness(0.5.s());
 		desktopCallButton.imageSize = 15.0.s();
 		daltaliaView.top(
-			x: 0.0,
-			y: 2.0.s(),
+			dx: 0.0,
+			dy: 2.0.s(),
 			width: view.width,
 			height: 108.0.s()
 		);
@@ -676,8 +676,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 			height: usesDesktopSidebar ? toolbar.topEdge + daltaliaView.headerBottomOffset + 10.0.s() : toolbar.bottomEdge
 		);
 		desktopHeaderSeparator.bottom(
-			right: 0,
-			bottom: 0,
+			dx: 0,
+			dy: 0,
 			width: view.width,
 			height: 0.5.s()
 		);
@@ -693,8 +693,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		frontView.bringSubviewToFront(toolbarBackgroundView);
 		frontView.bringSubviewToFront(toolbar);
 		topFringeView.top(
-			x: 0.0,
-			y: 0.0,
+			dx: 0.0,
+			dy: 0.0,
 			width: view.width,
 			height: toolbar.topEdge + daltaliaView.headerBottomOffset + 14.0.s()
 		);

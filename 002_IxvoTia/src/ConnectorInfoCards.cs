@@ -124,11 +124,13 @@ namespace IxvoTia {
             int physical = Screen.layoutIsRTL ? cards.Length - 1 - page : page;
             // The strip is as wide as all cards together and shifts left one view width per
             // physical slot; for page 1 of three that is an x of -width.
-            pagingStrip.topLeft(-view.width * physical, Units.s(24), view.width * cards.Length, cardHeight, animated: true);
-            for (int i = 0; i < cardViews.Count; i++) {
-                int slot = Screen.layoutIsRTL ? cards.Length - 1 - i : i;
-                cardViews[i].topLeft(view.width * slot, 0, view.width, cardHeight, animated: true);
-            }
+            ViewAnimation.animate(0.25, () => {
+                pagingStrip.topLeft(-view.width * physical, Units.s(24), view.width * cards.Length, cardHeight);
+                for (int i = 0; i < cardViews.Count; i++) {
+                    int slot = Screen.layoutIsRTL ? cards.Length - 1 - i : i;
+                    cardViews[i].topLeft(view.width * slot, 0, view.width, cardHeight);
+                }
+            });
             pageControl.top(0, Units.s(24) + cardHeight + Units.s(8), view.width, Units.s(20));
             // The button is 48 units narrower than the view, capped at 320 units wide.
             nextButton.top(0, Units.s(24) + cardHeight + Units.s(8) + Units.s(20) + Units.s(16), System.Math.Min(view.width - Units.s(48), Units.s(320)), Units.s(52));

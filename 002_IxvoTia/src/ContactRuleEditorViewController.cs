@@ -321,8 +321,7 @@ namespace IxvoTia
                 -Units.s(20),
                 safeAreaInsets.top + Units.s(10),
                 Units.s(20),
-                Units.s(20),
-                bringToFront: false);
+                Units.s(20));
             // Placed without bringing it forward, then raised explicitly, so the spinner stays
             // above the table after each layout pass.
             ViewAcheron.bringSubviewToFront(view, savingSpinner);

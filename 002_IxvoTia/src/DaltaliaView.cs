@@ -217,25 +217,23 @@ public class DaltaliaView : AEView {
         Units.s(12),
         Units.s(2),
         Math.Min(namePillWidth + Units.s(72), width - Units.s(72)),
-        Units.s(36),
-        animated: false);
+        Units.s(36));
     namePill.applyFixedCorners(Units.s(10));
     namePill.CornerRadius = new Microsoft.UI.Xaml.CornerRadius(Units.s(10));
     namePill.BorderThickness = new Microsoft.UI.Xaml.Thickness(Units.s(0.5));
-    daltaliaCircle.topLeft(Units.s(18), Units.s(7), Units.s(26), Units.s(26), animated: false);
-    assistantButton.topLeft(0, 0, daltaliaCircle.width, daltaliaCircle.height, animated: false);
+    daltaliaCircle.topLeft(Units.s(18), Units.s(7), Units.s(26), Units.s(26));
+    assistantButton.topLeft(0, 0, daltaliaCircle.width, daltaliaCircle.height);
     label.left(
         Units.s(40),
         0,
         namePill.width - Units.s(64),
-        Units.s(24), animated: false);
+        Units.s(24));
     chevronView.right(
         -Units.s(10),
         0,
         Units.s(12),
-        Units.s(14),
-        animated: false);
-    nameButton.topLeft(0, 0, namePill.width, namePill.height, animated: false);
+        Units.s(14));
+    nameButton.topLeft(0, 0, namePill.width, namePill.height);
     liveLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle);
     // Avatars overlap by 8 units: the first is 27 wide and each next one adds 19, plus 8 of
     // padding. Three avatars: 27 + 2*19 + 8 = 73. No avatars: 0.
@@ -248,15 +246,13 @@ public class DaltaliaView : AEView {
         0,
         Units.s(2),
         liveLabel.pen.size(liveLabel.text ?? "").Width + Units.s(42) + avatarWidth,
-        Units.s(36),
-        animated: false);
+        Units.s(36));
     for (var i = 0; i < callAvatarViews.Count; i++) {
       callAvatarViews[i].left(
           Units.s(7) + i * Units.s(19),
           0,
           Units.s(27),
-          Units.s(27),
-          animated: false);
+          Units.s(27));
       // Half of 27, so each avatar is a circle.
       callAvatarViews[i].cornerRadius = Units.s(13.5);
     }
@@ -268,13 +264,12 @@ public class DaltaliaView : AEView {
     // The dot and label are laid out after the avatar block, so their x depends on avatarWidth
     // computed above. The label's width is what remains after its 26 inset and 12 of trailing
     // padding.
-    liveDot.left(avatarWidth + Units.s(12), 0, Units.s(6), Units.s(6), animated: false);
+    liveDot.left(avatarWidth + Units.s(12), 0, Units.s(6), Units.s(6));
     liveDot.cornerRadius = Units.s(3);
     liveLabel.left(
         avatarWidth + Units.s(26),
         0,
         liveCallButton.width - avatarWidth - Units.s(38),
-        Units.s(24),
-        animated: false);
+        Units.s(24));
   }
 }
