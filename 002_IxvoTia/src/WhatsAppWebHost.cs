@@ -130,7 +130,7 @@ namespace IxvoTia
                 if (this.browserPath == null) { this.offerChromium(); return; }
                 this.restart();
             }
-            this.fire("globalThis.MitraWhatsApp?.cancelLinkCode?.()");
+            this.fire("globalThis.DaltaliaWhatsApp?.cancelLinkCode?.()");
             this.present();
         }
 

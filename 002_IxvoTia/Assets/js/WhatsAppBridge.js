@@ -141,5 +141,4 @@
 
   globalThis.DaltaliaWhatsApp = {status, linkCode, cancelLinkCode, execute};
   // WhatsAppWebHost.showLinking calls it by this name.
-  globalThis.MitraWhatsApp = globalThis.DaltaliaWhatsApp;
 })();
