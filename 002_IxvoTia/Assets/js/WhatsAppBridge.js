@@ -140,5 +140,4 @@
   if (WPP.isReady) enableCalls(); else WPP.loader.onReady(enableCalls);
 
   globalThis.DaltaliaWhatsApp = {status, linkCode, cancelLinkCode, execute};
-  // WhatsAppWebHost.showLinking calls it by this name.
 })();
