@@ -1,0 +1,405 @@
+// STAND-IN for the named functions of the program's accounts, ai and calls services (see Program.cs), worked out
+// from AccountWrapper, AIWrapper, CallsWrapper and DaltaliaAPI: each does its work on the in-memory rows.
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace StandIn;
+
+public static class Functions {
+	static readonly Regex e164 = new(@"^\+[1-9]\d{7,14}$");
+	static JsonObject ok => new();
+
+	public static JsonNode route(Req r, string function) {
+		switch (function) {
+			// ---- accounts ----
+			case "minimumRequiredVersion": return new JsonObject { ["minimumRequiredVersion"] = State.minimumVersion };
+			case "checkSignupEligibility": {
+				var phone = r.str("phoneNumber") ?? "";
+				return e164.IsMatch(phone) ? new JsonObject { ["eligible"] = true } : new JsonObject { ["eligible"] = false, ["reason"] = "unsupported" };
+			}
+			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
+			case "syncData": return Data.sync(r);
+			case "userStatus": {
+				var row = Data.live("user", r.uid).FirstOrDefault();
+				return new JsonObject {
+					["exists"] = row != null, ["name"] = J.str(row?["name"]), ["phoneNumber"] = J.str(row?["phone_no"]),
+					["voipNumber"] = J.str(row?["daltalia_phone_no"]), ["verified"] = row?["number_verified_at"] != null,
+				};
+			}
+			case "onboardUser": return onboard(r);
+			case "referralInfo": {
+				var row = Data.user(r.uid);
+				var code = J.str(J.get(row, ["body", "referral", "code"]));
+				return new JsonObject {
+					["code"] = code, ["link"] = $"{r.baseURL}/join/{code}",
+					["referredCount"] = State.rows("user").Count(u => J.str(u["referred_by_user_id"]) == r.uid),
+				};
+			}
+			case "setAuthIdentity": {
+				var uid = r.uid;
+				State.accounts[uid].email = r.str("email");
+				if (Data.live("user", uid).Any()) {
+					Data.userBodySet(uid, ["email"], r.copy("email"));
+					Data.userBodySet(uid, ["emailSource"], r.copy("emailSource"));
+					Data.userBodySet(uid, ["signupProvider"], r.copy("signupProvider"));
+				}
+				return ok;
+			}
+			case "sendEmailVerificationLink": {
+				var uid = r.uid;
+				var email = r.str("email") ?? throw new Fail(400, "missing_email");
+				if (State.accounts.Values.Any(a => a.uid != uid && J.same(a.email, email) && verifiedEmail(a.uid) == email)) throw new Fail(409, "email_in_use");
+				if (verifiedEmail(uid) == email) return new JsonObject { ["alreadyVerified"] = true, ["sent"] = true };
+				var token = State.secret43();
+				State.emailLinks[token] = (uid, email);
+				return new JsonObject { ["sent"] = false, ["devLink"] = $"{r.baseURL}/verifyEmail?token={token}" };
+			}
+			case "verifyEmail": {
+				if (!State.emailLinks.Remove(r.str("token") ?? "", out var link)) throw new Fail(404, "invalid_link");
+				State.accounts[link.uid].email = link.email;
+				var doc = State.userDoc(link.uid);
+				doc["email"] = link.email;
+				doc["emailVerified"] = true;
+				if (Data.live("user", link.uid).Any()) {
+					Data.userBodySet(link.uid, ["email"], link.email);
+					Data.userBodySet(link.uid, ["emailVerifiedAt"], State.now());
+				}
+				throw new Fail(302, "mitra://emailVerified");
+			}
+			case "confirmEmailVerification": {
+				var email = verifiedEmail(r.uid);
+				if (email == null || r.str("expectedEmail") is { } expected && !J.same(expected, email)) throw new Fail(409, "not_verified");
+				return new JsonObject { ["email"] = email };
+			}
+			case "lookupCarrier": return ok;
+			case "purchaseUSCAVOIPNumber": {
+				var row = Data.user(r.uid);
+				if (J.get(row, ["body", "customVoipNumber"]) != null) return new JsonObject { ["success"] = false, ["reason"] = "User already has a custom VOIP number" };
+				Data.userBodySet(r.uid, ["carrier", "name"], r.copy("carrier_name"));
+				Data.userBodySet(r.uid, ["customVoipNumber"], r.copy("phone_number"));
+				return new JsonObject { ["success"] = true };
+			}
+			case "sipAnsweringAddress": {
+				var number = J.str(Data.user(r.uid)["daltalia_phone_no"]) ?? throw new Fail(404, "no_number");
+				return new JsonObject { ["sipAddress"] = $"sip:{number.TrimStart('+')}@{r.http.Request.Host.Host}" };
+			}
+			case "initiatePhoneSwitch": {
+				var code = State.digits(6);
+				State.phoneChecks[code] = new PhoneCheck(r.uid, "switch", r.str("phone_number"), r.str("purpose"));
+				State.userDoc(r.uid)["phone_switch_status"] = "pending";
+				return new JsonObject { ["validationCode"] = code, ["carrier"] = new JsonObject { ["name"] = "", ["type"] = "" } };
+			}
+			case "removeAlternatePhoneNumber": return Data.userBodySet(r.uid, ["alternatePhoneNos"], null);
+			case "syncDevicePermissions": return syncPermissions(r);
+			case "requestHealthSetup": {
+				var devices = J.get(Data.user(r.uid), ["body", "permissions", "devices"]) as JsonObject ?? new JsonObject();
+				return new JsonObject { ["successCount"] = devices.Count(d => J.@bool(d.Value?["is_phone"]) == true) };
+			}
+			case "deviceUpdateTodo": {
+				var row = Data.find("directive", r.uid, r.str("todo_id"));
+				row["status"] = r.str("status");
+				if (r.copy("response") is { } response) Data.body(row)["response"] = response;
+				Data.touch(row);
+				return ok;
+			}
+			case "syncContacts": {
+				var uid = r.uid;
+				foreach (var entry in (JsonNode.Parse(r.str("contacts") ?? "[]") as JsonArray ?? new()).OfType<JsonObject>()) {
+					var phone = J.str(entry["contact_number"]);
+					var row = Data.live("contact", uid).FirstOrDefault(c => J.str(c["phone_no"]) == phone);
+					Data.upsert("contact", uid, new JsonObject {
+						["id"] = J.str(row?["id"]), ["name"] = J.str(entry["contact_name"]), ["phone_no"] = phone,
+						["body"] = row?["body"]?.DeepClone() ?? new JsonObject { ["emails"] = entry["emails"]?.DeepClone(), ["phoneLabel"] = J.str(entry["phone_label"]) },
+					});
+				}
+				return ok;
+			}
+			case "auth/logout": {
+				var uid = r.uid;
+				foreach (var token in State.idTokens.Where(t => t.Value.uid == uid).Select(t => t.Key).ToList()) State.idTokens.Remove(token);
+				if (Data.live("user", uid).Any()) Data.userBodySet(uid, ["pushTokens", r.str("deviceId")], null);
+				return ok;
+			}
+			case "deleteAccount": {
+				var uid = r.uid;
+				foreach (var rows in State.tables.Values) rows.RemoveAll(row => J.str(row["user_id"]) == uid);
+				State.tombstones.RemoveAll(t => J.str(t["user_id"]) == uid);
+				foreach (var path in State.blobs.Where(b => b.Value.uid == uid).Select(b => b.Key).ToList()) State.blobs.Remove(path);
+				foreach (var token in State.idTokens.Where(t => t.Value.uid == uid).Select(t => t.Key).ToList()) State.idTokens.Remove(token);
+				State.accounts.Remove(uid);
+				State.userDocs.Remove(uid);
+				State.billing.Remove(uid);
+				return ok;
+			}
+
+			// ---- ai ----
+			case "message": return reply(r);
+			case "message/reaction": {
+				var row = Data.find("message", r.uid, r.str("message_id"));
+				J.set(Data.body(row), ["reaction"], r.copy("reaction"));
+				Data.touch(row);
+				return ok;
+			}
+			case "startFirstText": {
+				foreach (var beat in J.strings(r.body["beats"])) assistantSays(r.uid, r.str("assistant_id"), beat, new JsonObject { ["firstText"] = true });
+				return ok;
+			}
+			case "memory/update": {
+				var (row, path) = memoryOwner(r);
+				var memory = J.get(row, path) as JsonArray ?? new JsonArray();
+				var content = (r.str("content") ?? "").Trim();
+				if (content.Length == 0) return new JsonObject { ["status"] = "no_change", ["changed"] = false };
+				memory.Add(new JsonObject { ["memoryTitle"] = "Notes", ["memories"] = new JsonArray(content) });
+				J.set(Data.body(row), path.Skip(1).ToList(), memory.DeepClone());
+				Data.touch(row);
+				return new JsonObject {
+					["status"] = "updated", ["changed"] = true, ["memory_changed"] = true, ["road_changed"] = false,
+					["changes"] = new JsonArray(content), ["message"] = $"Remembered: {content}",
+				};
+			}
+			case "memory/transfer": {
+				var target = Data.find("assistant", r.uid, r.str("assistant_id"));
+				var items = r.body["items"] as JsonArray ?? new JsonArray();
+				var memory = J.get(target, ["body", "memory"]) as JsonArray ?? new JsonArray();
+				foreach (var item in items) memory.Add(item?.DeepClone());
+				Data.body(target)["memory"] = memory.DeepClone();
+				Data.touch(target);
+				return new JsonObject { ["changed"] = items.Count > 0, ["transferred_count"] = items.Count };
+			}
+			case "updateRunningUserMemory": return forget(r);
+			case "schedule/edit": {
+				var row = Data.find("schedule", r.uid, r.str("schedule_id"));
+				row["message"] = r.str("instruction");
+				Data.touch(row);
+				var assistant = Data.live("assistant", r.uid).FirstOrDefault(a => J.same(J.str(a["id"]), J.str(row["assistant_id"])));
+				return new JsonObject {
+					["status"] = "updated", ["changed"] = true, ["changes"] = new JsonArray(r.str("instruction")),
+					["message"] = $"Updated the call: {r.str("instruction")}", ["schedule"] = new JsonObject { ["assistant_name"] = J.str(assistant?["name"]) },
+				};
+			}
+			case "updateTodoStatus": {
+				var row = Data.find("todo", r.uid, r.str("todo_id"));
+				row["status"] = r.str("status");
+				if (r.str("status") is "done" or "completed") row["completed_at"] = State.now();
+				Data.touch(row);
+				return ok;
+			}
+			case "cloneVoice": {
+				var path = r.str("audioUrl") ?? "";
+				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "audio_not_found");
+				Data.upsert("voice", r.uid, new JsonObject {
+					["name"] = r.str("name"), ["provider_id"] = "clone-" + State.uuid(),
+					["body"] = new JsonObject { ["language"] = r.str("language"), ["sourceAudio"] = path, ["isClone"] = true },
+				});
+				return ok;
+			}
+			case "call-audio": {
+				var path = r.str("audioPath") ?? "";
+				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
+				var audio = new JsonObject { ["mode"] = "custom", ["path"] = path, ["name"] = r.str("name"), ["durationSeconds"] = duration(blob) };
+				var files = J.get(Data.user(r.uid), ["body", "settings", "callAudioFiles"]) as JsonArray ?? new JsonArray();
+				files.Add(audio.DeepClone());
+				Data.userBodySet(r.uid, ["settings", "callAudioFiles"], files.DeepClone());
+				return new JsonObject { ["audio"] = audio, ["files"] = files.DeepClone() };
+			}
+			case "call-audio/remove": {
+				var path = r.str("audioPath");
+				var settings = J.get(Data.user(r.uid), ["body", "settings"]) as JsonObject ?? new JsonObject();
+				var files = J.list((settings["callAudioFiles"] as JsonArray ?? new()).Where(f => J.str(f?["path"]) != path));
+				Data.userBodySet(r.uid, ["settings", "callAudioFiles"], files.DeepClone());
+				foreach (var kind in new[] { "holdMusic", "backgroundAudio" })
+					if (J.str(settings[kind]?["path"]) == path) Data.userBodySet(r.uid, ["settings", kind], new JsonObject { ["mode"] = "default" });
+				State.blobs.Remove(path ?? "");
+				return new JsonObject { ["files"] = files, ["holdMusic"] = settings["holdMusic"]?.DeepClone(), ["backgroundAudio"] = settings["backgroundAudio"]?.DeepClone() };
+			}
+			case "introduce-daltalia/recording": {
+				var path = r.str("audioPath") ?? "";
+				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
+				var recording = new JsonObject { ["path"] = path, ["transcript"] = "", ["durationSeconds"] = duration(blob) };
+				introductionSet(r, recording.DeepClone());
+				return new JsonObject { ["recording"] = recording };
+			}
+			case "introduce-daltalia/recording/delete": introductionSet(r, null); return ok;
+			case "device/events": State.events.Add(new JsonObject { ["user_id"] = r.uid, ["event"] = r.body.DeepClone(), ["at"] = State.now() }); return ok;
+
+			// ---- calls ----
+			case "validatePhoneNumberForOutbound": {
+				var user = Data.user(r.uid);
+				if (user["number_verified_at"] != null && J.str(user["phone_no"]) == r.str("phoneNumber")) return new JsonObject { ["alreadyVerified"] = true };
+				var code = State.digits(6);
+				State.phoneChecks[code] = new PhoneCheck(r.uid, "outbound", r.str("phoneNumber"), r.str("friendlyName"));
+				return new JsonObject { ["validationCode"] = code };
+			}
+			case "generateWelcomeMessage": {
+				var name = (r.str("user_name") ?? "").Trim();
+				return new JsonObject { ["welcome_message"] = name.Length > 0 ? $"Hi {name.Split(' ')[0]}, I'm ready when you are." : "Hi, I'm ready when you are." };
+			}
+			case "preparePhoneCall": Data.find("assistant", r.uid, r.str("assistant_id")); return ok;
+			case "voipCall": return voipCall(r);
+			case "toggleLiveKitRoomAccess": {
+				var room = r.str("room_name") ?? throw new Fail(400, "missing_room");
+				return new JsonObject { ["token"] = State.sign(r.uid + "/" + room), ["url"] = liveKitURL(r) };
+			}
+			case "manageCall": case "injectCallMessage": case "dialDigitsViaKeypad": return control(r, function);
+			case "media/sign": {
+				var path = r.str("path") ?? throw new Fail(400, "missing_path");
+				_ = r.uid;
+				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "not_found");
+				return new JsonObject { ["url"] = Storage.url(r, path) };
+			}
+		}
+		throw new Fail(404, "unknown path " + function);
+	}
+
+	static string verifiedEmail(string uid) => J.@bool(State.userDoc(uid)["emailVerified"]) == true ? J.str(State.userDoc(uid)["email"]) : null;
+
+	static JsonObject referrer(string code) =>
+		code == null ? null : State.rows("user").FirstOrDefault(row => Data.alive(row) && J.str(J.get(row, ["body", "referral", "code"])) == code.Trim().ToUpperInvariant());
+
+	/// onboardUser: the account's user row, with the free tier's 120 credits and its own number.
+	static JsonNode onboard(Req r) {
+		var uid = r.uid;
+		var phone = r.str("phoneNumber") ?? State.accounts.GetValueOrDefault(uid)?.phoneNumber;
+		if (phone == null || !e164.IsMatch(phone)) throw new Fail(400, "unsupported_country");
+		var existing = Data.live("user", uid).FirstOrDefault();
+		var referredBy = referrer(r.str("referralCode"));
+		var code = J.str(J.get(existing, ["body", "referral", "code"])) ?? State.sign(uid)[..8].ToUpperInvariant().Replace('-', 'X').Replace('_', 'Y');
+		var row = existing ?? new JsonObject {
+			["credits"] = 120, ["tier"] = null, ["daltalia_phone_no"] = "+1555" + State.digits(7),
+			["referred_by_user_id"] = J.str(referredBy?["id"]), ["number_verified_at"] = null,
+			["body"] = new JsonObject {
+				["referral"] = new JsonObject { ["code"] = code }, ["email"] = State.accounts.GetValueOrDefault(uid)?.email,
+				["settings"] = new JsonObject { ["agentLanguage"] = r.str("language") }, ["timezone"] = r.str("timezone"),
+			},
+		};
+		row["id"] = uid;
+		row["name"] = r.str("user_name");
+		row["phone_no"] = phone;
+		Data.upsert("user", uid, row);
+		var doc = State.userDoc(uid);
+		doc["name"] = r.str("user_name");
+		doc["phone_number"] = phone;
+		doc["isOnboarded"] ??= false;
+		return new JsonObject {
+			["success"] = "Success", ["referralCode"] = code, ["referralApplied"] = referredBy != null,
+			["referralKind"] = referredBy != null ? "complimentaryPro" : null,
+		};
+	}
+
+	static JsonNode syncPermissions(Req r) {
+		var uid = r.uid;
+		var permissions = J.get(Data.user(uid), ["body", "permissions"]) as JsonObject ?? new JsonObject();
+		foreach (var (key, value) in r.body["globalPermissions"] as JsonObject ?? new JsonObject()) permissions[key] = value?.DeepClone();
+		var deviceId = r.str("deviceId") ?? throw new Fail(400, "missing_device");
+		var device = J.obj(J.obj(permissions, "devices"), deviceId);
+		foreach (var (key, value) in r.body["devicePermissions"] as JsonObject ?? new JsonObject()) device[key] = value?.DeepClone();
+		device["last_seen_at"] = State.now();
+		Data.userBodySet(uid, ["permissions"], permissions.DeepClone());
+		return new JsonObject { ["deviceApps"] = new JsonArray(), ["permissions"] = permissions };
+	}
+
+	/// The ai `message` call: the assistant's reply, derived from what was sent, lands as a new assistant
+	/// message row that the program gets through syncData. Each reply costs a credit of an unpaid account.
+	static JsonNode reply(Req r) {
+		var uid = r.uid;
+		var assistantId = r.str("assistant_id") ?? throw new Fail(400, "missing_assistant");
+		var assistant = Data.find("assistant", uid, assistantId);
+		var user = Data.user(uid);
+		var credits = J.num(user["credits"]) ?? 0;
+		if (!State.subscribed(uid) && credits <= 0) throw new Fail(403, "access_locked");
+		var content = (r.str("content") ?? "").Trim();
+		var files = ((r.body["images"] as JsonArray)?.Count ?? 0) + ((r.body["attachments"] as JsonArray)?.Count ?? 0);
+		var choice = J.str(r.body["interaction"]?["action_id"]);
+		var text = choice != null ? $"You chose \"{choice}\"." + (content.Length > 0 ? $" {content}" : "")
+			: $"{J.str(assistant["name"]) ?? "Assistant"} heard: \"{content}\"" + (files > 0 ? $" with {files} attachment(s)." : ".");
+		var row = assistantSays(uid, assistantId, text, new JsonObject { ["creditsConsumed"] = 1 });
+		if (!State.subscribed(uid)) { user["credits"] = credits - 1; Data.touch(user); }
+		State.usageItems.Add(new JsonObject {
+			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "chat", ["credits"] = 1, ["assistantId"] = assistantId,
+			["messageId"] = J.str(row["id"]), ["createdAt"] = J.str(row["created_at"]),
+		});
+		return new JsonObject { ["message_id"] = J.str(row["id"]) };
+	}
+
+	static JsonObject assistantSays(string uid, string assistantId, string text, JsonObject body) =>
+		Data.upsert("message", uid, new JsonObject {
+			["assistant_id"] = assistantId, ["role"] = "assistant", ["status"] = "sent", ["message"] = text, ["body"] = body,
+		});
+
+	/// The row and body path a memory edit applies to: a contact, an assistant, or the user.
+	static (JsonObject row, List<string> path) memoryOwner(Req r) =>
+		r.str("contact_id") is { } contact ? (Data.find("contact", r.uid, contact), ["body", "memory"])
+		: r.str("assistant_id") is { } assistant ? (Data.find("assistant", r.uid, assistant), ["body", "memory"])
+		: (Data.user(r.uid), ["body", "memory"]);
+
+	/// "Forget X." / "Forget these memories: X, Y." removes the matching memory lines of the user.
+	static JsonNode forget(Req r) {
+		var message = (r.str("message") ?? "").Trim().TrimEnd('.');
+		var what = Regex.Replace(message, @"^Forget( these memories:)?\s*", "", RegexOptions.IgnoreCase);
+		var user = Data.user(r.uid);
+		var memory = J.get(user, ["body", "memory"]) as JsonArray ?? new JsonArray();
+		foreach (var doc in memory.OfType<JsonObject>()) {
+			var kept = J.list((doc["memories"] as JsonArray ?? new()).Where(line => J.str(line) is { } text && !what.Contains(text, StringComparison.OrdinalIgnoreCase)));
+			doc["memories"] = kept;
+		}
+		Data.userBodySet(r.uid, ["memory"], memory.DeepClone());
+		return new JsonObject();
+	}
+
+	static void introductionSet(Req r, JsonNode recording) {
+		if (r.str("scope") == "contact") {
+			var contact = Data.find("contact", r.uid, r.str("contactId"));
+			J.set(Data.body(contact), ["introduction", "recording"], recording);
+			Data.touch(contact);
+		} else
+			Data.userBodySet(r.uid, ["settings", r.str("scope") == "unknown" ? "unknownIntroduction" : "introduceDaltaliaRecording", "recording"], recording);
+	}
+
+	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).
+	static double duration(Blob blob) {
+		var b = blob.bytes;
+		if (b.Length > 44 && b[0] == 'R' && b[1] == 'I' && b[2] == 'F' && b[3] == 'F' && BitConverter.ToInt32(b, 28) is > 0 and var byteRate)
+			return Math.Round((b.Length - 44) / (double)byteRate, 2);
+		return 0;
+	}
+
+	static string liveKitURL(Req r) => $"{(r.http.Request.IsHttps ? "wss" : "ws")}://{r.http.Request.Host}/livekit";
+
+	/// voipCall: a call row in the history (in progress) and the room the program joins.
+	static JsonNode voipCall(Req r) {
+		var uid = r.uid;
+		var callId = State.uuid();
+		var sid = "CA" + State.sign(callId)[..32];
+		var room = "room-" + callId;
+		Data.upsert("conversation", uid, new JsonObject {
+			["assistant_id"] = r.str("assistant_id"), ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = r.str("direction") ?? "outbound",
+			["from_phone_no"] = r.str("from_number"), ["to_phone_no"] = r.str("to_number"), ["started_at"] = State.now(), ["title"] = "In-app call",
+			["body"] = new JsonObject { ["provider"] = new JsonObject { ["callSid"] = sid, ["roomName"] = room }, ["kind"] = "voip" },
+		});
+		return new JsonObject {
+			["call_id"] = callId, ["twilio_call_sid"] = sid, ["room_name"] = room,
+			["token"] = State.sign(uid + "/" + room), ["url"] = liveKitURL(r),
+		};
+	}
+
+	/// manageCall (control: end_call, transfer, merge, join_call, ...), injectCallMessage and dialDigitsViaKeypad on the
+	/// call named by call_id, room_name or twilio_call_sid; each is kept in the call's body.controls.
+	static JsonNode control(Req r, string function) {
+		var call = Data.live("conversation", r.uid).FirstOrDefault(row =>
+			J.same(J.str(row["providers_id"]), r.str("call_id")) || J.same(J.str(J.get(row, ["body", "provider", "roomName"])), r.str("room_name"))
+			|| J.same(J.str(J.get(row, ["body", "provider", "callSid"])), r.str("twilio_call_sid"))) ?? throw new Fail(404, "call_not_found");
+		if (J.str(call["status"]) is "completed") throw new Fail(409, "call_ended");
+		var controls = J.get(call, ["body", "controls"]) as JsonArray ?? new JsonArray();
+		var entry = (JsonObject)r.body.DeepClone();
+		entry["function"] = function;
+		entry["at"] = State.now();
+		controls.Add(entry);
+		Data.body(call)["controls"] = controls.DeepClone();
+		if (function == "manageCall" && r.str("control") is "end_call" or "end") {
+			call["status"] = "completed";
+			call["ended_at"] = State.now();
+		}
+		Data.touch(call);
+		return new JsonObject();
+	}
+}

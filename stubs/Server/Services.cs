@@ -1,0 +1,367 @@
+// STAND-IN (see Program.cs) for the accounts service's /billing/* (Stripe behind it) and connectors/* endpoints, for
+// Firebase's server side (Auth phone/Apple sign-in and ID tokens, Firestore users/{uid}, Storage), and the /test/*
+// calls through which a test plays the outside world (the SMS code, the phone call that speaks a validation code,
+// a finished Stripe checkout).
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace StandIn;
+
+public static class Billing {
+	/// The catalog: every monthly plan (AppStoreObserver.loadProducts requires them) and the credit prices, in cents.
+	static readonly (string key, int amount)[] catalog = [
+		("proMonthly", 1999), ("proAnnual", 19900), ("premierMonthly", 4999), ("premierAnnual", 49900), ("primeMonthly", 19999),
+		("topUp", 999), ("usageCredits", 1000), ("topUp5Hours", 4495), ("topUp10Hours", 8490), ("topUp20Hours", 15980),
+	];
+
+	static int allotment(string uid) => State.subscribed(uid)
+		? J.str(State.billingOf(uid)["tier"]) switch { "prime" => 4800, "ultimate" => 1200, _ => 300 }
+		: 120;
+
+	static double credits(string uid) => J.num(Data.live("user", uid).FirstOrDefault()?["credits"]) ?? 0;
+
+	public static JsonObject usage(string uid) {
+		var state = State.billingOf(uid);
+		var left = credits(uid);
+		return new JsonObject {
+			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = State.subscribed(uid) || left > 0, ["credits"] = left,
+			["resets"] = state["resets"]?.DeepClone(), ["autoReset"] = state["autoReset"]?.DeepClone(), ["autoReload"] = state["autoReload"]?.DeepClone(),
+			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null,
+		};
+	}
+
+	public static JsonObject warning(string uid) =>
+		new() { ["warning"] = null, ["chatOut"] = State.subscribed(uid) && credits(uid) <= 0 };
+
+	public static JsonNode route(Req r, string path) {
+		var uid = r.uid;
+		var state = State.billingOf(uid);
+		switch (path) {
+			case "status":
+				return new JsonObject {
+					["provider"] = state["provider"]?.DeepClone(), ["tier"] = state["tier"]?.DeepClone(), ["plan"] = state["plan"]?.DeepClone(),
+					["periodEnd"] = state["periodEnd"]?.DeepClone(), ["referralDiscountEligible"] = state["referralDiscountEligible"]?.DeepClone(),
+					["freeTrial"] = state["freeTrial"]?.DeepClone(), ["card"] = state["card"]?.DeepClone(),
+				};
+			case "catalog": {
+				var prices = new JsonObject();
+				foreach (var (key, amount) in catalog) prices[key] = new JsonObject { ["id"] = "price_" + key, ["amount"] = amount, ["currency"] = "usd" };
+				return prices;
+			}
+			case "checkout": {
+				if (r.str("plan") is { } plan && !catalog.Any(entry => entry.key == plan)) throw new Fail(400, "unknown_plan");
+				// An Apple or Google subscriber never gets a second (Stripe) subscription.
+				if (r.str("plan") != null && State.subscribed(uid) && J.str(state["provider"]) is "apple" or "google") throw new Fail(409, "already_subscribed");
+				return new JsonObject { ["url"] = "https://checkout.stripe.com/c/pay/cs_" + State.sign(uid + r.str("requestId"))[..24] };
+			}
+			case "portal":
+				if (J.str(state["provider"]) != "stripe") throw new Fail(409, "no_stripe_customer");
+				return new JsonObject { ["url"] = "https://billing.stripe.com/p/session/" + State.sign(uid + r.str("requestId"))[..24] };
+			case "card": return new JsonObject { ["url"] = "https://checkout.stripe.com/c/pay/cs_setup_" + State.sign(uid + r.str("requestId"))[..24] };
+			case "usage/reset": {
+				var resets = (int)(J.num(state["resets"]) ?? 0);
+				if (resets <= 0 || J.str(state["freeTrial"]) == "active") throw new Fail(409, "reset_refused");
+				state["resets"] = resets - 1;
+				var user = Data.user(uid);
+				user["credits"] = allotment(uid);
+				Data.touch(user);
+				return usage(uid);
+			}
+			case "usage/auto-reset":
+				state["autoReset"] = J.@bool(r.body["enabled"]) == true;
+				return new JsonObject { ["usage"] = usage(uid) };
+			case "usage/warning/dismiss": return warning(uid);
+			case "auto-reload":
+				if (state["card"] == null) throw new Fail(409, "no_card");
+				state["autoReload"] = J.@bool(r.body["enabled"]) ?? true;
+				state["autoReloadSettings"] = r.body.DeepClone();
+				return new JsonObject { ["usage"] = usage(uid), ["card"] = state["card"].DeepClone() };
+			case "usage/items": {
+				var items = State.usageItems.Where(item => J.str(item["user_id"]) == uid).Reverse().ToList();
+				var from = int.TryParse(r.str("cursor"), out var cursor) ? cursor : 0;
+				var page = items.Skip(from).Take(50).ToList();
+				return new JsonObject {
+					["items"] = J.list(page), ["next"] = from + page.Count < items.Count ? (from + page.Count).ToString() : null, ["unitemized"] = 0,
+				};
+			}
+		}
+		throw new Fail(404, "unknown billing/" + path);
+	}
+}
+
+public static class Connectors {
+	/// The providers this service can connect, with how each signs in.
+	static readonly (string provider, string flow)[] catalog = [
+		("google_workspace", "oauth_redirect"), ("microsoft_365", "oauth_redirect"), ("slack", "oauth_redirect"), ("notion", "oauth_redirect"),
+		("linear", "oauth_redirect"), ("github", "oauth_redirect"), ("granola", "api_key"),
+	];
+
+	static JsonObject pub(JsonObject connection) {
+		var copy = (JsonObject)connection.DeepClone();
+		foreach (var key in new[] { "user_id", "verifier", "nonce" }) copy.Remove(key);
+		return copy;
+	}
+
+	static JsonObject find(Req r, string id) =>
+		State.connections.TryGetValue(id ?? "", out var c) && J.str(c["user_id"]) == r.uid ? c : throw new Fail(404, "connector_not_found");
+
+	static void change(JsonObject c, string status) {
+		c["status"] = status;
+		c["generation"] = ((int)(J.num(c["generation"]) ?? 0) + 1).ToString();
+		c["updatedAt"] = State.now();
+	}
+
+	static JsonObject authorization(Req r, JsonObject c) {
+		var flow = catalog.FirstOrDefault(entry => entry.provider == J.str(c["provider"])).flow ?? "oauth_redirect";
+		c["verifier"] = State.secret43();
+		return new JsonObject {
+			["connection"] = pub(c),
+			["authorization"] = new JsonObject {
+				["flow"] = flow, ["connectionId"] = J.str(c["id"]), ["completionVerifier"] = J.str(c["verifier"]),
+				["startPath"] = flow == "api_key" ? "/connectors/api-key" : "/connectors/oauth/start",
+			},
+		};
+	}
+
+	public static JsonNode route(Req r, string path) {
+		switch (path) {
+			case "connectors": {
+				var uid = r.uid;
+				return new JsonObject {
+					["connectors"] = new JsonArray(catalog.Select(entry => (JsonNode)new JsonObject {
+						["provider"] = entry.provider, ["authFlow"] = entry.flow,
+						["connections"] = J.list(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == entry.provider).Select(pub)),
+					}).ToArray()),
+					["deviceApps"] = new JsonArray(),
+				};
+			}
+			case "connectors/connect": {
+				var provider = r.str("provider");
+				if (!catalog.Any(entry => entry.provider == provider)) throw new Fail(400, "unknown_provider");
+				var id = State.uuid();
+				var now = State.now();
+				var c = State.connections[id] = new JsonObject {
+					["id"] = id, ["user_id"] = r.uid, ["provider"] = provider, ["status"] = "pending", ["generation"] = "1", ["accountLabel"] = "",
+					["toolReads"] = "always", ["toolWrites"] = "ask", ["providerWriteAccess"] = "needs_authorization", ["createdAt"] = now, ["updatedAt"] = now,
+				};
+				return authorization(r, c);
+			}
+			case "connectors/reconnect": case "connectors/write-access": {
+				var c = find(r, r.str("connector_id"));
+				checkGeneration(r, c);
+				if (path.EndsWith("write-access")) c["providerWriteAccess"] = "granted";
+				return authorization(r, c);
+			}
+			case "connectors/oauth/start": {
+				var c = find(r, r.str("connector_id"));
+				var id = J.str(c["id"]);
+				return new JsonObject { ["authorizationUrl"] = $"{r.baseURL}/connectors/oauth/authorize?connection_id={id}&state={State.sign("oauth/" + id)}" };
+			}
+			case "connectors/oauth/authorize": {
+				// The provider's consent page: approves and returns to the program with a one-time nonce.
+				var id = r.str("connection_id");
+				if (r.str("state") != State.sign("oauth/" + id) || !State.connections.TryGetValue(id ?? "", out var c)) throw new Fail(400, "invalid_state");
+				c["nonce"] = State.secret43();
+				throw new Fail(302, $"daltalia://connectors?provider={J.str(c["provider"])}&status=pending_completion&connection_id={id}&completion_nonce={J.str(c["nonce"])}");
+			}
+			case "connectors/oauth-complete": {
+				var c = find(r, r.str("connector_id"));
+				if (J.str(c["nonce"]) is not { } nonce || nonce != r.str("completion_nonce") || J.str(c["verifier"]) != r.str("completion_verifier"))
+					throw new Fail(400, "invalid_completion");
+				c.Remove("nonce");
+				c["accountLabel"] = State.accounts.GetValueOrDefault(r.uid)?.email ?? State.accounts.GetValueOrDefault(r.uid)?.phoneNumber ?? "";
+				change(c, "connected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/api-key": {
+				var c = find(r, r.str("connector_id"));
+				if ((r.str("api_key") ?? "").Trim().Length == 0) throw new Fail(400, "invalid_api_key");
+				c["apiKeyScope"] = r.str("api_key_scope");
+				c["accountLabel"] = "…" + r.str("api_key").Trim()[^Math.Min(4, r.str("api_key").Trim().Length)..];
+				change(c, "connected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/status": return new JsonObject { ["connection"] = pub(find(r, r.str("connector_id"))) };
+			case "connectors/permissions": {
+				var c = find(r, r.str("connector_id"));
+				checkGeneration(r, c);
+				c["toolReads"] = r.str("tool_reads") ?? J.str(c["toolReads"]);
+				c["toolWrites"] = r.str("tool_writes") ?? J.str(c["toolWrites"]);
+				change(c, J.str(c["status"]));
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/suspend": case "connectors/resume": {
+				var c = find(r, r.str("connector_id"));
+				change(c, path.EndsWith("suspend") ? "suspended" : "connected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/disconnect": {
+				var c = find(r, r.str("connector_id"));
+				checkGeneration(r, c);
+				State.connections.Remove(J.str(c["id"]));
+				change(c, "disconnected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+		}
+		throw new Fail(404, "unknown path " + path);
+	}
+
+	static void checkGeneration(Req r, JsonObject c) {
+		if (r.str("expected_generation") is { } expected && expected != J.str(c["generation"])) throw new Fail(409, "generation_mismatch");
+	}
+}
+
+public static class Firebase {
+	static readonly System.Text.RegularExpressions.Regex e164 = new(@"^\+[1-9]\d{7,14}$");
+
+	static Account byPhone(string phone) => State.accounts.Values.FirstOrDefault(a => a.phoneNumber == phone);
+
+	static Account create(Action<Account> fill) {
+		var account = new Account { uid = State.uuid().Replace("-", "")[..28] };
+		fill(account);
+		return State.accounts[account.uid] = account;
+	}
+
+	/// The phone number a verification session was for, once its code matches; the session is used up.
+	static string redeem(Req r) {
+		if (!State.smsSessions.TryGetValue(r.str("verificationId") ?? "", out var session)) throw new Fail(400, "SESSION_EXPIRED");
+		if (session.code != r.str("code")) throw new Fail(400, "INVALID_CODE");
+		State.smsSessions.Remove(r.str("verificationId"));
+		return session.phoneNumber;
+	}
+
+	public static JsonNode route(Req r, string path) {
+		switch (path) {
+			case "verifyPhoneNumber": {
+				var phone = r.str("phoneNumber") ?? "";
+				if (!e164.IsMatch(phone)) throw new Fail(400, "INVALID_PHONE_NUMBER");
+				if (State.smsSessions.Values.Count(s => s.phoneNumber == phone) >= 5) throw new Fail(429, "TOO_MANY_ATTEMPTS_TRY_LATER");
+				var id = State.secret43();
+				State.smsSessions[id] = (phone, State.digits(6));
+				return new JsonObject { ["verificationId"] = id };
+			}
+			case "signInWithPhoneNumber": {
+				var phone = redeem(r);
+				return State.session(byPhone(phone) ?? create(a => a.phoneNumber = phone));
+			}
+			case "linkPhone": {
+				var account = State.accounts[r.uid];
+				var phone = redeem(r);
+				if (byPhone(phone) is { } owner && owner.uid != account.uid) {
+					var switched = State.session(owner);
+					switched["outcome"] = "switched";
+					return switched;
+				}
+				account.phoneNumber = phone;
+				var linked = State.session(account);
+				linked["outcome"] = "linked";
+				return linked;
+			}
+			case "signInWithIdp": {
+				// The provider's ID token is a JWT; its subject names the provider account.
+				var parts = (r.str("idToken") ?? "").Split('.');
+				JsonObject claims;
+				try {
+					var payload = parts[1].Replace('-', '+').Replace('_', '/');
+					claims = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload.PadRight((payload.Length + 3) / 4 * 4, '=')))) as JsonObject;
+				} catch (Exception) {
+					throw new Fail(400, "INVALID_IDP_RESPONSE");
+				}
+				var sub = J.str(claims?["sub"]) ?? throw new Fail(400, "INVALID_IDP_RESPONSE");
+				var email = J.str(claims["email"]) ?? r.str("email");
+				var existing = State.accounts.Values.FirstOrDefault(a => a.appleSub == sub);
+				var account = existing ?? create(a => { a.appleSub = sub; a.email = email; a.displayName = r.str("fullName"); });
+				var session = State.session(account);
+				session["isNewUser"] = existing == null;
+				return session;
+			}
+			case "token": {
+				if (!State.refreshTokens.TryGetValue(r.str("refreshToken") ?? "", out var uid) || !State.accounts.TryGetValue(uid, out var account))
+					throw new Fail(400, "INVALID_REFRESH_TOKEN");
+				return State.session(account);
+			}
+			case "storage/downloadURL": {
+				var blobPath = r.str("path") ?? "";
+				if (!State.blobs.TryGetValue(blobPath, out var blob) || blob.uid != r.uid) throw new Fail(404, "object-not-found");
+				return new JsonObject { ["url"] = Storage.url(r, blobPath) };
+			}
+			case "storage/delete": {
+				var blobPath = r.str("path") ?? "";
+				if (!State.blobs.TryGetValue(blobPath, out var blob) || blob.uid != r.uid) throw new Fail(404, "object-not-found");
+				State.blobs.Remove(blobPath);
+				return new JsonObject();
+			}
+		}
+		if (path.StartsWith("users/")) {
+			var uid = path["users/".Length..];
+			if (uid != r.uid) throw new Fail(403, "permission-denied");
+			if (r.http.Request.Method == "POST") {
+				var doc = State.userDoc(uid);
+				foreach (var (key, value) in r.body) {
+					if (value == null) doc.Remove(key);
+					else doc[key] = value.DeepClone();
+				}
+			}
+			return State.userDocs.TryGetValue(uid, out var found) ? found.DeepClone() : throw new Fail(404, "not-found");
+		}
+		throw new Fail(404, "unknown firebase/" + path);
+	}
+}
+
+public static class Tests {
+	public static JsonNode route(Req r, string path) {
+		switch (path) {
+			case "verificationCodes":
+				return new JsonObject {
+					["verificationCodes"] = new JsonArray(State.smsSessions.Select(s => (JsonNode)new JsonObject {
+						["phoneNumber"] = s.Value.phoneNumber, ["sessionInfo"] = s.Key, ["code"] = s.Value.code,
+					}).ToArray()),
+				};
+			case "accounts":
+				return new JsonArray(State.accounts.Values.Select(a => (JsonNode)new JsonObject {
+					["uid"] = a.uid, ["phoneNumber"] = a.phoneNumber, ["email"] = a.email, ["displayName"] = a.displayName,
+				}).ToArray());
+			case "billing": {
+				// A finished checkout (or any other billing state) for one account, named by uid or phone number.
+				var account = State.accounts.GetValueOrDefault(r.str("uid") ?? "") ?? State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber"))
+					?? throw new Fail(404, "no_account");
+				var state = State.billingOf(account.uid);
+				foreach (var (key, value) in r.body)
+					if (key is not ("uid" or "phoneNumber" or "credits")) state[key] = value?.DeepClone();
+				if (J.num(r.body["credits"]) is { } credits) {
+					var user = Data.user(account.uid);
+					user["credits"] = credits;
+					Data.touch(user);
+				}
+				return state.DeepClone();
+			}
+			case "phoneCall": {
+				// The phone call that speaks a validation code: verifies the caller ID or finishes a phone switch.
+				if (!State.phoneChecks.Remove(r.str("code") ?? "", out var check)) throw new Fail(404, "unknown_code");
+				var doc = State.userDoc(check.uid);
+				if (check.kind == "outbound") {
+					var user = Data.user(check.uid);
+					user["number_verified_at"] = State.now();
+					Data.touch(user);
+					doc["isOnboarded"] = true;
+				} else {
+					if (check.purpose == "alternate") {
+						var alternates = J.get(Data.user(check.uid), ["body", "alternatePhoneNos"]) as JsonArray ?? new JsonArray();
+						alternates.Add(check.phoneNumber);
+						Data.userBodySet(check.uid, ["alternatePhoneNos"], alternates.DeepClone());
+					} else {
+						var user = Data.user(check.uid);
+						user["phone_no"] = check.phoneNumber;
+						Data.touch(user);
+						State.accounts[check.uid].phoneNumber = check.phoneNumber;
+						doc["phone_number"] = check.phoneNumber;
+					}
+					doc["phone_switch_status"] = "success";
+				}
+				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
+			}
+			case "reset": State.reset(); return new JsonObject();
+		}
+		throw new Fail(404, "unknown test/" + path);
+	}
+}
