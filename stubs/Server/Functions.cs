@@ -132,6 +132,25 @@ public static class Functions {
 				return ok;
 			}
 
+			case "auth/apple/authorize": {
+				// Apple's sign-in page: signs in the Apple ID named by login_hint (an e-mail) and form-posts the identity token,
+				// with the nonce the program sent, to the accounts service's return URL.
+				var email = r.str("login_hint") ?? throw new Fail(400, "login_hint_required");
+				string part(JsonObject json) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json.ToJsonString())).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+				var claims = new JsonObject {
+					["iss"] = "https://appleid.apple.com", ["aud"] = r.str("client_id"), ["sub"] = "apple-" + State.sign("apple/" + email.ToLowerInvariant())[..16],
+					["email"] = email, ["nonce"] = r.str("nonce"), ["iat"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+				};
+				var unsigned = part(new JsonObject { ["alg"] = "HS256", ["typ"] = "JWT" }) + "." + part(claims);
+				throw new Fail(302, $"{r.baseURL}/auth/apple/desktop/callback?state={Uri.EscapeDataString(r.str("state") ?? "")}&id_token={unsigned}.{State.sign(unsigned)}");
+			}
+			case "auth/apple/desktop/callback": {
+				// The accounts service's Apple return URL: hands the form post to the program's own scheme.
+				var fragment = string.Join("&", new[] { "state", "id_token", "code", "user", "error" }.Where(key => r.str(key) != null)
+					.Select(key => $"{key}={Uri.EscapeDataString(r.str(key))}"));
+				throw new Fail(302, "mitra://apple-sign-in#" + fragment);
+			}
+
 			// ---- ai ----
 			case "message": return reply(r);
 			case "message/reaction": {

@@ -53,9 +53,17 @@ namespace StandIn {
 
 		public static async Task handle(HttpContext http, string path) {
 			JsonObject body = new();
-			if (http.Request.ContentLength is > 0 || http.Request.Headers.TransferEncoding.Count > 0) {
+			if (http.Request.HasFormContentType)
+				foreach (var (key, value) in await http.Request.ReadFormAsync()) body[key] = value.ToString();
+			else if (http.Request.ContentLength is > 0 || http.Request.Headers.TransferEncoding.Count > 0) {
 				var text = await new StreamReader(http.Request.Body, Encoding.UTF8).ReadToEndAsync();
-				if (text.Trim().Length > 0) body = JsonNode.Parse(text) as JsonObject ?? new JsonObject();
+				try {
+					if (text.Trim().Length > 0) body = JsonNode.Parse(text) as JsonObject ?? new JsonObject();
+				} catch (System.Text.Json.JsonException) {
+					http.Response.StatusCode = 400;
+					await http.Response.WriteAsJsonAsync(new { error = "invalid_json" });
+					return;
+				}
 			}
 			// GET carries its params in the query string (Acheron.Wrapper).
 			foreach (var (key, value) in http.Request.Query) body[key] = value.ToString();

@@ -107,7 +107,7 @@ public static class Connectors {
 
 	static void change(JsonObject c, string status) {
 		c["status"] = status;
-		c["generation"] = ((int)(J.num(c["generation"]) ?? 0) + 1).ToString();
+		c["generation"] = ((int.TryParse(J.str(c["generation"]), out var generation) ? generation : 0) + 1).ToString();
 		c["updatedAt"] = State.now();
 	}
 
