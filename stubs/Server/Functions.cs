@@ -136,13 +136,11 @@ public static class Functions {
 				// Apple's sign-in page: signs in the Apple ID named by login_hint (an e-mail) and form-posts the identity token,
 				// with the nonce the program sent, to the accounts service's return URL.
 				var email = r.str("login_hint") ?? throw new Fail(400, "login_hint_required");
-				string part(JsonObject json) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json.ToJsonString())).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 				var claims = new JsonObject {
 					["iss"] = "https://appleid.apple.com", ["aud"] = r.str("client_id"), ["sub"] = "apple-" + State.sign("apple/" + email.ToLowerInvariant())[..16],
 					["email"] = email, ["nonce"] = r.str("nonce"), ["iat"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
 				};
-				var unsigned = part(new JsonObject { ["alg"] = "HS256", ["typ"] = "JWT" }) + "." + part(claims);
-				throw new Fail(302, $"{r.baseURL}/auth/apple/desktop/callback?state={Uri.EscapeDataString(r.str("state") ?? "")}&id_token={unsigned}.{State.sign(unsigned)}");
+				throw new Fail(302, $"{r.baseURL}/auth/apple/desktop/callback?state={Uri.EscapeDataString(r.str("state") ?? "")}&id_token={State.jwt(claims)}");
 			}
 			case "auth/apple/desktop/callback": {
 				// The accounts service's Apple return URL: hands the form post to the program's own scheme.
@@ -257,7 +255,7 @@ public static class Functions {
 			case "voipCall": return voipCall(r);
 			case "toggleLiveKitRoomAccess": {
 				var room = r.str("room_name") ?? throw new Fail(400, "missing_room");
-				return new JsonObject { ["token"] = State.sign(r.uid + "/" + room), ["url"] = liveKitURL(r) };
+				return new JsonObject { ["token"] = State.liveKitToken(r.uid, room), ["url"] = liveKitURL(r) };
 			}
 			case "manageCall": case "injectCallMessage": case "dialDigitsViaKeypad": return control(r, function);
 			case "media/sign": {
@@ -397,7 +395,7 @@ public static class Functions {
 		});
 		return new JsonObject {
 			["call_id"] = callId, ["twilio_call_sid"] = sid, ["room_name"] = room,
-			["token"] = State.sign(uid + "/" + room), ["url"] = liveKitURL(r),
+			["token"] = State.liveKitToken(uid, room), ["url"] = liveKitURL(r),
 		};
 	}
 
