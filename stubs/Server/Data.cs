@@ -203,16 +203,20 @@ public static class Data {
 		return assistants;
 	}
 
-	/// The server's send gate: no paid tier and no credits left refuses the message (access_locked);
-	/// a card answered once refuses a second selection (already_selected).
+	/// The server's send gate: no credits left refuses the message (access_locked, or usage_exhausted on a paid
+	/// tier); a card answered once refuses a second selection (already_selected).
 	static JsonNode insertMessage(Req r, string uid) {
 		var row = r.copy("row") as JsonObject ?? throw new Fail(400, "missing_row");
-		if (J.str(row["role"]) == "user" && !State.subscribed(uid) && (J.num(live("user", uid).FirstOrDefault()?["credits"]) ?? 0) <= 0)
-			throw new Fail(403, "access_locked");
+		if (J.str(row["role"]) == "user") refuseWithoutCredits(uid);
 		var cardId = J.str(J.get(row, ["body", "interaction", "cardId"])) ?? J.str(J.get(row, ["body", "interaction", "card_id"]));
 		if (cardId != null && live("message", uid).Any(other => (J.str(J.get(other, ["body", "interaction", "cardId"])) ?? J.str(J.get(other, ["body", "interaction", "card_id"]))) == cardId))
 			throw new Fail(409, "already_selected");
 		return upsert("message", uid, row).DeepClone();
+	}
+
+	/// No credits left: an unpaid account is locked (the paywall), a paid one has used up its usage.
+	public static void refuseWithoutCredits(string uid) {
+		if ((J.num(live("user", uid).FirstOrDefault()?["credits"]) ?? 0) <= 0) throw new Fail(403, State.subscribed(uid) ? "usage_exhausted" : "access_locked");
 	}
 
 	/// syncData: every row of the user changed after `since`, by delta key, plus tombstones.

@@ -316,21 +316,21 @@ public static class Functions {
 	}
 
 	/// The ai `message` call: the assistant's reply, derived from what was sent, lands as a new assistant
-	/// message row that the program gets through syncData. Each reply costs a credit of an unpaid account.
+	/// message row that the program gets through syncData. Each reply costs one credit.
 	static JsonNode reply(Req r) {
 		var uid = r.uid;
 		var assistantId = r.str("assistant_id") ?? throw new Fail(400, "missing_assistant");
-		var assistant = Data.find("assistant", uid, assistantId);
+		var assistant = Data.live("assistant", uid).FirstOrDefault(row => J.same(J.str(row["id"]), assistantId));
 		var user = Data.user(uid);
-		var credits = J.num(user["credits"]) ?? 0;
-		if (!State.subscribed(uid) && credits <= 0) throw new Fail(403, "access_locked");
+		Data.refuseWithoutCredits(uid);
 		var content = (r.str("content") ?? "").Trim();
 		var files = ((r.body["images"] as JsonArray)?.Count ?? 0) + ((r.body["attachments"] as JsonArray)?.Count ?? 0);
 		var choice = J.str(r.body["interaction"]?["action_id"]);
 		var text = choice != null ? $"You chose \"{choice}\"." + (content.Length > 0 ? $" {content}" : "")
-			: $"{J.str(assistant["name"]) ?? "Assistant"} heard: \"{content}\"" + (files > 0 ? $" with {files} attachment(s)." : ".");
+			: $"{J.str(assistant?["name"]) ?? "Assistant"} heard: \"{content}\"" + (files > 0 ? $" with {files} attachment(s)." : ".");
 		var row = assistantSays(uid, assistantId, text, new JsonObject { ["creditsConsumed"] = 1 });
-		if (!State.subscribed(uid)) { user["credits"] = credits - 1; Data.touch(user); }
+		user["credits"] = (J.num(user["credits"]) ?? 0) - 1;
+		Data.touch(user);
 		State.usageItems.Add(new JsonObject {
 			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "chat", ["credits"] = 1, ["assistantId"] = assistantId,
 			["messageId"] = J.str(row["id"]), ["createdAt"] = J.str(row["created_at"]),

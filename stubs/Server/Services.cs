@@ -24,7 +24,7 @@ public static class Billing {
 		var state = State.billingOf(uid);
 		var left = credits(uid);
 		return new JsonObject {
-			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = State.subscribed(uid) || left > 0, ["credits"] = left,
+			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = left > 0, ["credits"] = left,
 			["resets"] = state["resets"]?.DeepClone(), ["autoReset"] = state["autoReset"]?.DeepClone(), ["autoReload"] = state["autoReload"]?.DeepClone(),
 			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null,
 		};
