@@ -65,7 +65,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"memory/update",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: 30,
 			response => {
 				// Each missing field falls back to a "nothing changed" value, so a sparse reply
@@ -97,7 +97,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"memory/transfer",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			response => {
 				success(new(
@@ -119,7 +119,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"schedule/edit",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: 45,
 			response => {
 				success(new(
@@ -154,7 +154,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"updateRunningUserMemory",
 			Method.post,
 			params_,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			_ => failure()
@@ -175,7 +175,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"updateRunningUserMemory",
 			Method.post,
 			params_,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			_ => failure()
@@ -196,7 +196,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"updateTodoStatus",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: 30,
 			_ => {
 				success();
@@ -222,7 +222,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"cloneVoice",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			_ => failure()
@@ -247,7 +247,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"introduce-daltalia/recording",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: 60,
 			response => {
 				var recording = response.map("recording");
@@ -282,7 +282,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"call-audio",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: 90,
 			response => {
 				var uploaded = response.map("audio");
@@ -316,8 +316,8 @@ public sealed class AIWrapper : FirebaseWrapper {
 		requestJSON(
 			"call-audio/remove",
 			Method.post,
-			new() { ["audioPath"] = audioPath },
-			useFirebaseVerification: true,
+			new Dictionary<string, object> { ["audioPath"] = audioPath },
+			requiresAuth: true,
 			timeout: null,
 			response => success(
 				callAudioFiles(response) ?? [],
@@ -355,7 +355,7 @@ public sealed class AIWrapper : FirebaseWrapper {
 			"introduce-daltalia/recording/delete",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			failure

@@ -28,32 +28,32 @@ public sealed class AccountWrapper : FirebaseWrapper
 
         var arguments = new Dictionary<string, object?>
         {
-            ["contacts"] = entries.toJSON(function: false)
+            ["contacts"] = entries.toJSON(pretty: false)
         };
         
         // A long timeout is used because the whole contact list is uploaded in one request.
         this.requestJSON(
-            functionName: "syncContacts",
+            path: "syncContacts",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
+            @params: arguments,
+            requiresAuth: true,
             timeout: 300,
-            completion: _ => success(),
+            success: _ => success(),
             failure: _ => failure()
         );
     }
     
     public void syncData(Date since, Action<Dictionary<string, object?>> success, Action<string?> failure) =>
         this.requestJSON(
-            functionName: "syncData",
+            path: "syncData",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?>
+            @params: new Dictionary<string, object?>
             {
                 ["since"] = since.toISOFormattedString(),
                 ["deviceId"] = deviceId
             },
-            authenticated: true,
-            completion: success,
+            requiresAuth: true,
+            success: success,
             failure: failure
         );
     
@@ -63,16 +63,16 @@ public sealed class AccountWrapper : FirebaseWrapper
         // changed is dropped and neither callback fires.
         var generation = Observers.generation;
         this.requestJSON(
-            functionName: "requestHealthSetup",
+            path: "requestHealthSetup",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?> { ["setup"] = setup },
-            authenticated: true,
-            completion: json =>
+            @params: new Dictionary<string, object?> { ["setup"] = setup },
+            requiresAuth: true,
+            success: json =>
             {
                 if (generation != Observers.generation) return;
                 // Only a positive successCount counts as success; a missing count or a count of
                 // zero both report false.
-                completion(@int(json, "successCount") is > 0);
+                completion(AttributesAcheron.@int(json, "successCount") is > 0);
             },
             failure: _ =>
             {
@@ -93,40 +93,40 @@ public sealed class AccountWrapper : FirebaseWrapper
         // success.
         var generation = Observers.generation;
         this.requestJSON(
-            functionName: "syncDevicePermissions",
+            path: "syncDevicePermissions",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: json =>
+            @params: arguments,
+            requiresAuth: true,
+            success: json =>
             {
                 if (generation != Observers.generation) return;
 
                 // A missing deviceApps list is treated as empty, so the remembered app list is
                 // still replaced.
-                ConnectorAPI.rememberDeviceApps(strings(json, "deviceApps") ?? []);
+                ConnectorAPI.rememberDeviceApps(AttributesAcheron.strings(json, "deviceApps") ?? []);
                 // Partial responses may omit permissions; claiming still follows — the
                 // verdict part above is independent of the rest.
                 Observers.userDefaults.callAnsweringModeClaimed = true;
                 // Each staged value below is applied only if present and recognised; unknown
                 // answering modes are ignored rather than written.
-                if (map(json, "permissions") is { } staged)
+                if (AttributesAcheron.map(json, "permissions") is { } staged)
                 {
-                    if (OutboundCallingModeDaltalia.from(@string(staged, "outbound_calling_mode") ?? "") is { } outboundMode)
+                    if (OutboundCallingModeDaltalia.from(AttributesAcheron.@string(staged, "outbound_calling_mode") ?? "") is { } outboundMode)
                         Observers.userDefaults.outboundCallingMode = outboundMode;
-                    if (@string(staged, "call_answering_mode") is "off" or "missed" or "all")
-                        Observers.userDefaults.callAnsweringMode = @string(staged, "call_answering_mode");
+                    if (AttributesAcheron.@string(staged, "call_answering_mode") is "off" or "missed" or "all")
+                        Observers.userDefaults.callAnsweringMode = AttributesAcheron.@string(staged, "call_answering_mode");
                     // Every step is assigned, even when its key is missing, with whatever the mode
                     // parser yields for an empty string.
                     foreach (var step in Enum.GetValues<BrowserPermissionStep>())
-                        BrowserPermissionStepDaltalia.set_mode(step, BrowserPermissionModeDaltalia.from(@string(staged, BrowserPermissionStepDaltalia.get_rawValue(step)) ?? ""));
+                        BrowserPermissionStepDaltalia.set_mode(step, BrowserPermissionModeDaltalia.from(AttributesAcheron.@string(staged, BrowserPermissionStepDaltalia.get_rawValue(step)) ?? ""));
                     foreach (var step in Enum.GetValues<DaltaliaLinkStep>())
-                        DaltaliaLinkStepDaltalia.set_mode(step, BrowserPermissionModeDaltalia.from(@string(staged, DaltaliaLinkStepDaltalia.get_rawValue(step)) ?? ""));
+                        DaltaliaLinkStepDaltalia.set_mode(step, BrowserPermissionModeDaltalia.from(AttributesAcheron.@string(staged, DaltaliaLinkStepDaltalia.get_rawValue(step)) ?? ""));
 
                     foreach (var app in Enum.GetValues<DesktopCallApp>())
                         DesktopCallAppDaltalia.adopt(app, staged);
                     // Only this device's entry in the devices map is settled against the local
                     // preferences; other devices' entries are left alone.
-                    if (map(staged, "devices") is { } devices && map(devices, deviceId) is { } own)
+                    if (AttributesAcheron.map(staged, "devices") is { } devices && AttributesAcheron.map(devices, deviceId) is { } own)
                         settleDevicePreferences(preferences, own);
                 }
                 // Success is reported even when the permissions object is absent.
@@ -148,11 +148,11 @@ public sealed class AccountWrapper : FirebaseWrapper
             arguments["response"] = response;
 
         this.requestJSON(
-            functionName: "deviceUpdateTodo",
+            path: "deviceUpdateTodo",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: _ => complete(),
+            @params: arguments,
+            requiresAuth: true,
+            success: _ => complete(),
             failure: reason =>
             {
                 Log.print("Error updating todo status: " + reason);
@@ -168,13 +168,13 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void requiresForceUpgrade(Action<bool> success, Action failure)
     {
         this.requestJSON(
-            functionName: "minimumRequiredVersion",
+            path: "minimumRequiredVersion",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?>(),
-            authenticated: false,
-            completion: attributes =>
+            @params: new Dictionary<string, object?>(),
+            requiresAuth: false,
+            success: attributes =>
             {
-                var requiredVersion = @string(attributes, "minimumRequiredVersion");
+                var requiredVersion = AttributesAcheron.@string(attributes, "minimumRequiredVersion");
                 if (requiredVersion == null)
                 {
                     success(false);
@@ -192,14 +192,14 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void logoutSession(Action success, Action failure)
     {
         this.requestJSON(
-            functionName: "auth/logout",
+            path: "auth/logout",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?>
+            @params: new Dictionary<string, object?>
             {
                 ["deviceId"] = deviceId
             },
-            authenticated: true,
-            completion: _ => success(),
+            requiresAuth: true,
+            success: _ => success(),
             failure: _ => failure()
         );
     }
@@ -207,11 +207,11 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void deleteAccount(Action success, Action failure)
     {
         this.requestJSON(
-            functionName: "deleteAccount",
+            path: "deleteAccount",
             method: Acheron.Wrapper.Method.post,
-            arguments: null,
-            authenticated: true,
-            completion: _ => success(),
+            @params: null,
+            requiresAuth: true,
+            success: _ => success(),
             failure: _ => failure()
         );
     }
@@ -228,17 +228,17 @@ public sealed class AccountWrapper : FirebaseWrapper
             ["email"] = email.Trim().ToLowerInvariant()
         };
         this.requestJSON(
-            functionName: "sendEmailVerificationLink",
+            path: "sendEmailVerificationLink",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
+            @params: arguments,
+            requiresAuth: true,
             timeout: 30,
-            completion: json =>
+            success: json =>
             {
                 // devLink is passed on only when the response says sent is false; a missing sent
                 // flag counts as sent, and no link is passed.
-                var link = (@bool(json, "sent") ?? true) ? null : @string(json, "devLink");
-                success(@bool(json, "alreadyVerified") == true, link);
+                var link = (AttributesAcheron.@bool(json, "sent") ?? true) ? null : AttributesAcheron.@string(json, "devLink");
+                success(AttributesAcheron.@bool(json, "alreadyVerified") == true, link);
             },
             failure: failure
         );
@@ -254,11 +254,11 @@ public sealed class AccountWrapper : FirebaseWrapper
             ["expectedEmail"] = email.Trim().ToLowerInvariant()
         };
         this.requestJSON(
-            functionName: "confirmEmailVerification",
+            path: "confirmEmailVerification",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: attributes => success(@string(attributes, "email") ?? ""),
+            @params: arguments,
+            requiresAuth: true,
+            success: attributes => success(AttributesAcheron.@string(attributes, "email") ?? ""),
             failure: failure
         );
     }
@@ -272,12 +272,12 @@ public sealed class AccountWrapper : FirebaseWrapper
             ["signupProvider"] = signupProvider
         };
         this.requestJSON(
-            functionName: "setAuthIdentity",
+            path: "setAuthIdentity",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
+            @params: arguments,
+            requiresAuth: true,
             timeout: 30,
-            completion: _ => success(),
+            success: _ => success(),
             failure: failure
         );
     }
@@ -285,11 +285,11 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void lookupCarrier(Action success, Action failure)
     {
         this.requestJSON(
-            functionName: "lookupCarrier",
+            path: "lookupCarrier",
             method: Acheron.Wrapper.Method.post,
-            arguments: null,
-            authenticated: true,
-            completion: _ => success(),
+            @params: null,
+            requiresAuth: true,
+            success: _ => success(),
             failure: _ => failure()
         );
     }
@@ -303,16 +303,16 @@ public sealed class AccountWrapper : FirebaseWrapper
         };
         
         this.requestJSON(
-            functionName: "purchaseUSCAVOIPNumber",
+            path: "purchaseUSCAVOIPNumber",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: json =>
+            @params: arguments,
+            requiresAuth: true,
+            success: json =>
             {
-                var globallySuccessful = @bool(json, "success") == true;
+                var globallySuccessful = AttributesAcheron.@bool(json, "success") == true;
                 // The backend reports an existing custom number as a failure reason, but here it
                 // is treated as success because the number is already in place.
-                var userAlreadyHasCustomVoipNumber = @string(json, "reason") == "User already has a custom VOIP number"; // required to be success
+                var userAlreadyHasCustomVoipNumber = AttributesAcheron.@string(json, "reason") == "User already has a custom VOIP number"; // required to be success
                 if (globallySuccessful || userAlreadyHasCustomVoipNumber)
                     success();
                 else failure();
@@ -324,13 +324,13 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void fetchSipAnsweringAddress(Action<string> success, Action failure)
     {
         this.requestJSON(
-            functionName: "sipAnsweringAddress",
+            path: "sipAnsweringAddress",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?>(),
-            authenticated: true,
-            completion: json =>
+            @params: new Dictionary<string, object?>(),
+            requiresAuth: true,
+            success: json =>
             {
-                var address = @string(json, "sipAddress");
+                var address = AttributesAcheron.@string(json, "sipAddress");
                 // An empty address is rejected the same way as a missing one.
                 if (address == null || address.Length == 0) failure();
                 else success(address);
@@ -342,13 +342,13 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void prepareHoursPurchase(Action<string> success, Action failure)
     {
         this.requestJSON(
-            functionName: "prepareHoursPurchase",
+            path: "prepareHoursPurchase",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?>(),
-            authenticated: true,
-            completion: attributes =>
+            @params: new Dictionary<string, object?>(),
+            requiresAuth: true,
+            success: attributes =>
             {
-                var serverToken = @string(attributes, "appAccountToken");
+                var serverToken = AttributesAcheron.@string(attributes, "appAccountToken");
                 // The token must parse as a GUID. It is passed on in the canonical Guid format, so
                 // a server value with different casing or braces is normalised.
                 if (serverToken == null || !Guid.TryParse(serverToken, out var guid))
@@ -371,14 +371,14 @@ public sealed class AccountWrapper : FirebaseWrapper
         };
         
         this.requestJSON(
-            functionName: "purchaseHours",
+            path: "purchaseHours",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: attributes =>
+            @params: arguments,
+            requiresAuth: true,
+            success: attributes =>
             {
                 // A missing creditsAdded value reports zero rather than failing.
-                success(@int(attributes, "creditsAdded") ?? 0);
+                success(AttributesAcheron.@int(attributes, "creditsAdded") ?? 0);
             },
             failure: _ => failure()
         );
@@ -394,15 +394,15 @@ public sealed class AccountWrapper : FirebaseWrapper
         };
         
         this.requestJSON(
-            functionName: "initiatePhoneSwitch",
+            path: "initiatePhoneSwitch",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
-            completion: attributes =>
+            @params: arguments,
+            requiresAuth: true,
+            success: attributes =>
             {
                 // The validation code is the only required field; the carrier fields fall back to
                 // empty strings.
-                var result = @string(attributes, "validationCode");
+                var result = AttributesAcheron.@string(attributes, "validationCode");
                 if (result == null)
                 {
                     failure("missing_validation_code");
@@ -410,11 +410,11 @@ public sealed class AccountWrapper : FirebaseWrapper
                 }
                 // Carrier identification lives under a nested object; accept a
                 // flat value too.
-                var carrierObject = map(attributes, "carrier") ?? new Dictionary<string, object?>();
+                var carrierObject = AttributesAcheron.map(attributes, "carrier") ?? new Dictionary<string, object?>();
                 // Lookup order is camelCase top-level key, then snake_case, then the nested
                 // carrier object; the first present value wins.
-                var carrierName = @string(attributes, "carrierName") ?? @string(attributes, "carrier_name") ?? @string(carrierObject, "name") ?? "";
-                var carrierType = @string(attributes, "carrierType") ?? @string(attributes, "carrier_type") ?? @string(carrierObject, "type") ?? "";
+                var carrierName = AttributesAcheron.@string(attributes, "carrierName") ?? AttributesAcheron.@string(attributes, "carrier_name") ?? AttributesAcheron.@string(carrierObject, "name") ?? "";
+                var carrierType = AttributesAcheron.@string(attributes, "carrierType") ?? AttributesAcheron.@string(attributes, "carrier_type") ?? AttributesAcheron.@string(carrierObject, "type") ?? "";
                 success(new PhoneSwitchStart(result, carrierName, carrierType));
             },
             failure: failure
@@ -424,30 +424,30 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void removeAlternatePhoneNumber(Action success, Action failure)
     {
         this.requestJSON(
-            functionName: "removeAlternatePhoneNumber",
+            path: "removeAlternatePhoneNumber",
             method: Acheron.Wrapper.Method.post,
-            arguments: null,
-            authenticated: true,
-            completion: _ => success(),
+            @params: null,
+            requiresAuth: true,
+            success: _ => success(),
             failure: _ => failure()
         );
     }
     
     public void fetchUserStatus(Action<DaltaliaAPI.UserStatus> success, Action<string> failure) =>
         this.requestJSON(
-            functionName: "userStatus",
+            path: "userStatus",
             method: Acheron.Wrapper.Method.post,
-            arguments: null,
-            authenticated: true,
-            completion: json =>
+            @params: null,
+            requiresAuth: true,
+            success: json =>
             {
                 // Missing booleans count as false and missing strings as empty, so an empty
                 // response yields a non-existent, unverified user.
-                var exists = @bool(json, "exists") == true;
-                var name = @string(json, "name") ?? "";
-                var phoneNumber = @string(json, "phoneNumber") ?? "";
-                var voipNumber = @string(json, "voipNumber") ?? "";
-                var verified = @bool(json, "verified") == true;
+                var exists = AttributesAcheron.@bool(json, "exists") == true;
+                var name = AttributesAcheron.@string(json, "name") ?? "";
+                var phoneNumber = AttributesAcheron.@string(json, "phoneNumber") ?? "";
+                var voipNumber = AttributesAcheron.@string(json, "voipNumber") ?? "";
+                var verified = AttributesAcheron.@bool(json, "verified") == true;
                 var status = new DaltaliaAPI.UserStatus(
                     exists, name, phoneNumber, voipNumber, verified
                 );
@@ -471,40 +471,40 @@ public sealed class AccountWrapper : FirebaseWrapper
         if (referralCode.Length > 0) arguments["referralCode"] = referralCode;
 
         this.requestJSON(
-            functionName: "onboardUser",
+            path: "onboardUser",
             method: Acheron.Wrapper.Method.post,
-            arguments: arguments,
-            authenticated: true,
+            @params: arguments,
+            requiresAuth: true,
             timeout: 120,
-            completion: json =>
+            success: json =>
             {
                 // Each follow-up below is applied only when its flag or value is present; success
                 // is reported regardless.
-                if (@bool(json, "carrierSynced") == true) recordCarrierSync();
-                if (@string(json, "referralCode") is { Length: > 0 } code) Observers.userDefaults.myReferralCode = code;
-                if (@bool(json, "referralApplied") == true)
+                if (AttributesAcheron.@bool(json, "carrierSynced") == true) recordCarrierSync();
+                if (AttributesAcheron.@string(json, "referralCode") is { Length: > 0 } code) Observers.userDefaults.myReferralCode = code;
+                if (AttributesAcheron.@bool(json, "referralApplied") == true)
                 {
                     // Only the two known referral kinds set a pending welcome; any other kind is
                     // ignored.
-                    if (@string(json, "referralKind") == "complimentaryPro")
+                    if (AttributesAcheron.@string(json, "referralKind") == "complimentaryPro")
                         Observers.userDefaults.pendingComplimentaryProWelcome = true;
-                    else if (@string(json, "referralKind") == "promotion")
+                    else if (AttributesAcheron.@string(json, "referralKind") == "promotion")
                     {
-                        Observers.userDefaults.pendingReferralWelcomePartner = @string(json, "promotionPartner");
-                        Observers.userDefaults.pendingReferralWelcomePartnerName = @string(json, "promotionPartnerName");
+                        Observers.userDefaults.pendingReferralWelcomePartner = AttributesAcheron.@string(json, "promotionPartner");
+                        Observers.userDefaults.pendingReferralWelcomePartnerName = AttributesAcheron.@string(json, "promotionPartnerName");
                         // The partner fields are written before the pending flag, and may be null
                         // if absent.
                         Observers.userDefaults.pendingReferralWelcome = true;
                     }
                 }
-                if (map(json, "mcpReturn") is { } mcpReturn)
+                if (AttributesAcheron.map(json, "mcpReturn") is { } mcpReturn)
                 {
-                    Observers.userDefaults.pendingMcpReturnClient = @string(mcpReturn, "client") ?? "";
-                    Observers.userDefaults.pendingMcpReturnURL = @string(mcpReturn, "url") ?? "";
+                    Observers.userDefaults.pendingMcpReturnClient = AttributesAcheron.@string(mcpReturn, "client") ?? "";
+                    Observers.userDefaults.pendingMcpReturnURL = AttributesAcheron.@string(mcpReturn, "url") ?? "";
                 }
                 // The server's success text is passed through, with "Success" as the fallback when
                 // it is absent.
-                success(@string(json, "success") ?? "Success");
+                success(AttributesAcheron.@string(json, "success") ?? "Success");
             },
             failure: error => failure(CreateAgentErrorExtensions.from(error))
         );
@@ -513,13 +513,13 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void checkSignupEligibility(string phoneNumber, Action<bool, string?> success, Action failure)
     {
         this.requestJSON(
-            functionName: "checkSignupEligibility",
+            path: "checkSignupEligibility",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?> { ["phoneNumber"] = phoneNumber },
-            authenticated: false,
-            completion: json => success(
-                @bool(json, "eligible") == true,
-                @string(json, "reason")
+            @params: new Dictionary<string, object?> { ["phoneNumber"] = phoneNumber },
+            requiresAuth: false,
+            success: json => success(
+                AttributesAcheron.@bool(json, "eligible") == true,
+                AttributesAcheron.@string(json, "reason")
             ),
             failure: _ => failure()
         );
@@ -529,11 +529,11 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void validateReferralCode(string code, Action<bool> success, Action failure)
     {
         this.requestJSON(
-            functionName: "validateReferralCode",
+            path: "validateReferralCode",
             method: Acheron.Wrapper.Method.post,
-            arguments: new Dictionary<string, object?> { ["code"] = code },
-            authenticated: false,
-            completion: json => success(@bool(json, "valid") == true),
+            @params: new Dictionary<string, object?> { ["code"] = code },
+            requiresAuth: false,
+            success: json => success(AttributesAcheron.@bool(json, "valid") == true),
             failure: _ => failure()
         );
     }
@@ -541,11 +541,11 @@ public sealed class AccountWrapper : FirebaseWrapper
     public void fetchReferralInfo(Action<Dictionary<string, object?>> success, Action<string?> failure)
     {
         this.requestJSON(
-            functionName: "referralInfo",
+            path: "referralInfo",
             method: Acheron.Wrapper.Method.post,
-            arguments: null,
-            authenticated: true,
-            completion: success,
+            @params: null,
+            requiresAuth: true,
+            success: success,
             failure: failure
         );
     }

@@ -114,7 +114,7 @@ public class ActivityViewController : DMViewController, AETableViewDataSource, A
             var title = controller.sections[indexPath.section].title;
             // In a titled section row 0 is the header cell; call rows come after it.
             if (title != null && indexPath.row == 0) {
-                (cell as ag)?.load(title);
+                (cell as ActivitySectionHeader)?.load(title);
             } else if (this.row(indexPath) is ActivityRow.Call { call: { } rowCall }) {
                 (cell as ActivityCell)?.load(rowCall, controller);
             }
@@ -240,7 +240,7 @@ public class ActivityViewController : DMViewController, AETableViewDataSource, A
     public Microsoft.UI.Xaml.UIElement cell(AETableView tableView, IndexPath indexPath) {
         var title = controller.sections[indexPath.section].title;
         if (title != null && indexPath.row == 0) {
-            var titleCell = tableView.dequeue("titleCell", () => new ag());
+            var titleCell = tableView.dequeue("titleCell", () => new ActivitySectionHeader());
             titleCell.load(title);
             return titleCell;
         }

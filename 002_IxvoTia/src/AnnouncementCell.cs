@@ -9,8 +9,9 @@ using Windows.Foundation;
 using Windows.UI;
 
 using Acheron;
+using Image = Acheron.Image;
 
-using DateTime = Acheron.Date;
+using DateTime = Date;
 using Windows.Media.Playback;
 
 namespace IxvoTia

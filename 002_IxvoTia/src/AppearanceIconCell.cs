@@ -2,6 +2,7 @@ namespace IxvoTia;
 
 using System.Collections.Generic;
 using Acheron;
+using Image = Acheron.Image;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -21,7 +22,7 @@ class AppearanceIconCell : DMTableViewCell
     /// Names must be keys in the controller's asset table or picking them applies and saves
     /// nothing. List order is button order, left to right.
     /// </summary>
-    public readonly IReadOnlyList<AppIcon> appIcons = new AE<AppIcon>(new AppIcon[]
+    public readonly IReadOnlyList<AppIcon> appIcons = new List<AppIcon>(new AppIcon[]
     {
         new("AppIcon", "Icon-Black"),
         new("AppIcon-White", "Icon-White"),

@@ -37,7 +37,7 @@ internal sealed class AssistantDocumentCell : AEView
         foreach (UIElement item in new UIElement[] { this.previewImageView, this.titleLabel, this.subtitleLabel, this.chevronView })
             this.contentView.addSubview(item);
 
-        this.contentView.addAction(delegate { this.onSelect?.Invoke(); });
+        this.contentView.addAction(() => this.onSelect?.Invoke());
     }
 
     public void load(AssistantSharedItem item)
@@ -122,7 +122,7 @@ internal sealed class AssistantTaskCell : AEView
         this.addSubview(this.contentView);
         foreach (UIElement item in new UIElement[] { this.iconBackView, this.iconView, this.titleLabel, this.subtitleLabel, this.chevronView })
             this.contentView.addSubview(item);
-        this.contentView.addAction(delegate { this.onSelect?.Invoke(); });
+        this.contentView.addAction(() => this.onSelect?.Invoke());
     }
 
     public void load(Schedule task)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Acheron;
+using ParagraphStyle = Acheron.ParagraphStyle;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Hosting;
@@ -85,7 +86,7 @@ namespace IxvoTia
                 var fleet = new FleetGridView();
                 contentView.addSubview(fleet);
                 fleetGridView = fleet;
-                fleet.configure(message.fleetWorkerCount, message.fleet?.done ?? 0, animated: false);
+                fleet.configure(message.fleetWorkerCount, message.fleet?.done ?? 0, animatedExpand: false);
                 fleet.startAnimating();
             }
         }
@@ -542,7 +543,7 @@ namespace IxvoTia
                 fleetGridView = fleet;
             }
 
-            fleet.configure(workers, message.fleet?.done ?? 0, animated: addedGrid);
+            fleet.configure(workers, message.fleet?.done ?? 0, animatedExpand: addedGrid);
             fleet.startAnimating();
             layoutNow();
         }
@@ -634,7 +635,7 @@ namespace IxvoTia
         {
             // The width is measured on one unbounded line and capped at the label width, so long
             // single-line text puts the dot at the label's end.
-            var textWidth = messageLabel.attributedText?.size(maxWidth: double.PositiveInfinity).Width ?? 0;
+            var textWidth = messageLabel.attributedText?.size(double.PositiveInfinity).Width ?? 0;
             return Math.Min(textWidth, messageLabel.width);
         }
 
@@ -698,7 +699,7 @@ namespace IxvoTia
             layoutNow();
             var origin = labelOrigin;
             var baseSize = thinkingLogoBaseSize;
-            var textWidth = Math.Min(text.size(maxWidth: double.PositiveInfinity).Width,
+            var textWidth = Math.Min(text.size(double.PositiveInfinity).Width,
                                      messageLabel.width);
             var endX = origin.X + textWidth + thinkingLogoTrailingPad + baseSize / 2;
             // The logo keeps its current horizontal position and only moves vertically to the new

@@ -13,7 +13,7 @@ public class AssistantO3ViewController : O3ViewController {
     readonly TextField nameField = new TextField();
     readonly AEButton voiceButton = new AEButton();
     readonly ImageView voiceChevron = new ImageView {
-        image = new Glyph <WideGlyphStruct> (GlyphChevronRight.chevronRight),
+        image = ImageDaltalia.daltalia("chevron.right"),
         contentMode = ImageView.ContentMode.scaleAspectFit,
     };
     /// <summary>
@@ -24,17 +24,17 @@ public class AssistantO3ViewController : O3ViewController {
     public string? restoredName;
 
     /// <summary>
-    /// Starts as the sun logo in the tone's colour: yellow when dark, orange when light.
+    /// Starts as the sun logo in the tone's colour: parchment when dark, clay when light.
     /// </summary>
     public string avatarId { get; private set; } = toneAvatarId(Theme.isDark);
 
     static string toneAvatarId(bool dark) {
         var s = new AssistantAvatar.Selection(
             AssistantAvatar.Logo.sun,
-            dark ? AssistantAvatar.LogoColor.yellow : AssistantAvatar.LogoColor.orange);
+            dark ? AssistantAvatar.LogoColor.parchment : AssistantAvatar.LogoColor.clay);
         return s.id;
     }
-    public string voiceName { get; private set; } = DaltaliaAPI.Conf.detectedDefaultVoice;
+    public string voiceName { get; private set; } = "male " + accent;
     /// <summary>
     /// Trimmed, so a name of only spaces reads as empty and leaves the Continue button disabled.
     /// </summary>

@@ -21,7 +21,6 @@ namespace IxvoTia
     
     using Acheron;
     
-    using static Acheron.Helpers;
     
     /// <summary>
     /// Closed set of attachment kinds, each carrying its source url; pattern-matched by type in

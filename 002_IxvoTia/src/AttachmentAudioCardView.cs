@@ -15,7 +15,6 @@ namespace IxvoTia
     
     using Acheron;
     
-    using static Acheron.Helpers;
     
     // Inline audio card for a bubble: wraps the shared compact player.
     public class AttachmentAudioCardView : AEView

@@ -8,7 +8,6 @@ namespace IxvoTia
     
     using Acheron;
     
-    using static Acheron.Helpers;
     
     // A square, image-only tile for an audio attachment shown in a stacked gallery. Displays the
     // file-type placeholder with a centered play control; tapping it toggles playback through the

@@ -223,7 +223,7 @@ public class AttachmentCell: AEView
     public override void layoutSubviews()
     {
         cornerRadius = 10.s();
-        imageView.left(8.s(), 0, 30.s(), 30.s()).cornerRadius = 10.s();
+        imageView.left(8.s(), 0, 30.s(), 30.s()); imageView.cornerRadius = 10.s();
         label.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textTitle);
         // The label starts past the 30-unit icon and leaves 34 units on the right for the remove
         // button.
@@ -231,7 +231,7 @@ public class AttachmentCell: AEView
         removeGlass.right(-4.s(), 0, 28.s(), 28.s());
         removeButton.topLeft(0, 0, removeGlass.width, removeGlass.height);
         removeButton.imageSize = 11.s();
-        dimmerView.topLeft(0, 0, width, height).cornerRadius = 10.s();
+        dimmerView.topLeft(0, 0, width, height); dimmerView.cornerRadius = 10.s();
         spinnerView.topLeft(0, 0, width, height);
         spinnerView.lineWidth = 2.5.s();
         errorIconView.topLeft(0, 0, width, height);

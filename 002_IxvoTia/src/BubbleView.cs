@@ -1,4 +1,8 @@
 using Acheron;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
+using Windows.UI;
 
 namespace IxvoTia;
 

@@ -28,8 +28,8 @@ public record CallContextSummary(
         public static Tier from(Dictionary<string, object> atts)
         {
             // Only the rate is required; a tier without upTo still decodes.
-            if (@double(atts, "creditsPerMinute") is not { } cpm) { return null; }
-            return new(@double(atts, "upTo"), cpm);
+            if (AttributesAcheron.@double(atts, "creditsPerMinute") is not { } cpm) { return null; }
+            return new(AttributesAcheron.@double(atts, "upTo"), cpm);
         }
     }
 
@@ -45,13 +45,13 @@ public record CallContextSummary(
             // The null check matters because the caller passes the "compaction" lookup straight
             // in, which is null when that key is absent.
             if (atts is not { } a
-                || @bool(a, "on") is not { } on
-                || @double(a, "target") is not { } target
-                || @double(a, "fullTokens") is not { } full)
+                || AttributesAcheron.@bool(a, "on") is not { } on
+                || AttributesAcheron.@double(a, "target") is not { } target
+                || AttributesAcheron.@double(a, "fullTokens") is not { } full)
             {
                 return null;
             }
-            return new(on, target, full, @double(a, "compactedTokens"), @string(a, "compactedAt"));
+            return new(on, target, full, AttributesAcheron.@double(a, "compactedTokens"), AttributesAcheron.@string(a, "compactedAt"));
         }
     }
 
@@ -70,11 +70,11 @@ public record CallContextSummary(
     public static CallContextSummary from(Dictionary<string, object> atts)
     {
         if (atts is not { } a
-            || @bool(a, "pricing") is not { } pricing
-            || @double(a, "contextTokens") is not { } tokens
-            || map(a, "contextParts") is not { } parts
-            || @double(a, "tierCreditsPerMinute") is not { } cpm
-            || maps(a, "tiers") is not { } rawTiers)
+            || AttributesAcheron.@bool(a, "pricing") is not { } pricing
+            || AttributesAcheron.@double(a, "contextTokens") is not { } tokens
+            || AttributesAcheron.map(a, "contextParts") is not { } parts
+            || AttributesAcheron.@double(a, "tierCreditsPerMinute") is not { } cpm
+            || AttributesAcheron.maps(a, "tiers") is not { } rawTiers)
         {
             return null;
         }
@@ -83,11 +83,11 @@ public record CallContextSummary(
         {
             // Parts whose value isn't numeric are skipped silently, unlike the required top-level
             // fields.
-            if (@double(parts, key) is { } v) { contextParts[key] = v; }
+            if (AttributesAcheron.@double(parts, key) is { } v) { contextParts[key] = v; }
         }
         return new(
             pricing, tokens, contextParts, cpm,
             rawTiers.Select(Tier.from).OfType<Tier>().ToList(),
-            Compaction.from(map(a, "compaction")));
+            Compaction.from(AttributesAcheron.map(a, "compaction")));
     }
 }

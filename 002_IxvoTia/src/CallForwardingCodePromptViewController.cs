@@ -151,7 +151,7 @@ public class CallForwardingCodePromptViewController : DMViewController
 				descriptionLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle);
 				// The monospaced pen is shrunk to fit the code on one line within contentWidth,
 				// scaling no lower than half of 20 scaled points.
-				codeLabel.pen = new Pen(new Font(new FontFamily("Cascadia Mono"), 20 * Units.S, Microsoft.UI.Text.FontWeights.SemiBold), Theme.textBold).fitting(prompt.code, contentWidth, 0.5);
+				codeLabel.pen = new Pen(new Font(new Microsoft.UI.Xaml.Media.FontFamily("Cascadia Mono"), 20 * Units.S, Microsoft.UI.Text.FontWeights.SemiBold), Theme.textBold).fitting(prompt.code, contentWidth, 0.5);
 				blockNoteLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
 
 				// A vertical stack: each frame starts below the previous view's bottomEdge, so

@@ -38,7 +38,7 @@ namespace IxvoTia
 
         public void open(CallAudioKind kind)
         {
-            var current = kind == CallAudioKind.holdMusic
+            var current = kind == CallAudioKind.hold
                 ? Observers.user.hold_music
                 : Observers.user.background_audio;
 
@@ -51,14 +51,14 @@ namespace IxvoTia
                 // The local user is changed only after the server accepts the choice, on the main
                 // thread. done(true) then keeps the screen's selection.
                 DaltaliaAPI.setCallAudio(chosen, kind, () =>
-                    Acheron.DispatchQueue.main.async(() =>
+                    DispatchQueue.main.async(() =>
                     {
-                        if (kind == CallAudioKind.holdMusic) Observers.user.user.raw.hold_music = chosen;
+                        if (kind == CallAudioKind.hold) Observers.user.user.raw.hold_music = chosen;
                         else Observers.user.user.raw.background_audio = chosen;
                         vc?.reloadTable();
                         done(true);
                     }),
-                    () => Acheron.DispatchQueue.main.async(() => done(false)));
+                    () => DispatchQueue.main.async(() => done(false)));
             });
 
             vc?.navigationController?.pushViewController(audioVC, true);

@@ -23,7 +23,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"validatePhoneNumberForOutbound",
 			Method.post,
 			params_,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			attributes => {
 				// "alreadyVerified" takes priority. A reply that has it set to true succeeds even
@@ -56,7 +56,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"generateWelcomeMessage",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			json => {
 				if (json.@string("welcome_message") is not { } message) {
@@ -80,7 +80,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"preparePhoneCall",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			failure
@@ -96,7 +96,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"injectCallMessage",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			failure
@@ -112,7 +112,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"dialDigitsViaKeypad",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			failure
@@ -128,7 +128,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"manageCall",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			_ => success(),
 			failure
@@ -145,7 +145,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"toggleLiveKitRoomAccess",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			json => {
 				// Both token and url are needed to join the room, so a reply missing either one
@@ -171,7 +171,7 @@ public sealed class CallsWrapper : FirebaseWrapper {
 			"voipCall",
 			Method.post,
 			@params,
-			useFirebaseVerification: true,
+			requiresAuth: true,
 			timeout: null,
 			success,
 			failure
@@ -189,8 +189,8 @@ public sealed class CallsWrapper : FirebaseWrapper {
 		requestJSON(
 			"media/sign",
 			Method.get,
-			new() { ["path"] = path },
-			useFirebaseVerification: true,
+			new Dictionary<string, object> { ["path"] = path },
+			requiresAuth: true,
 			timeout: null,
 			json => completion(json.@string("url") is { } u && Uri.TryCreate(u, UriKind.Absolute, out var uri) ? uri : null),
 			_ => completion(null)

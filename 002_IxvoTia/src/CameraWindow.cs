@@ -312,7 +312,7 @@ internal sealed class CameraWindow
       while (!token.IsCancellationRequested)
       {
         // The short wait lets the reader notice cancellation promptly.
-        var frame = camera.next(waitMilliseconds: 250);
+        var frame = camera.next(timeoutMilliseconds: 250);
         if (frame is null)
         {
           // A reading that has produced no frame at all within
