@@ -12,4 +12,9 @@ public enum CardZone
     referral = 4,
     review = 5,
     permanent = 6,
+    pinned,
+    undated,
+    scheduledPast,
+    scheduledNow,
+    scheduledFuture,
 }

@@ -3,8 +3,6 @@ using Acheron;
 
 namespace IxvoTia;
 
-public enum CardZone { permanent, pinned, undated, scheduledPast, scheduledNow, scheduledFuture }
-
 public static class CardZoneMitra {
     extension(CardZone zone) {
         // Only undated cards cannot be dismissed; the dismiss button is hidden for them.
@@ -14,6 +12,7 @@ public static class CardZoneMitra {
             CardZone.scheduledPast => true,
             CardZone.scheduledNow => true,
             CardZone.scheduledFuture => true,
+            CardZone.assistant or CardZone.server or CardZone.setup or CardZone.desktop or CardZone.referral or CardZone.review => true,
             _ => false
         };
 

@@ -3,8 +3,6 @@ using System.Linq;
 
 namespace IxvoTia;
 
-public enum IntroductionMode { custom, skip }
-
 public static class IntroductionModeIntroduction
 {
     extension(IntroductionMode mode)

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.UI.Xaml.Controls;
 using Acheron;
+using static Acheron.Units;
 
 namespace IxvoTia;
 

@@ -58,39 +58,39 @@ namespace IxvoTia
             // id, userId and timestamps are required. Drop the
             // row when any of them fails to decode; a missing body
             // decodes as an empty one.
-            var id = atts.@field("id").str();
+            var id = Structs.str(Structs.field(atts, "id"));
             // Rows lacking any required value return null instead of throwing; callers must handle
             // a null result when reading a batch of rows.
             if (id is null) return null;
             // Each lookup accepts both the snake_case column name and the camelCase JSON name, so
             // the same decoder reads database rows and JSON payloads.
-            var userId = atts.@field("user_id", "userId").str();
+            var userId = Structs.str(Structs.field(atts, "user_id", "userId"));
             if (userId is null) return null;
             // A missing or non-object body decodes as an empty JobBody rather than dropping the
             // row, so body is never null here even though the column may be absent.
-            var body = JobBody.fromJSON(atts.@field("body") as Dictionary<string, object?> ?? new Dictionary<string, object?>());
-            var createdAt = atts.@field("created_at", "createdAt").date();
+            var body = JobBody.fromJSON(Structs.field(atts, "body") as Dictionary<string, object?> ?? new Dictionary<string, object?>());
+            var createdAt = Structs.date(Structs.field(atts, "created_at", "createdAt"));
             // createdAt and updatedAt are required, so a row with an undecodable timestamp is
             // dropped even when id and userId are present.
             if (createdAt is null) return null;
-            var updatedAt = atts.@field("updated_at", "updatedAt").date();
+            var updatedAt = Structs.date(Structs.field(atts, "updated_at", "updatedAt"));
             if (updatedAt is null) return null;
 
             return new JobStruct
             {
                 id = id,
                 userId = userId,
-                assistantId = atts.@field("assistant_id", "assistantId").str(),
-                kind = atts.@field("kind").str(),
-                engine = atts.@field("engine").str(),
-                status = atts.@field("status").str(),
-                isProcessing = atts.@field("is_processing", "isProcessing").boolean(),
-                processingStartedAt = atts.@field("processing_started_at", "processingStartedAt").date(),
-                nextPollAt = atts.@field("next_poll_at", "nextPollAt").date(),
-                attemptCount = atts.@field("attempt_count", "attemptCount").integer(),
-                lastError = atts.@field("last_error", "lastError").str(),
-                completedAt = atts.@field("completed_at", "completedAt").date(),
-                expiresAt = atts.@field("expires_at", "expiresAt").date(),
+                assistantId = Structs.str(Structs.field(atts, "assistant_id", "assistantId")),
+                kind = Structs.str(Structs.field(atts, "kind")),
+                engine = Structs.str(Structs.field(atts, "engine")),
+                status = Structs.str(Structs.field(atts, "status")),
+                isProcessing = Structs.boolean(Structs.field(atts, "is_processing", "isProcessing")),
+                processingStartedAt = Structs.date(Structs.field(atts, "processing_started_at", "processingStartedAt")),
+                nextPollAt = Structs.date(Structs.field(atts, "next_poll_at", "nextPollAt")),
+                attemptCount = Structs.integer(Structs.field(atts, "attempt_count", "attemptCount")),
+                lastError = Structs.str(Structs.field(atts, "last_error", "lastError")),
+                completedAt = Structs.date(Structs.field(atts, "completed_at", "completedAt")),
+                expiresAt = Structs.date(Structs.field(atts, "expires_at", "expiresAt")),
                 body = body,
                 createdAt = createdAt.Value,
                 updatedAt = updatedAt.Value,
@@ -166,20 +166,20 @@ namespace IxvoTia
         {
             return new JobBody
             {
-                prompt = atts.@field("prompt").str(),
-                resultSummary = atts.@field("resultSummary", "result_summary").str(),
-                previewUrl = atts.@field("previewUrl", "preview_url").str(),
-                artifactLinks = atts.@field("artifactLinks", "artifact_links").list(value => value.body(JobArtifact.fromJSON)),
-                usage = atts.@field("usage").body(JobUsage.fromJSON),
-                creditsConsumed = atts.@field("creditsConsumed", "credits_consumed").number(),
-                creditsSettled = atts.@field("creditsSettled", "credits_settled").boolean(),
-                lastUpdateText = atts.@field("lastUpdateText", "last_update_text").str(),
-                lastUpdateAt = atts.@field("lastUpdateAt", "last_update_at").date(),
-                lastSeenEventId = atts.@field("lastSeenEventId", "last_seen_event_id").str(),
-                projectSlug = atts.@field("projectSlug", "project_slug").str(),
-                provider = atts.@field("provider").body(JobProvider.fromJSON),
-                voiceAction = atts.@field("voiceAction", "voice_action").body(JobVoiceAction.fromJSON),
-                mcpRequest = atts.@field("mcpRequest", "mcp_request").body(JobMcpRequest.fromJSON),
+                prompt = Structs.str(Structs.field(atts, "prompt")),
+                resultSummary = Structs.str(Structs.field(atts, "resultSummary", "result_summary")),
+                previewUrl = Structs.str(Structs.field(atts, "previewUrl", "preview_url")),
+                artifactLinks = Structs.list(Structs.field(atts, "artifactLinks", "artifact_links"), value => Structs.body(value, JobArtifact.fromJSON)),
+                usage = Structs.body(Structs.field(atts, "usage"), JobUsage.fromJSON),
+                creditsConsumed = Structs.number(Structs.field(atts, "creditsConsumed", "credits_consumed")),
+                creditsSettled = Structs.boolean(Structs.field(atts, "creditsSettled", "credits_settled")),
+                lastUpdateText = Structs.str(Structs.field(atts, "lastUpdateText", "last_update_text")),
+                lastUpdateAt = Structs.date(Structs.field(atts, "lastUpdateAt", "last_update_at")),
+                lastSeenEventId = Structs.str(Structs.field(atts, "lastSeenEventId", "last_seen_event_id")),
+                projectSlug = Structs.str(Structs.field(atts, "projectSlug", "project_slug")),
+                provider = Structs.body(Structs.field(atts, "provider"), JobProvider.fromJSON),
+                voiceAction = Structs.body(Structs.field(atts, "voiceAction", "voice_action"), JobVoiceAction.fromJSON),
+                mcpRequest = Structs.body(Structs.field(atts, "mcpRequest", "mcp_request"), JobMcpRequest.fromJSON),
             };
         }
     }
