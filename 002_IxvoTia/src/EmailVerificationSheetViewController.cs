@@ -102,8 +102,8 @@ public class EmailVerificationSheetViewController : DMViewController
     private readonly Label noteLabel = new() { numberOfLines = 0 };
     private readonly ColorView emailBox = new(Theme.backControl);
     private readonly TextField emailField = new(false);
-    private readonly AEButton doneButton = AEButton.daltaliaCustom();
-    private readonly AEButton notNowButton = AEButton.daltaliaSystem();
+    private readonly AEButton doneButton = AEButtonMitra.mitraCustom();
+    private readonly AEButton notNowButton = AEButtonMitra.mitraSystem();
     private string pendingEmail = "";
     private System.IDisposable? foregroundSubscription;
     private System.Action? onVerified;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.Foundation;
+using CGPoint = Windows.Foundation.Point;
 
 namespace IxvoTia;
 

@@ -7,7 +7,7 @@ namespace IxvoTia;
 /// <summary>Full name screen of profile setup — enabled once a non-empty name is typed.</summary>
 public class FullNameO2ViewController : O2ViewController
 {
-	public readonly TextField fullNameField = new TextField(multipleLines: false);
+	public readonly TextField fullNameField = new TextField(multiline: false);
 	readonly GlassView fullNameView = new GlassView();
 
 	public FullNameO2ViewController() : base(Mode.fullName)

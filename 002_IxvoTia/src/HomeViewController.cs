@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acheron;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
 
 namespace IxvoTia;
 
@@ -58,8 +60,8 @@ public class HomeViewController : DMViewController, AETableViewDataSource, AETab
         Observers.notifications.statusFlow.dropFirst().sink(scope, _ => setNeedsReloadCards());
         Observers.userTodos.todosFlow.dropFirst().sink(scope, _ => refreshDocket());
         Observers.schedules.schedulesFlow.dropFirst().sink(scope, _ => setNeedsReloadCards());
-        NotificationCenter.publisher(NotificationUserObserver.get_creditsDidChange()).sink(scope, _ => minutesCard?.face.load());
-        NotificationCenter.publisher(NotificationAppStoreObserver.get_subscriptionStateDidChange()).sink(scope, _ => setNeedsReloadCards());
+        NotificationCenter.publisher(NotificationUserObserver.creditsDidChange).sink(scope, _ => minutesCard?.face.load());
+        NotificationCenter.publisher(NotificationAppStoreObserver.subscriptionStateDidChange).sink(scope, _ => setNeedsReloadCards());
         reloadCards();
     }
 

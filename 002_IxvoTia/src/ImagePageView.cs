@@ -12,7 +12,8 @@ using Microsoft.UI.Xaml.Input;
 
 using Acheron;
 using static Acheron.ViewAcheron;
-using static Acheron.Geometry;
+using static Acheron.GeometryAcheron;
+using Image = Acheron.Image;
 
 namespace IxvoTia;
 
@@ -169,20 +170,20 @@ public sealed class ImagePageView : AEView {
 	}
 
 	public override void layoutSubviews() {
-		topLeft(scrollView, 0, 0, width, height);
+		scrollView.topLeft(0, 0, width, height);
 		// Sizing the image to the viewport makes zoom factor 1 fit the whole image on screen.
 		imageView.Width = width;
 		imageView.Height = height;
 
-		center(activityIndicator, 0, 0, Units.s(40d), Units.s(40d));
+		activityIndicator.center(0, 0, Units.s(40d), Units.s(40d));
 		
 		// The file card children are placed down a 280-unit square: icon at 50, name at 150,
 		// button at 206.
-		center(fileContainerView, 0, 0, Units.s(280d), Units.s(280d));
+		fileContainerView.center(0, 0, Units.s(280d), Units.s(280d));
 		fileContainerView.cornerRadius = Units.s(16d);
-		top(fileIconView, 0, Units.s(50d), Units.s(80d), Units.s(80d));
-		top(fileNameLabel, 0, Units.s(150d), Units.s(240d), Units.s(44d));
-		top(openButton, 0, Units.s(206d), Units.s(120d), Units.s(44d));
+		fileIconView.top(0, Units.s(50d), Units.s(80d), Units.s(80d));
+		fileNameLabel.top(0, Units.s(150d), Units.s(240d), Units.s(44d));
+		openButton.top(0, Units.s(206d), Units.s(120d), Units.s(44d));
 		openButton.radius = Units.s(12d);
 	}
 }

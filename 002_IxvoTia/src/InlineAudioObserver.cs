@@ -26,7 +26,7 @@ public class InlineAudioObserver
         // Polls the session position every 0.05 s while playing, because progress is read from the
         // player rather than pushed; the timer is started by play and stopped on pause, finish and
         // cleanup.
-        timeObserver.configure(seconds: 0.05, block: () =>
+        timeObserver.configure(interval: 0.05, closure: () =>
         {
             if (player is not null)
             {

@@ -98,7 +98,7 @@ class IntroRecordingController
                     return;
 
                 if (path is null)
-                    failSave ("Failed to upload your introduction. Please try again.".localized (), error?.Message ?? "");
+                    failSave ("Failed to upload your introduction. Please try again.".localized, error?.Message ?? "");
                 else
                     DaltaliaAPI.saveIntroRecording (path, recording => {
                                                      DispatchQueue.main.async (() => saveRecording (recording));}, reason => {
@@ -110,7 +110,7 @@ class IntroRecordingController
                                                              failDurationSave (reason);
                                                              return;
                                                          }
-                                                         failSave ("Failed to save your introduction. Please try again.".localized (), reason);
+                                                         failSave ("Failed to save your introduction. Please try again.".localized, reason);
                                                      });}, this.vc.recordingScope);
             });
         });
@@ -131,7 +131,7 @@ class IntroRecordingController
         // Recording during live call audio would contend for the microphone, so the user is told
         // instead.
         if (Observers.audio.hasLiveAudio) {
-            vc.showWarning ("You're on a call right now. End it to record your introduction.".localized ());
+            vc.showWarning ("You're on a call right now. End it to record your introduction.".localized);
             return;
         }
 
@@ -162,7 +162,7 @@ class IntroRecordingController
             if (recorder.accessDenied)
                 showMicrophoneDeniedAlert ();
             else
-                vc.showWarning ("Could not start recording. Please try again.".localized ());
+                vc.showWarning ("Could not start recording. Please try again.".localized);
             return;
         }
 
@@ -227,7 +227,7 @@ class IntroRecordingController
         if (vc.hasDurationError)
             vc.showWarning (IntroRecordingDurationPolicy.tooLongMessage);
         else if (!vc.didDetectVoice)
-            vc.showWarning ("We couldn't hear you – check your microphone and try again.".localized ());
+            vc.showWarning ("We couldn't hear you – check your microphone and try again.".localized);
         else
             vc.hideWarning ();
         vc.updateUI ();
@@ -254,7 +254,7 @@ class IntroRecordingController
             vc.updateUI ();
         }
         catch (Exception) {
-            vc.showWarning ("Could not play the recording. Please try again.".localized ());
+            vc.showWarning ("Could not play the recording. Please try again.".localized);
         }
     }
 
@@ -290,9 +290,9 @@ class IntroRecordingController
         if (vc == null)
             return;
 
-        new AAlert ("Microphone Access".localized (), "To record your introduction, Daltalia needs access to your microphone. Tap Settings and turn on Microphone.".localized (), AlertStyle.alert)
-            .addAction ("Cancel".localized (), AlertAction.cancel)
-            .addAction ("Settings".localized (), AlertAction.defaultStyle, () => {
+        new AAlert ("Microphone Access".localized, "To record your introduction, Daltalia needs access to your microphone. Tap Settings and turn on Microphone.".localized, AlertStyle.alert)
+            .addAction ("Cancel".localized, AlertAction.cancel)
+            .addAction ("Settings".localized, AlertAction.@default, () => {
                     ApplicationDaltalia.openAppSettings (AppSettingsTarget.microphone);
                 })
             .present (vc);
@@ -307,7 +307,7 @@ class IntroRecordingController
         // The view rejects a recording it cannot use; this is reported like any other save
         // failure.
         if (!vc.didSave (recording)) {
-            failSave ("The saved introduction was invalid. Please try again.".localized (), "Missing recording metadata");
+            failSave ("The saved introduction was invalid. Please try again.".localized, "Missing recording metadata");
             return;
         }
 
@@ -325,8 +325,8 @@ class IntroRecordingController
         Log.print ($"Introduction recording save failed: {detail}");
         vc.isSaving = false;
         vc.updateUI ();
-        new AAlert ("Error".localized (), message, AlertStyle.alert)
-            .addAction ("OK".localized (), AlertAction.defaultStyle)
+        new AAlert ("Error".localized, message, AlertStyle.alert)
+            .addAction ("OK".localized, AlertAction.@default)
             .present (vc);
     }
 

@@ -172,13 +172,13 @@ namespace IxvoTia
         public override void layoutSubviews()
         {
             base.layoutSubviews();
-            titleLabel.pen = new Pen(FontDaltalia.book(24 * Units.S), new(Theme.textBold), Alignment.center);
-            explanationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), new(Theme.textSubtle), Alignment.center);
-            stateLabel.pen = new Pen(FontDaltalia.medium(17 * Units.S), new(Theme.textBold), Alignment.center);
-            durationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), new(Theme.textSubtle), Alignment.center);
-            warningLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), new(ColorMitra.mitraSwipeDelete), Alignment.center);
-            redoButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), new(ColorMitra.mitraAccentText), Alignment.center);
-            saveButton.pen = new Pen(FontDaltalia.medium(18 * Units.S), new(Theme.textTitle), Alignment.center);
+            titleLabel.pen = new Pen(FontDaltalia.book(24 * Units.S), Theme.textBold, Alignment.center);
+            explanationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            stateLabel.pen = new Pen(FontDaltalia.medium(17 * Units.S), Theme.textBold, Alignment.center);
+            durationLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
+            warningLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), ColorMitra.mitraSwipeDelete, Alignment.center);
+            redoButton.pen = new Pen(FontDaltalia.medium(15 * Units.S), ColorMitra.mitraAccentText, Alignment.center);
+            saveButton.pen = new Pen(FontDaltalia.medium(18 * Units.S), Theme.textTitle, Alignment.center);
 
             scrollView.top(0, 0, SettingsViewController.contentWidth(view), view.height);
             // Side margins of 20 units each; the explanation uses 28 each to read narrower than

@@ -170,7 +170,7 @@ public class IntroduceMitraViewController : SettingsTableViewController
 		if (indexPath.row == overrideGroups.Count + 1)
 		{
 			var addCell = tableView.dequeue("value", () => new IntroductionValueCell());
-			addCell.load("Add Contact".localized, icon: "AddPerson", centerTitle: true);
+			addCell.load("Add Contact".localized, "", icon: "AddPerson");
 			return addCell;
 		}
 
@@ -259,7 +259,7 @@ class IntroductionExceptionsHeader : AEView
 
 	public override void layoutSubviews()
 	{
-		label.pen = FontDaltalia.medium(14 * Units.S).pen(Theme.textBold);
+		label.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textBold);
 		label.topLeft(ScreenSettings.rowInset, Units.s(6), this.width - ScreenSettings.rowInset - Units.s(48), Units.s(18));
 	}
 }

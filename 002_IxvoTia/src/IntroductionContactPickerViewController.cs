@@ -68,7 +68,7 @@ public class IntroductionContactPickerViewController : SettingsTableViewControll
     public override void setupSubviews() {
         base.setupSubviews();
         title = "Choose a Contact".localized;
-        navigationItem.leftBarButtonItem = new BarButtonItem("Cancel".localized, style: BarButtonItem.Style.plain, onSelected: onCancelTapped);
+        navigationItem.leftBarButtonItem = new BarButtonItem("Cancel".localized, style: BarButtonItem.Style.plain, action: onCancelTapped);
         searchBar.placeholder = "Search Contacts".localized;
         searchBar.applyCapsuleField();
         searchBar.onTextChange = updateSearchResults;

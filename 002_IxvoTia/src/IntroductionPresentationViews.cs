@@ -71,7 +71,7 @@ public class IntroductionSwitchCell : DMTableViewCell
     {
         addSubview(titleLabel);
 
-        toggle.onTintColor = ColorMitra.get_mitraSwitch();
+        toggle.onTintColor = ColorMitra.mitraSwitch;
         toggle.thumbTintColor = ColorAcheron.white;
         toggle.onValueChanged = toggleChanged;
 
@@ -182,13 +182,13 @@ public class IntroductionPlayerCell : DMTableViewCell
         addSubview(playerView);
 
         replaceButton.image = Image.named("Sync")?.withRenderingMode(true);
-        replaceButton.tintColor = ColorMitra.get_mitraAccentText();
+        replaceButton.tintColor = ColorMitra.mitraAccentText;
         AutomationProperties.SetName(replaceButton, "Replace Recording".localized);
         replaceButton.addAction(() => onReplace?.Invoke());
         addSubview(replaceButton);
 
         deleteButton.image = Image.named("sDelete")?.withRenderingMode(true);
-        deleteButton.tintColor = ColorMitra.get_mitraSwipeDelete();
+        deleteButton.tintColor = ColorMitra.mitraSwipeDelete;
         AutomationProperties.SetName(deleteButton, "Delete Recording".localized);
         deleteButton.addAction(() => onDelete?.Invoke());
         addSubview(deleteButton);
@@ -264,7 +264,7 @@ public class IntroductionActionCell : DMTableViewCell
 
         titleLabel.pen = new Pen(
             FontDaltalia.regular(13 * Units.S),
-            ColorMitra.get_mitraAccentText(),
+            ColorMitra.mitraAccentText,
             Alignment.natural);
 
         titleLabel.left(ScreenSettings.rowInset, 0, width - (2 * ScreenSettings.rowInset), Units.s(22));
@@ -302,7 +302,7 @@ public class IntroductionValueCell : DMTableViewCell
         this.accent = accent;
 
         iconView.image = Image.named(icon)?.withRenderingMode(true);
-        iconView.tintColor = accent ? ColorMitra.get_mitraAccentText() : Theme.textBold;
+        iconView.tintColor = accent ? ColorMitra.mitraAccentText : Theme.textBold;
         titleLabel.text = title;
         valueLabel.text = value;
         // large and accent only take effect in layoutSubviews, so a relayout is forced.
@@ -315,7 +315,7 @@ public class IntroductionValueCell : DMTableViewCell
 
         titleLabel.pen = new Pen(
             FontSettings.rowTitle,
-            accent ? ColorMitra.get_mitraAccentText() : Theme.textBold,
+            accent ? ColorMitra.mitraAccentText : Theme.textBold,
             Alignment.natural);
 
         valueLabel.pen = new Pen(

@@ -42,7 +42,7 @@ public class IntroductionRuleController {
             message: message,
             style: Alert.Style.actionSheet)
           .addAction("Cancel".localized, style: Alert.ActionStyle.cancel)
-          .addAction("Delete".localized, style: Alert.ActionStyle.destructive, onSelected: deleteRecording)
+          .addAction("Delete".localized, style: Alert.ActionStyle.destructive, handler: deleteRecording)
           .present(vc);
     }
 
@@ -60,8 +60,8 @@ public class IntroductionRuleController {
             case IntroductionAudience.UnknownCallers:
                 DaltaliaAPI.setUnknownIntroductionMode(
                     mode,
-                    onComplete: () => { },
-                    onFailure: () => revert(previous, "The rule for unknown callers couldn't be saved. Please try again.".localized)
+                    success: () => { },
+                    failure: () => revert(previous, "The rule for unknown callers couldn't be saved. Please try again.".localized)
                 );
                 break;
             case IntroductionAudience.Contact:
@@ -75,8 +75,8 @@ public class IntroductionRuleController {
                 DaltaliaAPI.setContactIntroductionMode(
                     contactId,
                     mode,
-                    onComplete: () => { },
-                    onFailure: () => revert(previous, "This caller's introduction rule couldn't be saved. Please try again.".localized)
+                    success: () => { },
+                    failure: () => revert(previous, "This caller's introduction rule couldn't be saved. Please try again.".localized)
                 );
                 break;
         }
@@ -88,8 +88,8 @@ public class IntroductionRuleController {
         vc?.reload();
         DaltaliaAPI.deleteIntroRecording(
             audience.scope,
-            onComplete: () => { },
-            onFailure: reason => revert(previous, reason)
+            success: () => { },
+            failure: reason => revert(previous, reason)
         );
     }
 

@@ -3,6 +3,7 @@ using System;
 namespace IxvoTia;
 
 using Acheron;
+using Microsoft.UI.Xaml;
 
 public static class LinkTapHelper
 {
@@ -11,7 +12,7 @@ public static class LinkTapHelper
     {
         if (isMediaSignURL(url))
         {
-            AttachmentPreview.present(new af<Uri>(url), 0);
+            AttachmentPreview.present(new List<Uri> { url }, 0);
             return;
         }
 

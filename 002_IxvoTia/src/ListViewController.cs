@@ -1,3 +1,5 @@
+using Microsoft.UI.Xaml;
+
 namespace IxvoTia
 {
     /// <summary>

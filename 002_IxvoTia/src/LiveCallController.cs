@@ -704,7 +704,7 @@ public partial class LiveCallController
         var sent = new TaskCompletionSource<bool>();
         DaltaliaAPI.injectCallMessage(
             apiParameters,
-            completion: () =>
+            success: () =>
             {
                 Log.print("Call message sent successfully");
                 sent.TrySetResult(true);
@@ -848,7 +848,7 @@ public partial class LiveCallController
 
         DaltaliaAPI.dialDigitsViaKeypad(
             apiParameters,
-            completion: () => { },
+            success: () => { },
             failure: error => Log.print("Error sending DTMF tones: " + error));
     }
 
@@ -983,12 +983,12 @@ public partial class LiveCallController
             else
             {
                 // Recreate the activity
-                dynamicIsland.endActivity(wait: true);
+                dynamicIsland.endActivity(true);
             }
         }
 
         // The start time falls back to the creation time when the call has not started yet.
-        dynamicIsland.startActivity(CallDelegateCall.get_resolvedName(new Call(activeCall, false)), startDate: activeCall.startedAt ?? activeCall.createdAt, isJoined: isJoined, isListening: isListening, callSID: ConversationStructCall.get_audioKey(activeCall.body), participantCount: participantCount);
+        dynamicIsland.startActivity(CallDelegateCall.get_resolvedName(new Call(activeCall, false)), avatarImage: null, startDate: activeCall.startedAt ?? activeCall.createdAt, isJoined: isJoined, isListening: isListening, callSid: ConversationStructCall.get_audioKey(activeCall.body), participantCount: participantCount);
     }
 
     public void callControls(ConversationStruct call, string control, Action completion, List<Dictionary<string, string>> peopleToAdd = null, string digits = null, Action<string> failure = null)
@@ -1014,7 +1014,7 @@ public partial class LiveCallController
 
         DaltaliaAPI.manageCall(
             apiParameters,
-            completion: completion,
+            success: completion,
             failure: error =>
             {
                 Log.print("Error: " + error);
@@ -1199,5 +1199,6 @@ public partial class LiveCallController
     private sealed partial class LiveCallAttachmentException : Exception
     {
         public readonly LiveCallAttachmentError error;
+        public LiveCallAttachmentException(LiveCallAttachmentError error) => this.error = error;
     }
 }

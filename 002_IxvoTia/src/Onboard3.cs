@@ -33,6 +33,20 @@ namespace IxvoTia
       private readonly SpinnerView doSpinner;
       public readonly Acheron.AEButton skipButton;
       public readonly Mode mode;
+      public O3ViewController(Mode mode)
+      {
+         daltaliaView = new Acheron.ImageView(Daltalia.brandLogoImage) { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit };
+         instructionLabel = new Acheron.Label { numberOfLines = 2 };
+         noteLabel = new Acheron.Label { numberOfLines = 0 };
+         displayView = GlassView.glass();
+         imageView = new Acheron.ImageView(ImageDaltalia.daltalia("CheckMark")?.withRenderingMode(true));
+         doButton = AEButtonMitra.mitraSystem();
+         doSpinner = new SpinnerView(SpinnerView.Size.small);
+         doSpinner.isHidden = true;
+         skipButton = AEButtonMitra.mitraSystem();
+         cardItems = new List<O3CardItemView>();
+         this.mode = mode;
+      }
       public virtual void colorSubviews()
       {
          controller.updateSharedWaveVideoIfNeeded(null);
