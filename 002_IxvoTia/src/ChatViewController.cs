@@ -43,7 +43,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	}
 	double _safeTopHeight = Screen.safeTop;
 
-	static ChatAnimation defaultChatAnimation => new ChatAnimation(0.25);
+	static ChatAnimation defaultChatAnimation => new ChatAnimation(0.25, ChatAnimation.Curve.easeInOut);
 
 	public readonly ChatListViewController chatListVC = new ChatListViewController();
 
@@ -72,7 +72,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	public void markVisibleMessagesAsRead(bool? atBottom = null) {
 		if (Daltalia.rootShell?.isChatVisible != true || isChatListOpen) return;
 		if (!(atBottom ?? chatSpace.isAtBottom)) return;
-		if (ApplicationLifecycle.applicationState != Acheron.ApplicationState.foreground) return;
+		if (ApplicationLifecycle.applicationState != Acheron.ApplicationState.active) return;
 
 		var assistantId = chatSpace.currentAssistantId;
 		// Skips the write when nothing is unread, so frequent scroll callbacks cause no repeated
@@ -102,14 +102,14 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		var field = realAccessoryView.mitraField;
 		var topLeft = field.convert(new Rect(0, 0, field.width, field.height), frontView);
 		desktopComposerFade.bottom(
-			right: 0,
-			bottom: 0,
+			dx: 0,
+			dy: 0,
 			width: frontView.width,
 			height: frontView.height - (topLeft.Y + (topLeft.Height / 2.0))
 		);
 		scrollToBottomButton.top(
-			x: 0.0,
-			y: topLeft.Y - 48.0.s(),
+			dx: 0.0,
+			dy: topLeft.Y - 48.0.s(),
 			width: 32.0.s(),
 			height: 32.0.s()
 		);
@@ -145,12 +145,12 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	double chatTopInset => safeTopHeight + daltaliaView.headerBottomOffset + 10.0.s() + (usesDesktopSidebar ? 16.0.s() : 0);
 
 	void applyChatInsets(double bottom, ChatAnimation animation = null) {
-		chatSpace.apply(ChatCommand.setInsets(
+		chatSpace.apply([ChatCommand.setInsets(
 			chatTopInset,
 			bottom,
 			animation,
 			true
-		));
+		)]);
 	}
 
 	void layoutWelcomeView() {
@@ -158,8 +158,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		welcomeView.greetingAnchor = 0.45;
 		// Fills the space between the toolbar and the composer.
 		welcomeView.topLeft(
-			x: 0.0,
-			y: toolbar.bottomEdge,
+			dx: 0.0,
+			dy: toolbar.bottomEdge,
 			width: view.width,
 			height: screenHeight - accessoryHeight - toolbar.bottomEdge
 		);
@@ -254,8 +254,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		if (!isMentionsShowing || contactMentionPickerView is not { } view || view.superview == null || view.contacts.Count == 0) return;
 
 		view.bottom(
-			right: 0,
-			bottom: -accessoryHeight + 8.0.s(),
+			dx: 0,
+			dy: -accessoryHeight + 8.0.s(),
 			width: frontView.width,
 			height: view.fittingHeight(frontView.width)
 		);
@@ -315,7 +315,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 	public void showWelcomeState(string greeting) {
 		welcomeView.configure(greeting);
 		welcomeView.alpha = 1;
-		chatSpace.apply(ChatCommand.setHidden(true));
+		chatSpace.apply([ChatCommand.setHidden(true)]);
 		layoutScrollToBottomButton();
 	}
 
@@ -371,7 +371,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		// The chat is reloaded and the header refreshed only on a real switch, so reselecting
 		// keeps the scroll position.
 		if (assistantId != chatSpace.currentAssistantId) {
-			chatSpace.apply(ChatCommand.setAssistant(assistantId));
+			chatSpace.apply([ChatCommand.setAssistant(assistantId)]);
 			refreshAssistantHeader();
 		}
 		Observers.assistants.markAsRead(assistantId, true);
@@ -419,14 +419,14 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		greetingAssistantId = null;
 		// The chat is unhidden at alpha 0 and scrolled to the bottom before the crossfade, so it
 		// appears already in place.
-		chatSpace.apply([ChatCommand.refreshAppearance, ChatCommand.setHidden(false), ChatCommand.setAlpha(0), ChatCommand.scrollToBottom(false)]);
+		chatSpace.apply([ChatCommand.refreshAppearance, ChatCommand.setHidden(false), ChatCommand.setAlpha(0), ChatCommand.scrollToBottom(false, null)]);
 		// Lays out now so the scroll position is settled before the animation starts.
 		chatSpace.layoutIfNeeded();
 		ViewAnimation.animate(
 			0.25,
 			() => {
 				welcomeView.alpha = 0;
-				chatSpace.apply(ChatCommand.setAlpha(1));
+				chatSpace.apply([ChatCommand.setAlpha(1)]);
 			},
 			() => {
 				// Runs after the fade so the label is visible again for the next welcome state
@@ -496,13 +496,13 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		chatSpace.onCardAction = selection => {
 			var assistantId = chatSpace.currentAssistantId;
 			if (assistantId == null) {
-				chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+				chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
 				return;
 			}
 			// Browser actions leave the card unresolved so it can be used again; every other
 			// action resolves it before being handled.
 			if (selection.kind != "browser") {
-				chatSpace.apply(ChatCommand.resolveCard(selection.cardId, selection.actionId));
+				chatSpace.apply([ChatCommand.resolveCard(selection.cardId, selection.actionId)]);
 			}
 			controller.handleCardAction(selection, assistantId);
 		};
@@ -620,7 +620,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		scrollToBottomButton.alpha = 0;
 		frontView.addSubview(scrollToBottomButton);
 		scrollToBottomButton.button.addAction(() => {
-			chatSpace.apply(ChatCommand.scrollToBottom());
+			chatSpace.apply([ChatCommand.scrollToBottom(true, null)]);
 		});
 
 		// Added last so the fringe, toolbar background and toolbar stay above chat content;
@@ -655,8 +655,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		screenHeight = view.height;
 
 		toolbar.top(
-			x: 0.0,
-			y: safeTopHeight + (safeTopHeight == 0 ? 16.0.s() : 0),
+			dx: 0.0,
+			dy: safeTopHeight + (safeTopHeight == 0 ? 16.0.s() : 0),
 			width: view.width,
 			height: 44.0.s()
 		);
@@ -666,8 +666,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		(desktopCallButton as Microsoft.UI.Xaml.Controls.Grid).BorderThickness = new Microsoft.UI.Xaml.Thickness(0.5.s());
 		desktopCallButton.imageSize = 15.0.s();
 		daltaliaView.top(
-			x: 0.0,
-			y: 2.0.s(),
+			dx: 0.0,
+			dy: 2.0.s(),
 			width: view.width,
 			height: 108.0.s()
 		);
@@ -676,8 +676,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 			height: usesDesktopSidebar ? toolbar.topEdge + daltaliaView.headerBottomOffset + 10.0.s() : toolbar.bottomEdge
 		);
 		desktopHeaderSeparator.bottom(
-			right: 0,
-			bottom: 0,
+			dx: 0,
+			dy: 0,
 			width: view.width,
 			height: 0.5.s()
 		);
@@ -693,8 +693,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		frontView.bringSubviewToFront(toolbarBackgroundView);
 		frontView.bringSubviewToFront(toolbar);
 		topFringeView.top(
-			x: 0.0,
-			y: 0.0,
+			dx: 0.0,
+			dy: 0.0,
 			width: view.width,
 			height: toolbar.topEdge + daltaliaView.headerBottomOffset + 14.0.s()
 		);

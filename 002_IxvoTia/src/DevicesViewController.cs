@@ -88,7 +88,7 @@ namespace IxvoTia
             var alert = new Alert(name(device), style: Alert.Style.actionSheet) { sourceView = cell };
             if (!isPrimary)
             {
-                alert.addAction("Make Primary".localized, Alert.ActionStyle.all,
+                alert.addAction("Make Primary".localized, Alert.ActionStyle.@default,
                     () => update(() => DaltaliaAPI.setPrimaryDevice(device.id)));
             }
             if (!isCurrent)
@@ -115,7 +115,7 @@ namespace IxvoTia
             catch (Exception)
             {
                 new Alert("Error".localized, "Couldn't update your devices. Please try again.".localized, Alert.Style.alert)
-                    .addAction("OK".localized, Alert.ActionStyle.all, null)
+                    .addAction("OK".localized, Alert.ActionStyle.@default, null)
                     .present(this);
             }
         }
@@ -137,7 +137,7 @@ namespace IxvoTia
             => SettingsSectionFooterView.height(sections[section].footnote, tableView);
 
         public override bool canSelectRow(AETableView tableView, IndexPath indexPath)
-            => sections[indexPath.section].items[indexPath.row].display.accessory == SettingsItem.Accessory.chevron;
+            => sections[indexPath.section].items[indexPath.row].display.Item4 == SettingsItem.Accessory.chevron;
 
         public override void didSelectRow(AETableView tableView, IndexPath indexPath)
         {
