@@ -749,10 +749,10 @@ public class LiveCallViewController : AEViewController
 
         // The wave keeps a 1206:2622 portrait ratio anchored to the bottom edge. A 400-wide view
         // gets at least about 870 of height even when the view is shorter.
-        waveView.bottom(0, 0, view.width, Math.Max(view.height, view.width * 2622 / 1206), fillAll: false);
+        waveView.bottom(0, 0, view.width, Math.Max(view.height, view.width * 2622 / 1206));
 
         double topInset = safeAreaInsets.top;
-        backButton.topLeft(Units.s(16), topInset + Units.s(12), Units.s(48), Units.s(48), fillAll: false);
+        backButton.topLeft(Units.s(16), topInset + Units.s(12), Units.s(48), Units.s(48));
 
         List<ImageView> visibleAvatars = visibleHeaderAvatarViews;
         List<Rect> avatarFrames = headerAvatarFrames(visibleAvatars.Count);
@@ -764,21 +764,21 @@ public class LiveCallViewController : AEViewController
         double contentTop = visibleAvatars.Count == 0 ? daltaliaAvatarView.bottomEdge : visibleAvatars.Max(avatar => avatar.bottomEdge);
 
         // Title and duration sit below the avatars.
-        contactLabel.topLeft(Units.s(16), contentTop + Units.s(8), view.width - Units.s(32), Units.s(30), fillAll: false);
-        durationLabel.topLeft(Units.s(16), contactLabel.bottomEdge + Units.s(4), view.width - Units.s(32), Units.s(20), fillAll: false);
+        contactLabel.topLeft(Units.s(16), contentTop + Units.s(8), view.width - Units.s(32), Units.s(30));
+        durationLabel.topLeft(Units.s(16), contactLabel.bottomEdge + Units.s(4), view.width - Units.s(32), Units.s(20));
 
         double bottomReserveY = safeAreaInsets.bottom + Units.s(12);
-        controlsView.bottom(0, -bottomReserveY, view.width, controlsView.requiredHeight, fillAll: false);
+        controlsView.bottom(0, -bottomReserveY, view.width, controlsView.requiredHeight);
 
         double statusHeight = new Pen(FontDaltalia.regular(18 * Units.S), null, Acheron.Alignment.natural).size("Ag").Height;
         // The connecting status sits one text line plus Units.s(32) above the controls, with a
         // Units.s(16) gap and Units.s(4) nudged back down.
         connectingView.topLeft(Units.s(16),
             controlsView.topEdge - Units.s(16) - (statusHeight + Units.s(32)) + Units.s(4),
-            view.width - Units.s(32), Units.s(20), fillAll: false);
+            view.width - Units.s(32), Units.s(20));
 
         double transcriptTop = durationLabel.bottomEdge + Units.s(12);
-        transcriptContainerView.topLeft(0, transcriptTop, view.width, view.height - transcriptTop, fillAll: false);
+        transcriptContainerView.topLeft(0, transcriptTop, view.width, view.height - transcriptTop);
         transcriptContainerView.cornerRadius = Units.s(12);
 
         // Space the transcript keeps free at its bottom for the controls.
@@ -786,13 +786,11 @@ public class LiveCallViewController : AEViewController
 
         transcriptFadeWrapper.topLeft(0, 0,
             transcriptContainerView.width,
-            transcriptContainerView.height,
-            fillAll: false);
+            transcriptContainerView.height);
 
         transcriptTableView.top(0, 0,
             transcriptFadeWrapper.width - Units.s(24),
-            transcriptFadeWrapper.height,
-            fillAll: false);
+            transcriptFadeWrapper.height);
 
         // Only adjust the transcript while the app is active.
         if (Acheron.ApplicationLifecycle.applicationState != Acheron.ApplicationState.active)
@@ -1041,7 +1039,7 @@ public class LiveCallViewController : AEViewController
 
     static void place(ImageView view, Rect frame)
     {
-        view.topLeft(frame.X, frame.Y, frame.Width, frame.Height, fillAll: true);
+        view.topLeft(frame.X, frame.Y, frame.Width, frame.Height);
         view.cornerRadius = frame.Width / 2; // recomputed per frame so the avatar stays a circle
     }
 

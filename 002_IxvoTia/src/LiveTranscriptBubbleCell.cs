@@ -9,7 +9,7 @@ namespace IxvoTia;
 public class LiveTranscriptBubbleCell : AEView {
     public readonly AEView bubbleView = new AEView { Background = null };
     public readonly ImageView daltaliaAvatarView = new ImageView(default) { contentMode = ImageView.ContentMode.scaleAspectFill };
-    public readonly CombinedAvatarView combinedAvatarView = new CombinedAvatarView(updates: true);
+    public readonly CombinedAvatarView combinedAvatarView = new CombinedAvatarView();
     public readonly AttributedLabel label = new AttributedLabel { numberOfLines = 0 };
     public readonly Label timeLabel = new Label();
 
@@ -62,7 +62,7 @@ public class LiveTranscriptBubbleCell : AEView {
             daltaliaAvatarView.isHidden = false;
             combinedAvatarView.isHidden = true;
             daltaliaAvatarView.image = line.assistant(call.assistantId) is Assistant assistant
-                ? AssistantAvatar.image(avatar: assistant.avatar, name: assistant.name, size: Units.s(24))
+                ? AssistantAvatar.image(assistant.avatar, assistant.name, Units.s(24))
                 : Daltalia.appIconImage;
         }
         setNeedsLayout();
@@ -73,11 +73,11 @@ public class LiveTranscriptBubbleCell : AEView {
     }
 
     public void updateTimestampReveal(double progress) {
-        TimestampHelper.applyReveal(timeLabel, progress, yOffset: 60);
+        TimestampHelper.applyReveal(timeLabel, progress, startingOffset: 60);
     }
 
     public void applyTimestampShift(double shift) {
-        TimestampHelper.applyBubbleShift(bubbleView, shift, sideMargin: 100, 160);
+        TimestampHelper.applyBubbleShift(bubbleView, shift, 100, 160);
     }
 
     public override void layoutSubviews() {

@@ -449,7 +449,7 @@ public class LiveTranscriptTableView : AETableView, AETableViewDataSource, AETab
         new Alert(
             "Incoming Call".localized,
             "Answer the incoming call to join.".localized,
-            preferredStyle: Alert.Style.alert)
+            style: Alert.Style.alert)
             .addAction(
                 "OK".localized,
                 Alert.ActionStyle.@default)
