@@ -337,9 +337,9 @@ public class Message : Observed
             var strippedText = strippedBody;
             var hasMedia = imgURLs.Count > 0 || attURLs.Count > 0;
             if (hasMedia)
-                MediaLog.log(MediaLog.Stage.chat, $"chat id={id ?? -1} images=[{string.Join(", ", imgURLs.Select(url => MediaLog.brief(url)))}] attachments=[{string.Join(", ", attURLs.Select(url => MediaLog.brief(url)))}]");
+                MediaLog.log(MediaLog.Stage.detect, $"chat id={id ?? -1} images=[{string.Join(", ", imgURLs.Select(url => MediaLog.brief(url)))}] attachments=[{string.Join(", ", attURLs.Select(url => MediaLog.brief(url)))}]");
             else if (message.Contains("http") || message.Contains("/media/sign"))
-                MediaLog.log(MediaLog.Stage.chat, $"chat id={id ?? -1} NO media matched, raw: {message[..Math.Min(600, message.Length)]}");
+                MediaLog.log(MediaLog.Stage.detect, $"chat id={id ?? -1} NO media matched, raw: {message[..Math.Min(600, message.Length)]}");
             if (strippedText.Length > 0)
             {
                 var h = Units.s(12f);
@@ -545,7 +545,7 @@ public class Message : Observed
 
     static bool classifiesAsImage(string url) => AttachmentKindMitra.from(url) == AttachmentKind.image;
     static bool classifiesAsAttachment(string url) => AttachmentKindMitra.from(url) switch {
-        AttachmentKind.pdf or AttachmentKind.doc or AttachmentKind.sheet or AttachmentKind.slides or AttachmentKind.video or AttachmentKind.text or AttachmentKind.other => true,
+        AttachmentKind.pdf or AttachmentKind.document or AttachmentKind.spreadsheet or AttachmentKind.presentation or AttachmentKind.video or AttachmentKind.text or AttachmentKind.other => true,
         _ => false,
     };
 

@@ -26,8 +26,8 @@ public sealed record MessageCardField {
     /// </summary>
     public static MessageCardField fromJSON(Dictionary<string, object> atts) {
         return new MessageCardField {
-            label = atts.field("label").str(),
-            value = atts.field("value").str()
+            label = Structs.str(Structs.field(atts, "label")),
+            value = Structs.str(Structs.field(atts, "value"))
         };
     }
 }
@@ -60,12 +60,12 @@ public sealed record MessageCardAction {
     
     public static MessageCardAction fromJSON(Dictionary<string, object> atts) {
         return new MessageCardAction {
-            id = atts.field("id").str(),
-            label = atts.field("label").str(),
-            responseText = atts.field("responseText", "response_text").str(),
-            style = atts.field("style").str(),
-            url = atts.field("url").str(),
-            intent = atts.field("intent").str()
+            id = Structs.str(Structs.field(atts, "id")),
+            label = Structs.str(Structs.field(atts, "label")),
+            responseText = Structs.str(Structs.field(atts, "responseText", "response_text")),
+            style = Structs.str(Structs.field(atts, "style")),
+            url = Structs.str(Structs.field(atts, "url")),
+            intent = Structs.str(Structs.field(atts, "intent"))
         };
     }
 }
@@ -97,10 +97,10 @@ public sealed record MessageInteraction {
     
     public static MessageInteraction fromJSON(Dictionary<string, object> atts) {
         return new MessageInteraction {
-            cardId = atts.field("cardId", "card_id").str(),
-            actionId = atts.field("actionId", "action_id").str(),
-            hidden = atts.field("hidden").boolean(),
-            connectorChanges = atts.field("connectorChanges", "connector_changes").list<ConnectorSettingChange>(value => value.body<ConnectorSettingChange>(ConnectorSettingChange.fromJSON))
+            cardId = Structs.str(Structs.field(atts, "cardId", "card_id")),
+            actionId = Structs.str(Structs.field(atts, "actionId", "action_id")),
+            hidden = Structs.boolean(Structs.field(atts, "hidden")),
+            connectorChanges = Structs.list<ConnectorSettingChange>(Structs.field(atts, "connectorChanges", "connector_changes"), value => Structs.body<ConnectorSettingChange>(value, ConnectorSettingChange.fromJSON))
         };
     }
 }
@@ -126,9 +126,9 @@ public sealed record MessageFleet {
     
     public static MessageFleet fromJSON(Dictionary<string, object> atts) {
         return new MessageFleet {
-            workers = atts.field("workers").integer(),
-            done = atts.field("done").integer(),
-            label = atts.field("label").str()
+            workers = Structs.integer(Structs.field(atts, "workers")),
+            done = Structs.integer(Structs.field(atts, "done")),
+            label = Structs.str(Structs.field(atts, "label"))
         };
     }
 }
@@ -148,7 +148,7 @@ public sealed record ConnectorMessageProvenance {
     
     public static ConnectorMessageProvenance fromJSON(Dictionary<string, object> atts) {
         return new ConnectorMessageProvenance {
-            connectorIds = atts.field("connectorIds", "connector_ids").list<string>(Structs.str)
+            connectorIds = Structs.list<string>(Structs.field(atts, "connectorIds", "connector_ids"), Structs.str)
         };
     }
 }
@@ -180,10 +180,10 @@ public sealed record MessageExchange {
     
     public static MessageExchange fromJSON(Dictionary<string, object> atts) {
         return new MessageExchange {
-            id = atts.field("id").str(),
-            fromAssistantId = atts.field("fromAssistantId", "from_assistant_id").str(),
-            fromName = atts.field("fromName", "from_name").str(),
-            daltalia = atts.field("daltalia").body<MitraExchange>(MitraExchange.fromJSON)
+            id = Structs.str(Structs.field(atts, "id")),
+            fromAssistantId = Structs.str(Structs.field(atts, "fromAssistantId", "from_assistant_id")),
+            fromName = Structs.str(Structs.field(atts, "fromName", "from_name")),
+            daltalia = Structs.body<MitraExchange>(Structs.field(atts, "daltalia"), MitraExchange.fromJSON)
         };
     }
 }

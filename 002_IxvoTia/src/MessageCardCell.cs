@@ -6,6 +6,8 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Acheron;
 using static Acheron.ViewAcheron;
+using CGRect = Windows.Foundation.Rect;
+using CGSize = Windows.Foundation.Size;
 
 namespace IxvoTia
 {
@@ -864,7 +866,7 @@ namespace IxvoTia
             // Layout uses the same metrics as the row-height calculation, so frames always agree
             // with the height the table reserved.
             var m = metrics(content, contentView.width);
-            ViewAcheron.topLeft(cardView, Units.s(16), topPadding, m.cardWidth, m.cardHeight, animated: false);
+            ViewAcheron.topLeft(cardView, Units.s(16), topPadding, m.cardWidth, m.cardHeight);
             cardView.corners = new Microsoft.UI.Xaml.CornerRadius(Units.s(22));
             cardView.contentView.cornerRadius = Units.s(22);
             place(mapImageView, m.mapFrame);
@@ -879,42 +881,42 @@ namespace IxvoTia
             // known after metrics are computed.
             if (content.permissionType is PermissionType permission)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = PermissionTypeDaltalia.renderIcon(permission, m.iconFrame.Width);
             }
             else if (content.usesPhoneAppIcon)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = OutboundCallingModeDaltalia.renderPhoneIcon(m.iconFrame.Width);
             }
             else if (content.usesVaultIcon)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = MessageCardContent.vaultIcon(m.iconFrame.Width);
             }
             else if (content.usesBrowserAppIcon)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = BrowserPermissionStepDaltalia.renderIcon(m.iconFrame.Width);
             }
             else if (content.usesDaltaliaLinkIcon)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = DaltaliaLinkStepDaltalia.renderIcon(m.iconFrame.Width);
             }
             else if (content.desktopCallApp is DesktopCallApp app)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
                 iconView.image = DesktopCallAppDaltalia.renderIcon(app, m.iconFrame.Width);
             }
             else if (content.connectorLogoIncludesBackground)
             {
-                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width, animated: false);
+                ViewAcheron.topLeft(iconView, 0, 0, m.iconFrame.Width, m.iconFrame.Width);
             }
             else
             {
                 // Plain symbol icons are drawn at 17 units, centered in their tile.
-                ViewAcheron.center(iconView, 0, 0, Units.s(17), Units.s(17), animated: false);
+                ViewAcheron.center(iconView, 0, 0, Units.s(17), Units.s(17));
             }
             titleLabel.pen = titlePen;
             subtitleLabel.pen = subtitlePen;
@@ -948,13 +950,12 @@ namespace IxvoTia
                 -Units.s(16),
                 cardView.topEdge + m.cardHeight / 2 - timestampSize.Height / 2,
                 Math.Max(Units.s(40), timestampSize.Width),
-                timestampSize.Height,
-                animated: false);
+                timestampSize.Height);
         }
 
         static void place(UIElement view, CGRect frame)
         {
-            ViewAcheron.topLeft(view, frame.X, frame.Y, frame.Width, frame.Height, animated: false);
+            ViewAcheron.topLeft(view, frame.X, frame.Y, frame.Width, frame.Height);
         }
 
         public sealed record Metrics(

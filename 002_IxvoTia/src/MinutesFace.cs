@@ -1,4 +1,5 @@
 using Acheron;
+using static Acheron.Units;
 
 namespace IxvoTia;
 
