@@ -33,6 +33,20 @@ namespace IxvoTia
       private readonly SpinnerView doSpinner;
       public readonly Acheron.AEButton skipButton;
       public readonly Mode mode;
+      public O3ViewController(Mode mode)
+      {
+         daltaliaView = new Acheron.ImageView(Daltalia.brandLogoImage) { contentMode = Acheron.ImageView.ContentMode.scaleAspectFit, };
+         instructionLabel = new Acheron.Label { numberOfLines = 2, };
+         // The note grows with its text (see viewDidLayoutSubviews), so it is not capped.
+         noteLabel = new Acheron.Label { numberOfLines = 0, };
+         displayView = new GlassView();
+         imageView = new Acheron.ImageView();
+         doButton = AEButtonMitra.mitraSystem();
+         doSpinner = new SpinnerView(SpinnerView.Size.small) { isHidden = true, };
+         skipButton = AEButtonMitra.mitraSystem();
+         cardItems = new List<O3CardItemView>();
+         this.mode = mode;
+      }
       public virtual void colorSubviews()
       {
          controller.updateSharedWaveVideoIfNeeded(null);

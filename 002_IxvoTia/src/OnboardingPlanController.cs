@@ -25,7 +25,7 @@ public sealed class OnboardingPlanController
 		}
 		// Subscribes before entitlements load, so a subscription change that arrives during the
 		// awaits below still finishes onboarding.
-		NotificationCenter.publisher(NotificationAppStoreObserver.get_subscriptionStateDidChange()).sink(scope, _ =>
+		NotificationCenter.publisher(NotificationAppStoreObserver.subscriptionStateDidChange).sink(scope, _ =>
 		{
 			if (Observers.appStore.isPaidSubscriber)
 				finish();
