@@ -1,3 +1,5 @@
+using Windows.Foundation;
+
 namespace IxvoTia;
 
 /// A `Contact`'s image (or a generated profile image) over the participant
@@ -18,7 +20,7 @@ public sealed class PeerAvatarBadge : ImageView
         // Badge is 46% of the avatar width and overhangs its bottom-right corner by 18% of its own
         // size. For a 30-point avatar, the size rounds to 14.
         var size = Math.Round(avatarFrame.Width * 0.46);
-        topLeft(avatarFrame.Right - size * 0.82, avatarFrame.Bottom - size * 0.82, size, size, allowVectorBoost: true);
+        this.topLeft(avatarFrame.Right - size * 0.82, avatarFrame.Bottom - size * 0.82, size, size);
         cornerRadius = size / 2;
     }
 }

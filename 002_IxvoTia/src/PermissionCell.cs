@@ -105,7 +105,7 @@ namespace IxvoTia
 		public override void layoutSubviews()
 		{
 			base.layoutSubviews();
-			double inset = ScreenSettings.get_rowInset();
+			double inset = ScreenSettings.rowInset;
 			double textX = inset + Units.s(28) + Units.s(10);
 			// A locked row has no chevron, so its access text runs to the inset instead of
 			// stopping short at the chevron.

@@ -114,11 +114,11 @@ public class PermissionDetailViewController : SettingsTableViewController
                               : "Permission was denied. Please enable access in Settings.".localized;
         new Alert(null, message)
             .addAction("Cancel".localized, Alert.ActionStyle.cancel)
-            .addAction(isHealth ? "Open Health".localized : "Open Settings".localized, () =>
+            .addAction(isHealth ? "Open Health".localized : "Open Settings".localized, handler: () =>
             {
                 if (isHealth) ApplicationDaltalia.openDaltalia(new Uri("x-apple-health://"));
                 else ApplicationDaltalia.openAppSettings(
-                    permissionType is PermissionType.location ? AppSettingsTarget.settingsAppPrivacyLocation : AppSettingsTarget.app);
+                    permissionType is PermissionType.location ? AppSettingsTarget.location : AppSettingsTarget.app);
             })
             .present(this);
     }
@@ -129,7 +129,7 @@ public class PermissionDetailViewController : SettingsTableViewController
         var message = "Read access requires Full Access. Please update %@ permission to Full Access in Settings.".localized.format(typeName);
         new Alert(null, message)
             .addAction("Cancel".localized, Alert.ActionStyle.cancel)
-            .addAction("Open Settings".localized, () => ApplicationDaltalia.openAppSettings(AppSettingsTarget.app))
+            .addAction("Open Settings".localized, handler: () => ApplicationDaltalia.openAppSettings(AppSettingsTarget.app))
             .present(this);
     }
 

@@ -68,7 +68,7 @@ namespace IxvoTia
 		/// </summary>
 		public bool osGranted => type switch
 		{
-			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.authorized or LocationObserver.Authorization.authorizedFullAccuracy,
+			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.authorizedAlways or LocationObserver.Authorization.authorizedWhenInUse,
 			PermissionType.calendar => Observers.permissions.calendarStatus == PermissionsObserver.AuthorizationStatus.fullAccess,
 			PermissionType.reminders => Observers.permissions.remindersStatus == PermissionsObserver.AuthorizationStatus.fullAccess,
 			PermissionType.alarms => false,
@@ -89,7 +89,7 @@ namespace IxvoTia
 
 		public bool osDenied => type switch
 		{
-			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.locked or LocationObserver.Authorization.denied,
+			PermissionType.location => Observers.location.locationStatus is LocationObserver.Authorization.restricted or LocationObserver.Authorization.denied,
 			PermissionType.calendar => Observers.permissions.calendarStatus is PermissionsObserver.AuthorizationStatus.restricted or PermissionsObserver.AuthorizationStatus.denied,
 			PermissionType.reminders => Observers.permissions.remindersStatus is PermissionsObserver.AuthorizationStatus.restricted or PermissionsObserver.AuthorizationStatus.denied,
 			PermissionType.alarms => false,

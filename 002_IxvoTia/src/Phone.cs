@@ -1,6 +1,7 @@
 using Acheron;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using IndexPath = Acheron.IndexPath;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,7 +70,7 @@ namespace IxvoTia
 
         bool isCallerIdVerified => Observers.user.isOnboardingComplete;
 
-        readonly IReadOnlyList<OutboundCallingMode> makingModes = OutboundCallingModeDaltalia.allCases;
+        readonly IReadOnlyList<OutboundCallingMode> makingModes = OutboundCallingMode.allCases;
         readonly AnsweringChoice[] answeringChoices = Enum.GetValues<AnsweringChoice>();
         /// <summary>
         /// Maps the stored answering mode string back to a choice. The cast to nullable lets

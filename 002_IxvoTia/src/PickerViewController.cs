@@ -1,6 +1,7 @@
 using Acheron;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using IndexPath = Acheron.IndexPath;
 using Microsoft.UI.Xaml.Media;
 
 namespace IxvoTia;

@@ -78,7 +78,7 @@ namespace IxvoTia
 			this.backgroundColor = Theme.backControl;
 			BorderBrush = new SolidColorBrush (Theme.textMonochrome.alpha (0.3));
 			BorderThickness = new (selected ? Units.s (0.5) : 0);
-			isSelectedView.image = ImageDaltalia.mitra (selected ? "PlanSelected" : "PlanUnselected")?.withRenderingMode (true);
+			isSelectedView.image = ImageDaltalia.daltalia (selected ? "PlanSelected" : "PlanUnselected")?.withRenderingMode (true);
 			isSelectedView.tintColor = selected ? Theme.checkmarkTint : Theme.textSubtle;
 			AutomationProperties.SetItemStatus (this, selected ? StringAcheron.get_localized ("Selected") : "");
 		}

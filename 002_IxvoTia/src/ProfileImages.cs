@@ -48,7 +48,7 @@ public static class ProfileImages
 				return;
 			}
 
-			ImageLoadingManager.shared.loadImage(signed, priority: ImageLoadingManager.Priority.high, invalidateCache: false, image =>
+			ImageLoadingManager.shared.loadImage(signed, priority: ImageLoadingManager.Priority.high, completion: image =>
 			{
 				// Checked again because loading is a second asynchronous step, during which the
 				// UUID may have changed.

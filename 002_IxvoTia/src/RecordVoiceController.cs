@@ -754,7 +754,7 @@ namespace IxvoTia
             new Alert(
                 title: "Microphone Access".localized,
                 message: "To record a voice clip, Mitra needs access to your microphone. Tap Settings and turn on Microphone.".localized,
-                style: Alert.Style.Default)
+                style: Alert.Style.alert)
                 .addAction("Cancel".localized, Alert.ActionStyle.cancel, null)
                 .addAction("Settings".localized, Alert.ActionStyle.@default, () =>
                     ApplicationDaltalia.openAppSettings(AppSettingsTarget.microphone))

@@ -99,7 +99,7 @@ public class RecordVoiceViewController : DMViewController
         {
             recordButton.image = ImageDaltalia.daltalia(isRecording ? "stop.fill" : "mic.fill");
             recordButton.title = isRecording ? " Stop".localized : " Record".localized;
-            recordButton.fillColor = isRecording ? ColorMitra.mitraSwipeDelete() : ColorMitra.mitraAccent();
+            recordButton.fillColor = isRecording ? ColorMitra.mitraSwipeDelete : ColorMitra.mitraAccent;
             redoButton.alpha = 0;
         }
         // Redo is also made untappable, not just invisible, because alpha 0 alone would still
@@ -128,12 +128,12 @@ public class RecordVoiceViewController : DMViewController
     {
         warningLabel.text = text;
         view.setNeedsLayout();
-        animate(0.3, () => warningLabel.alpha = 1);
+        ViewAnimation.animate(0.3, () => warningLabel.alpha = 1);
     }
 
     public void hideWarning()
     {
-        animate(0.3, () => warningLabel.alpha = 0);
+        ViewAnimation.animate(0.3, () => warningLabel.alpha = 0);
     }
 
     public void showLanguagePicker()
@@ -203,7 +203,7 @@ public class RecordVoiceViewController : DMViewController
         // record button
         recordButton.image = ImageDaltalia.daltalia("mic.fill");
         recordButton.title = " Record".localized;
-        recordButton.fillColor = ColorMitra.mitraAccent();
+        recordButton.fillColor = ColorMitra.mitraAccent;
         view.addSubview(recordButton);
         recordButton.addAction(() => controller.onRecordTapped());
 
@@ -222,9 +222,9 @@ public class RecordVoiceViewController : DMViewController
     {
         view.backgroundColor = Theme.backMain;
 
-        redoButton.tintColor = ColorMitra.mitraAccentText();
+        redoButton.tintColor = ColorMitra.mitraAccentText;
         redoButton.fillColor = Theme.backControl;
-        recordButton.tintColor = Colors.white;
+        recordButton.tintColor = ColorAcheron.white;
     }
 
     public override void layoutSubviews()
@@ -245,10 +245,10 @@ public class RecordVoiceViewController : DMViewController
         promptSentenceLabel.pen = new Pen(FontDaltalia.regular(14.s()), Theme.textBold.alpha(0.8), Alignment.center);
 
         durationLabel.pen = new Pen(FontDaltalia.regular(16.s()), Theme.textBold, Alignment.center);
-        warningLabel.pen = new Pen(FontDaltalia.regular(14.s()), ColorMitra.mitraSwipeDelete(), Alignment.center);
+        warningLabel.pen = new Pen(FontDaltalia.regular(14.s()), ColorMitra.mitraSwipeDelete, Alignment.center);
 
-        redoButton.pen = new Pen(FontDaltalia.medium(16.s()), ColorMitra.mitraAccentText(), Alignment.center);
-        recordButton.pen = new Pen(FontDaltalia.medium(16.s()), Colors.white, Alignment.center);
+        redoButton.pen = new Pen(FontDaltalia.medium(16.s()), ColorMitra.mitraAccentText, Alignment.center);
+        recordButton.pen = new Pen(FontDaltalia.medium(16.s()), ColorAcheron.white, Alignment.center);
         nextButton.pen = new Pen(FontDaltalia.medium(18.s()), Theme.textTitle, Alignment.center);
 
         redoButton.imageSize = 18.s();

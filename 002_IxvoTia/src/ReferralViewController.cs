@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using IndexPath = Acheron.IndexPath;
 using Windows.Foundation;
 using Windows.UI;
 using Acheron;

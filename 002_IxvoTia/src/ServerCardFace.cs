@@ -10,6 +10,22 @@ public class ServerCardFace : NoticeFace {
 	readonly string cardSource;
 	readonly string authorAssistantId;
 	
+	/// <summary>
+	/// The card's icon, title and message; a web link adds an Open button that shows it in the built-in
+	/// browser. The card is the user's own when it carries their user id (rather than going to everyone).
+	/// </summary>
+	public ServerCardFace (ServerCard card)
+	: base(card.raw.icon, card.raw.title, card.raw.message, link(card) == null ? null : "Open".localized, link(card) is Uri url ? () => ApplicationDaltalia.openDaltalia(url) : null) {
+		cardId = card.id;
+		isOwned = card.raw.userId != null;
+		cardSource = card.raw.source;
+		authorAssistantId = card.raw.assistantId;
+		if (authorAssistantId != null) {
+			var assistant = Observers.assistants.assistant(authorAssistantId);
+			setIconImage(AssistantAvatar.image(assistant?.avatar ?? "", assistant?.name ?? "", Units.s(52)));
+		}
+	}
+
 	public override CardZone zone {
 		get {
 			switch (cardSource) {

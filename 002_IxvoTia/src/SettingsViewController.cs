@@ -8,6 +8,7 @@ using Windows.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
+using IndexPath = Acheron.IndexPath;
 
 namespace IxvoTia
 {

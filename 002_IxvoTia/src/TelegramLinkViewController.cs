@@ -2,6 +2,7 @@ using Acheron;
 using System;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using IndexPath = Acheron.IndexPath;
 
 namespace IxvoTia {
     /// <summary>

@@ -161,11 +161,11 @@ internal sealed class UsageItemCell : DMTableViewCell
         creditsLabel.pen = new Acheron.Pen(FontDaltalia.medium(15 * Units.S), Theme.textBold,
             Screen.layoutIsRTL ? Alignment.left : Alignment.right);
         // 64 wide, 24 in from the inset; the labels' extra 76 is these 64 plus a 12 gap.
-        creditsLabel.right(-ScreenSettings.get_rowInset() - Units.s(24), 0, Units.s(64), Units.s(20));
-        titleLabel.topLeft(ScreenSettings.get_rowInset(), Units.s(10),
-            this.width - 2 * ScreenSettings.get_rowInset() - Units.s(24) - Units.s(76), Units.s(38));
-        detailLabel.topLeft(ScreenSettings.get_rowInset(), Units.s(50),
-            this.width - 2 * ScreenSettings.get_rowInset() - Units.s(24) - Units.s(76), Units.s(16));
+        creditsLabel.right(-ScreenSettings.rowInset - Units.s(24), 0, Units.s(64), Units.s(20));
+        titleLabel.topLeft(ScreenSettings.rowInset, Units.s(10),
+            this.width - 2 * ScreenSettings.rowInset - Units.s(24) - Units.s(76), Units.s(38));
+        detailLabel.topLeft(ScreenSettings.rowInset, Units.s(50),
+            this.width - 2 * ScreenSettings.rowInset - Units.s(24) - Units.s(76), Units.s(16));
     }
 }
 

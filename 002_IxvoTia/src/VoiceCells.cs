@@ -1,3 +1,5 @@
+using Microsoft.UI.Xaml.Automation;
+
 namespace IxvoTia;
 
 /// <summary>

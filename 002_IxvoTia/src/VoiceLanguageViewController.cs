@@ -58,7 +58,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle);
 
     double tabNoteHeight(AETableView tableView) =>
-        tabNotePen.size(tabNote, tableView.width() - Units.s(40), 0).Height + Units.s(20);
+        tabNotePen.size(tabNote, tableView.width - Units.s(40), 0).Height + Units.s(20);
 
     void rebuildTabsIfNeeded() {
         // Replace the tab cell only when the set of tabs changes, for example when live voices
@@ -264,7 +264,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
     public override void layoutSubviews() {
         // The table width is capped at 560 scaled units and it starts below the top safe-area
         // inset.
-        tableView.top(0, base.safeAreaInsets.top, Math.Min(view.width(), Units.s(560)), view.height() - base.safeAreaInsets.top);
+        tableView.top(0, base.safeAreaInsets.top, Math.Min(view.width, Units.s(560)), view.height - base.safeAreaInsets.top);
     }
 
     public override void teardown() {
@@ -283,7 +283,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
 
         public override void layoutSubviews() {
             label.pen = tabNotePen;
-            label.topLeft(Units.s(20), Units.s(8), width() - Units.s(40), height() - Units.s(20));
+            label.topLeft(Units.s(20), Units.s(8), width - Units.s(40), height - Units.s(20));
         }
     }
 
@@ -301,7 +301,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
         public override void layoutSubviews() {
             label.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textBold);
             iconView.topLeft(Units.s(20), Units.s(12), Units.s(22), Units.s(22));
-            label.topLeft(iconView.trailingEdge() + Units.s(10), Units.s(12), Units.s(250), Units.s(22));
+            label.topLeft(iconView.trailingEdge + Units.s(10), Units.s(12), Units.s(250), Units.s(22));
         }
     }
 

@@ -18,7 +18,7 @@ public class VoicePreviewCell : VoiceCell
         playButton = new PlayButton();
         applyButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
 
-        this.backgroundColor = Colors.clear;
+        this.backgroundColor = ColorAcheron.clear;
         this.addSubview(previewContainer);
         this.addSubview(playButton);
         playButton.onPlay = () => controller?.onPlay();
@@ -49,7 +49,7 @@ public class VoicePreviewCell : VoiceCell
     public void showAppliedState()
     {
         applyButton.isEnabled = false;
-        animate(0.25, action: () =>
+        ViewAnimation.animate(0.25, animations: () =>
         {
             applyButton.title = "Applying...".localized;
             applyButton.pen = new Pen(FontDaltalia.medium(13.s()), Theme.textSubtle);
@@ -62,7 +62,7 @@ public class VoicePreviewCell : VoiceCell
     /// </summary>
     public void showNormalState(Action? completion = null)
     {
-        animate(0.25, action: () =>
+        ViewAnimation.animate(0.25, animations: () =>
         {
             colorSubviews();
             applyButton.alpha = 1;

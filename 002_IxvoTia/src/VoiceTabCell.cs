@@ -13,7 +13,7 @@ public class VoiceTabCell : VoiceCell
     {
         radioControl = new RadioControl(options);
 
-        this.backgroundColor = Colors.clear;
+        this.backgroundColor = ColorAcheron.clear;
         this.addSubview(radioControl);
 
         // Selection changes made before a controller is assigned are dropped.

@@ -24,7 +24,7 @@ namespace Acheron
 
 		public enum Accessory
 		{
-			none, disclosureIndicator, checkmark
+			none, disclosureIndicator, checkmark, externalLink
 		}
 
 		public readonly Style cellStyle;
