@@ -215,8 +215,8 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigationController = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
-      from.present(navigationController, animated: true);
+      var navigation = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
+      from.present(navigation, animated: true);
     }
   }
 

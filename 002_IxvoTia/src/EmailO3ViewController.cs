@@ -36,7 +36,7 @@ namespace IxvoTia {
 		
 		public override void colorSubviews() {
 			base.colorSubviews();
-			primaryButton.fillColor = ColorMitra.get_mitraAccent();
+			primaryButton.fillColor = ColorMitra.mitraAccent;
 			linkSpinner.color = ColorAcheron.white;
 			emailView.applyInputSurface();
 		}
@@ -118,7 +118,7 @@ namespace IxvoTia {
 			// Only a real change of stage animates; re-applying the same stage updates the copy at
 			// once.
 			if (animated && previousStage != newStage) {
-				noteLabel.transition(0.3, applyStageCopy);
+				ViewAnimation.transition(noteLabel, 0.3, applyStageCopy);
 			}else{
 				applyStageCopy();
 			}
