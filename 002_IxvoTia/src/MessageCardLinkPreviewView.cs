@@ -17,7 +17,7 @@ public class MessageCardLinkPreviewView : AEView
 
     public MessageCardLinkPreviewView()
     {
-        isHitTestVisible = false;
+        IsHitTestVisible = false;
         foreach (var view in new AEView[] { iconView, heroView, spinner })
             this.addSubview(view);
         applyColors();

@@ -57,7 +57,7 @@ public sealed class SleepInhibitor
                 writer.WriteString("block");
                 message = writer.CreateMessage();
             }
-            handle = await bus.CallMethodAsync(message, static (Message reply, object? _) => reply.GetBodyReader().ReadHandle<SafeFileHandle>());
+            handle = await bus.CallMethodAsync<SafeFileHandle?>(message, static (Tmds.DBus.Protocol.Message reply, object? _) => reply.GetBodyReader().ReadHandle<SafeFileHandle>());
         }
         catch (DBusExceptionBase e)
         {
