@@ -374,7 +374,8 @@ public partial class ConnectorAuthorizationController {
   public sealed partial class AuthorizationError : Exception {
     public readonly Code code;
 
-    public AuthorizationError(Code code) : base(code.ToString()) => this.code = code;
+    // The message is the code in snake_case, the form ConnectorErrorCopy turns into a sentence.
+    public AuthorizationError(Code code) : base(string.Concat(code.ToString().Select(c => char.IsUpper(c) ? "_" + char.ToLowerInvariant(c) : c.ToString()))) => this.code = code;
 
     public enum Code {
       alreadyRunning,

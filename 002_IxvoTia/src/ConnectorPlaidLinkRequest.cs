@@ -11,7 +11,8 @@ public sealed partial class ConnectorPlaidLinkError : Exception
 {
     public readonly Code code;
 
-    public ConnectorPlaidLinkError (Code code) : base (code.ToString ()) => this.code = code;
+    // The message is the code in snake_case, the form ConnectorErrorCopy turns into a sentence.
+    public ConnectorPlaidLinkError (Code code) : base (string.Concat (code.ToString ().Select (c => char.IsUpper (c) ? "_" + char.ToLowerInvariant (c) : c.ToString ()))) => this.code = code;
 
     /// <summary>
     /// Each accessor builds a new instance, so thrown errors never share stack state.
