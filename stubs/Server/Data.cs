@@ -71,6 +71,11 @@ public static class Data {
 			case "user/usage": return Billing.usage(uid);
 			case "user/usageWarning": return Billing.warning(uid);
 			case "user/daltaliaPhoneNo": return new JsonObject { ["daltalia_phone_no"] = J.str(user(uid)["daltalia_phone_no"]) };
+			case "user/callContext": return callContext(uid);
+			case "user/setContextCompaction": {
+				userBodySet(uid, ["settings", "contextCompaction"], new JsonObject { ["on"] = J.@bool(r.body["on"]) == true, ["target"] = J.num(r.body["target"]) ?? 0 });
+				return callContext(uid);
+			}
 			case "user/setName": { var row = user(uid); row["name"] = r.str("name"); touch(row); return new JsonObject(); }
 			case "user/setPrimaryDevice": return userBodySet(uid, ["permissions", "primary_device_id"], r.copy("deviceId"));
 			case "user/forgetDevice": return userBodySet(uid, ["permissions", "devices", r.str("deviceId")], null);
@@ -194,6 +199,27 @@ public static class Data {
 		J.set(body(row), path, value);
 		touch(row);
 		return new JsonObject();
+	}
+
+	/// What a call's context is made of (the user's memory and contacts, estimated at four characters a token) and
+	/// the compaction setting.
+	static JsonObject callContext(string uid) {
+		var account = user(uid);
+		double tokens(JsonNode node) => Math.Ceiling((node?.ToJsonString().Length ?? 0) / 4.0);
+		var parts = new JsonObject {
+			["memory"] = tokens(J.get(account, ["body", "memory"])), ["contacts"] = live("contact", uid).Sum(row => tokens(row)),
+			["instructions"] = live("assistant", uid).Sum(row => tokens(J.get(row, ["body", "instructions"]))),
+		};
+		var total = parts.Sum(part => J.num(part.Value) ?? 0);
+		var compaction = J.get(account, ["body", "settings", "contextCompaction"]);
+		return new JsonObject {
+			["pricing"] = true, ["contextTokens"] = total, ["contextParts"] = parts, ["tierCreditsPerMinute"] = total > 8000 ? 2 : 1,
+			["tiers"] = new JsonArray(new JsonObject { ["upTo"] = 8000, ["creditsPerMinute"] = 1 }, new JsonObject { ["creditsPerMinute"] = 2 }),
+			["compaction"] = new JsonObject {
+				["on"] = J.@bool(compaction?["on"]) == true, ["target"] = J.num(compaction?["target"]) ?? 4000, ["fullTokens"] = total,
+				["compactedTokens"] = J.@bool(compaction?["on"]) == true ? Math.Min(total, J.num(compaction?["target"]) ?? 4000) : null,
+			},
+		};
 	}
 
 	/// Each assistant row carries its latest messages under "message", newest first.

@@ -17,6 +17,16 @@ public static class Functions {
 				var phone = r.str("phoneNumber") ?? "";
 				return e164.IsMatch(phone) ? new JsonObject { ["eligible"] = true } : new JsonObject { ["eligible"] = false, ["reason"] = "unsupported" };
 			}
+			case "redeemReferralCode": {
+				var user = Data.user(r.uid);
+				var referredBy = referrer(r.str("code"));
+				if (referredBy == null || J.str(referredBy["id"]) == r.uid) throw new Fail(400, "invalid_code");
+				if (J.str(user["referred_by_user_id"]) != null) throw new Fail(409, "already_redeemed");
+				user["referred_by_user_id"] = J.str(referredBy["id"]);
+				J.set(Data.body(user), ["referral", "referredAt"], State.now());
+				Data.touch(user);
+				return new JsonObject { ["redeemed"] = true, ["referralKind"] = "complimentaryPro" };
+			}
 			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
 			case "syncData": return Data.sync(r);
 			case "userStatus": {
@@ -332,8 +342,8 @@ public static class Functions {
 		user["credits"] = (J.num(user["credits"]) ?? 0) - 1;
 		Data.touch(user);
 		State.usageItems.Add(new JsonObject {
-			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "chat", ["credits"] = 1, ["assistantId"] = assistantId,
-			["messageId"] = J.str(row["id"]), ["createdAt"] = J.str(row["created_at"]),
+			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "messages", ["credits"] = 1, ["assistantId"] = assistantId,
+			["at"] = J.str(row["created_at"]), ["items"] = new JsonArray(), ["text"] = content,
 		});
 		return new JsonObject { ["message_id"] = J.str(row["id"]) };
 	}

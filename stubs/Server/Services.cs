@@ -26,8 +26,16 @@ public static class Billing {
 		return new JsonObject {
 			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = left > 0, ["credits"] = left,
 			["resets"] = state["resets"]?.DeepClone(), ["autoReset"] = state["autoReset"]?.DeepClone(), ["autoReload"] = state["autoReload"]?.DeepClone(),
-			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null,
+			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null, ["breakdown"] = breakdown(uid),
 		};
+	}
+
+	/// The share of spent credits per usage group.
+	static JsonArray breakdown(string uid) {
+		var spent = State.usageItems.Where(item => J.str(item["user_id"]) == uid).GroupBy(item => J.str(item["kind"]))
+			.Select(group => (kind: group.Key, credits: group.Sum(item => J.num(item["credits"]) ?? 0))).ToList();
+		var total = spent.Sum(group => group.credits);
+		return new JsonArray(spent.Select(group => (JsonNode)new JsonObject { ["kind"] = group.kind, ["percent"] = (int)Math.Round(group.credits * 100 / total) }).ToArray());
 	}
 
 	public static JsonObject warning(string uid) =>
@@ -77,12 +85,19 @@ public static class Billing {
 				state["autoReloadSettings"] = r.body.DeepClone();
 				return new JsonObject { ["usage"] = usage(uid), ["card"] = state["card"].DeepClone() };
 			case "usage/items": {
-				var items = State.usageItems.Where(item => J.str(item["user_id"]) == uid).Reverse().ToList();
+				var items = State.usageItems.Where(item => J.str(item["user_id"]) == uid && (r.str("group") is not { } group || J.str(item["kind"]) == group)).Reverse().ToList();
 				var from = int.TryParse(r.str("cursor"), out var cursor) ? cursor : 0;
 				var page = items.Skip(from).Take(50).ToList();
 				return new JsonObject {
-					["items"] = J.list(page), ["next"] = from + page.Count < items.Count ? (from + page.Count).ToString() : null, ["unitemized"] = 0,
+					["items"] = J.list(page.Select(item => { var copy = (JsonObject)item.DeepClone(); copy.Remove("user_id"); return copy; })), ["next"] = from + page.Count < items.Count ? (from + page.Count).ToString() : null, ["unitemized"] = 0,
 				};
+			}
+			case "chat-models": {
+				// The models an assistant can use; the bigger ones only on a paid tier.
+				var models = new JsonArray(new JsonObject { ["key"] = "standard", ["name"] = "Standard", ["multiple"] = 1, ["thinking"] = new JsonArray("none", "low") });
+				if (State.subscribed(uid))
+					models.Add(new JsonObject { ["key"] = "advanced", ["name"] = "Advanced", ["multiple"] = 3, ["thinking"] = new JsonArray("none", "low", "medium", "high") });
+				return new JsonObject { ["models"] = models };
 			}
 		}
 		throw new Fail(404, "unknown billing/" + path);
