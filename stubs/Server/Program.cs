@@ -77,6 +77,10 @@ namespace StandIn {
 				status = fail.status;
 				answer = new JsonObject { ["error"] = fail.code };
 				if (status == 302) { http.Response.Redirect(fail.code); return; }
+			} catch (Exception error) when (error is InvalidCastException or FormatException or ArgumentException or KeyNotFoundException or InvalidOperationException) {
+				// A request of the wrong shape (a string where an object belongs, a missing key, ...).
+				status = 400;
+				answer = new JsonObject { ["error"] = "bad_request: " + error.Message };
 			}
 			http.Response.StatusCode = status;
 			http.Response.ContentType = "application/json";
