@@ -130,10 +130,14 @@ public static class Data {
 				}
 				return new JsonObject();
 			case "contact/setDaltaliaAccess": {
+				// The access mode rides on the contact's inbound roads (InboundRoadStruct.daltalia); null clears it.
 				var row = find("contact", uid, r.str("id"));
-				J.set(body(row), ["daltaliaAccess"], r.copy("mode"));
+				var roads = body(row)["inboundRoads"] as JsonArray ?? new JsonArray();
+				if (roads.Count == 0) roads.Add(new JsonObject());
+				foreach (var road in roads.OfType<JsonObject>()) J.set(road, ["daltalia"], r.copy("mode"));
+				body(row)["inboundRoads"] = roads.DeepClone();
 				touch(row);
-				return new JsonObject { ["inboundRoads"] = body(row)["inboundRoads"]?.DeepClone() ?? new JsonArray() };
+				return new JsonObject { ["inboundRoads"] = roads.DeepClone() };
 			}
 			case "contact/setInboundRoads": {
 				var row = find("contact", uid, r.str("id"));

@@ -163,7 +163,7 @@ public static class Functions {
 			case "message": return reply(r);
 			case "message/reaction": {
 				var row = Data.find("message", r.uid, r.str("message_id"));
-				J.set(Data.body(row), ["reaction"], r.copy("reaction"));
+				J.set(Data.body(row), ["rating"], r.copy("reaction"));
 				Data.touch(row);
 				return ok;
 			}
@@ -216,7 +216,7 @@ public static class Functions {
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "audio_not_found");
 				Data.upsert("voice", r.uid, new JsonObject {
 					["name"] = r.str("name"), ["provider_id"] = "clone-" + State.uuid(),
-					["body"] = new JsonObject { ["language"] = r.str("language"), ["sourceAudio"] = path, ["isClone"] = true },
+					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language") },
 				});
 				return ok;
 			}
@@ -243,7 +243,7 @@ public static class Functions {
 				var path = r.str("audioPath") ?? "";
 				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
 				var recording = new JsonObject { ["path"] = path, ["transcript"] = "", ["durationSeconds"] = duration(blob) };
-				introductionSet(r, recording.DeepClone());
+				introductionSet(r, (JsonObject)recording.DeepClone());
 				return new JsonObject { ["recording"] = recording };
 			}
 			case "introduce-daltalia/recording/delete": introductionSet(r, null); return ok;
@@ -373,13 +373,23 @@ public static class Functions {
 		return new JsonObject();
 	}
 
-	static void introductionSet(Req r, JsonNode recording) {
-		if (r.str("scope") == "contact") {
-			var contact = Data.find("contact", r.uid, r.str("contactId"));
-			J.set(Data.body(contact), ["introduction", "recording"], recording);
-			Data.touch(contact);
-		} else
-			Data.userBodySet(r.uid, ["settings", r.str("scope") == "unknown" ? "unknownIntroduction" : "introduceDaltaliaRecording", "recording"], recording);
+	/// The recorded introduction: settings.introRecording for the default scope, else the recording fields (mode custom)
+	/// of settings.unknownIntroduction or of the contact's introduction; null removes them.
+	static void introductionSet(Req r, JsonObject recording) {
+		if (r.str("scope") is not ("contact" or "unknown")) {
+			Data.userBodySet(r.uid, ["settings", "introRecording"], recording);
+			return;
+		}
+		var row = r.str("scope") == "contact" ? Data.find("contact", r.uid, r.str("contactId")) : Data.user(r.uid);
+		List<string> path = r.str("scope") == "contact" ? ["introduction"] : ["settings", "unknownIntroduction"];
+		var preference = (J.get(Data.body(row), path) as JsonObject)?.DeepClone() as JsonObject ?? new JsonObject();
+		foreach (var key in new[] { "path", "transcript", "durationSeconds" }) {
+			if (recording == null) preference.Remove(key);
+			else preference[key] = recording[key]?.DeepClone();
+		}
+		if (recording != null) preference["mode"] = "custom";
+		J.set(Data.body(row), path, preference);
+		Data.touch(row);
 	}
 
 	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).
