@@ -39,10 +39,13 @@ public static class Functions {
 			case "onboardUser": return onboard(r);
 			case "referralInfo": {
 				var row = Data.user(r.uid);
-				var code = J.str(J.get(row, ["body", "referral", "code"]));
+				var referred = State.rows("user").Where(u => Data.alive(u) && J.str(u["referred_by_user_id"]) == r.uid);
+				var referrer = State.rows("user").FirstOrDefault(u => Data.alive(u) && J.same(J.str(u["id"]), J.str(row["referred_by_user_id"])));
 				return new JsonObject {
-					["code"] = code, ["link"] = $"{r.baseURL}/join/{code}",
-					["referredCount"] = State.rows("user").Count(u => J.str(u["referred_by_user_id"]) == r.uid),
+					["code"] = J.str(J.get(row, ["body", "referral", "code"])),
+					["referrals"] = new JsonArray(referred.Select(u => (JsonNode)new JsonObject { ["name"] = J.str(u["name"]), ["createdAt"] = J.str(u["created_at"]), ["resetEarned"] = false }).ToArray()),
+					["canRedeemCode"] = referrer == null,
+					["referredStatus"] = referrer == null ? null : new JsonObject { ["referrerName"] = J.str(referrer["name"]), ["resetEarned"] = false },
 				};
 			}
 			case "setAuthIdentity": {
