@@ -167,7 +167,7 @@ public class AccessoryView : Acheron.AEView
                 (message.assistantId == null ? null : Observers.assistants.assistant(message.assistantId)?.name) ??
                 "Mitra".localized;
             replyTitle.text = StringAcheron.format("Reply to %@".localized,
-                [role]);
+                role);
             replyPreview.text = message.replyPreviewText().@string;
         }
         else
@@ -186,7 +186,7 @@ public class AccessoryView : Acheron.AEView
         // is null.
         usageBar.isHidden = warning == null;
         usageIcon.image = ImageDaltalia
-            .mitra(warning?.isChat == false ? "phone.fill" : "exclamationmark.triangle.fill")?
+            .daltalia(warning?.isChat == false ? "phone.fill" : "exclamationmark.triangle.fill")?
             .withRenderingMode(true);
         usageText.text = warning?.text;
         usageAction.title = action;

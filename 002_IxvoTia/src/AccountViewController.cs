@@ -877,7 +877,7 @@ public class AccountViewController : SettingsTableViewController
         cell.load(UsageBreakdownCell.title(group),
                   line is { } line2 ? CostText.credits(line2.credits) : null,
                   tinted: false, subtle: false, opens: true,
-                  color: UsageBreakdownCell.color(group));
+                  dot: UsageBreakdownCell.color(group));
         return cell;
     }
 

@@ -77,7 +77,7 @@ public class ArchivedChatsViewController :
     {
         // Unnamed assistants are shown with the app's default name so the prompt is never blank.
         string name = assistant.name.Length == 0 ? "Daltalia".localized : assistant.name;
-        new Alert(null, @"Are you sure you want to unarchive %@?".localizedFormat(name), Alert.Style.actionSheet)
+        new Alert(null, StringAcheron.format(@"Are you sure you want to unarchive %@?".localized, name), Alert.Style.actionSheet)
             .addAction("Cancel".localized, Alert.ActionStyle.cancel)
             .addAction("Unarchive".localized, Alert.ActionStyle.@default, () =>
             {
@@ -93,13 +93,13 @@ public class ArchivedChatsViewController :
         title = "Assistants".localized;
 
         controller.vc = this;
-        searchBar.placeholder = @"Search %@".localizedFormat("Assistants".localized.ToLower());
+        searchBar.placeholder = StringAcheron.format(@"Search %@".localized, "Assistants".localized.ToLower());
         searchBar.applyCapsuleField();
         searchBar.onTextChange = text =>
         {
             updateSearchResults(text);
         };
-        configureSearchPlacement(searchBar);
+        this.configureSearchPlacement(searchBar);
 
         tableView.Background = null;
         tableView.dataSource = this;
@@ -133,8 +133,8 @@ public class ArchivedChatsViewController :
     {
         base.layoutSubviews();
 
-        nothingLabel.pen = FontDaltalia.medium(16 * Units.S).pen(Theme.textBold, Alignment.center);
-        emptyLabel.pen = FontDaltalia.regular(14 * Units.S).pen(Theme.textSubtle, Alignment.center);
+        nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold, Alignment.center);
+        emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle, Alignment.center);
 
         tableView.top(0, 0, TabletLayout.contentWidth(view.width), view.height);
         tableView.contentInsetTop = safeAreaInsets.top;
@@ -165,7 +165,7 @@ public class ArchivedChatsViewController :
     public bool longPressRow(AETableView tableView, IndexPath indexPath, UIElement cell)
     {
         var assistant = rows[indexPath.row];
-        new Menu().add("Unarchive".localized, () => confirmUnarchive(assistant), Icon.value("\ue7b8"))
+        new Menu().add("Unarchive".localized, () => confirmUnarchive(assistant), "\ue7b8")
             .present(cell, null, null);
         // Returning true marks the long press as handled.
         return true;

@@ -41,7 +41,7 @@ public class ArchivedConversationsController
     {
         DaltaliaAPI.fetchArchivedCalls(raws =>
         {
-            Observers.calls.loadObserveds(raws.Select(raw => new Call(raw, isArchived: true)).ToList());
+            Observers.calls.loadObserveds(raws.Select(raw => new Call(raw, isListRow: true)).ToList());
         });
     }
 

@@ -8,7 +8,7 @@ namespace IxvoTia;
 
 public class ArchivedConversationCell : ListCell
 {
-    public readonly CombinedAvatarView avatarView = new(Units.s(36), centerAI: true);
+    public readonly CombinedAvatarView avatarView = new(Units.s(36));
     public readonly Label nameLabel = new();
     public readonly Label dayLabel = new();
 
@@ -39,7 +39,7 @@ public class ArchivedConversationCell : ListCell
         // The timestamp is divided by 1000 before building a Date, so it is taken as milliseconds.
         var d = new Date(timestamp / 1000);
         // Calls from today show only the time; older calls show a relative day.
-        return d.instant.ToLocalTime().Date == System.DateTime.Today ? d.shortTime : d.relativeDay(noAtSymbol: false);
+        return d.instant.ToLocalTime().Date == System.DateTime.Today ? d.shortTime : d.relativeDay(false);
     }
 
     public override void layoutSubviews()
@@ -137,13 +137,13 @@ public class ArchivedConversationsViewController : ListViewController
                 .addAction("Cancel".localized, Alert.ActionStyle.cancel)
                 .addAction("Unarchive".localized, Alert.ActionStyle.@default, () => controller.onUnarchiveCallTapped(call))
                 .present(this),
-            "\uE7B8", showProgress: false);
+            "\uE7B8");
         menu.add("Delete".localized,
-            () => new Alert(message: StringAcheron.format("Are you sure you want to delete this call \"%@\"? This cannot be undone.".localized, new Call(call).resolvedTitle))
+            () => new Alert(null, message: StringAcheron.format("Are you sure you want to delete this call \"%@\"? This cannot be undone.".localized, new Call(call).resolvedTitle))
                 .addAction("Cancel".localized, Alert.ActionStyle.cancel)
                 .addAction("Delete".localized, Alert.ActionStyle.destructive, () => controller.onDeleteCallTapped(call))
                 .present(this),
-            "\uE74D", destructive: true, showProgress: false);
+            "\uE74D", destructive: true);
         menu.present(cell);
         return true;
     }

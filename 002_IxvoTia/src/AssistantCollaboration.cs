@@ -111,7 +111,7 @@ public sealed record AssistantCollaboration
 		{
 			// Stamped rows are grouped per assistant and phone in groupKey, so they are left out
 			// of the member sets.
-			if (r.body.exchange?.mitra != null) continue;
+			if (r.body.exchange?.daltalia != null) continue;
 			var rowId = r.body.exchange!.id;
 			if (!members.TryGetValue(rowId, out var set))
 				members[rowId] = set = [];
@@ -123,7 +123,7 @@ public sealed record AssistantCollaboration
 		static string groupKey(MessageStruct row, Dictionary<string, HashSet<string>> members)
 		{
 			var exchangeId = row.body.exchange!.id;
-			var stamp = row.body.exchange?.mitra;
+			var stamp = row.body.exchange?.daltalia;
 			if (stamp == null)
 			{
 				// Rows of one exchange id are keyed by their sorted lowercased member set, so
@@ -148,7 +148,7 @@ public sealed record AssistantCollaboration
 			// Equal timestamps fall back to ordinal id comparison, giving a deterministic order.
 			ordered.Sort((a, b) => compare(a.createdAt, a.id, b.createdAt, b.id));
 
-			if (ordered.Any(row => row.body.exchange?.mitra != null))
+			if (ordered.Any(row => row.body.exchange?.daltalia != null))
 			{
 				var collaboration = mitraGroup(exchangeId, ordered, when, all);
 				if (collaboration is not null) collaborations.Add(collaboration);
@@ -255,21 +255,21 @@ public sealed record AssistantCollaboration
 
 	private static AssistantCollaboration? mitraGroup(string id, List<MessageStruct> ordered, Date now, Func<string, string?> name)
 	{
-		var stamped = ordered.Where(row => row.body.exchange?.mitra != null).ToList();
-		if (stamped.FirstOrDefault() is not { } first || first.body.exchange?.mitra is not { } original)
+		var stamped = ordered.Where(row => row.body.exchange?.daltalia != null).ToList();
+		if (stamped.FirstOrDefault() is not { } first || first.body.exchange?.daltalia is not { } original)
 			return null;
 		// The run is the exchange id of the newest stamped row; its rows decide stopped and the
 		// exchange start.
 		var runId = stamped[^1].body.exchange!.id;
 		var run = stamped.Where(row => row.body.exchange?.id == runId).ToList();
 		// Prefers the newest row that is an ask, falling back to the first row of the current run.
-		var latest = stamped.LastOrDefault(row => isAsk(row.body.exchange?.mitra)) ?? run.FirstOrDefault() ?? first;
-		var last = stamped.Select(row => row.body.exchange!.mitra!).OfType<MitraExchange>()
+		var latest = stamped.LastOrDefault(row => isAsk(row.body.exchange?.daltalia)) ?? run.FirstOrDefault() ?? first;
+		var last = stamped.Select(row => row.body.exchange!.daltalia!).OfType<MitraExchange>()
 				.LastOrDefault(stamp => nonEmpty(stamp.peerName) != null || nonEmpty(stamp.peerAssistantName) != null) ?? original;
 		var peer = nonEmpty(last.peerName) ?? nonEmpty(last.peerPhoneNo) ?? "Someone".localized;
 		var peerEmulator = nonEmpty(last.peerAssistantName) ?? "Mitra";
 		// The local participant is the assistant of the first row not spoken by the peer.
-		var oneId = stamped.FirstOrDefault(row => row.body.exchange?.mitra?.speaker != "peer")?.assistantId ?? first.assistantId;
+		var oneId = stamped.FirstOrDefault(row => row.body.exchange?.daltalia?.speaker != "peer")?.assistantId ?? first.assistantId;
 		var one = new Participant(oneId, name(oneId) ?? "Mitra");
 		var other = new Participant(peerParticipantId(last.peerPhoneNo ?? peer, peerEmulator),
 			$"{peer}’s {peerEmulator}", nonEmpty(last.peerAssistantAvatar), new(peer, nonEmpty(last.peerPhoneNo)));
@@ -277,7 +277,7 @@ public sealed record AssistantCollaboration
 		List<Turn> turns = [];
 		foreach (var row in stamped)
 		{
-			if (row.body.exchange?.mitra is not { } stamp) continue;
+			if (row.body.exchange?.daltalia is not { } stamp) continue;
 			var speaker = stamp.speaker == "peer" ? other : one;
 			string? text;
 			if (row.role == "user")
@@ -302,9 +302,9 @@ public sealed record AssistantCollaboration
 
 		var latestStamp = stamped[^1];
 		// A stop anywhere in the current run wins over every later status.
-		State lastState = run.Any(row => row.body.exchange?.mitra?.status == "stopped") ? State.stopped
+		State lastState = run.Any(row => row.body.exchange?.daltalia?.status == "stopped") ? State.stopped
 			: latestStamp.status == "pending" || latestStamp.status == "thinking" ? State.active
-			: latestStamp.body.exchange?.mitra?.status switch
+			: latestStamp.body.exchange?.daltalia?.status switch
 			{
 				"waiting" => State.waiting,
 				"pending" or "answering" => now.timeIntervalSince(latestStamp.updatedAt) > 600 ? State.unavailable : State.active,
@@ -314,10 +314,10 @@ public sealed record AssistantCollaboration
 					: latestStamp.status == "error" ? State.unavailable : State.completed,
 			};
 		// An incoming ask means the peer is the requester; otherwise the local assistant is.
-		var waitingId = latest.body.exchange?.mitra?.direction == "incoming" ? other : one;
+		var waitingId = latest.body.exchange?.daltalia?.direction == "incoming" ? other : one;
 		var fingerprint = string.Join("\u001F", [id, lastState.rawValue, one.name,
 			other.name, other.avatar ?? "", .. ordered.Select(row =>
-				$"{row.id}|{row.status ?? ""}|{row.body.exchange?.mitra?.status ?? ""}|{row.message ?? row.body.exchange?.mitra?.text ?? ""}|{seconds(row.updatedAt)}")]);
+				$"{row.id}|{row.status ?? ""}|{row.body.exchange?.daltalia?.status ?? ""}|{row.message ?? row.body.exchange?.daltalia?.text ?? ""}|{seconds(row.updatedAt)}")]);
 		return new AssistantCollaboration
 		{
 			id = id, question = latest, requester = waitingId,

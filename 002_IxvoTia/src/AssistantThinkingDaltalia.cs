@@ -3,6 +3,8 @@ using Acheron;
 
 namespace IxvoTia;
 
+public enum AssistantThinking { none, low, medium, high }
+
 public static class AssistantThinkingDaltalia
 {
 	public static string get_rawValue(AssistantThinking level) => level.ToString();

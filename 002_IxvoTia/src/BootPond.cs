@@ -67,7 +67,7 @@ public class BootPond : Pond
 
             // Wait for the window to be ready before loading user interface.
             Daltalia.whenWindowReady(() => complete(true));
-        }, repeats: true);
+        });
 
         initPhoneNumberKit = base.pebble("Init PhoneNumberKit", (complete) =>
         {
@@ -87,7 +87,7 @@ public class BootPond : Pond
                 // A null uid fails this step, which routes the flow to showOnboarding.
                 complete(uid != null);
             });
-        }, repeats: true);
+        });
 
         connectToFirebase = base.pebble("Connect to Firebase", (complete) =>
         {
@@ -123,7 +123,7 @@ public class BootPond : Pond
                     complete(true);
                 });
             });
-        }, repeats: true);
+        });
 
         connectToDaltaliaAndPullData = base.pebble("Connect to Daltalia and Pull Data", (complete) =>
         {
@@ -154,7 +154,7 @@ public class BootPond : Pond
                 ContactsObserver.loadContactThumbnailsFromDevice(null);
                 complete(isLoggedIn);
             });
-        }, repeats: true);
+        });
 
         requestPermissions = base.pebble("Request Permissions", (complete) =>
         {
@@ -162,17 +162,17 @@ public class BootPond : Pond
             trackPendingRegistrationIfNeeded();
 
             complete(true);
-        }, repeats: true);
+        });
 
         isOnboardingComplete = base.pebble("Is Onboarding Complete?", (complete) =>
         {
             complete(Daltalia.isOnboardingComplete);
-        }, repeats: true);
+        });
 
         showOnboarding = base.pebble("Show Onboarding", (complete) =>
         {
             presentOnboarding(complete);
-        }, repeats: true);
+        });
 
         loadSubscriptionStatus = base.pebble("Load Subscription Status", async () =>
         {
@@ -181,7 +181,7 @@ public class BootPond : Pond
             // it still fails the step and holds back loadUserInterface.
             try { await Observers.appStore.loadProducts(); } catch { }
             return true;
-        }, repeats: true);
+        });
 
         doesntNeedForceUpgrade = base.pebble("Doesn't Need Force Upgrade", async () =>
         {
@@ -189,7 +189,7 @@ public class BootPond : Pond
             try { forceUpgrade = await DaltaliaAPI.requiresForceUpgrade(); }
             catch { forceUpgrade = false; }
             return !forceUpgrade;
-        }, repeats: true);
+        });
 
         showForceUpgrade = base.pebble("Show Force Upgrade", (complete) =>
         {
@@ -197,7 +197,7 @@ public class BootPond : Pond
             {
                 Daltalia.window.rootViewController = new ForceUpgradeViewController();
             }
-        }, repeats: true);
+        });
 
         showLoadFailure = base.pebble("Show Load Failure", (complete) =>
         {
@@ -210,7 +210,7 @@ public class BootPond : Pond
                 Alert.ActionStyle.@default,
                 () => Daltalia.restartBoot()
             ).present();
-        }, repeats: true);
+        });
 
         loadUserInterface = base.pebble("Load User Interface", (complete) =>
         {
@@ -260,7 +260,7 @@ public class BootPond : Pond
             });
 
             complete(true);
-        }, repeats: true);
+        });
 
         start.ready = () => true;
         isLoggedIn.ready = () => start.succeeded;

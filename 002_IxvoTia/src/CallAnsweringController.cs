@@ -142,25 +142,25 @@ public class CallAnsweringController {
 	}
 
 	ForwardingDialPrompt defaultDialPrompt() => new(
-		Code: "",
-		Title: "Dial This Code".localized,
-		Message: "Continue opens the Phone app with the code filled in. Just press call. Your carrier sends it straight back; nothing rings.".localized,
-		HeroName: "PhoneForwarding",
-		Loop: true);
+		step: "",
+		title: "Dial This Code".localized,
+		description: "Continue opens the Phone app with the code filled in. Just press call. Your carrier sends it straight back; nothing rings.".localized,
+		imageAssetName: "PhoneForwarding",
+		showsNevermind: true);
 
 	ForwardingDialPrompt turnOffForwardingPrompt() => new(
-		Code: "",
-		Title: "Turn Off Call Answering".localized,
-		Message: "To switch modes, your current call answering needs to be turned off first. We'll reset it and then set up the new mode.".localized,
-		HeroName: "PhoneForwarding",
-		Loop: true);
+		step: "",
+		title: "Turn Off Call Answering".localized,
+		description: "To switch modes, your current call answering needs to be turned off first. We'll reset it and then set up the new mode.".localized,
+		imageAssetName: "PhoneForwarding",
+		showsNevermind: true);
 
 	ForwardingDialPrompt turnOnNewModePrompt() => new(
-		Code: "",
-		Title: "Set Up New Mode".localized,
-		Message: "Your previous call answering has been turned off. Now we'll set up your new call answering mode.".localized,
-		HeroName: "PhoneForwarding",
-		Loop: false);
+		step: "",
+		title: "Set Up New Mode".localized,
+		description: "Your previous call answering has been turned off. Now we'll set up your new call answering mode.".localized,
+		imageAssetName: "PhoneForwarding",
+		showsNevermind: true);
 
 	string getDestination() {
 		string number = Observers.user.voip_number;
@@ -178,26 +178,23 @@ public class CallAnsweringController {
 		// This matches the codes built by forwardingCodes for the T-Mobile family, giving one step
 		// prompt per condition: no answer, unreachable, and busy.
 		if (code.Contains("**61*1")) return new ForwardingDialPrompt(
-			Code: "",
-			Title: "Step 1/3".localized,
-			Message: "If You Don't Pick Up".localized,
-			SubHeading: "We'll set up call answering for calls you miss because you didn't answer in time.".localized,
-			HeroName: "CallAnsweringNoPickup",
-			Loop: true);
+			step: "Step 1/3".localized,
+			title: "If You Don't Pick Up".localized,
+			description: "We'll set up call answering for calls you miss because you didn't answer in time.".localized,
+			imageAssetName: "CallAnsweringNoPickup",
+			showsNevermind: true);
 		if (code.Contains("**62*1")) return new ForwardingDialPrompt(
-			Code: "",
-			Title: "Step 2/3".localized,
-			Message: "If Your Phone Can't Be Reached".localized,
-			SubHeading: "We'll set up call answering for times your phone is off, has no signal, or is in airplane mode.".localized,
-			HeroName: "CallAnsweringNoSignal",
-			Loop: false);
+			step: "Step 2/3".localized,
+			title: "If Your Phone Can't Be Reached".localized,
+			description: "We'll set up call answering for times your phone is off, has no signal, or is in airplane mode.".localized,
+			imageAssetName: "CallAnsweringNoSignal",
+			showsNevermind: true);
 		if (code.Contains("**67*1")) return new ForwardingDialPrompt(
-			Code: "",
-			Title: "Step 3/3".localized,
-			Message: "If You're Already On a Call".localized,
-			SubHeading: "We'll set up call answering for calls that come in while you're talking to someone else.".localized,
-			HeroName: "CallAnsweringOnCall",
-			Loop: false);
+			step: "Step 3/3".localized,
+			title: "If You're Already On a Call".localized,
+			description: "We'll set up call answering for calls that come in while you're talking to someone else.".localized,
+			imageAssetName: "CallAnsweringOnCall",
+			showsNevermind: true);
 		return null;
 	}
 
@@ -219,52 +216,52 @@ public class CallAnsweringController {
 		// Carrier matching is by substring on the lowercased name, and the first match wins, so
 		// the order of these checks matters.
 		if (c.Contains("verizon") || c.Contains("u.s. cellular") || c.Contains("usc")) return new ForwardingCodes(
-			on: [$"*72{destination}"],
-			offUnreachable: [$"*71{destination}"],
-			offForAll: ["*73"]);
+			allOn: [$"*72{destination}"],
+			busyOn: [$"*71{destination}"],
+			allOff: ["*73"]);
 		if (c.Contains("jio")) return new ForwardingCodes(
-			on: [$"*401*{destination}"],
-			offUnreachable: [$"*403*{destination}", $"*405*{destination}", $"*409*{destination}"],
-			offForAll: ["*402", "*404", "*406", "*410", "*413"]);
+			allOn: [$"*401*{destination}"],
+			busyOn: [$"*403*{destination}", $"*405*{destination}", $"*409*{destination}"],
+			allOff: ["*402", "*404", "*406", "*410", "*413"]);
 		if (c.Contains("airtel")) return new ForwardingCodes(
-			on: [$"*21*{destination}#"],
-			offUnreachable: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
-			offForAll: ["##21#", "##61#", "##62#", "##67#"]);
+			allOn: [$"*21*{destination}#"],
+			busyOn: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
+			allOff: ["##21#", "##61#", "##62#", "##67#"]);
 		if (c.Contains("vodafone") || c.Contains("idea") || c.Trim() == "vi") return new ForwardingCodes(
-			on: [$"*21*{destination}#"],
-			offUnreachable: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
-			offForAll: ["##002#", "##21#", "##61#", "##62#", "##67#"]);
+			allOn: [$"*21*{destination}#"],
+			busyOn: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
+			allOff: ["##002#", "##21#", "##61#", "##62#", "##67#"]);
 		if (c.Contains("bsnl") || c.Contains("mtnl")) return new ForwardingCodes(
-			on: [$"*21*{destination}#"],
-			offUnreachable: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
-			offForAll: ["##002#", "##21#", "##61#", "##62#", "##67#"]);
+			allOn: [$"*21*{destination}#"],
+			busyOn: [$"*61*{destination}#", $"*62*{destination}#", $"*67*{destination}#"],
+			allOff: ["##002#", "##21#", "##61#", "##62#", "##67#"]);
 		// This requires an exact "au" or "au " followed by more text, to avoid matching names that
 		// merely contain "au".
 		if (c.Contains("kddi") || c == "au" || c.Contains("au ")) return new ForwardingCodes(
-			on: ["1424"],
-			offUnreachable: ["1422"],
-			offForAll: ["1420"]);
+			allOn: ["1424"],
+			busyOn: ["1422"],
+			allOff: ["1420"]);
 		if (c.Contains("telstra")) return new ForwardingCodes(
-			on: [$"**21*{destination}*10#"],
-			offUnreachable: [$"**004*{destination}*10#"],
-			offForAll: ["##002#"]);
+			allOn: [$"**21*{destination}*10#"],
+			busyOn: [$"**004*{destination}*10#"],
+			allOff: ["##002#"]);
 		// This must come after the carrier-specific checks, because names such as "google fi" or
 		// "boost" would otherwise be claimed by the broader T-Mobile family test.
 		if (isTMobileNetwork(c)) {
 			var codes = new ForwardingCodes(
-				on: [$"**21*1{destination}#"],
-				offUnreachable: [$"**61*1{destination}#", $"**62*1{destination}#", $"**67*1{destination}#"],
-				offForAll: ["##21#", "##004#"]);
-			// The constructor's off-for-all list is replaced. On this family, turning off all uses
+				allOn: [$"**21*1{destination}#"],
+				busyOn: [$"**61*1{destination}#", $"**62*1{destination}#", $"**67*1{destination}#"],
+				allOff: ["##21#", "##004#"]) {
+			// The constructor's off-for-all list is overridden. On this family, turning off all uses
 			// "##21#" alone and turning off missed uses "##004#" alone.
-			codes.offForAll = ["##21#"];
-			codes.offForMissed = ["##004#"];
+			offForAll = ["##21#"],
+			offForMissed = ["##004#"] };
 			return codes;
 		}
 		return new ForwardingCodes(
-			on: [$"**21*{destination}#"],
-			offUnreachable: [$"**004*{destination}#"],
-			offForAll: ["##002#"]);
+			allOn: [$"**21*{destination}#"],
+			busyOn: [$"**004*{destination}#"],
+			allOff: ["##002#"]);
 	}
 
 	bool needsCarrierDisambiguation() {
@@ -308,7 +305,7 @@ public class CallAnsweringController {
 			return;
 		}
 		vc?.presentGoogleFiVerification(
-			onContinue: () => {
+			onNext: () => {
 				UserDefaults.standard.set(true, googleFiVerifiedKey);
 				showVerificationNote();
 			},
@@ -367,8 +364,8 @@ public class CallAnsweringController {
 		}
 		vc?.showLoading("Setting up…".localized);
 		DaltaliaAPI.lookupCarrier(
-			onSuccess: () => Observers.user.refreshUser(() => vc?.hideLoading(proceed)),
-			onFailure: () => DispatchQueue.main.async (() => vc?.hideLoading(proceed)));
+			success: () => Observers.user.refreshUser(() => vc?.hideLoading(proceed)),
+			failure: () => DispatchQueue.main.async (() => vc?.hideLoading(proceed)));
 	}
 
 	public void onMissedTapped() {

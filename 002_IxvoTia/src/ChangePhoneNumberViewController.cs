@@ -106,7 +106,7 @@ public class ChangePhoneNumberViewController : AEViewController
         disableContainer.isHidden = true;
         view.addSubview(disableContainer);
 
-        disableIconView.image = Image.named("PhoneForwarding")?.withRenderingMode();
+        disableIconView.image = Image.named("PhoneForwarding")?.withRenderingMode(true);
         disableIconView.tintColor = ColorMitra.mitraAccentText;
         disableContainer.addSubview(disableIconView);
 
@@ -412,7 +412,7 @@ public class ChangePhoneNumberViewController : AEViewController
                 "Disable Call Forwarding".localized,
                 "To turn off call answering, disable call forwarding in your carrier's app or settings.".localized,
                 Alert.Style.alert);
-            alert.addAction("OK".localized, Alert.ActionStyle.preferred, () => showStep(Step.enterNumber, true));
+            alert.addAction("OK".localized, Alert.ActionStyle.@default, () => showStep(Step.enterNumber, true));
             alert.present(this);
             return;
         }
@@ -653,7 +653,7 @@ public class ChangePhoneNumberViewController : AEViewController
             newPhoneNumber,
             "primary",
             name,
-            onSuccess: start =>
+            success: start =>
             {
                 // Callbacks may arrive off the main thread. UI work and listener setup are moved
                 // onto it.
@@ -667,7 +667,7 @@ public class ChangePhoneNumberViewController : AEViewController
                     showStep(Step.callingYou, true);
                 });
             },
-            onError: error => DispatchQueue.main.async(() =>
+            failure: error => DispatchQueue.main.async(() =>
             {
                 resetVerifyButton();
 
@@ -799,7 +799,7 @@ public class ChangePhoneNumberViewController : AEViewController
     void showError(string message)
     {
         var alert = new Alert("Error".localized, message, Alert.Style.alert);
-        alert.addAction("OK".localized, Alert.ActionStyle.preferred);
+        alert.addAction("OK".localized, Alert.ActionStyle.@default);
         alert.present(this);
     }
 
