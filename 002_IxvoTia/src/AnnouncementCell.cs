@@ -180,7 +180,7 @@ namespace IxvoTia
             timeLabel.Translation = System.Numerics.Vector3.Zero;
             // Cancels the old row's image load before imageURL is cleared. The loader's callback
             // also checks imageURL, so a result that still arrives is dropped.
-            if (imageURL is not null) ImageLoadingManager.shared.cancelPrefetching(new(imageURL));
+            if (imageURL is not null) ImageLoadingManager.shared.cancelPrefetching([imageURL]);
             inlineImageView.image = null;
             inlineImageView.isHidden = true;
             contactAvatarView.image = null;
@@ -322,7 +322,7 @@ namespace IxvoTia
 
         private void primaryFileTapped()
         {
-            if (fileURL is Uri url) AttachmentPreview.present(new(url), default);
+            if (fileURL is Uri url) AttachmentPreview.present([url], default);
         }
 
         private void addExtraFileView((Uri url, string filename, string ext) file)
@@ -333,7 +333,7 @@ namespace IxvoTia
             tile.icon.image = AttachmentPlaceholder.image(file.ext, thumbnailSize);
             tile.label.text = file.filename;
             // The tile captures its own url, so each extra tile previews its own file.
-            tile.addAction(() => { AttachmentPreview.present(new(tile.url), default); });
+            tile.addAction(() => { AttachmentPreview.present([tile.url], default); });
             containerView.addSubview(tile);
             extraFileViews.Add(tile);
             AttachmentThumbnailLoader.shared.loadThumbnail(file.url, thumbnailSize, thumb =>
@@ -522,7 +522,7 @@ namespace IxvoTia
             var audioURLs = new List<Uri>();
             var videoURLs = new List<Uri>();
             var fileEmbeds = new List<(Uri url, string filename, string ext)>();
-            foreach (var embed in media.fileURLs)
+            foreach (var embed in media.attachmentURLs)
             {
                 // Unparseable file embeds are skipped. The rest are split into video, audio or a
                 // generic file by their kind.

@@ -29,6 +29,21 @@ public enum AssistantDetailTab
     tasks = 3,
 }
 
+public static class AssistantDetailTabDaltalia
+{
+    extension(AssistantDetailTab tab)
+    {
+        // The tab's label in the assistant detail header.
+        public string title => tab switch
+        {
+            AssistantDetailTab.info => "Info".localized,
+            AssistantDetailTab.media => "Media".localized,
+            AssistantDetailTab.files => "Files".localized,
+            _ => "Tasks".localized,
+        };
+    }
+}
+
 public enum AssistantProactivity
 {
     off = 0,

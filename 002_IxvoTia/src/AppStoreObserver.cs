@@ -118,7 +118,7 @@ public class AppStoreObserver {
         // waiting and read the cached bundle instead of timing out.
         entitlementsLoaded = true;
         mirrorSubscriptionToAppGroup();
-        NotificationCenter.post(NotificationAppStoreObserver.get_subscriptionStateDidChange());
+        NotificationCenter.post(NotificationAppStoreObserver.subscriptionStateDidChange);
     }
 
     /// <summary>
@@ -181,7 +181,7 @@ public class AppStoreObserver {
     /// </summary>
     public async Task manageSubscription() {
         if (!canManageSubscription) return;
-        await StripeBilling.open(showingSubscriptionManagement: true);
+        await StripeBilling.open(manage: true);
     }
 
     // MARK: - Filters & status
@@ -346,7 +346,7 @@ public class AppStoreObserver {
         if (generation != Observers.generation) return;
         billingPrices = prices;
         productsLoaded = true;
-        NotificationCenter.post(NotificationAppStoreObserver.get_productsDidLoad());
+        NotificationCenter.post(NotificationAppStoreObserver.productsDidLoad);
     }
 
     /// <summary>

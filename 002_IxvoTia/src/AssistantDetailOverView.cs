@@ -57,7 +57,7 @@ internal sealed class AssistantDetailOverView : AEView {
     ViewAcheron.set_cornerRadius(imageView, Units.s(32));
     // The font is fitted to the same width the label is given below, s(128) narrower than the
     // header, so the name fits within at most two lines.
-    nameLabel.pen = PenFitting.fitting(new Pen(FontDaltalia.book(23 * Units.S), Theme.textTitle, Alignment.center), nameLabel.text ?? "", ViewAcheron.get_width(this) - Units.s(128));
+    nameLabel.pen = PenFitting.fitting(new Pen(FontDaltalia.book(23 * Units.S), Theme.textTitle, Alignment.center), nameLabel.text ?? "", ViewAcheron.get_width(this) - Units.s(128), 0.5);
     double nameHeight = nameLabel.textHeight(ViewAcheron.get_width(this) - Units.s(128));
     // The label's vertical center sits s(64) above the bottom edge whatever its height, so one
     // line and two lines both stay centered there.

@@ -2,6 +2,7 @@ using Acheron;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Windows.Foundation;
+using Windows.UI;
 using Windows.UI.ViewManagement;
 namespace IxvoTia
 {

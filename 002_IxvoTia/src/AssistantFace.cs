@@ -281,7 +281,7 @@ public class CreditsFace : Face
 			return;
 		}
 
-		var left = Observers.user.balanceLeft;
+		var left = balance.left;
 		var total = balance.used + balance.left;
 		// Clamped to 0…1 so the fill never overruns or inverts the track. With nothing used or
 		// left, it is 0 rather than 0/0. Example: used 30, left 70 gives 0.7.

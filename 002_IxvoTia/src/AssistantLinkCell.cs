@@ -121,7 +121,7 @@ internal sealed class AssistantLinkCell : AEView {
     ViewAcheron.set_backgroundColor(contentView, Theme.backControl);
     ViewAcheron.set_cornerRadius(contentView, Units.s(18));
     ViewAcheron.set_backgroundColor(previewImageView, hasPreviewImage ? ColorAcheron.clear : Theme.backSelect);
-    fallbackLabel.pen = new Pen(FontDaltalia.medium(25 * Units.S), ColorMitra.get_mitraAccent(), Alignment.center);
+    fallbackLabel.pen = new Pen(FontDaltalia.medium(25 * Units.S), ColorMitra.mitraAccent, Alignment.center);
     titleLabel.pen = new Pen(FontDaltalia.medium(15 * Units.S), Theme.textTitle, Alignment.topLeft);
     subtitleLabel.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.topLeft);
     chevronView.tintColor = Theme.textSubtle;

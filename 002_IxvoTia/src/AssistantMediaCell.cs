@@ -42,7 +42,7 @@ internal sealed class AssistantMediaCell : AEView
 		ViewAcheron.addSubview(this, playView);
 		spinner.IsHitTestVisible = false;
 		ViewAcheron.addSubview(this, spinner);
-		ViewAcheron.addAction(this, delegate
+		ViewAcheron.addAction(this, () =>
 		{
 			onSelect?.Invoke();
 		});
@@ -54,7 +54,7 @@ internal sealed class AssistantMediaCell : AEView
 	public void load(AssistantSharedItem item, double side)
 	{
 		AutomationProperties.SetName(this, item.title);
-		AssistantMediaThumbnailLoader.Kind kind = ((item.kind != AssistantSharedItem.Kind.video) ? AssistantMediaThumbnailLoader.Kind.image : AssistantMediaThumbnailLoader.Kind.video);
+		AssistantMediaThumbnailLoader.Kind kind = ((item.kind != AssistantSharedItem.Kind.video) ? AssistantMediaThumbnailLoader.Kind.photo : AssistantMediaThumbnailLoader.Kind.video);
 		// Never ask for less than 128 scaled units, so small tiles still share one reasonably
 		// sharp cache entry.
 		double num = Math.Max(side, Units.s(128.0));
@@ -133,7 +133,7 @@ internal sealed class AssistantMediaCell : AEView
 
 	private void showPlaceholder(AssistantMediaThumbnailLoader.Kind kind)
 	{
-		imageView.image = ImageDaltalia.daltalia((kind == AssistantMediaThumbnailLoader.Kind.image) ? "photo" : "video");
+		imageView.image = ImageDaltalia.daltalia((kind == AssistantMediaThumbnailLoader.Kind.photo) ? "photo" : "video");
 		imageView.contentMode = ImageView.ContentMode.scaleAspectFit;
 		imageView.tintColor = Theme.textSubtle;
 		imageView.backgroundColor = Theme.backControl;

@@ -49,7 +49,7 @@ public class AssistantOptionViewController : DMViewController, AETableViewDataSo
 
 		this.tableView.dataSource = this;
 		this.tableView.@delegate = this;
-		this.tableView.set_backgroundColor(Theme.backControl);
+		this.tableView.backgroundColor = Theme.backControl;
 		this.tableView.separatorColor = Theme.separator;
 		this.view.addSubview(this.tableView);
 
@@ -134,7 +134,7 @@ internal sealed class AssistantOptionCell : DMTableViewCell
 
 	public void setChecked(bool isChecked)
 	{
-		this.checkView.set_isHidden(!isChecked);
+		this.checkView.isHidden = !isChecked;
 	}
 
 	public override void layoutSubviews()

@@ -186,11 +186,11 @@ public class AutoReloadViewController : DMViewController
 
 	/// <summary>
 	/// With the switch off, the stored amounts are kept, so turning it back on restores them. Hours
-	/// and callBelow are always copied from the stored setting, and unlimited is always false.
+	/// callBelow and calls are always copied from the stored setting.
 	/// </summary>
 	AutoReload settings => new(
 		chat: chatOn,
-		unlimited: false,
+		calls: stored.calls,
 		credits: chatOn ? credits ?? stored.credits : stored.credits,
 		below: chatOn ? belowCredits ?? stored.below : stored.below,
 		hours: stored.hours,
@@ -588,7 +588,7 @@ public class AutoReloadViewController : DMViewController
 		public Action onChange = () => { };
 		public Action onFocus = () => { };
 		readonly Label symbolLabel = new() { text = "$" };
-		readonly TextField input = new(false) { keyboardType = TextField.KeyboardType.NumbersAndPunctuation, autocorrection = false };
+		readonly TextField input = new(false) { keyboardType = TextField.KeyboardType.@decimal, autocorrection = false };
 		readonly Label creditsLabel = new();
 
 		public MoneyField(string? placeholder)

@@ -58,7 +58,7 @@ namespace IxvoTia {
 		/// </summary>
 		private static async void buy(int amount, Action failure) {
 			try {
-				await StripeBilling.open(useCredits: false, reloadAmount: amount);
+				await StripeBilling.open(credits: amount);
 			} catch (Exception) {
 				failure?.Invoke();
 			}

@@ -74,7 +74,7 @@ public static class CallDelegateCall
                 {
                     return matchingContact.name.nameCased;
                 }
-                return raw.formatPhoneNumber();
+                return Daltalia.formatPhoneNumber(raw);
             }
         }
 

@@ -661,7 +661,7 @@ public class CallViewController : DMViewController
 		// Every table starts at the top once. Later layouts keep the user's scroll.
 		if (needsInitialScroll)
 		{
-			foreach (var tableView in new[] { summaryTableView, transcriptTableView, detailsTableView })
+			foreach (var tableView in new AETableView[] { summaryTableView, transcriptTableView, detailsTableView })
 				tableView.setContentOffset(0, false);
 			needsInitialScroll = false;
 		}
