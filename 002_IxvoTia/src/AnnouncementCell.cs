@@ -227,7 +227,7 @@ namespace IxvoTia
             {
                 font = FontDaltalia.regular(14 * Units.S),
                 // plum blended slightly towards white so the link is more legible
-                color = ColorAcheron.blend(Color.daltaliaPlum, ColorAcheron.white, 0.2),
+                color = ColorAcheron.blend(ColorMitra.mitraPlum, ColorAcheron.white, 0.2),
                 underline = true,
                 link = url,
                 paragraph = new ParagraphStyle { alignment = Alignment.center },
@@ -366,7 +366,7 @@ namespace IxvoTia
             public override void layoutSubviews()
             {
                 // The pen is set in layout so font scale and theme are current each pass.
-                label.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Leading);
+                label.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.natural);
                 icon.left(Units.s(10), sizeToFit: false, width: Units.s(24), height: Units.s(24));
                 icon.cornerRadius = Units.s(4);
                 // The label fills the width left after the icon, with a 10 margin each side of the
@@ -757,7 +757,7 @@ namespace IxvoTia
 
             var style = new MessageTextProcessor.Style(
                 Theme.textTitle,
-                Color.daltaliaPlum,
+                ColorMitra.mitraPlum,
                 FontDaltalia.regular(14 * Units.S),
                 FontDaltalia.medium(15 * Units.S),
                 true
@@ -864,8 +864,8 @@ namespace IxvoTia
 
         public override void layoutSubviews()
         {
-            fileNameLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.Leading);
-            timeLabel.pen = new(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, alignment: Alignment.Leading);
+            fileNameLabel.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.natural);
+            timeLabel.pen = new(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, alignment: Alignment.natural);
             var metrics = measure(width);
             var horizontalPadding = Units.s(16);
             double contentSpacing = Units.s(10);

@@ -488,7 +488,7 @@ namespace IxvoTia
 				{
 					AEViewController presentedViewController = new PlayerViewController(url)
 					{
-						modalPresentationStyle = ModalPresentationStyle.formSheet
+						modalPresentationStyle = ModalPresentationStyle.pageSheet
 					};
 					present(presentedViewController);
 				});

@@ -65,7 +65,7 @@ public class ChatController {
   }
 
   public void enterDraftThread() {
-    vc.chatSpace.apply(ChatCommand.setAssistant(null));
+    vc.chatSpace.apply([ChatCommand.setAssistant(null)]);
     vc.refreshComposerPlaceholder(null);
     var receptionistId = Observers.assistants.receptionistId;
     if (receptionistId != null) {
@@ -183,7 +183,7 @@ public class ChatController {
         createdAt: createdAt,
         replyToId: replyToId);
       Daltalia.currentAssistantId = targetId;
-      vc.chatSpace.apply(ChatCommand.adoptAssistant(targetId));
+      vc.chatSpace.apply([ChatCommand.adoptAssistant(targetId)]);
       vc.hideWelcomeState();
       clearInput();
     }
@@ -243,7 +243,7 @@ public class ChatController {
       // value, so a send that never added one removes nothing.
       if (pendingMessageId is { } failedId) {
         Observers.messages.removePending(targetId, failedId);
-        vc.chatSpace.apply(ChatCommand.cancelPending(failedId));
+        vc.chatSpace.apply([ChatCommand.cancelPending(failedId)]);
       }
       // Puts the text, attachments and reply target back into the composer so a failed send loses
       // nothing. The values were captured before clearInput wiped the shared state.
@@ -288,7 +288,7 @@ public class ChatController {
           (vc.presentedViewController ?? vc).present(browser);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -321,7 +321,7 @@ public class ChatController {
           Daltalia.rootShell?.activityViewController?.navigateTo(observable);
         }
       } finally {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -329,7 +329,7 @@ public class ChatController {
       // The editor's onClose calls finish. editorPresented keeps the finally block from running
       // finish a second time while the editor is still open.
       var editorPresented = false;
-      Action finish = () => vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+      Action finish = () => vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       try {
         if (vc.chatSpace.currentAssistantId != assistantId) {
           return;
@@ -420,7 +420,7 @@ public class ChatController {
         selection.connectorChanges = trustedCardActions.takeConnectorChanges();
         await sendCardAction(selection, assistantId);
       } else {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId), ChatCommand.finishCardAction(assistantId, selection.cardId)]);
       }
       return;
     }
@@ -433,13 +433,13 @@ public class ChatController {
     var userMessage = selection.responseText.Trim();
     try {
       if (refuseIfAccessPaused()) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       // Blank ids or a blank response after trimming are rejected before any user check. Only the
       // card selection is cleared; finishCardAction still runs in the finally block.
       if (cardId.Length == 0 || actionId.Length == 0 || userMessage.Length == 0) {
-        vc.chatSpace.apply(ChatCommand.clearCardSelection(selection.cardId));
+        vc.chatSpace.apply([ChatCommand.clearCardSelection(selection.cardId)]);
         return;
       }
       var userId = Observers.user.userId;
@@ -498,9 +498,9 @@ public class ChatController {
           // Commands are applied in a different order for a duplicate selection than for a
           // failure. Both clear the card selection and cancel the pending bubble.
           if (result is DaltaliaAPI.CardSelectionInsertResult.AlreadySelected) {
-            vc.chatSpace.apply(ChatCommand.clearCardSelection(cardId), ChatCommand.cancelPending(pendingMessageId));
+            vc.chatSpace.apply([ChatCommand.clearCardSelection(cardId), ChatCommand.cancelPending(pendingMessageId)]);
           } else {
-            vc.chatSpace.apply(ChatCommand.cancelPending(pendingMessageId), ChatCommand.clearCardSelection(cardId));
+            vc.chatSpace.apply([ChatCommand.cancelPending(pendingMessageId), ChatCommand.clearCardSelection(cardId)]);
           }
         }
         if (result is DaltaliaAPI.CardSelectionInsertResult.Failed) {
@@ -523,14 +523,14 @@ public class ChatController {
         currentMessageId,
         messageData.id,
         sentAt.timeIntervalSince1970,
-        inProgressCall: true,
+        express: true,
         onDequeued: () => dequeued.TrySetResult());
       Postman.endMessageInsert(insertReservationId);
       // Waits until the outbox has dequeued the post, so the finally block marks the card action
       // finished only after delivery starts.
       await dequeued.Task;
     } finally {
-      vc.chatSpace.apply(ChatCommand.finishCardAction(assistantId, cardId));
+      vc.chatSpace.apply([ChatCommand.finishCardAction(assistantId, cardId)]);
     }
   }
 
@@ -540,7 +540,7 @@ public class ChatController {
       return;
     }
     var wrapper = new AENavigationController(editor) {
-      modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+      modalPresentationStyle = ModalPresentationStyle.popover,
       preferredContentSize = new Windows.Foundation.Size(Units.s(560), Units.s(460))
     };
     editor.navigationItem.leftBarButtonItem = new BarButtonItem(StringAcheron.get_localized("Cancel"), null, null, BarButtonItem.Style.plain, () => editor.dismiss(true));
@@ -587,7 +587,7 @@ public class ChatController {
     try {
       // Each file is copied into its own uuid folder, so two files with the same name never
       // collide.
-      var safeDir = Path.Combine(Acheron.Acheron.directory, "Documents", StringAcheron.uuid());
+      var safeDir = Path.Combine(Acheron.AcheronApp.directory, "Documents", StringAcheron.uuid());
       Directory.CreateDirectory(safeDir);
       var filename = Path.GetFileName(url.LocalPath);
       var finalPath = Path.Combine(safeDir, filename);
@@ -749,7 +749,7 @@ public class ChatController {
     vc.present(
       new CreditTopUpPopupViewController {
         outOfCredits = Observers.user.creditsLeft <= 0,
-        modalPresentationStyle = ModalPresentationStyle.desktopPopup,
+        modalPresentationStyle = ModalPresentationStyle.popover,
         preferredContentSize = CreditTopUpPopupViewController.desktopSize
       }
     );
@@ -940,7 +940,7 @@ public class ChatController {
           Observers.messages.releaseTapback(messageId);
         }
       },
-      error: () => {
+      failure: () => {
         if (pendingTapbacks.ContainsKey(messageId)) {
           // A newer tap took over — its own save outcome decides the display.
           return;
@@ -1018,7 +1018,7 @@ public class ChatController {
     DaltaliaAPI.preparePhoneCall(
       assistantId,
       success: () => ApplicationDaltalia.openDaltalia(url),
-      error: message => {
+      failure: message => {
         Log.print("ChatController: failed to prepare phone call: " + message);
         vc.showServerError();
       });

@@ -14,6 +14,7 @@ using Microsoft.UI.Xaml.Shapes;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using System.IO;
+using Path = System.IO.Path;
 using Acheron;
 using Google.Protobuf;
 using Windows.Foundation;
@@ -582,7 +583,7 @@ public class DashboardViewController: AEViewController, DaltaliaRootShell
 	static async void copyAndProcess(StorageFile file, ChatController? chatController)
 	{
 		// Copy into Daltalia's own Documents folder before handing the file to the chat.
-		var documents = Path.Combine(Acheron.Acheron.directory, "Documents");
+		var documents = Path.Combine(Acheron.AcheronApp.directory, "Documents");
 		Directory.CreateDirectory(documents);
 		// The uuid prefix keeps files with the same name from different drops apart, while the
 		// original name is kept at the end.

@@ -36,7 +36,7 @@ namespace IxvoTia {
 		
 		public override void colorSubviews() {
 			base.colorSubviews();
-			primaryButton.fillColor = ColorMitra.get_mitraAccent();
+			primaryButton.fillColor = ColorMitra.mitraAccent;
 			linkSpinner.color = ColorAcheron.white;
 			emailView.applyInputSurface();
 		}
@@ -81,7 +81,7 @@ namespace IxvoTia {
 			primaryButton.pen = new Pen(FontDaltalia.medium(14 * Units.S), ColorAcheron.white, Alignment.center);
 			primaryButton.radius = Units.s(8);
 			secondaryButton.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textTitle, Alignment.center);
-			emailField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton, Alignment.leading);
+			emailField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton, Alignment.natural);
 			emailView.cornerRadius = Units.s(8);
 			
 			instructionLabel.top(0, Units.s(96), contentWidth, Units.s(64));
@@ -118,7 +118,7 @@ namespace IxvoTia {
 			// Only a real change of stage animates; re-applying the same stage updates the copy at
 			// once.
 			if (animated && previousStage != newStage) {
-				noteLabel.transition(0.3, applyStageCopy);
+				ViewAnimation.transition(noteLabel, 0.3, applyStageCopy);
 			}else{
 				applyStageCopy();
 			}

@@ -9,7 +9,7 @@ namespace IxvoTia;
 public class LiveTranscriptBubbleCell : AEView {
     public readonly AEView bubbleView = new AEView { Background = null };
     public readonly ImageView daltaliaAvatarView = new ImageView(default) { contentMode = ImageView.ContentMode.scaleAspectFill };
-    public readonly CombinedAvatarView combinedAvatarView = new CombinedAvatarView(updates: true);
+    public readonly CombinedAvatarView combinedAvatarView = new CombinedAvatarView();
     public readonly AttributedLabel label = new AttributedLabel { numberOfLines = 0 };
     public readonly Label timeLabel = new Label();
 
@@ -62,7 +62,7 @@ public class LiveTranscriptBubbleCell : AEView {
             daltaliaAvatarView.isHidden = false;
             combinedAvatarView.isHidden = true;
             daltaliaAvatarView.image = line.assistant(call.assistantId) is Assistant assistant
-                ? AssistantAvatar.image(avatar: assistant.avatar, name: assistant.name, size: Units.s(24))
+                ? AssistantAvatar.image(assistant.avatar, assistant.name, Units.s(24))
                 : Daltalia.appIconImage;
         }
         setNeedsLayout();
@@ -73,18 +73,18 @@ public class LiveTranscriptBubbleCell : AEView {
     }
 
     public void updateTimestampReveal(double progress) {
-        TimestampHelper.applyReveal(timeLabel, progress, yOffset: 60);
+        TimestampHelper.applyReveal(timeLabel, progress, startingOffset: 60);
     }
 
     public void applyTimestampShift(double shift) {
-        TimestampHelper.applyBubbleShift(bubbleView, shift, sideMargin: 100, 160);
+        TimestampHelper.applyBubbleShift(bubbleView, shift, 100, 160);
     }
 
     public override void layoutSubviews() {
         // Clipping to the row bounds keeps the shifted bubble and the sliding timestamp inside the
         // row.
         Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry { Rect = new Rect(0, 0, this.width, this.height) };
-        timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, Alignment.topLeading);
+        timeLabel.pen = new Pen(FontDaltalia.regular(11 * Units.S), Theme.textTimestamp, Alignment.natural);
         bubbleView.topLeft(0, 0, this.width, this.height);
         double avatarSize = Units.s(24);
         daltaliaAvatarView.topLeft(Units.s(4), Units.s(4), avatarSize, avatarSize);

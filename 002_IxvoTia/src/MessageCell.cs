@@ -56,7 +56,7 @@ public sealed class MessageCardMapThumbnailLoader
     public static readonly MessageCardMapThumbnailLoader shared = new();
 
     private static string legacyDiskDirectory
-        => Path.Combine(Acheron.Acheron.directory, "Caches", "MessageCardMaps");
+        => Path.Combine(Acheron.AcheronApp.directory, "Caches", "MessageCardMaps");
 
     public sealed record Result(Image image, double latitude, double longitude, string title, string subtitle);
 
@@ -302,14 +302,14 @@ public class MessageCell : ChatCell
         if (message is not { } current) return null;
         var menu = new Menu();
         if (onReply is { } reply)
-            menu.add("Reply".localized, () => reply(current), icon: "\uE97A");
+            menu.add("Reply".localized, () => reply(current), glyph: "\uE97A");
         menu.add("Copy".localized, () =>
         {
             // Nothing is copied and no banner is shown when the cell has no text.
             if (copyText() is not { } text) return;
             Pasteboard.general.@string = text;
             showCopiedBanner(bubbleSide == BubblePositionHelper.Side.trailing ? 9997 : 9998);
-        }, icon: "\uE8C8");
+        }, glyph: "\uE8C8");
         return menu;
     }
 

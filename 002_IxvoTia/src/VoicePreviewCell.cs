@@ -18,7 +18,7 @@ public class VoicePreviewCell : VoiceCell
         playButton = new PlayButton();
         applyButton = AEButtonMitra.mitraGlass(Theme.glassStyle);
 
-        this.backgroundColor = Colors.clear;
+        this.backgroundColor = ColorAcheron.clear;
         this.addSubview(previewContainer);
         this.addSubview(playButton);
         playButton.onPlay = () => controller?.onPlay();
@@ -40,7 +40,7 @@ public class VoicePreviewCell : VoiceCell
     public void colorSubviews()
     {
         previewContainer.applyGlass(Theme.glassStyle);
-        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textTitle);
+        applyButton.title = "Apply Changes".localized; applyButton.pen = new Pen(FontDaltalia.medium(13.s()), Theme.textTitle);
     }
 
     /// <summary>
@@ -49,10 +49,10 @@ public class VoicePreviewCell : VoiceCell
     public void showAppliedState()
     {
         applyButton.isEnabled = false;
-        animate(0.25, action: () =>
+        ViewAnimation.animate(0.25, animations: () =>
         {
             applyButton.title = "Applying...".localized;
-            applyButton.pen = new Pen(FontDaltalia.medium(13.s), Theme.textSubtle);
+            applyButton.pen = new Pen(FontDaltalia.medium(13.s()), Theme.textSubtle);
             applyButton.alpha = 0.7;
         });
     }
@@ -62,7 +62,7 @@ public class VoicePreviewCell : VoiceCell
     /// </summary>
     public void showNormalState(Action? completion = null)
     {
-        animate(0.25, action: () =>
+        ViewAnimation.animate(0.25, animations: () =>
         {
             colorSubviews();
             applyButton.alpha = 1;
@@ -77,10 +77,10 @@ public class VoicePreviewCell : VoiceCell
     {
         base.layoutSubviews();
         // Play button sits exactly over its glass backdrop with the same frame.
-        previewContainer.left(16.s, 0, 48.s, 36.s);
-        ViewMitraTheme.applyFixedCorners(previewContainer, 10.s);
-        playButton.left(16.s, 0, 48.s, 36.s);
+        previewContainer.left(16.s(), 0, 48.s(), 36.s());
+        ViewMitraTheme.applyFixedCorners(previewContainer, 10.s());
+        playButton.left(16.s(), 0, 48.s(), 36.s());
         // Width leaves 16 + 48 for the play area, a 12 gap and a 16 trailing margin: 92 in total.
-        applyButton.right(-16.s, 0, this.width - 92.s, 36.s);
+        applyButton.right(-16.s(), 0, this.width - 92.s(), 36.s());
     }
 }

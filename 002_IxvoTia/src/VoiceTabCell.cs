@@ -13,7 +13,7 @@ public class VoiceTabCell : VoiceCell
     {
         radioControl = new RadioControl(options);
 
-        this.backgroundColor = Colors.clear;
+        this.backgroundColor = ColorAcheron.clear;
         this.addSubview(radioControl);
 
         // Selection changes made before a controller is assigned are dropped.
@@ -23,6 +23,6 @@ public class VoiceTabCell : VoiceCell
     public override void layoutSubviews()
     {
         base.layoutSubviews();
-        radioControl.center(0, 0, this.width - 32.s, 34.s);
+        radioControl.center(0, 0, this.width - 32.s(), 34.s());
     }
 }
