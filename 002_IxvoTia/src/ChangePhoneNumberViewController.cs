@@ -106,7 +106,7 @@ public class ChangePhoneNumberViewController : AEViewController
         disableContainer.isHidden = true;
         view.addSubview(disableContainer);
 
-        disableIconView.image = Image.named("PhoneForwarding")?.withRenderingMode();
+        disableIconView.image = Image.named("PhoneForwarding")?.withRenderingMode(true);
         disableIconView.tintColor = ColorMitra.mitraAccentText;
         disableContainer.addSubview(disableIconView);
 
@@ -653,7 +653,7 @@ public class ChangePhoneNumberViewController : AEViewController
             newPhoneNumber,
             "primary",
             name,
-            onSuccess: start =>
+            success: start =>
             {
                 // Callbacks may arrive off the main thread. UI work and listener setup are moved
                 // onto it.
@@ -667,7 +667,7 @@ public class ChangePhoneNumberViewController : AEViewController
                     showStep(Step.callingYou, true);
                 });
             },
-            onError: error => DispatchQueue.main.async(() =>
+            failure: error => DispatchQueue.main.async(() =>
             {
                 resetVerifyButton();
 
