@@ -8,7 +8,7 @@ namespace IxvoTia
     /// </summary>
     public abstract class ListViewController: DMTableViewController
     {
-        public virtual IReadOnlyList<(string, IReadOnlyList<object>)> sectionedRows =>
+        public virtual IReadOnlyList<(string title, IReadOnlyList<object> rows)> sectionedRows =>
             Array.Empty<(string, IReadOnlyList<object>)>();
         public virtual IReadOnlyList<object> rows =>
             Array.Empty<object>();

@@ -1,4 +1,5 @@
 using Acheron;
+using Microsoft.UI.Xaml;
 using System.Web;
 
 namespace IxvoTia;
@@ -445,7 +446,7 @@ public class MemoriesViewController : ListViewController
                 "\ue8a9");
         }
 
-        var menuButton = new BarButtonItem(systemItem: "\ue712") { accessibilityLabel = "More".localized };
+        var menuButton = new BarButtonItem(glyph: "\ue712") { accessibilityLabel = "More".localized };
         menuButton.action = () => BarButtonItemMenu.presentMenu(menuButton, menu);
         navigationItem.rightBarButtonItems = [menuButton];
         // Map mode has no list to search.

@@ -163,14 +163,14 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 		base.layoutSubviews();
 		nothingLabel.pen = new Pen(FontDaltalia.medium(16 * Units.S), Theme.textBold);
 		emptyLabel.pen = new Pen(FontDaltalia.regular(14 * Units.S), Theme.textSubtle);
-		tableView.top(left: 0, top: 0, width: TabletLayout.contentWidth(view.width), height: view.height);
+		tableView.top(dx: 0, dy: 0, width: TabletLayout.contentWidth(view.width), height: view.height);
 		tableView.contentInsetTop = safeAreaInsets.top;
 		emptyStateContainer.topLeft(0, 0, view.width, view.height);
-		nothingLabel.top(left: 0, top: Units.s(420), width: Units.s(250), height: Units.s(20));
-		emptyLabel.top(left: 0, top: Units.s(448.5), width: Units.s(314), height: Units.s(20));
+		nothingLabel.top(dx: 0, dy: Units.s(420), width: Units.s(250), height: Units.s(20));
+		emptyLabel.top(dx: 0, dy: Units.s(448.5), width: Units.s(314), height: Units.s(20));
 		deleteSelectedButton.bottom(
-			left: 0,
-			bottom: -this.tabBarHeight - Units.s(6),
+			dx: 0,
+			dy: -this.tabBarHeight - Units.s(6),
 			width: TabletLayout.contentWidth(view.width) - Units.s(40),
 			height: Units.s(50)
 		);
@@ -247,7 +247,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 				// A reply with no change still refreshes and clears the transfer flag before the
 				// notice, so the screen never stays locked.
 				if (!response.changed || response.transferredCount <= 0) {
-					MemoryTransferSupport.refreshAfterTransfer(direction, assistantId, sourceAssistantId, semanticChange: false, done: () => {
+					MemoryTransferSupport.refreshAfterTransfer(direction, assistantId, sourceAssistantId, sourceChanged: false, completion: () => {
 						isTransferringMemory = false;
 						refreshFromContext();
 						syncSelectionUI();
@@ -272,7 +272,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 				MemoryTransferSupport.showSuccess(mode, destination.Length == 0 ? "Assistant".localized : destination, this);
 				// Only a move counts as a semantic change at the source; a copy leaves this
 				// document as it was.
-				MemoryTransferSupport.refreshAfterTransfer(direction, assistantId, sourceAssistantId, semanticChange: mode == MemoryTransferMode.move, done: () => {
+				MemoryTransferSupport.refreshAfterTransfer(direction, assistantId, sourceAssistantId, sourceChanged: mode == MemoryTransferMode.move, completion: () => {
 					isTransferringMemory = false;
 					refreshFromContext();
 					syncSelectionUI();
@@ -313,7 +313,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 			navigationItem.rightBarButtonItems = [new BarButtonItem(
 				image: ImageDaltalia.daltalia("checkmark"),
 				style: BarButtonItem.Style.plain,
-				onTap: onSelectTapped
+				action: onSelectTapped
 			) { tintColor = Theme.textBold }];
 			deleteSelectedButton.isHidden = true;
 		}
@@ -325,7 +325,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 		var doneItem = new BarButtonItem(
 			image: ImageDaltalia.daltalia("checkmark"),
 			style: BarButtonItem.Style.plain,
-			onTap: onDoneTapped
+			action: onDoneTapped
 		) { tintColor = Theme.textBold };
 		// The transfer button is rebuilt on every selection change so it acts on the current
 		// selection, and it is disabled while nothing is picked.
@@ -554,7 +554,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 				failed("Contact not found.".localized);
 				return;
 			}
-			DaltaliaAPI.updateMemory(content, target, finished, failed, contactIdentifier: identifier);
+			DaltaliaAPI.updateMemory(content, target, finished, failed, contactId: identifier);
 			return;
 		}
 		DaltaliaAPI.updateMemory(content, target, finished, failed);

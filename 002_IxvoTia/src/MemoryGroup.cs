@@ -67,7 +67,7 @@ public sealed record MemoryGroup(
         return null;
 
       var memoryTitle =
-        AttributesAcheron.@string (dict, nameof (memoryTitle));
+        AttributesAcheron.@string (dict, "memoryTitle");
       if (memoryTitle is null)
         return null;
 

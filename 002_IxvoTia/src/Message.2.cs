@@ -545,7 +545,7 @@ public class Message : Observed
 
     static bool classifiesAsImage(string url) => AttachmentKindMitra.from(url) == AttachmentKind.image;
     static bool classifiesAsAttachment(string url) => AttachmentKindMitra.from(url) switch {
-        AttachmentKind.pdf or AttachmentKind.doc or AttachmentKind.sheet or AttachmentKind.slides or AttachmentKind.video or AttachmentKind.text or AttachmentKind.other => true,
+        AttachmentKind.pdf or AttachmentKind.document or AttachmentKind.spreadsheet or AttachmentKind.presentation or AttachmentKind.video or AttachmentKind.text or AttachmentKind.other => true,
         _ => false,
     };
 

@@ -6,6 +6,8 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Acheron;
 using static Acheron.ViewAcheron;
+using CGRect = Windows.Foundation.Rect;
+using CGSize = Windows.Foundation.Size;
 
 namespace IxvoTia
 {

@@ -156,7 +156,7 @@ public sealed class MessageCardContent
         {
             return ConnectorProvider.mcp;
         }
-        return ConnectorProvider.firstParty.Append(ConnectorProvider.stripeLink)
+        return ConnectorProviderExtensions.firstParty.Append(ConnectorProvider.stripeLink)
             .Cast<ConnectorProvider?>()
             .FirstOrDefault(provider => actionIds.Any(value =>
             {

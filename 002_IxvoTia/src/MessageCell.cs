@@ -302,14 +302,14 @@ public class MessageCell : ChatCell
         if (message is not { } current) return null;
         var menu = new Menu();
         if (onReply is { } reply)
-            menu.add("Reply".localized, () => reply(current), icon: "\uE97A");
+            menu.add("Reply".localized, () => reply(current), glyph: "\uE97A");
         menu.add("Copy".localized, () =>
         {
             // Nothing is copied and no banner is shown when the cell has no text.
             if (copyText() is not { } text) return;
             Pasteboard.general.@string = text;
             showCopiedBanner(bubbleSide == BubblePositionHelper.Side.trailing ? 9997 : 9998);
-        }, icon: "\uE8C8");
+        }, glyph: "\uE8C8");
         return menu;
     }
 

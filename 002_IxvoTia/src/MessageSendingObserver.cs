@@ -100,7 +100,7 @@ public sealed class MessageSendingObserver
             Observers.messages.removePending(assistantId, pendingMessageId);
             // Cancels the optimistic bubble in an open chat window, so the failed message does not
             // stay on screen as pending.
-            Daltalia.rootShell?.chatViewController?.chatSpace.apply(ChatCommand.cancelPending(pendingMessageId));
+            Daltalia.rootShell?.chatViewController?.chatSpace.apply([ChatCommand.cancelPending(pendingMessageId)]);
 
             if (error.@case == MessageSendingObserver.SendError.Case.accessPaused)
             {
@@ -134,7 +134,7 @@ public sealed class MessageSendingObserver
             createdAt,
             messageId,
             assistantId,
-            after: sentAt.timeIntervalSince1970
+            clientOrder: sentAt.timeIntervalSince1970
         );
         // The reservation ends only after post has been called on a successful send.
         Postman.endMessageInsert(insertReservationId);
@@ -227,7 +227,7 @@ public sealed class MessageSendingObserver
             conversation,
             inserted => result.TrySetResult(inserted),
             reason => result.TrySetException(
-                reason == DaltaliaAPI.MessageInsertFailure.accessPaused
+                reason == DaltaliaAPI.MessageInsertFailure.accessLocked
                     ? MessageSendingObserver.SendError.accessPaused
                     : MessageSendingObserver.SendError.couldNotSaveMessage
             )
@@ -238,8 +238,8 @@ public sealed class MessageSendingObserver
     Task<List<MessageStruct>> fetchMessages(string assistantId)
     {
         var result = new TaskCompletionSource<List<MessageStruct>>();
-        // since 0 fetches the whole history. The task only finishes if the callback runs.
-        DaltaliaAPI.fetchMessages(assistantId, since: 0, conversations => result.TrySetResult(conversations));
+        // Page 0 holds the newest messages. The task only finishes if the callback runs.
+        DaltaliaAPI.fetchMessages(assistantId, pageNo: 0, conversations => result.TrySetResult(conversations));
         return result.Task;
     }
 

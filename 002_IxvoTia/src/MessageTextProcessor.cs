@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Windows.UI;
 using Windows.UI.Text;
+using ParagraphStyle = Acheron.ParagraphStyle;
 
 namespace IxvoTia;
 
