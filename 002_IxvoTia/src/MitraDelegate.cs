@@ -416,9 +416,9 @@ public class MitraDelegate : AEApplication
         }
 
         rootShell.activate(ShellSection.chat);
-        chatViewController.slide(animated: false);
+        chatViewController.slide(false);
         Daltalia.currentAssistantId = assistantId;
-        chatViewController.chatSpace.apply(ChatCommand.setAssistant(assistantId));
+        chatViewController.chatSpace.apply([ChatCommand.setAssistant(assistantId)]);
         chatViewController.refreshAssistantHeader();
         chatViewController.hideWelcomeState();
         Observers.assistants.markAsRead(assistantId, postState: true);

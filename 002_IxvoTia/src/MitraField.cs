@@ -10,9 +10,7 @@ using Uno.Extensions;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Media;
-using static Acheron.FontAcheron;
 using static Acheron.GeometryAcheron;
-using static Acheron.KernelAcheron;
 using static Acheron.ViewAcheron;
 
 namespace IxvoTia;

@@ -45,7 +45,7 @@ namespace IxvoTia
 		}
 
 		static string note (DaltaliaLinkStep step) => step switch {
-			DaltaliaLinkStep.toYou => "Other people’s Mitras can reach yours. With Ask each time, you approve each new conversation first. Off by default. To customize for specific people, open their contact or just tell Mitra.".localized,
+			DaltaliaLinkStep.receiving => "Other people’s Mitras can reach yours. With Ask each time, you approve each new conversation first. Off by default. To customize for specific people, open their contact or just tell Mitra.".localized,
 			_ => "When it helps, Mitra can ask the Mitra of someone you know, like checking whether a client can meet Thursday afternoon. With Ask each time, you approve each new conversation first. It only reaches people who allow it.".localized,
 		};
 

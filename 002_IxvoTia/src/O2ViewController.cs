@@ -164,7 +164,7 @@ public class PhoneNumberO2ViewController : O2ViewController
 	/// validatePhoneNumber relies on this null to keep Next disabled.
 	/// </summary>
 	public string? e164PhoneNumber =>
-	    phoneNumberField.text.toE164(countryCodePicker.regionCode, countryCodePicker.countryCode, appendCountryCode: true);
+	    phoneNumberField.text.toE164(countryCodePicker.regionCode, countryCodePicker.countryCode, mobileOnly: false);
 
 	public readonly CountryCodePicker countryCodePicker = new();
 	readonly GlassView countryCodeView = new();
@@ -211,13 +211,13 @@ public class PhoneNumberO2ViewController : O2ViewController
 		if(controller.referralCode.Length > 0)
 		    alert.addAction(StringAcheron.localized("Remove Code"), Alert.ActionStyle.destructive, () =>
 		    {
-		        controller.onReferralCodeEntered("", validate: false);
+		        controller.onReferralCodeEntered("");
 		        phoneNumberField.becomeFirstResponder();
 		    });
 		alert.addAction(StringAcheron.localized("Apply"), Alert.ActionStyle.@default, () =>
 		{
 		    // An empty or missing field applies "", which the title logic treats as no code.
-		    controller.onReferralCodeEntered(alert.textFields.FirstOrDefault()?.text ?? "", validate: false);
+		    controller.onReferralCodeEntered(alert.textFields.FirstOrDefault()?.text ?? "");
 		    phoneNumberField.becomeFirstResponder();
 		});
 		alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, phoneNumberField.becomeFirstResponder);
@@ -240,7 +240,7 @@ public class PhoneNumberO2ViewController : O2ViewController
 		    // The pending code is cleared before it is applied, so it is used at most once even if
 		    // this screen appears again.
 		    Observers.userDefaults.pendingReferralCode = null;
-		    controller.onReferralCodeEntered(pending, validate: true);
+		    controller.onReferralCodeEntered(pending, quiet: true);
 		    return;
 		}
 		// The clipboard is read at most once per controller instance, even across repeated
@@ -259,7 +259,7 @@ public class PhoneNumberO2ViewController : O2ViewController
 		    // Only clipboard text matching the DALTALIA- referral pattern is applied automatically;
 		    // other clipboard contents are ignored.
 		    if(System.Text.RegularExpressions.Regex.IsMatch(text, "^DALTALIA-[A-Z0-9]{4,20}$"))
-		        controller.onReferralCodeEntered(text, validate: true);
+		        controller.onReferralCodeEntered(text, quiet: true);
 		}
 		catch(System.Runtime.InteropServices.COMException) {}
 	}
@@ -295,7 +295,7 @@ public class PhoneNumberO2ViewController : O2ViewController
 	{
 		base.layoutNextButton();
 		phoneNumberField.pen = new Pen(FontDaltalia.regular(16 * Units.S), Theme.textButton);
-		referralButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center, lineHeight: 1, underlined: true);
+		referralButton.pen = new Pen(FontDaltalia.regular(13 * Units.S), Theme.textSubtle, Alignment.center, lineHeightMultiple: 1, underline: true);
 
 		countryCodeView.cornerRadius = Units.s(8);
 		phoneNumberView.cornerRadius = Units.s(8);

@@ -1596,7 +1596,7 @@ namespace IxvoTia
             }
             if (isPreview) {
                 callerCode = "4826";
-                o3VCCallerCode.configure("4826");
+                o3VCCallerCode.configure("4826", false);
                 crossDissolvePush(o3VCCallerCode, navigation);
                 return;
             }
@@ -1628,7 +1628,7 @@ namespace IxvoTia
 					switch (result) {
 						case CallerIdVerification.Code code: {
 							callerCode = code.value;
-							o3VCCallerCode.configure(code.value);
+							o3VCCallerCode.configure(code.value, false);
 							crossDissolvePush(o3VCCallerCode, navigation);
 							break;
 						}
@@ -1660,7 +1660,7 @@ namespace IxvoTia
             if (completingCaller) {
                 return; // the finish is already queued
             }
-			o3VCCallerCode.configure(callerCode);
+			o3VCCallerCode.configure(callerCode, false);
             if (isPreview) {
 				// Holds on the code screen for testing.
 				if (System.Environment.GetCommandLineArgs().Contains("--onboarding-hold-verification")) {

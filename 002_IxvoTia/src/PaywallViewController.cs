@@ -59,7 +59,7 @@ public class PaywallViewController : DMViewController
     public readonly Label outOfCreditsLabel = new Label();
     public readonly AEButton dismissButton = AEButtonMitra.mitraCustom();
 
-    public readonly RadioControl planToggle = new RadioControl(new ae<string>("Pro".localized, "Premier".localized, "Prime".localized));
+    public readonly RadioControl planToggle = new RadioControl(["Pro".localized, "Premier".localized, "Prime".localized]);
     public readonly CreditsAmountView creditsView = new CreditsAmountView();
     public readonly Label drawNoteLabel = new Label() { numberOfLines = 0 };
 
