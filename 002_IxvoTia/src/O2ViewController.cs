@@ -211,13 +211,13 @@ public class PhoneNumberO2ViewController : O2ViewController
 		if(controller.referralCode.Length > 0)
 		    alert.addAction(StringAcheron.localized("Remove Code"), Alert.ActionStyle.destructive, () =>
 		    {
-		        controller.onReferralCodeEntered("");
+		        controller.onReferralCodeEntered("", quiet: false);
 		        phoneNumberField.becomeFirstResponder();
 		    });
 		alert.addAction(StringAcheron.localized("Apply"), Alert.ActionStyle.@default, () =>
 		{
 		    // An empty or missing field applies "", which the title logic treats as no code.
-		    controller.onReferralCodeEntered(alert.textFields.FirstOrDefault()?.text ?? "");
+		    controller.onReferralCodeEntered(alert.textFields.FirstOrDefault()?.text ?? "", quiet: false);
 		    phoneNumberField.becomeFirstResponder();
 		});
 		alert.addAction(StringAcheron.localized("Cancel"), Alert.ActionStyle.cancel, phoneNumberField.becomeFirstResponder);
