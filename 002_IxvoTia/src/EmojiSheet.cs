@@ -127,7 +127,7 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 			var button = new AEButton(EmojiSheet.groupIcons.GetValueOrDefault(shown[i].slug, shown[i].emojis.FirstOrDefault().Item1 ?? ""));
 			// The button's section index only matches while every category is shown, which is why
 			// filter hides these buttons whenever a search is active.
-			button.addAction(() => table.scrollToRow(new IndexPath(section, 0), AETableView.ScrollPosition.Top, false));
+			button.addAction(() => table.scrollToRow(new IndexPath(section, 0), AETableView.ScrollPosition.top, false));
 			ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)button);
 			groupButtons.Add(button);
 		}

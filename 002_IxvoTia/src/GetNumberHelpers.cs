@@ -174,7 +174,7 @@ namespace IxvoTia
         private readonly Label titleLabel = new Label() { numberOfLines = 0 };
         private readonly Label descriptionLabel = new Label() { numberOfLines = 0 };
         private readonly SearchBar searchBar = new SearchBar();
-        private readonly AETableView carrierTable = new AETableView(AETableView.Style.Plain);
+        private readonly AETableView carrierTable = new AETableView(AETableView.Style.plain);
         private readonly Label emptyLabel = new Label() { numberOfLines = 0 };
         public override void setupSubviews()
         {
@@ -209,7 +209,7 @@ namespace IxvoTia
                     // Index 0 is already visible at the top, so only later rows are scrolled to
                     // the middle; -1 (not present) is skipped by the same test.
                     if (defaultIndex > 0) carrierTable.scrollToRow(new IndexPath(0, defaultIndex),
-                        AETableView.ScrollPosition.Middle, animated: false);
+                        AETableView.ScrollPosition.middle, animated: false);
                 }
             });
         }
@@ -252,7 +252,7 @@ namespace IxvoTia
         public Microsoft.UI.Xaml.UIElement cell(AETableView tableView, IndexPath indexPath)
         {
             var cell = tableView.dequeue<AETableViewCell>("carrier",
-                () => new AETableViewCell(AETableViewCell.Style.Default));
+                () => new AETableViewCell(AETableViewCell.Style.@default));
             cell.textLabel.text = filteredCarriers[indexPath.row];
             cell.textLabel.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textBold,
                 Alignment.left);

@@ -15,7 +15,7 @@ public class IntroductionOptionCell : DMTableViewCell
         contentMode = ImageView.ContentMode.scaleAspectFit
     };
 
-    public IntroductionOptionCell() : base(Style.byDefault)
+    public IntroductionOptionCell() : base(Style.@default)
     {
         addSubview(titleLabel);
         addSubview(detailLabel);
@@ -67,7 +67,7 @@ public class IntroductionSwitchCell : DMTableViewCell
     private readonly Label titleLabel = new();
     public Action<bool>? onToggled;
 
-    public IntroductionSwitchCell() : base(Style.byDefault)
+    public IntroductionSwitchCell() : base(Style.@default)
     {
         addSubview(titleLabel);
 
@@ -115,7 +115,7 @@ public class IntroductionTranscriptCell : DMTableViewCell
         verticalAlignment = Label.VerticalPlacement.top
     };
 
-    public IntroductionTranscriptCell() : base(Style.byDefault)
+    public IntroductionTranscriptCell() : base(Style.@default)
     {
         addSubview(transcriptLabel);
     }
@@ -173,7 +173,7 @@ public class IntroductionPlayerCell : DMTableViewCell
     private readonly AEButton deleteButton;
     private string? representedPath;
 
-    public IntroductionPlayerCell() : base(Style.byDefault)
+    public IntroductionPlayerCell() : base(Style.@default)
     {
         playerView = new();
         replaceButton = AEButtonMitra.mitraSystem();
@@ -248,7 +248,7 @@ public class IntroductionActionCell : DMTableViewCell
 {
     private readonly Label titleLabel = new();
 
-    public IntroductionActionCell() : base(Style.byDefault)
+    public IntroductionActionCell() : base(Style.@default)
     {
         addSubview(titleLabel);
     }
@@ -283,7 +283,7 @@ public class IntroductionValueCell : DMTableViewCell
     private bool large;
     private bool accent;
 
-    public IntroductionValueCell() : base(Style.byDefault)
+    public IntroductionValueCell() : base(Style.@default)
     {
         addSubview(iconView);
         addSubview(titleLabel);
@@ -356,7 +356,7 @@ public class IntroductionContactCell : DMTableViewCell
     private readonly Label phoneLabel = new();
     private readonly Label statusLabel = new();
 
-    public IntroductionContactCell() : base(Style.byDefault)
+    public IntroductionContactCell() : base(Style.@default)
     {
         addSubview(profileView);
         addSubview(nameLabel);

@@ -12,7 +12,7 @@ public static class MacModalAffordance
         // exactly 600.
         get
         {
-            var available = Daltalia.window?.view.width ?? Units.s(632);
+            var available = Daltalia.window?.rootViewController?.view.width ?? Units.s(632);
             return Math.Min(Units.s(600), available - Units.s(32));
         }
     }

@@ -32,7 +32,7 @@ namespace IxvoTia
         readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
         readonly ImageView selectCircle = MemorySelectCircle.make();
 
-        public MemoryDocumentCell() : base(AETableViewCell.Style.Default)
+        public MemoryDocumentCell() : base(AETableViewCell.Style.@default)
         {
             chevron.tintColor = Theme.textBold;
             // Mirroring around the centre flips the chevron in place for right-to-left layouts, so

@@ -19,7 +19,7 @@ public class MemoryDocumentViewController : DMViewController, AETableViewDataSou
 
 	// MARK: - Subviews
 
-	private readonly AETableView tableView = new(AETableView.Style.inset);
+	private readonly AETableView tableView = new(AETableView.Style.insetGrouped);
 	private readonly AEView emptyStateContainer = new();
 	private readonly Label nothingLabel = new();
 	private readonly Label emptyLabel = new();

@@ -23,7 +23,7 @@ namespace IxvoTia
         {
             base.setupSubviews();
             title = groupTitle;
-            navigationItem.rightBarButtonItem = new BarButtonItem("Done".localized, null, null, BarButtonItem.Style.Done, dismissSheet);
+            navigationItem.rightBarButtonItem = new BarButtonItem("Done".localized, null, null, BarButtonItem.Style.done, dismissSheet);
         }
 
         void dismissSheet() => dismiss(true);

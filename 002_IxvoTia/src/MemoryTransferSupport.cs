@@ -9,7 +9,7 @@ public static class MemoryTransferSupport
     /// disabled it pops nothing.
     public static BarButtonItem selectionButton(Menu menu, bool isEnabled)
     {
-        var button = new BarButtonItem(null, ImageDaltalia.daltalia("arrow-share-right"), null, BarButtonItem.Style.borderedProminent, null);
+        var button = new BarButtonItem(null, ImageDaltalia.daltalia("arrow-share-right"), null, BarButtonItem.Style.done, null);
         button.accessibilityLabel = "More".localized;
         button.isEnabled = isEnabled;
         button.action = () => BarButtonItemMenu.presentMenu(button, menu);
