@@ -445,7 +445,7 @@ public class LiveTranscriptTableView : AETableView, AETableViewDataSource, AETab
     // announce the joining of our number into the call with an alert
     void showJoinCallAlert()
     {
-        if (parentViewController is not { } viewController) return;
+        if (this.parentViewController is not { } viewController) return;
         new Alert(
             "Incoming Call".localized,
             "Answer the incoming call to join.".localized,
