@@ -9,7 +9,7 @@ using Windows.Storage.Streams;
 namespace IxvoTia;
 
 public static class MediaLog {
-    public enum Stage { detect, sign, image, video, file, chat }
+    public enum Stage { detect, sign, image, video, file }
 
     public static bool enabled;
 
