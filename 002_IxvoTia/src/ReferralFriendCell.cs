@@ -20,7 +20,8 @@ internal class ReferralFriendCell : DMTableViewCell {
         this.addSubview(statusLabel);
     }
 
-    public void load(string name, string status) {
+    public void load(string name, string status, string icon = "checkmark.circle.fill") {
+        iconView.image = ImageDaltalia.daltalia(icon);
         nameLabel.text = name;
         statusLabel.text = status;
         // Set on every load so a reused cell takes the current theme's tint.

@@ -83,7 +83,7 @@ public static class ReferralInviteCardRenderer
             Pen codePen = new(FontDaltalia.medium(66),
                 color: cream,
                 alignment: Alignment.natural,
-                characterSpacing: 5);
+                kern: 5);
             Size codeSize = codePen.size(code);
             // Pill width tracks the code's measured width plus 75pt padding each side, so long
             // codes widen it.
@@ -122,7 +122,7 @@ public static class ReferralInviteCardRenderer
             Pen footerPen = new(FontDaltalia.regular(38),
                 color: ColorAcheron.alpha(cream, 0.8),
                 alignment: Alignment.natural,
-                characterSpacing: 2);
+                kern: 2);
             Size footerSize = footerPen.size(footer);
             ImageContextShadow.shadow(context, shadowColor, 18, new Point(0, 4), shadowed =>
                 shadowed.draw(footer, new Rect((size.Width - footerSize.Width) / 2, size.Height - 108, footerSize.Width + 2, footerSize.Height), footerPen));

@@ -41,7 +41,7 @@ namespace IxvoTia
         /// Created lazily, so usesDesktopSidebar must be set before first access to get the plain
         /// style.
         /// </summary>
-        public AETableView tableView => _tableView ?? (_tableView = new AETableView(usesDesktopSidebar ? AETableView.Style.Plain : AETableView.Style.Grouped));
+        public AETableView tableView => _tableView ?? (_tableView = new AETableView(usesDesktopSidebar ? AETableView.Style.plain : AETableView.Style.grouped));
 
         List<List<SettingsItem>> sections = new List<List<SettingsItem>>();
         string _searchText = "";
@@ -174,8 +174,7 @@ namespace IxvoTia
 
             // The subscription section is only present for non-subscribers, so a change in
             // subscription state must rebuild the sections.
-            NotificationAppStoreObserver.subscriptionStateDidChange
-                .publisher()
+            NotificationCenter.publisher(NotificationAppStoreObserver.subscriptionStateDidChange)
                 .sink(scope, _ => tableView.reloadData());
 
             tableView.@delegate = this;

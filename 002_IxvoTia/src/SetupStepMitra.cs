@@ -1,3 +1,4 @@
+using WinSize = Windows.Foundation.Size;
 using System;
 using System.Collections.Generic;
 using Acheron;

@@ -316,7 +316,7 @@ namespace IxvoTia
             {
                 // The cache key covers the audio, title, redactions and title override, so
                 // changing any of them produces a new export.
-                var key = new CacheKey(audioURL, title, redactions, titleOverride);
+                var key = new VideoCacheKey(audioURL, title, redactions, titleOverride);
                 Uri cached = key.cachedURL;
                 if (cached != null)
                 {
@@ -352,7 +352,7 @@ namespace IxvoTia
                     audioURL: audioURL,
                     redactions: redactions,
                     titleOverride: titleOverride,
-                    onProgress: progress => vc?.updateProgress(progress)
+                    progressHandler: progress => vc?.updateProgress(progress)
                 );
             }
             else
@@ -373,7 +373,7 @@ namespace IxvoTia
                     }),
                     redactions: redactions,
                     titleOverride: titleOverride,
-                    onProgress: progress => vc?.updateProgress(progress)
+                    progressHandler: progress => vc?.updateProgress(progress)
                 );
             }
         }
@@ -399,11 +399,11 @@ namespace IxvoTia
                     }
                 }),
                 audioURL: localAudioURL,
-                trimStart: trimRange.start,
-                trimEnd: trimRange.end,
+                startTime: trimRange.start,
+                endTime: trimRange.end,
                 redactions: redactions,
                 titleOverride: titleOverride,
-                onProgress: progress => vc?.updateProgress(progress)
+                progressHandler: progress => vc?.updateProgress(progress)
             );
         }
 

@@ -338,7 +338,7 @@ public static class ShareVideoExporter
     private static void drawRedactionBars( ImageContext context, Rect textRect, TranscriptLine line, List<Redaction> redactions )
     {
         if ( redactions.Count == 0 ) return;
-        IEnumerable<(int start, int end)> ranges = mergeAdjacent( redactions, line.text );
+        List<(int start, int end)> ranges = mergeAdjacent( redactions, line.text );
         foreach ( Rect box in RedactionLayout.rects( line.text, bubbleFont, new Size( textRect.Width, textRect.Height ), ranges ) )
             context.fill( new Rect( textRect.X + box.X - 2, textRect.Y + box.Y, box.Width + 4, box.Height ), ColorAcheron.black, 4 );
     }
@@ -457,7 +457,7 @@ public static class ShareVideoExporter
             titleString = trimmedOverride;
         // A whole-transcript redaction only blanks the caller's name. Per-line redactions are
         // matched separately below.
-        bool wholeVideo = redactions.Any( redaction => redaction.lineIndex == Redaction.wholeTranscript );
+        bool wholeVideo = redactions.Any( redaction => redaction.lineIndex == Redaction.nameLineIndex );
 
         Call callObject = new Call( call );
         List<TranscriptLine> transcript;

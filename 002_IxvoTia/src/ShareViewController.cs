@@ -6,7 +6,6 @@ using Acheron;
 
 using Microsoft.UI.Xaml.Controls;
 
-using Uno.Foundation.Extensions;
 
 using Color = Windows.UI.Color;
 

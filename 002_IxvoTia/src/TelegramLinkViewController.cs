@@ -198,14 +198,14 @@ namespace IxvoTia {
                 bool wasSubmittable = canSubmit;
                 switch (step) {
                 case "code":
-                    fieldCell.load("Login code".localized, code, revealable: false, secure: false, keyboard: TextField.KeyboardType.@default);
+                    fieldCell.load("Login code".localized, code, showsReveal: false, secure: false, keyboardType: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         code = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
                     };
                     break;
                 case "password":
-                    fieldCell.load("Password".localized, password, revealable: true, secure: !revealsPassword, keyboard: TextField.KeyboardType.@default);
+                    fieldCell.load("Password".localized, password, showsReveal: true, secure: !revealsPassword, keyboardType: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         password = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();
@@ -213,7 +213,7 @@ namespace IxvoTia {
                     fieldCell.onToggleReveal = () => { revealsPassword = !revealsPassword; tableView.reloadData(); };
                     break;
                 default:
-                    fieldCell.load("Phone number".localized, phone, revealable: false, secure: false, keyboard: TextField.KeyboardType.phone);
+                    fieldCell.load("Phone number".localized, phone, showsReveal: false, secure: false, keyboardType: TextField.KeyboardType.phone);
                     fieldCell.onChanged = text => {
                         phone = text;
                         if (canSubmit != wasSubmittable) tableView.reloadData();

@@ -25,7 +25,7 @@ public sealed class UsageItemsViewController : SettingsTableViewController
     private bool loading;
     private bool failed;
 
-    public UsageItemsViewController(string group, string title) : base(updatesKeyboardInset: true)
+    public UsageItemsViewController(string group, string title) : base()
     {
         this.group = group;
         this.pageTitle = title;

@@ -46,13 +46,13 @@ using Acheron;
 				get {
 					// Always an enabled, non-critical setup built from the current values, even
 					// while autoReload is off.
-					return new AutoReload(autoReload: true, critical: false, autoReloadCredits: autoReloadCredits, reloadBelow: reloadBelow, callReloadHours: callReloadHours, callReloadBelow: callReloadBelow, reloadMonthlyCents: reloadMonthlyCents);
+					return new AutoReload(chat: true, calls: false, credits: autoReloadCredits, below: reloadBelow, hours: callReloadHours, callBelow: callReloadBelow, monthlyCents: reloadMonthlyCents);
 				}
 			}
 			/// <summary>
 			/// This 50 equals what reloadBelow derives from the default 500 credits.
 			/// </summary>
-			public static readonly AutoReload defaultAutoReload = new AutoReload(autoReload: true, critical: false, autoReloadCredits: defaultAutoReloadCredits, reloadBelow: 50, callReloadHours: defaultCallReloadHours, callReloadBelow: defaultCallReloadBelow, reloadMonthlyCents: null);
+			public static readonly AutoReload defaultAutoReload = new AutoReload(chat: true, calls: false, credits: defaultAutoReloadCredits, below: 50, hours: defaultCallReloadHours, callBelow: defaultCallReloadBelow, monthlyCents: null);
 			public bool trial { get; init; }
 			public string resetsAt { get; init; }
 			public List<UsageShare> breakdown { get; init; }

@@ -631,7 +631,7 @@ namespace IxvoTia {
 				var ssn = extra.key == "ssn";
 				// A Social Security number is shown as invalid when it is not blank and does not
 				// hold exactly nine digits.
-				extraCell.load (label, extra.value, extra.isSensitive && !revealed, extra.isSensitive, extra.keyboardType, ssn ? formattedSSN : null, invalid: ssn && extra.value.Length > 0 ? extra.value.Count (char.IsAsciiDigit) != 9 : false, capitalizesWords: extra.capitalizesWords, accessibilityLabel: label);
+				extraCell.load (label, extra.value, extra.isSensitive && !revealed, extra.isSensitive, extra.keyboardType, ssn ? formattedSSN : null, invalid: ssn && extra.value.Length > 0 ? extra.value.Count (char.IsAsciiDigit) != 9 : false, capitalizesWords: extra.capitalizesWords);
 				extraCell.onChanged = text => setExtra (index, text);
 				extraCell.onEndEditing = ssn ? () => {
 					// The index was captured when the cell was built, so it is checked again in
@@ -687,7 +687,7 @@ namespace IxvoTia {
 		public override bool longPressRow (AETableView tableView, IndexPath indexPath, UIElement cell)
 		{
 			if (removableField (indexPath) is not int index) return false;
-			new Menu ().add ("Delete".localized, () => confirmRemoveField (index), icon: "\uE74D", destructive: true).present (cell);
+			new Menu ().add ("Delete".localized, () => confirmRemoveField (index), glyph: "\uE74D", destructive: true).present (cell);
 			return true;
 		}
 	}

@@ -58,7 +58,7 @@ class VaultKindCell : DMTableViewCell
 {
     readonly ImageView tileView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFill };
     readonly Label titleLabel = new Label();
-    readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode()) { contentMode = ImageView.ContentMode.scaleAspectFit };
+    readonly ImageView chevron = new ImageView(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
     public VaultKindCell() : base()
     {

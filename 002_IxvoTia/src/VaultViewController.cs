@@ -199,7 +199,7 @@ public class VaultViewController : SettingsTableViewController {
 		var picker = new VaultKindPickerViewController();
 		picker.onPick = kind => {
 			// The editor receives the full unfiltered list, not the search results.
-			var vc = new VaultEntryViewController(kind: kind, items: items);
+			var vc = new VaultEntryViewController(null, kind: kind, others: items);
 			vc.onSaved = () => {
 				reload();
 				if (navigationController is { } nc) {
@@ -259,7 +259,7 @@ public class VaultViewController : SettingsTableViewController {
 		if (showsLocked && indexPath.section == 0) {
 			return;
 		}
-		push(new VaultEntryViewController(item: rows[indexPath.row], items: items));
+		push(new VaultEntryViewController(item: rows[indexPath.row], others: items));
 	}
 
 	public override double heightForRow(AETableView tableView, IndexPath indexPath) {
@@ -276,7 +276,7 @@ class VaultItemCell : DMTableViewCell {
 	readonly ImageView iconView = new() { contentMode = ImageView.ContentMode.scaleAspectFit };
 	readonly Label titleLabel = new();
 	readonly Label subtitleLabel = new() { numberOfLines = 0 };
-	readonly ImageView chevron = new(Image.named("sChevron")?.withRenderingMode(renderTemplate: true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
+	readonly ImageView chevron = new(Image.named("sChevron")?.withRenderingMode(true)) { contentMode = ImageView.ContentMode.scaleAspectFit };
 
 	static Pen subtitlePen => new Pen(FontDaltalia.regular(12 * Units.S), Theme.textSubtle);
 
@@ -301,7 +301,7 @@ class VaultItemCell : DMTableViewCell {
 	public void load(string title, string? subtitle, string? iconName) {
 		titleLabel.text = title;
 		subtitleLabel.text = subtitle;
-		iconView.image = iconName == null ? null : Image.named(iconName)?.withRenderingMode(renderTemplate: true);
+		iconView.image = iconName == null ? null : Image.named(iconName)?.withRenderingMode(true);
 		iconView.tintColor = Theme.textBold;
 		iconView.isHidden = iconName == null;
 		chevron.tintColor = Theme.textBold;

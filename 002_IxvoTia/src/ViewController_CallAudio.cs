@@ -374,7 +374,7 @@ namespace IxvoTia
             base.layoutSubviews();
 
             var titleHeight = Units.s(36);
-            titleLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, alignment: Alignment.left, headIndent: 1);
+            titleLabel.pen = new Pen(FontSettings.rowTitle, Theme.textBold, alignment: Alignment.left);
 
             checkmarkView.topRight(-ScreenSettings.rowInset, (titleHeight - Units.s(20)) / 2, Units.s(20), Units.s(20));
             titleLabel.topLeft(ScreenSettings.rowInset, 0, checkmarkView.leadingEdge - ScreenSettings.rowInset - Units.s(10), titleHeight);

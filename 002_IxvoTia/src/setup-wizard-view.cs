@@ -20,7 +20,7 @@ namespace IxvoTia
         public int currentStepIndex = 0;
         private bool didOpenSettings = false;
 
-        public SetupStep currentStep => SetupStepMitra.steps[currentStepIndex];
+        public SetupStep currentStep => SetupStepMitra.get_steps()[currentStepIndex];
         
         public void onAppDidBecomeActive()
         {
@@ -42,7 +42,7 @@ namespace IxvoTia
             // Cleared so a later app activation on the new step doesn't highlight its button.
             didOpenSettings = false;
             var nextIndex = currentStepIndex + 1;
-            if (nextIndex < SetupStepMitra.steps.Count) vc!.showStep(nextIndex, animated: true);
+            if (nextIndex < SetupStepMitra.get_steps().Count) vc!.showStep(nextIndex, animated: true);
             else vc!.dismiss(true, vc.onFinished);
         }
     }
@@ -53,12 +53,11 @@ namespace IxvoTia
         private readonly AEView pagingStrip = new();
         private readonly PageControl pageControl = new();
         private readonly List<SetupStepView> stepViews = new();
-        private readonly int totalPages = SetupStepMitra.steps.Count;
+        private readonly int totalPages = SetupStepMitra.get_steps().Count;
         /// <summary>
-        /// Swiping starts off when the first step is privacy, or there is only one step;
-        /// highlightNextButton enables it later.
+        /// Swiping starts off when there is only one step; highlightNextButton enables it later.
         /// </summary>
-        private bool isScrollEnabled = (SetupStepMitra.steps[0] != SetupStep.privacy) && SetupStepMitra.steps.Count > 1;
+        private bool isScrollEnabled = SetupStepMitra.get_steps().Count > 1;
         public Action? onFinished;
         private int shownPage = 0;
         private double swipe = 0;
@@ -178,7 +177,7 @@ namespace IxvoTia
             // handledEventsToo is true so wheel events that child views already handled still
             // reach onWheel.
             view.AddHandler(Microsoft.UI.Xaml.UIElement.PointerWheelChangedEvent, new Microsoft.UI.Xaml.Input.PointerEventHandler(onWheel), true);
-            foreach (var step in SetupStepMitra.steps)
+            foreach (var step in SetupStepMitra.get_steps())
             {
                 var stepView = new SetupStepView(step, controller);
                 // Each step's own indicator is hidden; the controller's shared pageControl is

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using SkiaSharp;
 
 namespace Windows.Graphics.Imaging {
-	static class BitmapPixels {
+	public static class BitmapPixels {
 		/// <summary>
 		/// Ignore and Premultiplied both yield premultiplied pixels; only Straight yields
 		/// unpremultiplied.
