@@ -24,9 +24,9 @@ public class ContactsViewController : ListViewController {
     public override bool keepsDesktopSearchInSettings => true;
     public override double desktopSearchWidth => Math.Max(0, tableView.width - 2 * tableView.cardInset);
 
-    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts", useSearch: true) {
+    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts") {
         controller = new ContactsController();
-        syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.Plain, onSyncTapped) {
+        syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.plain, onSyncTapped) {
             accessibilityLabel = StringAcheron.localized("Sync")
         };
     }
@@ -198,7 +198,7 @@ public class ContactsViewController : ListViewController {
         if (group.contacts.Any(contact => Contact.isTheUser(contact.phoneKey)))
             return false;
 
-        new Menu().add(StringAcheron.localized("Delete"), () => showDeleteConfirmation(group), icon: "\ue74d", destructive: true).present(cell);
+        new Menu().add(StringAcheron.localized("Delete"), () => showDeleteConfirmation(group), glyph: "\ue74d", destructive: true).present(cell);
         return true;
     }
 
