@@ -80,6 +80,9 @@ public record AutoReload(
 /// <summary>A share of the weekly chat limit one model consumed — the chat model always, plus the auxiliary one when it helped.</summary>
 public record UsageShare(string kind, int percent)
 {
+    /// <summary>The kinds of use the app has names for (<see cref="UsageBreakdownCell.title"/>, <see cref="CostText.rule"/>).</summary>
+    public static readonly HashSet<string> named = ["messages", "calls", "computer", "connectors", "background", "scheduled", "agents", "context"];
+
     /// <summary>`nil` without a kind or percent — both are required.</summary>
     public static UsageShare? from(Dictionary<string, object> atts)
     {

@@ -41,7 +41,7 @@ namespace IxvoTia
         /// Created lazily, so usesDesktopSidebar must be set before first access to get the plain
         /// style.
         /// </summary>
-        public AETableView tableView => _tableView ?? (_tableView = new AETableView(usesDesktopSidebar ? AETableView.Style.plain : AETableView.Style.grouped));
+        public AETableView tableView => _tableView ?? (_tableView = new AETableView(usesDesktopSidebar ? AETableView.Style.plain : AETableView.Style.insetGrouped));
 
         List<List<SettingsItem>> sections = new List<List<SettingsItem>>();
         string _searchText = "";

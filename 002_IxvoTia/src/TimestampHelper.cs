@@ -1,6 +1,7 @@
 namespace IxvoTia;
 
 using Acheron;
+using Microsoft.UI.Xaml;
 
 public static class TimestampHelper
 {

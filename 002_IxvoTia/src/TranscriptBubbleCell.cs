@@ -221,7 +221,7 @@ public class TranscriptBubbleCell : AEView
 
 	public void setSelected(bool selected)
 	{
-		this.backgroundColor = selected ? ColorMitra.get_mitraAccent() : ColorAcheron.clear;
+		this.backgroundColor = selected ? ColorMitra.mitraAccent : ColorAcheron.clear;
 	}
 
 	public override void layoutSubviews()
@@ -243,7 +243,7 @@ public class TranscriptBubbleCell : AEView
 
 	private static Windows.UI.Color textColor(TranscriptLine line)
 	{
-		return line.isUser ? textBold : ColorMitra.get_mitraLavender();
+		return line.isUser ? textBold : ColorMitra.mitraLavender;
 	}
 
 	private static double labelWidth(double width)

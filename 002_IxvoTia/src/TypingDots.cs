@@ -1,3 +1,5 @@
+using Windows.UI;
+
 namespace IxvoTia;
 
 /// Animated three-dot "composing" indicator.

@@ -68,7 +68,7 @@ public class UnderView : AEView {
 				var userContact = Observers.user.phoneNumber.toE164() is { } userPhoneE164 ? Observers.contacts.contact(userPhoneE164) : null;
 				if (userContact != null) Contact.setProfileImage(userContact, userAvatar);
 				else userAvatar.image = ProfileImages.userProfileImage();
-				var accessibilityLabel = Observers.user.name.Length == 0 ? userPhoneNumber.formatPhoneNumber() : Observers.user.name;
+				var accessibilityLabel = Observers.user.name.Length == 0 ? Daltalia.formatPhoneNumber(userPhoneNumber) : Observers.user.name;
 				configureAccessibility(userAvatar, "call-header-user-avatar", accessibilityLabel);
 				_participantImageViews.Add(userAvatar);
 				_avatarPhoneKeys.Add(userE164);
@@ -80,7 +80,7 @@ public class UnderView : AEView {
 				var participantE164 = participant.toE164() ?? participant;
 				var participantAvatar = makeParticipantImageView();
 				Contact.setProfileImage(participant, participantAvatar);
-				var label = Observers.contacts.contact(participantE164)?.displayName ?? participant.formatPhoneNumber();
+				var label = Observers.contacts.contact(participantE164)?.displayName ?? Daltalia.formatPhoneNumber(participant);
 				configureAccessibility(participantAvatar, $"call-header-human-{participantIndex + 1}", label);
 				_participantImageViews.Add(participantAvatar);
 				_avatarPhoneKeys.Add(participantE164);

@@ -98,7 +98,7 @@ class UsageItemViewController : SettingsTableViewController
             return header;
         }
         var lineCell = tableView.dequeue("line", () => new DisclosureCell());
-        lineCell.load(lines[indexPath.row].Item1, CostText.credits(lines[indexPath.row].Item2));
+        lineCell.load(lines[indexPath.row].Item1, CostText.credits(lines[indexPath.row].Item2), tinted: false, subtle: false, opens: false);
         return lineCell;
     }
 

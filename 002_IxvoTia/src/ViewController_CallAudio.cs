@@ -31,7 +31,7 @@ namespace IxvoTia
         /// <summary>
         /// A screen with no stored choice of its own falls back to the built-in sound.
         /// </summary>
-        CallAudioStruct settingsChoice => (kind == CallAudioKind.holdMusic
+        CallAudioStruct settingsChoice => (kind == CallAudioKind.hold
             ? Observers.user.hold_music
             : Observers.user.background_audio) ?? CallAudioChoice.builtIn;
 
@@ -126,7 +126,7 @@ namespace IxvoTia
 
         void confirmRemove(CallAudioStruct audio)
         {
-            var alert = new Alert(null, "Are you sure you want to delete \"%@\"? This cannot be undone.".localizedFormat(CallAudioChoice.label(audio, kind)), Alert.Style.alert);
+            var alert = new Alert(null, StringAcheron.format("Are you sure you want to delete \"%@\"? This cannot be undone.".localized, CallAudioChoice.label(audio, kind)), Alert.Style.alert);
             alert.addAction("Cancel".localized, Alert.ActionStyle.cancel);
             alert.addAction("Remove".localized, Alert.ActionStyle.destructive, () => controller.remove(audio));
             alert.present(this);
@@ -276,8 +276,8 @@ namespace IxvoTia
             var chosen = inherits ? selection : (selection ?? settingsChoice);
             var (title, check) = rows[indexPath.row] switch
             {
-                Row.Inherit => ("Default (%@)".localizedFormat(CallAudioChoice.label(settingsChoice, kind)), chosen == null),
-                Row.BuiltIn => (inherits ? kind.soundName() : "Default (%@)".localizedFormat(kind.soundName()), CallAudioChoice.same(CallAudioChoice.builtIn, chosen)),
+                Row.Inherit => (StringAcheron.format("Default (%@)".localized, CallAudioChoice.label(settingsChoice, kind)), chosen == null),
+                Row.BuiltIn => (inherits ? kind.soundName() : StringAcheron.format("Default (%@)".localized, kind.soundName()), CallAudioChoice.same(CallAudioChoice.builtIn, chosen)),
                 Row.Off => ("Off".localized, CallAudioChoice.same(CallAudioChoice.off, chosen)),
                 Row.Custom custom => (CallAudioChoice.label(custom.audio, kind), CallAudioChoice.same(custom.audio, chosen)),
                 _ => ("", false),
@@ -350,7 +350,7 @@ namespace IxvoTia
             // The sounds that come with the app already have a local file to play.
             if (path == null)
             {
-                var built = Path.Combine(AppContext.BaseDirectory, "assets", "sounds", kind == CallAudioKind.holdMusic ? "HoldMusic.m4a" : "OfficeAmbience.m4a");
+                var built = Path.Combine(AppContext.BaseDirectory, "assets", "sounds", kind == CallAudioKind.hold ? "HoldMusic.m4a" : "OfficeAmbience.m4a");
                 playerView.configure(new Uri(built));
                 return;
             }
