@@ -9,6 +9,8 @@ using Microsoft.UI.Xaml.Media;
 // MARK: - View
 
 public class AssistantO3ViewController : O3ViewController {
+    public AssistantO3ViewController() : base(Mode.assistant) { }
+
     readonly ImageView avatarView = new ImageView();
     readonly TextField nameField = new TextField();
     readonly AEButton voiceButton = new AEButton();

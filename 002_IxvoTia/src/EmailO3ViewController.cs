@@ -17,6 +17,8 @@ namespace IxvoTia {
 		/// The address that was most recently e-mailed, shown back on the second stage.
 		public string pendingEmail { get; private set; } = "";
 		
+		public EmailO3ViewController() : base(Mode.email) { }
+
 		private readonly AEButton primaryButton;
 		private readonly TextField emailField;
 		private readonly GlassView emailView;
