@@ -43,8 +43,8 @@ static class LaunchArg {
     public static bool @bool(string key) {
         var s = @string(key);
         // Any other value, including "NO" or "false", gives false; the flag-only check below is
-        // reached only when no value follows.
-        if (s != null) return s is "YES" or "yes" or "true" or "1";
+        // reached when no value follows, the next argument being another flag.
+        if (s != null && !s.StartsWith('-')) return s is "YES" or "yes" or "true" or "1";
         return argv.Contains($"-{key}") || argv.Contains($"--{key}");
     }
 }
