@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Starts the stand-ins (the server stand-in on 127.0.0.1, the livekit_ffi stand-in) and the program against them, with
+# the program's -newData launch arguments. The server stops when the program exits. Extra arguments go to the program.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+accounts=${ACCOUNTS_PORT:-18130} ai=${AI_PORT:-18131} calls=${CALLS_PORT:-18132}
+
+stubs/LiveKit/ffi/build.sh
+dotnet build stubs/Server/Server.csproj -nologo -v:q
+dotnet build 002_IxvoTia/IxvoTia.csproj -nologo -v:q
+
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --accounts "$accounts" --ai "$ai" --calls "$calls" &
+server=$!
+trap 'kill "$server" 2>/dev/null || true' EXIT
+for _ in $(seq 1 100); do
+  curl -s -o /dev/null "http://127.0.0.1:$accounts/" && break
+  sleep 0.1
+done
+
+dotnet 002_IxvoTia/bin/Debug/net10.0/IxvoTia.dll -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
+  -newDataAIURL "http://127.0.0.1:$ai" -newDataCallsURL "http://127.0.0.1:$calls" "$@"
