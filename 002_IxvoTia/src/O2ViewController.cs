@@ -164,7 +164,7 @@ public class PhoneNumberO2ViewController : O2ViewController
 	/// validatePhoneNumber relies on this null to keep Next disabled.
 	/// </summary>
 	public string? e164PhoneNumber =>
-	    phoneNumberField.text.toE164(countryCodePicker.regionCode, countryCodePicker.countryCode, mobileOnly: false);
+	    phoneNumberField.text.toE164(countryCodePicker.regionCode, countryCodePicker.countryCode);
 
 	public readonly CountryCodePicker countryCodePicker = new();
 	readonly GlassView countryCodeView = new();
