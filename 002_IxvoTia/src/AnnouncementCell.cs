@@ -11,7 +11,7 @@ using Windows.UI;
 using Acheron;
 using Image = Acheron.Image;
 
-using DateTime = Date;
+using DateTime = Acheron.Date;
 using Windows.Media.Playback;
 
 namespace IxvoTia

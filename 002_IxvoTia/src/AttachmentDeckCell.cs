@@ -119,7 +119,7 @@ public class AttachmentDeckCell : ChatCell
         cardRotations.Clear();
         attachments.Clear();
         imageUrls.Clear();
-        alignment = Alignment.right;
+        alignment = Alignment.trailing;
         timestampView.text = null;
         ViewAcheron.set_alpha(timestampView, 0);
         timestampView.Translation = Vector3.Zero;
@@ -145,7 +145,7 @@ public class AttachmentDeckCell : ChatCell
         messageId = message.id;
         var images = message.images ?? new List<string>();
         var attList = message.attachments ?? new List<string>();
-        configure(images, attList, message.created_at, attachmentBubblePosition, Alignment.right);
+        configure(images, attList, message.created_at, attachmentBubblePosition, Alignment.trailing);
         setTopPadding(topPad);
         reconcileBookedHeight(bookedContentHeight, images, attList);
     }
@@ -156,7 +156,7 @@ public class AttachmentDeckCell : ChatCell
         IndexPath indexPath, BubblePosition bubblePosition, double topPad, double bookedContentHeight)
     {
         messageId = message.id;
-        configure(imageURLs, attachmentURLs, message.created_at, bubblePosition, Alignment.natural);
+        configure(imageURLs, attachmentURLs, message.created_at, bubblePosition, Alignment.leading);
         setTopPadding(topPad);
         reconcileBookedHeight(bookedContentHeight, imageURLs, attachmentURLs);
     }
@@ -198,7 +198,7 @@ public class AttachmentDeckCell : ChatCell
 
     private void applyCorners(UIElement view, BubblePosition position)
     {
-        var side = alignment == Alignment.natural
+        var side = alignment == Alignment.leading
             ? BubblePositionHelper.Side.leading
             : BubblePositionHelper.Side.trailing;
         var corners = BubblePositionHelper.corners(position, side, Units.s(16));
@@ -240,7 +240,7 @@ public class AttachmentDeckCell : ChatCell
         cardRotations.Clear();
         attachments.Clear();
 
-        var side = alignment == Alignment.natural ? BubblePositionHelper.Side.leading : BubblePositionHelper.Side.trailing;
+        var side = alignment == Alignment.leading ? BubblePositionHelper.Side.leading : BubblePositionHelper.Side.trailing;
         var isStack = count > 1;
         var aspect = Message.measuredTableWidth;
 
@@ -508,7 +508,7 @@ public class AttachmentDeckCell : ChatCell
     {
         base.layoutSubviews();
         var size = frontCardSize;
-        if (alignment == Alignment.right)
+        if (alignment == Alignment.trailing)
             ViewAcheron.topRight(cardStackView, -Units.s(16), topPaddingValue, size.Width, size.Height);
         else
             ViewAcheron.topLeft(cardStackView, Units.s(16), topPaddingValue, size.Width, size.Height);
@@ -525,7 +525,7 @@ public class AttachmentDeckCell : ChatCell
                     ViewAcheron.center(card, 0, 0, size.Width, size.Height);
                     ViewAcheron.center(iv, 0, 0, fit.Width, fit.Height);
                 }
-                else if (alignment == Alignment.right)
+                else if (alignment == Alignment.trailing)
                     ViewAcheron.right(iv, 0, 0, fit.Width, fit.Height);
                 else
                     ViewAcheron.left(iv, 0, 0, fit.Width, fit.Height);
