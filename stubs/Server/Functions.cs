@@ -17,6 +17,16 @@ public static class Functions {
 				var phone = r.str("phoneNumber") ?? "";
 				return e164.IsMatch(phone) ? new JsonObject { ["eligible"] = true } : new JsonObject { ["eligible"] = false, ["reason"] = "unsupported" };
 			}
+			case "redeemReferralCode": {
+				var user = Data.user(r.uid);
+				var referredBy = referrer(r.str("code"));
+				if (referredBy == null || J.str(referredBy["id"]) == r.uid) throw new Fail(400, "invalid_code");
+				if (J.str(user["referred_by_user_id"]) != null) throw new Fail(409, "already_redeemed");
+				user["referred_by_user_id"] = J.str(referredBy["id"]);
+				J.set(Data.body(user), ["referral", "referredAt"], State.now());
+				Data.touch(user);
+				return new JsonObject { ["redeemed"] = true, ["referralKind"] = "complimentaryPro" };
+			}
 			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
 			case "syncData": return Data.sync(r);
 			case "userStatus": {
@@ -29,10 +39,13 @@ public static class Functions {
 			case "onboardUser": return onboard(r);
 			case "referralInfo": {
 				var row = Data.user(r.uid);
-				var code = J.str(J.get(row, ["body", "referral", "code"]));
+				var referred = State.rows("user").Where(u => Data.alive(u) && J.str(u["referred_by_user_id"]) == r.uid);
+				var referrer = State.rows("user").FirstOrDefault(u => Data.alive(u) && J.same(J.str(u["id"]), J.str(row["referred_by_user_id"])));
 				return new JsonObject {
-					["code"] = code, ["link"] = $"{r.baseURL}/join/{code}",
-					["referredCount"] = State.rows("user").Count(u => J.str(u["referred_by_user_id"]) == r.uid),
+					["code"] = J.str(J.get(row, ["body", "referral", "code"])),
+					["referrals"] = new JsonArray(referred.Select(u => (JsonNode)new JsonObject { ["name"] = J.str(u["name"]), ["createdAt"] = J.str(u["created_at"]), ["resetEarned"] = false }).ToArray()),
+					["canRedeemCode"] = referrer == null,
+					["referredStatus"] = referrer == null ? null : new JsonObject { ["referrerName"] = J.str(referrer["name"]), ["resetEarned"] = false },
 				};
 			}
 			case "setAuthIdentity": {
@@ -153,7 +166,7 @@ public static class Functions {
 			case "message": return reply(r);
 			case "message/reaction": {
 				var row = Data.find("message", r.uid, r.str("message_id"));
-				J.set(Data.body(row), ["reaction"], r.copy("reaction"));
+				J.set(Data.body(row), ["rating"], r.copy("reaction"));
 				Data.touch(row);
 				return ok;
 			}
@@ -206,7 +219,7 @@ public static class Functions {
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "audio_not_found");
 				Data.upsert("voice", r.uid, new JsonObject {
 					["name"] = r.str("name"), ["provider_id"] = "clone-" + State.uuid(),
-					["body"] = new JsonObject { ["language"] = r.str("language"), ["sourceAudio"] = path, ["isClone"] = true },
+					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language") },
 				});
 				return ok;
 			}
@@ -233,7 +246,7 @@ public static class Functions {
 				var path = r.str("audioPath") ?? "";
 				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
 				var recording = new JsonObject { ["path"] = path, ["transcript"] = "", ["durationSeconds"] = duration(blob) };
-				introductionSet(r, recording.DeepClone());
+				introductionSet(r, (JsonObject)recording.DeepClone());
 				return new JsonObject { ["recording"] = recording };
 			}
 			case "introduce-daltalia/recording/delete": introductionSet(r, null); return ok;
@@ -332,8 +345,8 @@ public static class Functions {
 		user["credits"] = (J.num(user["credits"]) ?? 0) - 1;
 		Data.touch(user);
 		State.usageItems.Add(new JsonObject {
-			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "chat", ["credits"] = 1, ["assistantId"] = assistantId,
-			["messageId"] = J.str(row["id"]), ["createdAt"] = J.str(row["created_at"]),
+			["user_id"] = uid, ["id"] = State.uuid(), ["kind"] = "messages", ["credits"] = 1, ["assistantId"] = assistantId,
+			["at"] = J.str(row["created_at"]), ["items"] = new JsonArray(), ["text"] = content,
 		});
 		return new JsonObject { ["message_id"] = J.str(row["id"]) };
 	}
@@ -363,13 +376,23 @@ public static class Functions {
 		return new JsonObject();
 	}
 
-	static void introductionSet(Req r, JsonNode recording) {
-		if (r.str("scope") == "contact") {
-			var contact = Data.find("contact", r.uid, r.str("contactId"));
-			J.set(Data.body(contact), ["introduction", "recording"], recording);
-			Data.touch(contact);
-		} else
-			Data.userBodySet(r.uid, ["settings", r.str("scope") == "unknown" ? "unknownIntroduction" : "introduceDaltaliaRecording", "recording"], recording);
+	/// The recorded introduction: settings.introRecording for the default scope, else the recording fields (mode custom)
+	/// of settings.unknownIntroduction or of the contact's introduction; null removes them.
+	static void introductionSet(Req r, JsonObject recording) {
+		if (r.str("scope") is not ("contact" or "unknown")) {
+			Data.userBodySet(r.uid, ["settings", "introRecording"], recording);
+			return;
+		}
+		var row = r.str("scope") == "contact" ? Data.find("contact", r.uid, r.str("contactId")) : Data.user(r.uid);
+		List<string> path = r.str("scope") == "contact" ? ["introduction"] : ["settings", "unknownIntroduction"];
+		var preference = (J.get(Data.body(row), path) as JsonObject)?.DeepClone() as JsonObject ?? new JsonObject();
+		foreach (var key in new[] { "path", "transcript", "durationSeconds" }) {
+			if (recording == null) preference.Remove(key);
+			else preference[key] = recording[key]?.DeepClone();
+		}
+		if (recording != null) preference["mode"] = "custom";
+		J.set(Data.body(row), path, preference);
+		Data.touch(row);
 	}
 
 	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).
