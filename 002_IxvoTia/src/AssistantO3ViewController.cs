@@ -37,8 +37,6 @@ public class AssistantO3ViewController : O3ViewController {
         return s.id;
     }
     public string voiceName { get; private set; } = "male " + accent;
-
-    public AssistantO3ViewController() : base(Mode.assistant) { }
     /// <summary>
     /// Trimmed, so a name of only spaces reads as empty and leaves the Continue button disabled.
     /// </summary>
