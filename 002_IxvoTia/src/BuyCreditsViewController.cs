@@ -58,7 +58,7 @@ namespace IxvoTia {
 		/// </summary>
 		private static async void buy(int amount, Action failure) {
 			try {
-				await StripeBilling.open(credits: amount);
+				await StripeBilling.open(usage: amount);
 			} catch (Exception) {
 				failure?.Invoke();
 			}
