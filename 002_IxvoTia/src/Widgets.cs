@@ -15,8 +15,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Text;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Uno.Toolkit.UI;
-using Uno.UI.Graphics;
 using Windows.Storage.Streams;
 using Windows.System;
 using Windows.UI;
