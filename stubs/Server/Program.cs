@@ -95,8 +95,8 @@ namespace StandIn {
 			}
 			if (path.StartsWith("firebase/")) return Firebase.route(r, path["firebase/".Length..]);
 			if (path.StartsWith("billing/")) return Billing.route(r, path["billing/".Length..]);
-			if (path == "connectors" || path.StartsWith("connectors/") && !path.StartsWith("connectors/telegram/") && !path.StartsWith("connectors/whatsapp/"))
-				return Connectors.route(r, path);
+			if (path.StartsWith("connectors/telegram/") || path.StartsWith("connectors/whatsapp/")) return Links.route(r, path);
+			if (path == "connectors" || path.StartsWith("connectors/")) return Connectors.route(r, path);
 			if (path.StartsWith("test/")) return Tests.route(r, path["test/".Length..]);
 			return Functions.route(r, path);
 		}

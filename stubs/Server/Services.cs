@@ -108,10 +108,10 @@ public static class Connectors {
 	/// The providers this service can connect, with how each signs in.
 	static readonly (string provider, string flow)[] catalog = [
 		("google_workspace", "oauth_redirect"), ("microsoft_365", "oauth_redirect"), ("slack", "oauth_redirect"), ("notion", "oauth_redirect"),
-		("linear", "oauth_redirect"), ("github", "oauth_redirect"), ("granola", "api_key"),
+		("linear", "oauth_redirect"), ("github", "oauth_redirect"), ("granola", "api_key"), ("whatsapp", "desktop"), ("telegram", "desktop"),
 	];
 
-	static JsonObject pub(JsonObject connection) {
+	public static JsonObject pub(JsonObject connection) {
 		var copy = (JsonObject)connection.DeepClone();
 		foreach (var key in new[] { "user_id", "verifier", "nonce" }) copy.Remove(key);
 		return copy;
@@ -223,6 +223,66 @@ public static class Connectors {
 
 	static void checkGeneration(Req r, JsonObject c) {
 		if (r.str("expected_generation") is { } expected && expected != J.str(c["generation"])) throw new Fail(409, "generation_mismatch");
+	}
+}
+
+/// The ai service's linking of a messaging account by phone number: Telegram (a login code, as Telegram would text it,
+/// listed by /test/verificationCodes) and WhatsApp (a pairing code the user types on the phone; /test/pair plays the
+/// phone). Both need a paid tier, as the service's own gate.
+public static class Links {
+	static readonly Dictionary<string, (string uid, string phone, string code)> pending = new();
+
+	static JsonObject connect(string uid, string provider, string phone) {
+		foreach (var old in State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == provider).ToList())
+			State.connections.Remove(J.str(old["id"]));
+		var id = State.uuid();
+		var now = State.now();
+		return State.connections[id] = new JsonObject {
+			["id"] = id, ["user_id"] = uid, ["provider"] = provider, ["status"] = "connected", ["generation"] = "1", ["accountLabel"] = phone,
+			["toolReads"] = "always", ["toolWrites"] = "ask", ["whatsappHost"] = provider == "whatsapp" ? "cloud" : null, ["createdAt"] = now, ["updatedAt"] = now,
+		};
+	}
+
+	public static JsonObject pair(string code) {
+		if (!pending.Remove("whatsapp/" + code, out var link)) throw new Fail(404, "unknown_code");
+		connect(link.uid, "whatsapp", link.phone);
+		return new JsonObject { ["uid"] = link.uid };
+	}
+
+	public static JsonNode route(Req r, string path) {
+		var uid = r.uid;
+		var provider = path.Split('/')[1];
+		if (!State.subscribed(uid)) throw new Fail(403, provider + "_subscription_required");
+		var key = provider + "/" + uid;
+		switch (path) {
+			case "connectors/telegram/link": case "connectors/telegram/resend": {
+				var phone = path.EndsWith("link") ? r.str("phone") : pending.GetValueOrDefault(key).phone ?? throw new Fail(409, "no_link_in_progress");
+				var code = State.digits(5);
+				pending[key] = (uid, phone, code);
+				State.smsSessions["telegram/" + State.uuid()] = (phone, code);
+				return new JsonObject { ["state"] = "code", ["codeType"] = "sms", ["nextType"] = "call" };
+			}
+			case "connectors/telegram/code": {
+				if (!pending.TryGetValue(key, out var link)) throw new Fail(409, "no_link_in_progress");
+				if (link.code != r.str("code")?.Trim()) return new JsonObject { ["state"] = "code", ["codeType"] = "sms", ["nextType"] = "call", ["hint"] = "invalid_code" };
+				pending.Remove(key);
+				return new JsonObject { ["state"] = "ready", ["connection"] = Connectors.pub(connect(uid, "telegram", link.phone)) };
+			}
+			case "connectors/telegram/password": throw new Fail(409, "no_password_required");
+			case "connectors/whatsapp/link": {
+				var code = State.letters(8);
+				pending["whatsapp/" + code] = (uid, r.str("phone"), code);
+				return new JsonObject { ["state"] = "code", ["code"] = code[..4] + "-" + code[4..], ["codeExpiresAt"] = State.iso(DateTime.UtcNow.AddMinutes(3)) };
+			}
+			case "connectors/whatsapp/status": {
+				var connection = State.connections.Values.FirstOrDefault(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == "whatsapp");
+				if (connection != null) return new JsonObject { ["state"] = "ready", ["connection"] = Connectors.pub(connection) };
+				var waiting = pending.FirstOrDefault(p => p.Key.StartsWith("whatsapp/") && p.Value.uid == uid);
+				return waiting.Key == null ? new JsonObject { ["state"] = "expired" }
+					: new JsonObject { ["state"] = "code", ["code"] = waiting.Value.code[..4] + "-" + waiting.Value.code[4..] };
+			}
+		}
+		throw new Fail(404, "unknown path " + path);
 	}
 }
 
@@ -375,6 +435,7 @@ public static class Tests {
 				}
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
 			}
+			case "pair": return Links.pair((r.str("code") ?? "").Replace("-", "").ToUpperInvariant());
 			case "reset": State.reset(); return new JsonObject();
 		}
 		throw new Fail(404, "unknown test/" + path);
