@@ -113,7 +113,7 @@ public static class Connectors {
 
 	public static JsonObject pub(JsonObject connection) {
 		var copy = (JsonObject)connection.DeepClone();
-		foreach (var key in new[] { "user_id", "verifier", "nonce" }) copy.Remove(key);
+		foreach (var key in new[] { "user_id", "verifier", "nonce", "handoff", "linkCode" }) copy.Remove(key);
 		return copy;
 	}
 
@@ -129,11 +129,12 @@ public static class Connectors {
 	static JsonObject authorization(Req r, JsonObject c) {
 		var flow = catalog.FirstOrDefault(entry => entry.provider == J.str(c["provider"])).flow ?? "oauth_redirect";
 		c["verifier"] = State.secret43();
+		if (flow == "desktop") c["handoff"] = State.secret43();
 		return new JsonObject {
 			["connection"] = pub(c),
 			["authorization"] = new JsonObject {
 				["flow"] = flow, ["connectionId"] = J.str(c["id"]), ["completionVerifier"] = J.str(c["verifier"]),
-				["startPath"] = flow == "api_key" ? "/connectors/api-key" : "/connectors/oauth/start",
+				["startPath"] = flow switch { "api_key" => "/connectors/api-key", "desktop" => "/connectors/desktop/start?handoff=" + J.str(c["handoff"]), _ => "/connectors/oauth/start" },
 			},
 		};
 	}
@@ -195,6 +196,55 @@ public static class Connectors {
 				c["accountLabel"] = "…" + r.str("api_key").Trim()[^Math.Min(4, r.str("api_key").Trim().Length)..];
 				change(c, "connected");
 				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/desktop/connect": {
+				// This computer hosts the connection (the WhatsApp/Telegram desktop bridge), proven by the start's handoff.
+				var c = find(r, r.str("connector_id"));
+				if (J.str(c["handoff"]) is not { } handoff || handoff != r.str("handoff")) throw new Fail(403, "invalid_handoff");
+				c.Remove("handoff");
+				c["desktopDeviceId"] = r.str("device_id");
+				c["desktopAccountId"] = r.str("account_id");
+				c["accountLabel"] = r.str("account_id") ?? "";
+				c["whatsappHost"] = "computer";
+				c["desktopOnline"] = true;
+				change(c, "connected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/desktop/heartbeat": {
+				var c = find(r, r.str("connector_id"));
+				if (!State.subscribed(r.uid)) throw new Fail(403, "subscription_required");
+				if (J.str(c["generation"]) != r.str("generation") || J.str(c["desktopDeviceId"]) != r.str("device_id")) throw new Fail(409, "generation_mismatch");
+				c["desktopOnline"] = true;
+				if (r.body.ContainsKey("issue")) c["desktopIssue"] = r.copy("issue");
+				if (r.copy("link_code") is { } linkCode) c["linkCode"] = linkCode;
+				c["lastHeartbeatAt"] = State.now();
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/desktop/call/incoming": {
+				// Answers a ringing WhatsApp call as the user's answering mode says: all calls at once, missed calls once
+				// unanswered; otherwise it keeps ringing.
+				var mode = J.str(J.get(Data.user(r.uid), ["body", "permissions", "call_answering_mode"])) ?? "off";
+				var phase = r.str("phase");
+				if (!(mode == "all" || mode == "missed" && phase == "unanswered")) return new JsonObject { ["action"] = phase == "ringing" ? "wait" : "ignore" };
+				var callId = State.uuid();
+				var room = "room-" + callId;
+				var receptionist = J.str(Data.user(r.uid)["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", r.uid).FirstOrDefault()?["id"]) ?? "";
+				Data.upsert("conversation", r.uid, new JsonObject {
+					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = "inbound",
+					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp" },
+				});
+				return new JsonObject {
+					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
+					["livekit_url"] = $"{(r.http.Request.IsHttps ? "wss" : "ws")}://{r.http.Request.Host}/livekit",
+				};
+			}
+			case "connectors/desktop/call/event": {
+				var call = Data.live("conversation", r.uid).FirstOrDefault(row => J.same(J.str(row["providers_id"]), r.str("call_id"))) ?? throw new Fail(404, "call_not_found");
+				call["status"] = r.str("event") is "failed" ? "failed" : "completed";
+				call["ended_at"] = State.now();
+				Data.touch(call);
+				return new JsonObject();
 			}
 			case "connectors/status": return new JsonObject { ["connection"] = pub(find(r, r.str("connector_id"))) };
 			case "connectors/permissions": {
