@@ -15,7 +15,7 @@ public class IntroductionOptionCell : DMTableViewCell
         contentMode = ImageView.ContentMode.scaleAspectFit
     };
 
-    public IntroductionOptionCell() : base(Style.byDefault)
+    public IntroductionOptionCell() : base(Style.@default)
     {
         addSubview(titleLabel);
         addSubview(detailLabel);
@@ -67,11 +67,11 @@ public class IntroductionSwitchCell : DMTableViewCell
     private readonly Label titleLabel = new();
     public Action<bool>? onToggled;
 
-    public IntroductionSwitchCell() : base(Style.byDefault)
+    public IntroductionSwitchCell() : base(Style.@default)
     {
         addSubview(titleLabel);
 
-        toggle.onTintColor = ColorMitra.get_mitraSwitch();
+        toggle.onTintColor = ColorMitra.mitraSwitch;
         toggle.thumbTintColor = ColorAcheron.white;
         toggle.onValueChanged = toggleChanged;
 
@@ -115,7 +115,7 @@ public class IntroductionTranscriptCell : DMTableViewCell
         verticalAlignment = Label.VerticalPlacement.top
     };
 
-    public IntroductionTranscriptCell() : base(Style.byDefault)
+    public IntroductionTranscriptCell() : base(Style.@default)
     {
         addSubview(transcriptLabel);
     }
@@ -173,7 +173,7 @@ public class IntroductionPlayerCell : DMTableViewCell
     private readonly AEButton deleteButton;
     private string? representedPath;
 
-    public IntroductionPlayerCell() : base(Style.byDefault)
+    public IntroductionPlayerCell() : base(Style.@default)
     {
         playerView = new();
         replaceButton = AEButtonMitra.mitraSystem();
@@ -182,13 +182,13 @@ public class IntroductionPlayerCell : DMTableViewCell
         addSubview(playerView);
 
         replaceButton.image = Image.named("Sync")?.withRenderingMode(true);
-        replaceButton.tintColor = ColorMitra.get_mitraAccentText();
+        replaceButton.tintColor = ColorMitra.mitraAccentText;
         AutomationProperties.SetName(replaceButton, "Replace Recording".localized);
         replaceButton.addAction(() => onReplace?.Invoke());
         addSubview(replaceButton);
 
         deleteButton.image = Image.named("sDelete")?.withRenderingMode(true);
-        deleteButton.tintColor = ColorMitra.get_mitraSwipeDelete();
+        deleteButton.tintColor = ColorMitra.mitraSwipeDelete;
         AutomationProperties.SetName(deleteButton, "Delete Recording".localized);
         deleteButton.addAction(() => onDelete?.Invoke());
         addSubview(deleteButton);
@@ -248,7 +248,7 @@ public class IntroductionActionCell : DMTableViewCell
 {
     private readonly Label titleLabel = new();
 
-    public IntroductionActionCell() : base(Style.byDefault)
+    public IntroductionActionCell() : base(Style.@default)
     {
         addSubview(titleLabel);
     }
@@ -264,7 +264,7 @@ public class IntroductionActionCell : DMTableViewCell
 
         titleLabel.pen = new Pen(
             FontDaltalia.regular(13 * Units.S),
-            ColorMitra.get_mitraAccentText(),
+            ColorMitra.mitraAccentText,
             Alignment.natural);
 
         titleLabel.left(ScreenSettings.rowInset, 0, width - (2 * ScreenSettings.rowInset), Units.s(22));
@@ -283,7 +283,7 @@ public class IntroductionValueCell : DMTableViewCell
     private bool large;
     private bool accent;
 
-    public IntroductionValueCell() : base(Style.byDefault)
+    public IntroductionValueCell() : base(Style.@default)
     {
         addSubview(iconView);
         addSubview(titleLabel);
@@ -302,7 +302,7 @@ public class IntroductionValueCell : DMTableViewCell
         this.accent = accent;
 
         iconView.image = Image.named(icon)?.withRenderingMode(true);
-        iconView.tintColor = accent ? ColorMitra.get_mitraAccentText() : Theme.textBold;
+        iconView.tintColor = accent ? ColorMitra.mitraAccentText : Theme.textBold;
         titleLabel.text = title;
         valueLabel.text = value;
         // large and accent only take effect in layoutSubviews, so a relayout is forced.
@@ -315,7 +315,7 @@ public class IntroductionValueCell : DMTableViewCell
 
         titleLabel.pen = new Pen(
             FontSettings.rowTitle,
-            accent ? ColorMitra.get_mitraAccentText() : Theme.textBold,
+            accent ? ColorMitra.mitraAccentText : Theme.textBold,
             Alignment.natural);
 
         valueLabel.pen = new Pen(
@@ -356,7 +356,7 @@ public class IntroductionContactCell : DMTableViewCell
     private readonly Label phoneLabel = new();
     private readonly Label statusLabel = new();
 
-    public IntroductionContactCell() : base(Style.byDefault)
+    public IntroductionContactCell() : base(Style.@default)
     {
         addSubview(profileView);
         addSubview(nameLabel);
