@@ -108,12 +108,12 @@ public static class Connectors {
 	/// The providers this service can connect, with how each signs in.
 	static readonly (string provider, string flow)[] catalog = [
 		("google_workspace", "oauth_redirect"), ("microsoft_365", "oauth_redirect"), ("slack", "oauth_redirect"), ("notion", "oauth_redirect"),
-		("linear", "oauth_redirect"), ("github", "oauth_redirect"), ("granola", "api_key"),
+		("linear", "oauth_redirect"), ("github", "oauth_redirect"), ("granola", "api_key"), ("whatsapp", "desktop"), ("telegram", "desktop"),
 	];
 
-	static JsonObject pub(JsonObject connection) {
+	public static JsonObject pub(JsonObject connection) {
 		var copy = (JsonObject)connection.DeepClone();
-		foreach (var key in new[] { "user_id", "verifier", "nonce" }) copy.Remove(key);
+		foreach (var key in new[] { "user_id", "verifier", "nonce", "handoff", "linkCode" }) copy.Remove(key);
 		return copy;
 	}
 
@@ -129,11 +129,12 @@ public static class Connectors {
 	static JsonObject authorization(Req r, JsonObject c) {
 		var flow = catalog.FirstOrDefault(entry => entry.provider == J.str(c["provider"])).flow ?? "oauth_redirect";
 		c["verifier"] = State.secret43();
+		if (flow == "desktop") c["handoff"] = State.secret43();
 		return new JsonObject {
 			["connection"] = pub(c),
 			["authorization"] = new JsonObject {
 				["flow"] = flow, ["connectionId"] = J.str(c["id"]), ["completionVerifier"] = J.str(c["verifier"]),
-				["startPath"] = flow == "api_key" ? "/connectors/api-key" : "/connectors/oauth/start",
+				["startPath"] = flow switch { "api_key" => "/connectors/api-key", "desktop" => "/connectors/desktop/start?handoff=" + J.str(c["handoff"]), _ => "/connectors/oauth/start" },
 			},
 		};
 	}
@@ -196,6 +197,55 @@ public static class Connectors {
 				change(c, "connected");
 				return new JsonObject { ["connection"] = pub(c) };
 			}
+			case "connectors/desktop/connect": {
+				// This computer hosts the connection (the WhatsApp/Telegram desktop bridge), proven by the start's handoff.
+				var c = find(r, r.str("connector_id"));
+				if (J.str(c["handoff"]) is not { } handoff || handoff != r.str("handoff")) throw new Fail(403, "invalid_handoff");
+				c.Remove("handoff");
+				c["desktopDeviceId"] = r.str("device_id");
+				c["desktopAccountId"] = r.str("account_id");
+				c["accountLabel"] = r.str("account_id") ?? "";
+				c["whatsappHost"] = "computer";
+				c["desktopOnline"] = true;
+				change(c, "connected");
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/desktop/heartbeat": {
+				var c = find(r, r.str("connector_id"));
+				if (!State.subscribed(r.uid)) throw new Fail(403, "subscription_required");
+				if (J.str(c["generation"]) != r.str("generation") || J.str(c["desktopDeviceId"]) != r.str("device_id")) throw new Fail(409, "generation_mismatch");
+				c["desktopOnline"] = true;
+				if (r.body.ContainsKey("issue")) c["desktopIssue"] = r.copy("issue");
+				if (r.copy("link_code") is { } linkCode) c["linkCode"] = linkCode;
+				c["lastHeartbeatAt"] = State.now();
+				return new JsonObject { ["connection"] = pub(c) };
+			}
+			case "connectors/desktop/call/incoming": {
+				// Answers a ringing WhatsApp call as the user's answering mode says: all calls at once, missed calls once
+				// unanswered; otherwise it keeps ringing.
+				var mode = J.str(J.get(Data.user(r.uid), ["body", "permissions", "call_answering_mode"])) ?? "off";
+				var phase = r.str("phase");
+				if (!(mode == "all" || mode == "missed" && phase == "unanswered")) return new JsonObject { ["action"] = phase == "ringing" ? "wait" : "ignore" };
+				var callId = State.uuid();
+				var room = "room-" + callId;
+				var receptionist = J.str(Data.user(r.uid)["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", r.uid).FirstOrDefault()?["id"]) ?? "";
+				Data.upsert("conversation", r.uid, new JsonObject {
+					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = "inbound",
+					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp" },
+				});
+				return new JsonObject {
+					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
+					["livekit_url"] = $"{(r.http.Request.IsHttps ? "wss" : "ws")}://{r.http.Request.Host}/livekit",
+				};
+			}
+			case "connectors/desktop/call/event": {
+				var call = Data.live("conversation", r.uid).FirstOrDefault(row => J.same(J.str(row["providers_id"]), r.str("call_id"))) ?? throw new Fail(404, "call_not_found");
+				call["status"] = r.str("event") is "failed" ? "failed" : "completed";
+				call["ended_at"] = State.now();
+				Data.touch(call);
+				return new JsonObject();
+			}
 			case "connectors/status": return new JsonObject { ["connection"] = pub(find(r, r.str("connector_id"))) };
 			case "connectors/permissions": {
 				var c = find(r, r.str("connector_id"));
@@ -223,6 +273,66 @@ public static class Connectors {
 
 	static void checkGeneration(Req r, JsonObject c) {
 		if (r.str("expected_generation") is { } expected && expected != J.str(c["generation"])) throw new Fail(409, "generation_mismatch");
+	}
+}
+
+/// The ai service's linking of a messaging account by phone number: Telegram (a login code, as Telegram would text it,
+/// listed by /test/verificationCodes) and WhatsApp (a pairing code the user types on the phone; /test/pair plays the
+/// phone). Both need a paid tier, as the service's own gate.
+public static class Links {
+	static readonly Dictionary<string, (string uid, string phone, string code)> pending = new();
+
+	static JsonObject connect(string uid, string provider, string phone) {
+		foreach (var old in State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == provider).ToList())
+			State.connections.Remove(J.str(old["id"]));
+		var id = State.uuid();
+		var now = State.now();
+		return State.connections[id] = new JsonObject {
+			["id"] = id, ["user_id"] = uid, ["provider"] = provider, ["status"] = "connected", ["generation"] = "1", ["accountLabel"] = phone,
+			["toolReads"] = "always", ["toolWrites"] = "ask", ["whatsappHost"] = provider == "whatsapp" ? "cloud" : null, ["createdAt"] = now, ["updatedAt"] = now,
+		};
+	}
+
+	public static JsonObject pair(string code) {
+		if (!pending.Remove("whatsapp/" + code, out var link)) throw new Fail(404, "unknown_code");
+		connect(link.uid, "whatsapp", link.phone);
+		return new JsonObject { ["uid"] = link.uid };
+	}
+
+	public static JsonNode route(Req r, string path) {
+		var uid = r.uid;
+		var provider = path.Split('/')[1];
+		if (!State.subscribed(uid)) throw new Fail(403, provider + "_subscription_required");
+		var key = provider + "/" + uid;
+		switch (path) {
+			case "connectors/telegram/link": case "connectors/telegram/resend": {
+				var phone = path.EndsWith("link") ? r.str("phone") : pending.GetValueOrDefault(key).phone ?? throw new Fail(409, "no_link_in_progress");
+				var code = State.digits(5);
+				pending[key] = (uid, phone, code);
+				State.smsSessions["telegram/" + State.uuid()] = (phone, code);
+				return new JsonObject { ["state"] = "code", ["codeType"] = "sms", ["nextType"] = "call" };
+			}
+			case "connectors/telegram/code": {
+				if (!pending.TryGetValue(key, out var link)) throw new Fail(409, "no_link_in_progress");
+				if (link.code != r.str("code")?.Trim()) return new JsonObject { ["state"] = "code", ["codeType"] = "sms", ["nextType"] = "call", ["hint"] = "invalid_code" };
+				pending.Remove(key);
+				return new JsonObject { ["state"] = "ready", ["connection"] = Connectors.pub(connect(uid, "telegram", link.phone)) };
+			}
+			case "connectors/telegram/password": throw new Fail(409, "no_password_required");
+			case "connectors/whatsapp/link": {
+				var code = State.letters(8);
+				pending["whatsapp/" + code] = (uid, r.str("phone"), code);
+				return new JsonObject { ["state"] = "code", ["code"] = code[..4] + "-" + code[4..], ["codeExpiresAt"] = State.iso(DateTime.UtcNow.AddMinutes(3)) };
+			}
+			case "connectors/whatsapp/status": {
+				var connection = State.connections.Values.FirstOrDefault(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == "whatsapp");
+				if (connection != null) return new JsonObject { ["state"] = "ready", ["connection"] = Connectors.pub(connection) };
+				var waiting = pending.FirstOrDefault(p => p.Key.StartsWith("whatsapp/") && p.Value.uid == uid);
+				return waiting.Key == null ? new JsonObject { ["state"] = "expired" }
+					: new JsonObject { ["state"] = "code", ["code"] = waiting.Value.code[..4] + "-" + waiting.Value.code[4..] };
+			}
+		}
+		throw new Fail(404, "unknown path " + path);
 	}
 }
 
@@ -375,6 +485,7 @@ public static class Tests {
 				}
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
 			}
+			case "pair": return Links.pair((r.str("code") ?? "").Replace("-", "").ToUpperInvariant());
 			case "reset": State.reset(); return new JsonObject();
 		}
 		throw new Fail(404, "unknown test/" + path);
