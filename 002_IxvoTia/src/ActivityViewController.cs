@@ -183,16 +183,16 @@ public class ActivityViewController : DMViewController, AETableViewDataSource, A
         var navBarHeight = this.navBarHeight;
         // Picker width is capped at its preferred width and never exceeds the view width less
         // 12-unit margins on each side.
-        statusPicker.topLeft(Units.s(12), navBarHeight + Units.s(6), Math.Min(statusPicker.preferredDesktopWidth, view.width - Units.s(24)), Units.s(30), animated: false);
-        searchBar.top(0, statusPicker.bottomEdge + Units.s(4), view.width - Units.s(16), Units.s(44), animated: false);
+        statusPicker.topLeft(Units.s(12), navBarHeight + Units.s(6), Math.Min(statusPicker.preferredDesktopWidth, view.width - Units.s(24)), Units.s(30));
+        searchBar.top(0, statusPicker.bottomEdge + Units.s(4), view.width - Units.s(16), Units.s(44));
 
         var tableTop = searchBar.bottomEdge + Units.s(8);
-        tableView.topLeft(0, tableTop, view.width, view.height - tableTop, animated: false);
+        tableView.topLeft(0, tableTop, view.width, view.height - tableTop);
         tableView.contentInsetBottom = Units.s(8);
 
-        emptyContainer.topLeft(0, tableTop, view.width, view.height - tableTop, animated: false);
-        nothingLabel.center(0, -Units.s(14), view.width - Units.s(40), Units.s(20), animated: false);
-        emptyLabel.center(0, Units.s(14), view.width - Units.s(40), Units.s(20), animated: false);
+        emptyContainer.topLeft(0, tableTop, view.width, view.height - tableTop);
+        nothingLabel.center(0, -Units.s(14), view.width - Units.s(40), Units.s(20));
+        emptyLabel.center(0, Units.s(14), view.width - Units.s(40), Units.s(20));
     }
 
     public override void viewDidLoad() {

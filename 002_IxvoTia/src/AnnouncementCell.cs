@@ -367,7 +367,7 @@ namespace IxvoTia
             {
                 // The pen is set in layout so font scale and theme are current each pass.
                 label.pen = new(FontDaltalia.medium(13 * Units.S), Theme.textTitle, alignment: Alignment.natural);
-                icon.left(Units.s(10), sizeToFit: false, width: Units.s(24), height: Units.s(24));
+                icon.left(Units.s(10), width: Units.s(24), height: Units.s(24));
                 icon.cornerRadius = Units.s(4);
                 // The label fills the width left after the icon, with a 10 margin each side of the
                 // icon and 10 at the trailing edge.
@@ -408,7 +408,7 @@ namespace IxvoTia
                 base.layoutSubviews();
                 // The player always covers the whole tile. Stretch on the element keeps the
                 // video's aspect.
-                player?.topLeft(0, 0, width, height, sizeToFit: false);
+                player?.topLeft(0, 0, width, height);
                 playIcon.center(width: Units.s(36), height: Units.s(36));
             }
         }
@@ -875,7 +875,7 @@ namespace IxvoTia
             double contentWidth = (contactAvatarView.isHidden ? 0 : avatarSize + Units.s(12))
                 + metrics.iconSize + metrics.iconSpacing + metrics.contentWidth + metrics.trailingIconSpacing + metrics.trailingIconSize + horizontalPadding * 2;
             containerView.top(0, height: metrics.containerHeight, width: contentWidth);
-            containerShape.topLeft(0, 0, contentWidth, metrics.containerHeight, sizeToFit: false);
+            containerShape.topLeft(0, 0, contentWidth, metrics.containerHeight);
             containerShape.CornerRadius = new(Units.s(12));
 
             double iconLeft = contactAvatarView.isHidden ? horizontalPadding : horizontalPadding + avatarSize + Units.s(12);
@@ -932,13 +932,13 @@ namespace IxvoTia
             }
             // The trailing decoration sits after the content and is centred on the whole pill's
             // height, not the content stack.
-            trailingIconView.topLeft(x + metrics.contentWidth + metrics.trailingIconSpacing, (metrics.containerHeight - metrics.trailingIconHeight) / 2, sizeToFit: false, width: metrics.trailingIconSize, height: metrics.trailingIconHeight);
+            trailingIconView.topLeft(x + metrics.contentWidth + metrics.trailingIconSpacing, (metrics.containerHeight - metrics.trailingIconHeight) / 2, width: metrics.trailingIconSize, height: metrics.trailingIconHeight);
             trailingIconView.cornerRadius = trailingIsAvatar ? Units.s(12) : 0;
 
             var timeSize = timeLabel.pen.size(timeLabel.text ?? "");
             // The timestamp sits just past the cell's bottom-right edge. The negative paddings
             // place it outside the cell's own frame.
-            timeLabel.bottomRight(trailingPadding: Units.s(-4), bottomPadding: Units.s(-11), width: timeSize.Width, height: timeSize.Height);
+            timeLabel.bottomRight(dx: Units.s(-4), dy: Units.s(-11), width: timeSize.Width, height: timeSize.Height);
         }
 
         /// <summary>The assistant the announcement is about: for a transfer the assistant

@@ -574,7 +574,7 @@ namespace IxvoTia
         void placeLogo(ThinkingDotView logo, double centerX, double centerY)
         {
             var size = logo.width > 0 ? logo.width : thinkingLogoBaseSize;
-            logo.topLeft(centerX - size / 2, centerY - size / 2, size, size, alignToPixel: true);
+            logo.topLeft(centerX - size / 2, centerY - size / 2, size, size);
         }
 
         double logoCenterX(ThinkingDotView logo) => logo.frame.X + logo.frame.Width / 2;
@@ -809,7 +809,7 @@ namespace IxvoTia
                     var textEdge = Screen.layoutIsRTL
                         ? origin.X + messageLabel.width - thinkingTextEndX() - FleetGridView.textGap - dot
                         : origin.X + thinkingTextEndX() + FleetGridView.textGap;
-                    fleet.topLeft(textEdge, origin.Y + (messageLabel.height - dot) / 2, dot, dot, alignToPixel: true);
+                    fleet.topLeft(textEdge, origin.Y + (messageLabel.height - dot) / 2, dot, dot);
                 }
 
                 // While a roll runs it owns the logo's position, so layout does not move it.
@@ -884,7 +884,7 @@ namespace IxvoTia
                 var x = Screen.layoutIsRTL
                     ? origin.X + last.Left - FleetGridView.textGap - dot
                     : origin.X + last.Right + FleetGridView.textGap;
-                completeFleet.topLeft(x, origin.Y + last.Top + last.Height / 2 - dot / 2, dot, dot, alignToPixel: true);
+                completeFleet.topLeft(x, origin.Y + last.Top + last.Height / 2 - dot / 2, dot, dot);
             }
         }
 

@@ -484,8 +484,8 @@ public class BootPond : Pond
             window.addSubview(splashBG);
             window.addSubview(flyingIcon);
 
-            splashBG.topLeft(0, 0, window.width, window.height, scale: false);
-            flyingIcon.topLeft(srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, scale: false);
+            splashBG.topLeft(0, 0, window.width, window.height);
+            flyingIcon.topLeft(srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height);
 
             // Forces layout so the target view's window position is final before it is measured.
             window.UpdateLayout();
@@ -496,7 +496,7 @@ public class BootPond : Pond
             ViewAnimation.animate(0.6,
                 () =>
                 {
-                    flyingIcon.topLeft(target.X, target.Y, target.Width, target.Height, scale: false);
+                    flyingIcon.topLeft(target.X, target.Y, target.Width, target.Height);
                     splashBG.alpha = 0;
                 },
                 () =>

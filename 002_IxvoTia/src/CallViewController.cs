@@ -547,7 +547,7 @@ public class CallViewController : DMViewController
 		{
 			// The clip follows the current size so the pages beside the visible one stay hidden.
 			Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry { Rect = new Windows.Foundation.Rect(0, 0, this.width, this.height) };
-			contentView.topLeft(-contentOffsetX, 0, contentWidth, this.height, animated: true);
+			ViewAnimation.animate(0.25, () => contentView.topLeft(-contentOffsetX, 0, contentWidth, this.height));
 		}
 		private double storedContentOffsetX;
 		private double storedContentWidth;

@@ -127,7 +127,7 @@ public class CreditTopUpPopupViewController : DMViewController
         view.backgroundColor = Theme.backPopup;
         dismissButton.tintColor = Theme.textBold;
         dotView.backgroundColor = Theme.textSubtle;
-        purchaseButton.fillColor = Windows.UI.ColorMitra.mitraAccent;
+        purchaseButton.fillColor = ColorMitra.mitraAccent;
         purchaseButton.tintColor = ColorAcheron.white;
         multiplierGlassView.applyGlass(Theme.glassStyle);
     }

@@ -180,7 +180,7 @@ public class CreditTopUpViewController : DMViewController
         // unpriced pack.
         purchaseButton.isEnabled = !isPurchasing && pack.displayPrice != null;
         purchaseButton.title = title;
-        purchaseButton.fillColor = Windows.UI.ColorMitra.mitraAccent;
+        purchaseButton.fillColor = ColorMitra.mitraAccent;
     }
 
     void applyMultiplierGlass()

@@ -26,7 +26,7 @@ namespace IxvoTia
 		{
 			// Places the table below the safe-area top inset and shortens it by the same amount,
 			// so it never extends past the bottom.
-			tableView.top(width: SettingsViewController.contentWidth(view), height: view.height - safeAreaInsets.top, inside: view, y: safeAreaInsets.top);
+			tableView.top(width: SettingsViewController.contentWidth(view), height: view.height - safeAreaInsets.top, dy: safeAreaInsets.top);
 		}
 
 		public override void setupSubviews()
@@ -54,7 +54,7 @@ namespace IxvoTia
 		{
 			// The pen is set during layout so it follows the current theme and scale.
 			label.pen = new Pen(FontDaltalia.medium(13 * Units.S), Theme.textSubtle, Alignment.left);
-			label.left(x: ScreenSettings.rowInset, width: width - 2 * ScreenSettings.rowInset, height: Units.s(20), inside: this);
+			label.left(dx: ScreenSettings.rowInset, width: width - 2 * ScreenSettings.rowInset, height: Units.s(20));
 		}
 	}
 }

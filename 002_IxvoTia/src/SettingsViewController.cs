@@ -203,11 +203,11 @@ namespace IxvoTia
             {
                 // The footer fills the bottom 36 units, and the table is inset 8 units on each
                 // side and leaves 24 units at the bottom.
-                footerView.bottom(width: contentWidth(view), height: Units.s(36), inside: view);
-                tableView.topLeft(x: Units.s(8), width: contentWidth(view) - Units.s(16), height: view.height - Units.s(24), inside: view);
+                footerView.bottom(width: contentWidth(view), height: Units.s(36));
+                tableView.topLeft(dx: Units.s(8), width: contentWidth(view) - Units.s(16), height: view.height - Units.s(24));
             }
             else
-                tableView.top(width: contentWidth(view), height: view.height, inside: view);
+                tableView.top(width: contentWidth(view), height: view.height);
         }
 
         public override void viewWillAppear(bool animated)
@@ -468,7 +468,7 @@ namespace IxvoTia
         public override void layoutSubviews()
         {
             // A half-unit line centred vertically, 12 units short of each side.
-            line.center(height: Units.s(0.5), inside: this, width: width - Units.s(24));
+            line.center(height: Units.s(0.5), width: width - Units.s(24));
         }
     }
 }

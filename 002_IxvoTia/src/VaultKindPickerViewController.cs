@@ -91,12 +91,12 @@ class VaultKindCell : DMTableViewCell
         // Title starts after the inset, the 28-unit tile and a 10-unit gap.
         double inset = ScreenSettings.rowInset,
                titleLeft = inset + Units.s(28) + Units.s(10);
-        tileView.left(inset, y: 0, Units.s(28), Units.s(28));
+        tileView.left(inset, 0, Units.s(28), Units.s(28));
         tileView.cornerRadius = Units.s(28) * 0.22;
-        chevron.right(-inset, y: 0, Units.s(16), Units.s(16));
+        chevron.right(-inset, 0, Units.s(16), Units.s(16));
         titleLabel.pen = new Pen(FontDaltalia.medium(14 * Units.S), Theme.textBold, Alignment.left);
         // Width left for the title after the tile, gap, trailing inset and chevron room; clamped
         // at 0 so a narrow cell never gets a negative width.
-        titleLabel.left(titleLeft, y: 0, Math.Max(0, this.width - titleLeft - inset - Units.s(24)), Units.s(22));
+        titleLabel.left(titleLeft, 0, Math.Max(0, this.width - titleLeft - inset - Units.s(24)), Units.s(22));
     }
 }

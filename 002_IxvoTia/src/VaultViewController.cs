@@ -127,7 +127,7 @@ public class VaultViewController : SettingsTableViewController {
 		var sideInset = Units.s(20);
 		var labelWidth = view.width - 2 * sideInset;
 		nothingLabel.center(width: labelWidth, height: Units.s(20), dy: -Units.s(24));
-		emptyLabel.top(to: nothingLabel.bottomEdge + Units.s(8), width: labelWidth, height: Math.Ceiling(emptyLabel.textHeight(labelWidth)));
+		emptyLabel.top(dy: nothingLabel.bottomEdge + Units.s(8), width: labelWidth, height: Math.Ceiling(emptyLabel.textHeight(labelWidth)));
 	}
 
 	public override void viewWillAppear(bool animated) {

@@ -308,16 +308,16 @@ public static class BannerPresenter
         public void place(AEWindow window, double offset)
         {
             if (isBottom)
-                bottom(x: 0, y: -Units.s(14) + offset, width: bannerWidth(window), height: Units.s(42));
+                this.bottom(dx: 0, dy: -Units.s(14) + offset, width: bannerWidth(window), height: Units.s(42));
             else
-                top(x: 0, y: Units.s(80) + offset, width: bannerWidth(window), height: Units.s(42));
+                this.top(dx: 0, dy: Units.s(80) + offset, width: bannerWidth(window), height: Units.s(42));
         }
 
         public override void layoutSubviews()
         {
             cornerRadius = Units.s(14);
-            checkIcon.left(x: Units.s(14), y: 0, width: Units.s(17), height: Units.s(17));
-            label.left(x: Units.s(40), y: 0, width: width - Units.s(54), height: height - Units.s(20));
+            checkIcon.left(dx: Units.s(14), dy: 0, width: Units.s(17), height: Units.s(17));
+            label.left(dx: Units.s(40), dy: 0, width: width - Units.s(54), height: height - Units.s(20));
         }
     }
 }

@@ -213,12 +213,15 @@ namespace IxvoTia
             // In RTL page 0 sits at the right end of the strip, so the strip offset counts from
             // the far end.
             var pageAtOffsetZero = Screen.layoutIsRTL ? totalPages - 1 - shownPage : shownPage;
-            pagingStrip.topLeft(-view.width * pageAtOffsetZero, Units.s(16), view.width * totalPages, stripHeight, animated: true);
-            for (var i = 0; i < stepViews.Count; i++)
+            ViewAnimation.animate(0.25, () =>
             {
-                var pageIndex = Screen.layoutIsRTL ? totalPages - 1 - i : i;
-                stepViews[i].topLeft(view.width * pageIndex, 0, view.width, stripHeight, animated: true);
-            }
+                pagingStrip.topLeft(-view.width * pageAtOffsetZero, Units.s(16), view.width * totalPages, stripHeight);
+                for (var i = 0; i < stepViews.Count; i++)
+                {
+                    var pageIndex = Screen.layoutIsRTL ? totalPages - 1 - i : i;
+                    stepViews[i].topLeft(view.width * pageIndex, 0, view.width, stripHeight);
+                }
+            });
             // Places the dots 2 units above the strip's bottom edge.
             pageControl.top(0, Units.s(16) + stripHeight - Units.s(2) - Units.s(20), view.width, Units.s(20));
         }
