@@ -6,8 +6,8 @@ cd "$(dirname "$0")/.."
 accounts=${ACCOUNTS_PORT:-18130} ai=${AI_PORT:-18131} calls=${CALLS_PORT:-18132}
 
 stubs/LiveKit/ffi/build.sh
-dotnet build stubs/Server/Server.csproj -nologo -v:q
-dotnet build 002_IxvoTia/IxvoTia.csproj -nologo -v:q
+dotnet build stubs/Server/Server.csproj -nologo -v:q -clp:ErrorsOnly
+dotnet build 002_IxvoTia/IxvoTia.csproj -nologo -v:q -clp:ErrorsOnly
 
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll --accounts "$accounts" --ai "$ai" --calls "$calls" &
 server=$!
