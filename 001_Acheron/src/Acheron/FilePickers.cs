@@ -332,10 +332,10 @@ public partial class FilePickers: DispatchProxy
 		{
 			// The X11 extension types are found by name through reflection. If any lookup fails,
 			// the error is logged and Uno's own pickers stay registered.
-			var linux = Assembly.Load("Uno.UI.Runtime.Skia.X11");
+			var linux = Assembly.Load("Uno.UI.Runtime.X11");
 			var markup = typeof(FileOpenPicker).Assembly;
-			var open = linux.GetType("Uno.WinUI.Runtime.Skia.X11.LinuxFilePickerExtension", true);
-			var save = linux.GetType("Uno.WinUI.Runtime.Skia.X11.LinuxFileSaverExtension", true);
+			var open = linux.GetType("Uno.UI.Runtime.X11.LinuxFilePickerExtension", true);
+			var save = linux.GetType("Uno.UI.Runtime.X11.LinuxFileSaverExtension", true);
 			foreach ((var name, var implementation) in new (string, Type)[]
 				{ ("IFileOpenPickerExtension", open), ("IFolderPickerExtension", open), ("IFileSavePickerExtension", save) })
 			{
