@@ -25,7 +25,8 @@ public static class Functions {
 				user["referred_by_user_id"] = J.str(referredBy["id"]);
 				J.set(Data.body(user), ["referral", "referredAt"], State.now());
 				Data.touch(user);
-				return new JsonObject { ["redeemed"] = true, ["referralKind"] = "complimentaryPro" };
+				// Recorded only: no referral grants a paid state here (only a test's own /test/billing call does).
+				return new JsonObject { ["redeemed"] = true };
 			}
 			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
 			case "syncData": return Data.sync(r);
@@ -311,8 +312,8 @@ public static class Functions {
 		doc["phone_number"] = phone;
 		doc["isOnboarded"] ??= false;
 		return new JsonObject {
+			// A referral is recorded (referred_by_user_id) but grants no paid state here.
 			["success"] = "Success", ["referralCode"] = code, ["referralApplied"] = referredBy != null,
-			["referralKind"] = referredBy != null ? "complimentaryPro" : null,
 		};
 	}
 
