@@ -1,0 +1,120 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Acheron;
+using Microsoft.UI.Dispatching;
+using Uno.UI.Hosting;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+/// <summary>The toolkit's application with no program window of its own, for running the program's code on its UI thread.</summary>
+public sealed class TestApp : AEApplication
+{
+	internal static readonly TaskCompletionSource<AEWindow> Ready = new(TaskCreationOptions.RunContinuationsAsynchronously);
+	protected override void launched(AEWindow window) => Ready.TrySetResult(window);
+}
+
+/// <summary>
+/// The program as it is started against the stand-ins: the stand-in server (stubs/Server) on free loopback ports, the
+/// process's command line set to the program's -newData launch arguments, and the Uno X11 host with the toolkit's
+/// application on a background thread (DISPLAY must be set: run under Xvfb).
+/// </summary>
+public sealed class ProgramFixture : IDisposable
+{
+	static readonly Lazy<ProgramFixture> shared = new(() => new ProgramFixture());
+	public static ProgramFixture Shared => shared.Value;
+
+	public readonly string accountsURL, aiURL, callsURL;
+	public readonly AEWindow window;
+	readonly Process server;
+	readonly HttpClient http = new();
+
+	public ProgramFixture()
+	{
+		var root = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root)!;
+		int[] ports = [freePort(), freePort(), freePort()];
+		(accountsURL, aiURL, callsURL) = ($"http://127.0.0.1:{ports[0]}", $"http://127.0.0.1:{ports[1]}", $"http://127.0.0.1:{ports[2]}");
+		server = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(root, "stubs/Server/bin/Debug/net10.0/Server.dll"),
+			"--accounts", $"{ports[0]}", "--ai", $"{ports[1]}", "--calls", $"{ports[2]}"]) { RedirectStandardOutput = true })!;
+		server.StandardOutput.ReadLine(); // the server prints its ports once it listens
+		// The runtime keeps the command line the host gave it; the program reads its launch arguments from there.
+		typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static)!
+			.SetValue(null, new[] { "IxvoTia", "-newData", "-newDataAccountURL", accountsURL, "-newDataAIURL", aiURL, "-newDataCallsURL", callsURL });
+		new Thread(() => {
+			try { HostBuilder.UseX11(UnoPlatformHostBuilder.Create().App(() => new TestApp())).Build().Run(); }
+			catch (Exception e) { TestApp.Ready.TrySetException(e); }
+		}) { IsBackground = true, Name = "Uno UI (tests)" }.Start();
+		window = TestApp.Ready.Task.WaitAsync(TimeSpan.FromSeconds(60)).GetAwaiter().GetResult();
+	}
+
+	static int freePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	/// <summary>Runs a body on the UI thread, where the program's main queue runs.</summary>
+	public Task RunAsync(Func<Task> body)
+	{
+		var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+		DispatchQueue.main.async(async () => {
+			try { await body(); done.SetResult(); }
+			catch (Exception e) { done.SetException(e); }
+		});
+		return done.Task.WaitAsync(TimeSpan.FromSeconds(60));
+	}
+
+	public Task RunAsync(Action body) => RunAsync(() => { body(); return Task.CompletedTask; });
+
+	/// <summary>Waits on the UI thread for a completion-style call of the program's code.</summary>
+	public Task<T> OnMain<T>(Action<Action<T>> call)
+	{
+		var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+		DispatchQueue.main.async(() => {
+			try { call(value => result.TrySetResult(value)); }
+			catch (Exception e) { result.TrySetException(e); }
+		});
+		return result.Task.WaitAsync(TimeSpan.FromSeconds(30));
+	}
+
+	/// <summary>A call to the stand-in's test-only endpoints (the outside world a test plays).</summary>
+	public async Task<JsonNode> Test(string path, object body = null)
+	{
+		using var response = body == null ? await http.GetAsync($"{accountsURL}/test/{path}")
+			: await http.PostAsync($"{accountsURL}/test/{path}", new StringContent(System.Text.Json.JsonSerializer.Serialize(body), Encoding.UTF8, "application/json"));
+		var text = await response.Content.ReadAsStringAsync();
+		return text.Length == 0 ? null : JsonNode.Parse(text);
+	}
+
+	/// <summary>Signs in through the program's Firebase client with a phone number and the code the stand-in sent.</summary>
+	public async Task<string> SignIn(string phoneNumber)
+	{
+		var verificationID = await OnMain<string>(done => Firebase.verifyPhoneNumber(phoneNumber, (id, error) => done(id ?? throw error)));
+		var codes = await Test("verificationCodes");
+		var code = findCode(codes, phoneNumber);
+		return await OnMain<string>(done => Firebase.signIn(verificationID, code, (uid, error) => done(uid ?? throw error)));
+	}
+
+	static string findCode(JsonNode node, string phoneNumber)
+	{
+		foreach (var entry in node is JsonArray list ? list : node["verificationCodes"]!.AsArray())
+			if (entry!["phoneNumber"]?.GetValue<string>() == phoneNumber) return entry["code"]!.GetValue<string>();
+		throw new InvalidOperationException("no code for " + phoneNumber);
+	}
+
+	public void Dispose()
+	{
+		try { server.Kill(); } catch (InvalidOperationException) { }
+	}
+}
+
+[CollectionDefinition("Program")]
+public sealed class ProgramCollection : ICollectionFixture<ProgramFixture> { }
