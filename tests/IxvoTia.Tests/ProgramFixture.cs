@@ -35,6 +35,9 @@ public sealed class ProgramFixture : IDisposable
 
 	public ProgramFixture()
 	{
+		// The program's settings (UserDefaults, the Firebase session) go to a folder of this run's own, not the one every
+		// test host on the machine shares.
+		AcheronApp.directory = Directory.CreateTempSubdirectory("ixvotia-tests-").FullName;
 		var root = AppContext.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root)!;
 		int[] ports = [freePort(), freePort(), freePort()];
@@ -83,6 +86,20 @@ public sealed class ProgramFixture : IDisposable
 			catch (Exception e) { result.TrySetException(e); }
 		});
 		return result.Task.WaitAsync(TimeSpan.FromSeconds(30));
+	}
+
+	/// <summary>Waits until a condition on the program's state holds, checking it on the UI thread.</summary>
+	public async Task Until(Func<bool> condition, int seconds = 30)
+	{
+		var deadline = DateTime.UtcNow.AddSeconds(seconds);
+		while (true)
+		{
+			var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+			DispatchQueue.main.async(() => { try { done.SetResult(condition()); } catch (Exception e) { done.SetException(e); } });
+			if (await done.Task) return;
+			if (DateTime.UtcNow > deadline) throw new TimeoutException("the program's state did not reach the expected condition");
+			await Task.Delay(100);
+		}
 	}
 
 	/// <summary>A call to the stand-in's test-only endpoints (the outside world a test plays).</summary>
