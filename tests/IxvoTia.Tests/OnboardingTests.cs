@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Acheron;
 using Xunit;
@@ -67,5 +68,28 @@ public class OnboardingTests(ProgramFixture program)
 		Assert.Equal("+14155550121", status.phoneNumber);
 		// The step to resume at is kept for a restart.
 		Assert.Equal("assistant", OnboardingController.State.load().step);
+	}
+
+	[Fact]
+	public async Task AppleSignInOfANewAppleIdSignsInToFirebaseAndAsksForThePhoneNumber()
+	{
+		await startOnboarding();
+		await program.RunAsync(() => onboarding.onAppleSignInTapped());
+		// Apple's page can't be had here: the stand-in's page signs the Apple ID in and returns to the app's scheme, where
+		// the sheet's web view hands the callback to the flow.
+		var sheet = await program.OnMain<AEViewController>(done => done(onboarding.o1VC.presentedViewController));
+		var flow = sheet.GetType().GetField("flow", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(sheet)!;
+		var authorize = (Uri)flow.GetType().GetProperty("authorizeURL", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(flow)!;
+		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+		var location = $"{program.accountsURL}/auth/apple/authorize{authorize.Query}&login_hint=ada.apple%40example.com";
+		while (!location.StartsWith("mitra:")) location = (await browser.GetAsync(location)).Headers.Location!.ToString();
+		await program.RunAsync(() => flow.GetType().GetMethod("receive", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(flow, [location]));
+
+		await showing(onboarding.o2VCPhoneNumber);
+		Assert.True(Firebase.isSignedIn);
+		Assert.Equal(Firebase.userId, Daltalia.userId);
+		Assert.Equal(Firebase.SignInProvider.apple, onboarding.signInProvider);
+		Assert.Equal("ada.apple@example.com", onboarding.email);
+		Assert.True(onboarding.isNewUser);
 	}
 }
