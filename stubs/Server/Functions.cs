@@ -306,6 +306,8 @@ public static class Functions {
 		row["id"] = uid;
 		row["name"] = r.str("user_name");
 		row["phone_no"] = phone;
+		// A new account is made with its receptionist, the assistant that answers the user's calls and texts.
+		if (existing == null) row["receptionist_assistant_id"] = J.str(Data.upsert("assistant", uid, new JsonObject { ["name"] = "Daltalia" })["id"]);
 		Data.upsert("user", uid, row);
 		var doc = State.userDoc(uid);
 		doc["name"] = r.str("user_name");

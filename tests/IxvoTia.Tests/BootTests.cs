@@ -11,6 +11,11 @@ public class BootTests(ProgramFixture program)
 	[Fact]
 	public async Task BootOfAnOnboardedUserLoadsTheAccountAndShowsTheDashboard()
 	{
+		// A session of its own: what an earlier sign-in left goes, as on a sign-out, and no onboarding is under way.
+		await program.RunAsync(() => {
+			Observers.reset();
+			Observers.userDefaults.currentOnboardingStep = null;
+		});
 		var uid = await program.SignIn(phone);
 		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Boot Tester", "en", done, error => throw new Exception(error.ToString())));
 

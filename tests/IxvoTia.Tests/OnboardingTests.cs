@@ -92,4 +92,54 @@ public class OnboardingTests(ProgramFixture program)
 		Assert.Equal("ada.apple@example.com", onboarding.email);
 		Assert.True(onboarding.isNewUser);
 	}
+
+	[Fact]
+	public async Task OnboardingSetupRecordsEmailAssistantCallerIdAndAnswerThenCompletes()
+	{
+		var completed = false;
+		await startOnboarding();
+		// In the window, as the boot shows it, so each screen appears (the caller-code screen listens once it does).
+		await program.RunAsync(() => {
+			onboarding.onComplete = () => completed = true;
+			program.window.rootViewController = nav;
+		});
+		await signInByPhone("415 555 0131", "+14155550131");
+		await showing(onboarding.o3VCEmail);
+		await program.RunAsync(() => onboarding.onSendEmailVerification("sam.setup@example.com"));
+		await showing(onboarding.o2VCFullName);
+		await program.RunAsync(() => {
+			onboarding.o2VCFullName.fullNameField.text = "Sam Setup";
+			onboarding.onO2NextTapped(onboarding.o2VCFullName);
+		});
+		await showing(onboarding.o3VCAssistant);
+		var assistantName = "";
+		await program.Until(() => (assistantName = onboarding.o3VCAssistant.assistantName).Length > 0);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCAssistant));
+		await showing(onboarding.o3VCSaveNumber);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCSaveNumber));
+		await program.Until(() => nav.topViewController == onboarding.o3VCOutbound || nav.topViewController == onboarding.o3VCNotifications);
+		await program.RunAsync(() => {
+			if (nav.topViewController == onboarding.o3VCNotifications) onboarding.onO3SkipTapped(onboarding.o3VCNotifications);
+		});
+		await showing(onboarding.o3VCOutbound);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCOutbound));
+		await showing(onboarding.o3VCCallerCode);
+		// The service calls the user's phone and speaks the code; the user doc then says the caller ID is verified.
+		await program.Test("phoneCall", new { code = onboarding.callerCode });
+		await showing(onboarding.planChoiceVC);
+		await program.RunAsync(() => onboarding.planChoiceVC.controller.continueFree());
+		await showing(onboarding.o3VCHeardAbout);
+		await program.RunAsync(() => onboarding.onO3SkipTapped(onboarding.o3VCHeardAbout));
+		await program.Until(() => completed);
+
+		var user = await program.OnMain<DaltaliaUser>(done => { var users = Observers.user; users.refreshUser(() => done(users.user.raw)); });
+		Assert.Equal("Sam Setup", user.name);
+		Assert.Equal("sam.setup@example.com", user.email);
+		Assert.Equal("skipped", user.source.source);
+		Assert.True((await onboardingStatus()).verified);
+		var assistants = await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done));
+		Assert.Equal(assistantName, assistants.Single(a => a.id == user.receptionistAssistantId).name);
+	}
+
+	Task<DaltaliaAPI.UserStatus> onboardingStatus() => program.OnMain<DaltaliaAPI.UserStatus>(done => DaltaliaAPI.fetchUserStatus(done, error => throw new Exception(error)));
 }
