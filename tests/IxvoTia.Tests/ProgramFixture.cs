@@ -6,6 +6,10 @@ using System.Text;
 using System.Text.Json.Nodes;
 using Acheron;
 using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
 using Uno.UI.Hosting;
 using Xunit;
 
@@ -100,6 +104,33 @@ public sealed class ProgramFixture : IDisposable
 			if (DateTime.UtcNow > deadline) throw new TimeoutException("the program's state did not reach the expected condition");
 			await Task.Delay(100);
 		}
+	}
+
+	/// <summary>
+	/// Picks an action of the alert or action sheet (Acheron.Alert) the program shows, as the user's click does: waits for
+	/// a button or menu item with that title in the window's open popups and invokes it.
+	/// </summary>
+	public Task Choose(string title) => Until(() => {
+		foreach (var popup in VisualTreeHelper.GetOpenPopupsForXamlRoot(window.XamlRoot))
+			foreach (var element in descendants(popup.Child))
+				switch (element)
+				{
+					case Button { Content: string text, Visibility: Visibility.Visible } button when text == title:
+						new ButtonAutomationPeer(button).Invoke();
+						return true;
+					case MenuFlyoutItem item when item.Text == title:
+						new MenuFlyoutItemAutomationPeer(item).Invoke();
+						return true;
+				}
+		return false;
+	});
+
+	static IEnumerable<DependencyObject> descendants(DependencyObject root)
+	{
+		if (root == null) yield break;
+		yield return root;
+		for (var i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+			foreach (var child in descendants(VisualTreeHelper.GetChild(root, i))) yield return child;
 	}
 
 	/// <summary>A call to the stand-in's test-only endpoints (the outside world a test plays).</summary>
