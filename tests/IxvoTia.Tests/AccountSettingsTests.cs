@@ -24,6 +24,17 @@ public class AccountSettingsTests(ProgramFixture program)
 		return uid;
 	}
 
+	/// <summary>The user record as the server has it once a condition holds (writes land in the background).</summary>
+	async Task<DaltaliaUser> userOnServer(Func<DaltaliaUser, bool> condition)
+	{
+		for (var tries = 0; ; tries++)
+		{
+			var user = await program.OnMain<DaltaliaUser>(done => { var users = Observers.user; users.refreshUser(() => done(users.user?.raw)); });
+			if (user != null && condition(user) || tries == 50) return user;
+			await Task.Delay(100);
+		}
+	}
+
 	/// <summary>What the accounts service answers a data call made with an ID token.</summary>
 	async Task<HttpStatusCode> statusWith(string idToken, string path)
 	{
@@ -50,5 +61,27 @@ public class AccountSettingsTests(ProgramFixture program)
 			Assert.Null(Observers.user.user);
 		});
 		Assert.Equal(HttpStatusCode.Unauthorized, await statusWith(token, "device/user/rows"));
+	}
+
+	[Fact]
+	public async Task DataControlsSaveTheTogglesArchiveAllChatsAndDeleteTheAccount()
+	{
+		var uid = await signedIn("+14155550161", "Dana Controls");
+		var controls = await program.OnMain<DataControlsController>(done => done(new DataControlsViewController().controller));
+		await program.RunAsync(() => {
+			controls.onPersonalizeWithMemoriesToggled(false);
+			controls.onContactsAutosaveToggled(false);
+			controls.onArchiveAllChats();
+		});
+		await program.Until(() => Observers.assistants.index.Count > 0 && Observers.assistants.index.Values.All(assistant => assistant.archived));
+		var user = await userOnServer(user => !user.personalization && !user.contacts_autosave_enabled);
+		Assert.False(user.personalization);
+		Assert.False(user.contacts_autosave_enabled);
+		var archived = await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchArchivedAssistants(done));
+		Assert.Contains(archived, assistant => assistant.id == user.receptionistAssistantId);
+
+		await program.RunAsync(() => controls.onDeleteAccount());
+		await program.Until(() => !Firebase.isSignedIn && Daltalia.userId == null);
+		Assert.DoesNotContain((await program.Test("accounts"))!.AsArray(), account => account!["uid"]!.GetValue<string>() == uid);
 	}
 }
