@@ -35,6 +35,23 @@ public class AccountSettingsTests(ProgramFixture program)
 		}
 	}
 
+	/// <summary>A view of a screen that the screen keeps to itself (its buttons, fields and labels).</summary>
+	static T part<T>(object screen, string name) => (T)screen.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(screen)!;
+
+	/// <summary>Clicks a button of a screen once it is on show and enabled.</summary>
+	async Task tap(AEViewController screen, string button)
+	{
+		await program.Until(() => part<AEButton>(screen, button) is { isEnabled: true } shown && !shown.isHidden && shown.superview is { isHidden: false });
+		await program.RunAsync(() => part<AEButton>(screen, button).sendActions());
+	}
+
+	/// <summary>Shows a sheet in the window as the settings screen presents it.</summary>
+	Task present(AEViewController sheet) => program.RunAsync(() => {
+		var host = new AEViewController();
+		program.window.rootViewController = host;
+		host.present(sheet, false);
+	});
+
 	/// <summary>What the accounts service answers a data call made with an ID token.</summary>
 	async Task<HttpStatusCode> statusWith(string idToken, string path)
 	{
@@ -83,5 +100,24 @@ public class AccountSettingsTests(ProgramFixture program)
 		await program.RunAsync(() => controls.onDeleteAccount());
 		await program.Until(() => !Firebase.isSignedIn && Daltalia.userId == null);
 		Assert.DoesNotContain((await program.Test("accounts"))!.AsArray(), account => account!["uid"]!.GetValue<string>() == uid);
+	}
+
+	[Fact]
+	public async Task PhoneNumberSwitchIsVerifiedByTheCallAndUpdatesTheProfile()
+	{
+		var uid = await signedIn("+14155550171", "Pat Profile");
+		var sheet = new ChangePhoneNumberViewController();
+		await present(sheet);
+		await program.RunAsync(() => part<TextField>(sheet, "phoneNumberField").text = "415 555 0172");
+		await tap(sheet, "continueButton");
+		await tap(sheet, "startVerifyButton");
+		var code = "";
+		await program.Until(() => (code = part<Label>(sheet, "codeLabel").text ?? "").Length > 0);
+		// The service calls the new number and the user keys in the code shown.
+		await program.Test("phoneCall", new { code });
+		await program.Until(() => sheet.presentingViewController == null);
+
+		await program.RunAsync(() => Assert.Equal("+14155550172", Observers.user.phoneNumber));
+		Assert.Contains((await program.Test("accounts"))!.AsArray(), account => account!["uid"]!.GetValue<string>() == uid && account["phoneNumber"]!.GetValue<string>() == "+14155550172");
 	}
 }
