@@ -20,6 +20,7 @@ public class AccountSettingsTests(ProgramFixture program)
 			Daltalia.userId = uid;
 			Daltalia.isOnboardingComplete = true;
 			Observers.initialLoad(() => done(true));
+			Daltalia.deltaPoller.start();
 		});
 		return uid;
 	}
@@ -52,11 +53,13 @@ public class AccountSettingsTests(ProgramFixture program)
 		host.present(sheet, false);
 	});
 
-	/// <summary>What the accounts service answers a data call made with an ID token.</summary>
-	async Task<HttpStatusCode> statusWith(string idToken, string path)
+	/// <summary>What the accounts service answers a call made with an ID token (as another of the user's devices makes it).</summary>
+	async Task<HttpStatusCode> statusWith(string idToken, string path, object body = null)
 	{
 		using var http = new HttpClient();
-		using var request = new HttpRequestMessage(HttpMethod.Post, $"{program.accountsURL}/{path}") { Content = new StringContent("{}") };
+		using var request = new HttpRequestMessage(HttpMethod.Post, $"{program.accountsURL}/{path}") {
+			Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(body ?? new { }), System.Text.Encoding.UTF8, "application/json"),
+		};
 		request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", idToken);
 		return (await http.SendAsync(request)).StatusCode;
 	}
@@ -119,5 +122,36 @@ public class AccountSettingsTests(ProgramFixture program)
 
 		await program.RunAsync(() => Assert.Equal("+14155550172", Observers.user.phoneNumber));
 		Assert.Contains((await program.Test("accounts"))!.AsArray(), account => account!["uid"]!.GetValue<string>() == uid && account["phoneNumber"]!.GetValue<string>() == "+14155550172");
+	}
+
+	[Fact]
+	public async Task DevicesScreenRemovesAnotherDeviceAndMakesThisOnePrimary()
+	{
+		await signedIn("+14155550181", "Devi Ces");
+		// This device reports itself as the boot does; the user's phone reports itself to the same account.
+		await program.RunAsync(() => DaltaliaAPI.syncPermissions());
+		Assert.Equal(HttpStatusCode.OK, await statusWith(await Firebase.idToken(), "syncDevicePermissions",
+			new { deviceId = "phone-of-devi", devicePermissions = new { platform = "ios", device_name = "Devi's iPhone" } }));
+		await userOnServer(user => user.devices.Count == 2);
+
+		var devices = new DevicesViewController();
+		await program.RunAsync(() => program.window.rootViewController = new AENavigationController(devices));
+		// Rows are the devices most recently seen first; none is primary yet, so all are in one section.
+		async Task choose(string deviceId, string action)
+		{
+			var row = new IndexPath(0, 0);
+			await program.Until(() => {
+				var rows = Observers.user.user.raw.devices.OrderByDescending(device => device.lastSeen ?? Date.distantPast).ToList();
+				row = new IndexPath(0, rows.FindIndex(device => device.id == deviceId));
+				return devices.tableView.cellForRow(row) != null;
+			});
+			await program.RunAsync(() => devices.didSelectRow(devices.tableView, row));
+			await program.Choose(action);
+		}
+		await choose("phone-of-devi", "Remove");
+		await program.Until(() => Observers.user.user.raw.devices.Count == 1);
+		await choose(DaltaliaAPI.deviceId, "Make Primary");
+		await program.Until(() => Observers.user.user.raw.primaryDeviceId == DaltaliaAPI.deviceId);
+		await program.RunAsync(() => Assert.Equal(DaltaliaAPI.deviceId, Observers.user.user.raw.devices.Single().id));
 	}
 }
