@@ -33,18 +33,24 @@ public class OnboardingTests(ProgramFixture program)
 	/// <summary>Number, SMS code: the phone sign-in steps up to the screen after the code.</summary>
 	async Task signInByPhone(string nationalNumber, string phoneNumber)
 	{
+		await askForCode(nationalNumber);
+		await enterCode(await codeSentTo(phoneNumber));
+	}
+
+	async Task askForCode(string nationalNumber)
+	{
 		await program.RunAsync(() => {
 			onboarding.onO1ContinueTapped();
 			onboarding.o2VCPhoneNumber.phoneNumberField.text = nationalNumber;
 			onboarding.onO2NextTapped(onboarding.o2VCPhoneNumber);
 		});
 		await showing(onboarding.o2VCValidate);
-		var code = await codeSentTo(phoneNumber);
-		await program.RunAsync(() => {
-			onboarding.o2VCValidate.validateField.hiddenField.text = code;
-			onboarding.onO2NextTapped(onboarding.o2VCValidate);
-		});
 	}
+
+	Task enterCode(string code) => program.RunAsync(() => {
+		onboarding.o2VCValidate.validateField.hiddenField.text = code;
+		onboarding.onO2NextTapped(onboarding.o2VCValidate);
+	});
 
 	[Fact]
 	public async Task PhoneSignUpCreatesTheAccountAndGoesOnToTheAssistantStep()
@@ -139,6 +145,66 @@ public class OnboardingTests(ProgramFixture program)
 		Assert.True((await onboardingStatus()).verified);
 		var assistants = await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done));
 		Assert.Equal(assistantName, assistants.Single(a => a.id == user.receptionistAssistantId).name);
+	}
+
+	[Fact]
+	public async Task PhoneSignInRefusesAWrongCodeAndEndsOnboardingAtOnceForAnExistingAccount()
+	{
+		const string phone = "+14155550141";
+		await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Eve Existing", "en", done, error => throw new Exception(error.ToString())));
+		var completed = false;
+		await startOnboarding();
+		await program.RunAsync(() => onboarding.onComplete = () => completed = true);
+
+		await askForCode("415 555 0141");
+		var code = await codeSentTo(phone);
+		await enterCode(code == "000000" ? "111111" : "000000");
+		// The wrong code is cleared for another try; nobody is signed in.
+		await program.Until(() => onboarding.o2VCValidate.validateField.code.Length == 0);
+		Assert.False(Firebase.isSignedIn);
+		Assert.Same(onboarding.o2VCValidate, nav.topViewController);
+
+		await enterCode(code);
+		await program.Until(() => completed);
+		await program.RunAsync(() => {
+			Assert.True(Daltalia.isOnboardingComplete);
+			Assert.Equal("Eve Existing", Daltalia.userName);
+			Assert.False(onboarding.isNewUser);
+		});
+	}
+
+	[Fact]
+	public async Task PlanStepOffersTheFreeTrialOnlyWhileAvailableAndLetsASubscriberThrough()
+	{
+		const string phone = "+14155550142";
+		await program.RunAsync(() => Observers.reset());
+		await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Paula Plan", "en", done, error => throw new Exception(error.ToString())));
+		await program.Test("billing", new { phoneNumber = phone, freeTrial = "expired" });
+		async Task<(OnboardingPlanController plan, Func<bool> finished)> planStep(Func<bool> loaded)
+		{
+			var finished = false;
+			var plan = await program.OnMain<OnboardingPlanController>(done => {
+				var screen = new OnboardingPlanViewController();
+				screen.controller.onComplete = () => finished = true;
+				screen.controller.load();
+				done(screen.controller);
+			});
+			await program.Until(loaded);
+			return (plan, () => finished);
+		}
+
+		var (expired, expiredFinished) = await planStep(() => Observers.appStore.billingStatus?.freeTrial == "expired");
+		await program.RunAsync(() => expired.continueFree());
+		await Task.Delay(500);
+		Assert.False(expiredFinished());
+
+		// A finished checkout: the plan step sees the subscription and finishes by itself.
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly",
+			periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
+		var (_, paidFinished) = await planStep(() => true);
+		await program.Until(paidFinished);
 	}
 
 	Task<DaltaliaAPI.UserStatus> onboardingStatus() => program.OnMain<DaltaliaAPI.UserStatus>(done => DaltaliaAPI.fetchUserStatus(done, error => throw new Exception(error)));
