@@ -138,7 +138,10 @@ public class OnboardingTests(ProgramFixture program)
 		await program.RunAsync(() => onboarding.onO3SkipTapped(onboarding.o3VCHeardAbout));
 		await program.Until(() => completed);
 
-		var user = await program.OnMain<DaltaliaUser>(done => { var users = Observers.user; users.refreshUser(() => done(users.user.raw)); });
+		// The answer is written in the background as onboarding ends.
+		DaltaliaUser user = null;
+		for (var tries = 0; user?.source == null && tries < 50; tries++, await Task.Delay(100))
+			user = await program.OnMain<DaltaliaUser>(done => { var users = Observers.user; users.refreshUser(() => done(users.user.raw)); });
 		Assert.Equal("Sam Setup", user.name);
 		Assert.Equal("sam.setup@example.com", user.email);
 		Assert.Equal("skipped", user.source.source);
