@@ -178,7 +178,7 @@ public static class Connectors {
 				var id = r.str("connection_id");
 				if (r.str("state") != State.sign("oauth/" + id) || !State.connections.TryGetValue(id ?? "", out var c)) throw new Fail(400, "invalid_state");
 				c["nonce"] = State.secret43();
-				throw new Fail(302, $"daltalia://connectors?provider={J.str(c["provider"])}&status=pending_completion&connection_id={id}&completion_nonce={J.str(c["nonce"])}");
+				throw new Fail(302, $"mitra://connectors?provider={J.str(c["provider"])}&status=pending_completion&connection_id={id}&completion_nonce={J.str(c["nonce"])}");
 			}
 			case "connectors/oauth-complete": {
 				var c = find(r, r.str("connector_id"));
