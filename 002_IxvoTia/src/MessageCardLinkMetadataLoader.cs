@@ -11,7 +11,40 @@ namespace IxvoTia;
 /// Requests for one URL share a single download; results are kept in memory for the session. A
 /// failed load gives null and is tried again the next time.
 /// </summary>
-public sealed class MessageCardLinkMetadataLoader
+public sealed class MessageCardLinkMetadataLoader : LinkLoader<MessageCardLinkPreview>
+{
+    public static readonly MessageCardLinkMetadataLoader shared = new();
+
+    private MessageCardLinkMetadataLoader() { }
+
+    /// <summary>
+    /// A cached preview is handed back at once, before load returns; otherwise the completion runs
+    /// when the page (and its image) have been read.
+    /// </summary>
+    public Request load(Uri url, Action<MessageCardLinkPreview?> completion) => request(url, (_, preview) => completion(preview));
+
+    protected override async Task<(MessageCardLinkPreview? preview, bool keep)> read(Uri url, CancellationToken token)
+    {
+        try
+        {
+            var (_, imageURL) = await page(url, token);
+            // The image must meet the same rule as the link: https on a public host.
+            var image = imageURL != null && imageURL.Scheme == Uri.UriSchemeHttps && imageURL.UserInfo.Length == 0
+                && !MessageCardLinkPreviewReference.isBlockedHost(imageURL.Host.ToLowerInvariant())
+                ? await LinkPage.image(client, imageURL, imageLimit, token) : null;
+            return (new MessageCardLinkPreview(image), true);
+        }
+        catch (Exception) { return (null, false); }
+    }
+
+    private static Task<(string? title, Uri? image)> page(Uri url, CancellationToken token) => LinkPage.read(client, url, pageLimit, token);
+}
+
+/// <summary>
+/// What the link loaders share: requests for one URL share a single download, and what a download
+/// keeps is held in memory for the session. A subclass reads the page.
+/// </summary>
+public abstract class LinkLoader<TPreview> where TPreview : class
 {
     public sealed class Request
     {
@@ -23,30 +56,33 @@ public sealed class MessageCardLinkMetadataLoader
 
     private sealed class Flight
     {
-        public readonly Dictionary<string, Action<MessageCardLinkPreview?>> completions = new();
+        public readonly Dictionary<string, Action<string, TPreview?>> completions = new();
         public readonly CancellationTokenSource cancellation = new();
     }
 
-    public static readonly MessageCardLinkMetadataLoader shared = new();
-    private static readonly HttpClient client = new() { Timeout = TimeSpan.FromSeconds(15) };
-    private const int pageLimit = 512 * 1024, imageLimit = 8 * 1024 * 1024;
-    private readonly Dictionary<string, MessageCardLinkPreview> memoryCache = new();
+    protected static readonly HttpClient client = new() { Timeout = TimeSpan.FromSeconds(15) };
+    protected const int pageLimit = 512 * 1024, imageLimit = 8 * 1024 * 1024;
+    private readonly Dictionary<string, TPreview> memoryCache = new();
     private readonly Dictionary<string, Flight> flights = new();
 
-    private MessageCardLinkMetadataLoader() { }
-
-    public MessageCardLinkPreview? cachedPreview(Uri url) => memoryCache.GetValueOrDefault(url.OriginalString);
+    public TPreview? cachedPreview(Uri url) => memoryCache.GetValueOrDefault(url.OriginalString);
 
     /// <summary>
-    /// A cached preview is handed back at once, before load returns; otherwise the completion runs
-    /// when the page (and its image) have been read.
+    /// Reads the page: the preview every waiting caller gets, and whether it is kept for the
+    /// session. It gives its own answer for a failure instead of throwing.
     /// </summary>
-    public Request load(Uri url, Action<MessageCardLinkPreview?> completion)
+    protected abstract Task<(TPreview? preview, bool keep)> read(Uri url, CancellationToken token);
+
+    /// <summary>
+    /// The completion gets the URL's original string as its key. A cached preview is handed back
+    /// at once, before this returns.
+    /// </summary>
+    protected Request request(Uri url, Action<string, TPreview?> completion)
     {
         var key = url.OriginalString;
         if (cachedPreview(url) is { } cached)
         {
-            completion(cached);
+            completion(key, cached);
             return new Request(() => { });
         }
         var completionId = StringAcheron.uuid();
@@ -62,26 +98,14 @@ public sealed class MessageCardLinkMetadataLoader
 
     private async void start(Uri url, string key, Flight flight)
     {
-        MessageCardLinkPreview? preview = null;
-        try
-        {
-            var (_, imageURL) = await page(url, flight.cancellation.Token);
-            // The image must meet the same rule as the link: https on a public host.
-            var image = imageURL != null && imageURL.Scheme == Uri.UriSchemeHttps && imageURL.UserInfo.Length == 0
-                && !MessageCardLinkPreviewReference.isBlockedHost(imageURL.Host.ToLowerInvariant())
-                ? await LinkPage.image(client, imageURL, imageLimit, flight.cancellation.Token) : null;
-            preview = new MessageCardLinkPreview(image);
-            memoryCache[key] = preview;
-        }
-        catch (Exception) { preview = null; }
+        var (preview, keep) = await read(url, flight.cancellation.Token);
+        if (keep) memoryCache[key] = preview;
         if (flights.GetValueOrDefault(key) != flight) return;
         flights.Remove(key);
         var pending = flight.completions.Values.ToList();
         flight.completions.Clear();
-        foreach (var completion in pending) completion(preview);
+        foreach (var completion in pending) completion(key, preview);
     }
-
-    private static Task<(string? title, Uri? image)> page(Uri url, CancellationToken token) => LinkPage.read(client, url, pageLimit, token);
 
     private void cancel(string completionId, string key, Flight flight)
     {
