@@ -36,24 +36,7 @@ namespace Windows.Graphics.Imaging {
 		/// </summary>
 		SKBitmap decode(bool upright, BitmapTransform transform) {
 			var bitmap = SKBitmap.Decode(data) ?? throw new COMException("No decoder for this image.", unchecked((int) 0x88982F50));
-			if(upright && origin != SKEncodedOrigin.TopLeft) {
-				int w = bitmap.Width, h = bitmap.Height;
-				var oriented = new SKBitmap(rotated ? h : w, rotated ? w : h, bitmap.ColorType, bitmap.AlphaType);
-				using(var canvas = new SKCanvas(oriented)) {
-					canvas.SetMatrix(origin switch {
-						SKEncodedOrigin.TopRight => new SKMatrix(-1, 0, w, 0, 1, 0, 0, 0, 1),
-						SKEncodedOrigin.BottomRight => new SKMatrix(-1, 0, w, 0, -1, h, 0, 0, 1),
-						SKEncodedOrigin.BottomLeft => new SKMatrix(1, 0, 0, 0, -1, h, 0, 0, 1),
-						SKEncodedOrigin.LeftTop => new SKMatrix(0, 1, 0, 1, 0, 0, 0, 0, 1),
-						SKEncodedOrigin.RightTop => new SKMatrix(0, -1, h, 1, 0, 0, 0, 0, 1),
-						SKEncodedOrigin.RightBottom => new SKMatrix(0, -1, h, -1, 0, w, 0, 0, 1),
-						_ => new SKMatrix(0, 1, 0, -1, 0, w, 0, 0, 1),
-					});
-					canvas.DrawBitmap(bitmap, 0, 0);
-				}
-				bitmap.Dispose();
-				bitmap = oriented;
-			}
+			if(upright) bitmap = BitmapPixels.orient(bitmap, origin);
 			if(transform.ScaledWidth > 0 && transform.ScaledHeight > 0) {
 				var scaled = bitmap.Resize(new SKImageInfo((int) transform.ScaledWidth, (int) transform.ScaledHeight, bitmap.ColorType, bitmap.AlphaType), new SKSamplingOptions(SKCubicResampler.Mitchell));
 				bitmap.Dispose();
