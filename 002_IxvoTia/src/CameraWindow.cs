@@ -111,7 +111,7 @@ internal sealed class CameraWindow
     message = new Gtk.Label { Wrap = true, Justify = Gtk.Justification.Center, MaxWidthChars = 40, NoShowAll = true };
     message.StyleContext.AddProvider(provider, 600);
     message.StyleContext.AddClass("mitra-camera-message");
-    var overlay = new Overlay();
+    var overlay = new ScreencastWindow.Overlay();
     overlay.Add(surface);
     overlay.AddOverlay(message);
 
@@ -452,26 +452,6 @@ internal sealed class CameraWindow
     catch (IOException)
     {
       return false;
-    }
-  }
-
-  // GtkOverlay (GTK 3.2), which the GTK# 3.1 binding predates: the child fills it and each overlay is laid over the child.
-  private sealed class Overlay : Gtk.Bin
-  {
-    [DllImport("libgtk-3.so.0")]
-    private static extern IntPtr gtk_overlay_new();
-
-    [DllImport("libgtk-3.so.0")]
-    private static extern void gtk_overlay_add_overlay(IntPtr overlay, IntPtr widget);
-
-    public Overlay()
-      : base(gtk_overlay_new())
-    {
-    }
-
-    public void AddOverlay(Gtk.Widget widget)
-    {
-      gtk_overlay_add_overlay(Handle, widget.Handle);
     }
   }
 }

@@ -304,7 +304,8 @@ internal sealed class ScreencastWindow
 	private static double deltaY(EventScroll scroll) => gdk_event_get_scroll_deltas(scroll.Handle, out _, out double y) ? y : 0;
 
 	// GtkOverlay (GTK 3.2), which the GTK# 3.1 binding predates: the child fills it and each overlay is laid over the child.
-	private sealed class Overlay : Bin
+	// CameraWindow lays its message over the camera with it too.
+	internal sealed class Overlay : Bin
 		{
 		[DllImport("libgtk-3.so.0")]
 		private static extern IntPtr gtk_overlay_new();
