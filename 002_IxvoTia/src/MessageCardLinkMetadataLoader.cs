@@ -86,13 +86,15 @@ public abstract class LinkLoader<TPreview> where TPreview : class
             return new Request(() => { });
         }
         var completionId = StringAcheron.uuid();
-        if (!flights.TryGetValue(key, out var flight))
+        var starting = !flights.TryGetValue(key, out var flight);
+        if (starting)
         {
             flight = new Flight();
             flights[key] = flight;
-            start(url, key, flight);
         }
+        // Registered before the download starts, so a read that finishes at once still reaches it.
         flight.completions[completionId] = completion;
+        if (starting) start(url, key, flight);
         return new Request(() => cancel(completionId, key, flight));
     }
 
