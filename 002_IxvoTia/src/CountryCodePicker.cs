@@ -7,10 +7,10 @@ namespace IxvoTia;
 
 public class CountryCodePicker : AEView
 {
-	readonly AEButton selectionButton;
-	public readonly Label label;
-	readonly ImageView imageView;
-	public readonly CountryCodePickerModal modal;
+	readonly AEButton selectionButton = new AEButton();
+	public readonly Label label = new Label();
+	readonly ImageView imageView = new ImageView(ImageDaltalia.daltalia("chevron.down")) { contentMode = ImageView.ContentMode.scaleAspectFit };
+	public readonly CountryCodePickerModal modal = new CountryCodePickerModal();
 
 	/// <summary>
 	/// Defaults match the initial load("US", 1) call, so reads before any selection give the same

@@ -177,12 +177,12 @@ static class LinuxHost
                         var content = tree.GetType().GetProperty("ContentRoot", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.GetValue(tree)!;
                         var target = content.GetType().GetProperty("CompositionTarget", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.GetValue(content)!;
                         var add = target.GetType().GetInterface("Uno.UI.Composition.ICompositionTarget")!.GetMethod("AddDamage",
-                            [typeof(SkiaSharp.SKRect)])!;
-                        var damage = (Action<SkiaSharp.SKRect>)Delegate.CreateDelegate(typeof(Action<SkiaSharp.SKRect>), target, add);
+                            [typeof(Windows.Foundation.Rect)])!;
+                        var damage = (Action<Windows.Foundation.Rect>)Delegate.CreateDelegate(typeof(Action<Windows.Foundation.Rect>), target, add);
                         // Any rectangle at least as large as the window damages all of it. 100000
                         // pixels per side is far beyond any real window, so every frame is
                         // repainted in full.
-                        var everything = new SkiaSharp.SKRect(0, 0, 100000, 100000);
+                        var everything = new Windows.Foundation.Rect(0, 0, 100000, 100000);
                         // FrameRendered fires after each completed frame. Marking damage then
                         // schedules the next full repaint.
                         target.GetType().GetEvent("FrameRendered", BindingFlags.Instance | BindingFlags.NonPublic)!
