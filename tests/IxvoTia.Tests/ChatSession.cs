@@ -18,6 +18,8 @@ public static class ChatSession
 			Daltalia.currentAssistantId = null;
 			// The program signed in on an earlier launch (its first launch drops a Firebase session it finds).
 			UserDefaults.standard.@set(true, "hasLaunchedBefore");
+			// The once-a-launch e-mail verification sheet was seen and closed (it would cover the chat).
+			EmailVerificationSheetViewController.markSatisfiedThisLaunch();
 			Daltalia.restartBoot();
 		});
 		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); } catch {
@@ -38,6 +40,28 @@ public static class ChatSession
 			if (Observers.assistants.receptionistId == null) await Observers.assistants.setReceptionist(assistant.id);
 		});
 		return assistant;
+	}
+
+	/// <summary>The messages the server holds for an assistant, fetched through the program's client.</summary>
+	public static Task<List<MessageStruct>> ServerMessages(ProgramFixture program, string assistantId) =>
+		program.OnMain<List<MessageStruct>>(done => DaltaliaAPI.fetchMessages(assistantId, 0, done));
+
+	/// <summary>The first view controller of a type in the tree under a root (children, navigation stacks, presented ones).</summary>
+	public static T Find<T>(AEViewController root) where T : AEViewController
+	{
+		if (root == null) return null;
+		if (root is T found) return found;
+		var next = root.children.Concat(root is AENavigationController nav ? nav.viewControllers : []).Append(root.presentedViewController);
+		return next.Select(Find<T>).FirstOrDefault(vc => vc != null);
+	}
+
+	/// <summary>The title of the alert dialog the program shows, or null; closes it.</summary>
+	public static string TakeAlert(ProgramFixture program)
+	{
+		var dialog = Microsoft.UI.Xaml.Media.VisualTreeHelper.GetOpenPopupsForXamlRoot(program.window.XamlRoot)
+			.Select(popup => popup.Child).OfType<Microsoft.UI.Xaml.Controls.ContentDialog>().FirstOrDefault();
+		dialog?.Hide();
+		return dialog?.Title as string;
 	}
 
 	/// <summary>Reads program state on the UI thread.</summary>

@@ -19,3 +19,52 @@ public class ChatTests(ProgramFixture program)
 		Assert.NotEmpty(thread.First(m => m.role == "assistant").message);
 	}
 }
+
+[Collection("Program")]
+public class ChatSendGateTests(ProgramFixture program)
+{
+	const string phone = "+14155552002";
+
+	[Fact]
+	public async Task SendIsRefusedWhenAccessIsPausedOrUsageIsOut()
+	{
+		var dashboard = await ChatSession.Boot(program, phone);
+		var assistant = await ChatSession.NewAssistant(program, "Gatekeeper");
+		var chat = dashboard.chatViewController!;
+		async Task send(string text) => await program.RunAsync(async () => { chat.controller.inputMessage = text; await chat.controller.sendMessage(assistant.id); });
+		async Task<bool> onServer(string text) => (await ChatSession.ServerMessages(program, assistant.id)).Any(m => m.message == text);
+
+		// The server refuses with access_locked (credits ran out elsewhere): the paywall shows, the composer keeps the text.
+		await program.Test("billing", new { phoneNumber = phone, credits = 0 });
+		await send("locked");
+		Assert.Equal("locked", await ChatSession.Main(program, () => chat.controller.inputMessage));
+		await ChatSession.Until(program, () => Observers.user.creditsLeft <= 0);
+		Assert.True(await ChatSession.Main(program, () => ChatSession.Find<PaywallViewController>(dashboard)?.accessPaused == true));
+		Assert.False(await onServer("locked"));
+
+		// Now the program knows it is paused: it refuses before asking the server, even one that would take the message.
+		await program.Test("billing", new { phoneNumber = phone, credits = 5 });
+		await send("paused");
+		Assert.False(await onServer("paused"));
+
+		// A subscriber out of usage: usage_exhausted marks chat as out and shows the out-of-usage alert.
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "proMonthly",
+			periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds(), credits = 0 });
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		Assert.True(await ChatSession.Main(program, () => Observers.user.creditsLeft <= 0 && !Observers.appStore.isAccessPaused));
+		await send("exhausted");
+		await ChatSession.Until(program, () => Observers.usageWarning.chatOut);
+		string alert = null;
+		await ChatSession.Until(program, () => (alert = ChatSession.TakeAlert(program)) != null);
+		Assert.Equal("Out of Chat Usage", alert);
+
+		// While still out, the re-check blocks the send; once usage is back it goes through.
+		await send("still out");
+		Assert.False(await onServer("still out"));
+		await ChatSession.Until(program, () => ChatSession.TakeAlert(program) != null);
+		await program.Test("billing", new { phoneNumber = phone, credits = 50 });
+		await send("back");
+		Assert.True(await onServer("back"));
+		Assert.False(await ChatSession.Main(program, () => Observers.usageWarning.chatOut));
+	}
+}
