@@ -1,0 +1,27 @@
+using Acheron;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+[Collection("Program")]
+public class AttachmentTests(ProgramFixture program)
+{
+	[Fact]
+	public async Task DroppedFileIsUploadedAndSentWithTheMessage()
+	{
+		var dashboard = await ChatSession.Boot(program, "+14155552003");
+		var assistant = await ChatSession.NewAssistant(program, "Archie");
+		var chat = dashboard.chatViewController!;
+		var file = Path.Combine(Path.GetTempPath(), $"notes-{Guid.NewGuid():N}.txt");
+		await File.WriteAllTextAsync(file, "minutes of the meeting");
+
+		await program.RunAsync(() => chat.controller.attach([new Uri(file)]));
+		await ChatSession.Until(program, () => chat.controller.attachments.Count == 1 && Observers.attachments.areAllUploadsComplete(chat.controller.attachments));
+		await program.RunAsync(() => chat.controller.sendMessage(assistant.id, "Please read this"));
+
+		var sent = (await ChatSession.ServerMessages(program, assistant.id)).Single(m => m.message == "Please read this");
+		var path = AttachmentUploadObserver.gcsPath(Assert.Single(sent.body.attachments));
+		var url = await program.OnMain<Uri>(done => DaltaliaAPI.signMediaURL(path, done));
+		Assert.Equal("minutes of the meeting", await new HttpClient().GetStringAsync(url));
+	}
+}
