@@ -73,10 +73,14 @@ public static class ChatSession
 	}
 
 	/// <summary>Waits until a condition, read on the UI thread, holds.</summary>
-	public static async Task Until(ProgramFixture program, Func<bool> condition, double seconds = 30)
+	public static Task Until(ProgramFixture program, Func<bool> condition, double seconds = 30) =>
+		Until(() => Main(program, condition), seconds);
+
+	/// <summary>Waits until an asynchronous check (e.g. of the server's rows) holds.</summary>
+	public static async Task Until(Func<Task<bool>> condition, double seconds = 30)
 	{
 		var deadline = DateTime.UtcNow.AddSeconds(seconds);
-		while (!await Main(program, condition)) {
+		while (!await condition()) {
 			Assert.True(DateTime.UtcNow < deadline, "timed out waiting for the program");
 			await Task.Delay(100);
 		}
