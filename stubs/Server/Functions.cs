@@ -413,9 +413,9 @@ public static class Functions {
 		var sid = "CA" + State.sign(callId)[..32];
 		var room = "room-" + callId;
 		Data.upsert("conversation", uid, new JsonObject {
-			["assistant_id"] = r.str("assistant_id"), ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = r.str("direction") ?? "outbound",
+			["assistant_id"] = r.str("assistant_id"), ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = r.str("direction") ?? "outbound",
 			["from_phone_no"] = r.str("from_number"), ["to_phone_no"] = r.str("to_number"), ["started_at"] = State.now(), ["title"] = "In-app call",
-			["body"] = new JsonObject { ["provider"] = new JsonObject { ["callSid"] = sid, ["roomName"] = room }, ["kind"] = "voip" },
+			["body"] = new JsonObject { ["provider"] = new JsonObject { ["callSid"] = sid, ["roomName"] = room }, ["kind"] = "voip", ["flags"] = new JsonObject { ["isVoip"] = true } },
 		});
 		return new JsonObject {
 			["call_id"] = callId, ["twilio_call_sid"] = sid, ["room_name"] = room,
@@ -429,7 +429,7 @@ public static class Functions {
 		var call = Data.live("conversation", r.uid).FirstOrDefault(row =>
 			J.same(J.str(row["providers_id"]), r.str("call_id")) || J.same(J.str(J.get(row, ["body", "provider", "roomName"])), r.str("room_name"))
 			|| J.same(J.str(J.get(row, ["body", "provider", "callSid"])), r.str("twilio_call_sid"))) ?? throw new Fail(404, "call_not_found");
-		if (J.str(call["status"]) is "completed") throw new Fail(409, "call_ended");
+		if (J.str(call["status"]) is "ended") throw new Fail(409, "call_ended");
 		var controls = J.get(call, ["body", "controls"]) as JsonArray ?? new JsonArray();
 		var entry = (JsonObject)r.body.DeepClone();
 		entry["function"] = function;
@@ -437,7 +437,7 @@ public static class Functions {
 		controls.Add(entry);
 		Data.body(call)["controls"] = controls.DeepClone();
 		if (function == "manageCall" && r.str("control") is "end_call" or "end") {
-			call["status"] = "completed";
+			call["status"] = "ended";
 			call["ended_at"] = State.now();
 		}
 		Data.touch(call);

@@ -230,9 +230,9 @@ public static class Connectors {
 				var room = "room-" + callId;
 				var receptionist = J.str(Data.user(r.uid)["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", r.uid).FirstOrDefault()?["id"]) ?? "";
 				Data.upsert("conversation", r.uid, new JsonObject {
-					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = "inbound",
+					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound",
 					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp" },
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp" },
 				});
 				return new JsonObject {
 					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
@@ -241,7 +241,7 @@ public static class Connectors {
 			}
 			case "connectors/desktop/call/event": {
 				var call = Data.live("conversation", r.uid).FirstOrDefault(row => J.same(J.str(row["providers_id"]), r.str("call_id"))) ?? throw new Fail(404, "call_not_found");
-				call["status"] = r.str("event") is "failed" ? "failed" : "completed";
+				call["status"] = r.str("event") is "failed" ? "failed" : "ended";
 				call["ended_at"] = State.now();
 				Data.touch(call);
 				return new JsonObject();
