@@ -424,11 +424,14 @@ public static class Functions {
 	}
 
 	/// manageCall (control: end_call, transfer, merge, join_call, ...), injectCallMessage and dialDigitsViaKeypad on the
-	/// call named by call_id, room_name or twilio_call_sid; each is kept in the call's body.controls.
+	/// call named by call_id (the provider's id, or the row's own id for injectCallMessage), providers_id, room_name,
+	/// twilio_call_sid or twilio_conference_sid; each is kept in the call's body.controls.
 	static JsonNode control(Req r, string function) {
 		var call = Data.live("conversation", r.uid).FirstOrDefault(row =>
-			J.same(J.str(row["providers_id"]), r.str("call_id")) || J.same(J.str(J.get(row, ["body", "provider", "roomName"])), r.str("room_name"))
-			|| J.same(J.str(J.get(row, ["body", "provider", "callSid"])), r.str("twilio_call_sid"))) ?? throw new Fail(404, "call_not_found");
+			J.same(J.str(row["providers_id"]), r.str("call_id")) || J.same(J.str(row["id"]), r.str("call_id")) || J.same(J.str(row["providers_id"]), r.str("providers_id"))
+			|| J.same(J.str(J.get(row, ["body", "provider", "roomName"])), r.str("room_name"))
+			|| J.same(J.str(J.get(row, ["body", "provider", "callSid"])), r.str("twilio_call_sid"))
+			|| J.same(J.str(J.get(row, ["body", "provider", "conferenceId"])), r.str("twilio_conference_sid"))) ?? throw new Fail(404, "call_not_found");
 		if (J.str(call["status"]) is "ended") throw new Fail(409, "call_ended");
 		var controls = J.get(call, ["body", "controls"]) as JsonArray ?? new JsonArray();
 		var entry = (JsonObject)r.body.DeepClone();

@@ -485,6 +485,24 @@ public static class Tests {
 				}
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
 			}
+			case "incomingCall": {
+				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room.
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				var user = Data.user(account.uid);
+				var callId = State.uuid();
+				return Data.upsert("conversation", account.uid, new JsonObject {
+					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
+					["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
+					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
+					["body"] = new JsonObject { ["provider"] = new JsonObject {
+						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+				}).DeepClone();
+			}
+			case "calls": {
+				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return J.list(Data.live("conversation", account.uid));
+			}
 			case "pair": return Links.pair((r.str("code") ?? "").Replace("-", "").ToUpperInvariant());
 			case "reset": State.reset(); return new JsonObject();
 		}

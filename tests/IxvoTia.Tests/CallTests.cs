@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using Acheron;
+using Windows.Storage;
 using Xunit;
 
 namespace IxvoTia.Tests;
@@ -15,6 +16,11 @@ public class CallTests(ProgramFixture program)
 		Assert.NotNull(await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Call Tester", "en", id => done(id ?? ""), _ => done(null))));
 		await program.OnMain<bool>(done => { Daltalia.deltaPoller.stop(); Observers.reset(); Observers.initialLoad(() => done(true)); });
 		await program.RunAsync(() => { Daltalia.deltaPoller.start(); return Observers.appStore.loadEntitlements(); });
+		// The receptionist, who answers the calls, as the assistant screens make one.
+		await program.RunAsync(async () => await DaltaliaAPI.setReceptionist((await DaltaliaAPI.createAssistant("Ada", null, [], null, "alloy")).id));
+		await sync();
+		await program.RunAsync(() => Daltalia.currentAssistantId = Observers.assistants.receptionistId);
+		Assert.NotNull(Daltalia.currentAssistantId);
 		return uid;
 	}
 
@@ -46,5 +52,44 @@ public class CallTests(ProgramFixture program)
 		await sync();
 		Assert.Equal("ended", Observers.calls.call(call.raw.id).raw.status);
 		Assert.Empty(Observers.calls.activeCalls);
+	}
+
+	[Fact]
+	public async Task LiveCallIsHeardSteeredAndHungUp()
+	{
+		const string phone = "+14155557002";
+		await signedUp(phone);
+		await program.Test("incomingCall", new { phoneNumber = phone, from = "+14155550199" });
+		await sync();
+		var call = Assert.Single(Observers.calls.activeCalls);
+		var sid = call.raw.body.provider.callSid;
+		var note = Path.Combine(Path.GetTempPath(), $"gate-{Guid.NewGuid()}.txt");
+		File.WriteAllText(note, "The gate code is 4411.");
+
+		LiveCallViewController screen = null;
+		await program.RunAsync(() => {
+			screen = new LiveCallViewController(LiveCallContext.modal(call));
+			program.window.rootViewController = screen;
+			screen.controller.onAudioTapped();
+		});
+		await until(() => Observers.room.isAudioConnected(sid));
+		Assert.Equal(LiveKit.Status.connected, LiveKit.status);
+
+		var shared = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+		await program.RunAsync(async () => screen.controller.importAndSendDocuments([await StorageFile.GetFileFromPathAsync(note)], shared.SetResult));
+		await shared.Task.WaitAsync(TimeSpan.FromSeconds(30));
+		await program.RunAsync(() => {
+			screen.controller.onKeypadTapped();
+			((KeypadViewController)screen.presentedViewController).onSendDigits("42#");
+			screen.controller.onEndTapped();
+		});
+		await until(() => !Observers.room.isAudioConnected(sid) && LiveKit.status == LiveKit.Status.disconnected);
+
+		var row = Assert.Single((await program.Test("calls", new { phoneNumber = phone })).AsArray());
+		Assert.Equal("ended", (string)row["status"]);
+		var controls = row["body"]["controls"].AsArray();
+		Assert.Contains(controls, c => (string)c["function"] == "injectCallMessage" && c["attachments"].AsArray().Count == 1);
+		Assert.Contains(controls, c => (string)c["function"] == "dialDigitsViaKeypad" && (string)c["tones"] == "42#");
+		Assert.Contains(controls, c => (string)c["function"] == "manageCall" && (string)c["control"] == "end_call");
 	}
 }
