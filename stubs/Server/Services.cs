@@ -486,16 +486,25 @@ public static class Tests {
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
 			}
 			case "incomingCall": {
-				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room.
+				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
+				// (or already over, with `status`).
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				var user = Data.user(account.uid);
 				var callId = State.uuid();
 				return Data.upsert("conversation", account.uid, new JsonObject {
 					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
-					["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
+					["providers_id"] = callId, ["status"] = r.str("status") ?? "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
 					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
 					["body"] = new JsonObject { ["provider"] = new JsonObject {
 						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+				}).DeepClone();
+			}
+			case "scheduleCall": {
+				// A phone call the user's assistant has scheduled (as asked in a chat): to `to`, at `dueAt`, about `message`.
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("schedule", account.uid, new JsonObject {
+					["assistant_id"] = J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["kind"] = "phone_call", ["due_at"] = r.str("dueAt"),
+					["message"] = r.str("message"), ["body"] = new JsonObject { ["toPhoneNo"] = r.str("to") },
 				}).DeepClone();
 			}
 			case "calls": {

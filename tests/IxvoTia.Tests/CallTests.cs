@@ -38,7 +38,7 @@ public class CallTests(ProgramFixture program)
 	{
 		await signedUp("+14155557001");
 		ChatViewController chat = null;
-		await program.RunAsync(() => { chat = new ChatViewController(); chat.controller.onAudioCallTapped(); });
+		await program.RunAsync(() => { chat = new ChatViewController(); chat.loadViewIfNeeded(); chat.controller.onAudioCallTapped(); });
 		await until(() => Observers.voip.isActive);
 		Assert.Equal(LiveKit.Status.connected, LiveKit.status);
 		var sid = Observers.voip.activeCallSID;
@@ -91,5 +91,65 @@ public class CallTests(ProgramFixture program)
 		Assert.Contains(controls, c => (string)c["function"] == "injectCallMessage" && c["attachments"].AsArray().Count == 1);
 		Assert.Contains(controls, c => (string)c["function"] == "dialDigitsViaKeypad" && (string)c["tones"] == "42#");
 		Assert.Contains(controls, c => (string)c["function"] == "manageCall" && (string)c["control"] == "end_call");
+	}
+
+	/// The URIs the program hands to the desktop (xdg-open) while body runs; a stand-in xdg-open on PATH records them.
+	static async Task<string[]> opened(Func<Task> body)
+	{
+		var dir = Directory.CreateTempSubdirectory("xdg-open-").FullName;
+		var log = Path.Combine(dir, "opened");
+		File.WriteAllText(Path.Combine(dir, "xdg-open"), $"#!/bin/sh\necho \"$1\" >> '{log}'\n");
+		File.SetUnixFileMode(Path.Combine(dir, "xdg-open"), (UnixFileMode)0b111_101_101);
+		var path = Environment.GetEnvironmentVariable("PATH");
+		Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+		try
+		{
+			await body();
+			await until(() => File.Exists(log));
+			return File.ReadAllLines(log);
+		}
+		finally { Environment.SetEnvironmentVariable("PATH", path); }
+	}
+
+	[Fact]
+	public async Task PhoneCallDialsTheAssistantNumber()
+	{
+		await signedUp("+14155557003");
+		var uris = await opened(() => program.RunAsync(() => { var chat = new ChatViewController(); chat.loadViewIfNeeded(); chat.controller.onPhoneCallTapped(); }));
+		Assert.Equal(["tel:" + Uri.EscapeDataString(Observers.user.voip_number)], uris);
+		Assert.StartsWith("+1555", Observers.user.voip_number);
+	}
+
+	[Fact]
+	public async Task CallHistoryListsCallsAndSchedulesReschedulesAndDeletes()
+	{
+		const string phone = "+14155557004";
+		await signedUp(phone);
+		await program.Test("incomingCall", new { phoneNumber = phone, from = "+14155550188", status = "ended" });
+		await program.Test("scheduleCall", new { phoneNumber = phone, to = "+14155550177", dueAt = DateTime.UtcNow.AddDays(1).ToString("O"), message = "Book a table for two" });
+		await sync();
+
+		ActivityViewController list = null;
+		await program.RunAsync(() => { list = new ActivityViewController(); list.loadViewIfNeeded(); });
+		await until(() => list.controller.totalCount > 0);
+		var call = ((ActivityRow.Call)Assert.Single(list.controller.sections.SelectMany(section => section.rows))).call;
+		Assert.Equal("+14155550188", call.contactNumber);
+		await program.RunAsync(() => list.controller.statusFilter = StatusFilter.scheduled);
+		var scheduled = (Schedule)((ActivityRow.Call)Assert.Single(list.controller.sections.SelectMany(section => section.rows))).call;
+
+		await program.RunAsync(() => {
+			var detail = new CallViewController { call = scheduled };
+			detail.loadViewIfNeeded();
+			detail.controller.onScheduleInstruction("Make it for four people");
+		});
+		for (var polls = 0; polls < 20 && Observers.schedules.schedules.Single().raw.message != "Make it for four people"; polls++) await sync();
+		Assert.Equal("Make it for four people", Observers.schedules.schedules.Single().raw.message);
+
+		await program.RunAsync(() => { list.controller.onDeleteCallTapped(scheduled); list.controller.onDeleteCallTapped(call); });
+		await until(() => Observers.calls.calls.Count == 0 && Observers.schedules.schedules.Count == 0);
+		Assert.Empty((await program.Test("calls", new { phoneNumber = phone })).AsArray());
+		await sync();
+		Assert.Empty(Observers.schedules.schedules);
+		Assert.True(list.controller.isEmpty);
 	}
 }
