@@ -230,9 +230,9 @@ public static class Connectors {
 				var room = "room-" + callId;
 				var receptionist = J.str(Data.user(r.uid)["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", r.uid).FirstOrDefault()?["id"]) ?? "";
 				Data.upsert("conversation", r.uid, new JsonObject {
-					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = "inbound",
+					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound",
 					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp" },
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp" },
 				});
 				return new JsonObject {
 					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
@@ -241,7 +241,7 @@ public static class Connectors {
 			}
 			case "connectors/desktop/call/event": {
 				var call = Data.live("conversation", r.uid).FirstOrDefault(row => J.same(J.str(row["providers_id"]), r.str("call_id"))) ?? throw new Fail(404, "call_not_found");
-				call["status"] = r.str("event") is "failed" ? "failed" : "completed";
+				call["status"] = r.str("event") is "failed" ? "failed" : "ended";
 				call["ended_at"] = State.now();
 				Data.touch(call);
 				return new JsonObject();
@@ -484,6 +484,33 @@ public static class Tests {
 					doc["phone_switch_status"] = "success";
 				}
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
+			}
+			case "incomingCall": {
+				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
+				// (or already over, with `status`).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				var user = Data.user(account.uid);
+				var callId = State.uuid();
+				return Data.upsert("conversation", account.uid, new JsonObject {
+					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
+					["providers_id"] = callId, ["status"] = r.str("status") ?? "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
+					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
+					["body"] = new JsonObject { ["provider"] = new JsonObject {
+						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+				}).DeepClone();
+			}
+			case "scheduleCall": {
+				// A phone call the user's assistant has scheduled (as asked in a chat): to `to`, at `dueAt`, about `message`.
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("schedule", account.uid, new JsonObject {
+					["assistant_id"] = J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["kind"] = "phone_call", ["due_at"] = r.str("dueAt"),
+					["message"] = r.str("message"), ["body"] = new JsonObject { ["toPhoneNo"] = r.str("to") },
+				}).DeepClone();
+			}
+			case "calls": {
+				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return J.list(Data.live("conversation", account.uid));
 			}
 			case "pair": return Links.pair((r.str("code") ?? "").Replace("-", "").ToUpperInvariant());
 			case "reset": State.reset(); return new JsonObject();
