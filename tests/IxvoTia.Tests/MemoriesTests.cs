@@ -1,0 +1,53 @@
+using System.Reflection;
+using IxvoTia;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+[Collection("Program")]
+public class MemoriesTests(ProgramFixture program)
+{
+	static async Task<string> userMemory() => Acheron.JSON.stringify(((Dictionary<string, object>)(await Accounts.All("user"))[0]).GetValueOrDefault("body") is Dictionary<string, object> body ? body.GetValueOrDefault("memory") : null, false);
+
+	/// <summary>The composer's send on the Memories screen (what pressing send in its accessory runs).</summary>
+	static void send(MemoriesViewController vc, string text) =>
+		typeof(MemoriesViewController).GetMethod("sendMemoryInstruction", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(vc, [text]);
+
+	[Fact]
+	public async Task MemoryToldOnTheScreenShowsAndForgettingItRemovesItOnTheServer()
+	{
+		await program.SignUp("+14155552901", "Memory Owner");
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		MemoriesViewController vc = null;
+		await program.RunAsync(() => { vc = new MemoriesViewController(); _ = vc.view; send(vc, "Likes green tea"); });
+		await program.RunAsync(() => send(vc, "Allergic to peanuts"));
+		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Count() == 2);
+
+		await program.RunAsync(() => {
+			var group = vc.memoryGroups.FindIndex(g => g.memories.Contains("Likes green tea"));
+			vc.removeMemory(group, 0);
+		});
+		string memory = null;
+		for (var i = 0; i < 50 && (memory == null || memory.Contains("green tea")); i++, await Task.Delay(100)) memory = await userMemory();
+		Assert.DoesNotContain("green tea", memory);
+		Assert.Contains("Allergic to peanuts", memory);
+	}
+
+	[Fact]
+	public async Task MemoryEditsAreRefusedWhileAccessIsPausedAndGoThroughOncePaid()
+	{
+		var uid = await program.SignUp("+14155552902", "Paused Memory");
+		await program.Test("billing", new { uid, credits = 0 });
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		MemoriesViewController vc = null;
+		await program.RunAsync(() => { vc = new MemoriesViewController(); _ = vc.view; send(vc, "Likes jazz"); });
+		await Task.Delay(1000);
+		Assert.DoesNotContain("jazz", await userMemory() ?? "");
+		await program.RunAsync(() => Assert.True(vc.presentedViewController is PaywallViewController { accessPaused: true, outOfCredits: true }));
+
+		await program.Test("billing", new { uid, provider = "stripe", tier = "pro", plan = "pro_monthly", periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		await program.RunAsync(() => send(vc, "Likes jazz"));
+		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Contains("Likes jazz"));
+	}
+}
