@@ -32,4 +32,36 @@ public class VaultTests(ProgramFixture program)
 		var item = Assert.Single(items);
 		Assert.Equal(("n3w-secret", 2, 0), (item.entry.secret, item.rank, unreadable));
 	}
+
+	[Fact]
+	public async Task AccountKeyFromAnotherDeviceIsAdoptedOnlyFromABoxSealedToThisDevice()
+	{
+		var uid = await program.SignUp("+14155553002", "Two Devices");
+		VaultCrypto.accountId = () => Firebase.userId;
+		await program.RunAsync(() => DaltaliaAPI.syncPermissions()); // this device reports its vault public key
+		await program.RunAsync(() => Observers.user.refreshUser());
+		await program.Until(() => Observers.user.user.raw.devices.Any(d => d.id == DaltaliaAPI.deviceId && d.vaultPublicKey != null));
+
+		// The other device, which holds the account key: it claims the key, keeps a login under it and seals the key to a device.
+		var accountKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(32);
+		var keyId = VaultKeyShare.keyId(accountKey);
+		await DaltaliaAPI.claimVaultKey(keyId);
+		await Accounts.Insert("vault", new() { ["name"] = "bank", ["user_id"] = uid, ["cyphertext"] = VaultCrypto.seal(new VaultEntry(username: "ada", secret: "pin-1234", origin: "https://bank.example"), accountKey) });
+		var thisDevice = Convert.FromBase64String(VaultKeyring.publicKey);
+		async Task grantAndSync(string boundTo) {
+			await DaltaliaAPI.grantVaultKey(DaltaliaAPI.deviceId, keyId, VaultKeyShare.seal(accountKey, thisDevice, uid, boundTo));
+			await program.RunAsync(() => Observers.user.refreshUser());
+			await program.RunAsync(() => MitraDelegate.markAppReady()); // runs VaultKeyring.refresh
+			await Task.Delay(1500);
+		}
+
+		await grantAndSync("some-other-device");
+		Assert.Null(VaultCrypto.sharedKey);
+		Assert.Equal(1, (await DaltaliaAPI.fetchVault()).Item2); // unreadable here
+
+		await grantAndSync(DaltaliaAPI.deviceId);
+		Assert.Equal(accountKey, VaultCrypto.sharedKey);
+		var (items, unreadable) = await DaltaliaAPI.fetchVault();
+		Assert.Equal(("pin-1234", 0), (Assert.Single(items).entry.secret, unreadable));
+	}
 }
