@@ -1,0 +1,49 @@
+using IxvoTia;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+[Collection("Program")]
+public class ConnectorsTests(ProgramFixture program)
+{
+	static readonly HttpClient browser = new(new HttpClientHandler { AllowAutoRedirect = false });
+
+	Task<ConnectorStartResult> connect(ConnectorProvider provider) =>
+		program.OnMain<ConnectorStartResult>(done => ConnectorAPI.connect(provider, done, reason => throw new Exception(reason)));
+
+	/// <summary>The provider's consent page in the system browser: it approves and redirects to the program's scheme.</summary>
+	async Task<Uri> consent(ConnectorStartResult start)
+	{
+		var bootstrap = await program.OnMain<Dictionary<string, object>>(done => ConnectorAPI.authorizationBootstrap(start.authorization, done, reason => throw new Exception(reason)));
+		using var page = await browser.GetAsync((string)bootstrap["authorizationUrl"]);
+		return page.Headers.Location;
+	}
+
+	[Fact]
+	public async Task OAuthAndApiKeyConnectorsLinkAndTakeTheirPermissions()
+	{
+		await program.SignUp("+14155553101", "Connector Owner");
+		var catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
+		Assert.Contains(catalog, item => item.provider == ConnectorProvider.github && !item.isConnected);
+
+		// OAuth: the browser returns on mitra://connectors, read as the program's callback and completed with the nonce.
+		var github = await connect(ConnectorProvider.github);
+		var callback = await consent(github);
+		Assert.Equal("mitra", callback.Scheme);
+		var pending = Assert.IsType<ConnectorOAuthCallback.PendingCompletion>(ConnectorOAuthCallback.fromURL(callback, ConnectorProvider.github, github.authorization.connectionId));
+		var linked = await program.OnMain<ConnectorConnection>(done => ConnectorAPI.completeOAuth(github.authorization, pending.completionNonce, done, reason => throw new Exception(reason)));
+		Assert.Equal(ConnectorStatus.connected, linked.status);
+		var set = await program.OnMain<ConnectorConnection>(done => ConnectorAPI.updatePermissions(linked.id, ConnectorPermission.ask, ConnectorPermission.never, done, reason => throw new Exception(reason)));
+		Assert.Equal((ConnectorPermission.ask, ConnectorPermission.never), (set.toolReads, set.toolWrites));
+
+		// API key: the key goes to the authorization's start path.
+		var granola = await connect(ConnectorProvider.granola);
+		var keyed = await program.OnMain<ConnectorConnection>(done => ConnectorAPI.submitAPIKey(granola.authorization, "grn_live_abcd1234", ConnectorGranolaKeyScope.personal, done, reason => throw new Exception(reason)));
+		Assert.Equal(ConnectorStatus.connected, keyed.status);
+
+		catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
+		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.github).isConnected);
+		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.granola).isConnected);
+		Assert.Equal(ConnectorPermission.never, catalog.Single(item => item.provider == ConnectorProvider.github).connection.toolWrites);
+	}
+}
