@@ -46,4 +46,24 @@ public class ConnectorsTests(ProgramFixture program)
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.granola).isConnected);
 		Assert.Equal(ConnectorPermission.never, catalog.Single(item => item.provider == ConnectorProvider.github).connection.toolWrites);
 	}
+
+	[Fact]
+	public async Task OAuthCallbacksForAnotherConnectionOrAReusedNonceAndPlainHttpStartsAreRefused()
+	{
+		await program.SignUp("+14155553102", "Careful Connector");
+		var slack = await connect(ConnectorProvider.slack);
+		// The sign-in page opens only on an https start link of the account service; this stand-in runs plain http.
+		var refused = await program.OnMain<Exception>(done => new ConnectorAuthorizationController().start(slack, new Acheron.AEViewController(), completion: (_, error) => done(error)));
+		Assert.Equal(ConnectorAuthorizationController.AuthorizationError.Code.invalidStartURL, ((ConnectorAuthorizationController.AuthorizationError)refused).code);
+
+		var callback = await consent(slack);
+		Assert.Null(ConnectorOAuthCallback.fromURL(callback, ConnectorProvider.slack, (await connect(ConnectorProvider.slack)).authorization.connectionId));
+		Assert.Null(ConnectorOAuthCallback.fromURL(new Uri(callback.ToString().Replace("mitra://", "daltalia://")), ConnectorProvider.slack, slack.authorization.connectionId));
+		var nonce = ((ConnectorOAuthCallback.PendingCompletion)ConnectorOAuthCallback.fromURL(callback, ConnectorProvider.slack, slack.authorization.connectionId)).completionNonce;
+
+		Task<string> complete(string withNonce) => program.OnMain<string>(done => ConnectorAPI.completeOAuth(slack.authorization, withNonce, c => done(c.status.ToString()), reason => done("failed: " + reason)));
+		Assert.StartsWith("failed", await complete(new string('x', 43)));
+		Assert.Equal("connected", await complete(nonce));
+		Assert.StartsWith("failed", await complete(nonce));
+	}
 }
