@@ -60,7 +60,8 @@ public static class Billing {
 				if (r.str("plan") is { } plan && !catalog.Any(entry => entry.key == plan)) throw new Fail(400, "unknown_plan");
 				// An Apple or Google subscriber never gets a second (Stripe) subscription.
 				if (r.str("plan") != null && State.subscribed(uid) && J.str(state["provider"]) is "apple" or "google") throw new Fail(409, "already_subscribed");
-				return new JsonObject { ["url"] = "https://checkout.stripe.com/c/pay/cs_" + State.sign(uid + r.str("requestId"))[..24] };
+				// A test may play a server that hands out another address (test/billing {checkoutUrl}).
+				return new JsonObject { ["url"] = J.str(state["checkoutUrl"]) ?? "https://checkout.stripe.com/c/pay/cs_" + State.sign(uid + r.str("requestId"))[..24] };
 			}
 			case "portal":
 				if (J.str(state["provider"]) != "stripe") throw new Fail(409, "no_stripe_customer");

@@ -1,0 +1,146 @@
+using Acheron;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+/// <summary>J35: plan, credits, usage and billing, auto-reload (AppStoreObserver, StripeBilling, the paywall gate).</summary>
+[Collection("Program")]
+public class BillingTests(ProgramFixture program)
+{
+	// One account per test, so no billing state carries over from another test.
+	const string phone = "+14155550351", pausedPhone = "+14155550352", tiersPhone = "+14155550353", usagePhone = "+14155550354", hostsPhone = "+14155550355";
+	static long inDays(double days) => DateTimeOffset.UtcNow.AddDays(days).ToUnixTimeSeconds();
+
+	Task Billing(object state) => program.Test("billing", state);
+	Task Reload() => program.RunAsync(() => Observers.appStore.loadEntitlements());
+
+	[Fact]
+	public async Task SubscribingOpensStripeCheckoutAndTheFinishedCheckoutUnlocksPro()
+	{
+		var launched = AccountSteps.FakeDesktopApps();
+		await program.OnboardedAccount(phone);
+		Assert.False(Observers.appStore.isPaidSubscriber);
+		Assert.Equal(0, Observers.appStore.monthlyAllotment);
+
+		AppStoreObserver.PurchaseResult result = null;
+		await program.RunAsync(async () => result = await Observers.appStore.subscribeTo(SubscriptionPlan.proMonthly));
+		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(result); // the checkout page opened; the outcome comes later
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(File.ReadAllText(launched).StartsWith("xdg-open https://checkout.stripe.com/"))));
+
+		// The user pays in the browser; the program's poll after the checkout picks the plan up.
+		await Billing(new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "proMonthly", periodEnd = inDays(30) });
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(Observers.appStore.isPaidSubscriber)));
+		Assert.True(Observers.appStore.isSubscribed);
+		Assert.Equal(300, Observers.appStore.monthlyAllotment);
+		Assert.Equal("Pro", Observers.appStore.currentTierName);
+		Assert.True(Observers.appStore.canManageSubscription);
+	}
+
+	[Fact]
+	public async Task AccessPausesOnlyForALoadedUnpaidAccountWithoutCredits()
+	{
+		await program.OnboardedAccount(pausedPhone);
+		await Billing(new { phoneNumber = pausedPhone, provider = (string)null, tier = (string)null, credits = 0 });
+
+		// Before the entitlements are loaded, a free account is "unknown", not paused.
+		await program.RunAsync(() => Observers.reset());
+		await program.RunAsync(() => Observers.user.refreshUser());
+		Assert.Equal(0, Observers.user.creditsLeft);
+		Assert.False(Observers.appStore.isAccessPaused);
+
+		await Reload();
+		Assert.True(Observers.appStore.isAccessPaused);
+		var presenter = new AEViewController();
+		await program.RunAsync(() => {
+			program.window.rootViewController = presenter;
+			Assert.True(PaywallViewController.refuseIfAccessPaused(presenter));
+		});
+		var paywall = Assert.IsType<PaywallViewController>(presenter.presentedViewController);
+		Assert.True(paywall.accessPaused);
+		Assert.True(paywall.outOfCredits);
+		await program.RunAsync(() => program.window.rootViewController = null);
+
+		// Credits left, or a paid plan with none left, keep access open.
+		await Billing(new { phoneNumber = pausedPhone, credits = 5 });
+		await Reload();
+		Assert.False(Observers.appStore.isAccessPaused);
+		await Billing(new { phoneNumber = pausedPhone, provider = "apple", tier = "pro", credits = 0 });
+		await Reload();
+		Assert.Equal(0, Observers.user.creditsLeft);
+		Assert.False(Observers.appStore.isAccessPaused);
+		await program.RunAsync(() => Assert.False(PaywallViewController.refuseIfAccessPaused(new AEViewController())));
+	}
+
+	[Fact]
+	public async Task TiersGiveTheirAllotmentsAndALapsedStripePeriodCountsAsFree()
+	{
+		await program.OnboardedAccount(tiersPhone);
+		async Task<(bool paid, int allotment, string tier)> with(string provider, string tier, long? periodEnd)
+		{
+			await Billing(new { phoneNumber = tiersPhone, provider, tier, periodEnd });
+			await Reload();
+			return (Observers.appStore.isPaidSubscriber, Observers.appStore.monthlyAllotment, Observers.appStore.currentTierName);
+		}
+
+		Assert.Equal((true, 4800, "Prime"), await with("stripe", "prime", inDays(10)));
+		Assert.Equal((true, 1200, "Premier"), await with("apple", "ultimate", null));
+		Assert.Equal((true, 300, "Pro"), await with("google", "pro", null));
+		Assert.Equal((false, 0, "Free"), await with("stripe", "pro", inDays(-1)));
+		Assert.Equal((false, 0, "Free"), await with("stripe", "prime", null));
+		Assert.False(Observers.appStore.isSubscribed);
+	}
+
+	[Fact]
+	public async Task UsageResetNeedsAResetOutsideTheTrialAndAutoReloadNeedsACard()
+	{
+		await program.OnboardedAccount(usagePhone);
+		UsageSummary usage = null;
+		async Task<bool> reset()
+		{
+			bool used = false;
+			await program.RunAsync(async () => { usage = await DaltaliaAPI.fetchUsage(); used = await StripeBilling.useUsageReset(); });
+			return used;
+		}
+
+		await Billing(new { phoneNumber = usagePhone, resets = 0, credits = 3 });
+		Assert.False(await reset());
+		Assert.False(usage.canUseReset);
+		await Billing(new { phoneNumber = usagePhone, resets = 1, freeTrial = "active" });
+		Assert.False(await reset());
+		Assert.False(usage.canUseReset);
+		await Billing(new { phoneNumber = usagePhone, resets = 1, freeTrial = (string)null });
+		Assert.True(await reset());
+		Assert.True(usage.canUseReset);
+		await program.RunAsync(() => Observers.user.refreshUser());
+		Assert.Equal(120, Observers.user.creditsLeft);
+
+		await program.RunAsync(() => Assert.ThrowsAsync<StripeBilling.NoCardException>(() => StripeBilling.setAutoReload(UsageSummary.defaultAutoReload)));
+		await Billing(new { phoneNumber = usagePhone, card = new { brand = "visa", last4 = "4242" } });
+		(UsageSummary, SavedCard) saved = default;
+		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(UsageSummary.defaultAutoReload));
+		Assert.True(saved.Item1.autoReload);
+		Assert.Equal(new SavedCard("visa", "4242"), saved.Item2);
+	}
+
+	[Fact]
+	public async Task CheckoutOpensOnlyHttpsPagesOnTheBillingHosts()
+	{
+		var launched = AccountSteps.FakeDesktopApps();
+		await program.OnboardedAccount(hostsPhone);
+		async Task<AppStoreObserver.PurchaseResult> checkout(string url)
+		{
+			File.WriteAllText(launched, "");
+			await Billing(new { phoneNumber = hostsPhone, checkoutUrl = url });
+			AppStoreObserver.PurchaseResult result = null;
+			await program.RunAsync(async () => result = await Observers.appStore.subscribeTo(SubscriptionPlan.proMonthly));
+			return result;
+		}
+
+		Assert.IsType<AppStoreObserver.PurchaseResult.Failed>(await checkout("https://checkout.stripe.example/c/pay/x"));
+		Assert.IsType<AppStoreObserver.PurchaseResult.Failed>(await checkout("http://checkout.stripe.com/c/pay/x"));
+		Assert.IsType<AppStoreObserver.PurchaseResult.Failed>(await checkout("javascript:alert(1)"));
+		Assert.Equal("", File.ReadAllText(launched));
+		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(await checkout("https://billing.stripe.com/p/session/x"));
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(File.ReadAllText(launched) == "xdg-open https://billing.stripe.com/p/session/x\n")));
+	}
+}
