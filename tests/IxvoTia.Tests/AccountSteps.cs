@@ -54,6 +54,13 @@ static class AccountSteps
 		return await condition();
 	}
 
+	/// <summary>A tap on a view, as the pointer's tap raises it (the view's Tapped handlers run).</summary>
+	public static void Tap(Microsoft.UI.Xaml.UIElement view)
+	{
+		var raise = typeof(Microsoft.UI.Xaml.UIElement).GetMethod("SafeRaiseEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+		raise.Invoke(view, [Microsoft.UI.Xaml.UIElement.TappedEvent, new Microsoft.UI.Xaml.Input.TappedRoutedEventArgs(), Activator.CreateInstance(raise.GetParameters()[2].ParameterType)]);
+	}
+
 	/// <summary>Stands in for the desktop's browser and settings apps: the commands the program runs land in a
 	/// file instead (PATH gets a folder of recording scripts, which xdg-open and the settings lookup use).</summary>
 	public static string FakeDesktopApps()
