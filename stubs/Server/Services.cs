@@ -60,7 +60,8 @@ public static class Billing {
 				if (r.str("plan") is { } plan && !catalog.Any(entry => entry.key == plan)) throw new Fail(400, "unknown_plan");
 				// An Apple or Google subscriber never gets a second (Stripe) subscription.
 				if (r.str("plan") != null && State.subscribed(uid) && J.str(state["provider"]) is "apple" or "google") throw new Fail(409, "already_subscribed");
-				return new JsonObject { ["url"] = "https://checkout.stripe.com/c/pay/cs_" + State.sign(uid + r.str("requestId"))[..24] };
+				// A test may play a server that hands out another address (test/billing {checkoutUrl}).
+				return new JsonObject { ["url"] = J.str(state["checkoutUrl"]) ?? "https://checkout.stripe.com/c/pay/cs_" + State.sign(uid + r.str("requestId"))[..24] };
 			}
 			case "portal":
 				if (J.str(state["provider"]) != "stripe") throw new Fail(409, "no_stripe_customer");
@@ -178,7 +179,7 @@ public static class Connectors {
 				var id = r.str("connection_id");
 				if (r.str("state") != State.sign("oauth/" + id) || !State.connections.TryGetValue(id ?? "", out var c)) throw new Fail(400, "invalid_state");
 				c["nonce"] = State.secret43();
-				throw new Fail(302, $"daltalia://connectors?provider={J.str(c["provider"])}&status=pending_completion&connection_id={id}&completion_nonce={J.str(c["nonce"])}");
+				throw new Fail(302, $"mitra://connectors?provider={J.str(c["provider"])}&status=pending_completion&connection_id={id}&completion_nonce={J.str(c["nonce"])}");
 			}
 			case "connectors/oauth-complete": {
 				var c = find(r, r.str("connector_id"));
@@ -230,9 +231,9 @@ public static class Connectors {
 				var room = "room-" + callId;
 				var receptionist = J.str(Data.user(r.uid)["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", r.uid).FirstOrDefault()?["id"]) ?? "";
 				Data.upsert("conversation", r.uid, new JsonObject {
-					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "in-progress", ["direction"] = "inbound",
+					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound",
 					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp" },
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp" },
 				});
 				return new JsonObject {
 					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
@@ -241,7 +242,7 @@ public static class Connectors {
 			}
 			case "connectors/desktop/call/event": {
 				var call = Data.live("conversation", r.uid).FirstOrDefault(row => J.same(J.str(row["providers_id"]), r.str("call_id"))) ?? throw new Fail(404, "call_not_found");
-				call["status"] = r.str("event") is "failed" ? "failed" : "completed";
+				call["status"] = r.str("event") is "failed" ? "failed" : "ended";
 				call["ended_at"] = State.now();
 				Data.touch(call);
 				return new JsonObject();
@@ -484,6 +485,33 @@ public static class Tests {
 					doc["phone_switch_status"] = "success";
 				}
 				return new JsonObject { ["uid"] = check.uid, ["kind"] = check.kind };
+			}
+			case "incomingCall": {
+				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
+				// (or already over, with `status`).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				var user = Data.user(account.uid);
+				var callId = State.uuid();
+				return Data.upsert("conversation", account.uid, new JsonObject {
+					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
+					["providers_id"] = callId, ["status"] = r.str("status") ?? "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
+					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
+					["body"] = new JsonObject { ["provider"] = new JsonObject {
+						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+				}).DeepClone();
+			}
+			case "scheduleCall": {
+				// A phone call the user's assistant has scheduled (as asked in a chat): to `to`, at `dueAt`, about `message`.
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("schedule", account.uid, new JsonObject {
+					["assistant_id"] = J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["kind"] = "phone_call", ["due_at"] = r.str("dueAt"),
+					["message"] = r.str("message"), ["body"] = new JsonObject { ["toPhoneNo"] = r.str("to") },
+				}).DeepClone();
+			}
+			case "calls": {
+				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return J.list(Data.live("conversation", account.uid));
 			}
 			case "pair": return Links.pair((r.str("code") ?? "").Replace("-", "").ToUpperInvariant());
 			case "reset": State.reset(); return new JsonObject();
