@@ -7,10 +7,17 @@ namespace IxvoTia.Tests;
 
 /// <summary>Sign-in, sign-up and the onboarding steps, driven through OnboardingController as its screens call it.</summary>
 [Collection("Program")]
-public class OnboardingTests(ProgramFixture program)
+public class OnboardingTests(ProgramFixture program) : IDisposable
 {
 	OnboardingController onboarding;
 	AENavigationController nav;
+
+	/// <summary>An onboarding left half-way keeps its step for the next launch; the tests after this one start without it.</summary>
+	public void Dispose() => program.RunAsync(() => {
+		onboarding?.teardown();
+		Observers.userDefaults.currentOnboardingStep = null;
+		OnboardingController.State.clear();
+	}).GetAwaiter().GetResult();
 
 	/// <summary>The onboarding as the boot shows it: a fresh controller with its first screen in a navigation stack.</summary>
 	Task startOnboarding() => program.RunAsync(() => {
