@@ -82,7 +82,7 @@ public static class Functions {
 			}
 			case "confirmEmailVerification": {
 				var email = verifiedEmail(r.uid);
-				if (email == null || r.str("expectedEmail") is { } expected && !J.same(expected, email)) throw new Fail(409, "not_verified");
+				if (email == null || r.str("expectedEmail") is { } expected && !J.same(expected, email)) throw new Fail(409, "email not verified yet");
 				return new JsonObject { ["email"] = email };
 			}
 			case "lookupCarrier": return ok;

@@ -217,5 +217,39 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		await program.Until(paidFinished);
 	}
 
+	[Fact]
+	public async Task EmailStepWaitsUntilTheVerificationLinkIsOpened()
+	{
+		const string phone = "+14155550143";
+		var launched = AccountSteps.FakeDesktopApps();
+		await startOnboarding();
+		await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Una Mail", "en", done, error => throw new Exception(error.ToString())));
+		// A returning user whose account exists resumes at the e-mail step, as the boot rebuilds it.
+		await program.RunAsync(() => {
+			onboarding.accountExists = true;
+			nav.pushViewController(onboarding.o3VCEmail, false);
+			var field = (TextField)typeof(EmailO3ViewController).GetField("emailField", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(onboarding.o3VCEmail)!;
+			field.text = "una@example.com";
+			onboarding.onO3NextTapped(onboarding.o3VCEmail);
+		});
+		await program.Until(() => onboarding.o3VCEmail.stage == EmailO3ViewController.Stage.awaitingVerification);
+
+		// Continue before the link is opened: the step stays and no address is taken.
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCEmail));
+		await Task.Delay(1000);
+		await program.RunAsync(() => {
+			Assert.Same(onboarding.o3VCEmail, nav.topViewController);
+			Assert.Equal("", onboarding.email);
+		});
+
+		// The user opens the link from the e-mail (the service's dev mode hands it to the browser).
+		var link = File.ReadAllLines(launched).Select(line => line.Split(' ').Last()).Last(url => url.Contains("verifyEmail"));
+		using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })) await browser.GetAsync(link);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCEmail));
+		await showing(onboarding.o3VCAssistant);
+		Assert.Equal("una@example.com", onboarding.email);
+	}
+
 	Task<DaltaliaAPI.UserStatus> onboardingStatus() => program.OnMain<DaltaliaAPI.UserStatus>(done => DaltaliaAPI.fetchUserStatus(done, error => throw new Exception(error)));
 }
