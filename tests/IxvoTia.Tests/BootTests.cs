@@ -4,8 +4,14 @@ using Xunit;
 namespace IxvoTia.Tests;
 
 [Collection("Program")]
-public class BootTests(ProgramFixture program)
+public class BootTests(ProgramFixture program) : IDisposable
 {
+	/// <summary>The tests after these start without an onboarding left half-way.</summary>
+	public void Dispose() => program.RunAsync(() => {
+		Observers.userDefaults.currentOnboardingStep = null;
+		OnboardingController.State.clear();
+	}).GetAwaiter().GetResult();
+
 	const string phone = "+14155550111";
 
 	[Fact]
@@ -82,5 +88,35 @@ public class BootTests(ProgramFixture program)
 		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Late Loader", "en", done, error => throw new Exception(error.ToString())));
 		await program.Choose("Try Again");
 		await program.Until(() => program.window.rootViewController is DashboardViewController && Observers.user.user?.raw.name == "Late Loader");
+	}
+
+	[Fact]
+	public async Task BootResumesAHalfwayOnboardingAtTheStepStillToDo()
+	{
+		const string phone = "+14155550114";
+		await program.RunAsync(() => Observers.reset());
+		var uid = await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Rita Resume", "en", done, error => throw new Exception(error.ToString())));
+		// The program was quit on the caller-ID step before any code was given out.
+		await program.RunAsync(() => {
+			UserDefaults.standard.@set(true, "hasLaunchedBefore");
+			Daltalia.userId = uid;
+			Observers.userDefaults.currentOnboardingStep = "callerCode";
+			new OnboardingController.State { step = "callerCode", flowVersion = 2, phoneNumber = phone, fullName = "Rita Resume" }.save();
+		});
+		var pond = await boot();
+		await program.Until(() => program.window.rootViewController is AENavigationController shown
+			&& shown.viewControllers.FirstOrDefault() == Daltalia.onboardingController?.o1VC);
+
+		await program.RunAsync(() => {
+			var onboarding = Daltalia.onboardingController;
+			var stack = ((AENavigationController)program.window.rootViewController).viewControllers;
+			// Without a code the step to redo is the one that asks for it; the steps before it are there to go back to.
+			Assert.Same(onboarding.o3VCOutbound, stack.Last());
+			Assert.Same(onboarding.o1VC, stack.First());
+			Assert.Contains(onboarding.o3VCAssistant, stack);
+			Assert.Equal("Rita Resume", onboarding.fullName);
+			Assert.False(Daltalia.isOnboardingComplete);
+		});
 	}
 }
