@@ -83,20 +83,28 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		Assert.Equal("assistant", OnboardingController.State.load().step);
 	}
 
+	/// <summary>The sign-in flow's private parts: the sheet's web view hands a mitra: callback to receive.</summary>
+	static Uri authorizeURL(object flow) => (Uri)flow.GetType().GetProperty("authorizeURL", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(flow)!;
+	static void receive(object flow, string callback) => flow.GetType().GetMethod("receive", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(flow, [callback]);
+
+	/// <summary>Apple's page can't be had here: the stand-in's page signs the Apple ID in and returns to the app's scheme.</summary>
+	async Task<string> appleCallback(Uri authorize, string appleId)
+	{
+		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+		var location = $"{program.accountsURL}/auth/apple/authorize{authorize.Query}&login_hint={Uri.EscapeDataString(appleId)}";
+		while (!location.StartsWith("mitra:")) location = (await browser.GetAsync(location)).Headers.Location!.ToString();
+		return location;
+	}
+
 	[Fact]
 	public async Task AppleSignInOfANewAppleIdSignsInToFirebaseAndAsksForThePhoneNumber()
 	{
 		await startOnboarding();
 		await program.RunAsync(() => onboarding.onAppleSignInTapped());
-		// Apple's page can't be had here: the stand-in's page signs the Apple ID in and returns to the app's scheme, where
-		// the sheet's web view hands the callback to the flow.
 		var sheet = await program.OnMain<AEViewController>(done => done(onboarding.o1VC.presentedViewController));
 		var flow = sheet.GetType().GetField("flow", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(sheet)!;
-		var authorize = (Uri)flow.GetType().GetProperty("authorizeURL", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(flow)!;
-		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-		var location = $"{program.accountsURL}/auth/apple/authorize{authorize.Query}&login_hint=ada.apple%40example.com";
-		while (!location.StartsWith("mitra:")) location = (await browser.GetAsync(location)).Headers.Location!.ToString();
-		await program.RunAsync(() => flow.GetType().GetMethod("receive", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(flow, [location]));
+		var callback = await appleCallback(authorizeURL(flow), "ada.apple@example.com");
+		await program.RunAsync(() => receive(flow, callback));
 
 		await showing(onboarding.o2VCPhoneNumber);
 		Assert.True(Firebase.isSignedIn);
@@ -104,6 +112,36 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		Assert.Equal(Firebase.SignInProvider.apple, onboarding.signInProvider);
 		Assert.Equal("ada.apple@example.com", onboarding.email);
 		Assert.True(onboarding.isNewUser);
+	}
+
+	[Fact]
+	public async Task AppleCallbackIsRefusedForAnotherFlowsStateOrNonceAndACancelIsNoError()
+	{
+		async Task<AppleSignIn.SignInError.Kind?> outcome(Func<object, object, Task<string>> callbackFor)
+		{
+			var result = new TaskCompletionSource<AppleSignIn.SignInError.Kind?>(TaskCreationOptions.RunContinuationsAsynchronously);
+			object flow(Action<AppleSignIn.Credentials, Exception> done) => Activator.CreateInstance(typeof(AppleSignIn),
+				BindingFlags.NonPublic | BindingFlags.Instance, null, [done], null)!;
+			var mine = flow((credentials, error) => result.TrySetResult((error as AppleSignIn.SignInError)?.kind));
+			var other = flow((_, _) => { });
+			var callback = await callbackFor(mine, other);
+			await program.RunAsync(() => receive(mine, callback));
+			return await result.Task.WaitAsync(TimeSpan.FromSeconds(10));
+		}
+		string state(object flow) => System.Web.HttpUtility.ParseQueryString(authorizeURL(flow).Query)["state"];
+
+		// A callback another sign-in started.
+		Assert.Equal(AppleSignIn.SignInError.Kind.invalidCallback, await outcome((mine, other) => appleCallback(authorizeURL(other), "eve@example.com")));
+		// This flow's state, but a token made for another flow's nonce.
+		Assert.Equal(AppleSignIn.SignInError.Kind.missingIdentityToken, await outcome(async (mine, other) => {
+			var forOther = await appleCallback(authorizeURL(other), "eve@example.com");
+			return forOther.Replace(Uri.EscapeDataString(state(other)), Uri.EscapeDataString(state(mine)));
+		}));
+		// The user cancelled on Apple's page.
+		Assert.Equal(AppleSignIn.SignInError.Kind.cancelled, await outcome((mine, _) =>
+			Task.FromResult($"mitra://apple-sign-in#state={Uri.EscapeDataString(state(mine))}&error=user_cancelled_authorize")));
+		// The callback the flow asked for signs in.
+		Assert.Null(await outcome((mine, _) => appleCallback(authorizeURL(mine), "ada.apple@example.com")));
 	}
 
 	[Fact]
