@@ -125,6 +125,18 @@ public class AccountSettingsTests(ProgramFixture program)
 	}
 
 	[Fact]
+	public async Task PhoneNumberSwitchWontContinueWithTheCurrentNumber()
+	{
+		await signedIn("+14155550173", "Cole Current");
+		var sheet = new ChangePhoneNumberViewController();
+		await present(sheet);
+		await program.RunAsync(() => part<TextField>(sheet, "phoneNumberField").text = "415 555 0173");
+		await program.Until(() => part<Label>(sheet, "sameNumberLabel").text == "This is your current number".localized);
+		await Task.Delay(500);
+		await program.RunAsync(() => Assert.False(part<AEButton>(sheet, "continueButton").isEnabled));
+	}
+
+	[Fact]
 	public async Task DevicesScreenRemovesAnotherDeviceAndMakesThisOnePrimary()
 	{
 		await signedIn("+14155550181", "Devi Ces");
