@@ -3,6 +3,7 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
+/// <summary>The program's boot (BootPond): the routes from launch to the dashboard, onboarding or the load failure.</summary>
 [Collection("Program")]
 public class BootTests(ProgramFixture program) : IDisposable
 {
@@ -11,40 +12,6 @@ public class BootTests(ProgramFixture program) : IDisposable
 		Observers.userDefaults.currentOnboardingStep = null;
 		OnboardingController.State.clear();
 	}).GetAwaiter().GetResult();
-
-	const string phone = "+14155550111";
-
-	[Fact]
-	public async Task BootOfAnOnboardedUserLoadsTheAccountAndShowsTheDashboard()
-	{
-		// A session of its own: what an earlier sign-in left goes, as on a sign-out, and no onboarding is under way.
-		await program.RunAsync(() => {
-			Observers.reset();
-			Observers.userDefaults.currentOnboardingStep = null;
-		});
-		var uid = await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Boot Tester", "en", done, error => throw new Exception(error.ToString())));
-
-		BootPond boot = null;
-		await program.RunAsync(() => {
-			Daltalia.userId = uid; // as the sign-in step stores it
-			Daltalia.createWindowIfNeeded(program.window);
-			boot = new BootPond();
-			boot.start();
-		});
-		try { await program.Until(() => boot.loadUserInterface.completed || boot.showLoadFailure.completed || !boot.showOnboarding.skipped, 40); }
-		catch (TimeoutException) { Console.WriteLine("LOG>>>" + File.ReadAllText(Log.path)); throw; }
-
-		await program.RunAsync(() => {
-			Assert.True(boot.loadUserInterface.succeeded);
-			Assert.Equal(uid, Daltalia.userId);
-			Assert.True(Daltalia.isOnboardingComplete);
-			Assert.Equal("Boot Tester", Observers.user.user.raw.name);
-			// The receptionist the account was made with became the open assistant.
-			Assert.Equal(Observers.assistants.receptionistId, Daltalia.currentAssistantId);
-			Assert.IsType<DashboardViewController>(program.window.rootViewController);
-		});
-	}
 
 	/// <summary>Starts the boot as Daltalia.launch does, in the test's window.</summary>
 	async Task<BootPond> boot()
@@ -56,6 +23,34 @@ public class BootTests(ProgramFixture program) : IDisposable
 			pond.start();
 		});
 		return pond;
+	}
+
+	[Fact]
+	public async Task BootOfAnOnboardedUserLoadsTheAccountAndShowsTheDashboard()
+	{
+		const string phone = "+14155550111";
+		// A session of its own: what an earlier sign-in left goes, as on a sign-out, and no onboarding is under way.
+		await program.RunAsync(() => {
+			Observers.reset();
+			Observers.userDefaults.currentOnboardingStep = null;
+		});
+		var uid = await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Boot Tester", "en", done, error => throw new Exception(error.ToString())));
+		await program.RunAsync(() => Daltalia.userId = uid); // as the sign-in step stores it
+
+		var pond = await boot();
+		await program.Until(() => pond.loadUserInterface.completed || pond.showLoadFailure.completed || !pond.showOnboarding.skipped);
+
+		await program.RunAsync(() => {
+			Assert.True(pond.loadUserInterface.succeeded);
+			Assert.Equal(uid, Daltalia.userId);
+			Assert.True(Daltalia.isOnboardingComplete);
+			Assert.Equal("Boot Tester", Observers.user.user.raw.name);
+			// The receptionist the account was made with became the open assistant.
+			Assert.NotNull(Daltalia.currentAssistantId);
+			Assert.Equal(Observers.assistants.receptionistId, Daltalia.currentAssistantId);
+			Assert.IsType<DashboardViewController>(program.window.rootViewController);
+		});
 	}
 
 	[Fact]

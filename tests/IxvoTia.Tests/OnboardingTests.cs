@@ -148,6 +148,7 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 	public async Task OnboardingSetupRecordsEmailAssistantCallerIdAndAnswerThenCompletes()
 	{
 		var completed = false;
+		AccountSteps.FakeDesktopApps(); // the verification link the service's dev mode hands to the browser
 		await startOnboarding();
 		// In the window, as the boot shows it, so each screen appears (the caller-code screen listens once it does).
 		await program.RunAsync(() => {
@@ -249,7 +250,7 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		Assert.False(expiredFinished());
 
 		// A finished checkout: the plan step sees the subscription and finishes by itself.
-		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly",
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "proMonthly",
 			periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
 		var (_, paidFinished) = await planStep(() => true);
 		await program.Until(paidFinished);
