@@ -38,18 +38,22 @@ public class BootTests(ProgramFixture program) : IDisposable
 		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Boot Tester", "en", done, error => throw new Exception(error.ToString())));
 		await program.RunAsync(() => Daltalia.userId = uid); // as the sign-in step stores it
 
-		var pond = await boot();
-		await program.Until(() => pond.loadUserInterface.completed || pond.showLoadFailure.completed || !pond.showOnboarding.skipped);
+		// The program's start: MitraDelegate.launched runs launch, then hands the window over.
+		DashboardViewController earlier = null;
+		await program.RunAsync(() => {
+			earlier = Daltalia.dashboardController;
+			Daltalia.launch();
+			Daltalia.createWindowIfNeeded(program.window);
+		});
+		await program.Until(() => Daltalia.dashboardController is { } dashboard && dashboard != earlier && program.window.rootViewController == dashboard);
 
 		await program.RunAsync(() => {
-			Assert.True(pond.loadUserInterface.succeeded);
 			Assert.Equal(uid, Daltalia.userId);
 			Assert.True(Daltalia.isOnboardingComplete);
 			Assert.Equal("Boot Tester", Observers.user.user.raw.name);
 			// The receptionist the account was made with became the open assistant.
 			Assert.NotNull(Daltalia.currentAssistantId);
 			Assert.Equal(Observers.assistants.receptionistId, Daltalia.currentAssistantId);
-			Assert.IsType<DashboardViewController>(program.window.rootViewController);
 		});
 	}
 
