@@ -19,11 +19,11 @@ namespace IxvoTia {
 		
 		public EmailO3ViewController() : base(Mode.email) { }
 
-		private readonly AEButton primaryButton;
-		private readonly TextField emailField;
-		private readonly GlassView emailView;
-		private readonly AEButton secondaryButton;
-		private readonly SpinnerView linkSpinner;
+		private readonly AEButton primaryButton = AEButtonMitra.mitraSystem();
+		private readonly TextField emailField = new(false) { keyboardType = TextField.KeyboardType.email };
+		private readonly GlassView emailView = new GlassView();
+		private readonly AEButton secondaryButton = new AEButton();
+		private readonly SpinnerView linkSpinner = new SpinnerView(SpinnerView.Size.small);
 		
 		/// <summary>
 		/// Set while a resend is in flight and for the 3 seconds its result is shown, so repeated

@@ -18,7 +18,9 @@ namespace IxvoTia;
 
 public static class Firebase
 {
-	public enum SignInProvider { unknown, phone, google, apple }
+	// phone first: a boot with no saved provider (BootPond, GetValueOrDefault) starts as a phone sign-in, as
+	// OnboardingController does.
+	public enum SignInProvider { phone, google, apple, unknown }
 
 	public enum AuthErrorCode
 	{
