@@ -287,7 +287,7 @@ public static class Functions {
 	static JsonObject referrer(string code) =>
 		code == null ? null : State.rows("user").FirstOrDefault(row => Data.alive(row) && J.str(J.get(row, ["body", "referral", "code"])) == code.Trim().ToUpperInvariant());
 
-	/// onboardUser: the account's user row, with the free tier's 120 credits and its own number.
+	/// onboardUser: the account's user row, with the free tier's 120 credits and its own number, and its first assistant.
 	static JsonNode onboard(Req r) {
 		var uid = r.uid;
 		var phone = r.str("phoneNumber") ?? State.accounts.GetValueOrDefault(uid)?.phoneNumber;
@@ -307,6 +307,8 @@ public static class Functions {
 		row["name"] = r.str("user_name");
 		row["phone_no"] = phone;
 		Data.upsert("user", uid, row);
+		// The account's first assistant, its receptionist, which onboarding then names (fetchAssistants page 0).
+		if (!Data.live("assistant", uid).Any()) Data.upsert("assistant", uid, new JsonObject { ["name"] = "", ["archived"] = false });
 		var doc = State.userDoc(uid);
 		doc["name"] = r.str("user_name");
 		doc["phone_number"] = phone;
