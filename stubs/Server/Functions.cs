@@ -356,7 +356,7 @@ public static class Functions {
 
 	static JsonObject assistantSays(string uid, string assistantId, string text, JsonObject body) =>
 		Data.upsert("message", uid, new JsonObject {
-			["assistant_id"] = assistantId, ["role"] = "assistant", ["status"] = "sent", ["message"] = text, ["body"] = body,
+			["assistant_id"] = assistantId, ["role"] = "assistant", ["status"] = "completed", ["message"] = text, ["body"] = body,
 		});
 
 	/// The row and body path a memory edit applies to: a contact, an assistant, or the user.
