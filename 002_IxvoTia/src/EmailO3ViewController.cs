@@ -20,9 +20,9 @@ namespace IxvoTia {
 		public EmailO3ViewController() : base(Mode.email) { }
 
 		private readonly AEButton primaryButton = AEButtonMitra.mitraSystem();
-		private readonly TextField emailField = new(false) { keyboardType = TextField.KeyboardType.email };
+		private readonly TextField emailField = new TextField(false) { keyboardType = TextField.KeyboardType.email };
 		private readonly GlassView emailView = new GlassView();
-		private readonly AEButton secondaryButton = new AEButton();
+		private readonly AEButton secondaryButton = AEButtonMitra.mitraSystem();
 		private readonly SpinnerView linkSpinner = new SpinnerView(SpinnerView.Size.small);
 		
 		/// <summary>

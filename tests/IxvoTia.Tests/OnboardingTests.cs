@@ -33,18 +33,24 @@ public class OnboardingTests(ProgramFixture program)
 	/// <summary>Number, SMS code: the phone sign-in steps up to the screen after the code.</summary>
 	async Task signInByPhone(string nationalNumber, string phoneNumber)
 	{
+		await askForCode(nationalNumber);
+		await enterCode(await codeSentTo(phoneNumber));
+	}
+
+	async Task askForCode(string nationalNumber)
+	{
 		await program.RunAsync(() => {
 			onboarding.onO1ContinueTapped();
 			onboarding.o2VCPhoneNumber.phoneNumberField.text = nationalNumber;
 			onboarding.onO2NextTapped(onboarding.o2VCPhoneNumber);
 		});
 		await showing(onboarding.o2VCValidate);
-		var code = await codeSentTo(phoneNumber);
-		await program.RunAsync(() => {
-			onboarding.o2VCValidate.validateField.hiddenField.text = code;
-			onboarding.onO2NextTapped(onboarding.o2VCValidate);
-		});
 	}
+
+	Task enterCode(string code) => program.RunAsync(() => {
+		onboarding.o2VCValidate.validateField.hiddenField.text = code;
+		onboarding.onO2NextTapped(onboarding.o2VCValidate);
+	});
 
 	[Fact]
 	public async Task PhoneSignUpCreatesTheAccountAndGoesOnToTheAssistantStep()
@@ -92,4 +98,117 @@ public class OnboardingTests(ProgramFixture program)
 		Assert.Equal("ada.apple@example.com", onboarding.email);
 		Assert.True(onboarding.isNewUser);
 	}
+
+	[Fact]
+	public async Task OnboardingSetupRecordsEmailAssistantCallerIdAndAnswerThenCompletes()
+	{
+		var completed = false;
+		await startOnboarding();
+		// In the window, as the boot shows it, so each screen appears (the caller-code screen listens once it does).
+		await program.RunAsync(() => {
+			onboarding.onComplete = () => completed = true;
+			program.window.rootViewController = nav;
+		});
+		await signInByPhone("415 555 0131", "+14155550131");
+		await showing(onboarding.o3VCEmail);
+		await program.RunAsync(() => onboarding.onSendEmailVerification("sam.setup@example.com"));
+		await showing(onboarding.o2VCFullName);
+		await program.RunAsync(() => {
+			onboarding.o2VCFullName.fullNameField.text = "Sam Setup";
+			onboarding.onO2NextTapped(onboarding.o2VCFullName);
+		});
+		await showing(onboarding.o3VCAssistant);
+		var assistantName = "";
+		await program.Until(() => (assistantName = onboarding.o3VCAssistant.assistantName).Length > 0);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCAssistant));
+		await showing(onboarding.o3VCSaveNumber);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCSaveNumber));
+		await program.Until(() => nav.topViewController == onboarding.o3VCOutbound || nav.topViewController == onboarding.o3VCNotifications);
+		await program.RunAsync(() => {
+			if (nav.topViewController == onboarding.o3VCNotifications) onboarding.onO3SkipTapped(onboarding.o3VCNotifications);
+		});
+		await showing(onboarding.o3VCOutbound);
+		await program.RunAsync(() => onboarding.onO3NextTapped(onboarding.o3VCOutbound));
+		await showing(onboarding.o3VCCallerCode);
+		// The service calls the user's phone and speaks the code; the user doc then says the caller ID is verified.
+		await program.Test("phoneCall", new { code = onboarding.callerCode });
+		await showing(onboarding.planChoiceVC);
+		await program.RunAsync(() => onboarding.planChoiceVC.controller.continueFree());
+		await showing(onboarding.o3VCHeardAbout);
+		await program.RunAsync(() => onboarding.onO3SkipTapped(onboarding.o3VCHeardAbout));
+		await program.Until(() => completed);
+
+		// The answer is written in the background as onboarding ends.
+		DaltaliaUser user = null;
+		for (var tries = 0; user?.source == null && tries < 50; tries++, await Task.Delay(100))
+			user = await program.OnMain<DaltaliaUser>(done => { var users = Observers.user; users.refreshUser(() => done(users.user.raw)); });
+		Assert.Equal("Sam Setup", user.name);
+		Assert.Equal("sam.setup@example.com", user.email);
+		Assert.Equal("skipped", user.source.source);
+		Assert.True((await onboardingStatus()).verified);
+		var assistants = await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done));
+		Assert.Equal(assistantName, assistants.Single(a => a.id == user.receptionistAssistantId).name);
+	}
+
+	[Fact]
+	public async Task PhoneSignInRefusesAWrongCodeAndEndsOnboardingAtOnceForAnExistingAccount()
+	{
+		const string phone = "+14155550141";
+		await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Eve Existing", "en", done, error => throw new Exception(error.ToString())));
+		var completed = false;
+		await startOnboarding();
+		await program.RunAsync(() => onboarding.onComplete = () => completed = true);
+
+		await askForCode("415 555 0141");
+		var code = await codeSentTo(phone);
+		await enterCode(code == "000000" ? "111111" : "000000");
+		// The wrong code is cleared for another try; nobody is signed in.
+		await program.Until(() => onboarding.o2VCValidate.validateField.code.Length == 0);
+		Assert.False(Firebase.isSignedIn);
+		Assert.Same(onboarding.o2VCValidate, nav.topViewController);
+
+		await enterCode(code);
+		await program.Until(() => completed);
+		await program.RunAsync(() => {
+			Assert.True(Daltalia.isOnboardingComplete);
+			Assert.Equal("Eve Existing", Daltalia.userName);
+			Assert.False(onboarding.isNewUser);
+		});
+	}
+
+	[Fact]
+	public async Task PlanStepOffersTheFreeTrialOnlyWhileAvailableAndLetsASubscriberThrough()
+	{
+		const string phone = "+14155550142";
+		await program.RunAsync(() => Observers.reset());
+		await program.SignIn(phone);
+		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Paula Plan", "en", done, error => throw new Exception(error.ToString())));
+		await program.Test("billing", new { phoneNumber = phone, freeTrial = "expired" });
+		async Task<(OnboardingPlanController plan, Func<bool> finished)> planStep(Func<bool> loaded)
+		{
+			var finished = false;
+			var plan = await program.OnMain<OnboardingPlanController>(done => {
+				var screen = new OnboardingPlanViewController();
+				screen.controller.onComplete = () => finished = true;
+				screen.controller.load();
+				done(screen.controller);
+			});
+			await program.Until(loaded);
+			return (plan, () => finished);
+		}
+
+		var (expired, expiredFinished) = await planStep(() => Observers.appStore.billingStatus?.freeTrial == "expired");
+		await program.RunAsync(() => expired.continueFree());
+		await Task.Delay(500);
+		Assert.False(expiredFinished());
+
+		// A finished checkout: the plan step sees the subscription and finishes by itself.
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly",
+			periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
+		var (_, paidFinished) = await planStep(() => true);
+		await program.Until(paidFinished);
+	}
+
+	Task<DaltaliaAPI.UserStatus> onboardingStatus() => program.OnMain<DaltaliaAPI.UserStatus>(done => DaltaliaAPI.fetchUserStatus(done, error => throw new Exception(error)));
 }
