@@ -1,0 +1,36 @@
+using Acheron;
+using Xunit;
+
+namespace IxvoTia.Tests;
+
+[Collection("Program")]
+public class AssistantTests(ProgramFixture program)
+{
+	[Fact]
+	public async Task AssistantIsEditedPinnedFiledMadeReceptionistAndArchived()
+	{
+		await ChatSession.Boot(program, "+14155552007");
+		var ada = await ChatSession.NewAssistant(program, "Ada");
+		var ben = await ChatSession.NewAssistant(program, "Ben");
+		Assert.Equal(ada.id, await ChatSession.Main(program, () => Observers.assistants.receptionistId));
+
+		await program.RunAsync(async () => {
+			// The editor's save, then the sidebar's menu: pin, new folder, set as receptionist, archive.
+			Observers.assistants.update(ben.raw with { name = "Benjamin" });
+			await DaltaliaAPI.setAssistantPinned(ben.id, true);
+			await DaltaliaAPI.setAssistantFolderName("folder-work", "Work");
+			await DaltaliaAPI.setAssistantFolder(ben.id, "folder-work");
+			await Observers.assistants.setReceptionist(ben.id);
+			Observers.assistants.archive(ada.id, true);
+		});
+		Assert.Equal(ben.id, await ChatSession.Main(program, () => Observers.assistants.receptionistId));
+		Assert.Equal([ben.id], await ChatSession.Main(program, () => Observers.assistants.assistants.Select(a => a.id).ToList()));
+
+		// What the server now holds, as the next launch loads it.
+		await ChatSession.Until(async () => (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchArchivedAssistants(done))).Any(a => a.id == ada.id));
+		var loaded = Assert.Single(await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)));
+		Assert.Equal(("Benjamin", true, "folder-work"), (loaded.name, loaded.isPinned, loaded.folderId));
+		await program.RunAsync(() => Observers.user.refreshUser());
+		Assert.Equal("Work", await ChatSession.Main(program, () => Observers.user.user!.raw.assistantFolders["folder-work"]));
+	}
+}
