@@ -45,6 +45,8 @@ public sealed class ProgramFixture : IDisposable
 		// The runtime keeps the command line the host gave it; the program reads its launch arguments from there.
 		typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static)!
 			.SetValue(null, new[] { "IxvoTia", "-newData", "-newDataAccountURL", accountsURL, "-newDataAIURL", aiURL, "-newDataCallsURL", callsURL });
+		// The toolkit's file pickers, registered before the host as LinuxHost does (Uno keeps the first registration).
+		typeof(AEApplication).Assembly.GetType("Acheron.FilePickers")!.GetMethod("register", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
 		new Thread(() => {
 			try { HostBuilder.UseX11(UnoPlatformHostBuilder.Create().App(() => new TestApp())).Build().Run(); }
 			catch (Exception e) { TestApp.Ready.TrySetException(e); }

@@ -96,9 +96,28 @@ public static class GtkThread
 		}
 		catch (Exception e)
 		{
-			// A failed load or type lookup means GTK stays unavailable for the process.
-			Log.print("GtkThread: no GTK: " + e.Message);
-			return false;
+			// Without the browser (its package is not served for Uno 7) GTK gets a thread of its own.
+			Log.print("GtkThread: no browser to start GTK: " + e.Message);
+			return startOwnLoop();
 		}
 	});
+
+	static bool startOwnLoop()
+	{
+		// The served Gtk# (3.1.2) imports the Windows names of the GNOME libraries: "libgtk-3-0.dll" is libgtk-3.so.0.
+		foreach (var binding in new[] { "glib", "gio", "gdk", "gtk", "atk", "pango", "cairo" }.Select(name => Assembly.Load(name + "-sharp")))
+			System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(binding, (name, assembly, path) =>
+				System.Text.RegularExpressions.Regex.Match(name, @"^(lib.+)-(\d+)\.dll$") is { Success: true } match
+				&& System.Runtime.InteropServices.NativeLibrary.TryLoad($"{match.Groups[1]}.so.{match.Groups[2]}", out var handle) ? handle : IntPtr.Zero);
+		var ready = new TaskCompletionSource<bool>();
+		new System.Threading.Thread(() =>
+		{
+			string[] args = [];
+			try { if (!Gtk.Application.InitCheck("Acheron", ref args)) { ready.TrySetResult(false); return; } }
+			catch (Exception e) { Log.print("GtkThread: no GTK: " + e.Message); ready.TrySetResult(false); return; }
+			ready.TrySetResult(true);
+			Gtk.Application.Run();
+		}) { IsBackground = true, Name = "GTK" }.Start();
+		return ready.Task.GetAwaiter().GetResult();
+	}
 }
