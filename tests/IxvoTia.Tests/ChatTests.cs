@@ -15,7 +15,8 @@ public class ChatTests(ProgramFixture program)
 		await program.RunAsync(() => chat.controller.sendMessage(assistant.id, "What is the capital of France?"));
 		await ChatSession.Until(program, () => Observers.messages.trailing(assistant.id).Any(m => m.role == "assistant"));
 		var thread = await ChatSession.Main(program, () => Observers.messages.trailing(assistant.id));
-		Assert.Contains(thread, m => m.role == "user" && m.message == "What is the capital of France?");
+		// The pending bubble gave way to the server's row: one user message, not two.
+		Assert.Single(thread, m => m.role == "user" && m.message == "What is the capital of France?");
 		Assert.NotEmpty(thread.First(m => m.role == "assistant").message);
 	}
 }
