@@ -69,3 +69,33 @@ public class ChatSendGateTests(ProgramFixture program)
 		Assert.False(await ChatSession.Main(program, () => Observers.usageWarning.chatOut));
 	}
 }
+
+[Collection("Program")]
+public class ChatDeliveryTests(ProgramFixture program)
+{
+	const string phone = "+14155552011";
+
+	[Fact]
+	public async Task TurnTheAssistantRefusedIsRetriedUntilDelivered()
+	{
+		var dashboard = await ChatSession.Boot(program, phone);
+		var assistant = await ChatSession.NewAssistant(program, "Patience");
+		var chat = dashboard.chatViewController!;
+		bool replied() => Observers.messages.trailing(assistant.id).Any(m => m.role == "assistant");
+
+		// The message row is stored; before the outbox hands the turn to the assistant (after its short debounce),
+		// the account runs dry, so the ai service refuses the turn.
+		await program.RunAsync(async () => {
+			await chat.controller.sendMessage(assistant.id, "Are you there?");
+			await program.Test("billing", new { phoneNumber = phone, credits = 0 });
+		});
+		await Task.Delay(TimeSpan.FromSeconds(3));
+		await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
+		Assert.False(await ChatSession.Main(program, replied));
+
+		// Credits are back: the outbox's retry delivers the same turn, and the reply arrives.
+		await program.Test("billing", new { phoneNumber = phone, credits = 10 });
+		await ChatSession.Until(program, replied);
+		Assert.Single((await ChatSession.ServerMessages(program, assistant.id)).Where(m => m.role == "assistant"));
+	}
+}
