@@ -7,7 +7,7 @@ namespace IxvoTia.Tests;
 public class MessageActionTests(ProgramFixture program)
 {
 	[Fact]
-	public async Task ReactionReplyAndCardChoiceReachTheAssistant()
+	public async Task ReactionReplyMentionAndCardChoiceReachTheAssistant()
 	{
 		var dashboard = await ChatSession.Boot(program, "+14155552004");
 		var assistant = await ChatSession.NewAssistant(program, "Cleo");
@@ -24,6 +24,16 @@ public class MessageActionTests(ProgramFixture program)
 		// A reply names the message it answers.
 		await program.RunAsync(async () => { chat.controller.onReply(answer); await chat.controller.sendMessage(assistant.id, "Make it one."); });
 		Assert.Equal(answer.raw.id, (await ChatSession.ServerMessages(program, assistant.id)).Single(m => m.message == "Make it one.").replyToId);
+
+		// A contact picked from the @ mention list completes the name in the composer and goes out with the message.
+		var jo = new Contact(new ContactStruct { id = "contact-jo", userId = Firebase.userId, name = "Jo Smith", phoneNo = "+14155550199",
+			body = new ContactBody(), createdAt = new Date(), updatedAt = new Date() });
+		await program.RunAsync(async () => {
+			chat.controller.inputMessage = "Invite @jo";
+			chat.controller.insertContactMention(jo);
+			await chat.controller.sendMessage(assistant.id);
+		});
+		Assert.Contains(await ChatSession.ServerMessages(program, assistant.id), m => m.message == "Invite @Jo Smith");
 
 		// A card button's choice goes to the assistant, which answers it.
 		await program.RunAsync(() => chat.controller.handleCardAction(new MessageCardSelection("card-lunch", "yes", "Yes, book it"), assistant.id));
