@@ -612,7 +612,8 @@ public static class ShareVideoExporter
             exporter = operation;
             operation.Progress = ( _, percent )
                 => DispatchQueue.main.async( () => progressHandler?.Invoke( percent / 100 ) );
-            TranscodeFailureReason failure = await operation;
+            // Uno awaits only its own async operations, so the render's task is awaited directly.
+            TranscodeFailureReason failure = await ( ( ProgressOperation<TranscodeFailureReason, double> )operation ).task;
             if ( exporter == operation ) exporter = null;
             if ( failure != TranscodeFailureReason.None ) throw new ExportException( ExportError.exportFailed );
 

@@ -487,16 +487,22 @@ public static class Tests {
 			}
 			case "incomingCall": {
 				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
-				// (or already over, with `status`).
+				// (or already over, with `status`), with an optional `transcript` and `recording`.
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				var user = Data.user(account.uid);
 				var callId = State.uuid();
+				var body = new JsonObject { ["transcript"] = r.copy("transcript"), ["provider"] = new JsonObject {
+					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } };
+				if (r.str("recording") is { } wav) {
+					// The call's recording (base64 WAV), kept in Storage as the call service records it.
+					body["recording"] = $"{account.uid}/recordings/{callId}.wav";
+					State.blobs[J.str(body["recording"])] = new Blob(Convert.FromBase64String(wav), "audio/wav", account.uid);
+				}
 				return Data.upsert("conversation", account.uid, new JsonObject {
 					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
 					["providers_id"] = callId, ["status"] = r.str("status") ?? "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
 					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject {
-						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+					["body"] = body,
 				}).DeepClone();
 			}
 			case "scheduleCall": {

@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using System.Reflection;
 using Acheron;
 using Windows.Storage;
 using Xunit;
@@ -151,5 +152,54 @@ public class CallTests(ProgramFixture program)
 		await sync();
 		Assert.Empty(Observers.schedules.schedules);
 		Assert.True(list.controller.isEmpty);
+	}
+
+	/// A mono 16 kHz WAV of a 440 Hz tone.
+	static byte[] tone(double seconds)
+	{
+		var samples = (int)(16000 * seconds);
+		using var wav = new MemoryStream();
+		using var w = new BinaryWriter(wav);
+		w.Write("RIFF"u8); w.Write(36 + samples * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+		w.Write(16000); w.Write(32000); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples * 2);
+		for (var i = 0; i < samples; i++) w.Write((short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 16000)));
+		w.Flush();
+		return wav.ToArray();
+	}
+
+	/// The fixture starts the Uno host without the program's LinuxHost.run, which points LibVLCSharp at the system's
+	/// libvlc.so.5 (the media probes the clip export uses); this does that part once.
+	static readonly Lazy<bool> vlc = new(() => {
+		typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost").GetMethod("findVLC", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		return true;
+	});
+
+	[Fact]
+	public async Task SharedCallBecomesAnMp4ClipOfTheRecording()
+	{
+		_ = vlc.Value;
+		const string phone = "+14155557005";
+		await signedUp(phone);
+		await program.Test("incomingCall", new {
+			phoneNumber = phone, from = "+14155550166", status = "ended", recording = Convert.ToBase64String(tone(3)),
+			transcript = new object[] {
+				new { role = "assistant", text = "Hello, this is Ada.", timeRange = new[] { 0.0, 1.5 } },
+				new { role = "user", text = "Hi Ada, a table for two please.", timeRange = new[] { 1.5, 3.0 } },
+			},
+		});
+		await sync();
+
+		ShareViewController share = null;
+		await program.RunAsync(() => { share = new ShareViewController(Observers.calls.calls.Single().raw); share.loadViewIfNeeded(); });
+		await until(() => share.controller.videoURL != null || share.errorLabel.text?.Length > 0, 120);
+		Assert.Null(share.errorLabel.text);
+
+		var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
+			["-v", "error", "-show_entries", "stream=codec_type,width,height:format=duration", "-of", "json", share.controller.videoURL.LocalPath]) { RedirectStandardOutput = true });
+		var info = JsonNode.Parse(await probe.StandardOutput.ReadToEndAsync());
+		var streams = info["streams"].AsArray();
+		Assert.Contains(streams, s => (string)s["codec_type"] == "video" && (int)s["width"] == 1080 && (int)s["height"] == 1920);
+		Assert.Contains(streams, s => (string)s["codec_type"] == "audio");
+		Assert.InRange(double.Parse((string)info["format"]["duration"], System.Globalization.CultureInfo.InvariantCulture), 2.5, 3.5);
 	}
 }
