@@ -96,7 +96,7 @@ public class CallAnsweringController {
 				// The isDialing check stops the queue if cancelDialing ran during the delay.
 				DispatchQueue.main.asyncAfter(0.4, () => { if (isDialing) dial(remaining, promptForCode); });
 			});
-			if (Uri.TryCreate("tel://" + Uri.EscapeDataString(star), UriKind.Absolute, out var uri))
+			if (Uri.TryCreate("tel:" + Uri.EscapeDataString(star), UriKind.Absolute, out var uri))
 				ApplicationDaltalia.openDaltalia(uri);
 			else
 				isDialing = false;

@@ -513,6 +513,11 @@ public static class Tests {
 					["message"] = r.str("message"), ["body"] = new JsonObject { ["toPhoneNo"] = r.str("to") },
 				}).DeepClone();
 			}
+			case "user": {
+				// The account's user row as the server keeps it (settings, permissions, numbers).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.user(account.uid).DeepClone();
+			}
 			case "calls": {
 				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");

@@ -202,4 +202,43 @@ public class CallTests(ProgramFixture program)
 		Assert.Contains(streams, s => (string)s["codec_type"] == "audio");
 		Assert.InRange(double.Parse((string)info["format"]["duration"], System.Globalization.CultureInfo.InvariantCulture), 2.5, 3.5);
 	}
+
+	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
+	sealed class AnsweringScreen : CallAnsweringUI
+	{
+		public readonly List<string> codes = [];
+		public bool wizard;
+		public void refreshSelection() { }
+		public void presentSetupWizard(Action onFinished) => wizard = true;
+		public void presentCallAnsweringTest() { }
+		public void presentDialCodePrompt(ForwardingDialPrompt prompt, Action<bool> onContinue) { codes.Add(prompt.code); onContinue(true); }
+		public void presentCarrierSelection(string carrierName, Action<string> onSelected) => onSelected(carrierName);
+		public void presentCarrierForwardingInstructions(AnsweringMode mode, Action onDismiss = null) => onDismiss?.Invoke();
+		public void presentAnswerAllWarning(Action onContinue) => onContinue();
+		public void presentCarrierNote(string message, Action onNext, Action onCancel) => onNext();
+		public void presentGoogleFiVerification(Action onNext, Action onCancel) => onNext();
+		public void showLoading(string message) { }
+		public void hideLoading(Action completion) => completion();
+		public void presentError(string title, string message) => throw new InvalidOperationException(message);
+	}
+
+	[Fact]
+	public async Task AnsweringMissedCallsDialsTheCarrierCodeAndSetsTheMode()
+	{
+		const string phone = "+14155557006";
+		await signedUp(phone);
+		await program.OnMain<bool>(done => DaltaliaAPI.setCarrierName("Verizon Wireless", () => Observers.user.refreshUser(() => done(true)), () => done(false)));
+		var screen = new AnsweringScreen();
+		var controller = new CallAnsweringController { vc = screen };
+		var uris = await opened(() => program.RunAsync(() => controller.onMissedTapped()));
+		// The user comes back from the dialer.
+		await program.RunAsync(() => NotificationCenter.post(ApplicationLifecycle.didBecomeActive, null));
+		await until(() => screen.wizard);
+
+		var number = Observers.user.voip_number[2..];
+		Assert.Equal(["*71" + number], screen.codes);
+		Assert.Equal(["tel:" + Uri.EscapeDataString("*71" + number)], uris);
+		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
+		Assert.Equal("missed", (string)(await program.Test("user", new { phoneNumber = phone }))["body"]["permissions"]["call_answering_mode"]);
+	}
 }
