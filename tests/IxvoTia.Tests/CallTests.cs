@@ -28,11 +28,16 @@ public class CallTests(ProgramFixture program)
 	/// One poll of the program's sync loop, answered once the observers took the changes.
 	Task sync() => program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
 
-	static async Task until(Func<bool> condition, int seconds = 15)
+	static Task until(Func<bool> condition, int seconds = 15) => until(() => Task.FromResult(condition()), seconds);
+
+	static async Task until(Func<Task<bool>> condition, int seconds = 15)
 	{
-		for (var end = DateTime.UtcNow.AddSeconds(seconds); !condition(); await Task.Delay(100))
+		for (var end = DateTime.UtcNow.AddSeconds(seconds); !await condition(); await Task.Delay(100))
 			if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
 	}
+
+	/// The user row on the stand-in server.
+	Task<JsonNode> serverUser(string phone) => program.Test("user", new { phoneNumber = phone });
 
 	[Fact]
 	public async Task InAppCallConnectsToTheRoomAndEnds()
@@ -239,6 +244,33 @@ public class CallTests(ProgramFixture program)
 		Assert.Equal(["*71" + number], screen.codes);
 		Assert.Equal(["tel:" + Uri.EscapeDataString("*71" + number)], uris);
 		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
-		Assert.Equal("missed", (string)(await program.Test("user", new { phoneNumber = phone }))["body"]["permissions"]["call_answering_mode"]);
+		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
+	}
+
+	static T field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+	[Fact]
+	public async Task CallerIdIsVerifiedByTheCodeSpokenOnTheCall()
+	{
+		const string phone = "+14155557007";
+		await signedUp(phone);
+		var verified = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+		VerifyCallerIdViewController sheet = null;
+		await program.RunAsync(() => {
+			var root = new AEViewController();
+			program.window.rootViewController = root;
+			sheet = VerifyCallerIdViewController.sheet(root);
+			sheet.onVerified = verified.SetResult;
+			root.present(sheet, false);
+			field<AEButton>(sheet, "startButton").sendActions();
+		});
+		await until(() => field<Label>(sheet, "codeLabel").text?.Length == 6);
+
+		// The verifying phone call, where the user types the code shown.
+		await program.Test("phoneCall", new { code = field<Label>(sheet, "codeLabel").text });
+		await verified.Task.WaitAsync(TimeSpan.FromSeconds(30));
+		Assert.NotNull((await serverUser(phone))["number_verified_at"]);
+		var again = await program.OnMain<CallerIdVerification>(done => DaltaliaAPI.validatePhoneNumberForOutbound("Call Tester", phone, done, () => done(null)));
+		Assert.IsType<CallerIdVerification.AlreadyVerified>(again);
 	}
 }
