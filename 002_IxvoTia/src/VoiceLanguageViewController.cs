@@ -9,10 +9,10 @@ using Microsoft.UI.Xaml;
 namespace IxvoTia;
 
 public class VoiceLanguageViewController : DMViewController, AETableViewDataSource, AETableViewDelegate {
-    public readonly VoiceLanguageController controller;
+    public readonly VoiceLanguageController controller = new();
     public AssistantStruct assistant;
     public readonly Action<string> onAssistantVoiceChosen;
-    public readonly AETableView tableView;
+    public readonly AETableView tableView = new AETableView(AETableView.Style.insetGrouped);
     public bool isUsingPersonalVoice, isUsingPremiumVoice;
     public string premiumSex, premiumEthnicity;
     public string tempSex, tempEthnicity, tempLanguage, selectedCustomVoice;

@@ -273,4 +273,35 @@ public class CallTests(ProgramFixture program)
 		var again = await program.OnMain<CallerIdVerification>(done => DaltaliaAPI.validatePhoneNumberForOutbound("Call Tester", phone, done, () => done(null)));
 		Assert.IsType<CallerIdVerification.AlreadyVerified>(again);
 	}
+
+	[Fact]
+	public async Task CallSettingsAreStoredOnTheServer()
+	{
+		const string phone = "+14155557008";
+		await signedUp(phone);
+		await program.RunAsync(async () => {
+			var calls = new CallsViewController();
+			var navigation = new AENavigationController(calls);
+			program.window.rootViewController = navigation;
+			calls.loadViewIfNeeded();
+			((SettingsCell)calls.cell(calls.tableView, new IndexPath(2, 0))).onToggled(true);   // record calls
+			((SettingsCell)calls.cell(calls.tableView, new IndexPath(3, 0))).onToggled(false);  // no voicemail
+			calls.didSelectRow(calls.tableView, new IndexPath(6, 0));                            // hold music
+			((CallAudioViewController)navigation.topViewController).pick(CallAudioChoice.off);
+
+			var voices = new VoiceLanguageViewController(Observers.assistants.receptionist.raw, _ => { });
+			voices.loadViewIfNeeded();
+			(voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = ("female", "British", "French");
+			voices.controller.onApplyChangesTapped();
+
+			Assert.False((await DaltaliaAPI.fetchCallContext()).compaction.on);
+			Assert.True((await DaltaliaAPI.setContextCompaction(true, 8000)).compaction.on);
+		});
+
+		await until(async () => {
+			var settings = (await serverUser(phone))["body"]["settings"];
+			return (bool?)settings["recording"] == true && (bool?)settings["voicemail"] == false && (string)settings["holdMusic"]?["mode"] == "off"
+				&& (string)settings["voice"] == "female British" && (string)settings["agentLanguage"] == "fr" && (bool?)settings["contextCompaction"]?["on"] == true;
+		});
+	}
 }
