@@ -304,4 +304,23 @@ public class CallTests(ProgramFixture program)
 				&& (string)settings["voice"] == "female British" && (string)settings["agentLanguage"] == "fr" && (bool?)settings["contextCompaction"]?["on"] == true;
 		});
 	}
+
+	[Fact]
+	public async Task RecordedVoiceBecomesAVoiceClone()
+	{
+		await signedUp("+14155557009");
+		var recording = Path.Combine(Path.GetTempPath(), $"voice-{Guid.NewGuid()}.wav");
+		File.WriteAllBytes(recording, tone(5));
+		var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+		await program.RunAsync(() => {
+			var confirm = new ConfirmVoiceViewController { recordedURL = recording, selectedLanguage = "Spanish", onComplete = created.SetResult };
+			confirm.loadViewIfNeeded();
+			confirm.controller.onCheckboxTapped();
+			confirm.controller.onSubmitTapped();
+		});
+		Assert.Equal("Call Tester", await created.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+		await sync();
+		var clone = Assert.Single(Observers.voices.voices, voice => voice.raw.name == "Call Tester");
+		Assert.NotNull(clone.raw.providerId);
+	}
 }
