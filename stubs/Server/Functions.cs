@@ -246,7 +246,7 @@ public static class Functions {
 			case "introduce-daltalia/recording": {
 				var path = r.str("audioPath") ?? "";
 				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
-				var recording = new JsonObject { ["path"] = path, ["transcript"] = "", ["durationSeconds"] = duration(blob) };
+				var recording = new JsonObject { ["path"] = path, ["transcript"] = transcript(blob), ["durationSeconds"] = duration(blob) };
 				introductionSet(r, (JsonObject)recording.DeepClone());
 				return new JsonObject { ["recording"] = recording };
 			}
@@ -394,6 +394,23 @@ public static class Functions {
 		if (recording != null) preference["mode"] = "custom";
 		J.set(Data.body(row), path, preference);
 		Data.touch(row);
+	}
+
+	/// What is said in a recording (16 kHz mono WAV), as the service transcribes an introduction: by the CMU PocketSphinx
+	/// recogniser (`pocketsphinx_continuous`, Debian package pocketsphinx); empty where the tool is missing or hears nothing.
+	static string transcript(Blob blob) {
+		var file = Path.GetTempFileName();
+		try {
+			File.WriteAllBytes(file, blob.bytes);
+			using var tool = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pocketsphinx_continuous", ["-infile", file, "-logfn", "/dev/null"]) { RedirectStandardOutput = true });
+			var text = tool.StandardOutput.ReadToEnd();
+			tool.WaitForExit();
+			return string.Join(" ", text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+		} catch (System.ComponentModel.Win32Exception) {
+			return "";
+		} finally {
+			File.Delete(file);
+		}
 	}
 
 	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).

@@ -172,17 +172,9 @@ public class CallTests(ProgramFixture program)
 		return wav.ToArray();
 	}
 
-	/// The fixture starts the Uno host without the program's LinuxHost.run, which points LibVLCSharp at the system's
-	/// libvlc.so.5 (the media probes the clip export uses); this does that part once.
-	static readonly Lazy<bool> vlc = new(() => {
-		typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost").GetMethod("findVLC", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-		return true;
-	});
-
 	[Fact]
 	public async Task SharedCallBecomesAnMp4ClipOfTheRecording()
 	{
-		_ = vlc.Value;
 		const string phone = "+14155557005";
 		await signedUp(phone);
 		await program.Test("incomingCall", new {
@@ -322,5 +314,50 @@ public class CallTests(ProgramFixture program)
 		await sync();
 		var clone = Assert.Single(Observers.voices.voices, voice => voice.raw.name == "Call Tester");
 		Assert.NotNull(clone.raw.providerId);
+	}
+
+	/// A 16 kHz mono WAV of the text spoken (espeak-ng, resampled by ffmpeg).
+	static string spoken(string text)
+	{
+		var file = Path.Combine(Path.GetTempPath(), $"spoken-{Guid.NewGuid()}");
+		System.Diagnostics.Process.Start("espeak-ng", ["-w", file + ".raw.wav", text]).WaitForExit();
+		System.Diagnostics.Process.Start("ffmpeg", ["-loglevel", "error", "-y", "-i", file + ".raw.wav", "-ar", "16000", "-ac", "1", file + ".wav"]).WaitForExit();
+		return file + ".wav";
+	}
+
+	static void set(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
+
+	[Fact]
+	public async Task IntroductionsAreSetPerAudienceWithARecordedIntro()
+	{
+		const string phone = "+14155557010";
+		await signedUp(phone);
+		var saved = new TaskCompletionSource<IntroductionRecordingValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+		var take = spoken("Hello, you have reached Ada. I answer calls for my owner.");
+		await program.RunAsync(() => {
+			var introductions = new IntroduceMitraViewController();
+			var navigation = new AENavigationController(introductions);
+			program.window.rootViewController = navigation;
+			introductions.loadViewIfNeeded();
+			introductions.controller.onDefaultToggled(true);
+			new IntroductionRuleController(IntroductionAudience.unknownCallers).select(IntroductionMode.off);
+
+			// A take of the unknown callers' own introduction (no microphone here: a recorded file).
+			var recorder = new IntroRecordingViewController(IntroductionScope.unknownCallers, saved.SetResult);
+			navigation.pushViewController(recorder, false);
+			set(recorder, "recordedURL", take);
+			set(recorder, "recordedDuration", 3.0);
+			set(recorder, "didDetectVoice", true);
+			recorder.GetType().GetMethod("updateUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(recorder, null);
+			field<AEButton>(recorder, "saveButton").sendActions();
+		});
+		var recording = await saved.Task.WaitAsync(TimeSpan.FromSeconds(30));
+		Assert.NotEmpty(recording.transcript);
+
+		await until(async () => {
+			var settings = (await serverUser(phone))["body"]["settings"];
+			return (bool?)settings["introduceDaltalia"] == true && (string)settings["unknownIntroduction"]?["mode"] == "custom"
+				&& (string)settings["unknownIntroduction"]?["path"] == recording.path;
+		});
 	}
 }

@@ -45,6 +45,9 @@ public sealed class ProgramFixture : IDisposable
 		// The runtime keeps the command line the host gave it; the program reads its launch arguments from there.
 		typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static)!
 			.SetValue(null, new[] { "IxvoTia", "-newData", "-newDataAccountURL", accountsURL, "-newDataAIURL", aiURL, "-newDataCallsURL", callsURL });
+		// The program's LinuxHost.run points LibVLCSharp at the system's libvlc.so.5 before any media is probed or played;
+		// the host below starts without LinuxHost.run, so that step runs here.
+		typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost")!.GetMethod("findVLC", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
 		new Thread(() => {
 			try { HostBuilder.UseX11(UnoPlatformHostBuilder.Create().App(() => new TestApp())).Build().Run(); }
 			catch (Exception e) { TestApp.Ready.TrySetException(e); }
