@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using System.Reflection;
 using Acheron;
 using Windows.Storage;
 using Xunit;
@@ -27,11 +28,16 @@ public class CallTests(ProgramFixture program)
 	/// One poll of the program's sync loop, answered once the observers took the changes.
 	Task sync() => program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
 
-	static async Task until(Func<bool> condition, int seconds = 15)
+	static Task until(Func<bool> condition, int seconds = 15) => until(() => Task.FromResult(condition()), seconds);
+
+	static async Task until(Func<Task<bool>> condition, int seconds = 15)
 	{
-		for (var end = DateTime.UtcNow.AddSeconds(seconds); !condition(); await Task.Delay(100))
+		for (var end = DateTime.UtcNow.AddSeconds(seconds); !await condition(); await Task.Delay(100))
 			if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
 	}
+
+	/// The user row on the stand-in server.
+	Task<JsonNode> serverUser(string phone) => program.Test("user", new { phoneNumber = phone });
 
 	[Fact]
 	public async Task InAppCallConnectsToTheRoomAndEnds()
@@ -151,5 +157,207 @@ public class CallTests(ProgramFixture program)
 		await sync();
 		Assert.Empty(Observers.schedules.schedules);
 		Assert.True(list.controller.isEmpty);
+	}
+
+	/// A mono 16 kHz WAV of a 440 Hz tone.
+	static byte[] tone(double seconds)
+	{
+		var samples = (int)(16000 * seconds);
+		using var wav = new MemoryStream();
+		using var w = new BinaryWriter(wav);
+		w.Write("RIFF"u8); w.Write(36 + samples * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+		w.Write(16000); w.Write(32000); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples * 2);
+		for (var i = 0; i < samples; i++) w.Write((short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 16000)));
+		w.Flush();
+		return wav.ToArray();
+	}
+
+	[Fact]
+	public async Task SharedCallBecomesAnMp4ClipOfTheRecording()
+	{
+		const string phone = "+14155557005";
+		await signedUp(phone);
+		await program.Test("incomingCall", new {
+			phoneNumber = phone, from = "+14155550166", status = "ended", recording = Convert.ToBase64String(tone(3)),
+			transcript = new object[] {
+				new { role = "assistant", text = "Hello, this is Ada.", timeRange = new[] { 0.0, 1.5 } },
+				new { role = "user", text = "Hi Ada, a table for two please.", timeRange = new[] { 1.5, 3.0 } },
+			},
+		});
+		await sync();
+
+		ShareViewController share = null;
+		await program.RunAsync(() => { share = new ShareViewController(Observers.calls.calls.Single().raw); share.loadViewIfNeeded(); });
+		await until(() => share.controller.videoURL != null || share.errorLabel.text?.Length > 0, 120);
+		Assert.Null(share.errorLabel.text);
+
+		var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
+			["-v", "error", "-show_entries", "stream=codec_type,width,height:format=duration", "-of", "json", share.controller.videoURL.LocalPath]) { RedirectStandardOutput = true });
+		var info = JsonNode.Parse(await probe.StandardOutput.ReadToEndAsync());
+		var streams = info["streams"].AsArray();
+		Assert.Contains(streams, s => (string)s["codec_type"] == "video" && (int)s["width"] == 1080 && (int)s["height"] == 1920);
+		Assert.Contains(streams, s => (string)s["codec_type"] == "audio");
+		Assert.InRange(double.Parse((string)info["format"]["duration"], System.Globalization.CultureInfo.InvariantCulture), 2.5, 3.5);
+	}
+
+	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
+	sealed class AnsweringScreen : CallAnsweringUI
+	{
+		public readonly List<string> codes = [];
+		public bool wizard;
+		public void refreshSelection() { }
+		public void presentSetupWizard(Action onFinished) => wizard = true;
+		public void presentCallAnsweringTest() { }
+		public void presentDialCodePrompt(ForwardingDialPrompt prompt, Action<bool> onContinue) { codes.Add(prompt.code); onContinue(true); }
+		public void presentCarrierSelection(string carrierName, Action<string> onSelected) => onSelected(carrierName);
+		public void presentCarrierForwardingInstructions(AnsweringMode mode, Action onDismiss = null) => onDismiss?.Invoke();
+		public void presentAnswerAllWarning(Action onContinue) => onContinue();
+		public void presentCarrierNote(string message, Action onNext, Action onCancel) => onNext();
+		public void presentGoogleFiVerification(Action onNext, Action onCancel) => onNext();
+		public void showLoading(string message) { }
+		public void hideLoading(Action completion) => completion();
+		public void presentError(string title, string message) => throw new InvalidOperationException(message);
+	}
+
+	[Fact]
+	public async Task AnsweringMissedCallsDialsTheCarrierCodeAndSetsTheMode()
+	{
+		const string phone = "+14155557006";
+		await signedUp(phone);
+		await program.OnMain<bool>(done => DaltaliaAPI.setCarrierName("Verizon Wireless", () => Observers.user.refreshUser(() => done(true)), () => done(false)));
+		var screen = new AnsweringScreen();
+		var controller = new CallAnsweringController { vc = screen };
+		var uris = await opened(() => program.RunAsync(() => controller.onMissedTapped()));
+		// The user comes back from the dialer.
+		await program.RunAsync(() => NotificationCenter.post(ApplicationLifecycle.didBecomeActive, null));
+		await until(() => screen.wizard);
+
+		var number = Observers.user.voip_number[2..];
+		Assert.Equal(["*71" + number], screen.codes);
+		Assert.Equal(["tel:" + Uri.EscapeDataString("*71" + number)], uris);
+		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
+		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
+	}
+
+	static T field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+	[Fact]
+	public async Task CallerIdIsVerifiedByTheCodeSpokenOnTheCall()
+	{
+		const string phone = "+14155557007";
+		await signedUp(phone);
+		var verified = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+		VerifyCallerIdViewController sheet = null;
+		await program.RunAsync(() => {
+			var root = new AEViewController();
+			program.window.rootViewController = root;
+			sheet = VerifyCallerIdViewController.sheet(root);
+			sheet.onVerified = verified.SetResult;
+			root.present(sheet, false);
+			field<AEButton>(sheet, "startButton").sendActions();
+		});
+		await until(() => field<Label>(sheet, "codeLabel").text?.Length == 6);
+
+		// The verifying phone call, where the user types the code shown.
+		await program.Test("phoneCall", new { code = field<Label>(sheet, "codeLabel").text });
+		await verified.Task.WaitAsync(TimeSpan.FromSeconds(30));
+		Assert.NotNull((await serverUser(phone))["number_verified_at"]);
+		var again = await program.OnMain<CallerIdVerification>(done => DaltaliaAPI.validatePhoneNumberForOutbound("Call Tester", phone, done, () => done(null)));
+		Assert.IsType<CallerIdVerification.AlreadyVerified>(again);
+	}
+
+	[Fact]
+	public async Task CallSettingsAreStoredOnTheServer()
+	{
+		const string phone = "+14155557008";
+		await signedUp(phone);
+		await program.RunAsync(async () => {
+			var calls = new CallsViewController();
+			var navigation = new AENavigationController(calls);
+			program.window.rootViewController = navigation;
+			calls.loadViewIfNeeded();
+			((SettingsCell)calls.cell(calls.tableView, new IndexPath(2, 0))).onToggled(true);   // record calls
+			((SettingsCell)calls.cell(calls.tableView, new IndexPath(3, 0))).onToggled(false);  // no voicemail
+			calls.didSelectRow(calls.tableView, new IndexPath(6, 0));                            // hold music
+			((CallAudioViewController)navigation.topViewController).pick(CallAudioChoice.off);
+
+			var voices = new VoiceLanguageViewController(Observers.assistants.receptionist.raw, _ => { });
+			voices.loadViewIfNeeded();
+			(voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = ("female", "British", "French");
+			voices.controller.onApplyChangesTapped();
+
+			Assert.False((await DaltaliaAPI.fetchCallContext()).compaction.on);
+			Assert.True((await DaltaliaAPI.setContextCompaction(true, 8000)).compaction.on);
+		});
+
+		await until(async () => {
+			var settings = (await serverUser(phone))["body"]["settings"];
+			return (bool?)settings["recording"] == true && (bool?)settings["voicemail"] == false && (string)settings["holdMusic"]?["mode"] == "off"
+				&& (string)settings["voice"] == "female British" && (string)settings["agentLanguage"] == "fr" && (bool?)settings["contextCompaction"]?["on"] == true;
+		});
+	}
+
+	[Fact]
+	public async Task RecordedVoiceBecomesAVoiceClone()
+	{
+		await signedUp("+14155557009");
+		var recording = Path.Combine(Path.GetTempPath(), $"voice-{Guid.NewGuid()}.wav");
+		File.WriteAllBytes(recording, tone(5));
+		var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+		await program.RunAsync(() => {
+			var confirm = new ConfirmVoiceViewController { recordedURL = recording, selectedLanguage = "Spanish", onComplete = created.SetResult };
+			confirm.loadViewIfNeeded();
+			confirm.controller.onCheckboxTapped();
+			confirm.controller.onSubmitTapped();
+		});
+		Assert.Equal("Call Tester", await created.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+		await sync();
+		var clone = Assert.Single(Observers.voices.voices, voice => voice.raw.name == "Call Tester");
+		Assert.NotNull(clone.raw.providerId);
+	}
+
+	/// A 16 kHz mono WAV of the text spoken (espeak-ng, resampled by ffmpeg).
+	static string spoken(string text)
+	{
+		var file = Path.Combine(Path.GetTempPath(), $"spoken-{Guid.NewGuid()}");
+		System.Diagnostics.Process.Start("espeak-ng", ["-w", file + ".raw.wav", text]).WaitForExit();
+		System.Diagnostics.Process.Start("ffmpeg", ["-loglevel", "error", "-y", "-i", file + ".raw.wav", "-ar", "16000", "-ac", "1", file + ".wav"]).WaitForExit();
+		return file + ".wav";
+	}
+
+	static void set(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
+
+	[Fact]
+	public async Task IntroductionsAreSetPerAudienceWithARecordedIntro()
+	{
+		const string phone = "+14155557010";
+		await signedUp(phone);
+		var saved = new TaskCompletionSource<IntroductionRecordingValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+		var take = spoken("Hello, you have reached Ada. I answer calls for my owner.");
+		await program.RunAsync(() => {
+			var introductions = new IntroduceMitraViewController();
+			var navigation = new AENavigationController(introductions);
+			program.window.rootViewController = navigation;
+			introductions.loadViewIfNeeded();
+			introductions.controller.onDefaultToggled(true);
+			new IntroductionRuleController(IntroductionAudience.unknownCallers).select(IntroductionMode.off);
+
+			// A take of the unknown callers' own introduction (no microphone here: a recorded file).
+			var recorder = new IntroRecordingViewController(IntroductionScope.unknownCallers, saved.SetResult);
+			navigation.pushViewController(recorder, false);
+			set(recorder, "recordedURL", take);
+			set(recorder, "recordedDuration", 3.0);
+			set(recorder, "didDetectVoice", true);
+			recorder.GetType().GetMethod("updateUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(recorder, null);
+			field<AEButton>(recorder, "saveButton").sendActions();
+		});
+		var recording = await saved.Task.WaitAsync(TimeSpan.FromSeconds(30));
+		Assert.NotEmpty(recording.transcript);
+
+		await until(async () => {
+			var settings = (await serverUser(phone))["body"]["settings"];
+			return (bool?)settings["introduceDaltalia"] == true && (string)settings["unknownIntroduction"]?["mode"] == "custom"
+				&& (string)settings["unknownIntroduction"]?["path"] == recording.path;
+		});
 	}
 }

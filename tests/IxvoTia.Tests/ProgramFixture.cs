@@ -54,6 +54,9 @@ public sealed class ProgramFixture : IDisposable
 			.SetValue(null, new[] { "IxvoTia", "-newData", "-newDataAccountURL", accountsURL, "-newDataAIURL", aiURL, "-newDataCallsURL", callsURL });
 		// The toolkit's file pickers, registered before the host as LinuxHost does (Uno keeps the first registration).
 		typeof(AEApplication).Assembly.GetType("Acheron.FilePickers")!.GetMethod("register", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
+		// The program's LinuxHost.run points LibVLCSharp at the system's libvlc.so.5 before any media is probed or played;
+		// the host below starts without LinuxHost.run, so that step runs here.
+		typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost")!.GetMethod("findVLC", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
 		new Thread(() => {
 			try { HostBuilder.UseX11(UnoPlatformHostBuilder.Create().App(() => new TestApp())).Build().Run(); }
 			catch (Exception e) { TestApp.Ready.TrySetException(e); }
