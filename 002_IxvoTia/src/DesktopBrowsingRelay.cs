@@ -132,10 +132,9 @@ public class DesktopBrowsingRelay
 		// A missing token ends the session like any other failure, so run retries it with backoff.
 		var token = await Firebase.idToken () ?? throw new InvalidOperationException ("signed out");
 		var url = new UriBuilder (Config.aiServiceURLString + "/browser/desktop-tunnel");
-		// The service URL's http scheme maps to ws and anything else to wss; the port is reset so
-		// the scheme's default is used.
+		// The service URL's http scheme maps to ws and anything else to wss; its port is kept (a
+		// default port stays the default, as ws and wss share http's and https's).
 		url.Scheme = url.Scheme == "http" ? "ws" : "wss";
-		url.Port = -1;
 		var task = new System.Net.WebSockets.ClientWebSocket ();
 		task.Options.SetRequestHeader ("Authorization", "Bearer " + token);
 		Log.print ("Connecting relay to " + url.Host);

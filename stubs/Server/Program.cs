@@ -27,6 +27,8 @@ builder.WebHost.ConfigureKestrel(kestrel => {
 var app = builder.Build();
 app.MapPost("/firebase/storage/upload", (Delegate)Storage.upload);
 app.MapGet("/firebase/storage/o", Storage.download);
+app.UseWebSockets();
+app.Map("/browser/desktop-tunnel", Browser.tunnel);
 app.Map("/{**path}", Api.handle);
 Console.WriteLine($"IxvoTia stand-in server on {(cert != null ? "https" : "http")}://127.0.0.1 ports {port("accounts", 18130)} (accounts), {port("ai", 18131)} (ai), {port("calls", 18132)} (calls)");
 app.Run();
@@ -97,7 +99,9 @@ namespace StandIn {
 			if (path.StartsWith("billing/")) return Billing.route(r, path["billing/".Length..]);
 			if (path.StartsWith("connectors/telegram/") || path.StartsWith("connectors/whatsapp/")) return Links.route(r, path);
 			if (path == "connectors" || path.StartsWith("connectors/")) return Connectors.route(r, path);
+			if (path is "test/browserTask" or "test/relay" or "test/relayFrames") return Browser.test(r, path["test/".Length..]);
 			if (path.StartsWith("test/")) return Tests.route(r, path["test/".Length..]);
+			if (path == "browser/task") return Browser.task(r);
 			return Functions.route(r, path);
 		}
 	}
