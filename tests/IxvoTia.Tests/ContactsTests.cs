@@ -59,4 +59,31 @@ public class ContactsTests(ProgramFixture program)
 			Assert.True(road.blocked);
 		});
 	}
+
+	[Fact]
+	public async Task DeletedGroupLeavesTheServerAndChangesMadeElsewhereArriveThroughTheDelta()
+	{
+		await program.SignUp("+14155552802", "Contact Cleaner");
+		var ids = new Dictionary<string, string>();
+		foreach (var (name, phone) in new[] { ("Ada", "+14155559101"), ("Bob", "+14155559102"), ("Cy", "+14155559103") })
+			ids[name] = (string)(await Accounts.Insert("contact", new() { ["name"] = name, ["phone_no"] = phone, ["body"] = new Dictionary<string, object>() }))["id"];
+		await program.RunAsync(() => Observers.contacts.initialLoad(all => Observers.contacts.loadObserveds(all)));
+		await program.Until(() => Observers.contacts.contacts.Count == 3);
+
+		await program.RunAsync(() => new ContactsController().onDeleteContactGroup(Observers.contacts.group(Observers.contacts.contact("+14155559101"))));
+		await program.Until(() => Observers.contacts.contact("+14155559101") == null);
+		for (var i = 0; i < 50 && (await Accounts.All("contact")).Count != 2; i++) await Task.Delay(100);
+		Assert.Equal(2, (await Accounts.All("contact")).Count);
+
+		// Another device deletes Bob and renames Cy; the delta brings both.
+		await new DataWrapper().rows("device/contact/deleteByPhone", new() { ["phoneNo"] = "+14155559102" });
+		await new DataWrapper().rows("device/contact/update", new() { ["id"] = ids["Cy"], ["fields"] = new Dictionary<string, object> { ["name"] = "Cy Young" } });
+		Daltalia.deltaPoller.start();
+		try {
+			await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
+			await program.Until(() => Observers.contacts.contacts.Select(c => c.name).SequenceEqual(["Cy Young"]));
+		} finally {
+			Daltalia.deltaPoller.stop();
+		}
+	}
 }
