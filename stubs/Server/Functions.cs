@@ -189,13 +189,33 @@ public static class Functions {
 				};
 			}
 			case "memory/transfer": {
-				var target = Data.find("assistant", r.uid, r.str("assistant_id"));
-				var items = r.body["items"] as JsonArray ?? new JsonArray();
+				// to_assistant: from the user's shared memory (or source_assistant_id) to assistant_id; to_shared: back. An
+				// item names a source document by memory_id or title, with the lines to take (none given: all of them).
+				var assistant = Data.find("assistant", r.uid, r.str("assistant_id"));
+				var other = r.str("source_assistant_id") is { } sourceId ? Data.find("assistant", r.uid, sourceId) : Data.user(r.uid);
+				var (target, source) = r.str("direction") == "to_shared" ? (Data.user(r.uid), assistant) : (assistant, other);
+				var docs = (J.get(source, ["body", "memory"]) as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
 				var memory = J.get(target, ["body", "memory"]) as JsonArray ?? new JsonArray();
-				foreach (var item in items) memory.Add(item?.DeepClone());
+				var count = 0;
+				foreach (var item in (r.body["items"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()) {
+					var title = J.str(item["memory_title"]) ?? J.str(item["memoryTitle"]);
+					var doc = docs.FirstOrDefault(d => J.str(item["memory_id"]) is { } id ? J.str(d["id"]) == id : (J.str(d["memoryTitle"]) ?? J.str(d["memory_title"])) == title);
+					if (doc == null) continue;
+					var lines = item["memories"] is JsonArray given ? J.strings(given) : J.strings(doc["memories"]);
+					memory.Add(new JsonObject { ["memoryTitle"] = title, ["memories"] = new JsonArray(lines.Select(line => (JsonNode)line).ToArray()) });
+					count++;
+					if (r.str("mode") == "move") {
+						doc["memories"] = J.list((doc["memories"] as JsonArray ?? new()).Where(line => !lines.Contains(J.str(line))));
+						if (((JsonArray)doc["memories"]).Count == 0) docs.Remove(doc);
+					}
+				}
 				Data.body(target)["memory"] = memory.DeepClone();
 				Data.touch(target);
-				return new JsonObject { ["changed"] = items.Count > 0, ["transferred_count"] = items.Count };
+				if (r.str("mode") == "move") {
+					Data.body(source)["memory"] = J.list(docs);
+					Data.touch(source);
+				}
+				return new JsonObject { ["changed"] = count > 0, ["transferred_count"] = count };
 			}
 			case "updateRunningUserMemory": return forget(r);
 			case "schedule/edit": {

@@ -14,7 +14,7 @@ public class MemoriesTests(ProgramFixture program)
 		typeof(MemoriesViewController).GetMethod("sendMemoryInstruction", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(vc, [text]);
 
 	[Fact]
-	public async Task MemoryToldOnTheScreenShowsAndForgettingItRemovesItOnTheServer()
+	public async Task MemoryToldOnTheScreenShowsIsForgottenAndMovedToAnAssistantOnTheServer()
 	{
 		await program.SignUp("+14155552901", "Memory Owner");
 		await program.RunAsync(() => Observers.appStore.loadEntitlements());
@@ -31,6 +31,17 @@ public class MemoriesTests(ProgramFixture program)
 		for (var i = 0; i < 50 && (memory == null || memory.Contains("green tea")); i++, await Task.Delay(100)) memory = await userMemory();
 		Assert.DoesNotContain("green tea", memory);
 		Assert.Contains("Allergic to peanuts", memory);
+
+		// Move what is left to an assistant (the screen's Move to menu).
+		var chefId = (string)(await Accounts.Insert("assistant", new() { ["name"] = "Chef", ["body"] = new Dictionary<string, object>() }))["id"];
+		await program.RunAsync(() => Observers.assistants.initialLoad(all => Observers.assistants.loadObserveds(all)));
+		await program.Until(() => Observers.assistants.assistant(chefId) != null);
+		await program.RunAsync(() => typeof(MemoriesViewController).GetMethod("transfer", BindingFlags.NonPublic | BindingFlags.Instance)!
+			.Invoke(vc, [MemoryTransferSupport.items(vc.memoryGroups), MemoryTransferMode.move, Observers.assistants.assistant(chefId)]));
+		await program.Until(() => !vc.memoryGroups.SelectMany(g => g.memories).Any());
+		var chef = (await Accounts.All("assistant")).Cast<Dictionary<string, object>>().Single(a => (string)a["id"] == chefId);
+		Assert.Contains("Allergic to peanuts", Acheron.JSON.stringify(chef["body"], false));
+		Assert.DoesNotContain("peanuts", await userMemory());
 	}
 
 	[Fact]
