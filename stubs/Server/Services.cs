@@ -120,6 +120,11 @@ public static class Connectors {
 	static JsonObject find(Req r, string id) =>
 		State.connections.TryGetValue(id ?? "", out var c) && J.str(c["user_id"]) == r.uid ? c : throw new Fail(404, "connector_not_found");
 
+	static JsonNode mcpItem(JsonObject c) => new JsonObject {
+		["provider"] = J.str(c["provider"]), ["kind"] = "mcp", ["displayName"] = J.str(c["name"]), ["serverUrl"] = J.str(c["serverUrl"]),
+		["authFlow"] = "oauth_redirect", ["connection"] = pub(c),
+	};
+
 	static void change(JsonObject c, string status) {
 		c["status"] = status;
 		c["generation"] = ((int.TryParse(J.str(c["generation"]), out var generation) ? generation : 0) + 1).ToString();
@@ -147,7 +152,7 @@ public static class Connectors {
 					["connectors"] = new JsonArray(catalog.Select(entry => (JsonNode)new JsonObject {
 						["provider"] = entry.provider, ["authFlow"] = entry.flow,
 						["connections"] = J.list(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == entry.provider).Select(pub)),
-					}).ToArray()),
+					}).Concat(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["kind"]) == "mcp").Select(mcpItem)).ToArray()),
 					["deviceApps"] = new JsonArray(),
 				};
 			}
@@ -161,6 +166,22 @@ public static class Connectors {
 					["toolReads"] = "always", ["toolWrites"] = "ask", ["providerWriteAccess"] = "needs_authorization", ["createdAt"] = now, ["updatedAt"] = now,
 				};
 				return authorization(r, c);
+			}
+			case "connectors/mcp/connect": {
+				// A custom MCP server: with an API key it is usable at once; without one its OAuth sign-in starts.
+				if (!Uri.TryCreate(r.str("url"), UriKind.Absolute, out var url) || url.Scheme != "https") throw new Fail(400, "invalid_url");
+				var id = State.uuid();
+				var now = State.now();
+				var keyed = (r.str("api_key") ?? "").Length > 0;
+				var c = State.connections[id] = new JsonObject {
+					["id"] = id, ["user_id"] = r.uid, ["provider"] = "mcp_" + id[..8], ["kind"] = "mcp", ["name"] = r.str("name"), ["serverUrl"] = url.ToString(),
+					["status"] = keyed ? "connected" : "pending", ["generation"] = "1", ["accountLabel"] = url.Host,
+					["toolReads"] = "always", ["toolWrites"] = "ask", ["createdAt"] = now, ["updatedAt"] = now,
+				};
+				if (keyed) return new JsonObject { ["connector"] = mcpItem(c) };
+				var start = authorization(r, c);
+				start["connector"] = mcpItem(c);
+				return start;
 			}
 			case "connectors/reconnect": case "connectors/write-access": {
 				var c = find(r, r.str("connector_id"));

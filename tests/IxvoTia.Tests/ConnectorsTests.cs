@@ -20,7 +20,7 @@ public class ConnectorsTests(ProgramFixture program)
 	}
 
 	[Fact]
-	public async Task OAuthAndApiKeyConnectorsLinkAndTakeTheirPermissions()
+	public async Task OAuthApiKeyAndMcpConnectorsLinkAndTakeTheirPermissions()
 	{
 		await program.SignUp("+14155553101", "Connector Owner");
 		var catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
@@ -41,7 +41,17 @@ public class ConnectorsTests(ProgramFixture program)
 		var keyed = await program.OnMain<ConnectorConnection>(done => ConnectorAPI.submitAPIKey(granola.authorization, "grn_live_abcd1234", ConnectorGranolaKeyScope.personal, done, reason => throw new Exception(reason)));
 		Assert.Equal(ConnectorStatus.connected, keyed.status);
 
+		// MCP: a custom server added by its address, set up by hand with its key on the Add MCP screen.
+		var mcp = await program.OnMain<ConnectorCatalogItem>(done => {
+			var screen = new AddMcpViewController { onSaved = done };
+			_ = screen.view;
+			screen.showManual();
+			screen.controller.save("Team tools", "https://mcp.team.example/mcp", "mcp-key-1", "", "");
+		});
+		Assert.True(mcp.isCustomMcp && mcp.isConnected);
+
 		catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
+		Assert.Contains(catalog, item => item.isCustomMcp && item.isConnected && item.serverUrl == "https://mcp.team.example/mcp");
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.github).isConnected);
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.granola).isConnected);
 		Assert.Equal(ConnectorPermission.never, catalog.Single(item => item.provider == ConnectorProvider.github).connection.toolWrites);
