@@ -78,12 +78,13 @@ public class ContactsTests(ProgramFixture program)
 		// Another device deletes Bob and renames Cy; the delta brings both.
 		await new DataWrapper().rows("device/contact/deleteByPhone", new() { ["phoneNo"] = "+14155559102" });
 		await new DataWrapper().rows("device/contact/update", new() { ["id"] = ids["Cy"], ["fields"] = new Dictionary<string, object> { ["name"] = "Cy Young" } });
+		var wasRunning = Daltalia.deltaPoller.running;
 		Daltalia.deltaPoller.start();
 		try {
 			await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
 			await program.Until(() => Observers.contacts.contacts.Select(c => c.name).SequenceEqual(["Cy Young"]));
 		} finally {
-			Daltalia.deltaPoller.stop();
+			if (!wasRunning) Daltalia.deltaPoller.stop();
 		}
 	}
 }
