@@ -26,7 +26,7 @@ public static class Functions {
 				J.set(Data.body(user), ["referral", "referredAt"], State.now());
 				Data.touch(user);
 				// Recorded only: no referral grants a paid state here (only a test's own /test/billing call does).
-				return new JsonObject { ["redeemed"] = true };
+				return new JsonObject { ["applied"] = true };
 			}
 			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
 			case "syncData": return Data.sync(r);
