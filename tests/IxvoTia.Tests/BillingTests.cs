@@ -50,9 +50,9 @@ public class BillingTests(ProgramFixture program)
 
 		await Reload();
 		Assert.True(Observers.appStore.isAccessPaused);
-		var presenter = new AEViewController();
+		AEViewController presenter = null;
 		await program.RunAsync(() => {
-			program.window.rootViewController = presenter;
+			program.window.rootViewController = presenter = new AEViewController();
 			Assert.True(PaywallViewController.refuseIfAccessPaused(presenter));
 		});
 		var paywall = Assert.IsType<PaywallViewController>(presenter.presentedViewController);

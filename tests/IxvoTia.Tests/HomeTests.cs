@@ -26,8 +26,8 @@ public class HomeTests(ProgramFixture program)
 			assistant_id = Guid.NewGuid().ToString(), name = "Call the dentist", status = "open", body = new { docketDate = DateTime.Now.ToString("yyyy-MM-dd") } } }))["id"];
 		await program.LoadAccount();
 
-		var home = new HomeViewController();
-		await program.RunAsync(() => program.window.rootViewController = home);
+		HomeViewController home = null;
+		await program.RunAsync(() => program.window.rootViewController = home = new HomeViewController());
 		var serverIdentity = "server:" + cardId.ToUpperInvariant();
 		Assert.Contains(serverIdentity, home.visibleCardIdentities);
 		Assert.Contains("docket", home.visibleCardIdentities);
@@ -45,8 +45,8 @@ public class HomeTests(ProgramFixture program)
 	public async Task OnlyTheIntroductionStepCanBeSkippedAndSkippingMarksItDone()
 	{
 		await program.OnboardedAccount(checklistPhone);
-		var home = new HomeViewController();
-		await program.RunAsync(() => program.window.rootViewController = home);
+		HomeViewController home = null;
+		await program.RunAsync(() => program.window.rootViewController = home = new HomeViewController());
 		var face = (SetupChecklistFace)card(home, "setupChecklist").face;
 		AEButton button(string title) => face.Children.OfType<AEButton>().Single(b => b.title == title.localized);
 		async Task<JsonNode> setup() => (await program.Rows("user/rows")).AsArray().Single()!["body"]!["setup"];

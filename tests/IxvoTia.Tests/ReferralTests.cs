@@ -27,8 +27,8 @@ public class ReferralTests(ProgramFixture program)
 
 	async Task<ReferralViewController> showReferrals()
 	{
-		var screen = new ReferralViewController();
-		await program.RunAsync(() => program.window.rootViewController = screen);
+		ReferralViewController screen = null;
+		await program.RunAsync(() => program.window.rootViewController = screen = new ReferralViewController());
 		Assert.True(await AccountSteps.Eventually(() => Task.FromResult((Observers.userDefaults.myReferralCode ?? "").Length > 0)));
 		return screen;
 	}
