@@ -8,7 +8,8 @@ namespace IxvoTia.Tests;
 public class BillingTests(ProgramFixture program)
 {
 	// One account per test, so no billing state carries over from another test.
-	const string phone = "+14155550351", pausedPhone = "+14155550352", tiersPhone = "+14155550353", usagePhone = "+14155550354", hostsPhone = "+14155550355";
+	const string phone = "+14155550351", pausedPhone = "+14155550352", tiersPhone = "+14155550353", usagePhone = "+14155550354", hostsPhone = "+14155550355",
+		planPhone = "+14155550356", subscriberPhone = "+14155550357", topUpPhone = "+14155550358";
 	static long inDays(double days) => DateTimeOffset.UtcNow.AddDays(days).ToUnixTimeSeconds();
 
 	Task Billing(object state) => program.Test("billing", state);
@@ -142,5 +143,79 @@ public class BillingTests(ProgramFixture program)
 		Assert.Equal("", File.ReadAllText(launched));
 		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(await checkout("https://billing.stripe.com/p/session/x"));
 		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(File.ReadAllText(launched) == "xdg-open https://billing.stripe.com/p/session/x\n")));
+	}
+
+	[Fact]
+	public async Task SubscribersAreNeverSoldASecondPlan()
+	{
+		var launched = AccountSteps.FakeDesktopApps();
+		await program.OnboardedAccount(subscriberPhone);
+		async Task<AppStoreObserver.PurchaseResult> subscribeAgain(string provider)
+		{
+			await Billing(new { phoneNumber = subscriberPhone, provider, tier = "pro", plan = "proMonthly", periodEnd = inDays(20) });
+			await Reload();
+			AppStoreObserver.PurchaseResult result = null;
+			await program.RunAsync(async () => result = await Observers.appStore.subscribeTo(SubscriptionPlan.premierMonthly));
+			return result;
+		}
+
+		// Billed through Apple: no Stripe page at all. Billed through Stripe: the subscription's portal, not a checkout.
+		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(await subscribeAgain("apple"));
+		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(await subscribeAgain("stripe"));
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(File.ReadAllText(launched).StartsWith("xdg-open https://billing.stripe.com/"))));
+		Assert.DoesNotContain("checkout.stripe.com", File.ReadAllText(launched));
+	}
+
+	[Fact]
+	public async Task OnboardingPlanLetsAFreeAccountOnOnlyWhileItsTrialIsAvailable()
+	{
+		await program.OnboardedAccount(planPhone);
+		async Task<(OnboardingPlanController plan, Func<bool> finished)> showPlan()
+		{
+			await program.LoadAccount(); // a fresh store: the plan screen's load ends with the catalog
+			var finished = false;
+			var plan = new OnboardingPlanController { onComplete = () => finished = true };
+			await program.RunAsync(() => plan.load());
+			Assert.True(await AccountSteps.Eventually(() => Task.FromResult(Observers.appStore.productsLoaded)));
+			return (plan, () => finished);
+		}
+
+		await Billing(new { phoneNumber = planPhone, freeTrial = "expired" });
+		var (used, usedFinished) = await showPlan();
+		await program.RunAsync(() => used.continueFree());
+		Assert.False(usedFinished());
+		// Paying (the checkout finishing) lets the user on.
+		await Billing(new { phoneNumber = planPhone, provider = "stripe", tier = "pro", periodEnd = inDays(30) });
+		await Reload();
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(usedFinished())));
+
+		await Billing(new { phoneNumber = planPhone, provider = (string)null, tier = (string)null, freeTrial = (string)null });
+		var (fresh, freshFinished) = await showPlan();
+		Assert.False(freshFinished());
+		await program.RunAsync(() => fresh.continueFree());
+		Assert.True(freshFinished());
+	}
+
+	[Fact]
+	public async Task AddTimeSendsAFreeAccountToThePaywallAndASubscriberToTheTopUp()
+	{
+		await program.OnboardedAccount(topUpPhone);
+		await Billing(new { phoneNumber = topUpPhone, credits = 0 });
+		async Task<AEViewController> addTime()
+		{
+			HomeViewController home = null;
+			await program.RunAsync(async () => {
+				await Observers.appStore.loadEntitlements();
+				program.window.rootViewController = home = new HomeViewController();
+				var minutes = Enumerable.Range(0, home.numberOfRows(home.tableView, 0)).Select(i => ((Card)home.cell(home.tableView, new IndexPath(0, i))).face).OfType<MinutesFace>().Single();
+				minutes.upgradeButton.sendActions();
+			});
+			return home.presentedViewController;
+		}
+
+		Assert.IsType<PaywallViewController>(await addTime());
+		await Billing(new { phoneNumber = topUpPhone, provider = "google", tier = "pro" });
+		Assert.True(Assert.IsType<CreditTopUpPopupViewController>(await addTime()).outOfCredits);
+		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 }
