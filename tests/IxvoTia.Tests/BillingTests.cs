@@ -23,9 +23,11 @@ public class BillingTests(ProgramFixture program)
 		Assert.False(Observers.appStore.isPaidSubscriber);
 		Assert.Equal(0, Observers.appStore.monthlyAllotment);
 
-		AppStoreObserver.PurchaseResult result = null;
-		await program.RunAsync(async () => result = await Observers.appStore.subscribeTo(SubscriptionPlan.proMonthly));
-		Assert.IsType<AppStoreObserver.PurchaseResult.Cancelled>(result); // the checkout page opened; the outcome comes later
+		// Settings > Subscription: the paywall with Pro monthly chosen, and its Subscribe button.
+		PaywallViewController paywall = null;
+		await program.RunAsync(() => program.window.rootViewController = paywall = new PaywallViewController());
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(Observers.appStore.productsLoaded)));
+		await program.RunAsync(() => paywall.subscribeButton.sendActions());
 		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(File.ReadAllText(launched).StartsWith("xdg-open https://checkout.stripe.com/"))));
 
 		// The user pays in the browser; the program's poll after the checkout picks the plan up.
@@ -35,6 +37,8 @@ public class BillingTests(ProgramFixture program)
 		Assert.Equal(300, Observers.appStore.monthlyAllotment);
 		Assert.Equal("Pro", Observers.appStore.currentTierName);
 		Assert.True(Observers.appStore.canManageSubscription);
+		Assert.True(await AccountSteps.Eventually(() => Task.FromResult(paywall.subscribeButton.title == "Manage Subscription".localized)));
+		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 
 	[Fact]
