@@ -85,7 +85,7 @@ public static class GtkThread
 	{
 		try
 		{
-			var type = Assembly.Load("Uno.UI.WebView.Skia.X11")
+			var type = Assembly.Load("Uno.UI.WebView.X11")
 				.GetType("Uno.UI.WebView.Skia.X11.X11NativeWebView", throwOnError: true)!;
 
 			// Its static constructor initialises GTK the first time it runs and never throws; the private `_initException` is how the browser reports that it could not.

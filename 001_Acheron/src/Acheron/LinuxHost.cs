@@ -102,7 +102,7 @@ static class LinuxHost
                 libraries[Enum.Parse(enumType, "Webkit")] = webkit;
 
             // Names ending in .so are resolved to their versioned library.
-            NativeLibrary.SetDllImportResolver(Assembly.Load("Uno.UI.WebView.Skia.X11"), (name, _, _) =>
+            NativeLibrary.SetDllImportResolver(Assembly.Load("Uno.UI.WebView.X11"), (name, _, _) =>
                 name.EndsWith(".so") && NativeLibrary.TryLoad(name + ".0", out var handle)
                     ? handle
                     : IntPtr.Zero);
@@ -130,7 +130,7 @@ static class LinuxHost
 
             // The shared player is created by reflection so its VLC player can be reached
             // for video frames, demuxer choice and end of media.
-            var playerType = Assembly.Load("Uno.UI.MediaPlayer.Skia.X11")
+            var playerType = Assembly.Load("Uno.UI.MediaPlayer.X11")
                 .GetType("Uno.UI.MediaPlayer.Skia.X11.SharedMediaPlayerExtension", true)!;
             var vlcPlayer = playerType.GetProperty("VlcPlayer", BindingFlags.Instance | BindingFlags.NonPublic)!;
             var library0 = playerType.GetField("_vlc", BindingFlags.Static | BindingFlags.NonPublic)!;
@@ -197,7 +197,7 @@ static class LinuxHost
     // The Svg, Lottie and WebView extensions are registered from their assembly attributes.
     static void registerExtensions()
     {
-        foreach (var name in new[] { "Uno.UI.Svg", "Uno.UI.Lottie", "Uno.UI.WebView.Skia.X11" })
+        foreach (var name in new[] { "Uno.UI.Svg", "Uno.UI.Lottie", "Uno.UI.WebView.X11" })
         {
             try
             {

@@ -109,7 +109,7 @@ public static class X11 {
 	/// native always returns null.
 	/// </summary>
 	private static readonly System.Reflection.MethodInfo? hostForWindow =
-		Type.GetType("Uno.WinUI.Runtime.Skia.X11.X11XamlRootHost, Uno.UI.Runtime.Skia.X11")?.GetMethod("GetHostFromWindow",
+		Type.GetType("Uno.UI.Runtime.X11.X11XamlRootHost, Uno.UI.Runtime.X11")?.GetMethod("GetHostFromWindow",
 			System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
 
 	private static nint open() {
