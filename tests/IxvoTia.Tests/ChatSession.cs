@@ -15,6 +15,7 @@ public static class ChatSession
 		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phoneNumber, "Tess Tester", "en", done, error => throw new Exception(error.ToString())));
 		await program.RunAsync(() => {
 			Daltalia.createWindowIfNeeded(program.window);
+			// The open assistant of an earlier test's account is not this account's.
 			Daltalia.currentAssistantId = null;
 			// The program signed in on an earlier launch (its first launch drops a Firebase session it finds).
 			UserDefaults.standard.@set(true, "hasLaunchedBefore");
@@ -22,12 +23,16 @@ public static class ChatSession
 			EmailVerificationSheetViewController.markSatisfiedThisLaunch();
 			Daltalia.restartBoot();
 		});
-		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); } catch {
-			var boot = typeof(Daltalia).GetField("boot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null);
-			var text = string.Join(", ", boot!.GetType().GetFields().Where(f => f.FieldType == typeof(Pebble)).Select(f => f.Name + "=" + ((Pebble)f.GetValue(boot)!).state));
-			throw new Exception(text + " user=" + Observers.user.userId + " uid=" + uid);
-		}
+		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); }
+		catch (Exception timeout) { throw new Exception("boot stopped: " + await Main(program, bootState), timeout); }
 		return await Main(program, () => Daltalia.dashboardController!);
+	}
+
+	/// <summary>Each step of the program's boot with its state, for a boot that never reached the dashboard.</summary>
+	static string bootState()
+	{
+		var boot = typeof(Daltalia).GetField("boot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+		return string.Join(", ", boot.GetType().GetFields().Where(f => f.FieldType == typeof(Pebble)).Select(f => $"{f.Name}={((Pebble)f.GetValue(boot)!).state}"));
 	}
 
 	/// <summary>Creates an assistant the way the sidebar's New Assistant sheet does, and makes it the receptionist.</summary>
