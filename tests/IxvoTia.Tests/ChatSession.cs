@@ -19,8 +19,10 @@ public static class ChatSession
 			Daltalia.currentAssistantId = null;
 			// The program signed in on an earlier launch (its first launch drops a Firebase session it finds).
 			UserDefaults.standard.@set(true, "hasLaunchedBefore");
-			// The once-a-launch e-mail verification sheet was seen and closed (it would cover the chat).
+			// The once-a-launch e-mail verification sheet was seen and closed, and "how did you hear about us" was
+			// answered in onboarding (either would cover the chat).
 			EmailVerificationSheetViewController.markSatisfiedThisLaunch();
+			HeardAboutSheetViewController.markAnswered();
 			Daltalia.restartBoot();
 		});
 		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); }

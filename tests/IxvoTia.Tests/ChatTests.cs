@@ -43,10 +43,13 @@ public class ChatSendGateTests(ProgramFixture program)
 		Assert.True(await ChatSession.Main(program, () => ChatSession.Find<PaywallViewController>(dashboard)?.accessPaused == true));
 		Assert.False(await onServer("locked"));
 
-		// Now the program knows it is paused: it refuses before asking the server, even one that would take the message.
+		// Now the program knows it is paused: it refuses a message or a card's answer before asking the server, even one
+		// that would take it.
 		await program.Test("billing", new { phoneNumber = phone, credits = 5 });
 		await send("paused");
 		Assert.False(await onServer("paused"));
+		await program.RunAsync(() => chat.controller.handleCardAction(new MessageCardSelection("card-gate", "yes", "Yes please"), assistant.id));
+		Assert.False(await onServer("Yes please"));
 
 		// A subscriber out of usage: usage_exhausted marks chat as out and shows the out-of-usage alert.
 		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "proMonthly",
