@@ -26,7 +26,7 @@ public static class Functions {
 				J.set(Data.body(user), ["referral", "referredAt"], State.now());
 				Data.touch(user);
 				// Recorded only: no referral grants a paid state here (only a test's own /test/billing call does).
-				return new JsonObject { ["redeemed"] = true };
+				return new JsonObject { ["applied"] = true };
 			}
 			case "validateReferralCode": return new JsonObject { ["valid"] = referrer(r.str("code")) != null };
 			case "syncData": return Data.sync(r);
@@ -189,13 +189,33 @@ public static class Functions {
 				};
 			}
 			case "memory/transfer": {
-				var target = Data.find("assistant", r.uid, r.str("assistant_id"));
-				var items = r.body["items"] as JsonArray ?? new JsonArray();
+				// to_assistant: from the user's shared memory (or source_assistant_id) to assistant_id; to_shared: back. An
+				// item names a source document by memory_id or title, with the lines to take (none given: all of them).
+				var assistant = Data.find("assistant", r.uid, r.str("assistant_id"));
+				var other = r.str("source_assistant_id") is { } sourceId ? Data.find("assistant", r.uid, sourceId) : Data.user(r.uid);
+				var (target, source) = r.str("direction") == "to_shared" ? (Data.user(r.uid), assistant) : (assistant, other);
+				var docs = (J.get(source, ["body", "memory"]) as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
 				var memory = J.get(target, ["body", "memory"]) as JsonArray ?? new JsonArray();
-				foreach (var item in items) memory.Add(item?.DeepClone());
+				var count = 0;
+				foreach (var item in (r.body["items"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()) {
+					var title = J.str(item["memory_title"]) ?? J.str(item["memoryTitle"]);
+					var doc = docs.FirstOrDefault(d => J.str(item["memory_id"]) is { } id ? J.str(d["id"]) == id : (J.str(d["memoryTitle"]) ?? J.str(d["memory_title"])) == title);
+					if (doc == null) continue;
+					var lines = item["memories"] is JsonArray given ? J.strings(given) : J.strings(doc["memories"]);
+					memory.Add(new JsonObject { ["memoryTitle"] = title, ["memories"] = new JsonArray(lines.Select(line => (JsonNode)line).ToArray()) });
+					count++;
+					if (r.str("mode") == "move") {
+						doc["memories"] = J.list((doc["memories"] as JsonArray ?? new()).Where(line => !lines.Contains(J.str(line))));
+						if (((JsonArray)doc["memories"]).Count == 0) docs.Remove(doc);
+					}
+				}
 				Data.body(target)["memory"] = memory.DeepClone();
 				Data.touch(target);
-				return new JsonObject { ["changed"] = items.Count > 0, ["transferred_count"] = items.Count };
+				if (r.str("mode") == "move") {
+					Data.body(source)["memory"] = J.list(docs);
+					Data.touch(source);
+				}
+				return new JsonObject { ["changed"] = count > 0, ["transferred_count"] = count };
 			}
 			case "updateRunningUserMemory": return forget(r);
 			case "schedule/edit": {
@@ -246,7 +266,7 @@ public static class Functions {
 			case "introduce-daltalia/recording": {
 				var path = r.str("audioPath") ?? "";
 				if (!State.blobs.TryGetValue(path, out var blob)) throw new Fail(404, "audio_not_found");
-				var recording = new JsonObject { ["path"] = path, ["transcript"] = "", ["durationSeconds"] = duration(blob) };
+				var recording = new JsonObject { ["path"] = path, ["transcript"] = transcript(blob), ["durationSeconds"] = duration(blob) };
 				introductionSet(r, (JsonObject)recording.DeepClone());
 				return new JsonObject { ["recording"] = recording };
 			}
@@ -287,7 +307,7 @@ public static class Functions {
 	static JsonObject referrer(string code) =>
 		code == null ? null : State.rows("user").FirstOrDefault(row => Data.alive(row) && J.str(J.get(row, ["body", "referral", "code"])) == code.Trim().ToUpperInvariant());
 
-	/// onboardUser: the account's user row, with the free tier's 120 credits and its own number.
+	/// onboardUser: the account's user row, with the free tier's 120 credits and its own number, and its first assistant.
 	static JsonNode onboard(Req r) {
 		var uid = r.uid;
 		var phone = r.str("phoneNumber") ?? State.accounts.GetValueOrDefault(uid)?.phoneNumber;
@@ -309,6 +329,8 @@ public static class Functions {
 		// A new account is made with its receptionist, the assistant that answers the user's calls and texts.
 		if (existing == null) row["receptionist_assistant_id"] = J.str(Data.upsert("assistant", uid, new JsonObject { ["name"] = "Daltalia" })["id"]);
 		Data.upsert("user", uid, row);
+		// The account's first assistant, its receptionist, which onboarding then names (fetchAssistants page 0).
+		if (!Data.live("assistant", uid).Any()) Data.upsert("assistant", uid, new JsonObject { ["name"] = "", ["archived"] = false });
 		var doc = State.userDoc(uid);
 		doc["name"] = r.str("user_name");
 		doc["phone_number"] = phone;
@@ -356,7 +378,7 @@ public static class Functions {
 
 	static JsonObject assistantSays(string uid, string assistantId, string text, JsonObject body) =>
 		Data.upsert("message", uid, new JsonObject {
-			["assistant_id"] = assistantId, ["role"] = "assistant", ["status"] = "sent", ["message"] = text, ["body"] = body,
+			["assistant_id"] = assistantId, ["role"] = "assistant", ["status"] = "completed", ["message"] = text, ["body"] = body,
 		});
 
 	/// The row and body path a memory edit applies to: a contact, an assistant, or the user.
@@ -396,6 +418,23 @@ public static class Functions {
 		if (recording != null) preference["mode"] = "custom";
 		J.set(Data.body(row), path, preference);
 		Data.touch(row);
+	}
+
+	/// What is said in a recording (16 kHz mono WAV), as the service transcribes an introduction: by the CMU PocketSphinx
+	/// recogniser (`pocketsphinx_continuous`, Debian package pocketsphinx); empty where the tool is missing or hears nothing.
+	static string transcript(Blob blob) {
+		var file = Path.GetTempFileName();
+		try {
+			File.WriteAllBytes(file, blob.bytes);
+			using var tool = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pocketsphinx_continuous", ["-infile", file, "-logfn", "/dev/null"]) { RedirectStandardOutput = true });
+			var text = tool.StandardOutput.ReadToEnd();
+			tool.WaitForExit();
+			return string.Join(" ", text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+		} catch (System.ComponentModel.Win32Exception) {
+			return "";
+		} finally {
+			File.Delete(file);
+		}
 	}
 
 	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).

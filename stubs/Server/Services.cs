@@ -121,6 +121,11 @@ public static class Connectors {
 	static JsonObject find(Req r, string id) =>
 		State.connections.TryGetValue(id ?? "", out var c) && J.str(c["user_id"]) == r.uid ? c : throw new Fail(404, "connector_not_found");
 
+	static JsonNode mcpItem(JsonObject c) => new JsonObject {
+		["provider"] = J.str(c["provider"]), ["kind"] = "mcp", ["displayName"] = J.str(c["name"]), ["serverUrl"] = J.str(c["serverUrl"]),
+		["authFlow"] = "oauth_redirect", ["connection"] = pub(c),
+	};
+
 	static void change(JsonObject c, string status) {
 		c["status"] = status;
 		c["generation"] = ((int.TryParse(J.str(c["generation"]), out var generation) ? generation : 0) + 1).ToString();
@@ -148,7 +153,7 @@ public static class Connectors {
 					["connectors"] = new JsonArray(catalog.Select(entry => (JsonNode)new JsonObject {
 						["provider"] = entry.provider, ["authFlow"] = entry.flow,
 						["connections"] = J.list(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == entry.provider).Select(pub)),
-					}).ToArray()),
+					}).Concat(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["kind"]) == "mcp").Select(mcpItem)).ToArray()),
 					["deviceApps"] = new JsonArray(),
 				};
 			}
@@ -162,6 +167,22 @@ public static class Connectors {
 					["toolReads"] = "always", ["toolWrites"] = "ask", ["providerWriteAccess"] = "needs_authorization", ["createdAt"] = now, ["updatedAt"] = now,
 				};
 				return authorization(r, c);
+			}
+			case "connectors/mcp/connect": {
+				// A custom MCP server: with an API key it is usable at once; without one its OAuth sign-in starts.
+				if (!Uri.TryCreate(r.str("url"), UriKind.Absolute, out var url) || url.Scheme != "https") throw new Fail(400, "invalid_url");
+				var id = State.uuid();
+				var now = State.now();
+				var keyed = (r.str("api_key") ?? "").Length > 0;
+				var c = State.connections[id] = new JsonObject {
+					["id"] = id, ["user_id"] = r.uid, ["provider"] = "mcp_" + id[..8], ["kind"] = "mcp", ["name"] = r.str("name"), ["serverUrl"] = url.ToString(),
+					["status"] = keyed ? "connected" : "pending", ["generation"] = "1", ["accountLabel"] = url.Host,
+					["toolReads"] = "always", ["toolWrites"] = "ask", ["createdAt"] = now, ["updatedAt"] = now,
+				};
+				if (keyed) return new JsonObject { ["connector"] = mcpItem(c) };
+				var start = authorization(r, c);
+				start["connector"] = mcpItem(c);
+				return start;
 			}
 			case "connectors/reconnect": case "connectors/write-access": {
 				var c = find(r, r.str("connector_id"));
@@ -488,16 +509,22 @@ public static class Tests {
 			}
 			case "incomingCall": {
 				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
-				// (or already over, with `status`).
+				// (or already over, with `status`), with an optional `transcript` and `recording`.
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				var user = Data.user(account.uid);
 				var callId = State.uuid();
+				var body = new JsonObject { ["transcript"] = r.copy("transcript"), ["provider"] = new JsonObject {
+					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } };
+				if (r.str("recording") is { } wav) {
+					// The call's recording (base64 WAV), kept in Storage as the call service records it.
+					body["recording"] = $"{account.uid}/recordings/{callId}.wav";
+					State.blobs[J.str(body["recording"])] = new Blob(Convert.FromBase64String(wav), "audio/wav", account.uid);
+				}
 				return Data.upsert("conversation", account.uid, new JsonObject {
 					["assistant_id"] = J.str(user["receptionist_assistant_id"]) ?? J.str(Data.live("assistant", account.uid).FirstOrDefault()?["id"]),
 					["providers_id"] = callId, ["status"] = r.str("status") ?? "ongoing", ["direction"] = "inbound", ["from_phone_no"] = r.str("from"),
 					["to_phone_no"] = J.str(user["daltalia_phone_no"]), ["started_at"] = State.now(), ["title"] = "Phone call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject {
-						["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } },
+					["body"] = body,
 				}).DeepClone();
 			}
 			case "scheduleCall": {
@@ -507,6 +534,11 @@ public static class Tests {
 					["assistant_id"] = J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["kind"] = "phone_call", ["due_at"] = r.str("dueAt"),
 					["message"] = r.str("message"), ["body"] = new JsonObject { ["toPhoneNo"] = r.str("to") },
 				}).DeepClone();
+			}
+			case "user": {
+				// The account's user row as the server keeps it (settings, permissions, numbers).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.user(account.uid).DeepClone();
 			}
 			case "calls": {
 				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).

@@ -15,19 +15,26 @@ public static class ChatSession
 		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phoneNumber, "Tess Tester", "en", done, error => throw new Exception(error.ToString())));
 		await program.RunAsync(() => {
 			Daltalia.createWindowIfNeeded(program.window);
+			// The open assistant of an earlier test's account is not this account's.
 			Daltalia.currentAssistantId = null;
 			// The program signed in on an earlier launch (its first launch drops a Firebase session it finds).
 			UserDefaults.standard.@set(true, "hasLaunchedBefore");
-			// The once-a-launch e-mail verification sheet was seen and closed (it would cover the chat).
+			// The once-a-launch e-mail verification sheet was seen and closed, and "how did you hear about us" was
+			// answered in onboarding (either would cover the chat).
 			EmailVerificationSheetViewController.markSatisfiedThisLaunch();
+			HeardAboutSheetViewController.markAnswered();
 			Daltalia.restartBoot();
 		});
-		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); } catch {
-			var boot = typeof(Daltalia).GetField("boot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null);
-			var text = string.Join(", ", boot!.GetType().GetFields().Where(f => f.FieldType == typeof(Pebble)).Select(f => f.Name + "=" + ((Pebble)f.GetValue(boot)!).state));
-			throw new Exception(text + " user=" + Observers.user.userId + " uid=" + uid);
-		}
+		try { await Until(program, () => Daltalia.dashboardController is { } d && Daltalia.window?.rootViewController == d && Observers.user.userId == uid); }
+		catch (Exception timeout) { throw new Exception("boot stopped: " + await Main(program, bootState), timeout); }
 		return await Main(program, () => Daltalia.dashboardController!);
+	}
+
+	/// <summary>Each step of the program's boot with its state, for a boot that never reached the dashboard.</summary>
+	static string bootState()
+	{
+		var boot = typeof(Daltalia).GetField("boot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+		return string.Join(", ", boot.GetType().GetFields().Where(f => f.FieldType == typeof(Pebble)).Select(f => $"{f.Name}={((Pebble)f.GetValue(boot)!).state}"));
 	}
 
 	/// <summary>Creates an assistant the way the sidebar's New Assistant sheet does, and makes it the receptionist.</summary>
