@@ -518,6 +518,18 @@ public static class Tests {
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				return Data.user(account.uid).DeepClone();
 			}
+			case "directive": {
+				// A directive the assistant sends the user's devices (`command`: type, action and its fields, all strings).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("directive", account.uid, new JsonObject {
+					["status"] = "pending", ["device_id"] = r.str("deviceId"), ["body"] = new JsonObject { ["command"] = r.copy("command") },
+				}).DeepClone();
+			}
+			case "directives": {
+				// The directives of an account with the status and response each device reported.
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return J.list(Data.live("directive", account.uid));
+			}
 			case "calls": {
 				// The calls of an account as the phone network saw them, with the controls sent to each (body.controls).
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");

@@ -360,4 +360,36 @@ public class CallTests(ProgramFixture program)
 				&& (string)settings["unknownIntroduction"]?["path"] == recording.path;
 		});
 	}
+
+	[Fact]
+	public async Task WhatsAppBridgeHoldsTheLockAndRefusesACallForAConnectionItDoesNotCarry()
+	{
+		const string phone = "+14155557011";
+		await signedUp(phone);
+		// One Daltalia process per computer carries the bridge: this one holds the lock, a second claimant is refused.
+		if (!DesktopMessaging.shared.isBridge)
+		{
+			// Another Daltalia process on this computer (a developer's, another test run) holds it: claim one in a data home of our own.
+			var home = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("data-home-").FullName);
+			try { Assert.True(DesktopMessaging.shared.isBridge); }
+			finally { Environment.SetEnvironmentVariable("XDG_DATA_HOME", home); }
+		}
+		var lockFile = field<FileStream>(DesktopMessaging.shared, "bridgeLock").Name;
+		Assert.Throws<IOException>(() => new FileStream(lockFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None).Dispose());
+		// The page scripts the WhatsApp host injects are beside the program.
+		foreach (var script in new[] { "MitraCallAudio", "WhatsAppCallAudio", "wppconnect-wa", "WhatsAppBridge", "livekit-client", "MitraCallSeat" })
+			Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "DesktopMessaging", script + ".js")), script);
+
+		// The assistant asks this computer to place a WhatsApp call over a connection it does not carry.
+		var directive = await program.Test("directive", new { phoneNumber = phone, command = new Dictionary<string, string> {
+			["type"] = "desktop_messaging", ["action"] = "call", ["connector_id"] = Guid.NewGuid().ToString(), ["generation"] = "1",
+			["provider"] = "whatsapp", ["expires_at"] = DateTime.UtcNow.AddMinutes(5).ToString("O"), ["arguments"] = "{\"phone\":\"+14155550155\"}",
+		} });
+		await sync();
+		await until(async () => (string)(await program.Test("directives", new { phoneNumber = phone })).AsArray().Single()["status"] == "denied");
+		var row = (await program.Test("directives", new { phoneNumber = phone })).AsArray().Single();
+		Assert.Equal((string)directive["id"], (string)row["id"]);
+		Assert.Contains("expired", row["body"]["response"].ToJsonString());
+	}
 }
