@@ -239,6 +239,12 @@ public class CallTests(ProgramFixture program)
 		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
 	}
 
+	static AEViewController topmost(AEViewController screen)
+	{
+		while (screen.presentedViewController is { } shown) screen = shown;
+		return screen;
+	}
+
 	static T field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
 	[Fact]
@@ -391,5 +397,73 @@ public class CallTests(ProgramFixture program)
 		var row = (await program.Test("directives", new { phoneNumber = phone })).AsArray().Single();
 		Assert.Equal((string)directive["id"], (string)row["id"]);
 		Assert.Contains("expired", row["body"]["response"].ToJsonString());
+	}
+
+	/// Reloads the account's entitlements and credits, as the program does after a billing change.
+	async Task reloadAccess(double credits)
+	{
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		await program.RunAsync(() => Observers.user.refreshCredits());
+		await until(() => Observers.user.creditsLeft == credits);
+	}
+
+	[Fact]
+	public async Task CallsNeedAccessAndCredits()
+	{
+		const string phone = "+14155557012";
+		await signedUp(phone);
+		await program.Test("billing", new { phoneNumber = phone, credits = 0 });
+		await reloadAccess(0);
+		Assert.True(Observers.appStore.isAccessPaused);
+
+		// Unpaid and out of credits: calls and a voice clone are refused with the paywall (each screen stacks on the last).
+		ChatViewController chat = null;
+		await program.RunAsync(() => {
+			chat = new ChatViewController();
+			program.window.rootViewController = chat;
+			chat.loadViewIfNeeded();
+			chat.controller.onAudioCallTapped();
+			Assert.True(Assert.IsType<PaywallViewController>(topmost(chat)).accessPaused);
+			chat.controller.onPhoneCallTapped();
+			var paywall = Assert.IsType<PaywallViewController>(topmost(chat));
+			var confirm = new ConfirmVoiceViewController { recordedURL = Path.GetTempFileName() };
+			paywall.present(confirm, false);
+			confirm.controller.onCheckboxTapped();
+			confirm.controller.onSubmitTapped();
+			Assert.False(confirm.isSubmitting);
+			Assert.IsType<PaywallViewController>(topmost(chat));
+		});
+
+		// A subscriber out of credits is offered a top-up instead, and still no call is placed.
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly", periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
+		await reloadAccess(0);
+		Assert.False(Observers.appStore.isAccessPaused);
+		await program.RunAsync(() => {
+			chat.controller.onAudioCallTapped();
+			Assert.IsType<CreditTopUpPopupViewController>(topmost(chat));
+		});
+		await Task.Delay(500);
+		Assert.False(Observers.voip.isActive);
+		Assert.Empty((await program.Test("calls", new { phoneNumber = phone })).AsArray());
+	}
+
+	[Fact]
+	public async Task HangingUpWhileTheCallIsPlacedEndsItWithoutJoining()
+	{
+		const string phone = "+14155557013";
+		await signedUp(phone);
+		var statuses = new List<LiveKit.Status>();
+		var observer = LiveKit.onStatusChange;
+		LiveKit.onStatusChange = (from, to) => { lock (statuses) statuses.Add(to); observer?.Invoke(from, to); };
+		try
+		{
+			// A double tap on the call button, then the end button before the call is up.
+			await program.RunAsync(() => { Observers.voip.activate(); Observers.voip.activate(); Observers.voip.deactivate(); });
+			await until(async () => (await program.Test("calls", new { phoneNumber = phone })).AsArray().Any(call => (string)call["status"] == "ended"));
+			await until(() => !Observers.voip.isActive && Observers.room.self_call_sid.Length == 0);
+		}
+		finally { LiveKit.onStatusChange = observer; }
+		Assert.Single((await program.Test("calls", new { phoneNumber = phone })).AsArray());
+		Assert.DoesNotContain(LiveKit.Status.connected, statuses);
 	}
 }
