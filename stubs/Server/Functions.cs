@@ -314,7 +314,7 @@ public static class Functions {
 		if (phone == null || !e164.IsMatch(phone)) throw new Fail(400, "unsupported_country");
 		var existing = Data.live("user", uid).FirstOrDefault();
 		var referredBy = referrer(r.str("referralCode"));
-		var code = J.str(J.get(existing, ["body", "referral", "code"])) ?? State.sign(uid)[..8].ToUpperInvariant().Replace('-', 'X').Replace('_', 'Y');
+		var code = J.str(J.get(existing, ["body", "referral", "code"])) ?? "DALTALIA-" + State.sign(uid)[..8].ToUpperInvariant().Replace('-', 'X').Replace('_', 'Y');
 		var row = existing ?? new JsonObject {
 			["credits"] = 120, ["tier"] = null, ["daltalia_phone_no"] = "+1555" + State.digits(7),
 			["referred_by_user_id"] = J.str(referredBy?["id"]), ["number_verified_at"] = null,
