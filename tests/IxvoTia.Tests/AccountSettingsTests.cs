@@ -13,9 +13,7 @@ public class AccountSettingsTests(ProgramFixture program)
 	/// <summary>An onboarded account signed in on this device with its data loaded, as the boot leaves it.</summary>
 	async Task<string> signedIn(string phone, string name)
 	{
-		await program.RunAsync(() => Observers.reset());
-		var uid = await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, name, "en", done, error => throw new Exception(error.ToString())));
+		var uid = await program.SignUp(phone, name);
 		await program.OnMain<bool>(done => {
 			Daltalia.userId = uid;
 			Daltalia.isOnboardingComplete = true;

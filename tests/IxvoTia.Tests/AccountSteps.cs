@@ -11,14 +11,11 @@ static class AccountSteps
 {
 	static readonly HttpClient http = new();
 
-	/// <summary>A fresh sign-in, the server's user row (onboardUser), the observers' initial load and the
+	/// <summary>A new account in a fresh session (ProgramFixture.SignUp), the observers' initial load and the
 	/// entitlements, as the boot does them.</summary>
 	public static async Task<string> OnboardedAccount(this ProgramFixture program, string phoneNumber, string name = "Test User")
 	{
-		await program.RunAsync(() => Observers.reset());
-		var uid = await program.SignIn(phoneNumber);
-		var onboarded = await program.OnMain<string>(done => new AccountWrapper().onboardUser(phoneNumber, name, "en", "", done, error => done("failed: " + error)));
-		if (onboarded != "Success") throw new InvalidOperationException("onboardUser " + onboarded);
+		var uid = await program.SignUp(phoneNumber, name);
 		await program.LoadAccount();
 		return uid;
 	}

@@ -29,13 +29,7 @@ public class BootTests(ProgramFixture program) : IDisposable
 	public async Task BootOfAnOnboardedUserLoadsTheAccountAndShowsTheDashboard()
 	{
 		const string phone = "+14155550111";
-		// A session of its own: what an earlier sign-in left goes, as on a sign-out, and no onboarding is under way.
-		await program.RunAsync(() => {
-			Observers.reset();
-			Observers.userDefaults.currentOnboardingStep = null;
-		});
-		var uid = await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Boot Tester", "en", done, error => throw new Exception(error.ToString())));
+		var uid = await program.SignUp(phone, "Boot Tester");
 		await program.RunAsync(() => Daltalia.userId = uid); // as the sign-in step stores it
 
 		// The program's start: MitraDelegate.launched runs launch, then hands the window over.
@@ -61,11 +55,8 @@ public class BootTests(ProgramFixture program) : IDisposable
 	public async Task BootSignsOutALeftoverSessionAndRetriesAMissingAccountUntilItLoads()
 	{
 		// First launch of an install that finds a Firebase session but no stored user: the session goes, onboarding shows.
-		await program.RunAsync(() => {
-			Observers.reset();
-			Observers.userDefaults.currentOnboardingStep = null;
-			UserDefaults.standard.removeObject("hasLaunchedBefore");
-		});
+		await program.FreshSession();
+		await program.RunAsync(() => UserDefaults.standard.removeObject("hasLaunchedBefore"));
 		await program.SignIn("+14155550112");
 		var first = await boot();
 		await program.Until(() => first.showOnboarding.state == Pebble.State.running);
@@ -93,9 +84,7 @@ public class BootTests(ProgramFixture program) : IDisposable
 	public async Task BootResumesAHalfwayOnboardingAtTheStepStillToDo()
 	{
 		const string phone = "+14155550114";
-		await program.RunAsync(() => Observers.reset());
-		var uid = await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Rita Resume", "en", done, error => throw new Exception(error.ToString())));
+		var uid = await program.SignUp(phone, "Rita Resume");
 		// The program was quit on the caller-ID step before any code was given out.
 		await program.RunAsync(() => {
 			UserDefaults.standard.@set(true, "hasLaunchedBefore");

@@ -13,8 +13,7 @@ public class CallTests(ProgramFixture program)
 	/// Signs up (phone sign-in, onboardUser) and loads the account's data as the boot does.
 	async Task<string> signedUp(string phone)
 	{
-		var uid = await program.SignIn(phone);
-		Assert.NotNull(await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Call Tester", "en", id => done(id ?? ""), _ => done(null))));
+		var uid = await program.SignUp(phone, "Call Tester");
 		await program.OnMain<bool>(done => { Daltalia.deltaPoller.stop(); Observers.reset(); Observers.initialLoad(() => done(true)); });
 		await program.RunAsync(() => { Daltalia.deltaPoller.start(); return Observers.appStore.loadEntitlements(); });
 		// The receptionist, who answers the calls, as the assistant screens make one.

@@ -11,8 +11,7 @@ public static class ChatSession
 {
 	public static async Task<DashboardViewController> Boot(ProgramFixture program, string phoneNumber)
 	{
-		var uid = await program.SignIn(phoneNumber);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phoneNumber, "Tess Tester", "en", done, error => throw new Exception(error.ToString())));
+		var uid = await program.SignUp(phoneNumber, "Tess Tester");
 		await program.RunAsync(() => {
 			Daltalia.createWindowIfNeeded(program.window);
 			// The open assistant of an earlier test's account is not this account's.

@@ -3,34 +3,14 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
-/// <summary>Sign-up and row helpers the people, memory, vault and connector tests share.</summary>
+/// <summary>Row helpers the people, memory, vault and connector tests share.</summary>
 static class Accounts
 {
-	/// <summary>Signs in with a phone number and onboards that user, with observers fresh for the account.</summary>
-	public static async Task<string> SignUp(this ProgramFixture program, string phoneNumber, string name)
-	{
-		var uid = await program.SignIn(phoneNumber);
-		await program.RunAsync(() => Observers.reset());
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phoneNumber, name, "en", id => done(id), error => throw new Exception($"onboardUser: {error}")));
-		return uid;
-	}
-
 	/// <summary>A row the stand-in holds for the signed-in user (the server side of the world, e.g. a saved caller).</summary>
 	public static async Task<Dictionary<string, object>> Insert(string table, Dictionary<string, object> row) =>
 		(Dictionary<string, object>)await new DataWrapper().rows($"device/{table}/insert", new() { ["row"] = row });
 
 	public static async Task<List<object>> All(string table) => (List<object>)await new DataWrapper().rows($"device/{table}/all");
-
-	/// <summary>Waits until a condition over the program's state holds on the UI thread.</summary>
-	public static async Task Until(this ProgramFixture program, Func<bool> condition, int seconds = 15)
-	{
-		for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(100)) {
-			var holds = false;
-			await program.RunAsync(() => { holds = condition(); });
-			if (holds) return;
-		}
-		Assert.Fail("condition never held");
-	}
 }
 
 [Collection("Program")]

@@ -20,13 +20,14 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 	}).GetAwaiter().GetResult();
 
 	/// <summary>The onboarding as the boot shows it: a fresh controller with its first screen in a navigation stack.</summary>
-	Task startOnboarding() => program.RunAsync(() => {
-		Firebase.signOut();
-		Daltalia.userId = null;
-		OnboardingController.State.clear();
-		onboarding = new OnboardingController();
-		nav = new AENavigationController(onboarding.o1VC);
-	});
+	async Task startOnboarding()
+	{
+		await program.FreshSession();
+		await program.RunAsync(() => {
+			onboarding = new OnboardingController();
+			nav = new AENavigationController(onboarding.o1VC);
+		});
+	}
 
 	Task showing(AEViewController screen) => program.Until(() => nav.topViewController == screen);
 
@@ -200,8 +201,7 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 	public async Task PhoneSignInRefusesAWrongCodeAndEndsOnboardingAtOnceForAnExistingAccount()
 	{
 		const string phone = "+14155550141";
-		await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Eve Existing", "en", done, error => throw new Exception(error.ToString())));
+		await program.SignUp(phone, "Eve Existing");
 		var completed = false;
 		await startOnboarding();
 		await program.RunAsync(() => onboarding.onComplete = () => completed = true);
@@ -227,9 +227,7 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 	public async Task PlanStepOffersTheFreeTrialOnlyWhileAvailableAndLetsASubscriberThrough()
 	{
 		const string phone = "+14155550142";
-		await program.RunAsync(() => Observers.reset());
-		await program.SignIn(phone);
-		await program.OnMain<string>(done => DaltaliaAPI.onboardUser(phone, "Paula Plan", "en", done, error => throw new Exception(error.ToString())));
+		await program.SignUp(phone, "Paula Plan");
 		await program.Test("billing", new { phoneNumber = phone, freeTrial = "expired" });
 		async Task<(OnboardingPlanController plan, Func<bool> finished)> planStep(Func<bool> loaded)
 		{

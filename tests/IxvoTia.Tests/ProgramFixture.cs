@@ -156,6 +156,31 @@ public sealed class ProgramFixture : IDisposable
 		return await OnMain<string>(done => Firebase.signIn(verificationID, code, (uid, error) => done(uid ?? throw error)));
 	}
 
+	/// <summary>
+	/// A session of the test's own: what an earlier test's session left goes as the program's logout takes it away (the
+	/// sync loop stopped, the observers and their user defaults reset, the dashboard dropped, the Firebase user signed out,
+	/// the user-scoped shared data cleared), without the boot logout starts again; and no onboarding is left half-way nor
+	/// an earlier screen in the window.
+	/// </summary>
+	public Task FreshSession() => RunAsync(() => {
+		typeof(Daltalia).GetMethod("endSession", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
+		Firebase.signOut();
+		SharedConstants.clearUserScopedData();
+		OnboardingController.State.clear();
+		Daltalia.onboardingController = null;
+		window.rootViewController = null;
+	});
+
+	/// <summary>A new account in a fresh session: the phone sign-in and the server's user row (onboardUser), as onboarding
+	/// makes them; returns the user's id.</summary>
+	public async Task<string> SignUp(string phoneNumber, string name = "Test User")
+	{
+		await FreshSession();
+		var uid = await SignIn(phoneNumber);
+		await OnMain<string>(done => DaltaliaAPI.onboardUser(phoneNumber, name, "en", done, error => throw new Exception($"onboardUser: {error}")));
+		return uid;
+	}
+
 	static string findCode(JsonNode node, string phoneNumber)
 	{
 		foreach (var entry in node is JsonArray list ? list : node["verificationCodes"]!.AsArray())
