@@ -10,9 +10,10 @@ public class AssistantTests(ProgramFixture program)
 	public async Task AssistantIsEditedPinnedFiledMadeReceptionistAndArchived()
 	{
 		await ChatSession.Boot(program, "+14155552007");
-		var ada = await ChatSession.NewAssistant(program, "Ada");
+		// The receptionist the account was made with (onboarding names it), and another assistant.
+		var ada = await ChatSession.Main(program, () => Observers.assistants.receptionist);
+		Assert.NotNull(ada);
 		var ben = await ChatSession.NewAssistant(program, "Ben");
-		Assert.Equal(ada.id, await ChatSession.Main(program, () => Observers.assistants.receptionistId));
 
 		await program.RunAsync(async () => {
 			// The editor's save, then the sidebar's menu: pin, new folder, set as receptionist, archive.
