@@ -415,39 +415,32 @@ public class CallTests(ProgramFixture program)
 		await reloadAccess(0);
 		Assert.True(Observers.appStore.isAccessPaused);
 
-		// The chat screen alone is the window's root here: no dashboard of the program is around it to show the paywall in.
-		var dashboard = Daltalia.dashboardController;
-		Daltalia.dashboardController = null;
-		try
-		{
-			// Unpaid and out of credits: calls and a voice clone are refused with the paywall (each screen stacks on the last).
-			ChatViewController chat = null;
-			await program.RunAsync(() => {
-				chat = new ChatViewController();
-				program.window.rootViewController = chat;
-				chat.loadViewIfNeeded();
-				chat.controller.onAudioCallTapped();
-				Assert.True(Assert.IsType<PaywallViewController>(topmost(chat)).accessPaused);
-				chat.controller.onPhoneCallTapped();
-				var paywall = Assert.IsType<PaywallViewController>(topmost(chat));
-				var confirm = new ConfirmVoiceViewController { recordedURL = Path.GetTempFileName() };
-				paywall.present(confirm, false);
-				confirm.controller.onCheckboxTapped();
-				confirm.controller.onSubmitTapped();
-				Assert.False(confirm.isSubmitting);
-				Assert.IsType<PaywallViewController>(topmost(chat));
-			});
+		// Unpaid and out of credits: calls and a voice clone are refused with the paywall (each screen stacks on the last).
+		ChatViewController chat = null;
+		await program.RunAsync(() => {
+			chat = new ChatViewController();
+			program.window.rootViewController = chat;
+			chat.loadViewIfNeeded();
+			chat.controller.onAudioCallTapped();
+			Assert.True(Assert.IsType<PaywallViewController>(topmost(chat)).accessPaused);
+			chat.controller.onPhoneCallTapped();
+			var paywall = Assert.IsType<PaywallViewController>(topmost(chat));
+			var confirm = new ConfirmVoiceViewController { recordedURL = Path.GetTempFileName() };
+			paywall.present(confirm, false);
+			confirm.controller.onCheckboxTapped();
+			confirm.controller.onSubmitTapped();
+			Assert.False(confirm.isSubmitting);
+			Assert.IsType<PaywallViewController>(topmost(chat));
+		});
 
-			// A subscriber out of credits is offered a top-up instead, and still no call is placed.
-			await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly", periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
-			await reloadAccess(0);
-			Assert.False(Observers.appStore.isAccessPaused);
-			await program.RunAsync(() => {
-				chat.controller.onAudioCallTapped();
-				Assert.IsType<CreditTopUpPopupViewController>(topmost(chat));
-			});
-		}
-		finally { Daltalia.dashboardController = dashboard; }
+		// A subscriber out of credits is offered a top-up instead, and still no call is placed.
+		await program.Test("billing", new { phoneNumber = phone, provider = "stripe", tier = "pro", plan = "pro_monthly", periodEnd = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds() });
+		await reloadAccess(0);
+		Assert.False(Observers.appStore.isAccessPaused);
+		await program.RunAsync(() => {
+			chat.controller.onAudioCallTapped();
+			Assert.IsType<CreditTopUpPopupViewController>(topmost(chat));
+		});
 		await Task.Delay(500);
 		Assert.False(Observers.voip.isActive);
 		Assert.Empty((await program.Test("calls", new { phoneNumber = phone })).AsArray());
