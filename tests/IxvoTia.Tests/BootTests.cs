@@ -5,14 +5,8 @@ namespace IxvoTia.Tests;
 
 /// <summary>The program's boot (BootPond): the routes from launch to the dashboard, onboarding or the load failure.</summary>
 [Collection("Program")]
-public class BootTests(ProgramFixture program) : IDisposable
+public class BootTests(ProgramFixture program)
 {
-	/// <summary>The tests after these start without an onboarding left half-way.</summary>
-	public void Dispose() => program.RunAsync(() => {
-		Observers.userDefaults.currentOnboardingStep = null;
-		OnboardingController.State.clear();
-	}).GetAwaiter().GetResult();
-
 	/// <summary>Starts the boot as Daltalia.launch does, in the test's window.</summary>
 	async Task<BootPond> boot()
 	{

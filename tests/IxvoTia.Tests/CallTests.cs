@@ -27,13 +27,10 @@ public class CallTests(ProgramFixture program)
 	/// One poll of the program's sync loop, answered once the observers took the changes.
 	Task sync() => program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
 
-	static Task until(Func<bool> condition, int seconds = 15) => until(() => Task.FromResult(condition()), seconds);
+	/// Waits until the program's state, read on the UI thread, or an asynchronous check of the server holds.
+	Task until(Func<bool> condition, int seconds = 15) => program.Until(condition, seconds);
 
-	static async Task until(Func<Task<bool>> condition, int seconds = 15)
-	{
-		for (var end = DateTime.UtcNow.AddSeconds(seconds); !await condition(); await Task.Delay(100))
-			if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
-	}
+	static Task until(Func<Task<bool>> condition, int seconds = 15) => ChatSession.Until(condition, seconds);
 
 	/// The user row on the stand-in server.
 	Task<JsonNode> serverUser(string phone) => program.Test("user", new { phoneNumber = phone });
@@ -110,7 +107,7 @@ public class CallTests(ProgramFixture program)
 		try
 		{
 			await body();
-			await until(() => File.Exists(log));
+			await until(() => Task.FromResult(File.Exists(log)));
 			return File.ReadAllLines(log);
 		}
 		finally { Environment.SetEnvironmentVariable("PATH", path); }

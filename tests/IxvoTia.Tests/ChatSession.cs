@@ -78,9 +78,8 @@ public static class ChatSession
 		return value;
 	}
 
-	/// <summary>Waits until a condition, read on the UI thread, holds.</summary>
-	public static Task Until(ProgramFixture program, Func<bool> condition, double seconds = 30) =>
-		Until(() => Main(program, condition), seconds);
+	/// <summary>Waits until a condition, read on the UI thread, holds (ProgramFixture.Until).</summary>
+	public static Task Until(ProgramFixture program, Func<bool> condition, double seconds = 30) => program.Until(condition, (int)seconds);
 
 	/// <summary>Waits until an asynchronous check (e.g. of the server's rows) holds.</summary>
 	public static async Task Until(Func<Task<bool>> condition, double seconds = 30)

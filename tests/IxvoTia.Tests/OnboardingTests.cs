@@ -12,12 +12,8 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 	OnboardingController onboarding;
 	AENavigationController nav;
 
-	/// <summary>An onboarding left half-way keeps its step for the next launch; the tests after this one start without it.</summary>
-	public void Dispose() => program.RunAsync(() => {
-		onboarding?.teardown();
-		Observers.userDefaults.currentOnboardingStep = null;
-		OnboardingController.State.clear();
-	}).GetAwaiter().GetResult();
+	/// <summary>The test's onboarding stops its work; the step it left goes with the next test's fresh session.</summary>
+	public void Dispose() => program.RunAsync(() => onboarding?.teardown()).GetAwaiter().GetResult();
 
 	/// <summary>The onboarding as the boot shows it: a fresh controller with its first screen in a navigation stack.</summary>
 	async Task startOnboarding()

@@ -166,6 +166,8 @@ public sealed class ProgramFixture : IDisposable
 		typeof(Daltalia).GetMethod("endSession", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
 		Firebase.signOut();
 		SharedConstants.clearUserScopedData();
+		// The onboarding step outlives a logout (it is one of the settings kept), so a half-way onboarding goes here.
+		Observers.userDefaults.currentOnboardingStep = null;
 		OnboardingController.State.clear();
 		Daltalia.onboardingController = null;
 		window.rootViewController = null;
