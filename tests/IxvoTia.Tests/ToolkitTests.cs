@@ -41,6 +41,24 @@ public class ToolkitTests
 	}
 
 	[Fact]
+	public void UserDefaultsReadBackWhatWasWrittenAfterARestart()
+	{
+		var name = "toolkit-test-" + Guid.NewGuid().ToString("N");
+		var store = new UserDefaults(name);
+		store.set(2.5, "ratio");
+		store.set(7, "count");
+		store.set(new List<object> { "a", "b" }, "names");
+		store.set("gone", "temporary");
+		store.set(null, "temporary");
+		var reread = new UserDefaults(name);
+		Assert.Equal(2.5, reread.@double("ratio"));
+		Assert.Equal(7, reread.integer("count"));
+		Assert.Equal(["a", "b"], reread.stringArray("names"));
+		Assert.False(reread.contains("temporary"));
+		reread.removeAll();
+	}
+
+	[Fact]
 	public void LocalizedFallsBackToTheKey()
 	{
 		Assert.Equal("No Such Key 1234", "No Such Key 1234".localized);
