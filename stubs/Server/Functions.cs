@@ -329,8 +329,6 @@ public static class Functions {
 		// A new account is made with its receptionist, the assistant that answers the user's calls and texts.
 		if (existing == null) row["receptionist_assistant_id"] = J.str(Data.upsert("assistant", uid, new JsonObject { ["name"] = "Daltalia" })["id"]);
 		Data.upsert("user", uid, row);
-		// The account's first assistant, its receptionist, which onboarding then names (fetchAssistants page 0).
-		if (!Data.live("assistant", uid).Any()) Data.upsert("assistant", uid, new JsonObject { ["name"] = "", ["archived"] = false });
 		var doc = State.userDoc(uid);
 		doc["name"] = r.str("user_name");
 		doc["phone_number"] = phone;
