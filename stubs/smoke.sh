@@ -26,9 +26,9 @@ cleanup() {
     tail -n 30 "$OUT/app.log" "$LOG" >&2 2>/dev/null || true
   fi
 }
-trap cleanup EXIT
+trap cleanup EXIT; trap "exit 1" INT TERM
 fail() { echo "smoke: $*" >&2; exit 1; }
-say() { echo "smoke: [$((SECONDS))s] $*"; }
+say() { echo "smoke: [${SECONDS}s] $*"; }
 
 # Waits up to $1 seconds for the command to succeed.
 until_ok() { local end=$((SECONDS + $1)); shift; until "$@"; do ((SECONDS < end)) || return 1; sleep 0.5; done; }
@@ -39,7 +39,7 @@ pixels() {  # how many pixels differ
 }
 changed() { shot now; [ "$(pixels before now)" -gt "${1:-5000}" ]; }  # a new screen (default) or typed text (100)
 typed() { changed 100; }
-# Waits until the screen stays still (a blinking caret aside) for a second, at most 30 s.
+# Waits until the screen stays still (a blinking caret aside) for a second, at most about a minute.
 settle() {
   shot s0
   for _ in $(seq 60); do
@@ -54,7 +54,7 @@ field() { click "$1" "$2"; sleep 0.3; xdotool key ctrl+a; typein "$3"; }  # a re
 api() { curl -sf "http://127.0.0.1:$P/test/$1"; }
 py() { python3 -c "import json,sys; d=json.load(sys.stdin); $1"; }
 code() { api verificationCodes | py "print(next(c['code'] for c in d['verificationCodes'] if c['phoneNumber'] == '$E164'))"; }
-account() { api accounts | py "assert any(a['phoneNumber'] == '$E164' and ${1:-True} for a in d)"; }
+account() { api accounts | py "assert any(a['phoneNumber'] == '$E164' for a in d)"; }
 user() { api "user?phoneNumber=%2B${E164#+}" | py "assert $1"; }
 logged() { grep -qF "$1" "$LOG" 2>/dev/null; }
 
@@ -73,7 +73,7 @@ step() {
   fail "$name: no effect after 3 tries"
 }
 
-signal_sms() { code >/dev/null 2>&1 && changed; }
+sms_sent() { code >/dev/null 2>&1 && changed; }
 signed_in() { account >/dev/null 2>&1 && changed; }
 onboarded() { user "d['name'] == 'Test User'" 2>/dev/null && changed; }
 finished() { user "d['body']['acquisition']['source']" 2>/dev/null && logged "[ Pond Complete ]"; }
@@ -83,8 +83,9 @@ shown() { shot now; [ "$(convert "$OUT/now.png" -format %k info:)" -ge 50 ]; }  
 Xvfb "$D" -screen 0 1600x1000x24 -nolisten tcp >"$OUT/xvfb.log" 2>&1 & xvfb=$!
 until_ok 20 xdpyinfo >/dev/null 2>&1 || fail "Xvfb $D did not come up"
 kill -0 "$xvfb" 2>/dev/null || fail "Xvfb $D did not start (display taken?)"
-# Own HOME/XDG dirs: a fresh account, and no other running copy (one per XDG_RUNTIME_DIR) takes this start over.
-HOME=$OUT/home XDG_CONFIG_HOME=$OUT/home/.config XDG_DATA_HOME=$OUT/home/.local/share XDG_RUNTIME_DIR=$OUT/home/run \
+# Own XDG dirs: a fresh account, and no other running copy (one per XDG_RUNTIME_DIR) takes this start over. HOME stays,
+# so run.sh's builds keep the NuGet package folder.
+XDG_CONFIG_HOME=$OUT/home/.config XDG_DATA_HOME=$OUT/home/.local/share XDG_RUNTIME_DIR=$OUT/home/run \
   VK_ICD_FILENAMES=/nonexistent.json ACCOUNTS_PORT=$P AI_PORT=$((P + 1)) CALLS_PORT=$((P + 2)) \
   setsid stubs/run.sh >"$OUT/app.log" 2>&1 & app=$!
 
@@ -94,7 +95,7 @@ settle; cp "$OUT/s1.png" "$OUT/o1.png"; say "onboarding is up"
 
 step phone changed click 719 327                          # Continue with Phone
 step phone-typed typed field 767 255 "$PHONE"
-step code signal_sms click 719 400                        # Next: the stand-in sends an SMS code
+step code sms_sent click 719 400                        # Next: the stand-in sends an SMS code
 step code-typed typed typein "$(code)"
 step email signed_in click 719 391                        # Next: signs in, the account is made
 step email-typed typed field 719 193 tester@example.com
