@@ -29,8 +29,6 @@ namespace Acheron
 		// The toolkit's UIElement extension members, callable bare inside a view's own code.
 		public double width => ((UIElement)this).width;
 		public double height => ((UIElement)this).height;
-		public Rect frame { get => ((UIElement)this).frame; set => ((UIElement)this).frame = value; }
-		public UIElement superview => ((UIElement)this).superview;
 		public bool isHidden { get => ((UIElement)this).isHidden; set => ((UIElement)this).isHidden = value; }
 		public double alpha { get => ((UIElement)this).alpha; set => ((UIElement)this).alpha = value; }
 		public Color? backgroundColor { get => ((UIElement)this).backgroundColor; set => ((UIElement)this).backgroundColor = value; }
