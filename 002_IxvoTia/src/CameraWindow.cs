@@ -111,7 +111,7 @@ internal sealed class CameraWindow
     message = new Gtk.Label { Wrap = true, Justify = Gtk.Justification.Center, MaxWidthChars = 40, NoShowAll = true };
     message.StyleContext.AddProvider(provider, 600);
     message.StyleContext.AddClass("mitra-camera-message");
-    var overlay = new ScreencastWindow.Overlay();
+    var overlay = new Gtk.Overlay();
     overlay.Add(surface);
     overlay.AddOverlay(message);
 

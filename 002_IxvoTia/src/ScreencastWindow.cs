@@ -6,7 +6,6 @@ using Key = Gdk.Key;
 using Action = System.Action;
 using Image = Gtk.Image;
 using Label = Gtk.Label;
-using System.Runtime.InteropServices;
 
 namespace IxvoTia;
 
@@ -153,7 +152,7 @@ internal sealed class ScreencastWindow
 		// that can't be resized.
 		image.SetSizeRequest(width, height);
 		EventBox surface = new EventBox { CanFocus = true };
-		surface.AddEvents((int)(EventMask.ButtonPressMask | EventMask.ButtonReleaseMask | EventMask.PointerMotionMask | EventMask.ScrollMask | SmoothScrollMask | EventMask.KeyPressMask));
+		surface.AddEvents((int)(EventMask.ButtonPressMask | EventMask.ButtonReleaseMask | EventMask.PointerMotionMask | EventMask.ScrollMask | EventMask.SmoothScrollMask | EventMask.KeyPressMask));
 		surface.Add(image);
 		surface.ButtonPressEvent += (_, args) =>
 			{
@@ -182,7 +181,7 @@ internal sealed class ScreencastWindow
 				{
 					ScrollDirection.Up => -100,
 					ScrollDirection.Down => 100,
-					Smooth => deltaY(args.Event) * 50,
+					ScrollDirection.Smooth => args.Event.DeltaY * 50,
 					_ => 0
 				};
 			if (vertical != 0)
@@ -292,35 +291,5 @@ internal sealed class ScreencastWindow
 		{
 		// `input` runs on the main queue, not on the GTK thread.
 		DispatchQueue.main.async(() => input(method, parameters));
-		}
-
-	// GDK 3.4's smooth scrolling, which the GTK# 3.1 binding predates.
-	private const EventMask SmoothScrollMask = (EventMask)(1 << 23);
-	private const ScrollDirection Smooth = (ScrollDirection)4;
-
-	[DllImport("libgdk-3.so.0")]
-	private static extern bool gdk_event_get_scroll_deltas(IntPtr scrollEvent, out double deltaX, out double deltaY);
-
-	private static double deltaY(EventScroll scroll) => gdk_event_get_scroll_deltas(scroll.Handle, out _, out double y) ? y : 0;
-
-	// GtkOverlay (GTK 3.2), which the GTK# 3.1 binding predates: the child fills it and each overlay is laid over the child.
-	// CameraWindow lays its message over the camera with it too.
-	internal sealed class Overlay : Bin
-		{
-		[DllImport("libgtk-3.so.0")]
-		private static extern IntPtr gtk_overlay_new();
-
-		[DllImport("libgtk-3.so.0")]
-		private static extern void gtk_overlay_add_overlay(IntPtr overlay, IntPtr widget);
-
-		public Overlay()
-		: base(gtk_overlay_new())
-			{
-			}
-
-		public void AddOverlay(Widget widget)
-			{
-			gtk_overlay_add_overlay(Handle, widget.Handle);
-			}
 		}
 	}

@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Runtime.InteropServices;
+using WebKit;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Web.WebView2.Core;
 
@@ -23,9 +24,7 @@ public static class WebKitView
 	/// Installs chromeWebView at the start of each top-level document the view loads.
 	public static Task bridgeChromeWebView(this WebView2 web) => onGTK(web, view =>
 	{
-		nint script = webkit_user_script_new(chromeWebView, topFrame, atDocumentStart, 0, 0);
-		webkit_user_content_manager_add_script(webkit_web_view_get_user_content_manager(view), script);
-		webkit_user_script_unref(script);
+		view.UserContentManager.AddScript(new UserScript(chromeWebView, UserContentInjectedFrames.TopFrame, UserScriptInjectionTime.Start, null, null));
 	});
 
 	/// Gives the page a chrome.webview object like WebView2's: postMessage goes out through the
@@ -43,44 +42,6 @@ public static class WebKitView
 		})();
 		""";
 
-	// WebKitGTK has no binding among the served packages, so the view is driven through its C API
-	// (webkit2gtk-4.1), the view being the GObject behind the GTK# wrapper.
-	const int topFrame = 1, atDocumentStart = 0;
-	const int navigationAction = 0, newWindowAction = 1;
-
-	[DllImport(library)]
-	static extern nint webkit_web_view_get_user_content_manager(nint view);
-
-	[DllImport(library)]
-	static extern nint webkit_user_script_new(string source, int injectedFrames, int injectionTime, nint allowList, nint blockList);
-
-	[DllImport(library)]
-	static extern void webkit_user_content_manager_add_script(nint manager, nint script);
-
-	[DllImport(library)]
-	static extern void webkit_user_script_unref(nint script);
-
-	[DllImport(library)]
-	static extern void webkit_web_view_load_html(nint view, string content, string baseUri);
-
-	[DllImport(library)]
-	static extern void webkit_web_view_load_uri(nint view, string uri);
-
-	[DllImport(library)]
-	static extern void webkit_web_view_run_javascript(nint view, string script, nint cancellable, nint callback, nint userData);
-
-	[DllImport(library)]
-	static extern void webkit_policy_decision_ignore(nint decision);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	delegate bool DecidePolicy(nint view, nint decision, int decisionType, nint userData);
-
-	[DllImport("libgobject-2.0.so.0")]
-	static extern ulong g_signal_connect_data(nint instance, string signal, DecidePolicy handler, nint data, nint destroyData, int flags);
-
-	/// The decide-policy handlers, kept alive for as long as native code may call them.
-	static readonly List<DecidePolicy> policyHandlers = [];
-
 	[DllImport(library)]
 	static extern nint webkit_navigation_policy_decision_get_navigation_action(nint decision);
 
@@ -94,17 +55,17 @@ public static class WebKitView
 	/// Reaches two levels of private fields: the native view held by CoreWebView2, then the WebKit
 	/// widget inside it.
 	/// </summary>
-	static nint? webkit(WebView2 web) => (nativeField?.GetValue(web.CoreWebView2)?
-		.GetType().GetField("_webview", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(nativeField.GetValue(web.CoreWebView2)) as GLib.Object)?.Handle;
+	static WebKit.WebView? webkit(WebView2 web) => nativeField?.GetValue(web.CoreWebView2)?
+		.GetType().GetField("_webview", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(nativeField.GetValue(web.CoreWebView2)) as WebKit.WebView;
 
 	/// Waits for the native view to exist, then runs work on it from GTK's main loop.
-	static async Task onGTK(WebView2 web, Action<nint> work)
+	static async Task onGTK(WebView2 web, Action<WebKit.WebView> work)
 	{
 		// The native view may not exist yet; awaiting its creation task first keeps webkit from
 		// returning null too early.
 		if (nativeReady?.Invoke(web.CoreWebView2, null) is Task native)
 			await native;
-		nint view = webkit(web) ?? throw new InvalidOperationException("No WebKit view behind the WebView2.");
+		WebKit.WebView view = webkit(web) ?? throw new InvalidOperationException("No WebKit view behind the WebView2.");
 		// Continuations run asynchronously so the awaiting code does not resume inside the GTK
 		// idle callback.
 		System.Threading.Tasks.TaskCompletionSource done = new(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
@@ -122,7 +83,7 @@ public static class WebKitView
 	/// Loads html as though it were served from url.
 	public static Task loadHTML(this WebView2 web, string html, string url) => onGTK(web, view =>
 	{
-		webkit_web_view_load_html(view, html, url);
+		view.LoadHtml(html, url);
 	});
 
 	/// Delivers json to the page's chrome.webview message listeners.
@@ -130,34 +91,32 @@ public static class WebKitView
 	{
 		// json is pasted in as a JavaScript expression, so it must be a complete value; the
 		// optional call does nothing if the bridge script is not installed.
-		webkit_web_view_run_javascript(view, "window.__daltaliaWebViewMessage?.(" + json + ")", 0, 0, 0);
+		view.RunJavascript("window.__daltaliaWebViewMessage?.(" + json + ")", null, null);
 	});
 
 	/// Lets stop veto a navigation by its URL. A stopped navigation is cancelled; one that would
 	/// open a new window is loaded in this view instead.
 	public static Task interceptNavigation(this WebView2 web, Func<string, bool> stop) => onGTK(web, view =>
 	{
-		DecidePolicy handler = (_, decision, decisionType, _) =>
+		view.DecidePolicy += (_, args) =>
 		{
-			if (decisionType is not (navigationAction or newWindowAction))
-				return false;
+			if (args.DecisionType is not (PolicyDecisionType.NavigationAction or PolicyDecisionType.NewWindowAction))
+				return;
 
 			// The request URI is read through the native API from the decision handle; a null
 			// result becomes an empty string.
-			string uri = Marshal.PtrToStringUTF8(webkit_uri_request_get_uri(webkit_navigation_action_get_request(webkit_navigation_policy_decision_get_navigation_action(decision)))) ?? "";
-			bool newWindow = decisionType == newWindowAction;
+			string uri = Marshal.PtrToStringUTF8(webkit_uri_request_get_uri(webkit_navigation_action_get_request(webkit_navigation_policy_decision_get_navigation_action(args.Decision.Handle)))) ?? "";
+			bool newWindow = args.DecisionType == PolicyDecisionType.NewWindowAction;
 			bool stopped = stop(uri);
 			if (!stopped && !newWindow)
-				return false;
+				return;
 
-			webkit_policy_decision_ignore(decision);
-			if (!stopped)
-				webkit_web_view_load_uri(view, uri);
+			args.Decision.Ignore();
 			// Returning true tells WebKit the decision is already made, so its default handling
 			// does not run.
-			return true;
+			args.RetVal = true;
+			if (!stopped)
+				view.LoadUri(uri);
 		};
-		policyHandlers.Add(handler);
-		g_signal_connect_data(view, "decide-policy", handler, 0, 0, 0);
 	});
 }

@@ -28,6 +28,7 @@ public static class GtkThread
 		}
 
 		GLib.Idle.Add(
+			GLib.Priority.Default,
 			new GLib.IdleHandler(() =>
 			{
 				try
@@ -41,7 +42,7 @@ public static class GtkThread
 
 				// Returning false removes the idle source, so the work runs exactly once.
 				return false;
-			}), GLib.Priority.Default);
+			}));
 
 		return completion.Task;
 	}
@@ -64,6 +65,7 @@ public static class GtkThread
 		}
 
 		GLib.Idle.Add(
+			GLib.Priority.Default,
 			new GLib.IdleHandler(() =>
 			{
 				try
@@ -78,7 +80,7 @@ public static class GtkThread
 				}
 
 				return false;
-			}), GLib.Priority.Default);
+			}));
 	}
 
 	static readonly Lazy<bool> started = new(() =>
@@ -104,11 +106,6 @@ public static class GtkThread
 
 	static bool startOwnLoop()
 	{
-		// The served Gtk# (3.1.2) imports the Windows names of the GNOME libraries: "libgtk-3-0.dll" is libgtk-3.so.0.
-		foreach (var binding in new[] { "glib", "gio", "gdk", "gtk", "atk", "pango", "cairo" }.Select(name => Assembly.Load(name + "-sharp")))
-			System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(binding, (name, assembly, path) =>
-				System.Text.RegularExpressions.Regex.Match(name, @"^(lib.+)-(\d+)\.dll$") is { Success: true } match
-				&& System.Runtime.InteropServices.NativeLibrary.TryLoad($"{match.Groups[1]}.so.{match.Groups[2]}", out var handle) ? handle : IntPtr.Zero);
 		var ready = new TaskCompletionSource<bool>();
 		new System.Threading.Thread(() =>
 		{
