@@ -24,7 +24,11 @@ public static class WebKitView
 	/// Installs chromeWebView at the start of each top-level document the view loads.
 	public static Task bridgeChromeWebView(this WebView2 web) => onGTK(web, view =>
 	{
-		view.UserContentManager.AddScript(new UserScript(chromeWebView, UserContentInjectedFrames.TopFrame, UserScriptInjectionTime.Start, null, null));
+		// WebKitGTK#'s UserScript is an empty struct without a constructor, so the script is made and added
+		// through the native API.
+		nint script = webkit_user_script_new(chromeWebView, UserContentInjectedFrames.TopFrame, UserScriptInjectionTime.Start, 0, 0);
+		webkit_user_content_manager_add_script(view.UserContentManager.Handle, script);
+		webkit_user_script_unref(script);
 	});
 
 	/// Gives the page a chrome.webview object like WebView2's: postMessage goes out through the
@@ -41,6 +45,15 @@ public static class WebKitView
 		  window.__daltaliaWebViewMessage = data => listeners.forEach(listener => listener({ data }));
 		})();
 		""";
+
+	[DllImport(library)]
+	static extern nint webkit_user_script_new(string source, UserContentInjectedFrames injectedFrames, UserScriptInjectionTime injectionTime, nint allowList, nint blockList);
+
+	[DllImport(library)]
+	static extern void webkit_user_content_manager_add_script(nint manager, nint script);
+
+	[DllImport(library)]
+	static extern void webkit_user_script_unref(nint script);
 
 	[DllImport(library)]
 	static extern nint webkit_navigation_policy_decision_get_navigation_action(nint decision);
