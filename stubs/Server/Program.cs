@@ -27,6 +27,7 @@ builder.WebHost.ConfigureKestrel(kestrel => {
 var app = builder.Build();
 app.MapPost("/firebase/storage/upload", (Delegate)Storage.upload);
 app.MapGet("/firebase/storage/o", Storage.download);
+app.MapPost("/connectors/mcp/probe", (Delegate)Connectors.probe);
 app.UseWebSockets();
 app.Map("/browser/desktop-tunnel", Browser.tunnel);
 app.Map("/{**path}", Api.handle);

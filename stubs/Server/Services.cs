@@ -296,6 +296,60 @@ public static class Connectors {
 	static void checkGeneration(Req r, JsonObject c) {
 		if (r.str("expected_generation") is { } expected && expected != J.str(c["generation"])) throw new Fail(409, "generation_mismatch");
 	}
+
+	static readonly HttpClient outside = new() { Timeout = TimeSpan.FromSeconds(10) };
+
+	/// connectors/mcp/probe: what the service finds at a custom server's address before it is added (nothing is kept). It
+	/// asks the server itself (MCP's initialize), outside the state's lock: an answer means no sign-in; a 401 means OAuth,
+	/// whose settings come from the server's protected-resource metadata (RFC 9728) and its authorization server's
+	/// metadata (RFC 8414), where a registration endpoint lets apps register on their own (RFC 7591).
+	public static async Task<IResult> probe(HttpContext http) {
+		var auth = http.Request.Headers.Authorization.ToString();
+		lock (State.gate) if (State.uidFor(auth.StartsWith("Bearer ") ? auth[7..] : null) == null) return Results.Json(new { error = "unauthenticated" }, statusCode: 401);
+		var body = await JsonNode.ParseAsync(http.Request.Body) as JsonObject;
+		if (!Uri.TryCreate(J.str(body?["url"]), UriKind.Absolute, out var url) || url.Scheme != "https") return Results.Json(new { error = "invalid_url" }, statusCode: 400);
+		static IResult found((string status, string detail) server, (string status, string detail) signIn, (string status, string detail) provider, string problem = null, string host = null) {
+			static JsonObject step((string status, string detail) seen) => new() { ["status"] = seen.status, ["detail"] = seen.detail };
+			return Results.Text(new JsonObject {
+				["auth"] = host != null ? "oauth" : "none", ["steps"] = new JsonObject { ["server"] = step(server), ["signIn"] = step(signIn), ["provider"] = step(provider) },
+				["problem"] = problem, ["needsClientId"] = host != null && provider.status == "warning", ["providerHost"] = host,
+			}.ToJsonString(), "application/json");
+		}
+		HttpResponseMessage reply;
+		try {
+			using var initialize = new HttpRequestMessage(HttpMethod.Post, url) {
+				Content = new StringContent("""{"jsonrpc":"2.0","id":1,"method":"initialize","params":{"protocolVersion":"2025-06-18","capabilities":{},"clientInfo":{"name":"Daltalia","version":"1"}}}""", Encoding.UTF8, "application/json"),
+			};
+			initialize.Headers.Accept.ParseAdd("application/json, text/event-stream");
+			reply = await outside.SendAsync(initialize);
+		} catch (Exception error) when (error is HttpRequestException or TaskCanceledException) {
+			return found(("warning", "Couldn’t reach the server."), ("skipped", ""), ("skipped", ""), "Couldn’t reach the server.");
+		}
+		if (reply.IsSuccessStatusCode) return found(("ok", "The server answered."), ("not_needed", "No sign-in needed."), ("not_needed", ""));
+		var answered = $"The server answered HTTP {(int)reply.StatusCode}.";
+		if (reply.StatusCode != System.Net.HttpStatusCode.Unauthorized) return found(("warning", answered), ("skipped", ""), ("skipped", ""), answered);
+		var origin = url.GetLeftPart(UriPartial.Authority);
+		var resource = System.Text.RegularExpressions.Regex.Match(reply.Headers.WwwAuthenticate.ToString(), "resource_metadata=\"([^\"]+)\"") is { Success: true } named
+			? named.Groups[1].Value : origin + "/.well-known/oauth-protected-resource";
+		var issuer = J.strings((await metadata(resource))?["authorization_servers"]).FirstOrDefault() ?? origin;
+		var settings = await metadata(issuer.TrimEnd('/') + "/.well-known/oauth-authorization-server");
+		if (settings == null) return found(("ok", "The server asks for sign-in."), ("warning", "No sign-in settings found."), ("skipped", ""), "No sign-in settings found.");
+		var host = new Uri(issuer).Host;
+		var closed = $"{host} doesn’t let apps register on their own.";
+		return J.str(settings["registration_endpoint"]) != null
+			? found(("ok", "The server asks for sign-in."), ("ok", $"Sign in with {host}"), ("ok", "Apps can register on their own."), host: host)
+			: found(("ok", "The server asks for sign-in."), ("ok", $"Sign in with {host}"), ("warning", closed), closed, host);
+	}
+
+	/// A JSON document the outside world serves at an address, or null.
+	static async Task<JsonObject> metadata(string address) {
+		try {
+			using var reply = await outside.GetAsync(address);
+			return reply.IsSuccessStatusCode ? JsonNode.Parse(await reply.Content.ReadAsStringAsync()) as JsonObject : null;
+		} catch (Exception error) when (error is HttpRequestException or TaskCanceledException or System.Text.Json.JsonException or InvalidOperationException or UriFormatException) {
+			return null;
+		}
+	}
 }
 
 /// The ai service's linking of a messaging account by phone number: Telegram (a login code, as Telegram would text it,

@@ -41,13 +41,27 @@ public class ConnectorsTests(ProgramFixture program)
 		var keyed = await program.OnMain<ConnectorConnection>(done => ConnectorAPI.submitAPIKey(granola.authorization, "grn_live_abcd1234", ConnectorGranolaKeyScope.personal, done, reason => throw new Exception(reason)));
 		Assert.Equal(ConnectorStatus.connected, keyed.status);
 
-		// MCP: a custom server added by its address, set up by hand with its key on the Add MCP screen.
-		var mcp = await program.OnMain<ConnectorCatalogItem>(done => {
-			var screen = new AddMcpViewController { onSaved = done };
+		// MCP: a custom server added by its address on the Add MCP screen. The service's probe can't reach it (no such
+		// host), so the screen offers Continue anyway to the manual setup, where it is added with its key.
+		var saved = new TaskCompletionSource<ConnectorCatalogItem>(TaskCreationOptions.RunContinuationsAsynchronously);
+		var screen = await ChatSession.Main(program, () => new AddMcpViewController { onSaved = saved.SetResult });
+		void type(int section, string text) => ((VaultFieldCell)screen.cell(screen.tableView, new Acheron.IndexPath(section, 0))).onChanged(text);
+		await program.RunAsync(() => {
 			_ = screen.view;
-			screen.showManual();
-			screen.controller.save("Team tools", "https://mcp.team.example/mcp", "mcp-key-1", "", "");
+			type(0, "Team tools");
+			type(1, "https://mcp.team.example/mcp");
+			screen.navigationItem.rightBarButtonItem.action();
 		});
+		await program.Until(() => screen.probe != null);
+		Assert.Equal([McpCheckStatus.warning, McpCheckStatus.skipped, McpCheckStatus.skipped], screen.probe.steps.Select(step => step.status));
+		Assert.NotNull(screen.probe.problem);
+		await program.RunAsync(() => {
+			Assert.Equal(Acheron.StringAcheron.localized("Continue anyway"), screen.navigationItem.rightBarButtonItem.title);
+			screen.navigationItem.rightBarButtonItem.action();
+			type(3, "mcp-key-1");
+			screen.navigationItem.rightBarButtonItem.action();
+		});
+		var mcp = await saved.Task.WaitAsync(TimeSpan.FromSeconds(30));
 		Assert.True(mcp.isCustomMcp && mcp.isConnected);
 
 		catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
