@@ -130,11 +130,16 @@ public static class Data {
 				}
 				return new JsonObject();
 			case "contact/setDaltaliaAccess": {
-				// The access mode rides on the contact's inbound roads (InboundRoadStruct.daltalia); null clears it.
+				// The contact-wide access mode rides on the contact's all-day road (no days, start or end;
+				// InboundRoadStruct.daltalia), made when there is none; the timed roads keep their own. Null clears it, and
+				// an all-day road left with nothing on it goes.
 				var row = find("contact", uid, r.str("id"));
 				var roads = body(row)["inboundRoads"] as JsonArray ?? new JsonArray();
-				if (roads.Count == 0) roads.Add(new JsonObject());
-				foreach (var road in roads.OfType<JsonObject>()) J.set(road, ["daltalia"], r.copy("mode"));
+				var allDay = roads.OfType<JsonObject>().FirstOrDefault(road =>
+					J.strings(road["days"]).Count == 0 && (J.str(road["start"]) ?? "").Trim().Length == 0 && (J.str(road["end"]) ?? "").Trim().Length == 0);
+				if (allDay == null) roads.Add(allDay = new JsonObject());
+				J.set(allDay, ["daltalia"], r.copy("mode"));
+				if (allDay.Count == 0) roads.Remove(allDay);
 				body(row)["inboundRoads"] = roads.DeepClone();
 				touch(row);
 				return new JsonObject { ["inboundRoads"] = roads.DeepClone() };

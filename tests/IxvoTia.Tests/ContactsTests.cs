@@ -28,15 +28,20 @@ public class ContactsTests(ProgramFixture program)
 		var weekends = new InboundRoadStruct { days = ["sat", "sun"], blocked = true };
 		var saved = await program.OnMain<List<InboundRoadStruct>>(done => DaltaliaAPI.setContactInboundRoads(id, [weekends], done, () => done(null)));
 		Assert.True(saved.Single().blocked);
+		// The contact-wide level (the access sheet's choice) goes on the all-day road; the weekend rule keeps its own.
 		var roads = await program.OnMain<List<InboundRoadStruct>>(done => DaltaliaAPI.setContactDaltaliaAccess(id, BrowserPermissionMode.always, done, () => done(null)));
-		Assert.Equal("always", roads.Single().daltalia);
+		Assert.Equal(2, roads.Count);
 
 		await program.RunAsync(() => new ContactDetailController().refetchContacts());
-		await program.Until(() => Observers.contacts.contact("+14155559001")?.raw.body.inboundRoads?.SingleOrDefault()?.daltalia == "always");
+		await program.Until(() => Observers.contacts.contact("+14155559001")?.raw.body.inboundRoads?.Count == 2);
 		await program.RunAsync(() => {
-			var road = Observers.contacts.contact("+14155559001").raw.body.inboundRoads.Single();
+			var road = Observers.contacts.contact("+14155559001").raw.body.inboundRoads.Single(road => road.days?.Count > 0);
 			Assert.Equal(["sat", "sun"], road.days);
 			Assert.True(road.blocked);
+			// The contact's "Allow messages to my Daltalia" row, as its detail screen reads it.
+			var detail = new ContactDetailViewController(Observers.contacts.contact("+14155559001"));
+			var shown = typeof(ContactDetailViewController).GetProperty("daltaliaWindows", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(detail);
+			Assert.Equal([new ContactDetailCell.Window("", BrowserPermissionMode.always.title)], (List<ContactDetailCell.Window>)shown);
 		});
 	}
 
