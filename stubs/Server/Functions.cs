@@ -176,11 +176,20 @@ public static class Functions {
 				return ok;
 			}
 			case "memory/update": {
+				// An instruction for one document (scope kind memory: its memoryId, else its memoryTitle) adds to it, which
+				// keeps its id and title; any other makes a document of its own id, in the folder's path for a folder scope.
 				var (row, path) = memoryOwner(r);
 				var memory = J.get(row, path) as JsonArray ?? new JsonArray();
 				var content = (r.str("content") ?? "").Trim();
 				if (content.Length == 0) return new JsonObject { ["status"] = "no_change", ["changed"] = false };
-				memory.Add(new JsonObject { ["memoryTitle"] = "Notes", ["memories"] = new JsonArray(content) });
+				var scope = r.body["scope"] as JsonObject ?? new JsonObject();
+				var doc = J.str(scope["kind"]) != "memory" ? null : memory.OfType<JsonObject>().FirstOrDefault(d =>
+					J.str(scope["memoryId"]) is { } id ? J.same(J.str(d["id"]), id) : J.str(d["memoryTitle"]) == J.str(scope["memoryTitle"]));
+				if (doc == null) memory.Add(doc = new JsonObject {
+					["id"] = State.uuid(), ["memoryTitle"] = J.str(scope["memoryTitle"]) ?? (J.str(scope["kind"]) == "folder" ? J.str(scope["path"]) + "/Notes" : "Notes"),
+				});
+				(doc["memories"] as JsonArray ?? (JsonArray)(doc["memories"] = new JsonArray())).Add(content);
+				doc["updatedAt"] = State.now();
 				J.set(Data.body(row), path.Skip(1).ToList(), memory.DeepClone());
 				Data.touch(row);
 				return new JsonObject {
@@ -202,7 +211,7 @@ public static class Functions {
 					var doc = docs.FirstOrDefault(d => J.str(item["memory_id"]) is { } id ? J.str(d["id"]) == id : (J.str(d["memoryTitle"]) ?? J.str(d["memory_title"])) == title);
 					if (doc == null) continue;
 					var lines = item["memories"] is JsonArray given ? J.strings(given) : J.strings(doc["memories"]);
-					memory.Add(new JsonObject { ["memoryTitle"] = title, ["memories"] = new JsonArray(lines.Select(line => (JsonNode)line).ToArray()) });
+					memory.Add(new JsonObject { ["id"] = State.uuid(), ["memoryTitle"] = title, ["memories"] = new JsonArray(lines.Select(line => (JsonNode)line).ToArray()) });
 					count++;
 					if (r.str("mode") == "move") {
 						doc["memories"] = J.list((doc["memories"] as JsonArray ?? new()).Where(line => !lines.Contains(J.str(line))));

@@ -32,12 +32,12 @@ public class MemoriesTests(ProgramFixture program)
 		Assert.DoesNotContain("green tea", memory);
 		Assert.Contains("Allergic to peanuts", memory);
 
-		// Move what is left to an assistant (the screen's Move to menu).
+		// Move the peanuts document, not the first of the two (the screen's Move to menu on the one chosen).
 		var chefId = (string)(await Accounts.Insert("assistant", new() { ["name"] = "Chef", ["body"] = new Dictionary<string, object>() }))["id"];
 		await program.RunAsync(() => Observers.assistants.initialLoad(all => Observers.assistants.loadObserveds(all)));
 		await program.Until(() => Observers.assistants.assistant(chefId) != null);
 		await program.RunAsync(() => typeof(MemoriesViewController).GetMethod("transfer", BindingFlags.NonPublic | BindingFlags.Instance)!
-			.Invoke(vc, [MemoryTransferSupport.items(vc.memoryGroups), MemoryTransferMode.move, Observers.assistants.assistant(chefId)]));
+			.Invoke(vc, [MemoryTransferSupport.items(vc.memoryGroups.Where(g => g.memories.Contains("Allergic to peanuts"))), MemoryTransferMode.move, Observers.assistants.assistant(chefId)]));
 		await program.Until(() => !vc.memoryGroups.SelectMany(g => g.memories).Any());
 		var chef = (await Accounts.All("assistant")).Cast<Dictionary<string, object>>().Single(a => (string)a["id"] == chefId);
 		Assert.Contains("Allergic to peanuts", Acheron.JSON.stringify(chef["body"], false));
