@@ -49,6 +49,9 @@ public static class Data {
 
 	public static JsonObject user(string uid) => live("user", uid).FirstOrDefault() ?? throw new Fail(404, "no_user");
 
+	/// The name of the user's contact with this phone number (a caller's label, a call's body.callerId), or null.
+	public static string contactName(string uid, string phone) => J.str(live("contact", uid).FirstOrDefault(row => phone != null && J.str(row["phone_no"]) == phone)?["name"]);
+
 	/// The rows of a table the user sees, newest first, one page at a time.
 	static JsonArray page(Req r, IEnumerable<JsonObject> rows, int pageSize) {
 		int offset = (int)(J.num(r.body["offset"]) ?? (J.num(r.body["pageNo"]) ?? 0) * pageSize);

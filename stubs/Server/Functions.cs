@@ -491,6 +491,9 @@ public static class Functions {
 			call["status"] = "ended";
 			call["ended_at"] = State.now();
 		}
+		// The assistant's mute and the user's place on the call are the call's own flags (body.flags.mute, joined).
+		if (function == "manageCall" && r.str("control") is "mute_daltalia" or "unmute_daltalia") J.set(Data.body(call), ["flags", "mute"], r.str("control") == "mute_daltalia");
+		if (function == "manageCall" && r.str("control") is "join_call" or "leave_call") J.set(Data.body(call), ["flags", "joined"], r.str("control") == "join_call");
 		Data.touch(call);
 		return new JsonObject();
 	}

@@ -254,7 +254,8 @@ public static class Connectors {
 				Data.upsert("conversation", r.uid, new JsonObject {
 					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound",
 					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp" },
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp",
+						["callerId"] = Data.contactName(r.uid, J.str(r.body["call"]?["phone"])) },
 				});
 				return new JsonObject {
 					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
@@ -563,12 +564,15 @@ public static class Tests {
 			}
 			case "incomingCall": {
 				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
-				// (or already over, with `status`), with an optional `transcript` and `recording`.
+				// (or already over, with `status`), with an optional `transcript` and `recording`. It carries the caller's
+				// name when the user has the number as a contact, and whether the user's settings record calls.
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				var user = Data.user(account.uid);
 				var callId = State.uuid();
 				var body = new JsonObject { ["transcript"] = r.copy("transcript"), ["provider"] = new JsonObject {
-					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } };
+					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId },
+					["callerId"] = Data.contactName(account.uid, r.str("from")),
+					["config"] = new JsonObject { ["recording"] = J.@bool(J.get(user, ["body", "settings", "recording"])) == true } };
 				if (r.str("recording") is { } wav) {
 					// The call's recording (base64 WAV), kept in Storage as the call service records it.
 					body["recording"] = $"{account.uid}/recordings/{callId}.wav";

@@ -61,9 +61,12 @@ public class CallTests(ProgramFixture program)
 	{
 		const string phone = "+14155557002";
 		await signedUp(phone);
+		// The caller is one of the user's contacts: the call comes with the name.
+		await Accounts.Insert("contact", new() { ["name"] = "Grace Hopper", ["phone_no"] = "+14155550199", ["body"] = new Dictionary<string, object>() });
 		await program.Test("incomingCall", new { phoneNumber = phone, from = "+14155550199" });
 		await sync();
 		var call = Assert.Single(Observers.calls.activeCalls);
+		Assert.Equal("Grace Hopper", call.resolvedName);
 		var sid = call.raw.body.provider.callSid;
 		var note = Path.Combine(Path.GetTempPath(), $"gate-{Guid.NewGuid()}.txt");
 		File.WriteAllText(note, "The gate code is 4411.");
@@ -76,6 +79,15 @@ public class CallTests(ProgramFixture program)
 		});
 		await until(() => Observers.room.isAudioConnected(sid));
 		Assert.Equal(LiveKit.Status.connected, LiveKit.status);
+
+		// Mitra muted and the user joined: the call's own state, so the buttons keep their labels through the next sync.
+		await program.RunAsync(() => screen.controller.onMuteTapped());
+		await until(() => screen.controller.isMuted);
+		await program.RunAsync(() => screen.controller.onJoinTapped());
+		await until(() => !screen.controlsView.joinButton.isInFlight);
+		await sync();
+		await until(() => Observers.calls.call(call.raw.id).raw.body.flags?.mute == true);
+		Assert.Equal(("Unmute Mitra".localized, "Leave".localized), await ChatSession.Main(program, () => (screen.controlsView.muteButton.label.text, screen.controlsView.joinButton.label.text)));
 
 		var shared = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
 		await program.RunAsync(async () => screen.controller.importAndSendDocuments([await StorageFile.GetFileFromPathAsync(note)], shared.SetResult));
@@ -173,6 +185,7 @@ public class CallTests(ProgramFixture program)
 	{
 		const string phone = "+14155557005";
 		await signedUp(phone);
+		await program.OnMain<bool>(done => DaltaliaAPI.setRecordingEnabled(true, () => done(true), () => done(false)));
 		await program.Test("incomingCall", new {
 			phoneNumber = phone, from = "+14155550166", status = "ended", recording = Convert.ToBase64String(tone(3)),
 			transcript = new object[] {
@@ -181,6 +194,8 @@ public class CallTests(ProgramFixture program)
 			},
 		});
 		await sync();
+		// The user's settings record calls: the call's recording is offered for playback.
+		Assert.True(Observers.calls.calls.Single().hasRecording);
 
 		ShareViewController share = null;
 		await program.RunAsync(() => { share = new ShareViewController(Observers.calls.calls.Single().raw); share.loadViewIfNeeded(); });
