@@ -110,7 +110,10 @@ public static class Data {
 			case "message/recent": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take((int)(J.num(r.body["limit"]) ?? 20)));
 			case "message/shared":
 				return page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
-			case "message/collaborationSeeds": return J.list(messagesOf(uid, r.str("assistantId")).Where(row => J.get(row, ["body", "exchange", "id"]) != null));
+			case "message/collaborationSeeds":
+				// Every exchange the assistant took part in: its own rows and those of the assistants it asked.
+				return J.list(live("message", uid).Where(row => J.get(row, ["body", "exchange", "id"]) != null
+					&& (J.same(J.str(row["assistant_id"]), r.str("assistantId")) || J.same(J.str(J.get(row, ["body", "exchange", "fromAssistantId"])), r.str("assistantId")))));
 			case "message/byExchangeIds": {
 				var ids = J.strings(r.body["ids"]);
 				var rows = live("message", uid).Where(row => ids.Contains(J.str(J.get(row, ["body", "exchange", "id"])))).OrderBy(created);

@@ -605,6 +605,33 @@ public static class Tests {
 					["status"] = "pending", ["device_id"] = r.str("deviceId"), ["body"] = new JsonObject { ["command"] = r.copy("command") },
 				}).DeepClone();
 			}
+			case "todo": {
+				// A to-do the user's assistant makes for the user (as the service's agent does): `name`, with an optional
+				// `detail`, `dueAt`, `docketDate` (the day it stands on Today's docket) and `assistantId` (else the receptionist).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("todo", account.uid, new JsonObject {
+					["assistant_id"] = r.str("assistantId") ?? J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["name"] = r.str("name"), ["status"] = "open",
+					["due_at"] = r.str("dueAt"), ["body"] = new JsonObject { ["detail"] = r.str("detail"), ["docketDate"] = r.str("docketDate") },
+				}).DeepClone();
+			}
+			case "collaboration": {
+				// One of the user's assistants asks another (an exchange): `question` from `fromAssistantId`, a user row in
+				// `toAssistantId`'s thread, and the `answer` there when given (without one the exchange is under way).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				var from = Data.find("assistant", account.uid, r.str("fromAssistantId"));
+				var to = J.str(Data.find("assistant", account.uid, r.str("toAssistantId"))["id"]);
+				var exchange = new JsonObject { ["id"] = State.uuid(), ["fromAssistantId"] = J.str(from["id"]), ["fromName"] = J.str(from["name"]) };
+				var asked = Data.upsert("message", account.uid, new JsonObject {
+					["assistant_id"] = to, ["role"] = "user", ["status"] = "completed", ["body"] = new JsonObject { ["exchange"] = exchange.DeepClone() },
+					["message"] = new JsonObject { ["type"] = "assistant_question", ["question"] = r.str("question") }.ToJsonString(),
+				});
+				if (r.str("answer") is { } answer)
+					Data.upsert("message", account.uid, new JsonObject {
+						["assistant_id"] = to, ["role"] = "assistant", ["status"] = "completed", ["message"] = answer, ["reply_to_id"] = J.str(asked["id"]),
+						["body"] = new JsonObject { ["exchange"] = exchange.DeepClone() },
+					});
+				return exchange;
+			}
 			case "directives": {
 				// The directives of an account with the status and response each device reported.
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");

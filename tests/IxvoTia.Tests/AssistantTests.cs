@@ -9,11 +9,22 @@ public class AssistantTests(ProgramFixture program)
 	[Fact]
 	public async Task AssistantIsEditedPinnedFiledMadeReceptionistAndArchived()
 	{
-		await ChatSession.Boot(program, "+14155552007");
+		const string phone = "+14155552007";
+		await ChatSession.Boot(program, phone);
 		// The receptionist the account was made with (onboarding names it), and another assistant.
 		var ada = await ChatSession.Main(program, () => Observers.assistants.receptionist);
 		Assert.NotNull(ada);
 		var ben = await ChatSession.NewAssistant(program, "Ben");
+
+		// One asks the other (an exchange): both show the collaboration, answered.
+		await program.Test("collaboration", new { phoneNumber = phone, fromAssistantId = ada.id, toAssistantId = ben.id, question = "When is the team lunch?", answer = "Friday at noon." });
+		var shown = new Dictionary<string, List<AssistantCollaboration>>();
+		await program.RunAsync(() => { foreach (var id in new[] { ada.id, ben.id }) Observers.messages.subscribeToCollaborations(id).sink(new Scope(), list => shown[id] = list); });
+		await ChatSession.Until(program, () => shown.Count == 2 && shown.Values.All(list => list.Count == 1));
+		var collaboration = shown[ada.id].Single();
+		Assert.Equal(AssistantCollaboration.State.completed, collaboration.state);
+		Assert.Equal(["When is the team lunch?", "Friday at noon."], collaboration.turns.Select(turn => turn.text));
+		Assert.Equal([ada.id, ben.id], collaboration.participants.Select(participant => participant.id));
 
 		await program.RunAsync(async () => {
 			// The editor's save, then the sidebar's menu: pin, new folder, set as receptionist, archive.

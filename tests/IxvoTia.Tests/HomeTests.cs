@@ -22,8 +22,8 @@ public class HomeTests(ProgramFixture program)
 	{
 		await program.OnboardedAccount(phone);
 		var cardId = (string)(await program.Rows("card/insert", new { row = new { title = "Welcome", message = "Your assistant is ready.", icon = "👋", source = "system" } }))["id"];
-		var todoId = (string)(await program.Rows("todo/insert", new { row = new {
-			assistant_id = Guid.NewGuid().ToString(), name = "Call the dentist", status = "open", body = new { docketDate = DateTime.Now.ToString("yyyy-MM-dd") } } }))["id"];
+		// The assistant puts a to-do on today's docket, as the service's agent does.
+		var todoId = (string)(await program.Test("todo", new { phoneNumber = phone, name = "Call the dentist", docketDate = DateTime.Now.ToString("yyyy-MM-dd") }))["id"];
 		await program.LoadAccount();
 
 		HomeViewController home = null;
