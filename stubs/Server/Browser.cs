@@ -2,8 +2,9 @@
 // to the user: status, stop, resumed; the sealed `control` actions need the attested enclave, which this stand-in
 // does not have, so they answer 503) and the WebSocket `/browser/desktop-tunnel` through which the service browses
 // from the user's computer (binary frames: 4-byte big-endian stream id, a type byte, the payload). Tests play the
-// agent: `test/browserTask {phoneNumber, assistantId}` starts a task; `test/relay {phoneNumber, target}` asks the
-// user's connected computer to open a stream to target, and `test/relayFrames {phoneNumber}` lists what came back.
+// agent: `test/browserTask {phoneNumber, assistantId}` starts a task and hands it over in the chat; `test/relay
+// {phoneNumber, target}` asks the user's connected computer to open a stream to target, and `test/relayFrames
+// {phoneNumber}` lists what came back.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -35,6 +36,15 @@ public static class Browser {
 			case "browserTask": {
 				var id = State.uuid();
 				tasks[id] = new JsonObject { ["uid"] = uid, ["assistantId"] = r.str("assistantId"), ["state"] = "user" };
+				// The agent hands it over in the chat: the assistant's message with the task's card, whose action opens the
+				// takeover (browser_takeover|<card>).
+				Data.upsert("message", uid, new JsonObject {
+					["assistant_id"] = r.str("assistantId"), ["role"] = "assistant", ["status"] = "completed", ["message"] = "I need you to take over the browser.",
+					["body"] = new JsonObject { ["card"] = new JsonObject {
+						["id"] = id, ["kind"] = "browser", ["title"] = "Browser task", ["subtitle"] = "Paused",
+						["actions"] = new JsonArray(new JsonObject { ["id"] = "browser_takeover|" + id, ["label"] = "Take over", ["responseText"] = "Take over the browser" }),
+					} },
+				});
 				return new JsonObject { ["taskId"] = id };
 			}
 			case "relay": {

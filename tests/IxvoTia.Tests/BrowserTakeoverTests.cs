@@ -16,8 +16,14 @@ public class BrowserTakeoverTests(ProgramFixture program)
 		var assistantId = Guid.NewGuid().ToString().ToUpperInvariant();
 		var taskId = (string)(await program.Test("browserTask", new { phoneNumber = phone, assistantId = assistantId.ToLowerInvariant() }))!["taskId"];
 
-		// What the card's browser_takeover action opens: the viewer's controller taking control of the agent's browser.
-		var controller = new BrowserControlController(assistantId, taskId, needsUser: true);
+		// The assistant hands it over in the chat: its message's card, whose browser_takeover action opens the takeover.
+		var message = new Message((await ChatSession.ServerMessages(program, assistantId)).Single());
+		var card = message.renderableCardContent;
+		Assert.Equal(("browser", taskId, true), (card.kind, card.id, card.browserNeedsUser));
+		Assert.Equal("browser_takeover|" + taskId, card.actions.Single().id);
+
+		// What the card's action opens: the viewer's controller taking control of the agent's browser.
+		var controller = new BrowserControlController(assistantId, card.id, card.browserNeedsUser);
 		await controller.load();
 		// Without an attested enclave key (VaultEnclaveService.isConfigured is false) nothing is sealed or sent: no control.
 		Assert.False(controller.manual);
