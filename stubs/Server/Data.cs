@@ -49,6 +49,9 @@ public static class Data {
 
 	public static JsonObject user(string uid) => live("user", uid).FirstOrDefault() ?? throw new Fail(404, "no_user");
 
+	/// The name of the user's contact with this phone number (a caller's label, a call's body.callerId), or null.
+	public static string contactName(string uid, string phone) => J.str(live("contact", uid).FirstOrDefault(row => phone != null && J.str(row["phone_no"]) == phone)?["name"]);
+
 	/// The rows of a table the user sees, newest first, one page at a time.
 	static JsonArray page(Req r, IEnumerable<JsonObject> rows, int pageSize) {
 		int offset = (int)(J.num(r.body["offset"]) ?? (J.num(r.body["pageNo"]) ?? 0) * pageSize);
@@ -107,7 +110,10 @@ public static class Data {
 			case "message/recent": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take((int)(J.num(r.body["limit"]) ?? 20)));
 			case "message/shared":
 				return page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
-			case "message/collaborationSeeds": return J.list(messagesOf(uid, r.str("assistantId")).Where(row => J.get(row, ["body", "exchange", "id"]) != null));
+			case "message/collaborationSeeds":
+				// Every exchange the assistant took part in: its own rows and those of the assistants it asked.
+				return J.list(live("message", uid).Where(row => J.get(row, ["body", "exchange", "id"]) != null
+					&& (J.same(J.str(row["assistant_id"]), r.str("assistantId")) || J.same(J.str(J.get(row, ["body", "exchange", "fromAssistantId"])), r.str("assistantId")))));
 			case "message/byExchangeIds": {
 				var ids = J.strings(r.body["ids"]);
 				var rows = live("message", uid).Where(row => ids.Contains(J.str(J.get(row, ["body", "exchange", "id"])))).OrderBy(created);
@@ -130,11 +136,16 @@ public static class Data {
 				}
 				return new JsonObject();
 			case "contact/setDaltaliaAccess": {
-				// The access mode rides on the contact's inbound roads (InboundRoadStruct.daltalia); null clears it.
+				// The contact-wide access mode rides on the contact's all-day road (no days, start or end;
+				// InboundRoadStruct.daltalia), made when there is none; the timed roads keep their own. Null clears it, and
+				// an all-day road left with nothing on it goes.
 				var row = find("contact", uid, r.str("id"));
 				var roads = body(row)["inboundRoads"] as JsonArray ?? new JsonArray();
-				if (roads.Count == 0) roads.Add(new JsonObject());
-				foreach (var road in roads.OfType<JsonObject>()) J.set(road, ["daltalia"], r.copy("mode"));
+				var allDay = roads.OfType<JsonObject>().FirstOrDefault(road =>
+					J.strings(road["days"]).Count == 0 && (J.str(road["start"]) ?? "").Trim().Length == 0 && (J.str(road["end"]) ?? "").Trim().Length == 0);
+				if (allDay == null) roads.Add(allDay = new JsonObject());
+				J.set(allDay, ["daltalia"], r.copy("mode"));
+				if (allDay.Count == 0) roads.Remove(allDay);
 				body(row)["inboundRoads"] = roads.DeepClone();
 				touch(row);
 				return new JsonObject { ["inboundRoads"] = roads.DeepClone() };

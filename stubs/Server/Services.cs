@@ -254,7 +254,8 @@ public static class Connectors {
 				Data.upsert("conversation", r.uid, new JsonObject {
 					["assistant_id"] = receptionist, ["providers_id"] = callId, ["status"] = "ongoing", ["direction"] = "inbound",
 					["from_phone_no"] = J.str(r.body["call"]?["phone"]), ["started_at"] = State.now(), ["title"] = "WhatsApp call",
-					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp" },
+					["body"] = new JsonObject { ["provider"] = new JsonObject { ["roomName"] = room }, ["kind"] = "whatsapp", ["channel"] = "whatsapp",
+						["callerId"] = Data.contactName(r.uid, J.str(r.body["call"]?["phone"])) },
 				});
 				return new JsonObject {
 					["action"] = "answer", ["call_id"] = callId, ["token"] = State.liveKitToken(r.uid, room),
@@ -295,6 +296,60 @@ public static class Connectors {
 
 	static void checkGeneration(Req r, JsonObject c) {
 		if (r.str("expected_generation") is { } expected && expected != J.str(c["generation"])) throw new Fail(409, "generation_mismatch");
+	}
+
+	static readonly HttpClient outside = new() { Timeout = TimeSpan.FromSeconds(10) };
+
+	/// connectors/mcp/probe: what the service finds at a custom server's address before it is added (nothing is kept). It
+	/// asks the server itself (MCP's initialize), outside the state's lock: an answer means no sign-in; a 401 means OAuth,
+	/// whose settings come from the server's protected-resource metadata (RFC 9728) and its authorization server's
+	/// metadata (RFC 8414), where a registration endpoint lets apps register on their own (RFC 7591).
+	public static async Task<IResult> probe(HttpContext http) {
+		var auth = http.Request.Headers.Authorization.ToString();
+		lock (State.gate) if (State.uidFor(auth.StartsWith("Bearer ") ? auth[7..] : null) == null) return Results.Json(new { error = "unauthenticated" }, statusCode: 401);
+		var body = await JsonNode.ParseAsync(http.Request.Body) as JsonObject;
+		if (!Uri.TryCreate(J.str(body?["url"]), UriKind.Absolute, out var url) || url.Scheme != "https") return Results.Json(new { error = "invalid_url" }, statusCode: 400);
+		static IResult found((string status, string detail) server, (string status, string detail) signIn, (string status, string detail) provider, string problem = null, string host = null) {
+			static JsonObject step((string status, string detail) seen) => new() { ["status"] = seen.status, ["detail"] = seen.detail };
+			return Results.Text(new JsonObject {
+				["auth"] = host != null ? "oauth" : "none", ["steps"] = new JsonObject { ["server"] = step(server), ["signIn"] = step(signIn), ["provider"] = step(provider) },
+				["problem"] = problem, ["needsClientId"] = host != null && provider.status == "warning", ["providerHost"] = host,
+			}.ToJsonString(), "application/json");
+		}
+		HttpResponseMessage reply;
+		try {
+			using var initialize = new HttpRequestMessage(HttpMethod.Post, url) {
+				Content = new StringContent("""{"jsonrpc":"2.0","id":1,"method":"initialize","params":{"protocolVersion":"2025-06-18","capabilities":{},"clientInfo":{"name":"Daltalia","version":"1"}}}""", Encoding.UTF8, "application/json"),
+			};
+			initialize.Headers.Accept.ParseAdd("application/json, text/event-stream");
+			reply = await outside.SendAsync(initialize);
+		} catch (Exception error) when (error is HttpRequestException or TaskCanceledException) {
+			return found(("warning", "Couldn’t reach the server."), ("skipped", ""), ("skipped", ""), "Couldn’t reach the server.");
+		}
+		if (reply.IsSuccessStatusCode) return found(("ok", "The server answered."), ("not_needed", "No sign-in needed."), ("not_needed", ""));
+		var answered = $"The server answered HTTP {(int)reply.StatusCode}.";
+		if (reply.StatusCode != System.Net.HttpStatusCode.Unauthorized) return found(("warning", answered), ("skipped", ""), ("skipped", ""), answered);
+		var origin = url.GetLeftPart(UriPartial.Authority);
+		var resource = System.Text.RegularExpressions.Regex.Match(reply.Headers.WwwAuthenticate.ToString(), "resource_metadata=\"([^\"]+)\"") is { Success: true } named
+			? named.Groups[1].Value : origin + "/.well-known/oauth-protected-resource";
+		var issuer = J.strings((await metadata(resource))?["authorization_servers"]).FirstOrDefault() ?? origin;
+		var settings = await metadata(issuer.TrimEnd('/') + "/.well-known/oauth-authorization-server");
+		if (settings == null) return found(("ok", "The server asks for sign-in."), ("warning", "No sign-in settings found."), ("skipped", ""), "No sign-in settings found.");
+		var host = new Uri(issuer).Host;
+		var closed = $"{host} doesn’t let apps register on their own.";
+		return J.str(settings["registration_endpoint"]) != null
+			? found(("ok", "The server asks for sign-in."), ("ok", $"Sign in with {host}"), ("ok", "Apps can register on their own."), host: host)
+			: found(("ok", "The server asks for sign-in."), ("ok", $"Sign in with {host}"), ("warning", closed), closed, host);
+	}
+
+	/// A JSON document the outside world serves at an address, or null.
+	static async Task<JsonObject> metadata(string address) {
+		try {
+			using var reply = await outside.GetAsync(address);
+			return reply.IsSuccessStatusCode ? JsonNode.Parse(await reply.Content.ReadAsStringAsync()) as JsonObject : null;
+		} catch (Exception error) when (error is HttpRequestException or TaskCanceledException or System.Text.Json.JsonException or InvalidOperationException or UriFormatException) {
+			return null;
+		}
 	}
 }
 
@@ -509,12 +564,15 @@ public static class Tests {
 			}
 			case "incomingCall": {
 				// A phone call to the user's assistant number from `from`, which the assistant answers: live, with a room
-				// (or already over, with `status`), with an optional `transcript` and `recording`.
+				// (or already over, with `status`), with an optional `transcript` and `recording`. It carries the caller's
+				// name when the user has the number as a contact, and whether the user's settings record calls.
 				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
 				var user = Data.user(account.uid);
 				var callId = State.uuid();
 				var body = new JsonObject { ["transcript"] = r.copy("transcript"), ["provider"] = new JsonObject {
-					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId } };
+					["callSid"] = "CA" + State.sign(callId)[..32], ["conferenceId"] = "CF" + State.sign("conference" + callId)[..32], ["roomName"] = "room-" + callId },
+					["callerId"] = Data.contactName(account.uid, r.str("from")),
+					["config"] = new JsonObject { ["recording"] = J.@bool(J.get(user, ["body", "settings", "recording"])) == true } };
 				if (r.str("recording") is { } wav) {
 					// The call's recording (base64 WAV), kept in Storage as the call service records it.
 					body["recording"] = $"{account.uid}/recordings/{callId}.wav";
@@ -546,6 +604,33 @@ public static class Tests {
 				return Data.upsert("directive", account.uid, new JsonObject {
 					["status"] = "pending", ["device_id"] = r.str("deviceId"), ["body"] = new JsonObject { ["command"] = r.copy("command") },
 				}).DeepClone();
+			}
+			case "todo": {
+				// A to-do the user's assistant makes for the user (as the service's agent does): `name`, with an optional
+				// `detail`, `dueAt`, `docketDate` (the day it stands on Today's docket) and `assistantId` (else the receptionist).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				return Data.upsert("todo", account.uid, new JsonObject {
+					["assistant_id"] = r.str("assistantId") ?? J.str(Data.user(account.uid)["receptionist_assistant_id"]), ["name"] = r.str("name"), ["status"] = "open",
+					["due_at"] = r.str("dueAt"), ["body"] = new JsonObject { ["detail"] = r.str("detail"), ["docketDate"] = r.str("docketDate") },
+				}).DeepClone();
+			}
+			case "collaboration": {
+				// One of the user's assistants asks another (an exchange): `question` from `fromAssistantId`, a user row in
+				// `toAssistantId`'s thread, and the `answer` there when given (without one the exchange is under way).
+				var account = State.accounts.Values.FirstOrDefault(a => a.phoneNumber == r.str("phoneNumber")) ?? throw new Fail(404, "no_account");
+				var from = Data.find("assistant", account.uid, r.str("fromAssistantId"));
+				var to = J.str(Data.find("assistant", account.uid, r.str("toAssistantId"))["id"]);
+				var exchange = new JsonObject { ["id"] = State.uuid(), ["fromAssistantId"] = J.str(from["id"]), ["fromName"] = J.str(from["name"]) };
+				var asked = Data.upsert("message", account.uid, new JsonObject {
+					["assistant_id"] = to, ["role"] = "user", ["status"] = "completed", ["body"] = new JsonObject { ["exchange"] = exchange.DeepClone() },
+					["message"] = new JsonObject { ["type"] = "assistant_question", ["question"] = r.str("question") }.ToJsonString(),
+				});
+				if (r.str("answer") is { } answer)
+					Data.upsert("message", account.uid, new JsonObject {
+						["assistant_id"] = to, ["role"] = "assistant", ["status"] = "completed", ["message"] = answer, ["reply_to_id"] = J.str(asked["id"]),
+						["body"] = new JsonObject { ["exchange"] = exchange.DeepClone() },
+					});
+				return exchange;
 			}
 			case "directives": {
 				// The directives of an account with the status and response each device reported.
