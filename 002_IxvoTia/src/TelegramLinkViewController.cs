@@ -194,21 +194,22 @@ namespace IxvoTia {
             if (sections[indexPath.section] == Section.field) {
                 var fieldCell = tableView.dequeue<VaultFieldCell>("field", () => new VaultFieldCell());
                 // Captured at load, so typing reloads the table only when submittability flips,
-                // not on every keystroke.
+                // not on every keystroke. The reload rebuilds this cell too, so it is laid out at
+                // once and the field takes its focus back before the next key.
                 bool wasSubmittable = canSubmit;
                 switch (step) {
                 case "code":
                     fieldCell.load("Login code".localized, code, showsReveal: false, secure: false, keyboardType: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         code = text;
-                        if (canSubmit != wasSubmittable) tableView.reloadData();
+                        if (canSubmit != wasSubmittable) { tableView.reloadData(); tableView.layoutIfNeeded(); fieldCell.beginEditing(); }
                     };
                     break;
                 case "password":
                     fieldCell.load("Password".localized, password, showsReveal: true, secure: !revealsPassword, keyboardType: TextField.KeyboardType.@default);
                     fieldCell.onChanged = text => {
                         password = text;
-                        if (canSubmit != wasSubmittable) tableView.reloadData();
+                        if (canSubmit != wasSubmittable) { tableView.reloadData(); tableView.layoutIfNeeded(); fieldCell.beginEditing(); }
                     };
                     fieldCell.onToggleReveal = () => { revealsPassword = !revealsPassword; tableView.reloadData(); };
                     break;
@@ -216,7 +217,7 @@ namespace IxvoTia {
                     fieldCell.load("Phone number".localized, phone, showsReveal: false, secure: false, keyboardType: TextField.KeyboardType.phone);
                     fieldCell.onChanged = text => {
                         phone = text;
-                        if (canSubmit != wasSubmittable) tableView.reloadData();
+                        if (canSubmit != wasSubmittable) { tableView.reloadData(); tableView.layoutIfNeeded(); fieldCell.beginEditing(); }
                     };
                     break;
                 }

@@ -375,10 +375,11 @@ namespace IxvoTia
         field.onChanged = text =>
         {
           // Reload only when the number turns valid or invalid; reloading on every keystroke would
-          // disturb typing.
+          // disturb typing. The reload rebuilds this cell too, so it is laid out at once and the
+          // field takes its focus back before the next key.
           var wasValid = e164(phone) != null;
           phone = text;
-          if (wasValid != (e164(text) != null)) tableView.reloadData();
+          if (wasValid != (e164(text) != null)) { tableView.reloadData(); tableView.layoutIfNeeded(); field.beginEditing(); }
         };
 
         return field;
