@@ -51,7 +51,7 @@ public static class TextViewDaltalia
 public sealed class DesktopComposerTextView : TextField
 {
 	public System.Action onSend;
-	bool composing;
+	bool composing, sent;
 
 	public DesktopComposerTextView() : base(true)
 	{
@@ -60,19 +60,21 @@ public sealed class DesktopComposerTextView : TextField
 		{
 			textField.TextCompositionStarted += (_, _) => composing = true;
 			textField.TextCompositionEnded += (_, _) => composing = false;
+			// Uno's Skia TextBox still inserts the Enter after a handled PreviewKeyDown (its
+			// PostKeyDown ignores Handled), so the one text change right after a send is refused.
+			textField.BeforeTextChanging += (_, e) => { e.Cancel = sent; sent = false; };
 		}
-		// PreviewKeyDown runs before the TextBox handles Enter, so handling it here stops the
-		// newline from being inserted.
 		PreviewKeyDown += (sender, e) =>
 		{
 			if (e.Key != VirtualKey.Enter || composing ||
 				Children.OfType<TextBox>().FirstOrDefault() is not { IsReadOnly: false }) return;
 			if (InputKeyboardSource.GetKeyStateForCurrentThread(VirtualKey.Shift)
 				.HasFlag(CoreVirtualKeyStates.Down)) return;    // Shift+Enter inserts a newline.
-			// The key is marked handled before the callback, so no newline is inserted even if
+			// The key is marked handled before the callback, and the newline is refused even if
 			// onSend is unset.
 			e.Handled = true;
 			onSend?.Invoke();
+			sent = true;
 		};
 	}
 }
