@@ -290,6 +290,9 @@ public class AccountViewController : SettingsTableViewController
         // Changing the number is its own verified step (SMS code), not a carrier refresh.
         var sheet = new ChangePhoneNumberViewController();
         sheet.sheetDetents = [SheetDetent.medium, SheetDetent.large];
+        // A sheet leaves this page on screen without appearance callbacks, so its closing (after a
+        // switch has refreshed the user) redraws the rows that changed.
+        sheet.view.Unloaded += (_, _) => reloadIfChanged();
         present(sheet);
     }
 
@@ -923,9 +926,10 @@ public class AccountViewController : SettingsTableViewController
     public override void viewWillAppear(bool animated)
     {
         base.viewWillAppear(animated);
-        // What is on screen now is the baseline: the refreshed user and usage reload the
-        // table only when they change it.
-        renderedState = displayState;
+        // What the table last drew is the baseline, so a change made while the page was away
+        // (a phone switch) reloads it now; the refreshed user and usage reload it only when they
+        // change it.
+        reloadIfChanged();
         Observers.user.refreshUser(() => reloadIfChanged());
         refreshUsage();
     }
