@@ -21,9 +21,9 @@ namespace IxvoTia {
             }
 
             // Hidden interactions are left out, so the header count covers only visible messages;
-            // sorting by created_at orders the transcript oldest first whatever order trailing
-            // returns.
-            List<Message> messages = Observers.messages.trailing(assistantId).Where(message => !message.isHiddenInteraction).OrderBy(message => message.created_at).ToList();
+            // sorting by the thread's own order (Message.ascending, which breaks whole-second
+            // created_at ties) orders the transcript oldest first whatever order trailing returns.
+            List<Message> messages = Observers.messages.trailing(assistantId).Where(message => !message.isHiddenInteraction).OrderBy(message => message, Comparer<Message>.Create(Message.ascending)).ToList();
             // An empty thread gets an alert instead of a file holding only a header.
             if (messages.Count == 0) {
                 presentAlert(

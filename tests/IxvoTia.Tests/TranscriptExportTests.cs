@@ -33,5 +33,7 @@ public class TranscriptExportTests(ProgramFixture program)
 		Assert.Contains("Messages: 2", text);
 		Assert.Contains("You:\nNote the date of the picnic.", text);
 		Assert.Contains("Mitra:\nScribe heard:", text);
+		// Oldest first: the message before its reply, though both often share one whole second.
+		Assert.True(text.IndexOf("You:\nNote the date") < text.IndexOf("Mitra:\nScribe heard:"));
 	}
 }
