@@ -33,5 +33,25 @@ public class AssistantTests(ProgramFixture program)
 		Assert.Equal(("Benjamin", true, "folder-work"), (loaded.name, loaded.isPinned, loaded.folderId));
 		await program.RunAsync(() => Observers.user.refreshUser());
 		Assert.Equal("Work", await ChatSession.Main(program, () => Observers.user.user!.raw.assistantFolders["folder-work"]));
+
+		// The editor's Voice screen picks from the server's catalog by sex and accent, or a Live voice.
+		Task chooseVoice(AssistantViewController editor, Action<VoiceLanguageViewController> choose) => program.RunAsync(() => {
+			editor.didSelectRow(editor.tableView, new IndexPath(1, 0));
+			var voices = (VoiceLanguageViewController)editor.navigationController!.topViewController;
+			voices.loadViewIfNeeded();
+			choose(voices);
+			voices.controller.onApplyChangesTapped();
+		});
+		// Ben's voice changed in his detail is Ben's; Ctrl+N's new assistant saves once a voice is chosen.
+		var detail = await ChatSession.Main(program, () => { var vc = new AssistantDetailViewController(ben.id); _ = new AENavigationController(vc); vc.loadViewIfNeeded(); return vc; });
+		await chooseVoice(ChatSession.Find<AssistantViewController>(detail), voices => (voices.isUsingPremiumVoice, voices.premiumSex, voices.premiumEthnicity) = (true, "male", "British"));
+		var list = await ChatSession.Main(program, () => Daltalia.dashboardController!.chatViewController!.chatListVC);
+		await program.RunAsync(() => list.createAssistant());
+		var editor = await ChatSession.Main(program, () => ChatSession.Find<AssistantViewController>(list));
+		await chooseVoice(editor, voices => (voices.isUsingPremiumVoice, voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = (false, "female", "Canadian", "English"));
+		await program.RunAsync(() => editor.navigationItem.rightBarButtonItem.action());
+		var voiceIds = await ChatSession.Main(program, () => new[] { "male British (Live)", "female Canadian" }.Select(name => Observers.voices.voiceRow(name)?.raw.id).ToList());
+		await ChatSession.Until(async () => (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)))
+			.OrderBy(a => a.id != ben.id).Select(a => a.raw.voiceId).SequenceEqual(voiceIds));
 	}
 }
