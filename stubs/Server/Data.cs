@@ -105,8 +105,17 @@ public static class Data {
 			case "message/page": return page(r, messagesOf(uid, r.str("assistantId")), 100);
 			case "message/latest": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take(1));
 			case "message/recent": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take((int)(J.num(r.body["limit"]) ?? 20)));
-			case "message/shared":
-				return page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
+			case "message/shared": {
+				// Each row as the shared items read it: the body's parts at the top of the row.
+				var rows = page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
+				foreach (var row in rows.OfType<JsonObject>()) {
+					var parts = body(row);
+					row.Remove("body");
+					foreach (var key in new[] { "images", "attachments", "sources", "card", "interaction", "exchange", "external" })
+						if (parts[key] is { } part) { parts.Remove(key); row[key] = part; }
+				}
+				return rows;
+			}
 			case "message/collaborationSeeds": return J.list(messagesOf(uid, r.str("assistantId")).Where(row => J.get(row, ["body", "exchange", "id"]) != null));
 			case "message/byExchangeIds": {
 				var ids = J.strings(r.body["ids"]);

@@ -23,6 +23,8 @@ public class SharedItemsTests(ProgramFixture program)
 		await program.RunAsync(() => chat.controller.attach([new Uri($"{folder}/beach.png"), new Uri($"{folder}/itinerary.txt")]));
 		await ChatSession.Until(program, () => chat.controller.attachments.Count == 2 && Observers.attachments.areAllUploadsComplete(chat.controller.attachments));
 		await program.RunAsync(() => chat.controller.sendMessage(assistant.id, "Our trip, booked on https://example.org/trips/42"));
+		// Once the server's copy has replaced the pending send, what is listed is what the server's shared rows carry.
+		await ChatSession.Until(program, () => Observers.messages.trailing(assistant.id) is { Count: > 0 } sent && sent.All(message => !message.syncPending));
 
 		var detail = await ChatSession.Main(program, () => new AssistantDetailController(assistant.id));
 		await program.RunAsync(() => detail.loadSharedItemsIfNeeded());
