@@ -160,7 +160,7 @@ public static class Data {
 				return new JsonObject();
 			case "vault/byName":
 				return J.list(State.rows("vault").Where(row => alive(row) && J.str(row["name"]) == r.str("name") && (J.str(row["user_id"]) is null || J.str(row["user_id"]) == uid)));
-			case "vault/bodyById": return body(find("vault", uid, r.str("id"))).DeepClone();
+			case "vault/bodyById": return new JsonObject { ["body"] = body(find("vault", uid, r.str("id"))).DeepClone() };
 			case "vault/setCyphertext": { var row = find("vault", uid, r.str("id")); row["cyphertext"] = r.str("cyphertext"); touch(row); return new JsonObject(); }
 			case "vault/claimKey": return userBodySet(uid, ["permissions", "vault_key_id"], r.copy("keyId"));
 			case "vault/grantKey": {

@@ -26,8 +26,10 @@ public class VaultTests(ProgramFixture program)
 		Assert.Contains(Convert.ToBase64String(VaultCrypto.key()), System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file))!.Values);
 		Assert.Equal("s3cret-tea", VaultCrypto.open(stored, VaultCrypto.key()).secret);
 
-		await DaltaliaAPI.updateVaultItem(id, "example.com", new VaultEntry(username: "ada", secret: "n3w-secret", origin: "https://example.com"));
+		// Ranking keeps the entry's site; editing keeps its rank.
 		await DaltaliaAPI.setVaultRank(id, 2);
+		Assert.Equal("https://example.com", ((Dictionary<string, object>)(await vaultRow(id))["body"])["origin"]);
+		await DaltaliaAPI.updateVaultItem(id, "example.com", new VaultEntry(username: "ada", secret: "n3w-secret", origin: "https://example.com"));
 		var (items, unreadable) = await DaltaliaAPI.fetchVault();
 		var item = Assert.Single(items);
 		Assert.Equal(("n3w-secret", 2, 0), (item.entry.secret, item.rank, unreadable));
