@@ -216,7 +216,7 @@ public static class Data {
 
 	/// What a call's context is made of (the user's memory and contacts, estimated at four characters a token) and
 	/// the compaction setting.
-	static JsonObject callContext(string uid) {
+	public static JsonObject callContext(string uid) {
 		var account = user(uid);
 		double tokens(JsonNode node) => Math.Ceiling((node?.ToJsonString().Length ?? 0) / 4.0);
 		var parts = new JsonObject {

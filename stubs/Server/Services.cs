@@ -26,7 +26,21 @@ public static class Billing {
 		return new JsonObject {
 			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = left > 0, ["credits"] = left,
 			["resets"] = state["resets"]?.DeepClone(), ["autoReset"] = state["autoReset"]?.DeepClone(), ["autoReload"] = state["autoReload"]?.DeepClone(),
-			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null, ["breakdown"] = breakdown(uid),
+			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null, ["breakdown"] = breakdown(uid), ["balance"] = balance(uid),
+			// What each paid tier grants a month (as allotment gives it) and the five-hour pack at a credit a minute.
+			["grants"] = new JsonObject { ["pro"] = 300, ["premier"] = 1200, ["prime"] = 4800, ["packOf5Hours"] = 300 },
+		};
+	}
+
+	/// The balance as CreditBalance reads it: the month's credits, what was spent (in all and per kind) and is left, the
+	/// credits bought on top (test/billing {bought}), and the rate the call context bills calls at.
+	static JsonObject balance(string uid) {
+		var spent = State.usageItems.Where(item => J.str(item["user_id"]) == uid).GroupBy(item => J.str(item["kind"]))
+			.Select(group => new JsonObject { ["kind"] = group.Key, ["credits"] = group.Sum(item => J.num(item["credits"]) ?? 0) }).ToList();
+		return new JsonObject {
+			["monthly"] = allotment(uid), ["used"] = spent.Sum(line => J.num(line["credits"]) ?? 0), ["left"] = credits(uid),
+			["bought"] = J.num(State.billingOf(uid)["bought"]) ?? 0, ["creditsPerMinute"] = Data.callContext(uid)["tierCreditsPerMinute"]?.DeepClone(),
+			["spent"] = new JsonArray(spent.ToArray()),
 		};
 	}
 

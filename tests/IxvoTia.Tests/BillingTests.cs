@@ -125,6 +125,15 @@ public class BillingTests(ProgramFixture program)
 		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(UsageSummary.defaultAutoReload));
 		Assert.True(saved.Item1.autoReload);
 		Assert.Equal(new SavedCard("visa", "4242"), saved.Item2);
+
+		// Settings > Usage & Billing: the balance, with credits bought on top, and where the credits went.
+		await Billing(new { phoneNumber = usagePhone, bought = 250 });
+		var page = new AccountViewController(AccountViewController.Page.usageBilling);
+		await program.RunAsync(() => program.window.rootViewController = new AENavigationController(page));
+		await program.Until(() => Enumerable.Range(0, page.numberOfSections(page.tableView)).Any(section => page.titleForHeader(page.tableView, section) == "Where Your Credits Went".localized));
+		await program.RunAsync(async () => usage = await DaltaliaAPI.fetchUsage());
+		Assert.Equal((120d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
+		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 
 	[Fact]
