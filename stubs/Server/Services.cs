@@ -165,7 +165,7 @@ public static class Connectors {
 				var uid = r.uid;
 				return new JsonObject {
 					["connectors"] = new JsonArray(catalog.Select(entry => (JsonNode)new JsonObject {
-						["provider"] = entry.provider, ["authFlow"] = entry.flow,
+						["provider"] = entry.provider, ["authFlow"] = entry.flow, ["linkFlow"] = entry.provider == "whatsapp" ? "whatsapp_code" : null,
 						["connections"] = J.list(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["provider"]) == entry.provider).Select(pub)),
 					}).Concat(State.connections.Values.Where(c => J.str(c["user_id"]) == uid && J.str(c["kind"]) == "mcp").Select(mcpItem)).ToArray()),
 					["deviceApps"] = new JsonArray(),

@@ -25,6 +25,8 @@ public class ConnectorsTests(ProgramFixture program)
 		await program.SignUp("+14155553101", "Connector Owner");
 		var catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
 		Assert.Contains(catalog, item => item.provider == ConnectorProvider.github && !item.isConnected);
+		// WhatsApp links by code from anywhere, so Settings > Connectors lists it.
+		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.whatsapp).linksAnywhere);
 
 		// OAuth: the browser returns on mitra://connectors, read as the program's callback and completed with the nonce.
 		var github = await connect(ConnectorProvider.github);
