@@ -108,8 +108,17 @@ public static class Data {
 			case "message/page": return page(r, messagesOf(uid, r.str("assistantId")), 100);
 			case "message/latest": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take(1));
 			case "message/recent": return J.list(messagesOf(uid, r.str("assistantId")).OrderByDescending(created).Take((int)(J.num(r.body["limit"]) ?? 20)));
-			case "message/shared":
-				return page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
+			case "message/shared": {
+				// Each row as the shared items read it: the body's parts at the top of the row.
+				var rows = page(r, messagesOf(uid, r.str("assistantId")).Where(row => new[] { "images", "attachments", "sources" }.Any(key => J.get(row, ["body", key]) is JsonArray { Count: > 0 })), 100);
+				foreach (var row in rows.OfType<JsonObject>()) {
+					var parts = body(row);
+					row.Remove("body");
+					foreach (var key in new[] { "images", "attachments", "sources", "card", "interaction", "exchange", "external" })
+						if (parts[key] is { } part) { parts.Remove(key); row[key] = part; }
+				}
+				return rows;
+			}
 			case "message/collaborationSeeds":
 				// Every exchange the assistant took part in: its own rows and those of the assistants it asked.
 				return J.list(live("message", uid).Where(row => J.get(row, ["body", "exchange", "id"]) != null
@@ -162,7 +171,7 @@ public static class Data {
 				return new JsonObject();
 			case "vault/byName":
 				return J.list(State.rows("vault").Where(row => alive(row) && J.str(row["name"]) == r.str("name") && (J.str(row["user_id"]) is null || J.str(row["user_id"]) == uid)));
-			case "vault/bodyById": return body(find("vault", uid, r.str("id"))).DeepClone();
+			case "vault/bodyById": return new JsonObject { ["body"] = body(find("vault", uid, r.str("id"))).DeepClone() };
 			case "vault/setCyphertext": { var row = find("vault", uid, r.str("id")); row["cyphertext"] = r.str("cyphertext"); touch(row); return new JsonObject(); }
 			case "vault/claimKey": return userBodySet(uid, ["permissions", "vault_key_id"], r.copy("keyId"));
 			case "vault/grantKey": {
@@ -218,7 +227,7 @@ public static class Data {
 
 	/// What a call's context is made of (the user's memory and contacts, estimated at four characters a token) and
 	/// the compaction setting.
-	static JsonObject callContext(string uid) {
+	public static JsonObject callContext(string uid) {
 		var account = user(uid);
 		double tokens(JsonNode node) => Math.Ceiling((node?.ToJsonString().Length ?? 0) / 4.0);
 		var parts = new JsonObject {
