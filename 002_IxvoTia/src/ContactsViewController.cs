@@ -24,7 +24,7 @@ public class ContactsViewController : ListViewController {
     public override bool keepsDesktopSearchInSettings => true;
     public override double desktopSearchWidth => Math.Max(0, tableView.width - 2 * tableView.cardInset);
 
-    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts") {
+    public ContactsViewController() : base(StringAcheron.localized("Contacts"), "contacts", true) {
         controller = new ContactsController();
         syncItem = new BarButtonItem(null, Image.named("Sync"), null, BarButtonItem.Style.plain, onSyncTapped) {
             accessibilityLabel = StringAcheron.localized("Sync")

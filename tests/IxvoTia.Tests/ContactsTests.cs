@@ -1,3 +1,4 @@
+using Acheron;
 using IxvoTia;
 using Xunit;
 
@@ -24,6 +25,13 @@ public class ContactsTests(ProgramFixture program)
 		var id = (string)row["id"];
 		await program.RunAsync(() => Observers.contacts.initialLoad(all => Observers.contacts.loadObserveds(all)));
 		await program.Until(() => Observers.contacts.contacts.Any(c => c.id == id));
+		// Settings > Contacts lists her, and her row opens her detail.
+		ContactsViewController list = null;
+		AENavigationController navigation = null;
+		await program.RunAsync(() => program.window.rootViewController = navigation = new AENavigationController(list = new ContactsViewController()));
+		await program.Until(() => list.hasData && list.numberOfRows(list.tableView, 0) == 1);
+		await program.RunAsync(() => list.didSelectRow(list.tableView, new IndexPath(0, 0)));
+		Assert.Equal(id, Assert.IsType<MemorySubject.ContactSubject>(Assert.IsType<ContactDetailViewController>(navigation.topViewController).subject).person.id);
 
 		var weekends = new InboundRoadStruct { days = ["sat", "sun"], blocked = true };
 		var saved = await program.OnMain<List<InboundRoadStruct>>(done => DaltaliaAPI.setContactInboundRoads(id, [weekends], done, () => done(null)));
