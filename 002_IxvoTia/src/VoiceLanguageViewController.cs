@@ -15,7 +15,7 @@ public class VoiceLanguageViewController : DMViewController, AETableViewDataSour
     public readonly AETableView tableView = new AETableView(AETableView.Style.insetGrouped);
     public bool isUsingPersonalVoice, isUsingPremiumVoice;
     public string premiumSex, premiumEthnicity;
-    public string tempSex, tempEthnicity, tempLanguage, selectedCustomVoice;
+    public string tempSex, tempEthnicity, tempLanguage, selectedCustomVoice = "";
     public bool isPlaying;
     public PlayButton? playButton;
     public VoicePreviewCell? previewCell;

@@ -305,15 +305,33 @@ public class CallTests(ProgramFixture program)
 		await signedUp("+14155557009");
 		var recording = Path.Combine(Path.GetTempPath(), $"voice-{Guid.NewGuid()}.wav");
 		File.WriteAllBytes(recording, tone(5));
-		var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+		VoiceLanguageViewController voices = null;
+		AENavigationController navigation = null;
+		RecordVoiceViewController recorder = null;
 		await program.RunAsync(() => {
-			var confirm = new ConfirmVoiceViewController { recordedURL = recording, selectedLanguage = "Spanish", onComplete = created.SetResult };
-			confirm.loadViewIfNeeded();
+			// The voice page's Custom tab and its Add New Voice.
+			program.window.rootViewController = navigation = new AENavigationController(voices = new VoiceLanguageViewController(Observers.assistants.receptionist.raw, _ => { }));
+			voices.loadViewIfNeeded();
+			voices.voiceTabCell.radioControl.Children.OfType<AEButton>().Single(button => button.title == "Custom".localized).sendActions();
+			Assert.NotNull(voices.viewForFooter(voices.tableView, 2));
+			voices.controller.onAddVoiceTapped();
+		});
+		// Each screen once its slide is over (a push during a slide is dropped): the recorder with a take (no microphone here:
+		// a file), then the confirmation.
+		await until(() => voices.view.Parent == null);
+		await program.RunAsync(() => {
+			recorder = (RecordVoiceViewController)navigation.topViewController;
+			(recorder.recordedURL, recorder.selectedLanguage) = (recording, "Spanish");
+			recorder.controller.onNextTapped();
+		});
+		await until(() => recorder.view.Parent == null);
+		await program.RunAsync(() => {
+			var confirm = (ConfirmVoiceViewController)navigation.topViewController;
 			confirm.controller.onCheckboxTapped();
 			confirm.controller.onSubmitTapped();
 		});
-		Assert.Equal("Call Tester", await created.Task.WaitAsync(TimeSpan.FromSeconds(30)));
-		await sync();
+		// Back on the voice page with the new voice chosen.
+		await until(() => navigation.topViewController == voices && voices.selectedCustomVoice == "Call Tester", 30);
 		var clone = Assert.Single(Observers.voices.voices, voice => voice.raw.name == "Call Tester");
 		Assert.NotNull(clone.raw.providerId);
 	}
