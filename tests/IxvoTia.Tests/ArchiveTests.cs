@@ -25,16 +25,19 @@ public class ArchiveTests(ProgramFixture program)
 		});
 
 		// Settings > Archive: the archived chats and calls load from the server; the chat is restored, the call deleted.
-		var chats = new ArchivedChatsController();
+		ArchivedChatsViewController chats = null;
 		var calls = new ArchivedConversationsController();
-		await program.RunAsync(() => { chats.fetchArchivedChats(); calls.fetchArchivedCalls(); });
+		await program.RunAsync(() => { program.window.rootViewController = chats = new ArchivedChatsViewController(); calls.fetchArchivedCalls(); });
 		await ChatSession.Until(program, () => Observers.assistants.archivedAssistants.Any(a => a.id == notes.id) && Observers.calls.archivedCalls.Any(c => c.raw.id == callId));
 		// The sync has taken the archived rows (the delta carries no removal of a call, so a poll still out could bring it back).
 		await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
-		await program.RunAsync(() => {
-			chats.onUnarchiveThreadTapped(Observers.assistants.archivedAssistants.Single());
-			calls.onDeleteCallTapped(Observers.calls.archivedCalls.Single().raw);
-		});
+		await program.RunAsync(() => calls.onDeleteCallTapped(Observers.calls.archivedCalls.Single().raw));
+		// The row's right-click once it is on screen, its menu's Unarchive, then the confirmation sheet's.
+		var row = new IndexPath(0, 0);
+		await ChatSession.Until(program, () => chats.view.subviews.OfType<AETableView>().Single() is var table
+			&& table.cellForRow(row) is { } cell && chats.longPressRow(table, row, cell));
+		await program.Choose("Unarchive");
+		await program.Choose("Unarchive");
 		await ChatSession.Until(program, () => Observers.assistants.assistants.Any(a => a.id == notes.id) && !Observers.calls.index.ContainsKey(callId));
 
 		Assert.Contains(await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)), a => a.id == notes.id);

@@ -45,7 +45,7 @@ public class Menu
 
     public bool isEmpty => entries.Count == 0;
 
-    private void fill(IList<MenuFlyoutItemBase> items)
+    private void fill(IList<MenuFlyoutItemBase> items, MenuFlyout flyout)
     {
         foreach (Entry entry in entries)
         {
@@ -58,13 +58,15 @@ public class Menu
                     if (item.destructive) flyoutItem.Foreground = new SolidColorBrush(destructiveColor);
                     // Display-only; the keypress is handled where the item is wired.
                     if (item.shortcut != null) flyoutItem.KeyboardAcceleratorTextOverride = item.shortcut;
-                    flyoutItem.Click += (_, _) => item.handler();
+                    // The handler runs after the menu's Closed, once Uno has hidden any flyout still open, so a menu or
+                    // action sheet the handler presents stays up.
+                    flyoutItem.Click += (_, _) => flyout.Closed += (_, _) => DispatchQueue.main.async(item.handler);
                     items.Add(flyoutItem);
                     break;
                 case Submenu submenu:
                     MenuFlyoutSubItem subItem = new() { Text = submenu.title };
                     if (submenu.glyph != null) subItem.Icon = new FontIcon { Glyph = submenu.glyph, FontFamily = new FontFamily("Segoe Fluent Icons") };
-                    submenu.menu.fill(subItem.Items);
+                    submenu.menu.fill(subItem.Items, flyout);
                     items.Add(subItem);
                     break;
                 case Separator: items.Add(new MenuFlyoutSeparator()); break;
@@ -80,7 +82,7 @@ public class Menu
         // The flyout stays inside the window.
         MenuFlyout flyout = new() { ShouldConstrainToRootBounds = true };
         if (onClose != null) flyout.Closed += (_, _) => onClose();
-        fill(flyout.Items);
+        fill(flyout.Items, flyout);
         // trailing is the requested edge; layoutIsRTL says which side that edge is on.
         if (point != null) flyout.ShowAt(anchor, new FlyoutShowOptions { Position = point.Value });
         else flyout.ShowAt(anchor, new FlyoutShowOptions
