@@ -59,8 +59,8 @@ public static class AttachmentKindMitra {
 		return "";
 	}
 
-	/// Returns the display filename, stripping the `<UUID>-MITRA-` server prefix
-	/// when present (the URL path is percent-encoded so the `-MITRA-` literal
+	/// Returns the display filename, stripping the `<UUID>-DALTALIA-` server prefix
+	/// when present (the URL path is percent-encoded so the `-DALTALIA-` literal
 	/// arrives unmodified).
 	public static string filename(string urlString) {
 		// A string that is not an absolute URL is returned unchanged as the display name.
@@ -73,8 +73,8 @@ public static class AttachmentKindMitra {
 			raw = Path.GetFileName(url.AbsolutePath);
 		}
 		var decoded = Uri.UnescapeDataString(raw);
-		const string separator = "-MITRA-";
-		// Only the first "-MITRA-" is stripped, so one appearing later in the original name stays.
+		const string separator = "-DALTALIA-";
+		// Only the first "-DALTALIA-" is stripped, so one appearing later in the original name stays.
 		var idx = decoded.IndexOf(separator, StringComparison.Ordinal);
 		return idx >= 0 ? decoded[(idx + separator.Length)..] : decoded;
 	}

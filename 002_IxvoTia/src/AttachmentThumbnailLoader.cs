@@ -157,14 +157,14 @@ public class AttachmentThumbnailLoader {
 	static string cacheKey(Uri url, Size size) => $"thumb:{(int)size.Width}x{(int)size.Height}:{url}";
 
 	static string preferredExtension(Uri url) {
-		// Server filenames are `<uuid>-MITRA-<original-name>`; the segment after the
+		// Server filenames are `<uuid>-DALTALIA-<original-name>`; the segment after the
 		// separator preserves the original extension, which is what Thumbnailer keys
 		// off. Fall back to `extractExtension` (handles single-segment sign URLs).
 		var last = Path.GetFileName(url.AbsolutePath);
-		var idx = last.IndexOf("-MITRA-", StringComparison.Ordinal);
+		var idx = last.IndexOf("-DALTALIA-", StringComparison.Ordinal);
 		if (idx >= 0) {
-			// 7 is the length of "-MITRA-".
-			var ext = Path.GetExtension(last[(idx + 7)..]).TrimStart('.');
+			// 10 is the length of "-DALTALIA-".
+			var ext = Path.GetExtension(last[(idx + 10)..]).TrimStart('.');
 			if (ext is { Length: > 0 }) return ext;
 		}
 		var fromExt = AttachmentKindMitra.extractExtension(url.ToString());

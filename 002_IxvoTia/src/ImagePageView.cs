@@ -117,8 +117,8 @@ public sealed class ImagePageView : AEView {
 		string decoded = Uri.UnescapeDataString(Path.GetFileName(url.IsAbsoluteUri ? url.AbsolutePath : url.OriginalString));
 		// Only the text after the first marker is shown as the name; without the marker the whole
 		// decoded file name is used.
-		int prefixIndex = decoded.IndexOf("-MITRA-", StringComparison.Ordinal);
-		fileNameLabel.text = prefixIndex >= 0 ? decoded.Substring(prefixIndex + "-MITRA-".Length) : decoded;
+		int prefixIndex = decoded.IndexOf("-DALTALIA-", StringComparison.Ordinal);
+		fileNameLabel.text = prefixIndex >= 0 ? decoded.Substring(prefixIndex + "-DALTALIA-".Length) : decoded;
 
 		string ext = Path.GetExtension(decoded).TrimStart('.').ToLowerInvariant();
 		string iconName = ext switch {

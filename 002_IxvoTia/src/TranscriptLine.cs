@@ -199,7 +199,7 @@ public abstract class TranscriptParser
 
 	protected bool containsMediaURL(string text)
 	{
-		return text.Contains("/media/sign") || text.Contains("-MITRA-");
+		return text.Contains("/media/sign") || text.Contains("-DALTALIA-");
 	}
 }
 

@@ -20,7 +20,9 @@ public class AttachmentTests(ProgramFixture program)
 		await program.RunAsync(() => chat.controller.sendMessage(assistant.id, "Please read this"));
 
 		var sent = (await ChatSession.ServerMessages(program, assistant.id)).Single(m => m.message == "Please read this");
-		var path = AttachmentUploadObserver.gcsPath(Assert.Single(sent.body.attachments));
+		var attachment = Assert.Single(sent.body.attachments);
+		Assert.Equal(Path.GetFileName(file), AttachmentKindMitra.filename(attachment)); // the name the thread shows
+		var path = AttachmentUploadObserver.gcsPath(attachment);
 		var url = await program.OnMain<Uri>(done => DaltaliaAPI.signMediaURL(path, done));
 		Assert.Equal("minutes of the meeting", await new HttpClient().GetStringAsync(url));
 	}
