@@ -303,6 +303,7 @@ public class VOIPObserver
                     // activeCallSID, and so isActive, becomes set only after the room and
                     // microphone succeed.
                     activeCallSID = twilioCallSid;
+                    isMuted = false;
                     complete();
                 });
             }
