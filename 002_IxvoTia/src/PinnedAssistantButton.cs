@@ -31,7 +31,6 @@ public class PinnedAssistantButton : AEButton
     public PinnedAssistantButton(Assistant assistant)
     {
         this.assistant = assistant;
-        Background = null;
         radius = Units.s(12);
         foreach (var view in new AEView[] { avatarView, nameLabel, unreadDot })
             this.addSubview(view);
