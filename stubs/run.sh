@@ -17,5 +17,9 @@ for _ in $(seq 1 100); do
   sleep 0.1
 done
 
-dotnet 002_IxvoTia/bin/Debug/net10.0/IxvoTia.dll -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
+# Without a session bus (as under Xvfb) the program gets one of its own: notifications can be turned on, and the bus
+# starts the notification server (dunst) for their banners.
+bus=()
+[ -n "${DBUS_SESSION_BUS_ADDRESS:-}" ] || bus=(dbus-run-session --)
+"${bus[@]}" dotnet 002_IxvoTia/bin/Debug/net10.0/IxvoTia.dll -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
   -newDataAIURL "http://127.0.0.1:$ai" -newDataCallsURL "http://127.0.0.1:$calls" "$@"

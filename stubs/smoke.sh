@@ -103,7 +103,8 @@ step name changed click 719 307                           # Continue
 step name-typed typed field 720 255 "Test User"
 step assistant onboarded click 719 391                    # Next: onboardUser
 step number changed click 719 472                         # Continue with the suggested assistant name
-step outbound changed click 719 419                       # Next
+step notifications changed click 719 419                  # Next
+step outbound changed click 720 346                       # Continue: notifications are on (run.sh's session bus)
 step plan changed click 720 316                           # Set up later
 step heard changed click 513 433                          # Free Trial: Continue
 step heard-chosen typed click 653 269                     # an answer

@@ -33,28 +33,19 @@ public class SettingsTests(ProgramFixture program)
 	[Fact]
 	public async Task NotificationToggleReportsTheDevicesBannersToTheServer()
 	{
-		var bus = Environment.GetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS");
-		Environment.SetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS", "unix:path=/run/standin-session-bus"); // the desktop has a notification service
-		try
-		{
-			await program.OnboardedAccount(phone);
-			async Task<string> reported() =>
-				(string)(await program.Rows("user/rows"))[0]!["body"]!["permissions"]?["devices"]?[DaltaliaAPI.deviceId]?["notifications"];
-			// What the Notifications row's switch calls (DesktopNotificationSettingsViewController).
-			Task toggle(bool on) => program.RunAsync(() => Observers.notifications.toggle(on));
+		await program.OnboardedAccount(phone);
+		async Task<string> reported() =>
+			(string)(await program.Rows("user/rows"))[0]!["body"]!["permissions"]?["devices"]?[DaltaliaAPI.deviceId]?["notifications"];
+		// What the Notifications row's switch calls (DesktopNotificationSettingsViewController).
+		Task toggle(bool on) => program.RunAsync(() => Observers.notifications.toggle(on));
 
-			await toggle(false);
-			Assert.True(await AccountSteps.Eventually(async () => await reported() == "never"));
-			await toggle(true);
-			Assert.Equal(NotificationsObserver.Status.enabled, Observers.notifications.status);
-			Assert.True(await AccountSteps.Eventually(async () => await reported() == "always"));
-			await toggle(false);
-			Assert.Equal(NotificationsObserver.Status.disabled, Observers.notifications.status);
-			Assert.True(await AccountSteps.Eventually(async () => await reported() == "never"));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("DBUS_SESSION_BUS_ADDRESS", bus);
-		}
+		await toggle(false);
+		Assert.True(await AccountSteps.Eventually(async () => await reported() == "never"));
+		await toggle(true);
+		Assert.Equal(NotificationsObserver.Status.enabled, Observers.notifications.status);
+		Assert.True(await AccountSteps.Eventually(async () => await reported() == "always"));
+		await toggle(false);
+		Assert.Equal(NotificationsObserver.Status.disabled, Observers.notifications.status);
+		Assert.True(await AccountSteps.Eventually(async () => await reported() == "never"));
 	}
 }
