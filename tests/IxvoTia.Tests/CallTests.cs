@@ -184,7 +184,7 @@ public class CallTests(ProgramFixture program)
 
 		ShareViewController share = null;
 		await program.RunAsync(() => { share = new ShareViewController(Observers.calls.calls.Single().raw); share.loadViewIfNeeded(); });
-		await until(() => share.controller.videoURL != null || share.errorLabel.text?.Length > 0, 120);
+		await until(() => share.shareButton.isEnabled || share.errorLabel.text?.Length > 0, 120);
 		Assert.Null(share.errorLabel.text);
 
 		var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
