@@ -1,5 +1,6 @@
 // STAND-IN for the named functions of the program's accounts, ai and calls services (see Program.cs), worked out
-// from AccountWrapper, AIWrapper, CallsWrapper and DaltaliaAPI: each does its work on the in-memory rows.
+// from AccountWrapper, AIWrapper, CallsWrapper and DaltaliaAPI: each does its work on the in-memory rows. media/sign
+// makes a catalog voice's stock preview clip the first time it is asked for: espeak-ng speaks it (ffmpeg for MP3).
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -304,6 +305,7 @@ public static class Functions {
 			case "media/sign": {
 				var path = r.str("path") ?? throw new Fail(400, "missing_path");
 				_ = r.uid;
+				if (!State.blobs.ContainsKey(path)) voiceSample(path);
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "not_found");
 				return new JsonObject { ["url"] = Storage.url(r, path) };
 			}
@@ -443,6 +445,46 @@ public static class Functions {
 			File.Delete(file);
 		}
 	}
+
+	/// The sentence a voice's preview clip speaks, by language; other languages hear the English one.
+	static readonly Dictionary<string, string> sampleSentences = new() {
+		["en"] = "Hi, I'm your assistant. This is how I sound.", ["de"] = "Hallo, ich bin dein Assistent. So klinge ich.",
+		["fr"] = "Bonjour, je suis votre assistant. Voici ma voix.", ["es"] = "Hola, soy tu asistente. Así sueno.",
+		["it"] = "Ciao, sono il tuo assistente. Ecco la mia voce.", ["pt"] = "Olá, sou o seu assistente. Esta é a minha voz.",
+		["nl"] = "Hallo, ik ben je assistent. Zo klink ik.",
+	};
+	/// espeak-ng's English variants for the catalog's accents that have one (first match wins); others speak plain English.
+	static readonly (string accent, string variant)[] englishAccents = [("American (East Coast)", "en-us-nyc"), ("American", "en-us"), ("Canadian", "en-us"), ("British", "en-gb")];
+
+	/// The stock preview clip of a catalog voice, as the service keeps a recording of each voice per language:
+	/// `default/<sex>-<accent>-<iso>.mp3` (the accent as the program writes it: "female British (Posh)" is
+	/// female-British-Posh) or, for a live voice, `default/gpt-live-1/<liveVoice>-<iso>.wav`. Having no recordings, the
+	/// stand-in speaks one the first time it is signed: espeak-ng (its female or male variant, the iso's language, for
+	/// English the accent's variant), converted by ffmpeg for .mp3, kept among the blobs. Other paths, or a missing tool, stay missing.
+	static void voiceSample(string path) {
+		var match = Regex.Match(path, @"^default/(.+)-([a-z]{2,3})\.(mp3|wav)$");
+		var voice = match.Success ? State.rows("voice").FirstOrDefault(row => row["user_id"] == null && clipName(row) == $"{match.Groups[1]}.{match.Groups[3]}") : null;
+		if (voice == null) return;
+		var iso = match.Groups[2].Value;
+		var name = J.str(voice["name"]).Split(' ', 2);
+		var language = sampleSentences.ContainsKey(iso) && iso != "en" ? iso : englishAccents.FirstOrDefault(pair => name[1].StartsWith(pair.accent)).variant ?? "en";
+		var file = Path.GetTempFileName();
+		try {
+			using (var speak = System.Diagnostics.Process.Start("espeak-ng", ["-v", language + (name[0] == "male" ? "+m3" : "+f3"), "-w", file + ".wav", sampleSentences.GetValueOrDefault(iso, sampleSentences["en"])])) speak.WaitForExit();
+			if (path.EndsWith(".mp3"))
+				using (var convert = System.Diagnostics.Process.Start("ffmpeg", ["-v", "error", "-y", "-i", file + ".wav", file + ".mp3"])) convert.WaitForExit();
+			State.blobs[path] = new Blob(File.ReadAllBytes(file + path[^4..]), path.EndsWith(".mp3") ? "audio/mpeg" : "audio/wav", null);
+		} catch (Exception error) when (error is System.ComponentModel.Win32Exception or IOException) {
+		} finally {
+			foreach (var temp in new[] { file, file + ".wav", file + ".mp3" }) File.Delete(temp);
+		}
+	}
+
+	/// A catalog voice's clip, as the program names it: "gpt-live-1/coral.wav" for a live voice, else sex and accent
+	/// (AssistantVoicePickerViewController.clipAccent), "female-British-Posh.mp3" for "female British (Posh)".
+	static string clipName(JsonObject voice) => J.str(J.get(voice, ["body", "liveVoice"])) is { } live ? $"gpt-live-1/{live}.wav"
+		: J.str(voice["name"]).Split(' ', 2) is [var sex, var accent]
+			? $"{sex}-{Regex.Replace(Regex.Replace(Regex.Replace(accent, @" ?\(([^)]+)\)", "-$1"), @"\s+", ""), @"[^A-Za-z0-9\-]", "")}.mp3" : null;
 
 	/// Seconds of audio: exact for WAV (byte rate from the header), else 0 (unknown).
 	static double duration(Blob blob) {
