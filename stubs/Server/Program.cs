@@ -129,7 +129,7 @@ namespace StandIn {
 			lock (State.gate) {
 				if (path == null || token != State.sign(path) || !State.blobs.TryGetValue(path, out var blob))
 					return Results.Json(new { error = "not_found" }, statusCode: 404);
-				return Results.Bytes(blob.bytes, blob.contentType);
+				return Results.Bytes(blob.bytes, blob.contentType, enableRangeProcessing: true);
 			}
 		}
 
