@@ -59,7 +59,14 @@ public class AssistantTests(ProgramFixture program)
 		var list = await ChatSession.Main(program, () => Daltalia.dashboardController!.chatViewController!.chatListVC);
 		await program.RunAsync(() => list.createAssistant());
 		var editor = await ChatSession.Main(program, () => ChatSession.Find<AssistantViewController>(list));
-		await chooseVoice(editor, voices => (voices.isUsingPremiumVoice, voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = (false, "female", "Canadian", "English"));
+		VoiceLanguageViewController picked = null;
+		await chooseVoice(editor, voices => {
+			(voices.isUsingPremiumVoice, voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = (false, "female", "Canadian", "English");
+			(picked = voices).controller.onPlay();
+		});
+		// Its sample plays: signed, playing, and over at the player's MediaEnded.
+		await ChatSession.Until(program, () => picked.isPlaying);
+		await ChatSession.Until(program, () => !picked.isPlaying);
 		await program.RunAsync(() => editor.navigationItem.rightBarButtonItem.action());
 		var voiceIds = await ChatSession.Main(program, () => new[] { "male British (Live)", "female Canadian" }.Select(name => Observers.voices.voiceRow(name)?.raw.id).ToList());
 		await ChatSession.Until(async () => (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)))
