@@ -402,7 +402,8 @@ namespace IxvoTia
 			performOrganizationWrite(async () =>
 			{
 				await DaltaliaAPI.setAssistantPinned(assistant.id, pinned);
-				assistant.raw.body.isPinned = pinned;
+				// The list's own copy: a sync may have replaced the one the menu was built with.
+				Observers.assistants.assistant(assistant.id)?.raw.body.isPinned = pinned;
 			});
 		}
 

@@ -31,17 +31,28 @@ public class AssistantTests(ProgramFixture program)
 			Observers.assistants.update(ben.raw with { name = "Benjamin" });
 			await DaltaliaAPI.setAssistantPinned(ben.id, true);
 			await DaltaliaAPI.setAssistantFolderName("folder-work", "Work");
-			await DaltaliaAPI.setAssistantFolder(ben.id, "folder-work");
 			await Observers.assistants.setReceptionist(ben.id);
 			Observers.assistants.archive(ada.id, true);
 		});
 		Assert.Equal(ben.id, await ChatSession.Main(program, () => Observers.assistants.receptionistId));
 		Assert.Equal([ben.id], await ChatSession.Main(program, () => Observers.assistants.assistants.Select(a => a.id).ToList()));
+		// Unpin from the pinned button's menu, while a sync brings Ben's move to the folder: the list unpins at once.
+		var list = await ChatSession.Main(program, () => Daltalia.dashboardController!.chatViewController!.chatListVC);
+		await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
+		PinnedAssistantButton pinned = null;
+		await ChatSession.Until(program, () => (pinned = (list.viewForHeader(null, 0) as AEView)?.subviews.OfType<PinnedAssistantButton>().Single())?.XamlRoot != null);
+		await program.RunAsync(async () => {
+			pinned.contextMenu!().present(pinned);
+			await DaltaliaAPI.setAssistantFolder(ben.id, "folder-work");
+		});
+		await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
+		await program.Choose("Unpin");
+		await ChatSession.Until(program, () => list.viewForHeader(null, 0) == null, 5); // before the next regular sync
 
 		// What the server now holds, as the next launch loads it.
 		await ChatSession.Until(async () => (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchArchivedAssistants(done))).Any(a => a.id == ada.id));
 		var loaded = Assert.Single(await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)));
-		Assert.Equal(("Benjamin", true, "folder-work"), (loaded.name, loaded.isPinned, loaded.folderId));
+		Assert.Equal(("Benjamin", false, "folder-work"), (loaded.name, loaded.isPinned, loaded.folderId));
 		await program.RunAsync(() => Observers.user.refreshUser());
 		Assert.Equal("Work", await ChatSession.Main(program, () => Observers.user.user!.raw.assistantFolders["folder-work"]));
 
@@ -56,7 +67,6 @@ public class AssistantTests(ProgramFixture program)
 		// Ben's voice changed in his detail is Ben's; Ctrl+N's new assistant saves once a voice is chosen.
 		var detail = await ChatSession.Main(program, () => { var vc = new AssistantDetailViewController(ben.id); _ = new AENavigationController(vc); vc.loadViewIfNeeded(); return vc; });
 		await chooseVoice(ChatSession.Find<AssistantViewController>(detail), voices => (voices.isUsingPremiumVoice, voices.premiumSex, voices.premiumEthnicity) = (true, "male", "British"));
-		var list = await ChatSession.Main(program, () => Daltalia.dashboardController!.chatViewController!.chatListVC);
 		await program.RunAsync(() => list.createAssistant());
 		var editor = await ChatSession.Main(program, () => ChatSession.Find<AssistantViewController>(list));
 		await chooseVoice(editor, voices => (voices.isUsingPremiumVoice, voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = (false, "female", "Canadian", "English"));
