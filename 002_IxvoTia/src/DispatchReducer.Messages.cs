@@ -289,7 +289,9 @@ public class ChatDispatch
 			knownCallIds[id] = message.call_id ?? "";
 			knownCardInteractions[id] = cardInteractionFingerprint(message);
 		}
-		previousCount = messages.Count;
+		// Pending sends are not counted: a thread holding only those loads the server's first rows
+		// whole, rather than prepending them before the pending twin they replace.
+		previousCount = messages.Count(message => !message.syncPending);
 		previousFirstId = messages.FirstOrDefault()?.id;
 	}
 
