@@ -26,6 +26,8 @@ public static class Billing {
 		return new JsonObject {
 			["percentLeft"] = Math.Clamp(left / allotment(uid) * 100, 0, 100), ["allowed"] = left > 0, ["credits"] = left,
 			["resets"] = state["resets"]?.DeepClone(), ["autoReset"] = state["autoReset"]?.DeepClone(), ["autoReload"] = state["autoReload"]?.DeepClone(),
+			["autoReloadCredits"] = state["autoReloadSettings"]?["credits"]?.DeepClone(), ["reloadBelow"] = state["autoReloadSettings"]?["below"]?.DeepClone(),
+			["reloadMonthlyCents"] = state["autoReloadSettings"]?["monthlyCents"]?.DeepClone(),
 			["trial"] = J.str(state["freeTrial"]) == "active", ["resetsAt"] = null, ["breakdown"] = breakdown(uid), ["balance"] = balance(uid),
 			// What each paid tier grants a month (as allotment gives it) and the five-hour pack at a credit a minute.
 			["grants"] = new JsonObject { ["pro"] = 300, ["premier"] = 1200, ["prime"] = 4800, ["packOf5Hours"] = 300 },
@@ -96,7 +98,7 @@ public static class Billing {
 			case "usage/warning/dismiss": return warning(uid);
 			case "auto-reload":
 				if (state["card"] == null) throw new Fail(409, "no_card");
-				state["autoReload"] = J.@bool(r.body["enabled"]) ?? true;
+				state["autoReload"] = J.@bool(r.body["chat"]) ?? true;
 				state["autoReloadSettings"] = r.body.DeepClone();
 				return new JsonObject { ["usage"] = usage(uid), ["card"] = state["card"].DeepClone() };
 			case "usage/items": {

@@ -122,7 +122,8 @@ public class BillingTests(ProgramFixture program)
 		await program.RunAsync(() => Assert.ThrowsAsync<StripeBilling.NoCardException>(() => StripeBilling.setAutoReload(UsageSummary.defaultAutoReload)));
 		await Billing(new { phoneNumber = usagePhone, card = new { brand = "visa", last4 = "4242" } });
 		(UsageSummary, SavedCard) saved = default;
-		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(UsageSummary.defaultAutoReload));
+		var chosen = UsageSummary.defaultAutoReload with { credits = 1000, below = 200, monthlyCents = 30000 };
+		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(chosen));
 		Assert.True(saved.Item1.autoReload);
 		Assert.Equal(new SavedCard("visa", "4242"), saved.Item2);
 
@@ -133,6 +134,10 @@ public class BillingTests(ProgramFixture program)
 		await program.Until(() => Enumerable.Range(0, page.numberOfSections(page.tableView)).Any(section => page.titleForHeader(page.tableView, section) == "Where Your Credits Went".localized));
 		await program.RunAsync(async () => usage = await DaltaliaAPI.fetchUsage());
 		Assert.Equal((120d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
+		// The saved automatic reload comes back as saved, and so does turning it off.
+		Assert.Equal(chosen, usage.autoReloadSettings);
+		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(chosen with { chat = false }));
+		Assert.False(saved.Item1.autoReload);
 		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 
