@@ -407,7 +407,7 @@ public static class Links {
 			}
 			case "connectors/telegram/code": {
 				if (!pending.TryGetValue(key, out var link)) throw new Fail(409, "no_link_in_progress");
-				if (link.code != r.str("code")?.Trim()) return new JsonObject { ["state"] = "code", ["codeType"] = "sms", ["nextType"] = "call", ["hint"] = "invalid_code" };
+				if (link.code != r.str("code")?.Trim()) throw new Fail(400, "telegram_code_invalid");
 				pending.Remove(key);
 				return new JsonObject { ["state"] = "ready", ["connection"] = Connectors.pub(connect(uid, "telegram", link.phone)) };
 			}

@@ -66,6 +66,14 @@ public class ConnectorsTests(ProgramFixture program)
 		var mcp = await saved.Task.WaitAsync(TimeSpan.FromSeconds(30));
 		Assert.True(mcp.isCustomMcp && mcp.isConnected);
 
+		// Telegram (a paid plan's): a wrong login code is refused with its message; the one Telegram texted links.
+		await program.Test("billing", new { phoneNumber = "+14155553101", provider = "apple", tier = "pro" });
+		await program.OnMain<TelegramLinkStatus>(done => ConnectorAPI.linkTelegram("+14155553199", done, reason => throw new Exception(reason)));
+		var refused = await program.OnMain<string>(done => ConnectorAPI.telegramCode("0000", _ => done(null), reason => done(ConnectorErrorCopy.message(reason))));
+		Assert.Equal(Acheron.StringAcheron.localized("That code isn’t right. Check it and try again."), refused);
+		var texted = (string)(await program.Test("verificationCodes"))["verificationCodes"].AsArray().Last(code => (string)code["phoneNumber"] == "+14155553199")["code"];
+		Assert.True((await program.OnMain<TelegramLinkStatus>(done => ConnectorAPI.telegramCode(texted, done, reason => throw new Exception(reason)))).isLinked);
+
 		catalog = await program.OnMain<List<ConnectorCatalogItem>>(done => ConnectorAPI.catalog(done, reason => throw new Exception(reason)));
 		Assert.Contains(catalog, item => item.isCustomMcp && item.isConnected && item.serverUrl == "https://mcp.team.example/mcp");
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.github).isConnected);
