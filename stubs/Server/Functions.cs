@@ -1,6 +1,7 @@
 // STAND-IN for the named functions of the program's accounts, ai and calls services (see Program.cs), worked out
 // from AccountWrapper, AIWrapper, CallsWrapper and DaltaliaAPI: each does its work on the in-memory rows. media/sign
-// makes a catalog voice's stock preview clip the first time it is asked for: espeak-ng speaks it (ffmpeg for MP3).
+// makes a catalog voice's stock preview clip the first time it is asked for: espeak-ng speaks it (ffmpeg for MP3);
+// a cloned voice's is its recording (ffmpeg).
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -250,7 +251,7 @@ public static class Functions {
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "audio_not_found");
 				Data.upsert("voice", r.uid, new JsonObject {
 					["name"] = r.str("name"), ["provider_id"] = "clone-" + State.uuid(),
-					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language") },
+					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language"), ["recording"] = path },
 				});
 				return ok;
 			}
@@ -306,6 +307,7 @@ public static class Functions {
 				var path = r.str("path") ?? throw new Fail(400, "missing_path");
 				_ = r.uid;
 				if (!State.blobs.ContainsKey(path)) voiceSample(path);
+				if (!State.blobs.ContainsKey(path)) cloneSample(path);
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "not_found");
 				return new JsonObject { ["url"] = Storage.url(r, path) };
 			}
@@ -477,6 +479,23 @@ public static class Functions {
 		} catch (Exception error) when (error is System.ComponentModel.Win32Exception or IOException) {
 		} finally {
 			foreach (var temp in new[] { file, file + ".wav", file + ".mp3" }) File.Delete(temp);
+		}
+	}
+
+	/// A clone's preview clip, `<uid>/<provider_id>-<iso>.mp3` (VoiceLanguageController): its uploaded recording, which
+	/// ffmpeg makes an MP3 the first time it is signed, in whatever language is asked (the clone speaks as recorded).
+	static void cloneSample(string path) {
+		var match = Regex.Match(path, @"^([^/]+)/([^/]+)-[a-z]{2,3}\.mp3$");
+		var voice = match.Success ? Data.live("voice", match.Groups[1].Value).FirstOrDefault(row => J.str(row["provider_id"]) == match.Groups[2].Value) : null;
+		if (voice == null || !State.blobs.TryGetValue(J.str(J.get(voice, ["body", "recording"])) ?? "", out var recording)) return;
+		var file = Path.GetTempFileName();
+		try {
+			File.WriteAllBytes(file, recording.bytes);
+			using (var convert = System.Diagnostics.Process.Start("ffmpeg", ["-v", "error", "-y", "-i", file, file + ".mp3"])) convert.WaitForExit();
+			State.blobs[path] = new Blob(File.ReadAllBytes(file + ".mp3"), "audio/mpeg", recording.uid);
+		} catch (Exception error) when (error is System.ComponentModel.Win32Exception or IOException) {
+		} finally {
+			foreach (var temp in new[] { file, file + ".mp3" }) File.Delete(temp);
 		}
 	}
 

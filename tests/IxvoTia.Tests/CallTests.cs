@@ -349,6 +349,9 @@ public class CallTests(ProgramFixture program)
 		await until(() => navigation.topViewController == voices && voices.selectedCustomVoice == "Call Tester", 30);
 		var clone = Assert.Single(Observers.voices.voices, voice => voice.raw.name == "Call Tester");
 		Assert.NotNull(clone.raw.providerId);
+		// The new voice previews on the page: its clip is signed and plays.
+		await program.RunAsync(() => voices.controller.onPlay());
+		await until(() => voices.isPlaying);
 	}
 
 	/// A 16 kHz mono WAV of the text spoken (espeak-ng, resampled by ffmpeg).
