@@ -240,8 +240,8 @@ public static class Data {
 			["pricing"] = true, ["contextTokens"] = total, ["contextParts"] = parts, ["tierCreditsPerMinute"] = total > 8000 ? 2 : 1,
 			["tiers"] = new JsonArray(new JsonObject { ["upTo"] = 8000, ["creditsPerMinute"] = 1 }, new JsonObject { ["creditsPerMinute"] = 2 }),
 			["compaction"] = new JsonObject {
-				["on"] = J.@bool(compaction?["on"]) == true, ["target"] = J.num(compaction?["target"]) ?? 4000, ["fullTokens"] = total,
-				["compactedTokens"] = J.@bool(compaction?["on"]) == true ? Math.Min(total, J.num(compaction?["target"]) ?? 4000) : null,
+				["on"] = J.@bool(compaction?["on"]) == true, ["target"] = J.num(compaction?["target"]) ?? 8000, ["fullTokens"] = total,
+				["compactedTokens"] = J.@bool(compaction?["on"]) == true ? Math.Min(total, J.num(compaction?["target"]) ?? 8000) : null,
 			},
 		};
 	}

@@ -288,6 +288,7 @@ public class CallTests(ProgramFixture program)
 	{
 		const string phone = "+14155557008";
 		await signedUp(phone);
+		ContextCompactionViewController rate = null;
 		await program.RunAsync(async () => {
 			var calls = new CallsViewController();
 			var navigation = new AENavigationController(calls);
@@ -303,9 +304,15 @@ public class CallTests(ProgramFixture program)
 			(voices.tempSex, voices.tempEthnicity, voices.tempLanguage) = ("female", "British", "French");
 			voices.controller.onApplyChangesTapped();
 
-			Assert.False((await DaltaliaAPI.fetchCallContext()).compaction.on);
-			Assert.True((await DaltaliaAPI.setContextCompaction(true, 8000)).compaction.on);
+			// Call Rate: compaction turned on shows its target, one of those offered.
+			rate = new ContextCompactionViewController(await DaltaliaAPI.fetchCallContext());
+			rate.loadViewIfNeeded();
+			Assert.Equal(1, rate.numberOfRows(rate.tableView, 2));
+			((IntroductionSwitchCell)rate.cell(rate.tableView, new IndexPath(2, 0))).onToggled(true);
 		});
+		await until(() => rate.numberOfRows(rate.tableView, 2) == 2);
+		var target = await program.OnMain<string>(done => { var cell = rate.cell(rate.tableView, new IndexPath(2, 1)); done(((AEButton)cell.GetType().GetField("button").GetValue(cell)).title); });
+		Assert.Equal(StringAcheron.format("Up to %@".localized, NumberFormatter.compact(8000, Daltalia.appLocale)) + "  ▾", target);
 
 		await until(async () => {
 			var settings = (await serverUser(phone))["body"]["settings"];
