@@ -148,10 +148,12 @@ public static class Functions {
 				return ok;
 			}
 
-			case "auth/apple/authorize": {
-				// Apple's sign-in page: signs in the Apple ID named by login_hint (an e-mail) and form-posts the identity token,
-				// with the nonce the program sent, to the accounts service's return URL.
-				var email = r.str("login_hint") ?? throw new Fail(400, "login_hint_required");
+			case "auth/apple/authorize": case "auth/authorize": {
+				// Apple's sign-in page (at Apple's own path too): signs in the Apple ID named by login_hint (an e-mail) and
+				// form-posts the identity token, with the nonce the program sent, to the accounts service's return URL.
+				// Without login_hint it asks for the e-mail, and again with an error when the one given is blank.
+				var email = r.str("login_hint");
+				if (string.IsNullOrWhiteSpace(email)) throw new Page(appleForm(r, email != null));
 				var claims = new JsonObject {
 					["iss"] = "https://appleid.apple.com", ["aud"] = r.str("client_id"), ["sub"] = "apple-" + State.sign("apple/" + email.ToLowerInvariant())[..16],
 					["email"] = email, ["nonce"] = r.str("nonce"), ["iat"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
@@ -313,6 +315,15 @@ public static class Functions {
 			}
 		}
 		throw new Fail(404, "unknown path " + function);
+	}
+
+	/// Apple's page asking for the Apple ID: a form that submits to itself, the request's other parameters hidden in it.
+	static string appleForm(Req r, bool blank) {
+		string html(string text) => System.Net.WebUtility.HtmlEncode(text);
+		var hidden = string.Concat(r.http.Request.Query.Where(q => q.Key != "login_hint").Select(q => $"<input type=\"hidden\" name=\"{html(q.Key)}\" value=\"{html(q.Value.ToString())}\">"));
+		return "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Sign in with Apple</title></head><body><h1>Sign in with Apple</h1>"
+			+ (blank ? "<p class=\"error\">Enter the e-mail of your Apple ID.</p>" : "")
+			+ $"<form method=\"get\">{hidden}<label>Apple ID <input type=\"email\" name=\"login_hint\" autofocus></label> <button type=\"submit\">Continue</button></form></body></html>";
 	}
 
 	static string verifiedEmail(string uid) => J.@bool(State.userDoc(uid)["emailVerified"]) == true ? J.str(State.userDoc(uid)["email"]) : null;

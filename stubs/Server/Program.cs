@@ -41,6 +41,11 @@ namespace StandIn {
 		public readonly string code = code;
 	}
 
+	/// An HTML page as the answer (the stand-in's Apple sign-in page).
+	public sealed class Page(string html) : Exception(html) {
+		public readonly string html = html;
+	}
+
 	public sealed class Req(HttpContext http, JsonObject body, string token) {
 		public readonly HttpContext http = http;
 		public readonly JsonObject body = body;
@@ -76,6 +81,10 @@ namespace StandIn {
 			JsonNode answer;
 			try {
 				lock (State.gate) answer = route(request, (path ?? "").Trim('/')) ?? new JsonObject();
+			} catch (Page page) {
+				http.Response.ContentType = "text/html; charset=utf-8";
+				await http.Response.WriteAsync(page.html);
+				return;
 			} catch (Fail fail) {
 				status = fail.status;
 				answer = new JsonObject { ["error"] = fail.code };
