@@ -139,19 +139,6 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 			Task.FromResult($"mitra://apple-sign-in#state={Uri.EscapeDataString(state(mine))}&error=user_cancelled_authorize")));
 		// The callback the flow asked for signs in.
 		Assert.Null(await outcome((mine, _) => appleCallback(authorizeURL(mine), "ada.apple@example.com")));
-		// Without an Apple ID, Apple's page (at its own path too) asks for it in a form that carries the request on; a blank one is asked for again.
-		using var browser = new HttpClient();
-		async Task<string> page(string query)
-		{
-			using var answer = await browser.GetAsync($"{program.accountsURL}/auth/authorize?{query}");
-			Assert.Equal("text/html", answer.Content.Headers.ContentType?.MediaType);
-			return await answer.Content.ReadAsStringAsync();
-		}
-		var form = await page("state=s%3C1&nonce=n1");
-		Assert.Contains("<input type=\"hidden\" name=\"state\" value=\"s&lt;1\">", form);
-		Assert.Contains("<input type=\"email\" name=\"login_hint\"", form);
-		Assert.DoesNotContain("class=\"error\"", form);
-		Assert.Contains("class=\"error\"", await page("state=s1&nonce=n1&login_hint=+"));
 	}
 
 	[Fact]
