@@ -53,6 +53,7 @@ public static class Daltalia
     {
         if (Daltalia.window != null) return;
         Daltalia.window = window;
+        Theme.applyUserInterfaceStyle();
         window.rootViewController = new SplashViewController();
         var waiting = windowWaiters.ToList();
         windowWaiters.Clear();

@@ -47,7 +47,7 @@ public class Theme {
     public static void applyUserInterfaceStyle() {
         var window = Daltalia.window;
         // Without a window the option is still saved and cached; it takes effect when
-        // applyUserInterfaceStyle runs again with a window.
+        // createWindowIfNeeded takes the window.
         if (window == null) return;
         window.RequestedTheme =
             option == Option.light ? Microsoft.UI.Xaml.ElementTheme.Light :

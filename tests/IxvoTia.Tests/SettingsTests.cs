@@ -22,6 +22,14 @@ public class SettingsTests(ProgramFixture program)
 			await program.RunAsync(() => option(Theme.Option.dark).sendActions());
 			Assert.Equal(Theme.Option.dark, Theme.option);
 			Assert.Equal("dark", new UserDefaults("standard").@string("theme")); // what the next launch reads
+			// The next launch: nothing read yet and a new window, which the program takes in the saved Dark.
+			await program.RunAsync(() => {
+				typeof(Theme).GetField("_option", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
+				typeof(Daltalia).GetProperty("window")!.SetValue(null, null);
+				program.window.RequestedTheme = Microsoft.UI.Xaml.ElementTheme.Default;
+				Daltalia.createWindowIfNeeded(program.window);
+				Assert.Equal(Microsoft.UI.Xaml.ElementTheme.Dark, program.window.ActualTheme);
+			});
 		}
 		finally
 		{
