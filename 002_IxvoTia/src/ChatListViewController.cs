@@ -513,7 +513,8 @@ namespace IxvoTia
 							draft.body.customAvatars ?? new(),
 							draft.body.instructions ?? "",
 							voiceId,
-							draft.body.proactivity);
+							draft.body.proactivity,
+							draft.body.topic);
 						Observers.assistants.add(assistant);
 						recompute();
 					}

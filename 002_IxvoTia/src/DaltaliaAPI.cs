@@ -1045,7 +1045,7 @@ namespace IxvoTia
             await dataWrapper.rows("device/user/setReceptionist", new Dictionary<string, object?> { ["assistantId"] = assistantId });
         }
 
-        public static async Task<Assistant> createAssistant(string name, string? avatar, List<string> customAvatars, string? instructions, string voiceId, string? proactivity = null)
+        public static async Task<Assistant> createAssistant(string name, string? avatar, List<string> customAvatars, string? instructions, string voiceId, string? proactivity = null, string? topic = null)
         {
             var now = new Date();
             // The last custom avatar is used as the current one; an empty list is stored as null
@@ -1057,6 +1057,7 @@ namespace IxvoTia
                 customAvatar = customAvatars.LastOrDefault(),
                 customAvatars = customAvatars.Count == 0 ? null : customAvatars,
                 proactivity = proactivity,
+                topic = topic,
             };
             var row = new Dictionary<string, object?>
             {

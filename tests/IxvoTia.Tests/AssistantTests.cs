@@ -28,7 +28,7 @@ public class AssistantTests(ProgramFixture program)
 
 		await program.RunAsync(async () => {
 			// The editor's save, then the sidebar's menu: pin, new folder, set as receptionist, archive.
-			Observers.assistants.update(ben.raw with { name = "Benjamin" });
+			Observers.assistants.update(ben.raw with { name = "Benjamin", body = ben.raw.body with { topic = "Work" } });
 			await DaltaliaAPI.setAssistantPinned(ben.id, true);
 			await DaltaliaAPI.setAssistantFolderName("folder-work", "Work");
 			await Observers.assistants.setReceptionist(ben.id);
@@ -77,9 +77,17 @@ public class AssistantTests(ProgramFixture program)
 		// Its sample plays: signed, playing, and over at the player's MediaEnded.
 		await ChatSession.Until(program, () => picked.isPlaying);
 		await ChatSession.Until(program, () => !picked.isPlaying);
+		// Its topic is Benjamin's, picked from "Your topics" on the Topic screen.
+		await program.RunAsync(() => {
+			editor.didSelectRow(editor.tableView, new IndexPath(0, 1));
+			var topics = (AssistantTopicEditorViewController)editor.navigationController!.topViewController;
+			topics.loadViewIfNeeded();
+			topics.didSelectRow(topics.view.subviews.OfType<AETableView>().Single(), new IndexPath(0, 0));
+		});
 		await program.RunAsync(() => editor.navigationItem.rightBarButtonItem.action());
 		var voiceIds = await ChatSession.Main(program, () => new[] { "male British (Live)", "female Canadian" }.Select(name => Observers.voices.voiceRow(name)?.raw.id).ToList());
 		await ChatSession.Until(async () => (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done)))
 			.OrderBy(a => a.id != ben.id).Select(a => a.raw.voiceId).SequenceEqual(voiceIds));
+		Assert.Equal("Work", (await program.OnMain<List<Assistant>>(done => DaltaliaAPI.fetchAssistants(0, done))).Single(a => a.id != ben.id).topic);
 	}
 }
