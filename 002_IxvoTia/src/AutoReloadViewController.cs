@@ -308,6 +308,9 @@ public class AutoReloadViewController : DMViewController
 		{
 			var row = new AmountRow(credits, priceText(credits), creditsText(credits));
 			row.addAction(() => choose(row.credits));
+			// The click's release goes no further: the sheet's scroll view would take it and move
+			// focus into its first field, "Other amount", whose onFocus deselects the row.
+			row.PointerReleased += (_, e) => e.Handled = true;
 			amountsView.addSubview(row);
 			amountRows.Add(row);
 		}

@@ -1,4 +1,6 @@
 using Acheron;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Media;
 using Xunit;
 
 namespace IxvoTia.Tests;
@@ -126,13 +128,28 @@ public class BillingTests(ProgramFixture program)
 		Assert.True(saved.Item1.autoReload);
 		Assert.Equal(new SavedCard("visa", "4242"), saved.Item2);
 
-		// Settings > Usage & Billing: the balance, with credits bought on top, and where the credits went.
-		await Billing(new { phoneNumber = usagePhone, bought = 250 });
+		// Settings > Usage & Billing (a Pro account's): the balance, with credits bought on top, and where the credits went.
+		await Billing(new { phoneNumber = usagePhone, bought = 250, provider = "stripe", tier = "pro", periodEnd = inDays(30) });
+		await Reload();
 		var page = new AccountViewController(AccountViewController.Page.usageBilling);
 		await program.RunAsync(() => program.window.rootViewController = new AENavigationController(page));
 		await program.Until(() => Enumerable.Range(0, page.numberOfSections(page.tableView)).Any(section => page.titleForHeader(page.tableView, section) == "Where Your Credits Went".localized));
 		await program.RunAsync(async () => usage = await DaltaliaAPI.fetchUsage());
-		Assert.Equal((120d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
+		Assert.Equal((300d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
+
+		// Automatic reload: a clicked preset stays chosen, so Save writes it.
+		AutoReloadViewController sheet = null;
+		await program.RunAsync(() => {
+			var row = Enumerable.Range(0, page.numberOfSections(page.tableView)).SelectMany(section => Enumerable.Range(0, page.numberOfRows(page.tableView, section)).Select(index => new IndexPath(section, index)))
+				.Single(path => AutomationProperties.GetName(page.cell(page.tableView, path)).StartsWith("Automatic reload".localized));
+			page.didSelectRow(page.tableView, row);
+			sheet = Assert.IsType<AutoReloadViewController>(page.presentedViewController);
+		});
+		AEView amount(string price) => (AEView)VisualTreeHelper.GetParent(ProgramFixture.descendants(sheet.view).OfType<Label>().Single(label => label.text == price));
+		await program.RunAsync(() => program.Click(amount("$100")));
+		await Task.Delay(500); // the focus a click moves lands after it
+		await program.RunAsync(() => ProgramFixture.descendants(sheet.view).OfType<AEButton>().Single(button => button.title == "Save".localized).sendActions());
+		Assert.True(await AccountSteps.Eventually(async () => (await program.Test("billing", new { phoneNumber = usagePhone }))["autoReloadSettings"]?["credits"]?.GetValue<int>() == 1000));
 		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 

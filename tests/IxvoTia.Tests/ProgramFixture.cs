@@ -11,6 +11,7 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Uno.UI.Hosting;
+using Windows.UI.Input.Preview.Injection;
 using Xunit;
 
 namespace IxvoTia.Tests;
@@ -130,7 +131,20 @@ public sealed class ProgramFixture : IDisposable
 		return false;
 	});
 
-	static IEnumerable<DependencyObject> descendants(DependencyObject root)
+	/// <summary>
+	/// A click of the mouse's left button on the middle of a view, as the pointer makes it (Uno's input injection): the
+	/// press and release reach every element under the pointer, and the view's tap follows.
+	/// </summary>
+	public void Click(UIElement view)
+	{
+		var at = view.TransformToVisual(null).TransformPoint(new Windows.Foundation.Point(view.ActualSize.X / 2, view.ActualSize.Y / 2));
+		InputInjector.TryCreate()!.InjectMouseInput([
+			new() { MouseOptions = InjectedInputMouseOptions.Move | InjectedInputMouseOptions.Absolute },
+			new() { MouseOptions = InjectedInputMouseOptions.Move, DeltaX = (int)at.X, DeltaY = (int)at.Y },
+			new() { MouseOptions = InjectedInputMouseOptions.LeftDown }, new() { MouseOptions = InjectedInputMouseOptions.LeftUp }]);
+	}
+
+	internal static IEnumerable<DependencyObject> descendants(DependencyObject root)
 	{
 		if (root == null) yield break;
 		yield return root;
