@@ -13,7 +13,7 @@ namespace IxvoTia;
 // Client-side Stripe billing.
 public static class StripeBilling
 {
-    // The amounts the reload settings offer (cents).
+    // The amounts the reload settings offer (credits).
     public static readonly int[] reloadAmounts = { 100, 500, 1000, 5000, 10000 };
 
     // The text-call settings offer: the hours on the clock and the schedule,
@@ -132,14 +132,16 @@ public static class StripeBilling
     // in USD.
     private static BillingPrice creditUnitPrice => Observers.appStore.billingPrices?.GetValueOrDefault("usageCredits");
 
-    // A reload or top-up amount (cents) as money in the catalog's currency; whole amounts show no
-    // decimals.
-    public static string price(int cents)
-        => BillingPrice.formatted((decimal)cents / 100, creditUnitPrice?.currency.ToUpperInvariant() ?? "USD", cents % 100 == 0 ? 0 : 2);
+    // A reload or top-up amount (credits) as money in the catalog's currency, at its price of 100
+    // credits: at 1000 cents, 500 credits cost $50. Whole amounts show no decimals.
+    public static string price(int credits)
+    {
+        var cents = (creditUnitPrice?.amount ?? 1000) * credits / 100;
+        return BillingPrice.formatted((decimal)cents / 100, creditUnitPrice?.currency.ToUpperInvariant() ?? "USD", cents % 100 == 0 ? 0 : 2);
+    }
 
-    // The credits an amount (cents) adds at the catalog's credit price: at 1000 cents per 100
-    // credits, 500 cents add 50 credits.
-    public static double creditsAdded(int cents) => cents * 100.0 / (creditUnitPrice?.amount ?? 1000);
+    // The credits an amount adds: the amount itself, in credits.
+    public static double creditsAdded(int credits) => credits;
 
     // One page of a usage folder's rows; a null cursor asks for the first page.
     public static async Task<UsageItemsPage> usageItems(string group, string cursor)

@@ -137,19 +137,25 @@ public class BillingTests(ProgramFixture program)
 		await program.RunAsync(async () => usage = await DaltaliaAPI.fetchUsage());
 		Assert.Equal((300d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
 
-		// Automatic reload: a clicked preset stays chosen, so Save writes it.
+		// Automatic reload: its row and its sheet price the saved 500 credits alike (at $10 for 100 credits), and a
+		// clicked preset stays chosen, so Save writes it.
 		AutoReloadViewController sheet = null;
 		await program.RunAsync(() => {
 			var row = Enumerable.Range(0, page.numberOfSections(page.tableView)).SelectMany(section => Enumerable.Range(0, page.numberOfRows(page.tableView, section)).Select(index => new IndexPath(section, index)))
 				.Single(path => AutomationProperties.GetName(page.cell(page.tableView, path)).StartsWith("Automatic reload".localized));
+			Assert.Equal("Automatic reload, $50 when under $5", AutomationProperties.GetName(page.cell(page.tableView, row)));
 			page.didSelectRow(page.tableView, row);
 			sheet = Assert.IsType<AutoReloadViewController>(page.presentedViewController);
 		});
 		AEView amount(string price) => (AEView)VisualTreeHelper.GetParent(ProgramFixture.descendants(sheet.view).OfType<Label>().Single(label => label.text == price));
+		await program.RunAsync(() => Assert.Equal(["$50", " · 500 credits"], amount("$50").Children.OfType<Label>().Select(label => label.text)));
 		await program.RunAsync(() => program.Click(amount("$100")));
 		await Task.Delay(500); // the focus a click moves lands after it
 		await program.RunAsync(() => ProgramFixture.descendants(sheet.view).OfType<AEButton>().Single(button => button.title == "Save".localized).sendActions());
 		Assert.True(await AccountSteps.Eventually(async () => (await program.Test("billing", new { phoneNumber = usagePhone }))["autoReloadSettings"]?["credits"]?.GetValue<int>() == 1000));
+		// Buy Credits prices the same amount alike.
+		await program.RunAsync(() => program.window.rootViewController = new BuyCreditsViewController());
+		await program.Until(() => ProgramFixture.descendants(program.window.rootViewController.view).Any(view => AutomationProperties.GetName(view) == "$50, 500 credits"));
 		await program.RunAsync(() => program.window.rootViewController = null);
 	}
 
