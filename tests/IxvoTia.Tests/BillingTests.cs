@@ -1,4 +1,6 @@
 using Acheron;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Media;
 using Xunit;
 
 namespace IxvoTia.Tests;
@@ -122,20 +124,41 @@ public class BillingTests(ProgramFixture program)
 		await program.RunAsync(() => Assert.ThrowsAsync<StripeBilling.NoCardException>(() => StripeBilling.setAutoReload(UsageSummary.defaultAutoReload)));
 		await Billing(new { phoneNumber = usagePhone, card = new { brand = "visa", last4 = "4242" } });
 		(UsageSummary, SavedCard) saved = default;
-		var chosen = UsageSummary.defaultAutoReload with { credits = 1000, below = 200, monthlyCents = 30000 };
+		var chosen = UsageSummary.defaultAutoReload with { credits = 2000, below = 200, monthlyCents = 30000 };
 		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(chosen));
 		Assert.True(saved.Item1.autoReload);
 		Assert.Equal(new SavedCard("visa", "4242"), saved.Item2);
 
-		// Settings > Usage & Billing: the balance, with credits bought on top, and where the credits went.
-		await Billing(new { phoneNumber = usagePhone, bought = 250 });
+		// Settings > Usage & Billing (a Pro account's): the balance, with credits bought on top, and where the credits went.
+		await Billing(new { phoneNumber = usagePhone, bought = 250, provider = "stripe", tier = "pro", periodEnd = inDays(30) });
+		await Reload();
 		var page = new AccountViewController(AccountViewController.Page.usageBilling);
 		await program.RunAsync(() => program.window.rootViewController = new AENavigationController(page));
 		await program.Until(() => Enumerable.Range(0, page.numberOfSections(page.tableView)).Any(section => page.titleForHeader(page.tableView, section) == "Where Your Credits Went".localized));
 		await program.RunAsync(async () => usage = await DaltaliaAPI.fetchUsage());
-		Assert.Equal((120d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
-		// The saved automatic reload comes back as saved, and so does turning it off.
-		Assert.Equal(chosen, usage.autoReloadSettings);
+		Assert.Equal((300d, 120d, 250d), (usage.balance.monthly, usage.balance.left, usage.balance.bought));
+		Assert.Equal(chosen, usage.autoReloadSettings); // the saved automatic reload comes back as saved
+
+		// Automatic reload: its row and its sheet price the saved 2,000 credits alike (at $10 for 100 credits), and a
+		// clicked preset stays chosen, so Save writes it.
+		AutoReloadViewController sheet = null;
+		await program.RunAsync(() => {
+			var row = Enumerable.Range(0, page.numberOfSections(page.tableView)).SelectMany(section => Enumerable.Range(0, page.numberOfRows(page.tableView, section)).Select(index => new IndexPath(section, index)))
+				.Single(path => AutomationProperties.GetName(page.cell(page.tableView, path)).StartsWith("Automatic reload".localized));
+			Assert.Equal("Automatic reload, $200 when under $20", AutomationProperties.GetName(page.cell(page.tableView, row)));
+			page.didSelectRow(page.tableView, row);
+			sheet = Assert.IsType<AutoReloadViewController>(page.presentedViewController);
+		});
+		AEView amount(string price) => (AEView)VisualTreeHelper.GetParent(ProgramFixture.descendants(sheet.view).OfType<Label>().Single(label => label.text == price));
+		await program.RunAsync(() => Assert.Equal(["$50", " · 500 credits"], amount("$50").Children.OfType<Label>().Select(label => label.text)));
+		await program.RunAsync(() => program.Click(amount("$100")));
+		await Task.Delay(500); // the focus a click moves lands after it
+		await program.RunAsync(() => ProgramFixture.descendants(sheet.view).OfType<AEButton>().Single(button => button.title == "Save".localized).sendActions());
+		Assert.True(await AccountSteps.Eventually(async () => (await program.Test("billing", new { phoneNumber = usagePhone }))["autoReloadSettings"]?["credits"]?.GetValue<int>() == 1000));
+		// Buy Credits prices the same amount alike.
+		await program.RunAsync(() => program.window.rootViewController = new BuyCreditsViewController());
+		await program.Until(() => ProgramFixture.descendants(program.window.rootViewController.view).Any(view => AutomationProperties.GetName(view) == "$50, 500 credits"));
+		// Turned off, it comes back off.
 		await program.RunAsync(async () => saved = await StripeBilling.setAutoReload(chosen with { chat = false }));
 		Assert.False(saved.Item1.autoReload);
 		await program.RunAsync(() => program.window.rootViewController = null);
