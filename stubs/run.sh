@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 accounts=${ACCOUNTS_PORT:-18130} ai=${AI_PORT:-18131} calls=${CALLS_PORT:-18132}
+# The in-app web view loads Apple's sign-in pages from the stand-in server.
+export WEBVIEW_HOSTS="appleid.apple.com=http://127.0.0.1:$accounts"
 
 stubs/LiveKit/ffi/build.sh
 dotnet build stubs/Server/Server.csproj -nologo -v:q -clp:ErrorsOnly
