@@ -111,7 +111,7 @@ public static class WebKitView
 	/// open a new window is loaded in this view instead.
 	public static Task interceptNavigation(this WebView2 web, Func<string, bool> stop) => onGTK(web, view =>
 	{
-		view.DecidePolicy += (_, args) =>
+		view.DecidePolicy += [GLib.ConnectBefore] (_, args) =>
 		{
 			if (args.DecisionType is not (PolicyDecisionType.NavigationAction or PolicyDecisionType.NewWindowAction))
 				return;

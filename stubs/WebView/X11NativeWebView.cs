@@ -36,6 +36,7 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 	Gtk.Window window;
 	WebKit.WebView _webview;
 	bool failed;
+	LoadFailedCallback loadFailed;
 	string title = "";
 
 	// GTK's main loop runs on a thread of its own; what stopped it is kept.
@@ -73,7 +74,7 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 		presenter.Content = new X11NativeWindow(made.Task.GetAwaiter().GetResult());
 	}
 
-	// A popup (override-redirect) window, so that no window manager takes it before Uno's host does.
+	// The WebKit view in a window of its own; returns the window's X id.
 	nint create()
 	{
 		_webview = new WebKit.WebView();
@@ -100,17 +101,21 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 				});
 			}
 		};
-		_webview.LoadFailed += (_, args) =>
+		// Connected natively, before WebKit's own handler: the binding cannot pass the signal's GError.
+		loadFailed = (_, _, failing, _, _) =>
 		{
 			failed = true;
-			var uri = args.FailingUri;
+			var uri = Marshal.PtrToStringUTF8(failing);
 			post(() => owner.RaiseNavigationCompleted(address(uri), false, 0, CoreWebView2WebErrorStatus.Unknown));
+			return false;
 		};
+		g_signal_connect_data(_webview.Handle, "load-failed", loadFailed, 0, 0, 0);
 		_webview.AddNotification("title", (_, _) =>
 		{
 			title = _webview.Title ?? "";
 			post(owner.OnDocumentTitleChanged);
 		});
+		// A popup (override-redirect) window, so that no window manager takes it before Uno's host does.
 		window = new Gtk.Window(Gtk.WindowType.Popup);
 		window.Add(_webview);
 		window.ShowAll();
@@ -201,6 +206,11 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 			return false;
 		});
 	}
+
+	delegate bool LoadFailedCallback(nint view, int loadEvent, nint failingUri, nint error, nint data);
+
+	[DllImport("libgobject-2.0.so.0")]
+	static extern ulong g_signal_connect_data(nint instance, string signal, LoadFailedCallback handler, nint data, nint destroy, int flags);
 
 	delegate void ReadyCallback(nint source, nint result, nint data);
 
