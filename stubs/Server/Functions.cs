@@ -1,6 +1,7 @@
 // STAND-IN for the named functions of the program's accounts, ai and calls services (see Program.cs), worked out
 // from AccountWrapper, AIWrapper, CallsWrapper and DaltaliaAPI: each does its work on the in-memory rows. media/sign
-// makes a catalog voice's stock preview clip the first time it is asked for: espeak-ng speaks it (ffmpeg for MP3).
+// makes a catalog voice's stock preview clip the first time it is asked for: espeak-ng speaks it (ffmpeg for MP3);
+// a cloned voice's is its recording (ffmpeg).
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -147,10 +148,12 @@ public static class Functions {
 				return ok;
 			}
 
-			case "auth/apple/authorize": {
-				// Apple's sign-in page: signs in the Apple ID named by login_hint (an e-mail) and form-posts the identity token,
-				// with the nonce the program sent, to the accounts service's return URL.
-				var email = r.str("login_hint") ?? throw new Fail(400, "login_hint_required");
+			case "auth/apple/authorize": case "auth/authorize": {
+				// Apple's sign-in page (at Apple's own path too): signs in the Apple ID named by login_hint (an e-mail) and
+				// form-posts the identity token, with the nonce the program sent, to the accounts service's return URL.
+				// Without login_hint it asks for the e-mail, and again with an error when the one given is blank.
+				var email = r.str("login_hint");
+				if (string.IsNullOrWhiteSpace(email)) throw new Page(appleForm(r, email != null));
 				var claims = new JsonObject {
 					["iss"] = "https://appleid.apple.com", ["aud"] = r.str("client_id"), ["sub"] = "apple-" + State.sign("apple/" + email.ToLowerInvariant())[..16],
 					["email"] = email, ["nonce"] = r.str("nonce"), ["iat"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
@@ -250,7 +253,7 @@ public static class Functions {
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "audio_not_found");
 				Data.upsert("voice", r.uid, new JsonObject {
 					["name"] = r.str("name"), ["provider_id"] = "clone-" + State.uuid(),
-					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language") },
+					["body"] = new JsonObject { ["url"] = Storage.url(r, path), ["provider"] = "clone", ["language"] = r.str("language"), ["recording"] = path },
 				});
 				return ok;
 			}
@@ -306,11 +309,21 @@ public static class Functions {
 				var path = r.str("path") ?? throw new Fail(400, "missing_path");
 				_ = r.uid;
 				if (!State.blobs.ContainsKey(path)) voiceSample(path);
+				if (!State.blobs.ContainsKey(path)) cloneSample(path);
 				if (!State.blobs.ContainsKey(path)) throw new Fail(404, "not_found");
 				return new JsonObject { ["url"] = Storage.url(r, path) };
 			}
 		}
 		throw new Fail(404, "unknown path " + function);
+	}
+
+	/// Apple's page asking for the Apple ID: a form that submits to itself, the request's other parameters hidden in it.
+	static string appleForm(Req r, bool blank) {
+		string html(string text) => System.Net.WebUtility.HtmlEncode(text);
+		var hidden = string.Concat(r.http.Request.Query.Where(q => q.Key != "login_hint").Select(q => $"<input type=\"hidden\" name=\"{html(q.Key)}\" value=\"{html(q.Value.ToString())}\">"));
+		return "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Sign in with Apple</title></head><body><h1>Sign in with Apple</h1>"
+			+ (blank ? "<p class=\"error\">Enter the e-mail of your Apple ID.</p>" : "")
+			+ $"<form method=\"get\">{hidden}<label>Apple ID <input type=\"email\" name=\"login_hint\" autofocus></label> <button type=\"submit\">Continue</button></form></body></html>";
 	}
 
 	static string verifiedEmail(string uid) => J.@bool(State.userDoc(uid)["emailVerified"]) == true ? J.str(State.userDoc(uid)["email"]) : null;
@@ -477,6 +490,23 @@ public static class Functions {
 		} catch (Exception error) when (error is System.ComponentModel.Win32Exception or IOException) {
 		} finally {
 			foreach (var temp in new[] { file, file + ".wav", file + ".mp3" }) File.Delete(temp);
+		}
+	}
+
+	/// A clone's preview clip, `<uid>/<provider_id>-<iso>.mp3` (VoiceLanguageController): its uploaded recording, which
+	/// ffmpeg makes an MP3 the first time it is signed, in whatever language is asked (the clone speaks as recorded).
+	static void cloneSample(string path) {
+		var match = Regex.Match(path, @"^([^/]+)/([^/]+)-[a-z]{2,3}\.mp3$");
+		var voice = match.Success ? Data.live("voice", match.Groups[1].Value).FirstOrDefault(row => J.str(row["provider_id"]) == match.Groups[2].Value) : null;
+		if (voice == null || !State.blobs.TryGetValue(J.str(J.get(voice, ["body", "recording"])) ?? "", out var recording)) return;
+		var file = Path.GetTempFileName();
+		try {
+			File.WriteAllBytes(file, recording.bytes);
+			using (var convert = System.Diagnostics.Process.Start("ffmpeg", ["-v", "error", "-y", "-i", file, file + ".mp3"])) convert.WaitForExit();
+			State.blobs[path] = new Blob(File.ReadAllBytes(file + ".mp3"), "audio/mpeg", recording.uid);
+		} catch (Exception error) when (error is System.ComponentModel.Win32Exception or IOException) {
+		} finally {
+			foreach (var temp in new[] { file, file + ".mp3" }) File.Delete(temp);
 		}
 	}
 
