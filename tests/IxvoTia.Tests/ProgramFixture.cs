@@ -56,7 +56,11 @@ public sealed class ProgramFixture : IDisposable
 		typeof(AEApplication).Assembly.GetType("Acheron.FilePickers")!.GetMethod("register", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
 		// The program's LinuxHost.run points LibVLCSharp at the system's libvlc.so.5 before any media is probed or played;
 		// the host below starts without LinuxHost.run, so that step runs here.
-		typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost")!.GetMethod("findVLC", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
+		// It also points the WebKit binding at webkit2gtk-4.1 and registers the Uno extensions (the WebView stand-in among
+		// them); those steps run here too. The stand-in web view loads Apple's pages from the stand-in server.
+		foreach (var step in new[] { "findVLC", "findWebKit", "registerExtensions" })
+			typeof(AEApplication).Assembly.GetType("Acheron.LinuxHost")!.GetMethod(step, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null);
+		Environment.SetEnvironmentVariable("WEBVIEW_HOSTS", $"appleid.apple.com={accountsURL}");
 		new Thread(() => {
 			try { HostBuilder.UseX11(UnoPlatformHostBuilder.Create().App(() => new TestApp())).Build().Run(); }
 			catch (Exception e) { TestApp.Ready.TrySetException(e); }
