@@ -39,9 +39,20 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 	LoadFailedCallback loadFailed;
 	string title = "";
 
+	// .NET's handlers of SIGBUS and SIGSEGV (its NullReferenceException), kept before WebKit starts: JavaScriptCore puts
+	// its own before them at the first navigation and breaks them (a crash at the next null reference). They are put
+	// back after each piece of work on WebKit; no script runs in this process, so JavaScriptCore needs none of them.
+	static readonly (int signal, byte[] action)[] dotnetHandlers = [(7, new byte[256]), (11, new byte[256])];
+
+	static void keepDotnetHandlers()
+	{
+		foreach (var (signal, action) in dotnetHandlers) sigaction(signal, action, null);
+	}
+
 	// GTK's main loop runs on a thread of its own; what stopped it is kept.
 	static X11NativeWebView()
 	{
+		foreach (var (signal, action) in dotnetHandlers) sigaction(signal, null, action);
 		var ready = new ManualResetEventSlim();
 		new Thread(() =>
 		{
@@ -80,6 +91,7 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 		_webview = new WebKit.WebView();
 		_webview.LoadChanged += (_, args) =>
 		{
+			keepDotnetHandlers();
 			var uri = _webview.Uri;
 			if (args.LoadEvent == WebKit.LoadEvent.Started)
 			{
@@ -131,6 +143,7 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 	void gtk(Action<WebKit.WebView> work) => GLib.Idle.Add(() =>
 	{
 		if (window != null) work(_webview);
+		keepDotnetHandlers();
 		return false;
 	});
 
@@ -163,31 +176,13 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 
 	public void ProcessNavigation(HttpRequestMessage httpRequestMessage) { }
 
-	// The result is the script's value as JSON, "null" where it has none or throws.
+	// The script runs; its value is not read back ("null"): reading it would start JavaScriptCore in this process, whose
+	// signal handlers break .NET's (a crash).
 	public Task<string> ExecuteScriptAsync(string script, CancellationToken token)
 	{
-		var result = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-		GLib.Idle.Add(() =>
-		{
-			if (window == null) result.SetResult("null");
-			else webkit_web_view_evaluate_javascript(_webview.Handle, script, -1, 0, 0, 0, evaluated, GCHandle.ToIntPtr(GCHandle.Alloc(result)));
-			return false;
-		});
-		return result.Task;
+		gtk(view => webkit_web_view_evaluate_javascript(view.Handle, script, -1, 0, 0, 0, 0, 0));
+		return Task.FromResult("null");
 	}
-
-	static readonly ReadyCallback evaluated = (view, asyncResult, data) =>
-	{
-		var handle = GCHandle.FromIntPtr(data);
-		var result = (TaskCompletionSource<string>)handle.Target;
-		handle.Free();
-		nint value = webkit_web_view_evaluate_javascript_finish(view, asyncResult, out var error);
-		if (error != 0) g_error_free(error);
-		nint json = value == 0 ? 0 : jsc_value_to_json(value, 0);
-		result.SetResult(Marshal.PtrToStringUTF8(json) ?? "null");
-		g_free(json);
-		if (value != 0) g_object_unref(value);
-	};
 
 	public Task<string> InvokeScriptAsync(string script, string[] arguments, CancellationToken token) => Task.FromResult<string>(null);
 
@@ -195,13 +190,14 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 
 	public void OnLoaded() { }
 
-	// Uno's host lets go of the window, then GTK closes it.
+	// Uno's host lets go of the window, then GTK closes it (Dispose, not Destroy: GtkSharp's reference on a toplevel is
+	// GTK's own, which Destroy alone drops twice).
 	public void OnUnloaded()
 	{
 		presenter.Content = null;
 		GLib.Idle.Add(() =>
 		{
-			window?.Destroy();
+			window?.Dispose();
 			window = null;
 			return false;
 		});
@@ -212,26 +208,12 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 	[DllImport("libgobject-2.0.so.0")]
 	static extern ulong g_signal_connect_data(nint instance, string signal, LoadFailedCallback handler, nint data, nint destroy, int flags);
 
-	delegate void ReadyCallback(nint source, nint result, nint data);
-
 	[DllImport(webkit)]
-	static extern void webkit_web_view_evaluate_javascript(nint view, string script, nint length, nint world, nint sourceUri, nint cancellable, ReadyCallback callback, nint data);
+	static extern void webkit_web_view_evaluate_javascript(nint view, string script, nint length, nint world, nint sourceUri, nint cancellable, nint callback, nint data);
 
-	[DllImport(webkit)]
-	static extern nint webkit_web_view_evaluate_javascript_finish(nint view, nint result, out nint error);
-
-	[DllImport("libjavascriptcoregtk-4.1.so.0")]
-	static extern nint jsc_value_to_json(nint value, uint indent);
+	[DllImport("libc")]
+	static extern int sigaction(int signal, byte[] action, byte[] old);
 
 	[DllImport("libgdk-3.so.0")]
 	static extern nint gdk_x11_window_get_xid(nint window);
-
-	[DllImport("libglib-2.0.so.0")]
-	static extern void g_free(nint memory);
-
-	[DllImport("libglib-2.0.so.0")]
-	static extern void g_error_free(nint error);
-
-	[DllImport("libgobject-2.0.so.0")]
-	static extern void g_object_unref(nint instance);
 }

@@ -101,23 +101,13 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		await program.RunAsync(() => program.window.rootViewController = nav);
 		AEViewController sheet = null;
 		Microsoft.UI.Xaml.Controls.WebView2 web = null;
-		async Task<string> script(string javaScript)
-		{
-			string result = null;
-			await program.RunAsync(async () => result = await web.ExecuteScriptAsync(javaScript));
-			return result;
-		}
 		// "Continue with Apple": the stand-in's Apple page shows in the sheet's web view, its form asking for the Apple ID.
 		async Task applePage()
 		{
 			await program.RunAsync(() => onboarding.onAppleSignInTapped());
 			sheet = await program.OnMain<AEViewController>(done => done(onboarding.o1VC.presentedViewController));
 			web = (Microsoft.UI.Xaml.Controls.WebView2)sheet.GetType().GetField("web", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(sheet)!;
-			for (var deadline = DateTime.UtcNow.AddSeconds(30); await script("document.querySelector('input[name=login_hint]') != null") != "true";)
-			{
-				Assert.True(DateTime.UtcNow < deadline, "the stand-in's Apple page did not show in the sheet");
-				await Task.Delay(200);
-			}
+			await program.Until(() => web.CoreWebView2?.DocumentTitle == "Sign in with Apple" && web.Source.AbsoluteUri.StartsWith(program.accountsURL)); // loaded
 		}
 		// Closing the sheet cancels: no error, the first page as it was.
 		await applePage();
@@ -126,7 +116,7 @@ public class OnboardingTests(ProgramFixture program) : IDisposable
 		await program.RunAsync(() => Assert.Empty(Microsoft.UI.Xaml.Media.VisualTreeHelper.GetOpenPopupsForXamlRoot(program.window.XamlRoot)));
 		// The form filled and sent as the user does; the sheet catches the mitra: return it redirects to.
 		await applePage();
-		await script("document.querySelector('input[name=login_hint]').value = 'ada.apple@example.com'; document.forms[0].submit()");
+		await program.RunAsync(async () => await web.ExecuteScriptAsync("document.querySelector('input[name=login_hint]').value = 'ada.apple@example.com'; document.forms[0].submit()"));
 
 		await showing(onboarding.o2VCPhoneNumber);
 		Assert.True(Firebase.isSignedIn);
