@@ -1,5 +1,7 @@
 using System.Reflection;
 using IxvoTia;
+using Windows.System;
+using Windows.UI.Input.Preview.Injection;
 using Xunit;
 
 namespace IxvoTia.Tests;
@@ -19,7 +21,18 @@ public class MemoriesTests(ProgramFixture program)
 		await program.SignUp("+14155552901", "Memory Owner");
 		await program.RunAsync(() => Observers.appStore.loadEntitlements());
 		MemoriesViewController vc = null;
-		await program.RunAsync(() => { vc = new MemoriesViewController(); _ = vc.view; send(vc, "Likes green tea"); });
+		// The first is typed into the screen's composer and sent with Enter (injected as the key is), which leaves the field empty.
+		KeyboardField field = null;
+		await program.RunAsync(() => {
+			program.window.rootViewController = vc = new MemoriesViewController();
+			field = ((KeyboardDanceController)typeof(MemoriesViewController).GetField("_dance", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(vc)).realAccessory.danceField;
+			field.text = "Likes green tea";
+			field.becomeFirstResponder();
+		});
+		await program.Until(() => field.textView.isFirstResponder);
+		await program.RunAsync(() => InputInjector.TryCreate()!.InjectKeyboardInput([
+			new() { VirtualKey = (ushort)VirtualKey.Enter }, new() { VirtualKey = (ushort)VirtualKey.Enter, KeyOptions = InjectedInputKeyOptions.KeyUp }]));
+		await program.RunAsync(() => Assert.Equal("", field.text));
 		await program.RunAsync(() => send(vc, "Allergic to peanuts"));
 		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Count() == 2);
 

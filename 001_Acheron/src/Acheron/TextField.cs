@@ -34,6 +34,7 @@ public class TextField : AEView
 	public Action<bool> onFocus = _ => { };
 
 	string typedText = "";
+	bool sent;
 
 	public TextField(bool multiline=false)
 	{
@@ -160,8 +161,12 @@ public class TextField : AEView
 			if (InputKeyboardSource.GetKeyStateForCurrentThread(Windows.System.VirtualKey.Shift).HasFlag(Windows.UI.Core.CoreVirtualKeyStates.Down)) return;
 			e.Handled = true;
 			onReturn();
+			sent = true;
 		};
 		if (control is TextBox textBox) {
+			// Uno's Skia TextBox still inserts the Return after a handled PreviewKeyDown (its
+			// PostKeyDown ignores Handled), so the one text change right after a send is refused.
+			textBox.BeforeTextChanging += (_, e) => { e.Cancel = sent; sent = false; };
 			textBox.TextChanged += (_, _) => {
 				if (capitalizeTyped(textBox)) return;
 				typedText = textBox.Text;
