@@ -21,5 +21,5 @@ done
 # starts the notification server (dunst) for their banners.
 bus=()
 [ -n "${DBUS_SESSION_BUS_ADDRESS:-}" ] || bus=(dbus-run-session --)
-"${bus[@]}" dotnet 002_IxvoTia/bin/Debug/net10.0/IxvoTia.dll -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
+"${bus[@]}" 002_IxvoTia/bin/Debug/net10.0/IxvoTia -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
   -newDataAIURL "http://127.0.0.1:$ai" -newDataCallsURL "http://127.0.0.1:$calls" "$@"
