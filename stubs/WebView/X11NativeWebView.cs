@@ -91,7 +91,6 @@ internal sealed class X11NativeWebView : ICleanableNativeWebView
 		_webview = new WebKit.WebView();
 		_webview.LoadChanged += (_, args) =>
 		{
-			keepDotnetHandlers();
 			var uri = _webview.Uri;
 			if (args.LoadEvent == WebKit.LoadEvent.Started)
 			{
