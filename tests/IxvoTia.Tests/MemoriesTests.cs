@@ -33,6 +33,9 @@ public class MemoriesTests(ProgramFixture program)
 		await program.RunAsync(() => InputInjector.TryCreate()!.InjectKeyboardInput([
 			new() { VirtualKey = (ushort)VirtualKey.Enter }, new() { VirtualKey = (ushort)VirtualKey.Enter, KeyOptions = InjectedInputKeyOptions.KeyUp }]));
 		await program.RunAsync(() => Assert.Equal("", field.text));
+		// The second is sent once the first shows, as a person sees one note land before typing the next: each send's
+		// user refresh then lands after its own write.
+		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Contains("Likes green tea"));
 		await program.RunAsync(() => send(vc, "Allergic to peanuts"));
 		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Count() == 2);
 
@@ -44,6 +47,8 @@ public class MemoriesTests(ProgramFixture program)
 		for (var i = 0; i < 50 && (memory == null || memory.Contains("green tea")); i++, await Task.Delay(100)) memory = await userMemory();
 		Assert.DoesNotContain("green tea", memory);
 		Assert.Contains("Allergic to peanuts", memory);
+		// The move waits for the forget's own user refetch, so an older user cannot land after the move's refresh.
+		await program.Until(() => !Observers.user.user_context.Contains("green tea"));
 
 		// Move the peanuts document, not the first of the two (the screen's Move to menu on the one chosen).
 		var chefId = (string)(await Accounts.Insert("assistant", new() { ["name"] = "Chef", ["body"] = new Dictionary<string, object>() }))["id"];
