@@ -33,8 +33,8 @@ public class MemoriesTests(ProgramFixture program)
 		await program.RunAsync(() => InputInjector.TryCreate()!.InjectKeyboardInput([
 			new() { VirtualKey = (ushort)VirtualKey.Enter }, new() { VirtualKey = (ushort)VirtualKey.Enter, KeyOptions = InjectedInputKeyOptions.KeyUp }]));
 		await program.RunAsync(() => Assert.Equal("", field.text));
-		// The second is sent once the first shows, as a person sees one note land before typing the next: each send's
-		// user refresh then lands after its own write.
+		// The second is sent once the first shows, as a person sees one note land before typing the next: the first
+		// send's user refresh has then landed before the second write, so the two refreshes never cross.
 		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Contains("Likes green tea"));
 		await program.RunAsync(() => send(vc, "Allergic to peanuts"));
 		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Count() == 2);
