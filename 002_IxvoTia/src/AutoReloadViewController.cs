@@ -103,8 +103,7 @@ public class AutoReloadViewController : DMViewController
 	static string priceText(int credits) => moneyText(unitCents * credits / 100);
 
 	/// <summary>
-	/// The count shown comes from StripeBilling.creditsAdded rather than being the raw amount that
-	/// is priced.
+	/// The count shown comes from StripeBilling.creditsAdded, as Buy Credits shows it.
 	/// </summary>
 	string creditsText(int credits) => creditsText(StripeBilling.creditsAdded(credits));
 
