@@ -413,11 +413,12 @@ public class AETableView : AEView
 
         public void bind(UIElement? view, string? title, Pen pen, int section, bool header)
         {
-            if (custom != view)
+            if (custom != view || (view != null && view.superview != this))
             {
                 // A custom view is removed only when it is still a child here; another host may
                 // have taken it.
                 if (custom?.superview == this) custom.removeFromSuperview();
+                view?.removeFromSuperview();
                 custom = view;
                 if (view != null) addSubview(view);
             }
