@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Acheron;
 
 public static class NumberFormatter {
-    const int ordinalStyle = 12;
+    const int ordinalStyle = 6;
 
     /// <summary>
     /// Native ICU ordinal formatters are cached per culture name and never closed.
