@@ -7,7 +7,7 @@ public class PassthroughSubject<T> : Publisher<T> {
     /// </summary>
     public void send(T value) {
         lock (subscriptions)
-            foreach (Subscription<T> subscription in subscriptions)
+            foreach (Subscription<T> subscription in subscriptions.ToArray())
                 subscription.deliver(value);
     }
 
