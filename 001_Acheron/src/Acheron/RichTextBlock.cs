@@ -348,9 +348,10 @@ public class RichTextBlock : ContentPresenter
                 if (row.icon is not null)
                 {
                     row.icon.Measure(new Windows.Foundation.Size(double.PositiveInfinity, double.PositiveInfinity));
-                    // The icon's explicit Width and Height are used, not its desired size; an
-                    // unset value is NaN.
-                    double iconWidth = row.icon.Width, iconHeight = row.icon.Height;
+                    // The icon's explicit Width and Height are used when set; an unset value (NaN)
+                    // falls back to its desired size.
+                    double iconWidth = double.IsNaN(row.icon.Width) ? row.icon.DesiredSize.Width : row.icon.Width;
+                    double iconHeight = double.IsNaN(row.icon.Height) ? row.icon.DesiredSize.Height : row.icon.Height;
                     row.iconFrame = new Windows.Foundation.Rect(markerX, y + baseline(row) - iconHeight, iconWidth, iconHeight);
                 }
                 // Width follows the body only; markers and icons never widen the control.
