@@ -85,7 +85,13 @@ internal sealed class VideoFrames
         return pictures;  // number of picture buffers
     }
 
-    private void cleanup(ref nint opaque) { using var scope = gate.EnterScope(); release(); }
+    private unsafe void cleanup(ref nint opaque)
+    {
+        using var scope = gate.EnterScope();
+        release();
+        NativeMemory.AlignedFree(front); front = null;
+        image?.Dispose(); image = null;
+    }
 
     private unsafe void release()
     {
