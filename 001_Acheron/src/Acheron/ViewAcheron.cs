@@ -376,7 +376,7 @@ namespace Acheron
 				element.Loaded -= onLoaded;
 				if (!started.TryGetValue(property, out CompositionAnimation current) || !ReferenceEquals(current, animation)) return;
 				started.Remove(property);
-				if (visual.TryGetAnimationController(property) is not null) visual.StartAnimation(property, animation);
+				if (visual.TryGetAnimationController(property) is null) visual.StartAnimation(property, animation);
 			};
 			element.Loaded += onLoaded;
 		}
