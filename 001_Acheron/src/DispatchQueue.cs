@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.UI.Dispatching;
 
@@ -97,9 +98,17 @@ public class DispatchQueue
 		// itself.
 		if (isCurrent) return block();
 		T result = default!;
+		ExceptionDispatchInfo? error = null;
 		ManualResetEventSlim done = new ManualResetEventSlim();
-		async(() => { try { result = block(); } finally { done.Set(); } });
+		Action run = () => { try { result = block(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } finally { done.Set(); } };
+		if (dispatcher is not null)
+		{
+			// A skipped or dropped action releases the waiting caller with the default result.
+			if (dispatcher()?.TryEnqueue(() => { if (!AcheronApp.closed) run(); else done.Set(); }) != true) return result;
+		}
+		else async(run);
 		done.Wait();
+		error?.Throw();
 		return result;
 	}
 
