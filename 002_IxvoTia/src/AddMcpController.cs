@@ -57,6 +57,7 @@ namespace IxvoTia
                         DispatchQueue.main.asyncAfter(0.6, proceed);
                     }
                 }
+                else current?.clearChecks();
             };
             Action<string> failure = reason =>
             {
