@@ -127,7 +127,7 @@ public class AdditionalSetupRequiredViewController : DMViewController
         subtitleLabel.pen = new Pen(FontDaltalia.regular(15 * Units.S), Theme.textSubtle, Alignment.center);
 
         iconView.top(0, Units.s(36), Units.s(36), Units.s(36));
-        titleLabel.top(0, iconView.bottomEdge + Units.s(16), Units.s(300), Units.s(24));
+        titleLabel.top(0, iconView.bottomEdge + Units.s(16), Units.s(300), titleLabel.textHeight(Units.s(300)));
         subtitleLabel.top(0, titleLabel.bottomEdge + Units.s(16), Units.s(300), subtitleLabel.textHeight(Units.s(300)));
 
         for (int i = 0; i < itemViews.Count; i++)
