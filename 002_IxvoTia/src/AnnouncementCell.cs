@@ -689,7 +689,7 @@ namespace IxvoTia
             {
                 // While signing was pending, another tile may have been tapped or the cell reused.
                 // Only the host still current may start.
-                if (videoHostView != host) return;
+                if (videoHostView != host || videoPlayer is not null) return;
                 var player = new MediaPlayer { Source = Windows.Media.Core.MediaSource.CreateFromUri(resolved) };
                 var element = new MediaPlayerElement { Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform, AreTransportControlsEnabled = false, IsHitTestVisible = false };
                 element.attach(player);
@@ -720,8 +720,13 @@ namespace IxvoTia
 
         private void stopVideo()
         {
-            // With no player nothing was started, so there is nothing to release.
-            if (videoPlayer is null) return;
+            // With no player nothing was started, so only a pending host is forgotten.
+            if (videoPlayer is null)
+            {
+                videoHostView = null;
+                videoPlaying = false;
+                return;
+            }
             videoPlayer.Pause();
             videoPlayerElement?.release();
             videoPlayerElement?.removeFromSuperview();
