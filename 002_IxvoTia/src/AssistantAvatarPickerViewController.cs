@@ -202,7 +202,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 			if (await Image.decode(data) is { } image) upload(image);
 			else { setWorking(false); reportUpload("Could not read image"); }
 		}
-		catch (IOException) { setWorking(false); reportUpload("Could not read image"); }
+		catch (Exception) { setWorking(false); reportUpload("Could not read image"); }
 	}
 
 	// Says what happened when an upload fails.
