@@ -138,6 +138,7 @@ public class AssistantVoicePickerViewController : DMTableViewController {
                 if (url is null || selected != voice) {
                     return;
                 }
+                stop();
                 player = new MediaPlayer {
                     Source = MediaSource.CreateFromUri(url),
                 };
