@@ -132,11 +132,24 @@ public class AttachmentThumbnailLoader {
 		using var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
 		if (!response.IsSuccessStatusCode) return null;
 		// A 200 reply means the server ignored Range and sent the whole body, so an oversized
-		// declared length is refused; a body with no length is still read.
+		// declared length is refused; a body with no length is read only up to the limit.
 		if (response.StatusCode != HttpStatusCode.PartialContent) {
 			if (response.Content.Headers.ContentLength is { } length && length > bytes) return null;
+			if (response.Content.Headers.ContentLength == null) return await readCapped(response, bytes);
 		}
 		return await response.Content.ReadAsByteArrayAsync();
+	}
+
+	static async Task<byte[]?> readCapped(HttpResponseMessage response, long cap) {
+		await using var stream = await response.Content.ReadAsStreamAsync();
+		using var buffer = new MemoryStream();
+		var chunk = new byte[81920];
+		int read;
+		while ((read = await stream.ReadAsync(chunk)) > 0) {
+			if (buffer.Length + read > cap) return null;
+			buffer.Write(chunk, 0, read);
+		}
+		return buffer.ToArray();
 	}
 
 	async Task<long?> contentLength(Uri url) {
