@@ -132,8 +132,8 @@ public class AttachmentCell: AEView
     }
 
     /// <summary>
-    /// Runs as fire and forget. Only IOException is caught, so other failures from reading or
-    /// decoding are not handled here.
+    /// Runs as fire and forget. Any failure from reading or decoding leaves the current image in
+    /// place.
     /// </summary>
     async void loadLocalImage(ChatAttachment attachment)
     {
@@ -142,7 +142,7 @@ public class AttachmentCell: AEView
         {
             img = await Acheron.Image.decode(await File.ReadAllBytesAsync(attachment.url.LocalPath));
         }
-        catch (IOException)
+        catch (Exception)
         {
             return;
         }
