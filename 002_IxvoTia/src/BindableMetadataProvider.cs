@@ -4366,7 +4366,7 @@ public class BindableMetadataProvider : global::Uno.UI.DataBinding.IBindableMeta
 					break;
 				}
 
-				bindableType = IxvoTia.Build();
+				bindableType = MetadataBuilder_479.Build();
 				break;
 			case "Microsoft.UI.Xaml.Media.Matrix3DProjection":
 				bindableType = ref _bindableTypes[480] ;
