@@ -274,7 +274,9 @@ namespace IxvoTia
             pendingEdit = new Dictionary<string, object> { ["action"] = "input", ["text"] = text, ["focusId"] = focusId };
             // A sender is already running and will pick up this text on its next pass.
             if (editing != null) return;
-            editing = sendEdits();
+            var sending = sendEdits();
+            // A sender that finished at once has already cleared editing; keep it cleared.
+            editing = sending.IsCompleted ? null : sending;
 
             async System.Threading.Tasks.Task sendEdits()
             {
