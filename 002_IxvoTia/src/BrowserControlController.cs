@@ -131,7 +131,7 @@ namespace IxvoTia
             // Only the latest text is kept. Rapid edits collapse into one request, and a single
             // drain task sends them.
             pendingEdit = new Dictionary<string, object> { ["action"] = "input", ["text"] = text, ["focusId"] = focusId };
-            if (editing != null) return;
+            if (editing != null && !editing.IsCompleted) return;
             editing = drain();
             async Task drain()
             {
