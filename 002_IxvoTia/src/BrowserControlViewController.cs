@@ -226,8 +226,8 @@ namespace IxvoTia
 				["action"] = "watch",
 				["viewScroll"] = new Dictionary<string, object>
 				{
-					["x"] = Math.Clamp(point.X / scale, 0, remoteWidth - 1),
-					["y"] = Math.Clamp(point.Y / scale, 0, remoteHeight - 1),
+					["x"] = Math.Clamp((point.X - (page.width - remoteWidth * scale) / 2) / scale, 0, remoteWidth - 1),
+					["y"] = Math.Clamp((point.Y - (page.height - remoteHeight * scale) / 2) / scale, 0, remoteHeight - 1),
 					["dx"] = 0d,
 					["dy"] = Math.Clamp(-dy / scale, -1688.0, 1688.0),
 				},
