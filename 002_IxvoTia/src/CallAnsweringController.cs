@@ -391,7 +391,8 @@ public class CallAnsweringController {
 	}
 
 	public void onOffTapped() {
-		// Unlike the other entry points, there is no isDialing guard here.
+		// The isDialing guard runs after the carrier lookup, so a tap while codes are still being
+		// dialed leaves the mode that is being set.
 		beginModeChange();
 		if (Daltalia.usesManualCallForwarding) {
 			currentMode = AnsweringMode.off;
@@ -401,6 +402,7 @@ public class CallAnsweringController {
 			return;
 		}
 		withCurrentCarrier(() => {
+			if (isDialing) return;
 			currentMode = AnsweringMode.off;
 			handle(AnsweringMode.off, getForwardingCodes());
 		});
