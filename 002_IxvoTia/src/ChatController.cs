@@ -58,6 +58,7 @@ public class ChatController {
   public List<ChatAttachment> voiceModeAttachments = new List<ChatAttachment>();
   public bool isUploadingFiles;
   private bool isSendInFlight;
+  private readonly List<Task> fileProcessing = new();
   private readonly TrustedCardActionController trustedCardActions = new();
 
   public ChatController() {
@@ -584,6 +585,8 @@ public class ChatController {
   }
 
   public async void processFileURL(Uri url) {
+    var processing = new TaskCompletionSource();
+    fileProcessing.Add(processing.Task);
     try {
       // Each file is copied into its own uuid folder, so two files with the same name never
       // collide.
@@ -636,6 +639,9 @@ public class ChatController {
       )
         .addAction(StringAcheron.get_localized("OK"))
         .present(vc);
+    } finally {
+      fileProcessing.Remove(processing.Task);
+      processing.TrySetResult();
     }
   }
 
@@ -649,8 +655,9 @@ public class ChatController {
 
   private async Task handleVoiceModeFileUploads(string callSID) {
     // The delay gives uploads started by processFileURL time to register. processFileURL is async
-    // void and is not awaited, so files still being copied or decoded may be missed.
+    // void, so files still being copied or decoded are awaited through fileProcessing.
     await Task.Delay(500);
+    await Task.WhenAll(fileProcessing.ToList());
     var attachments = voiceModeAttachments.ToList();
     var callId = Observers.calls.activeCalls.FirstOrDefault(call => call.raw.body.provider?.callSid == callSID)?.raw.id;
     // Waits up to 300 for the uploads. With no matching call, no attachments, or uploads that
@@ -873,9 +880,9 @@ public class ChatController {
 
   public void insertContactMention(Contact contact) {
     var currentText = vc.realAccessoryView.mitraField.textView.text;
-    // Only the first '@' is used. Everything after it is replaced by the contact name and a
+    // Only the last '@' is used. Everything after it is replaced by the contact name and a
     // trailing space.
-    var atIndex = currentText.IndexOf('@');
+    var atIndex = currentText.LastIndexOf('@');
     if (atIndex >= 0) {
       var beforeAt = currentText.Substring(0, atIndex + 1);
       var newText = beforeAt + contact.displayName + " ";

@@ -847,8 +847,9 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 
 		// mentions query
 		var text = source.mitraField.text;
-		// The query is everything after the first @, so later @ signs become part of the query.
-		var atIndex = text.IndexOf('@');
+		// The query is everything after the last @, so an earlier one, as in an e-mail address, is
+		// not part of it.
+		var atIndex = text.LastIndexOf('@');
 		if (atIndex >= 0) {
 			isAtInPlay = true;
 			var query = text.Substring(atIndex + 1);
