@@ -368,7 +368,8 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
         }
         // Default scrolls park their completion so a user drag can fire it early through
         // scrollViewWillBeginDragging.
-        scrollAnimationCompletion = done;
+        var previousCompletion = scrollAnimationCompletion;
+        scrollAnimationCompletion = previousCompletion == null ? done : () => { previousCompletion(); done(); };
         animateContentOffset(clamped, 0.3, () => scrollViewDidEndScrollingAnimation());
     }
     public void scrollViewDidEndScrollingAnimation() {
@@ -742,6 +743,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
             if (messages.Count == 0) { completion(); return; }
             layoutIfNeeded();
             scrollToBottom(false);
+            cancelPendingFade();
             pendingFadeCompletion = completion;
             var work = new DispatchWorkItem(() => {
                 pendingFadeWorkItem = null;
@@ -768,7 +770,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
         var replacedPending = false;
         long? replacedPendingId = null;
         Message replacedPendingMessage = null;
-        var existingIndex = messages.FindIndex(existing => existing.id == message.id);
+        var existingIndex = message.id == null ? -1 : messages.FindIndex(existing => existing.id == message.id);
         if (existingIndex >= 0) {
             var existing = messages[existingIndex];
             // A same-id event that renders identically is ignored, avoiding a reload.
