@@ -325,6 +325,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		greetingAssistantId = null;
 		if (welcomeView.alpha <= 0) return;
 		welcomeView.alpha = 0;
+		chatSpace.apply([ChatCommand.setHidden(false)]);
 		// Restores the label alpha that the greeting fetch set to 0, ready for the next showing.
 		welcomeView.greetingLabel.alpha = 1;
 	}
