@@ -72,7 +72,7 @@ public partial class ConnectorAuthorizationController {
       completion?.Invoke(null, ConnectorAuthorizationController.AuthorizationError.alreadyRunning);
       return;
     }
-    this.completion = completion;
+    this.completion = completion ?? ((_, _) => { });
     // Read when the browser session is created. finish resets it, so each attempt sets it again.
     this.ephemeral = ephemeral;
     switch (result.authorization.flow) {
