@@ -372,7 +372,7 @@ public static class ConnectorErrorCopy
         "invalid_mcp_url" => "Enter a public HTTPS URL.".localized,
         "invalid_mcp_api_key" => "Check the access token and try again.".localized,
         "too_many_mcps" => "You’ve reached the limit for custom connectors.".localized,
-        "subscription_required" => "Daltalia couldn’t reach the connector’s server. Try again later.".localized,
+        "subscription_required" => "An active Daltalia plan is needed to use this connector.".localized,
         "connector_request_failed" or "connector_schema_unavailable" or "provider_unavailable" => "Daltalia couldn’t reach the connector’s server. Try again later.".localized,
         "provider_response_invalid" => "The connector response was invalid.".localized,
         "invalid_phone" or "invalid_params" => "Enter your WhatsApp number with its country code, like +1 415 555 0101.".localized,
