@@ -304,6 +304,7 @@ public class ConnectorsViewController : SettingsTableViewController
 			reloadList();
 			return;
 		}
+		rebuildRows();
 		// Sections past the current row count are skipped so a stale visible index cannot go out
 		// of range.
 		foreach (var index in tableView.visibleIndexPaths.Where(index => index.section < rows.Count))
