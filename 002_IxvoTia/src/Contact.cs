@@ -276,6 +276,7 @@ public class Contact : Observed
 
 	public static void setProfileImage(CallDelegate call, ImageView on)
 	{
+		signingPhotos.Remove(on);
 		if (call is Schedule { isPhoneCall: false })
 		{
 			on.cancelLoadImage();
@@ -295,7 +296,8 @@ public class Contact : Observed
 			}
 			else
 			{
-				// Unlike the other branches, this one does not cancel a pending image load first.
+				// Like the other branches, this one cancels a pending image load first.
+				on.cancelLoadImage();
 				on.image = ProfileImages.generateProfileImage(call.contact_name ?? "Unknown".localized);
 			}
 		}
@@ -310,6 +312,7 @@ public class Contact : Observed
 		}
 		else
 		{
+			signingPhotos.Remove(on);
 			on.cancelLoadImage();
 			on.image = isTheUser(key) ? ProfileImages.userProfileImage() : ProfileImages.generateProfileImage(forPhoneNumber);
 		}
