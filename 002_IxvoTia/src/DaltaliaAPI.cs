@@ -586,8 +586,8 @@ namespace IxvoTia
                 var offset = 0;
                 // Pages by offset until a page comes back shorter than pageSize. A total that is
                 // an exact multiple of pageSize costs one extra request that returns an empty
-                // page. The stop test uses the decoded count, so rows the decoder drops can end
-                // paging early.
+                // page. The stop test uses the raw server count, so rows the decoder drops do not
+                // end paging early.
                 while (true)
                 {
                     var rows = await dataWrapper.rows("device/contact/page", new Dictionary<string, object?>
@@ -595,9 +595,9 @@ namespace IxvoTia
                         ["offset"] = offset,
                         ["limit"] = pageSize,
                     });
-                    var page = decodedRows(rows, "ContactStruct", ContactStruct.fromRow);
+                    var (page, count) = decodedRowsWithServerCount(rows, "ContactStruct", ContactStruct.fromRow);
                     allRaws.AddRange(page);
-                    if (page.Count < pageSize)
+                    if (count < pageSize)
                     {
                         break;
                     }
