@@ -60,11 +60,11 @@ public class DashboardAvatarView : AEView
 
 	void refreshDazzle(int count)
 	{
-		// Only a change in count reacts, so going from two calls to three restarts the ring and
-		// pulses again, while repeating the same count does nothing.
+		// Only a change between zero and nonzero reacts, so going from two calls to three or
+		// repeating the same count does nothing.
 		int previous = previousActiveCount;
 		previousActiveCount = count;
-		if (count == previous) {
+		if ((count > 0) == (previous > 0)) {
 			return;
 		}
 		if (count > 0) {
