@@ -321,7 +321,7 @@ public partial class DesktopMessaging {
  void observeWhatsApp(string sessionId, string state) {
  // This records only already-observed states. It never swaps the webview.
  var current = whatsAppHealth.GetValueOrDefault(sessionId) ?? new WhatsAppHealth();
- if(current.state == state) return;
+ if(current.state == state && whatsAppHealth.ContainsKey(sessionId)) return;
  // Equal states return early, so since marks the first observation of a state, not the latest.
  current = current with {state = state, since = Date.now};
  // Reaching ready clears all logout and linking progress and resets the restart count, so a later
