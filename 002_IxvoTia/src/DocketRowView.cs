@@ -66,6 +66,7 @@ public class DocketRowView : AEView
         }
         else
         {
+            timeLabel.text = "";
             timeLabel.isHidden = true;
             isOverdue = false;
         }
@@ -156,7 +157,7 @@ public class DocketRowView : AEView
         double nameHeight = Math.Ceiling(namePen.size(nameLabel.text ?? "", bodyWidth).Height);
         // A lone title is centered on the check; with a detail below, the title rises by a quarter
         // of its font size so its first line sits with the check.
-        double top = detailLabel.isHidden ? checkRing.topEdge + (checkRing.height - nameHeight) / 2
+        double top = detailLabel.isHidden ? checkRing.topEdge + Math.Max(0, (checkRing.height - nameHeight) / 2)
                                           : checkRing.topEdge - 13 * S * 0.25;
         nameLabel.topLeft(bodyLeading, top, bodyWidth, nameHeight);
 
