@@ -94,7 +94,7 @@ public class EmailVerificationSheetViewController : DMViewController
         vc.onVerified = onVerified;
         // Height is only a starting value; layoutSubviews rewrites it for the current stage.
         vc.preferredContentSize = new Size(Units.s(480), Units.s(266));
-        vc.modalPresentationStyle = ModalPresentationStyle.fullScreen;
+        vc.modalPresentationStyle = ModalPresentationStyle.pageSheet;
         from.present(vc);
     }
 
