@@ -82,8 +82,8 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 
 	/// <summary>True when every word of the query appears somewhere in an emoji's name - e.g. "grinning face", or the same in another language, or just a keyword attached to the character.</summary>
 	static bool matches(string emoji, string name, string[] words) =>
-		words.All(word => name.Contains(word)
-			|| loadNames().Any(table => table.TryGetValue(emoji, out var text) && text.Contains(word)));
+		words.All(word => name.ToLower(Localization.locale).Contains(word)
+			|| loadNames().Any(table => table.TryGetValue(emoji, out var text) && text.ToLower(Localization.locale).Contains(word)));
 
 	private readonly string chosen;
 	private readonly Action<string> onPick;
