@@ -123,7 +123,7 @@ public sealed class FleetGridView : AEView
             return;
         }
 
-        transitioning = true;
+        transitioning = dots.Count > 0;
         // Pulsing is held off while dots move, because the pulse writes the same transform the
         // tween drives.
         foreach (var dot in dots) stopPulse(dot);
@@ -181,6 +181,7 @@ public sealed class FleetGridView : AEView
     public void collapse(Action completion)
     {
         generation++;
+        transitioning = false;
         stopAnimating();
         var center = new CGPoint(squareSize / 2, squareSize / 2);
         // With no dots there is nothing to animate, so completion is called at once.
