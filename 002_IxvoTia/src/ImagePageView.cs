@@ -114,7 +114,12 @@ public sealed class ImagePageView : AEView {
 	}
 
 	private void loadFileDetails() {
-		string decoded = Uri.UnescapeDataString(Path.GetFileName(url.IsAbsoluteUri ? url.AbsolutePath : url.OriginalString));
+		string? signedPath = url.IsAbsoluteUri && url.AbsolutePath.EndsWith("/media/sign", StringComparison.Ordinal)
+			? HttpUtility.ParseQueryString(url.Query)["path"]
+			: null;
+		string decoded = signedPath is not null
+			? Path.GetFileName(signedPath)
+			: Uri.UnescapeDataString(Path.GetFileName(url.IsAbsoluteUri ? url.AbsolutePath : url.OriginalString));
 		// Only the text after the first marker is shown as the name; without the marker the whole
 		// decoded file name is used.
 		int prefixIndex = decoded.IndexOf("-DALTALIA-", StringComparison.Ordinal);
