@@ -30,6 +30,8 @@ public class CallAnsweringTestController {
         // Restarting resets the window, so a sheet shown again waits another ninety seconds and
         // ignores calls from the earlier attempt.
         openedAt = new Date();
+        status = Status.waiting;
+        vc?.load();
         // The old scope may already be cancelled by stop, so each start needs a fresh one before
         // subscribing again.
         subscriptions = new Scope();
