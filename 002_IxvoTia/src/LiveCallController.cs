@@ -226,7 +226,7 @@ public partial class LiveCallController
                     isMuted = !isMuted;
                     refreshControlsState();
                     controlsView?.muteButton.setInFlight(false);
-                });
+                }, failure: _ => controlsView?.muteButton.setInFlight(false));
                 break;
         }
     }
@@ -777,7 +777,7 @@ public partial class LiveCallController
                 }
             }
 
-            callControls(call, "leave_call", completion: () => controlsView?.joinButton.setInFlight(false));
+            callControls(call, "leave_call", completion: () => controlsView?.joinButton.setInFlight(false), failure: _ => controlsView?.joinButton.setInFlight(false));
             isJoined = false;
             isListening = wasListeningBeforeJoin;
             refreshControlsState();
@@ -806,7 +806,7 @@ public partial class LiveCallController
                     connectToLiveKit(roomName: call.body.provider?.roomName ?? "", callSID: callSID, publish: true);
                 }
 
-                callControls(call, "join_call", completion: () => controlsView?.joinButton.setInFlight(false));
+                callControls(call, "join_call", completion: () => controlsView?.joinButton.setInFlight(false), failure: _ => controlsView?.joinButton.setInFlight(false));
                 // The joined flags are set without waiting for the server or LiveKit; the button's
                 // in-flight state clears when the server replies.
                 isJoined = true;
@@ -1050,7 +1050,7 @@ public partial class LiveCallController
             if (existingCall != null && existingCall.raw.body.flags?.joined == true)
             {
                 var left = new TaskCompletionSource();
-                callControls(existingCall.raw, "leave_call", completion: () => left.TrySetResult());
+                callControls(existingCall.raw, "leave_call", completion: () => left.TrySetResult(), failure: _ => left.TrySetResult());
                 await left.Task; // Wait for the API call to complete
             }
 
