@@ -1132,8 +1132,8 @@ public class LiveCallViewController : AEViewController
         if (call == null)
         {
             // No call yet: fall back to the own VoIP call, or the newest active in-app VoIP call.
-            string selfId = Observers.room.self_call_sid;
-            ConversationStruct? selfCall = selfId.Length == 0 ? null : voipCall(selfId, Observers.calls.calls)?.raw;
+            string? selfId = Observers.room.self_call_sid;
+            ConversationStruct? selfCall = string.IsNullOrEmpty(selfId) ? null : voipCall(selfId, Observers.calls.calls)?.raw;
             // Among active in-app VoIP calls the newest by createdAt is used.
             selfCall ??= Observers.calls.calls
                 .Where(candidate => Call.isActive(candidate.raw) && candidate.raw.body.isInAppVoip)
