@@ -8,6 +8,7 @@ namespace IxvoTia
 	{
 
 		private bool isUpdatingContext = false;
+		private bool hasPendingContextSave = false;
 
 		public MemoryStore store { get; set; }
 
@@ -47,11 +48,13 @@ namespace IxvoTia
 		}
 
 		/// <summary>
-		/// Only one save runs at a time; calls made while one is pending are dropped, not queued.
+		/// Only one save runs at a time; a call made while one is pending is held and runs once it
+		/// finishes.
 		/// </summary>
 		void saveUpdatedContactContext()
 		{
 			if (isUpdatingContext) {
+				hasPendingContextSave = true;
 				return;
 			}
 
@@ -74,6 +77,11 @@ namespace IxvoTia
 				DaltaliaAPI.setContactContext(phoneNumber, jsonString, delegate
 				{
 					isUpdatingContext = false;
+					if (hasPendingContextSave) {
+						hasPendingContextSave = false;
+						saveUpdatedContactContext();
+						return;
+					}
 					refetchContacts();
 				}, delegate
 				{
@@ -87,6 +95,10 @@ namespace IxvoTia
 					else
 					{
 						isUpdatingContext = false;
+						if (hasPendingContextSave) {
+							hasPendingContextSave = false;
+							saveUpdatedContactContext();
+						}
 					}
 				});
 			}

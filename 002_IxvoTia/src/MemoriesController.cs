@@ -8,6 +8,7 @@ namespace IxvoTia
     {
         public MemoryStore store;
         bool isUpdatingContext;
+        bool hasPendingContextSave;
 
         public void clearAllMemories(string allMemories)
         {
@@ -74,9 +75,9 @@ namespace IxvoTia
 
         void saveRawContext()
         {
-            // The flag drops overlapping saves instead of queueing them, so a save requested while
-            // one is running is lost.
-            if (isUpdatingContext) { return; }
+            // A save requested while one is running is held and runs once the current one
+            // finishes.
+            if (isUpdatingContext) { hasPendingContextSave = true; return; }
             isUpdatingContext = true;
 
             // A null serialization means nothing to save; the flag is released so later saves can
@@ -94,6 +95,9 @@ namespace IxvoTia
                 DaltaliaAPI.setUserContext(jsonString, () =>
                 {
                     isUpdatingContext = false;
+                    // A held save goes first and refetches once it lands, so no older user
+                    // arrives after it.
+                    if (hasPendingContextSave) { hasPendingContextSave = false; saveRawContext(); return; }
                     refetchUser();
                 }, () =>
                 {
@@ -102,6 +106,7 @@ namespace IxvoTia
                     // unsaved with no error shown.
                     if (attempts < 3) { send(); return; }
                     isUpdatingContext = false;
+                    if (hasPendingContextSave) { hasPendingContextSave = false; saveRawContext(); }
                 });
             }
             send();
