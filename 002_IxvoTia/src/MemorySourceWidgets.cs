@@ -435,6 +435,7 @@ public class KnowledgeSourceCell : DMTableViewCell
             // height differs from the current one.
             reflow = Math.Abs(imageHeight - 180) > 0.5;
             imageHeight = 180;
+            setCachedRowHeight(180, urlString);
             setNeedsLayout();
         }
 
