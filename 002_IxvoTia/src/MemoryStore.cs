@@ -172,7 +172,15 @@ public class MemoryStore
         // Knowledge sources are written back from their stored dictionaries, after all groups, so
         // the saved order can differ from the order that was loaded.
         items.AddRange(knowledgeSources.Select(source => source.rawDict));
+        items.AddRange(rawContextItems.Where(dict => KnowledgeSource.from(dict) is null && !isMemoryGroup(dict)));
         rawContextItems = items;
         return Acheron.JSON.stringify(items, false);
+    }
+
+    private static bool isMemoryGroup(Dictionary<string, object> dict)
+    {
+        return Acheron.AttributesAcheron.@string(dict, "memoryTitle") is not null &&
+               Acheron.AttributesAcheron.list(dict, "memories") is { } memories &&
+               memories.All(memory => memory is string);
     }
 }
