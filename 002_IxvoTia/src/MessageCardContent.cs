@@ -18,7 +18,7 @@ public sealed class MessageCardContent
 
     // Browser-use failure: the agent paused and needs the person's help on the
     // computer before it can go on.
-    public bool browserNeedsUser => kind == "browser" && browserStatus != "" && browserStatus != "Working" && browserStatus != "Continuing";
+    public bool browserNeedsUser => kind == "browser" && browserStatus.Split(" · ")[0] is not ("" or "Working" or "Continuing" or "Completed");
 
     private static readonly string[] confirmationButtons = ["Send", "Save changes", "Delete", "Allow"];
 
