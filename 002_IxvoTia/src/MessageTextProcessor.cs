@@ -675,7 +675,9 @@ public static class MessageTextProcessor
 				var end = match.Index + match.Length;
 				// The scan stops at a letter, digit or blank on either side. For "word ([]())
 				// next" it widens to "([]())" and removes exactly that, keeping both spaces.
-				while (start > 0 && !char.IsLetterOrDigit(stringBefore[start - 1])) {
+				var floor = markdownLinkRegex.Matches(stringBefore).Where(m => m.Index + m.Length <= match.Index)
+					.Select(m => m.Index + m.Length).DefaultIfEmpty(0).Max();
+				while (start > floor && !char.IsLetterOrDigit(stringBefore[start - 1])) {
 					if (isSpace(stringBefore[start - 1])) break;
 					start--;
 				}
