@@ -184,6 +184,12 @@ public sealed class AppInstance
             continue;
           }
 
+          // A probe connection sends nothing; a real redirect always sends at least one NUL.
+          if (received.Length == 0)
+          {
+            continue;
+          }
+
           // Arguments are NUL-separated and NUL cannot occur in a command-line argument; empty
           // entries are dropped, including the trailing one.
           var arguments = Encoding.UTF8.GetString(received.ToArray()).Split('\0', StringSplitOptions.RemoveEmptyEntries);
