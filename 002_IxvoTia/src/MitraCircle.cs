@@ -22,6 +22,7 @@ namespace IxvoTia
 			// Resuming runs on load and on becoming active, and both paths recheck that the view
 			// is in a tree and the app is active.
 			Loaded += (_, _) => updatePresentationVisibility();
+			Unloaded += (_, _) => avatarMotionView.pause();
 		}
 		
 		public void loadAvatar(string id, Image image)
