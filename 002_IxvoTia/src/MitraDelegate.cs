@@ -219,7 +219,7 @@ public class MitraDelegate : AEApplication
 
         switch (url.Host)
         {
-            case "emailVerified":
+            case "emailverified":
                 Observers.user.refreshUser(() => {});
                 break;
             case "audiocall" or "newchat" or "dictate" or "chat" or "annotest":
