@@ -10,7 +10,7 @@ namespace IxvoTia
 	/// </summary>
 	public class Observer<T> where T:Observed
     {
-        public Dictionary<string, T> index = new();
+        public Dictionary<string, T> index = new(StringComparer.OrdinalIgnoreCase);
 
 		public void publish (List<T> observeds)
 		{

@@ -110,8 +110,8 @@ public class Observers {
     }
 
     /// <summary>
-    /// Deletion ids are lowercased before removal, so index keys must be stored lowercased too or
-    /// deletions silently miss.
+    /// Deletion ids are lowercased before removal; the indexes compare keys ignoring case, so
+    /// mixed-case stored keys still match.
     /// </summary>
     static string canonicalKey(string id) => id.ToLowerInvariant();
 
