@@ -1029,6 +1029,9 @@ public static class Postman
         long? cardMessageId = hasCardDelivery(pendingMessage) ? pendingMessage.cardMessageId : null;
         if (cardMessageId is { } deliveryId) {
             if (cardDeliveriesInFlight.Contains(deliveryId)) {
+                // Held until the in-flight delivery completes; its completion
+                // resumes this pending message.
+                pendingMessages[assistantId] = pendingMessage;
                 return;
             }
             if (!cardOutbox.TryGetValue(deliveryId, out var entry)) {
@@ -1090,6 +1093,7 @@ public static class Postman
                 queue.async(() => {
                     if (cardMessageId is not null) {
                         cardDeliveriesInFlight.Remove(cardMessageId.Value);
+                        clearTurnOutbox(pendingMessage, assistantId);
                         removeCardDeliveryOnQueue(cardMessageId.Value);
                     }
                     else {
