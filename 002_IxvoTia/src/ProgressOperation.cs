@@ -20,6 +20,15 @@ sealed class ProgressOperation<TResult, TProgress> : IAsyncOperationWithProgress
     public AsyncOperationProgressHandler<TResult, TProgress>? Progress { get; set; }
 
     AsyncOperationWithProgressCompletedHandler<TResult, TProgress>? completed;
+    int completedFired;
+
+    void FireCompleted(AsyncOperationWithProgressCompletedHandler<TResult, TProgress>? handler)
+    {
+        if (handler is not null && Interlocked.Exchange(ref completedFired, 1) == 0)
+        {
+            handler.Invoke(this, Status);
+        }
+    }
 
     public AsyncOperationWithProgressCompletedHandler<TResult, TProgress>? Completed
     {
@@ -31,7 +40,7 @@ sealed class ProgressOperation<TResult, TProgress> : IAsyncOperationWithProgress
             // sees completion.
             if (task.IsCompleted && value is not null)
             {
-                value.Invoke(this, Status);
+                FireCompleted(value);
             }
         }
     }
@@ -69,7 +78,7 @@ sealed class ProgressOperation<TResult, TProgress> : IAsyncOperationWithProgress
         task = Task.Run(() => run(cancel.Token, new Reporter(this)));
         // Runs after any outcome, including fault and cancel; the handler reads Status from the
         // finished task.
-        task.ContinueWith(_ => completed?.Invoke(this, Status), TaskScheduler.Default);
+        task.ContinueWith(_ => FireCompleted(Volatile.Read(ref completed)), TaskScheduler.Default);
     }
 
     sealed class Reporter(ProgressOperation<TResult, TProgress> operation) : IProgress<TProgress>
