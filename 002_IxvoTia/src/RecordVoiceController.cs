@@ -628,7 +628,16 @@ namespace IxvoTia
             // The recorder may have been replaced or cleared while record() was awaited, for
             // example by a stop or tear-down; comparing against the local instance drops this
             // stale result so it cannot overwrite the state of a newer or cancelled session.
-            if (vc == null || audioRecorder != recorder) return;
+            if (vc == null || audioRecorder != recorder)
+            {
+                // A take that did start is stopped here, so it does not keep recording unowned.
+                if (started)
+                {
+                    if (audioRecorder == recorder) audioRecorder = null;
+                    await recorder.stop();
+                }
+                return;
+            }
             if (!started)
             {
                 // On a failed start the microphone claim made by primeAudioSession is given back,
