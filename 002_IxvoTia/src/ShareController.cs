@@ -333,16 +333,18 @@ namespace IxvoTia
                             // Results that are neither a success with a URL nor a failure with an
                             // error are ignored and leave the view in its exporting state.
                             case ShareVideoExporter.Result.Success s when s.url != null:
+                                Uri playURL = key.cacheURL;
                                 try
                                 {
                                     // The copy to the cache is best effort; on an IOException the
-                                    // player is still pointed at cacheURL.
+                                    // player uses the exported file instead.
                                     File.Copy(s.url.LocalPath, key.cacheURL.LocalPath, true);
                                 }
                                 catch (IOException)
                                 {
+                                    playURL = s.url;
                                 }
-                                finishVideoSetup(key.cacheURL);
+                                finishVideoSetup(playURL);
                                 break;
                             case ShareVideoExporter.Result.Failure f when f.error != null:
                                 vc?.showError("Export failed: " + f.error.Message);
