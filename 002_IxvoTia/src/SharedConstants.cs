@@ -267,8 +267,15 @@ namespace IxvoTia
 			map[id] = new CompletedTodo(status, response, Date.now);
 			// Entries are ranked by recording time, newest first, and only the newest 200 are
 			// kept; with 201 stored, the oldest is dropped on this write.
-			var recent = map.OrderByDescending(entry => entry.Value.at).Take(completedTodosLimit).ToDictionary(entry => entry.Key, entry => (object)entry.Value);
+			var recent = map.OrderByDescending(entry => entry.Value.at).Take(completedTodosLimit).ToDictionary(entry => entry.Key, entry => (object)completedTodoEntry(entry.Value));
 			defaults.@set(recent, completedTodosKey);
+		}
+
+		static Dictionary<string, object> completedTodoEntry(CompletedTodo todo)
+		{
+			var entry = new Dictionary<string, object> { ["status"] = todo.status, ["at"] = todo.at };
+			if (todo.response != null) { entry["response"] = todo.response.ToDictionary(value => value.Key, value => (object)value.Value); }
+			return entry;
 		}
 
 		#endregion
@@ -314,11 +321,21 @@ namespace IxvoTia
 			// the path couldn't be written), so nothing is claimed.
 			if (!File.Exists(path)) { return false; }
 			if ((DateTime.UtcNow - File.GetLastWriteTimeUtc(path)).TotalSeconds <= todoClaimExpiry) { return false; }
-			try { File.Delete(path); }
-			catch (IOException) { /* another sweeper won the race */ }
-			// Retrying CreateNew after the delete means only one of several processes sweeping the
-			// same stale claim gets true; the rest see the new file and fail.
-			return createClaimFile(path);
+			try
+			{
+				// Sweeping is serialised by an exclusive handle on the stale claim itself, held until
+				// the new claim exists, and staleness is checked again while it's held, so only one of
+				// several processes sweeping the same stale claim gets true.
+				using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+				{
+					if ((DateTime.UtcNow - File.GetLastWriteTimeUtc(path)).TotalSeconds <= todoClaimExpiry) { return false; }
+					try { File.Delete(path); }
+					catch (IOException) { /* another sweeper won the race */ }
+					return createClaimFile(path);
+				}
+			}
+			catch (IOException)
+			{ return false; }
 		}
 
 		/// <summary>Releases a claim early.</summary>
