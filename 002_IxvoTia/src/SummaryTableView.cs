@@ -73,6 +73,7 @@ public class SummaryTableView : AETableView, AETableViewDataSource, AETableViewD
             }).OfType<SummaryItem>().OrderBy(item => item.start).ToList();
         }
         else if (call.summary is String summary) { items = [new SummaryItem(summary, 0, 0)]; }
+        else { items = []; }
         reloadData();
     }
 
