@@ -100,7 +100,7 @@ static class Updater
         // `daltalia-bin` and `daltalia-nightly` neighbours.
         if (Directory.Exists("/var/lib/pacman/local")
             && Directory.EnumerateDirectories("/var/lib/pacman/local", "daltalia-*")
-                .Any(folder => char.IsDigit(Path.GetFileName(folder)[6])))
+                .Any(folder => char.IsDigit(Path.GetFileName(folder)["daltalia-".Length])))
         {
             return Kind.pacman;
         }
