@@ -121,8 +121,8 @@ public class UserDefaultsObserver
 
     public List<string> seenHomeCardIds
     {
-        // Unlike dismissedHomeCardIds, no empty-list fallback is applied to a missing value.
-        get => defaults.stringArray(Key.seenHomeCardIds.rawValue);
+        // Like dismissedHomeCardIds, a missing value reads as an empty list.
+        get => defaults.stringArray(Key.seenHomeCardIds.rawValue) ?? [];
         set => defaults.@set(value, Key.seenHomeCardIds.rawValue);
     }
 
