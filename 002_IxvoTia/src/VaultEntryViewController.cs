@@ -569,7 +569,7 @@ namespace IxvoTia {
 				// Delete failures are ignored, and the screen closes either way.
 				try { await DaltaliaAPI.deleteVaultItem (item.id); } catch { }
 				onSaved?.Invoke ();
-				navigationController?.popViewController (true);
+				close ();
 			});
 			alert.present (this);
 		}
