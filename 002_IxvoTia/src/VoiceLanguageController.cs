@@ -117,6 +117,17 @@ public class VoiceLanguageController
             newPlayer.MediaFailed += (_, args) =>
             {
               Log.print("🎵 ERROR: " + args.ErrorMessage);
+              DispatchQueue.main.async(() =>
+              {
+                VoiceLanguageViewController? failedPage = vc;
+                if (failedPage != null)
+                {
+                  failedPage.playButton?.stop();
+                  failedPage.isPlaying = false;
+                  failedPage.tableView.reloadData();
+                }
+                this.releasePreviewClaim();
+              });
             };
             newPlayer.MediaEnded += (_, _) =>
             {
