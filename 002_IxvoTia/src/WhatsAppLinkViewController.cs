@@ -166,7 +166,7 @@ namespace IxvoTia
       {
         setBusy(false);
         // A status that is already linked finishes here and never starts the poller.
-        if (finish(status)) return;
+        if (finished || finish(status)) return;
 
         this.status = status;
         tableView.reloadData();
@@ -275,6 +275,7 @@ namespace IxvoTia
       poller.stop();
 
       if (!finished) onCancel?.Invoke();
+      finished = true;
     }
 
     public override double heightForRow(AETableView tableView, IndexPath indexPath)
