@@ -202,6 +202,7 @@ namespace IxvoTia
         /// </summary>
         private async Task launch()
         {
+            Chromium launched = null;
             try
             {
                 // Each launch reuses the found path; a missing browser ends in the catch below,
@@ -210,7 +211,7 @@ namespace IxvoTia
                 var profile = this.profile(browserPath);
                 Directory.CreateDirectory(profile);
                 var web = Chromium.launch(browserPath, [.. WhatsAppWebHost.browserArguments, "--user-data-dir=" + profile, "about:blank"]);
-                this.browser = web;
+                this.browser = launched = web;
                 this.launchedAt = Date.now;
                 web.onEvent = (method, parameters, session) => DispatchQueue.main.async(() => this.handle(web, method, parameters, session));
                 web.onExit = () => DispatchQueue.main.async(() => this.exited(web));
@@ -264,7 +265,8 @@ namespace IxvoTia
             catch (Exception error)
             {
                 Log.print("WhatsAppWebHost: could not start: " + error.Message);
-                this.closePages();
+                if (launched == null || this.browser == launched) this.closePages();
+                else launched.quit();
             }
             finally
             {
