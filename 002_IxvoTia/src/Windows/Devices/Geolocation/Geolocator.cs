@@ -260,7 +260,7 @@ internal sealed class Geolocator
 		// A fresh request resets refused, so the answer reflects the user's current choice; its
 		// result and errors are ignored since only the flag matters.
 		if (refused)
-			try { await new Geolocator().GetGeopositionAsync(TimeSpan.MaxValue, TimeSpan.FromSeconds(5)); }
+			try { await new Geolocator().GetGeopositionAsync(TimeSpan.Zero, TimeSpan.FromSeconds(5)); }
 			catch { }
 		return refused ? GeolocationAccessStatus.Denied : GeolocationAccessStatus.Allowed;
 	}
