@@ -167,6 +167,13 @@ public class CallTests(ProgramFixture program)
 		Assert.True(list.controller.isEmpty);
 	}
 
+	[Fact]
+	public void MonthlyScheduleNamesItsDayByOrdinal()
+	{
+		// The recurrence a scheduled call's details show.
+		Assert.Equal("Monthly on the 15th", RRuleFormatter.friendlyRecurrencePattern("FREQ=MONTHLY;BYMONTHDAY=15"));
+	}
+
 	/// A mono 16 kHz WAV of a 440 Hz tone.
 	static byte[] tone(double seconds)
 	{
