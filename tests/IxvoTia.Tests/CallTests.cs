@@ -257,6 +257,24 @@ public class CallTests(ProgramFixture program)
 		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
 	}
 
+	[Fact]
+	public async Task TurningAnsweringOffWhileTheCodesAreDialedKeepsTheModeBeingSet()
+	{
+		const string phone = "+14155557401";
+		await signedUp(phone);
+		await program.OnMain<bool>(done => DaltaliaAPI.setCarrierName("Verizon Wireless", () => Observers.user.refreshUser(() => done(true)), () => done(false)));
+		var screen = new AnsweringScreen();
+		var controller = new CallAnsweringController { vc = screen };
+		await opened(() => program.RunAsync(() => controller.onMissedTapped()));
+		// Off is tapped while the dialer is still open, then the user comes back from it.
+		await program.RunAsync(() => controller.onOffTapped());
+		await program.RunAsync(() => NotificationCenter.post(ApplicationLifecycle.didBecomeActive, null));
+		await until(() => screen.wizard);
+
+		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
+		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
+	}
+
 	static AEViewController topmost(AEViewController screen)
 	{
 		while (screen.presentedViewController is { } shown) screen = shown;
@@ -512,4 +530,5 @@ public class CallTests(ProgramFixture program)
 		Assert.Single((await program.Test("calls", new { phoneNumber = phone })).AsArray());
 		Assert.DoesNotContain(LiveKit.Status.connected, statuses);
 	}
+
 }
