@@ -531,4 +531,23 @@ public class CallTests(ProgramFixture program)
 		Assert.DoesNotContain(LiveKit.Status.connected, statuses);
 	}
 
+	[Fact]
+	public async Task MuteTheServerRefusesLeavesTheMuteButtonUsable()
+	{
+		const string phone = "+14155557402";
+		await signedUp(phone);
+		await program.Test("incomingCall", new { phoneNumber = phone, from = "+14155550155" });
+		await sync();
+		var call = Assert.Single(Observers.calls.activeCalls);
+		LiveCallViewController screen = null;
+		await program.RunAsync(() => {
+			screen = new LiveCallViewController(LiveCallContext.modal(call));
+			program.window.rootViewController = screen;
+		});
+		// The call is hung up on another device before this screen hears of it, so the server refuses the mute.
+		Assert.True(await program.OnMain<bool>(done => DaltaliaAPI.manageCall(new() { ["control"] = "end_call", ["call_id"] = call.raw.providersId }, () => done(true), _ => done(false))));
+		await program.RunAsync(() => screen.controller.onMuteTapped());
+		await until(() => !screen.controlsView.muteButton.isInFlight);
+		Assert.False(screen.controller.isMuted);
+	}
 }
