@@ -19,6 +19,19 @@ public class ChatTests(ProgramFixture program)
 		Assert.Single(thread, m => m.role == "user" && m.message == "What is the capital of France?");
 		Assert.NotEmpty(thread.First(m => m.role == "assistant").message);
 	}
+
+	[Fact]
+	public async Task LinkFollowedByAnEmptyLinkKeepsItsText()
+	{
+		var dashboard = await ChatSession.Boot(program, "+14155552031");
+		var assistant = await ChatSession.NewAssistant(program, "Linus");
+		var chat = dashboard.chatViewController!;
+		await program.RunAsync(() => chat.chatListVC.onAssistantSelected(assistant));
+		await program.RunAsync(() => chat.controller.sendMessage(assistant.id, "Read [the guide](https://example.com/guide)[]() today"));
+		// The empty "[]()" goes; the link before it shows as its text.
+		var shown = await ChatSession.Main(program, () => Observers.messages.trailing(assistant.id).Single(m => m.role == "user").processedAttributedText().@string);
+		Assert.Equal("Read the guide today", shown);
+	}
 }
 
 [Collection("Program")]
