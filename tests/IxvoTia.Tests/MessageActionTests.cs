@@ -41,6 +41,23 @@ public class MessageActionTests(ProgramFixture program)
 	}
 
 	[Fact]
+	public async Task MentionAfterAnEmailAddressKeepsTheAddress()
+	{
+		var dashboard = await ChatSession.Boot(program, "+14155552032");
+		var assistant = await ChatSession.NewAssistant(program, "Mia");
+		var chat = dashboard.chatViewController!;
+		await program.RunAsync(() => chat.chatListVC.onAssistantSelected(assistant));
+		var jo = new Contact(new ContactStruct { id = "contact-jo", userId = Firebase.userId, name = "Jo Smith", phoneNo = "+14155550199",
+			body = new ContactBody(), createdAt = new Date(), updatedAt = new Date() });
+		// The name completes the @ being typed, not the one in the address before it.
+		await program.RunAsync(() => {
+			chat.controller.inputMessage = "Copy ann@example.com and @jo";
+			chat.controller.insertContactMention(jo);
+		});
+		Assert.Equal("Copy ann@example.com and @Jo Smith ", await ChatSession.Main(program, () => chat.controller.inputMessage));
+	}
+
+	[Fact]
 	public async Task CardAnsweredTwiceKeepsTheFirstChoice()
 	{
 		var dashboard = await ChatSession.Boot(program, "+14155552005");
