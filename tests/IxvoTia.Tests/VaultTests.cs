@@ -1,3 +1,4 @@
+using Acheron;
 using IxvoTia;
 using Xunit;
 
@@ -33,6 +34,29 @@ public class VaultTests(ProgramFixture program)
 		var (items, unreadable) = await DaltaliaAPI.fetchVault();
 		var item = Assert.Single(items);
 		Assert.Equal(("n3w-secret", 2, 0), (item.entry.secret, item.rank, unreadable));
+	}
+
+	[Fact]
+	public async Task EntryOpenedAsTheRootOfAPresentedStackClosesOnceDeleted()
+	{
+		await program.SignUp("+14155553003", "Vault Deleter");
+		VaultCrypto.accountId = () => Firebase.userId;
+		await DaltaliaAPI.createVaultItem("example.org", new VaultEntry(username: "ada", secret: "gone-soon", origin: "https://example.org"));
+		var item = Assert.Single((await DaltaliaAPI.fetchVault()).Item1);
+
+		// Opened from a chat with no navigation stack of its own, as the vault card opens it.
+		var editor = new VaultEntryViewController(item);
+		var stack = new AENavigationController(editor);
+		await program.RunAsync(() => {
+			var host = new AEViewController();
+			program.window.rootViewController = host;
+			host.present(stack, false);
+		});
+		await program.RunAsync(() => editor.didSelectRow(editor.tableView, new IndexPath(editor.numberOfSections(editor.tableView) - 1, 0)));
+		await program.Choose("Delete");
+
+		await program.Until(() => stack.presentingViewController == null);
+		Assert.Empty((await DaltaliaAPI.fetchVault()).Item1);
 	}
 
 	[Fact]
