@@ -135,6 +135,23 @@ public class AccountSettingsTests(ProgramFixture program)
 	}
 
 	[Fact]
+	public async Task EmailVerificationLinkBackToTheProgramRefreshesTheUser()
+	{
+		var launched = AccountSteps.FakeDesktopApps();
+		await program.SignUp("+14155550175", "Vera Link");
+		await program.OnMain<bool>(done => Observers.user.refreshUser(() => done(true)));
+		await program.OnMain<DaltaliaAPI.EmailVerificationSendResult>(done => DaltaliaAPI.requestEmailVerification("vera@example.com", done));
+		await program.Until(() => File.ReadAllText(launched).Contains("verifyEmail"));
+
+		// The user opens the link from the e-mail; the page sends the browser back to the program's link.
+		var link = File.ReadAllLines(launched).Select(line => line.Split(' ').Last()).Last(url => url.Contains("verifyEmail"));
+		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+		var back = (await browser.GetAsync(link)).Headers.Location!;
+		await program.RunAsync(() => MitraDelegate.open(back));
+		await program.Until(() => Observers.user.user?.raw.email_verified_at != null);
+	}
+
+	[Fact]
 	public async Task DevicesScreenRemovesAnotherDeviceAndMakesThisOnePrimary()
 	{
 		await signedIn("+14155550181", "Devi Ces");
