@@ -1,4 +1,5 @@
 using System.Reflection;
+using Acheron;
 using IxvoTia;
 using Windows.System;
 using Windows.UI.Input.Preview.Injection;
@@ -79,4 +80,32 @@ public class MemoriesTests(ProgramFixture program)
 		await program.RunAsync(() => send(vc, "Likes jazz"));
 		await program.Until(() => vc.memoryGroups.SelectMany(g => g.memories).Contains("Likes jazz"));
 	}
+
+	/// <summary>The Memories screen of a new account whose saved memory on the server holds these documents.</summary>
+	async Task<MemoriesViewController> screenWith(string phoneNumber, List<object> memory)
+	{
+		await program.SignUp(phoneNumber, "Memory Keeper");
+		await program.RunAsync(() => Observers.appStore.loadEntitlements());
+		await DaltaliaAPI.userBodySet(["memory"], memory);
+		await program.OnMain<bool>(done => DaltaliaAPI.fetchUsers(raws => DispatchQueue.main.async(() => { Observers.user.loadObserveds([new User(raws[0])]); done(true); })));
+		MemoriesViewController vc = null;
+		await program.RunAsync(() => program.window.rootViewController = vc = new MemoriesViewController());
+		await program.Until(() => vc.store.knowledgeSources.Count > 0);
+		return vc;
+	}
+
+	static Dictionary<string, object> file(string title, string content) => new() { ["memoryTitle"] = title, ["type"] = "file", ["content"] = content };
+
+	[Fact]
+	public async Task SourcesRemovedOneAfterTheOtherAreBothGoneFromTheServer()
+	{
+		var vc = await screenWith("+14155552903", [file("Lease.pdf", "Rent is due on the first"), file("Insurance.pdf", "Policy renews in May")]);
+		// The second goes while the first removal's save is still on its way.
+		await program.RunAsync(() => {
+			vc.removeKnowledgeSource("Lease.pdf");
+			vc.removeKnowledgeSource("Insurance.pdf");
+		});
+		Assert.True(await AccountSteps.Eventually(async () => !(await userMemory()).Contains(".pdf"), 10));
+	}
+
 }
