@@ -108,4 +108,13 @@ public class MemoriesTests(ProgramFixture program)
 		Assert.True(await AccountSteps.Eventually(async () => !(await userMemory()).Contains(".pdf"), 10));
 	}
 
+	[Fact]
+	public async Task SavingKeepsStoredDocumentsTheScreenDoesNotShow()
+	{
+		var vc = await screenWith("+14155552904", [file("Lease.pdf", "Rent is due on the first"),
+			new Dictionary<string, object> { ["memoryTitle"] = "Sprint notes", ["type"] = "jira", ["content"] = "ABC-12 ships Friday" }]);
+		await program.RunAsync(() => vc.removeKnowledgeSource("Lease.pdf"));
+		Assert.True(await AccountSteps.Eventually(async () => !(await userMemory()).Contains("Lease.pdf"), 10));
+		Assert.Contains("ABC-12 ships Friday", await userMemory());
+	}
 }
