@@ -80,4 +80,23 @@ public class ContactsTests(ProgramFixture program)
 			if (!wasRunning) Daltalia.deltaPoller.stop();
 		}
 	}
+
+	[Fact]
+	public async Task ContactWithAnUppercaseIdDeletedElsewhereLeavesThroughTheDelta()
+	{
+		await program.SignUp("+14155552803", "Contact Keeper");
+		await Accounts.Insert("contact", new() { ["id"] = Guid.NewGuid().ToString().ToUpperInvariant(), ["name"] = "Dee", ["phone_no"] = "+14155559201", ["body"] = new Dictionary<string, object>() });
+		await program.RunAsync(() => Observers.contacts.initialLoad(all => Observers.contacts.loadObserveds(all)));
+		await program.Until(() => Observers.contacts.contact("+14155559201") != null);
+
+		await new DataWrapper().rows("device/contact/deleteByPhone", new() { ["phoneNo"] = "+14155559201" });
+		var wasRunning = Daltalia.deltaPoller.running;
+		Daltalia.deltaPoller.start();
+		try {
+			await program.OnMain<bool>(done => Daltalia.deltaPoller.poll(() => done(true)));
+			await program.Until(() => Observers.contacts.contact("+14155559201") == null);
+		} finally {
+			if (!wasRunning) Daltalia.deltaPoller.stop();
+		}
+	}
 }
