@@ -1,3 +1,4 @@
+using System.Reflection;
 using IxvoTia;
 using Xunit;
 
@@ -79,6 +80,42 @@ public class ConnectorsTests(ProgramFixture program)
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.github).isConnected);
 		Assert.True(catalog.Single(item => item.provider == ConnectorProvider.granola).isConnected);
 		Assert.Equal(ConnectorPermission.never, catalog.Single(item => item.provider == ConnectorProvider.github).connection.toolWrites);
+	}
+
+	[Fact]
+	public async Task EditingTheMcpAddressWhileItIsCheckedBringsSaveBack()
+	{
+		await program.SignUp("+14155553103", "Hasty Connector");
+		// A server slow to answer: the check runs until the connection is dropped.
+		var slow = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		slow.Start();
+		var address = $"https://127.0.0.1:{((System.Net.IPEndPoint)slow.LocalEndpoint).Port}/mcp";
+		var screen = await ChatSession.Main(program, () => new AddMcpViewController());
+		// Typed into the row's own text field, as a user types.
+		void type(int section, string text) =>
+			((Acheron.TextField)typeof(VaultFieldCell).GetField("field", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(screen.cell(screen.tableView, new Acheron.IndexPath(section, 0)))!).text = text;
+		await program.RunAsync(() => {
+			_ = screen.view;
+			type(0, "Team tools");
+			type(1, address);
+		});
+		await program.Until(() => screen.draftUrl == address);
+		await program.RunAsync(() => screen.navigationItem.rightBarButtonItem.action());
+		using (await slow.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30))) {
+			await program.RunAsync(() => {
+				Assert.Null(screen.navigationItem.rightBarButtonItem);
+				type(1, address + "/v2");
+			});
+			await program.Until(() => screen.draftUrl == address + "/v2");
+		}
+		slow.Stop();
+		// The check's answer is for the old address: it is not shown, and Save comes back.
+		await program.Until(() => screen.navigationItem.rightBarButtonItem != null);
+		await program.RunAsync(() => {
+			Assert.Null(screen.probe);
+			Assert.Equal(Acheron.StringAcheron.localized("Save"), screen.navigationItem.rightBarButtonItem.title);
+			Assert.True(screen.navigationItem.rightBarButtonItem.isEnabled);
+		});
 	}
 
 	[Fact]
