@@ -325,6 +325,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		greetingAssistantId = null;
 		if (welcomeView.alpha <= 0) return;
 		welcomeView.alpha = 0;
+		chatSpace.apply([ChatCommand.setHidden(false)]);
 		// Restores the label alpha that the greeting fetch set to 0, ready for the next showing.
 		welcomeView.greetingLabel.alpha = 1;
 	}
@@ -847,8 +848,9 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 
 		// mentions query
 		var text = source.mitraField.text;
-		// The query is everything after the first @, so later @ signs become part of the query.
-		var atIndex = text.IndexOf('@');
+		// The query is everything after the last @, so an earlier one, as in an e-mail address, is
+		// not part of it.
+		var atIndex = text.LastIndexOf('@');
 		if (atIndex >= 0) {
 			isAtInPlay = true;
 			var query = text.Substring(atIndex + 1);

@@ -167,6 +167,13 @@ public class CallTests(ProgramFixture program)
 		Assert.True(list.controller.isEmpty);
 	}
 
+	[Fact]
+	public void MonthlyScheduleNamesItsDayByOrdinal()
+	{
+		// The recurrence a scheduled call's details show.
+		Assert.Equal("Monthly on the 15th", RRuleFormatter.friendlyRecurrencePattern("FREQ=MONTHLY;BYMONTHDAY=15"));
+	}
+
 	/// A mono 16 kHz WAV of a 440 Hz tone.
 	static byte[] tone(double seconds)
 	{
@@ -246,6 +253,24 @@ public class CallTests(ProgramFixture program)
 		var number = Observers.user.voip_number[2..];
 		Assert.Equal(["*71" + number], screen.codes);
 		Assert.Equal(["tel:" + Uri.EscapeDataString("*71" + number)], uris);
+		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
+		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
+	}
+
+	[Fact]
+	public async Task TurningAnsweringOffWhileTheCodesAreDialedKeepsTheModeBeingSet()
+	{
+		const string phone = "+14155557401";
+		await signedUp(phone);
+		await program.OnMain<bool>(done => DaltaliaAPI.setCarrierName("Verizon Wireless", () => Observers.user.refreshUser(() => done(true)), () => done(false)));
+		var screen = new AnsweringScreen();
+		var controller = new CallAnsweringController { vc = screen };
+		await opened(() => program.RunAsync(() => controller.onMissedTapped()));
+		// Off is tapped while the dialer is still open, then the user comes back from it.
+		await program.RunAsync(() => controller.onOffTapped());
+		await program.RunAsync(() => NotificationCenter.post(ApplicationLifecycle.didBecomeActive, null));
+		await until(() => screen.wizard);
+
 		Assert.Equal("missed", Observers.userDefaults.callAnsweringMode);
 		await until(async () => (string)(await serverUser(phone))["body"]["permissions"]?["call_answering_mode"] == "missed");
 	}
@@ -504,5 +529,25 @@ public class CallTests(ProgramFixture program)
 		finally { LiveKit.onStatusChange = observer; }
 		Assert.Single((await program.Test("calls", new { phoneNumber = phone })).AsArray());
 		Assert.DoesNotContain(LiveKit.Status.connected, statuses);
+	}
+
+	[Fact]
+	public async Task MuteTheServerRefusesLeavesTheMuteButtonUsable()
+	{
+		const string phone = "+14155557402";
+		await signedUp(phone);
+		await program.Test("incomingCall", new { phoneNumber = phone, from = "+14155550155" });
+		await sync();
+		var call = Assert.Single(Observers.calls.activeCalls);
+		LiveCallViewController screen = null;
+		await program.RunAsync(() => {
+			screen = new LiveCallViewController(LiveCallContext.modal(call));
+			program.window.rootViewController = screen;
+		});
+		// The call is hung up on another device before this screen hears of it, so the server refuses the mute.
+		Assert.True(await program.OnMain<bool>(done => DaltaliaAPI.manageCall(new() { ["control"] = "end_call", ["call_id"] = call.raw.providersId }, () => done(true), _ => done(false))));
+		await program.RunAsync(() => screen.controller.onMuteTapped());
+		await until(() => !screen.controlsView.muteButton.isInFlight);
+		Assert.False(screen.controller.isMuted);
 	}
 }
