@@ -258,7 +258,7 @@ namespace Acheron
                     {
                         // Line tops are multiples of the font spacing across all paragraphs; the
                         // third line starts at 2 times Spacing.
-                        lines.Add(new Line((float)lines.Count * font.Spacing, right, runs));
+                        lines.Add(new Line(lines.Count * font.Spacing, right, runs));
                         runs = new System.Collections.Generic.List<(int, int, float)>();
                         right = 0;
                     }
@@ -270,7 +270,7 @@ namespace Acheron
                 }
                 // Every paragraph adds at least one line, even when empty, so blank lines keep
                 // their height.
-                lines.Add(new Line((float)lines.Count * font.Spacing, right, runs));
+                lines.Add(new Line(lines.Count * font.Spacing, right, runs));
             }
             return lines;
         }

@@ -48,7 +48,7 @@ public static partial class VLC {
 		// Subscribed before the parse starts, so a result that arrives at once is still caught.
 		media.ParsedChanged += report;
 		try {
-			var result = start(((Internal)media).NativeReference, options, timeout);
+			var result = start(media.NativeReference, options, timeout);
 			if (result != 0) return MediaParsedStatus.Failed;	// -1: nothing is listening, so the wait below could never end
 			return await parsed.Task;
 		} finally {
@@ -68,7 +68,7 @@ public static partial class VLC {
 		var options = mrl is not null && !mrl.StartsWith("file:", StringComparison.OrdinalIgnoreCase)
 			? MediaParseOptions.ParseNetwork
 			: MediaParseOptions.ParseLocal;
-		start(((Internal)media).NativeReference, options, 15000);	// libvlc_media_parse_with_options, fire and forget
+		start(media.NativeReference, options, 15000);	// libvlc_media_parse_with_options, fire and forget
 	}
 
 	/// <summary>Probes a local file or a remote URL for its duration, in seconds; 0 if it can't be read.</summary>
@@ -208,7 +208,7 @@ public static partial class VLC {
 			// Frees any buffer from an earlier format call before replacing it. Freeing null does
 			// nothing.
 			NativeMemory.AlignedFree(buffer);
-			buffer = NativeMemory.AlignedAlloc((nuint)(pitches * lines), 64);
+			buffer = NativeMemory.AlignedAlloc(pitches * lines, 64);
 			this.stride = (int)pitches;
 			return 1;	// one picture buffer
 		}

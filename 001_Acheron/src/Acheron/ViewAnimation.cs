@@ -54,7 +54,7 @@ public static class ViewAnimation
 
         // The delay only moves the start time. Progress clamps at 0 until then, so the view holds
         // its full offset, at the old place, while it waits.
-        var flight = new Flight(clock.Elapsed.TotalSeconds + delay, duration, spring ? overshoot : (Func<double, double>)ease, completion);
+        var flight = new Flight(clock.Elapsed.TotalSeconds + delay, duration, spring ? overshoot : ease, completion);
         foreach (var (view, look) in before)
         {
             // A view with no frame before, or one that is gone afterwards, gets no delta. It
