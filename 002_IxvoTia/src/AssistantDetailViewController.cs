@@ -286,11 +286,11 @@ namespace IxvoTia
 				case AssistantDetailTab.media:
 					// Rows are ceiling(count / 3): 7 items give (7 + 2) / 3 = 3 rows, each a cell
 					// side plus the 3-unit row gap. This must match numberOfRows and heightForRow.
-					return (double)((renderedSharedItems.Count + 2) / 3) * (mediaCellSide + Units.s(3d));
+					return ((renderedSharedItems.Count + 2) / 3) * (mediaCellSide + Units.s(3d));
 				case AssistantDetailTab.tasks:
 					// Row heights here must stay in step with heightForRow, or the near-bottom and
 					// fill checks load too early or too late.
-					return (double)renderedTasks.Count * taskRowHeight;
+					return renderedTasks.Count * taskRowHeight;
 				default:
 					return renderedSharedItems.Sum((AssistantSharedItem item) => rowHeight(item));
 				}

@@ -246,7 +246,7 @@ namespace IxvoTia
 				memoryUpdatingAssistantIdsFlow.value = memoryUpdatingAssistantIdsFlow.value.Where(other => other != key).ToHashSet();
 				refresh(id);
 			});
-			DaltaliaAPI.updateMemory(content, scope.ToDictionary(pair => pair.Key, pair => (string?)pair.Value), response =>
+			DaltaliaAPI.updateMemory(content, scope.ToDictionary(pair => pair.Key, pair => pair.Value), response =>
 			{
 				finish();
 				success(response);

@@ -195,7 +195,7 @@ public static class BrowserPermissionStepDaltalia
             {
                 // Setting null stores null under the key, which callers treat as unset, so
                 // effectiveMode returns to the default.
-                UserDefaults.standard.@set((object?)value?.rawValue, step.rawValue);
+                UserDefaults.standard.@set(value?.rawValue, step.rawValue);
             }
         }
 
@@ -342,7 +342,7 @@ public static class DaltaliaLinkStepDaltalia
             }
             set
             {
-                UserDefaults.standard.@set((object?)value?.rawValue, step.rawValue);
+                UserDefaults.standard.@set(value?.rawValue, step.rawValue);
             }
         }
 
@@ -517,7 +517,7 @@ public static class DesktopCallAppDaltalia
             }
             set
             {
-                UserDefaults.standard.@set((object?)value?.rawValue, app.callingKey);
+                UserDefaults.standard.@set(value?.rawValue, app.callingKey);
             }
         }
 
@@ -530,7 +530,7 @@ public static class DesktopCallAppDaltalia
             }
             set
             {
-                UserDefaults.standard.@set((object?)value?.rawValue, app.answeringKey);
+                UserDefaults.standard.@set(value?.rawValue, app.answeringKey);
             }
         }
 

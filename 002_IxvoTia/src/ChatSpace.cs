@@ -736,7 +736,7 @@ public class ChatSpace
     public IndexPath? preferredIndexPath(long messageId) =>
         chatTable.preferredIndexPath(messageId);
 
-    public void layoutIfNeeded() => ((AEView)chatTable).layoutIfNeeded();
+    public void layoutIfNeeded() => chatTable.layoutIfNeeded();
 
     public AudioPlaybackObserver? audioPlaybackManager
     {

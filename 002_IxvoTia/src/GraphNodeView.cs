@@ -23,10 +23,10 @@ public class GraphNodeView : AEView
     private readonly Ellipse ring = new() { IsHitTestVisible = false };
     private readonly AEView circle = new();
     private readonly AEView innerGradient = new() { IsHitTestVisible = false };
-    private readonly ImageView mediaView = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFill };
-    private readonly ImageView placeholder = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFit };
-    private readonly ImageView icon = new((Image?)null) { contentMode = ImageView.ContentMode.scaleAspectFit };
-    private readonly Label label = new((Pen?)null, (string?)null) { numberOfLines = 2 };
+    private readonly ImageView mediaView = new(null) { contentMode = ImageView.ContentMode.scaleAspectFill };
+    private readonly ImageView placeholder = new(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
+    private readonly ImageView icon = new(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
+    private readonly Label label = new(null, null) { numberOfLines = 2 };
     private bool iconFills;
 
     /// the scene lays out with this (iOS node.width/height — Swift default parameters don't cross into C#)

@@ -60,7 +60,7 @@ public class IntroduceMitraController
 	{
 		// Captured before apply() overwrites it, so a failed request can restore it; a missing
 		// preference reads as mode 0.
-		var previousMode = (IntroductionMode)(contactGroup.introduction?.introductionMode ?? 0);
+		var previousMode = contactGroup.introduction?.introductionMode ?? 0;
 		apply(IntroductionMode.inherit, contactGroup);
 		completion(true);
 		// Removes the row with an animation before the contacts trigger, which would otherwise

@@ -40,7 +40,7 @@ public class IntroduceMitraViewController : SettingsTableViewController
 
 		overrideGroups = Observers.contacts.contactGroups.Where(group =>
 		{
-			var mode = (IntroductionMode)(group.introduction?.introductionMode ?? 0);
+			var mode = group.introduction?.introductionMode ?? 0;
 			return mode == IntroductionMode.custom || mode == IntroductionMode.off;
 		}).OrderBy(group => group.displayName, StringComparer.Create(Localization.locale, true)).ToList();
 		tableView.reloadData();
@@ -162,7 +162,7 @@ public class IntroduceMitraViewController : SettingsTableViewController
 		if (indexPath.row == 0)
 		{
 			var cell = tableView.dequeue("value", () => new IntroductionValueCell());
-			var mode = (IntroductionMode)(Observers.user.unknown_introduction?.introductionMode ?? 0);
+			var mode = Observers.user.unknown_introduction?.introductionMode ?? 0;
 			cell.load("Unknown Callers".localized, value(mode), "Contact");
 			return cell;
 		}
@@ -175,7 +175,7 @@ public class IntroduceMitraViewController : SettingsTableViewController
 		}
 
 		var group = overrideGroups[indexPath.row - 1];
-		var mode2 = (IntroductionMode)(group.introduction?.introductionMode ?? 0);
+		var mode2 = group.introduction?.introductionMode ?? 0;
 		var cell2 = tableView.dequeue("contact", () => new IntroductionContactCell());
 		cell2.load(group, value(mode2));
 		return cell2;

@@ -41,7 +41,7 @@ public sealed record JobMcpRequest
         clientId           = Structs.str(Structs.field(atts, "clientId", "client_id")),
         executionState     = Structs.str(Structs.field(atts, "executionState", "execution_state")),
         executionStartedAt = Structs.date(Structs.field(atts, "executionStartedAt", "execution_started_at")),
-        callIds            = Structs.list<string>(Structs.field(atts, "callIds", "call_ids"), (Func<object, string>)Structs.str),
+        callIds            = Structs.list<string>(Structs.field(atts, "callIds", "call_ids"), Structs.str),
         errorCode          = Structs.str(Structs.field(atts, "errorCode", "error_code"))
     };
 }

@@ -22,7 +22,7 @@ namespace IxvoTia
 
         readonly GlassView glassView = new GlassView();
         public readonly AEButton button = AEButtonMitra.mitraCustom();
-        public readonly ImageView iconView = new ImageView((Acheron.Image) null) { contentMode = ImageView.ContentMode.scaleAspectFit };
+        public readonly ImageView iconView = new ImageView(null) { contentMode = ImageView.ContentMode.scaleAspectFit };
         public readonly Label label = new Label(null) { numberOfLines = 2 };
         bool isAvailable = true;
         Windows.UI.Color labelColor = ColorAcheron.white;

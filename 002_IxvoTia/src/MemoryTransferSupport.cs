@@ -36,7 +36,7 @@ public static class MemoryTransferSupport
                 .ToList();
             // Returning null here and filtering with OfType afterwards drops groups that have
             // nothing selected.
-            if (member.Count is 0) return (MemoryTransferItem?) null;
+            if (member.Count is 0) return null;
             return new MemoryTransferItem(group.id, group.memoryTitle, member.Count == group.memories.Count ? null : member, null);
         }).OfType<MemoryTransferItem>().ToList();
     }

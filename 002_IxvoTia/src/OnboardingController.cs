@@ -269,7 +269,7 @@ namespace IxvoTia
             // falling back to o1VC.
             var work = new DispatchWorkItem(() => {
                 reset();
-                showError(Acheron.StringAcheron.get_localized("Sign-in timed out. Check your connection — and on dev, that the provider is enabled in Firebase."), o1VC.navigationController?.topViewController ?? (AEViewController)o1VC);
+                showError(Acheron.StringAcheron.get_localized("Sign-in timed out. Check your connection — and on dev, that the provider is enabled in Firebase."), o1VC.navigationController?.topViewController ?? o1VC);
             });
             providerWatchdog = work;
             // A cap of 30 s; it is cancelled once the provider result reaches
@@ -1215,7 +1215,7 @@ namespace IxvoTia
             }
             configureSaveNumberStep(daltaliaVoipNumber);
             // No number to save — carry on to the step after it.
-            crossDissolvePush(daltaliaVoipNumber.Length == 0 ? nextVCAfterSaveNumber : (AEViewController)o3VCSaveNumber, nav);
+            crossDissolvePush(daltaliaVoipNumber.Length == 0 ? nextVCAfterSaveNumber : o3VCSaveNumber, nav);
         }
 
         private AEViewController nextVCAfterSaveNumber {

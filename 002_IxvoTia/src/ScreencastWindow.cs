@@ -277,7 +277,7 @@ internal sealed class ScreencastWindow
 			}
 		if (control)
 			return;
-		uint code = Keyval.ToUnicode((uint)key.KeyValue);
+		uint code = Keyval.ToUnicode(key.KeyValue);
 		// ToUnicode gives 0 for keys without a character. Control characters and DEL are never
 		// inserted.
 		if (code >= 32 && code != 127)

@@ -482,7 +482,7 @@ public static class ShareVideoExporter
 
             // Source asset durations (UAP MediaClip.OriginalDuration).
             double baseDuration = baseClip.OriginalDuration.TotalSeconds;
-            Size videoSize = new Size( ( float )baseClip.GetVideoEncodingProperties().Width, ( float )baseClip.GetVideoEncodingProperties().Height );
+            Size videoSize = new Size( baseClip.GetVideoEncodingProperties().Width, baseClip.GetVideoEncodingProperties().Height );
             if ( baseDuration <= 0 || videoSize.Width <= 0 )
                 throw new ExportException( ExportError.cannotCreateExporter );
 

@@ -115,7 +115,7 @@ namespace IxvoTia
             get
             {
                 // Each char minus '0' gives its digit value, so '7' becomes 7.
-                var digits = normalizedCardNumber.Select(digit => (int)(digit - '0')).ToList();
+                var digits = normalizedCardNumber.Select(digit => digit - '0').ToList();
                 // Letters or other separators reject the number even when the digits alone would
                 // pass. A number such as 0000000000000 fails because its digits are all the same.
                 if (

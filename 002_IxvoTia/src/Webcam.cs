@@ -137,7 +137,7 @@ internal sealed class Webcam : IDisposable
             nint address = native.mmap(nint.Zero, length, prot,
                 mapShared, descriptor, (nint)u32(mapping, 64));
             // mmap reports failure as MAP_FAILED, which is -1, not null.
-            if (address == (nint)(-1))
+            if (address == -1)
                 return false;
             buffers.Add((address, length));
             // Each buffer is queued right after mapping. Streaming starts only once all of them
