@@ -59,12 +59,7 @@ internal sealed class AssistantMediaCell : AEView
 		// sharp cache entry.
 		double num = Math.Max(side, Units.s(128.0));
 		Windows.Foundation.Size size = new Windows.Foundation.Size(num, num);
-		AssistantMediaThumbnailLoader shared = AssistantMediaThumbnailLoader.shared;
-		Uri url = item.url;
-		AssistantMediaThumbnailLoader.Kind kind2 = kind;
-		Windows.Foundation.Size value = size;
-		double scale = Screen.scale;
-		string key = shared.cacheKey(url, kind2, value, scale);
+		string key = AssistantMediaThumbnailLoader.shared.cacheKey(item.url, kind, size, Screen.scale);
 		// Same key as already shown or in flight, so reloading would only cancel and restart the
 		// same request.
 		if (representedThumbnailKey == key)

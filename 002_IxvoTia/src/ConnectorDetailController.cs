@@ -32,9 +32,7 @@ namespace IxvoTia
             // error.
             Action<string> failAccounts = _ => { };
             ConnectorAPI.catalog(loadAccounts, failAccounts);
-            Action<ConnectorConnection> updateConnection = vc.replaceConnection;
-            Action<string> failConnection = vc.showError;
-            ConnectorAPI.status(connection.id, updateConnection, failConnection);
+            ConnectorAPI.status(connection.id, vc.replaceConnection, vc.showError);
         }
 
         /** The connected accounts returned by the backend for this screen's provider.
@@ -367,8 +365,7 @@ namespace IxvoTia
                     vc.navigationController?.popViewController(true);
                 }
             };
-            Action<string> failure = vc.showError;
-            ConnectorAPI.catalog(loadAccounts, failure);
+            ConnectorAPI.catalog(loadAccounts, vc.showError);
         }
     }
 }

@@ -210,9 +210,8 @@ namespace Windows.Media.Editing
 
 		public static async Task<BackgroundAudioTrack> CreateFromFileAsync(IStorageFile file)
 		{
-			string path = file.Path;
 			double seconds = await VLC.duration(new Uri(file.Path));
-			return new BackgroundAudioTrack(path, TimeSpan.FromSeconds(seconds));
+			return new BackgroundAudioTrack(file.Path, TimeSpan.FromSeconds(seconds));
 		}
 	}
 
