@@ -1,1 +1,0 @@
-using WinSize = Windows.Foundation.Size;
