@@ -76,17 +76,17 @@ public sealed class AssistantDetailTabControl : AEView {
   public readonly List<string> options;
   public Action<int>? onSelectionChanged;
   public Action? onMetricsChanged;
-  private double eew;
+  private double _minimumTabWidth;
 
   public int selectedIndex { get; private set; }
 
   public double minimumTabWidth {
-    get => eew;
+    get => _minimumTabWidth;
     set {
       // Changes of half a scaled point or less are ignored, which stops layout passes that would
       // keep re-triggering each other over rounding noise.
-      if (Math.Abs(eew - value) <= Units.s(0.5)) { return; }
-      eew = value;
+      if (Math.Abs(_minimumTabWidth - value) <= Units.s(0.5)) { return; }
+      _minimumTabWidth = value;
       setNeedsLayout();
     }
   }

@@ -30,14 +30,14 @@ public class MitraField : AEView
     bool isPreparing = false;
     DictationTranscript transcript = DictationTranscript.empty;
     DictationPhase appliedPhase = DictationPhase.off;
-    string edc = "";
+    string _placeholder = "";
     
     public string placeholder
     {
-        get => edc;
+        get => _placeholder;
         set
         {
-            edc = value;
+            _placeholder = value;
             textView.placeholder = value;
         }
     }
@@ -65,15 +65,15 @@ public class MitraField : AEView
         record,
     }
     
-    ButtonMode edd = ButtonMode.record;
+    ButtonMode _buttonMode = ButtonMode.record;
     
     public ButtonMode buttonMode
     {
-        get => edd;
+        get => _buttonMode;
         set
         {
-            var old = edd;
-            edd = value;
+            var old = _buttonMode;
+            _buttonMode = value;
             // While dictating the stored mode is updated but buttons are left alone;
             // exitDictationMode calls handleButtonMode and updateButtonVisibility to catch up.
             if (isDictating)
@@ -92,48 +92,48 @@ public class MitraField : AEView
     }
     
     public Action onComposerContentChanged = () => { };
-    bool ede = false;
+    bool _isKeyboardShowing = false;
     
     public bool isKeyboardShowing
     {
-        get => ede;
+        get => _isKeyboardShowing;
         set
         {
-            if (ede == value)
+            if (_isKeyboardShowing == value)
             {
                 return;
             }
-            ede = value;
+            _isKeyboardShowing = value;
             updateButtonVisibility();
         }
     }
     
-    double edf = 0;
+    double _contentLeftInset = 0;
     
     public double contentLeftInset
     {
-        get => edf;
+        get => _contentLeftInset;
         set
         {
-            if (edf == value)
+            if (_contentLeftInset == value)
             {
                 return;
             }
-            edf = value;
+            _contentLeftInset = value;
             setNeedsLayout();
         }
     }
     
-    bool edg = false;
+    bool _isDictating = false;
     
     public bool isDictating
     {
-        get => edg;
+        get => _isDictating;
         set
         {
             // No equality check: setting the same value again reruns enter or exit and clears the
             // transcript and text.
-            edg = value;
+            _isDictating = value;
             if (value)
             {
                 enterDictationMode();
@@ -340,15 +340,15 @@ public class MitraField : AEView
         }
     }
     
-    List<ChatAttachment> edh = new List<ChatAttachment>();
+    List<ChatAttachment> _attachments = new List<ChatAttachment>();
     
     public List<ChatAttachment> attachments
     {
-        get => edh;
+        get => _attachments;
         set
         {
-            var old = edh;
-            edh = value;
+            var old = _attachments;
+            _attachments = value;
             // An empty list removes the strip and stops listening for upload states; a non-empty
             // list replaces any earlier subscription so only one sink is active.
             if (value.Count == 0)

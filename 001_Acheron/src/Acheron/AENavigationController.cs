@@ -20,15 +20,15 @@ public class AENavigationController : AEViewController
     public NavigationBar navigationBar => _navigationBar ??= new NavigationBar(this);
     public bool isNavigationBarHidden { get; private set; }
 
-    double mj;
+    double _barOffset;
     public double barOffset
     {
-        get => mj;
+        get => _barOffset;
         set
         {
             // Skipping equal values avoids a relayout on every redundant assignment.
-            if (mj == value)
-                return; mj = value;
+            if (_barOffset == value)
+                return; _barOffset = value;
             view.setNeedsLayout();
         }
     }
