@@ -38,13 +38,13 @@ public sealed record ConnectorSettingChange {
 	/// </summary>
 	public System.Collections.Generic.Dictionary<string,object> toJSON()
 	{
-		var retJc = new System.Collections.Generic.Dictionary<string,object>();
-		if (this.connectorId != null) retJc["connectorId"] = this.connectorId;
-		if (this.accountLabel != null) retJc["accountLabel"] = this.accountLabel;
-		if (this.setting != null) retJc["setting"] = this.setting;
-		if (this.from != null) retJc["from"] = this.from;
-		if (this.to != null) retJc["to"] = this.to;
-		return retJc;
+		var atts = new System.Collections.Generic.Dictionary<string,object>();
+		if (this.connectorId != null) atts["connectorId"] = this.connectorId;
+		if (this.accountLabel != null) atts["accountLabel"] = this.accountLabel;
+		if (this.setting != null) atts["setting"] = this.setting;
+		if (this.from != null) atts["from"] = this.from;
+		if (this.to != null) atts["to"] = this.to;
+		return atts;
 	}
 
 	/// <summary>

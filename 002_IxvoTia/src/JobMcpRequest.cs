@@ -19,16 +19,16 @@ public sealed record JobMcpRequest
 
     public Dictionary<string, object> toJSON()
     {
-        Dictionary<string, object> object1 = new Dictionary<string, object>();
-        if (host != null)                object1["host"]              = host;
-        if (clientId != null)            object1["clientId"]          = clientId;
-        if (executionState != null)      object1["executionState"]    = executionState;
+        Dictionary<string, object> atts = new Dictionary<string, object>();
+        if (host != null)                atts["host"]              = host;
+        if (clientId != null)            atts["clientId"]          = clientId;
+        if (executionState != null)      atts["executionState"]    = executionState;
         // The Date object itself is stored, not a string, so whoever serializes this map has to
         // handle that type.
-        if (executionStartedAt != null)   object1["executionStartedAt"]= executionStartedAt;
-        if (callIds != null)             object1["callIds"]           = callIds;
-        if (errorCode != null)           object1["errorCode"]         = errorCode;
-        return object1;
+        if (executionStartedAt != null)   atts["executionStartedAt"]= executionStartedAt;
+        if (callIds != null)             atts["callIds"]           = callIds;
+        if (errorCode != null)           atts["errorCode"]         = errorCode;
+        return atts;
     }
 
     /// <summary>

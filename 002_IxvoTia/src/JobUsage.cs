@@ -25,17 +25,17 @@ public sealed record JobUsage
     /// </summary>
     public Dictionary<string, object> toJSON()
     {
-        Dictionary<string, object> object1 = new Dictionary<string, object>();
-        if (durationMs != null)      object1["durationMs"]    = durationMs;
-        if (tokens != null)         object1["tokens"]       = tokens;
-        if (continuation != null)    object1["continuation"] = continuation;
-        if (deployStarted != null)   object1["deployStarted"]= deployStarted;
-        if (deployDeadline != null)  object1["deployDeadline"]=deployDeadline;
-        if (relayedArtifacts != null)object1["relayedArtifacts"]=relayedArtifacts;
-        if (relayedUpdateAt != null) object1["relayedUpdateAt"]=relayedUpdateAt;
-        if (lastRelayMs != null)     object1["lastRelayMs"]  = lastRelayMs;
-        if (preRevision != null)     object1["preRevision"] = preRevision;
-        return object1;
+        Dictionary<string, object> atts = new Dictionary<string, object>();
+        if (durationMs != null)      atts["durationMs"]    = durationMs;
+        if (tokens != null)         atts["tokens"]       = tokens;
+        if (continuation != null)    atts["continuation"] = continuation;
+        if (deployStarted != null)   atts["deployStarted"]= deployStarted;
+        if (deployDeadline != null)  atts["deployDeadline"]=deployDeadline;
+        if (relayedArtifacts != null)atts["relayedArtifacts"]=relayedArtifacts;
+        if (relayedUpdateAt != null) atts["relayedUpdateAt"]=relayedUpdateAt;
+        if (lastRelayMs != null)     atts["lastRelayMs"]  = lastRelayMs;
+        if (preRevision != null)     atts["preRevision"] = preRevision;
+        return atts;
     }
 
     /// <summary>

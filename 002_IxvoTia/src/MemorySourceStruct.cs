@@ -17,11 +17,11 @@ public sealed record MemorySourceStruct
     /// </summary>
     public Dictionary<string, object> toJSON()
     {
-        Dictionary<string, object> object1 = new Dictionary<string, object>();
-        if (url != null)         object1["url"]         = url;
-        if (fileType != null)    object1["fileType"]   = fileType;
-        if (uploadedAt != null)  object1["uploadedAt"] = uploadedAt;
-        return object1;
+        Dictionary<string, object> atts = new Dictionary<string, object>();
+        if (url != null)         atts["url"]         = url;
+        if (fileType != null)    atts["fileType"]   = fileType;
+        if (uploadedAt != null)  atts["uploadedAt"] = uploadedAt;
+        return atts;
     }
 
     public static MemorySourceStruct fromJSON(Dictionary<string, object> atts) => new MemorySourceStruct

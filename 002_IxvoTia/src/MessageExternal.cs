@@ -28,10 +28,10 @@ public sealed record MessageExternal {
 
 	public System.Collections.Generic.Dictionary<string,object> toJSON()
 	{
-		var retJc = new System.Collections.Generic.Dictionary<string,object>();
-		if (this.host != null) retJc["host"] = this.host;
-		if (this.requestId != null) retJc["requestId"] = this.requestId;
-		return retJc;
+		var atts = new System.Collections.Generic.Dictionary<string,object>();
+		if (this.host != null) atts["host"] = this.host;
+		if (this.requestId != null) atts["requestId"] = this.requestId;
+		return atts;
 	}
 
 	/// <summary>

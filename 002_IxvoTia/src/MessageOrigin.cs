@@ -25,9 +25,9 @@ public sealed record MessageOrigin {
 
 	public System.Collections.Generic.Dictionary<string,object> toJSON()
 	{
-		var retJc = new System.Collections.Generic.Dictionary<string,object>();
-		if (this.mcpRequestId != null) retJc["mcpRequestId"] = this.mcpRequestId;
-		return retJc;
+		var atts = new System.Collections.Generic.Dictionary<string,object>();
+		if (this.mcpRequestId != null) atts["mcpRequestId"] = this.mcpRequestId;
+		return atts;
 	}
 
 	/// <summary>

@@ -56,24 +56,24 @@ public sealed record MitraExchange {
 	/// </summary>
 	public System.Collections.Generic.Dictionary<string,object> toJSON()
 	{
-		var retJc = new System.Collections.Generic.Dictionary<string,object>();
+		var atts = new System.Collections.Generic.Dictionary<string,object>();
 		// A null field is skipped rather than written as a null value, so readers must treat a
 		// missing key and a null field alike.
-		if (this.direction != null) retJc["direction"] = this.direction;
-		if (this.speaker != null) retJc["speaker"] = this.speaker;
-		if (this.text != null) retJc["text"] = this.text;
-		if (this.status != null) retJc["status"] = this.status;
-		if (this.peerName != null) retJc["peerName"] = this.peerName;
-		if (this.peerPhoneNo != null) retJc["peerPhoneNo"] = this.peerPhoneNo;
-		if (this.peerContactId != null) retJc["peerContactId"] = this.peerContactId;
-		if (this.peerAssistantName != null) retJc["peerAssistantName"] = this.peerAssistantName;
-		if (this.peerAssistantAvatar != null) retJc["peerAssistantAvatar"] = this.peerAssistantAvatar;
-		if (this.reason != null) retJc["reason"] = this.reason;
-		if (this.translatedText != null) retJc["translatedText"] = this.translatedText;
-		if (this.sourceLanguage != null) retJc["sourceLanguage"] = this.sourceLanguage;
-		if (this.translationLanguage != null) retJc["translationLanguage"] = this.translationLanguage;
-		if (this.translationState != null) retJc["translationState"] = this.translationState;
-		return retJc;
+		if (this.direction != null) atts["direction"] = this.direction;
+		if (this.speaker != null) atts["speaker"] = this.speaker;
+		if (this.text != null) atts["text"] = this.text;
+		if (this.status != null) atts["status"] = this.status;
+		if (this.peerName != null) atts["peerName"] = this.peerName;
+		if (this.peerPhoneNo != null) atts["peerPhoneNo"] = this.peerPhoneNo;
+		if (this.peerContactId != null) atts["peerContactId"] = this.peerContactId;
+		if (this.peerAssistantName != null) atts["peerAssistantName"] = this.peerAssistantName;
+		if (this.peerAssistantAvatar != null) atts["peerAssistantAvatar"] = this.peerAssistantAvatar;
+		if (this.reason != null) atts["reason"] = this.reason;
+		if (this.translatedText != null) atts["translatedText"] = this.translatedText;
+		if (this.sourceLanguage != null) atts["sourceLanguage"] = this.sourceLanguage;
+		if (this.translationLanguage != null) atts["translationLanguage"] = this.translationLanguage;
+		if (this.translationState != null) atts["translationState"] = this.translationState;
+		return atts;
 	}
 
 	/// <summary>
