@@ -342,10 +342,10 @@ public class BootPond : Pond
         controller.referralCode = state.referralCode ?? "";
         if (Firebase.isSignedIn)
         {
-            var firPhone = Firebase.phoneNumber;
-            if (firPhone is not null && firPhone.Length > 0)
+            var firebasePhone = Firebase.phoneNumber;
+            if (firebasePhone is not null && firebasePhone.Length > 0)
             {
-                controller.phoneNumber = firPhone;
+                controller.phoneNumber = firebasePhone;
                 Daltalia.phoneNumber = controller.phoneNumber;
             }
         }

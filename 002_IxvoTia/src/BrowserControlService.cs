@@ -166,8 +166,8 @@ public sealed class BrowserControlService
     // missing encrypted field.
     if (status == 200 && responseData.Length < 2_500_000
         && JSON.parse(Encoding.UTF8.GetString(responseData)) is Dictionary<string, object?> response
-        && response.@string("encrypted") is { } sealkn)
-      if (JSON.parse(Encoding.UTF8.GetString(BrowserControlSeal.open(Convert.FromBase64String(sealkn), key, context))) is not Dictionary<string, object?> unsealed)
+        && response.@string("encrypted") is { } sealedReply)
+      if (JSON.parse(Encoding.UTF8.GetString(BrowserControlSeal.open(Convert.FromBase64String(sealedReply), key, context))) is not Dictionary<string, object?> unsealed)
         throw new HttpRequestException("cannotDecodeContentData");
       else
       {

@@ -206,8 +206,8 @@ public sealed class WhatsAppLinkStatus {
         state = ConnectorJSON.@string(json, "state") ?? "starting";
         code = ConnectorJSON.@string(json, "code");
         codeExpiresAt = ConnectorJSON.date(json, "codeExpiresAt");
-        var cj = ConnectorJSON.dictionary(json, "connection");
-        connection = cj != null ? ConnectorConnection.fromJSON(cj) : null;
+        var connectionJSON = ConnectorJSON.dictionary(json, "connection");
+        connection = connectionJSON != null ? ConnectorConnection.fromJSON(connectionJSON) : null;
     }
 
     /// <summary>Connected and ready to use.</summary>
@@ -227,8 +227,8 @@ public sealed class TelegramLinkStatus {
         codeType = ConnectorJSON.@string(json, "codeType");
         nextType = ConnectorJSON.@string(json, "nextType");
         hint = ConnectorJSON.@string(json, "hint");
-        var cj = ConnectorJSON.dictionary(json, "connection");
-        connection = cj != null ? ConnectorConnection.fromJSON(cj) : null;
+        var connectionJSON = ConnectorJSON.dictionary(json, "connection");
+        connection = connectionJSON != null ? ConnectorConnection.fromJSON(connectionJSON) : null;
     }
 
     /// <summary>Connected and ready to use.</summary>

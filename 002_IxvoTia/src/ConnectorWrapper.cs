@@ -170,8 +170,8 @@ public sealed class ConnectorWrapper : FirebaseWrapper {
         // Unlike the other connection calls, a missing connection here is not a failure: success
         // receives null.
         requestJSON("connectors/disconnect", ConnectorMethod.post, @params: withGeneration(new Dictionary<string, object> { ["connector_id"] = id }, expectedGeneration), retry: true, success: json => {
-            var cj = (Dictionary<string, object>?)json.map("connection");
-            success(cj != null ? ConnectorConnection.fromJSON(cj) : null);
+            var connectionJSON = (Dictionary<string, object>?)json.map("connection");
+            success(connectionJSON != null ? ConnectorConnection.fromJSON(connectionJSON) : null);
         }, failure: failure);
     }
 

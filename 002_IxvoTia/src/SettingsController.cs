@@ -36,8 +36,8 @@ public class SettingsController
 	public void onAssistantTapped(string id)
 	{
 		if (Observers.assistants.assistant(id) is null) return;
-		var vce = new AssistantDetailViewController(id);
-		vc.showDetail(vce);
+		var detailController = new AssistantDetailViewController(id);
+		vc.showDetail(detailController);
 	}
 
 	public void onInviteFriendsTapped() { vc.showDetail(new ReferralViewController()); }

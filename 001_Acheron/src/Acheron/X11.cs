@@ -219,14 +219,14 @@ public static class X11 {
 		// Before the window is first activated the X11 handle may not exist, so the icon is
 		// applied on a later activation.
 		if (native(window) is {} nat) setIcon(nat, png);
-		else window.Activated += si;
+		else window.Activated += onActivated;
 		return;
 
 		// Unsubscribes only after a handle was found, so an activation without one keeps the
 		// handler waiting.
-		void si(object a, WindowActivatedEventArgs __) {
+		void onActivated(object a, WindowActivatedEventArgs __) {
 			if (native(window) is not {} nat) return;
-			window.Activated -= si;
+			window.Activated -= onActivated;
 			setIcon(nat, png);
 		}
 	}
