@@ -1,5 +1,4 @@
 using System;
-using double_CGFloat = System.Double;
 using System.Linq;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -15,8 +14,8 @@ namespace Acheron {
 		/// </summary>
 		const double dragThreshold = 4;
 		Windows.Foundation.Point? pressedAt;
-		public double_CGFloat leadingInset => 0; // caption buttons occupy the north-east corner
-		public double_CGFloat trailingInset => AEWindow.current?.captions?.preferredWidth ?? 0;
+		public double leadingInset => 0; // caption buttons occupy the north-east corner
+		public double trailingInset => AEWindow.current?.captions?.preferredWidth ?? 0;
 		public Windows.UI.Color captionColor { set { var captions = AEWindow.current?.captions; if(captions != null) captions.tintColor = value; } }
 		void installDrag() {
 			// Empty canvases receive no pointer events from the X11 host.

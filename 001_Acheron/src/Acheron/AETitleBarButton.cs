@@ -1,5 +1,4 @@
 using System;
-using double_CGFloat = System.Double;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
