@@ -1587,14 +1587,14 @@ public class MemoriesViewController : ListViewController
 
                 // All memory texts are sent joined with ", " as one string.
                 var memories = string.Join(", ", memoryGroups.SelectMany(group => group.memories));
-                var hadWebsides = store.knowledgeSources.Any(source => source.type == "website");
+                var hadWebsites = store.knowledgeSources.Any(source => source.type == "website");
                 memoryGroups = [];
                 store.knowledgeSources = [];
                 store.rawContextItems = [];
                 controller.clearAllMemories(memories);
                 // Web monitor schedules are cleared only if at least one website source existed
                 // before clearing.
-                if (hadWebsides) controller.deleteAllWebMonitorSchedules();
+                if (hadWebsites) controller.deleteAllWebMonitorSchedules();
 
                 // Everything is gone — return to the top-level memories screen.
                 if (currentPath.Length > 0)
