@@ -878,7 +878,7 @@ public class AccountViewController : SettingsTableViewController
         var cell = tableView.dequeue<DisclosureCell>("spentLine", () => new DisclosureCell());
         var line = usage?.balance?.lines.FirstOrDefault(line => line.kind == group);
         cell.load(UsageBreakdownCell.title(group),
-                  line is { } line2 ? CostText.credits(line2.credits) : null,
+                  line is { } spentLine ? CostText.credits(spentLine.credits) : null,
                   tinted: false, subtle: false, opens: true,
                   dot: UsageBreakdownCell.color(group));
         return cell;

@@ -161,16 +161,16 @@ namespace IxvoTia
 			}
 			case AssistantSharedItem.Kind.link:
 			{
-				string key2 = item.url.OriginalString;
-				if (!linkPrefetchRequests.ContainsKey(key2) && AssistantLinkPreviewLoader.shared.cachedPreview(item.url) == null)
+				string linkKey = item.url.OriginalString;
+				if (!linkPrefetchRequests.ContainsKey(linkKey) && AssistantLinkPreviewLoader.shared.cachedPreview(item.url) == null)
 				{
 					// Link previews use the same oldest-first eviction as media, capped at 16.
-					if (linkPrefetchRequests.Count >= 16 && linkPrefetchRequests.Keys.FirstOrDefault() is string firstKey2)
+					if (linkPrefetchRequests.Count >= 16 && linkPrefetchRequests.Keys.FirstOrDefault() is string firstLinkKey)
 					{
-						linkPrefetchRequests[firstKey2].cancel();
-						linkPrefetchRequests.Remove(firstKey2);
+						linkPrefetchRequests[firstLinkKey].cancel();
+						linkPrefetchRequests.Remove(firstLinkKey);
 					}
-					linkPrefetchRequests[key2] = AssistantLinkPreviewLoader.shared.load(item.url, delegate(string loadedKey, AssistantLinkPreview? _)
+					linkPrefetchRequests[linkKey] = AssistantLinkPreviewLoader.shared.load(item.url, delegate(string loadedKey, AssistantLinkPreview? _)
 					{
 						linkPrefetchRequests.Remove(loadedKey);
 					});
@@ -189,11 +189,11 @@ namespace IxvoTia
 				break;
 			default:
 			{
-				string key3 = item.url.OriginalString;
+				string documentURL = item.url.OriginalString;
 				// Documents are marked as warmed before the load starts, so duplicates in the list
 				// do not start a second load; a null thumbnail clears the mark so a later warm
 				// retries.
-				if (!warmedDocumentURLs.Add(key3))
+				if (!warmedDocumentURLs.Add(documentURL))
 				{
 					break;
 				}
@@ -201,7 +201,7 @@ namespace IxvoTia
 				{
 					if (image == null)
 					{
-						warmedDocumentURLs.Remove(key3);
+						warmedDocumentURLs.Remove(documentURL);
 					}
 				});
 				break;
@@ -215,9 +215,9 @@ namespace IxvoTia
 				item.cancel();
 			}
 			mediaPrefetchRequests.Clear();
-			foreach (AssistantLinkPreviewLoader.Request item2 in linkPrefetchRequests.Values.ToList())
+			foreach (AssistantLinkPreviewLoader.Request linkRequest in linkPrefetchRequests.Values.ToList())
 			{
-				item2.cancel();
+				linkRequest.cancel();
 			}
 			linkPrefetchRequests.Clear();
 		}
@@ -682,13 +682,13 @@ namespace IxvoTia
 			}
 			case AssistantSharedItem.Kind.link:
 			{
-				AssistantLinkCell cell2 = tableView.dequeue<AssistantLinkCell>("link", () => new AssistantLinkCell());
-				cell2.load(item);
-				cell2.onSelect = delegate
+				AssistantLinkCell linkCell = tableView.dequeue<AssistantLinkCell>("link", () => new AssistantLinkCell());
+				linkCell.load(item);
+				linkCell.onSelect = delegate
 				{
-					selected(item, cell2);
+					selected(item, linkCell);
 				};
-				return cell2;
+				return linkCell;
 			}
 			default:
 			{

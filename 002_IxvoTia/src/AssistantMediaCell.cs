@@ -79,10 +79,10 @@ internal sealed class AssistantMediaCell : AEView
 			return;
 		}
 		// Without a sized thumbnail, the full source image stands in while the sized one loads.
-		Image image2 = AssistantMediaThumbnailLoader.shared.cachedSourceImage(item.url);
-		if (image2 != null)
+		Image sourceImage = AssistantMediaThumbnailLoader.shared.cachedSourceImage(item.url);
+		if (sourceImage != null)
 		{
-			show(image2, kind);
+			show(sourceImage, kind);
 			spinner.stopAnimating();
 		}
 		else
@@ -90,25 +90,25 @@ internal sealed class AssistantMediaCell : AEView
 			showPlaceholder(kind);
 			spinner.startAnimating();
 		}
-		thumbnailRequest = AssistantMediaThumbnailLoader.shared.load(item.url, kind, size, Screen.scale, delegate(string loadedKey, Image image3)
+		thumbnailRequest = AssistantMediaThumbnailLoader.shared.load(item.url, kind, size, Screen.scale, delegate(string loadedKey, Image loadedImage)
 		{
 			// Ignore callbacks for a key this tile no longer represents.
 			if (!(representedThumbnailKey != loadedKey))
 			{
 				thumbnailRequest = null;
 				spinner.stopAnimating();
-				if (image3 == null)
+				if (loadedImage == null)
 				{
 					// Clearing the key only when nothing at all was shown lets the next load
 					// retry; a shown source image is kept.
-					if (image2 == null)
+					if (sourceImage == null)
 					{
 						representedThumbnailKey = null;
 					}
 				}
 				else
 				{
-					show(image3, kind);
+					show(loadedImage, kind);
 				}
 			}
 		});

@@ -56,27 +56,27 @@ public class CallsViewController : IntroduceMitraViewController
 			return cell;
 		}
 
-		var cell2 = tableView.dequeue("callSetting", () => new SettingsCell());
-		cell2.load(item);
+		var settingCell = tableView.dequeue("callSetting", () => new SettingsCell());
+		settingCell.load(item);
 
 		switch (item)
 		{
-			case SettingsItem.CaRecordings _: cell2.toggle.isOn = Observers.user.recording_enabled;
-				cell2.onToggled = on => callsController.onRecordingsToggled(on);
+			case SettingsItem.CaRecordings _: settingCell.toggle.isOn = Observers.user.recording_enabled;
+				settingCell.onToggled = on => callsController.onRecordingsToggled(on);
 				break;
-			case SettingsItem.CaVoicemail _: cell2.toggle.isOn = Observers.user.voicemail_enabled;
-				cell2.onToggled = on => callsController.onVoicemailToggled(on);
+			case SettingsItem.CaVoicemail _: settingCell.toggle.isOn = Observers.user.voicemail_enabled;
+				settingCell.onToggled = on => callsController.onVoicemailToggled(on);
 				break;
-			case SettingsItem.CaTyping _: cell2.toggle.isOn = Observers.user.typing_sound;
-				cell2.onToggled = on => callsController.onTypingToggled(on);
+			case SettingsItem.CaTyping _: settingCell.toggle.isOn = Observers.user.typing_sound;
+				settingCell.onToggled = on => callsController.onTypingToggled(on);
 				break;
 			// Any item not matched above lands here, which at present is only caCallbacks.
-			default: cell2.toggle.isOn = Observers.user.callbacks_enabled;
-				cell2.onToggled = on => callsController.onCallbacksToggled(on);
+			default: settingCell.toggle.isOn = Observers.user.callbacks_enabled;
+				settingCell.onToggled = on => callsController.onCallbacksToggled(on);
 				break;
 		}
 
-		return cell2;
+		return settingCell;
 	}
 	public override double heightForRow(AETableView tableView, IndexPath indexPath) => indexPath.section >= 2 ? Units.s(42) : base.heightForRow(tableView, indexPath);
 

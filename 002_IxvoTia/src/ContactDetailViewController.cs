@@ -948,7 +948,7 @@ namespace IxvoTia
                 return sectionRows;
             }
 
-            var direct2 = new Dictionary<string, List<(string Name, int Count, Date? Updated, object Row)>>();
+            var sectionDirectItems = new Dictionary<string, List<(string Name, int Count, Date? Updated, object Row)>>();
             var sectionFolderCounts = new Dictionary<string, Dictionary<string, int>>();
             var sectionFolderDates = new Dictionary<string, Dictionary<string, Date?>>();
             foreach (var item in cachedDisplayGroups)
@@ -959,7 +959,7 @@ namespace IxvoTia
                 {
                     var section = parts.Length <= 1 ? "" : parts[0];
                     var name = parts.Length > 1 ? parts[1] : parts.FirstOrDefault() ?? "General".localized;
-                    if (!direct2.TryGetValue(section, out var items)) direct2[section] = items = new List<(string, int, Date?, object)>();
+                    if (!sectionDirectItems.TryGetValue(section, out var items)) sectionDirectItems[section] = items = new List<(string, int, Date?, object)>();
                     items.Add((name, item.Group.memories.Count, item.Group.updatedDate, row));
                 }
                 else
@@ -968,8 +968,8 @@ namespace IxvoTia
                     folders[parts[1]!] = folders.GetValueOrDefault(parts[1]!) + item.Group.memories.Count;
                     if (item.Group.updatedDate is Date updated)
                     {
-                        if (!sectionFolderDates.TryGetValue(parts[0]!, out var folders2)) sectionFolderDates[parts[0]!] = folders2 = new Dictionary<string, Date?>();
-                        folders2[parts[1]!] = latest(folders2.GetValueOrDefault(parts[1]!), updated);
+                        if (!sectionFolderDates.TryGetValue(parts[0]!, out var folderDates)) sectionFolderDates[parts[0]!] = folderDates = new Dictionary<string, Date?>();
+                        folderDates[parts[1]!] = latest(folderDates.GetValueOrDefault(parts[1]!), updated);
                     }
                 }
             }
@@ -977,7 +977,7 @@ namespace IxvoTia
             foreach (var (section, folderCounts) in sectionFolderCounts.ToList())
             {
                 var names = folderCounts.Keys.ToHashSet();
-                var direct = direct2.GetValueOrDefault(section) ?? new();
+                var direct = sectionDirectItems.GetValueOrDefault(section) ?? new();
                 foreach (var row in direct.Where(item => names.Contains(item.Name)))
                 {
                     folderCounts[row.Name] = folderCounts[row.Name] + row.Count;
@@ -987,10 +987,10 @@ namespace IxvoTia
                         dates[row.Name!] = latest(dates.GetValueOrDefault(row.Name!), updated);
                     }
                 }
-                direct2[section] = direct.Where(item => !names.Contains(item.Name)).ToList();
+                sectionDirectItems[section] = direct.Where(item => !names.Contains(item.Name)).ToList();
             }
 
-            var sectionTitles = direct2.Keys.Union(sectionFolderCounts.Keys).ToList();
+            var sectionTitles = sectionDirectItems.Keys.Union(sectionFolderCounts.Keys).ToList();
             sectionTitles.Sort((a, b) => compareTitles(a, b));
             return sectionTitles.Select(section =>
             {
@@ -1009,7 +1009,7 @@ namespace IxvoTia
 
                 var rows = new List<object>();
                 rows.AddRange(folders);
-                var directItems = direct2.GetValueOrDefault(section) ?? new List<(string, int, Date?, object)>();
+                var directItems = sectionDirectItems.GetValueOrDefault(section) ?? new List<(string, int, Date?, object)>();
                 directItems.Sort((a, b) => compareTitles(a.Name, b.Name));
                 rows.AddRange(directItems.Select(item => item.Row));
 

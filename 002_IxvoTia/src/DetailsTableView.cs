@@ -375,9 +375,9 @@ namespace IxvoTia
             // COUNT takes precedence, so UNTIL is ignored when both are present.
             if (count is int c)
                 result += " " + "(%d times)".localized.format(c);
-            else if (until is string until2)
+            else if (until is string untilValue)
             {
-                var formattedUntil = formatUntilDate(until2);
+                var formattedUntil = formatUntilDate(untilValue);
                 // An UNTIL value in neither supported format adds nothing.
                 if (formattedUntil != null)
                     result += " " + "until %@".localized.format(formattedUntil);

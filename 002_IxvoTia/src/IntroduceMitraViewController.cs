@@ -175,10 +175,10 @@ public class IntroduceMitraViewController : SettingsTableViewController
 		}
 
 		var group = overrideGroups[indexPath.row - 1];
-		var mode2 = group.introduction?.introductionMode ?? 0;
-		var cell2 = tableView.dequeue("contact", () => new IntroductionContactCell());
-		cell2.load(group, value(mode2));
-		return cell2;
+		var groupMode = group.introduction?.introductionMode ?? 0;
+		var contactCell = tableView.dequeue("contact", () => new IntroductionContactCell());
+		contactCell.load(group, value(groupMode));
+		return contactCell;
 	}
 
 	public override UIElement? viewForHeader(AETableView tableView, int section) =>

@@ -319,13 +319,13 @@ public static class LiveKit
             } }).CreateAudioTrack.Track;
             microphoneTrackHandle = track.Handle.Id;
             var eventId = Ffi.nextAsyncId();
-            var finished2 = Ffi.awaiting(eventId);
+            var finished = Ffi.awaiting(eventId);
             Ffi.request(new FfiRequest { PublishTrack = new PublishTrackRequest {
                 LocalParticipantHandle = localParticipantHandle, TrackHandle = microphoneTrackHandle,
                 RequestAsyncId = eventId,
                 Options = new TrackPublishOptions { Source = TrackSource.SourceMicrophone }
             } });
-            var published = await finished2.ConfigureAwait(false);
+            var published = await finished.ConfigureAwait(false);
             var publish = published.PublishTrack;
             if (publish.MessageCase == PublishTrackCallback.MessageOneofCase.Error)
                 throw new InvalidOperationException("LiveKit publish: " + publish.Error);

@@ -389,17 +389,17 @@ public class ReferralViewController : SettingsTableViewController
 			);
 			return cell;
 		}
-		if (section(indexPath.section)[indexPath.row] is Row.Referral(var entry2))
+		if (section(indexPath.section)[indexPath.row] is Row.Referral(var referral))
 		{
 			var cell = tableView.dequeue("friend", () => new ReferralFriendCell());
 			// Parts that are null are dropped. With neither part, the result is an empty string,
 			// not null.
 			string? details = string.Join(" · ", new string?[]
 			{
-				formatJoinDate(entry2.createdAt) is { } joinDate ? "Joined".localized + " " + joinDate : null,
-				entry2.resetEarned ? "Credit reset earned".localized : null
+				formatJoinDate(referral.createdAt) is { } joinDate ? "Joined".localized + " " + joinDate : null,
+				referral.resetEarned ? "Credit reset earned".localized : null
 			}.OfType<string>());
-			cell.load(entry2.name, details, "checkmark.circle.fill");
+			cell.load(referral.name, details, "checkmark.circle.fill");
 			return cell;
 		}
 		// Anything that is neither a banner nor a friend row falls through to the empty-state
