@@ -31,9 +31,9 @@ static class ICU
 				rules[locale] = rule;
 			}
 			char[] buffer = new char[32];
-			int error2 = 0;
-			int length = uplrules_select(rule, number, buffer, buffer.Length, ref error2);
-			return error2 > 0 ? "other" : new string(buffer, 0, length);
+			int selectError = 0;
+			int length = uplrules_select(rule, number, buffer, buffer.Length, ref selectError);
+			return selectError > 0 ? "other" : new string(buffer, 0, length);
 		}
 	}
 
@@ -54,14 +54,14 @@ static class ICU
 				formats[(pattern, locale)] = format;
 			}
 			char[] buffer = new char[128];
-			int error2 = 0;
-			int length = udat_format(format, millis, buffer, buffer.Length, nint.Zero, ref error2);
-			if (error2 == bufferOverflow) // ICU reports the needed size, so retry once with a big enough buffer
+			int formatError = 0;
+			int length = udat_format(format, millis, buffer, buffer.Length, nint.Zero, ref formatError);
+			if (formatError == bufferOverflow) // ICU reports the needed size, so retry once with a big enough buffer
 			{
 				// The retry buffer takes the length reported by the first call plus one char.
 				buffer = new char[length + 1];
-				error2 = 0;
-				length = udat_format(format, millis, buffer, buffer.Length, nint.Zero, ref error2);
+				formatError = 0;
+				length = udat_format(format, millis, buffer, buffer.Length, nint.Zero, ref formatError);
 			}
 			return new string(buffer, 0, length);
 		}

@@ -172,7 +172,7 @@ public class Image
             source.SetSourceAsync(new MemoryStream(Encoding.UTF8.GetBytes(text)).AsRandomAccessStream());
             return source;
         }
-        if (isTemplate && tint is { } color2)
+        if (isTemplate && tint is { } tintColor)
         {
             // A template raster draws with its own pixel dimensions, which are not the
             // point size when the file name's suffix scaled it: the canvas is the image's
@@ -182,16 +182,16 @@ public class Image
                 (int)Math.Round(size.Height * scale));
             // The canvas is returned at once and fill writes its pixels later, once decoding
             // completes.
-            fill(target, data, color2);
+            fill(target, data, tintColor);
             return target;
         }
         // An untinted raster at a requested size decodes fresh each time; the drawings cache in
         // source is what keeps it to once per size.
-        if (drawn is var (drawnWidth2, drawnHeight2))
+        if (drawn is var (decodeWidth, decodeHeight))
         {
             var bitmap = new BitmapImage { DecodePixelType = DecodePixelType.Physical,
-                                           DecodePixelWidth = drawnWidth2,
-                                           DecodePixelHeight = drawnHeight2 };
+                                           DecodePixelWidth = decodeWidth,
+                                           DecodePixelHeight = decodeHeight };
             bitmap.SetSourceAsync(new MemoryStream(data).AsRandomAccessStream());
             return bitmap;
         }

@@ -133,7 +133,7 @@ static class LinuxHost
             var playerType = Assembly.Load("Uno.UI.MediaPlayer.X11")
                 .GetType("Uno.UI.MediaPlayer.Skia.X11.SharedMediaPlayerExtension", true)!;
             var vlcPlayer = playerType.GetProperty("VlcPlayer", BindingFlags.Instance | BindingFlags.NonPublic)!;
-            var library0 = playerType.GetField("_vlc", BindingFlags.Static | BindingFlags.NonPublic)!;
+            var libVlc = playerType.GetField("_vlc", BindingFlags.Static | BindingFlags.NonPublic)!;
 
             Uno.Foundation.Extensibility.ApiExtensibility.Register(typeof(Uno.Media.Playback.IMediaPlayerExtension), owner =>
             {
@@ -146,7 +146,7 @@ static class LinuxHost
                 mine.MediaChanged += (_, args) => VLC.preferDemuxer(args.Media);
                 // The LibVLC instance is read lazily because the static field is filled only once
                 // the engine starts playing.
-                MediaPlayerEnd.replace(engine, player, mine, () => (LibVLCSharp.Shared.LibVLC)library0.GetValue(null)!);
+                MediaPlayerEnd.replace(engine, player, mine, () => (LibVLCSharp.Shared.LibVLC)libVlc.GetValue(null)!);
                 return engine;
             });
             Uno.Foundation.Extensibility.ApiExtensibility.Register(typeof(Microsoft.UI.Xaml.Controls.IMediaPlayerPresenterExtension),

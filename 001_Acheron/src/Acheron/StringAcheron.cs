@@ -144,10 +144,10 @@ public static class StringAcheron
 		var scientific = exponent(value, significant - 1, upper);
 		// Reads the exponent after the `e`, e.g. "1.23e+05" gives 5, which picks the notation
 		// below.
-		var exponent2 = int.Parse(scientific[(scientific.IndexOfAny(new [] { 'e', 'E' }) + 1)..], CultureInfo.InvariantCulture);
-		var text = exponent2 < -4 || exponent2 >= significant
+		var decimalExponent = int.Parse(scientific[(scientific.IndexOfAny(new [] { 'e', 'E' }) + 1)..], CultureInfo.InvariantCulture);
+		var text = decimalExponent < -4 || decimalExponent >= significant
 			? scientific
-			: value.ToString("F" + (significant - 1 - exponent2), CultureInfo.InvariantCulture);
+			: value.ToString("F" + (significant - 1 - decimalExponent), CultureInfo.InvariantCulture);
 		if (alternate || !text.Contains('.')) return text;
 		var marker = text.IndexOfAny(new [] { 'e', 'E' });
 		var mantissa = marker < 0 ? text : text[..marker];
