@@ -417,8 +417,8 @@ public class AttachmentDeckCell : ChatCell
                 {
                     var position = currentCardOrder.IndexOf(frontIdx);
                     if (position >= 0) Canvas.SetZIndex(v, attachments.Count - position);
-                    var out_ = ViewTransformAcheron.get_transform(v).x;
-                    Tween.run(0.2, t => setTransform(v, out_ * (1 - t), baseRotation), null, Tween.easeOut);
+                    var flyOutX = ViewTransformAcheron.get_transform(v).x;
+                    Tween.run(0.2, t => setTransform(v, flyOutX * (1 - t), baseRotation), null, Tween.easeOut);
                 }, Tween.easeOut);
                 // The order and the remembered front change at once, not when the animation ends.
                 // The swiped card moves to the back.

@@ -94,13 +94,13 @@ public class TextField : AEView
 			_isSecureTextEntry = value;
 			// The value is read before the old editor is removed, because `text` reads whichever
 			// editor is current.
-			var value_ = text;
+			var currentText = text;
 			editor.removeFromSuperview();
 			editor = makeEditor();
 			configure();
 			// Written back after configure so the new editor starts with the same content,
 			// placeholder and font.
-			text = value_;
+			text = currentText;
 		}
 	}
 
