@@ -5,7 +5,7 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
-/// <summary>J35: plan, credits, usage and billing, auto-reload (AppStoreObserver, StripeBilling, the paywall gate).</summary>
+/// <summary>Plan, credits, usage and billing, auto-reload (AppStoreObserver, StripeBilling, the paywall gate).</summary>
 [Collection("Program")]
 public class BillingTests(ProgramFixture program)
 {

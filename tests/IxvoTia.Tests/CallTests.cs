@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
-/// <summary>The call jobs (jobs.md §2 C, J17–J27), each through the observers and controllers its screens use.</summary>
+/// <summary>The call flows, each through the observers and controllers its screens use.</summary>
 [Collection("Program")]
 public class CallTests(ProgramFixture program)
 {

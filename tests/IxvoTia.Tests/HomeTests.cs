@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
-/// <summary>J34: Home/Today cards, to-dos, the setup checklist, and the server's directives (ToDoObserver).</summary>
+/// <summary>Home/Today cards, to-dos, the setup checklist, and the server's directives (ToDoObserver).</summary>
 [Collection("Program")]
 public class HomeTests(ProgramFixture program)
 {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace IxvoTia.Tests;
 
-/// <summary>J36: invite friends (ReferralViewController: the code, the share link, redeeming a friend's code).</summary>
+/// <summary>Invite friends (ReferralViewController: the code, the share link, redeeming a friend's code).</summary>
 [Collection("Program")]
 public class ReferralTests(ProgramFixture program)
 {
