@@ -62,7 +62,7 @@ static class AccountSteps
 	/// file instead (PATH gets a folder of recording scripts, which xdg-open and the settings lookup use).</summary>
 	public static string FakeDesktopApps()
 	{
-		var folder = Path.Combine(Path.GetTempPath(), "ixvotia-t5-apps-" + Environment.ProcessId);
+		var folder = Path.Combine(Path.GetTempPath(), "ixvotia-desktop-apps-" + Environment.ProcessId);
 		if (!Directory.Exists(folder))
 		{
 			Directory.CreateDirectory(folder);
