@@ -21,9 +21,9 @@ public class RichTextBlock : ContentPresenter
     public IList<TextHighlighter> TextHighlighters => highlighters;
     public bool IsTextSelectionEnabled { get; set; }
     public TextReadingOrder TextReadingOrder { get; set; }
-    private int lb;
-    private TextWrapping lc = TextWrapping.Wrap;
-    private TextTrimming ld;
+    private int _maxLines;
+    private TextWrapping _textWrapping = TextWrapping.Wrap;
+    private TextTrimming _textTrimming;
     private readonly Stack stack;
     private bool dirty;
     private readonly System.Collections.ObjectModel.ObservableCollection<TextHighlighter> highlighters = new();
@@ -31,25 +31,25 @@ public class RichTextBlock : ContentPresenter
 
     public int MaxLines
     {
-        get => lb;
+        get => _maxLines;
         set
         {
-            if (lb == value) return;
-            lb = value;
+            if (_maxLines == value) return;
+            _maxLines = value;
             stack.InvalidateMeasure();
         }
     }
 
     public TextWrapping TextWrapping
     {
-        get => lc;
-        set { lc = value; foreach (var row in rows) row.body.TextWrapping = value; }
+        get => _textWrapping;
+        set { _textWrapping = value; foreach (var row in rows) row.body.TextWrapping = value; }
     }
 
     public TextTrimming TextTrimming
     {
-        get => ld;
-        set { ld = value; foreach (var row in rows) row.body.TextTrimming = value; }
+        get => _textTrimming;
+        set { _textTrimming = value; foreach (var row in rows) row.body.TextTrimming = value; }
     }
 
     public CharacterEnd ContentEnd => new(this);
