@@ -79,7 +79,7 @@ public class ChatTableView : AETableView, AETableViewDataSource, AETableViewDele
         ViewAcheron.set_backgroundColor(this, Theme.backMain);
         separatorColor = ColorAcheron.clear;
         selectionColor = ColorAcheron.clear;
-        ActualThemeChanged += (_, _) => { var _v = onAppearanceChange; if (_v != null) _v(); else updateAppearance(); };
+        ActualThemeChanged += (_, _) => { if (onAppearanceChange != null) onAppearanceChange(); else updateAppearance(); };
         AddHandler(PointerWheelChangedEvent, new PointerEventHandler((_, e) => { if(e.GetCurrentPoint(this).Properties.IsHorizontalMouseWheel) handleTimestampWheel(e.GetCurrentPoint(this).Properties.MouseWheelDelta); else chatDelegate?.scrollViewWillBeginDragging(); }), true);
     }
     public double contentOffset {
