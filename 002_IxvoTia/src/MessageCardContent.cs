@@ -77,15 +77,13 @@ public sealed class MessageCardContent
     {
         get
         {
-            string kind = this.kind;
             return kind == "daltalia_approval" || kind == "daltalia_message_approval";
         }
     }
 
     public static string desktopCallIcon(DesktopCallApp app)
     {
-        string rawValue = app.rawValue;
-        return ("DesktopCalls-" + rawValue);
+        return "DesktopCalls-" + app.rawValue;
     }
 
     public DesktopCallApp? desktopCallApp
