@@ -67,8 +67,7 @@ namespace IxvoTia
         {
             if (type == "website" && sourceId != null)
             {
-                var scheduleId = sourceId;
-                DaltaliaAPI.deleteSchedule(scheduleId, () => { }, () => { });
+                DaltaliaAPI.deleteSchedule(sourceId, () => { }, () => { });
             }
             saveContextFromRawItems();
         }
