@@ -100,25 +100,25 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 		this.chosen = chosen;
 		this.onPick = onPick;
 		this.shown = EmojiSheet.load();
-		ViewAcheron.set_backgroundColor((Microsoft.UI.Xaml.UIElement)this, new Windows.UI.Color?(Theme.backPopup));
-		ViewAcheron.set_borderColor((Microsoft.UI.Xaml.UIElement)this, Theme.separator);
+		ViewAcheron.set_backgroundColor(this, new Windows.UI.Color?(Theme.backPopup));
+		ViewAcheron.set_borderColor(this, Theme.separator);
 		// an action on the sheet swallows the click, so nothing under a gap in it - the rounded-corner fringe, the search bar's surroundings, the category row's padding - can close the popover
-		ViewAcheron.addAction((Microsoft.UI.Xaml.UIElement)this, delegate ()
+		ViewAcheron.addAction(this, delegate ()
 		{
 		});
 		// nothing is drawn behind the entry: its own rounded field does, and a plain rectangle behind it was showing square corners through the sheet's rounding
 		this.searchBar.placeholder = StringAcheron.get_localized("Search Emoji");
 		this.searchBar.onTextChange = new Action<string>(this.filter);
-		ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)this.searchBar);
+		ViewAcheron.addSubview(this, this.searchBar);
 		table.dataSource = this;
 		table.@delegate = this;
 		table.rowHeight = Units.s(42);
-		ViewAcheron.set_backgroundColor((Microsoft.UI.Xaml.UIElement)table, new Windows.UI.Color?(Acheron.ColorAcheron.clear));
-		ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)table);
+		ViewAcheron.set_backgroundColor(table, new Windows.UI.Color?(Acheron.ColorAcheron.clear));
+		ViewAcheron.addSubview(this, table);
 		empty.text = StringAcheron.get_localized("No Results");
-		ViewAcheron.set_isHidden((Microsoft.UI.Xaml.UIElement)empty, true);
-		ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)empty);
-		ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)separator);
+		ViewAcheron.set_isHidden(empty, true);
+		ViewAcheron.addSubview(this, empty);
+		ViewAcheron.addSubview(this, separator);
 		for (var i = 0; i < shown.Count; i++)
 		{
 			var section = i;
@@ -128,7 +128,7 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 			// The button's section index only matches while every category is shown, which is why
 			// filter hides these buttons whenever a search is active.
 			button.addAction(() => table.scrollToRow(new IndexPath(section, 0), AETableView.ScrollPosition.top, false));
-			ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)button);
+			ViewAcheron.addSubview(this, button);
 			groupButtons.Add(button);
 		}
 	}
@@ -152,10 +152,10 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 		var searching = words.Length > 0;
 		// The "No Results" label shows only during a search that matched nothing; with no query it
 		// stays hidden even if Emoji.json failed to load.
-		ViewAcheron.set_isHidden((Microsoft.UI.Xaml.UIElement)empty, !searching || shown[0].emojis.Count > 0);
+		ViewAcheron.set_isHidden(empty, !searching || shown[0].emojis.Count > 0);
 		foreach (var button in groupButtons)
-			ViewAcheron.set_isHidden((Microsoft.UI.Xaml.UIElement)button, searching);
-		ViewAcheron.set_isHidden((Microsoft.UI.Xaml.UIElement)separator, searching);
+			ViewAcheron.set_isHidden(button, searching);
+		ViewAcheron.set_isHidden(separator, searching);
 		table.reloadData();
 		// The old scroll offset may lie past the end of the new, shorter list, so the table is
 		// returned to the top.
@@ -188,12 +188,12 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 	public override void layoutSubviews()
 	{
 		base.layoutSubviews();
-		ViewAcheron.set_cornerRadius((Microsoft.UI.Xaml.UIElement)this, Units.s(16));
-		ViewAcheron.set_borderWidth((Microsoft.UI.Xaml.UIElement)this, Units.s(0.5));
+		ViewAcheron.set_cornerRadius(this, Units.s(16));
+		ViewAcheron.set_borderWidth(this, Units.s(0.5));
 		// The table is extended by the 44-unit strip of category buttons when they are hidden
 		// during a search.
-		var category = groupButtons.Count > 0 && !ViewAcheron.get_isHidden((Microsoft.UI.Xaml.UIElement)groupButtons[0]) ? Units.s(44) : 0;
-		ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)searchBar, Units.s(12), Units.s(12), ViewAcheron.get_width(this) - Units.s(24), Units.s(36));
+		var category = groupButtons.Count > 0 && !ViewAcheron.get_isHidden(groupButtons[0]) ? Units.s(44) : 0;
+		ViewAcheron.topLeft(searchBar, Units.s(12), Units.s(12), ViewAcheron.get_width(this) - Units.s(24), Units.s(36));
 		// Columns are 42 units wide to match EmojiRow's buttons, after 8 units of margin on each
 		// side; e.g. a width of 352 units gives 8. At least one column is kept so the row
 		// arithmetic never divides by zero.
@@ -206,16 +206,16 @@ public class EmojiSheet: AEView, AETableViewDataSource, AETableViewDelegate
 			// holds, so the table must reload or its rows would be stale.
 			table.reloadData();
 		}
-		ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)table, Units.s(8), Units.s(56), ViewAcheron.get_width(this) - Units.s(16), ViewAcheron.get_height(this) - Units.s(56) - category);
+		ViewAcheron.topLeft(table, Units.s(8), Units.s(56), ViewAcheron.get_width(this) - Units.s(16), ViewAcheron.get_height(this) - Units.s(56) - category);
 		empty.pen = new Pen(Font.system(15 * Units.S), new Windows.UI.Color?(Theme.textSubtle), Alignment.center, null, 0, 1, false, false);
-		ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)empty, 0, Units.s(80), ViewAcheron.get_width(this), Units.s(24));
-		ViewAcheron.bottomLeft((Microsoft.UI.Xaml.UIElement)separator, 0, -category, ViewAcheron.get_width(this), Units.s(0.5));
+		ViewAcheron.topLeft(empty, 0, Units.s(80), ViewAcheron.get_width(this), Units.s(24));
+		ViewAcheron.bottomLeft(separator, 0, -category, ViewAcheron.get_width(this), Units.s(0.5));
 		// one category per equal segment, like a tab bar
 		var segment = groupButtons.Count > 0 ? (ViewAcheron.get_width(this) - Units.s(16)) / groupButtons.Count : 0;
 		for (var i = 0; i < groupButtons.Count; i++)
 		{
-			ViewAcheron.bottomLeft((Microsoft.UI.Xaml.UIElement)groupButtons[i], Units.s(8) + segment * i + (segment - Units.s(34)) / 2, -Units.s(5), Units.s(34), Units.s(34));
-			ViewAcheron.set_cornerRadius((Microsoft.UI.Xaml.UIElement)groupButtons[i], Units.s(8));
+			ViewAcheron.bottomLeft(groupButtons[i], Units.s(8) + segment * i + (segment - Units.s(34)) / 2, -Units.s(5), Units.s(34), Units.s(34));
+			ViewAcheron.set_cornerRadius(groupButtons[i], Units.s(8));
 			groupButtons[i].pen = new Pen(Font.system(18 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.center, null, 0, 1, false, false);
 		}
 	}
@@ -242,7 +242,7 @@ internal class EmojiRow: AEView
 			// Reads the row's current contents at click time, because the cell is recycled and the
 			// list is refilled on each load; the index check ignores a stale button.
 			button.addAction(() => { if (index < this.emojis.Count) onPick(this.emojis[index]); });
-			ViewAcheron.addSubview((Microsoft.UI.Xaml.Controls.Panel)this, (Microsoft.UI.Xaml.UIElement)button);
+			ViewAcheron.addSubview(this, button);
 			buttons.Add(button);
 		}
 		this.emojis.Clear();
@@ -250,10 +250,10 @@ internal class EmojiRow: AEView
 		for (var i = 0; i < buttons.Count; i++)
 		{
 			var has = i < emojis.Count;
-			ViewAcheron.set_isHidden((Microsoft.UI.Xaml.UIElement)buttons[i], !has);
+			ViewAcheron.set_isHidden(buttons[i], !has);
 			buttons[i].title = has ? emojis[i] : null;
 			// The emoji currently chosen is tinted so it stands out in the grid.
-			ViewAcheron.set_backgroundColor((Microsoft.UI.Xaml.UIElement)buttons[i], has && emojis[i] == chosen ? ColorAcheron.alpha(Theme.linkTint, 0.35) : ColorAcheron.clear);
+			ViewAcheron.set_backgroundColor(buttons[i], has && emojis[i] == chosen ? ColorAcheron.alpha(Theme.linkTint, 0.35) : ColorAcheron.clear);
 		}
 		setNeedsLayout();
 	}
@@ -262,8 +262,8 @@ internal class EmojiRow: AEView
 		base.layoutSubviews();
 		for (var i = 0; i < buttons.Count; i++)
 		{
-			ViewAcheron.topLeft((Microsoft.UI.Xaml.UIElement)buttons[i], Units.s(42) * i, 0, Units.s(42), Units.s(42));
-			ViewAcheron.set_cornerRadius((Microsoft.UI.Xaml.UIElement)buttons[i], Units.s(10));
+			ViewAcheron.topLeft(buttons[i], Units.s(42) * i, 0, Units.s(42), Units.s(42));
+			ViewAcheron.set_cornerRadius(buttons[i], Units.s(10));
 			buttons[i].pen = new Pen(Font.system(26 * Units.S), new Windows.UI.Color?(Theme.textAssistant), Alignment.center, null, 0, 1, false, false);
 		}
 	}
