@@ -643,7 +643,7 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		desktopComposerFade.colorSubviews();
 		desktopCallButton.fillColor = Theme.backPopup;
 		desktopCallButton.tintColor = Theme.textTitle;
-		(desktopCallButton as Microsoft.UI.Xaml.Controls.Grid).BorderBrush = new Microsoft.UI.Xaml.Media.SolidColorBrush(Theme.separator);
+		desktopCallButton.BorderBrush = new Microsoft.UI.Xaml.Media.SolidColorBrush(Theme.separator);
 		foreach (var accessory in accessories) {
 			accessory.updateAppearance();
 		}
@@ -663,8 +663,8 @@ public partial class ChatViewController : DanceViewController, ChatTableViewDele
 		);
 		desktopCallButton.right(-12.0.s(), 0, 48.0.s(), 36.0.s());
 		desktopCallButton.radius = 10.0.s();
-		(desktopCallButton as Microsoft.UI.Xaml.Controls.Grid).CornerRadius = new Microsoft.UI.Xaml.CornerRadius(10.0.s());
-		(desktopCallButton as Microsoft.UI.Xaml.Controls.Grid).BorderThickness = new Microsoft.UI.Xaml.Thickness(0.5.s());
+		desktopCallButton.CornerRadius = new Microsoft.UI.Xaml.CornerRadius(10.0.s());
+		desktopCallButton.BorderThickness = new Microsoft.UI.Xaml.Thickness(0.5.s());
 		desktopCallButton.imageSize = 15.0.s();
 		daltaliaView.top(
 			dx: 0.0,
