@@ -215,7 +215,7 @@ public partial class ConnectorAuthorizationController {
     if (from.navigationController is { } navigationController) {
       navigationController.pushViewController(setup, animated: true);
     } else {
-      var navigation = new AENavigationController((AEViewController)setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
+      var navigation = new AENavigationController(setup) { modalPresentationStyle = ModalPresentationStyle.pageSheet };
       from.present(navigation, animated: true);
     }
   }
@@ -314,7 +314,7 @@ public partial class ConnectorAuthorizationController {
           if (error != null) {
             // Cancelling in the link sheet is mapped to the shared cancelled error, so callers can
             // use isCancelled for every flow.
-            finish(null, error is ConnectorPlaidLinkError linkError && linkError.code == ConnectorPlaidLinkError.Code.cancelled ? (Exception)ConnectorAuthorizationController.AuthorizationError.cancelled : error);
+            finish(null, error is ConnectorPlaidLinkError linkError && linkError.code == ConnectorPlaidLinkError.Code.cancelled ? ConnectorAuthorizationController.AuthorizationError.cancelled : error);
             return;
           }
           // Update mode returns no public token, so it completes without an exchange. A new link
