@@ -485,8 +485,7 @@ namespace IxvoTia
             perform(async () =>
             {
                 var row = await dataWrapper.rows("device/conversation/byId", new Dictionary<string, object?> { ["id"] = id });
-                // The cast lets the failure handler pass null through the same success callback.
-                return (ConversationStruct?)decodedRow(row, "ConversationStruct", ConversationStruct.fromRow);
+                return decodedRow(row, "ConversationStruct", ConversationStruct.fromRow);
             }, success, _ => success(null));
         }
 
@@ -567,13 +566,13 @@ namespace IxvoTia
 
         public static void deleteCall(string callId, Action? success, Action? failure)
         {
-            // The result value is discarded by the Task cast; only completion or failure matters.
-            perform(() => (Task)dataWrapper.rows("device/conversation/delete", new Dictionary<string, object?> { ["id"] = callId }), success, failure);
+            // The result value is discarded, as success takes none; only completion or failure matters.
+            perform(() => dataWrapper.rows("device/conversation/delete", new Dictionary<string, object?> { ["id"] = callId }), success, failure);
         }
 
         public static void archiveAllConversations(Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/conversation/archiveAll"), success, failure);
+            perform(() => dataWrapper.rows("device/conversation/archiveAll"), success, failure);
         }
 
         // --- Contacts ------------------------------------------------------
@@ -624,7 +623,7 @@ namespace IxvoTia
 
         public static void setContactContext(string phoneNumber, string context, Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/contact/bodySetByPhone", new Dictionary<string, object?>
+            perform(() => dataWrapper.rows("device/contact/bodySetByPhone", new Dictionary<string, object?>
             {
                 ["phoneNo"] = phoneNumber,
                 ["path"] = new List<string> { "memory" },
@@ -634,7 +633,7 @@ namespace IxvoTia
 
         public static void setContactIntroductionMode(string contactId, IntroductionMode mode, Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/contact/bodySet", new Dictionary<string, object?>
+            perform(() => dataWrapper.rows("device/contact/bodySet", new Dictionary<string, object?>
             {
                 ["id"] = contactId,
                 ["path"] = new List<string> { "introduction", "mode" },
@@ -670,7 +669,7 @@ namespace IxvoTia
 
         public static void stopDaltaliaExchange(string exchangeId, Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/daltalia/stop", new Dictionary<string, object?> { ["exchangeId"] = exchangeId }), success, failure);
+            perform(() => dataWrapper.rows("device/daltalia/stop", new Dictionary<string, object?> { ["exchangeId"] = exchangeId }), success, failure);
         }
 
         public static List<Dictionary<string, object?>> inboundRoadsWire(List<InboundRoadStruct> roads)
@@ -985,7 +984,7 @@ namespace IxvoTia
 
         public static void deleteAllWebMonitorSchedules(Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/schedule/deleteWebMonitors"), success, failure);
+            perform(() => dataWrapper.rows("device/schedule/deleteWebMonitors"), success, failure);
         }
 
         // --- Assistants ----------------------------------------------------
@@ -1024,7 +1023,7 @@ namespace IxvoTia
             perform(async () =>
             {
                 var row = await dataWrapper.rows("device/assistant/byId", new Dictionary<string, object?> { ["id"] = id });
-                return (Assistant?)new Assistant(decodedRow(row, "AssistantStruct", AssistantStruct.fromRow), null, null);
+                return new Assistant(decodedRow(row, "AssistantStruct", AssistantStruct.fromRow), null, null);
             }, success, _ => success(null));
         }
 
@@ -1188,12 +1187,12 @@ namespace IxvoTia
 
         public static void deleteAssistant(string id, Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/assistant/delete", new Dictionary<string, object?> { ["id"] = id }), success, failure);
+            perform(() => dataWrapper.rows("device/assistant/delete", new Dictionary<string, object?> { ["id"] = id }), success, failure);
         }
 
         public static void archiveAllChats(Action? success, Action? failure)
         {
-            perform(() => (Task)dataWrapper.rows("device/assistant/archiveAll"), success, failure);
+            perform(() => dataWrapper.rows("device/assistant/archiveAll"), success, failure);
         }
 
         // --- Voices --------------------------------------------------------
