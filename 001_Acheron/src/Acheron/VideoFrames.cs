@@ -78,7 +78,7 @@ internal sealed class VideoFrames
             for (var p = 0; p < pictures; p++)
             {
                 // Buffers are allocated at 64-byte alignment because of the padded pitch.
-                buffers[p] = NativeMemory.AlignedAlloc((nuint)(pitches * lines), 64);
+                buffers[p] = NativeMemory.AlignedAlloc(pitches * lines, 64);
                 free.Enqueue(p);  // fresh
             }
         }
@@ -151,7 +151,7 @@ internal sealed class VideoFrames
         // 0.75, which is 1920 units wide.
         var s = stretch switch
         {
-            Stretch.None => naturalWidth / Screen.rasterScale / (float)frontWidth,
+            Stretch.None => naturalWidth / Screen.rasterScale / frontWidth,
             Stretch.Uniform => Math.Min(w / frontWidth, h / frontHeight),
             _ => Math.Max(w / frontWidth, h / frontHeight),  // Fill, UniformToFill
         };
