@@ -587,7 +587,7 @@ public static class MessageTextProcessor
 		// Ranges that reach past the end of the text report no code span, so the caller treats
 		// them as ordinary text.
 		if (length <= 0 || location + length > attributed.length) return false;
-		return attributed.runs(location, length).Any(run => (string?) run.Item3.mark == codeSpanKey);
+		return attributed.runs(location, length).Any(run => run.Item3.mark == codeSpanKey);
 	}
 
 	private static void processInlineCode(AttributedString attributed, Style style) {
