@@ -285,7 +285,7 @@ namespace IxvoTia
                             // Content-Length, avoiding a division by zero or unknown total.
                             if (expected.HasValue && expected.Value > 0)
                             {
-                                vc?.updateProgress((double)totalRead / (double)expected.Value);
+                                vc?.updateProgress((double)totalRead / expected.Value);
                             }
                         }
                     }
