@@ -85,7 +85,7 @@ public class SummaryTableView : AETableView, AETableViewDataSource, AETableViewD
     static double? number(object value)
         => value switch
         {
-            long v => (double)v,
+            long v => v,
             double v => v,
             _ => null
         };
