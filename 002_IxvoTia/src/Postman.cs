@@ -1079,7 +1079,7 @@ public static class Postman
                         || !pendingMessages.TryGetValue(assistantId, out var replacement)
                         || replacement.userId != current.userId
                         || replacement.currentMessageId != current.currentMessageId) {
-                        return (PendingMessage?)null;
+                        return null;
                     }
                     if (pendingWorkItems.Remove(assistantId, out var workItem)) {
                         workItem.cancel();
