@@ -11,7 +11,6 @@ using Windows.UI;
 using Acheron;
 using Image = Acheron.Image;
 
-using DateTime = Acheron.Date;
 using Windows.Media.Playback;
 
 namespace IxvoTia
