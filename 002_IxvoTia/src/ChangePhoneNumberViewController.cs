@@ -583,13 +583,10 @@ public class ChangePhoneNumberViewController : AEViewController
         else if (isSameAsAlternate)
             sameNumberLabel.text = "This is your alternate number".localized;
 
-        // Copies the results into locals so the animation block uses the values from this call.
-        bool isValid = valid;
-        bool isError = showError;
         ViewAnimation.animate(0.2, () =>
         {
-            continueButton.isEnabled = isValid;
-            sameNumberLabel.alpha = isError ? 1 : 0;
+            continueButton.isEnabled = valid;
+            sameNumberLabel.alpha = showError ? 1 : 0;
         });
     }
 
