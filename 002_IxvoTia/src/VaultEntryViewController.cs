@@ -654,20 +654,20 @@ namespace IxvoTia {
 				Field.cardNumber or Field.expiry or Field.securityCode => TextField.KeyboardType.number,
 				_ => TextField.KeyboardType.@default
 			};
-			var cell2 = tableView.dequeue ($"field{field}", () => new VaultFieldCell ());
-			cell2.load (placeholder (field), value (field),
+			var fieldCell = tableView.dequeue ($"field{field}", () => new VaultFieldCell ());
+			fieldCell.load (placeholder (field), value (field),
 					sensitive && !revealed, sensitive,
 					keyboardType,
 					format (field),
 					invalid: isInvalid (field));
-			cell2.onChanged = text => setValue (field, text);
-			cell2.onEndEditing = () => {
-				cell2.showInvalid (isInvalid (field));
+			fieldCell.onChanged = text => setValue (field, text);
+			fieldCell.onEndEditing = () => {
+				fieldCell.showInvalid (isInvalid (field));
 				// The website decides which sections exist; reload only when that set changed.
 				if (field == Field.website && !sections.SequenceEqual (shownSections)) DispatchQueue.main.async (() => tableView.reloadData ());
 			};
-			cell2.onToggleReveal = () => { revealed = !revealed; tableView.reloadRows ([indexPath]); };
-			return cell2;
+			fieldCell.onToggleReveal = () => { revealed = !revealed; tableView.reloadRows ([indexPath]); };
+			return fieldCell;
 		}
 
 		public override void didSelectRow (AETableView tableView, IndexPath indexPath)
