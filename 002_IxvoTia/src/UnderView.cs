@@ -54,9 +54,9 @@ public class UnderView : AEView {
 		else _avatarPhoneKeys.Add(call.contactNumber?.toE164() ?? "");
 
 		if (call is Call { raw: { } record }) {
-			// True when the status is none of pending, ringing or ongoing; a missing status counts
-			// as empty and so also as true.
-			var isActive = !new HashSet<string>{"pending", "ringing", "ongoing"}.Contains(record.status?.ToLowerInvariant() ?? "");
+			// True when the call is over: its status is none of pending, ringing or ongoing, and a
+			// missing status counts as over too. A finished call lists everyone who ever joined it.
+			var isFinished = !new HashSet<string>{"pending", "ringing", "ongoing"}.Contains(record.status?.ToLowerInvariant() ?? "");
 			var knownPhones = new HashSet<string>();
 			if (record.body.flags?.joined == true) {
 				var userAvatar = makeParticipantImageView();
@@ -74,7 +74,7 @@ public class UnderView : AEView {
 				_avatarPhoneKeys.Add(userE164);
 			}
 
-			var participantPhones = new Call(record).displayedOtherParticipantPhones(knownPhones, isActive);
+			var participantPhones = new Call(record).displayedOtherParticipantPhones(knownPhones, isFinished);
 			for (var participantIndex = 0; participantIndex < participantPhones.Count; participantIndex++) {
 				var participant = participantPhones[participantIndex];
 				var participantE164 = participant.toE164() ?? participant;
