@@ -326,12 +326,12 @@ public class MitraDelegate : AEApplication
 
         // Only an assistant_id that parses as a GUID is used; anything else is treated as absent.
         var assistantId = MitraDelegate.assistantId(args.Arguments);
-        var action = args.Arguments.TryGetValue("action", out var act) ? act : null;
+        var action = args.Arguments.TryGetValue(NotificationsObserver.actionArgument, out var act) ? act : null;
 
-        if (action == "reply" && assistantId is not null)
+        if (action == NotificationsObserver.replyAction && assistantId is not null)
         {
             // Whitespace-only replies are trimmed to empty and are not sent.
-            string? reply = args.UserInput.TryGetValue("reply", out var r) ? r.Trim() : null;
+            string? reply = args.UserInput.TryGetValue(NotificationsObserver.replyInput, out var r) ? r.Trim() : null;
 
             if (!string.IsNullOrEmpty(reply))
             {
@@ -360,7 +360,7 @@ public class MitraDelegate : AEApplication
         }
     }
 
-    private static string? assistantId(IDictionary<string, string> payload) => payload.TryGetValue("assistant_id", out var raw) && Guid.TryParse(raw, out var assistantId) ? assistantId.ToString() : null;
+    private static string? assistantId(IDictionary<string, string> payload) => payload.TryGetValue(NotificationsObserver.assistantIdArgument, out var raw) && Guid.TryParse(raw, out var assistantId) ? assistantId.ToString() : null;
 
     public static void markAppReady()
     {
