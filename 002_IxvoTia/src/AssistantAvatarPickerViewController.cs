@@ -72,7 +72,7 @@ public class AssistantAvatarPickerViewController : DMViewController {
 		scrollView.contentView.addSubview(spinner);
 		// Custom images are fetched into the buttons during layout. A finished load therefore
 		// triggers a new layout to show it.
-		NotificationCenter.publisher("assistantAvatarDidLoad").sink(scope, _ => view.setNeedsLayout());
+		NotificationCenter.publisher(AssistantAvatar.avatarDidLoad).sink(scope, _ => view.setNeedsLayout());
 
 		foreach (var logo in Enum.GetValues<AssistantAvatar.Logo>()) {
 			var avatarView = new AssistantAvatarMotionView();

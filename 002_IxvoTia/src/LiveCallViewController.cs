@@ -577,7 +577,7 @@ public class LiveCallViewController : AEViewController
 
         Acheron.NotificationCenter.publisher(ApplicationLifecycle.willResignActive).sink(scope, _ => appWillResignActive());
         Acheron.NotificationCenter.publisher(ApplicationLifecycle.didBecomeActive).sink(scope, _ => appDidBecomeActive());
-        Acheron.NotificationCenter.publisher("assistantAvatarDidLoad").sink(scope, _ => onAssistantAvatarLoaded());
+        Acheron.NotificationCenter.publisher(AssistantAvatar.avatarDidLoad).sink(scope, _ => onAssistantAvatarLoaded());
 
         // This is a static event; the handler is removed again in teardown, since a static event
         // keeps its subscribers reachable.
