@@ -98,7 +98,7 @@ public class ArchivedChatViewController :
             chatTableView.load(messages);
         });
 
-        NotificationCenter.publisher(@"assistantAvatarDidLoad").sink(scope, notification =>
+        NotificationCenter.publisher(AssistantAvatar.avatarDidLoad).sink(scope, notification =>
         {
             // Reloads only when the avatar that finished loading is this assistant's.
             if (notification.userInfo?.GetValueOrDefault("url") as string != assistant.avatar) return;

@@ -95,7 +95,7 @@ public class DaltaliaView : AEView {
     AutomationProperties.SetHelpText(liveCallButton, "Tap to manage call".localized);
     liveCallButton.addAction(() => onActiveCallTapped?.Invoke());
     addSubview(liveCallButton);
-    NotificationCenter.publisher("assistantAvatarDidLoad")
+    NotificationCenter.publisher(AssistantAvatar.avatarDidLoad)
     .sink<DaltaliaView>(scope, this, (daltalia, _) => daltalia.onAvatarDidLoad());
     Observers.calls.activeCallsFlow.sink(
         scope,
