@@ -9,7 +9,7 @@ export WEBVIEW_HOSTS="appleid.apple.com=http://127.0.0.1:$accounts"
 
 stubs/LiveKit/ffi/build.sh
 dotnet build stubs/Server/Server.csproj -nologo -v:q -clp:ErrorsOnly
-dotnet build 002_IxvoTia/IxvoTia.csproj -nologo -v:q -clp:ErrorsOnly
+dotnet build IxvoTia/IxvoTia.csproj -nologo -v:q -clp:ErrorsOnly
 
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll --accounts "$accounts" --ai "$ai" --calls "$calls" &
 server=$!
@@ -23,5 +23,5 @@ done
 # starts the notification server (dunst) for their banners.
 bus=()
 [ -n "${DBUS_SESSION_BUS_ADDRESS:-}" ] || bus=(dbus-run-session --)
-"${bus[@]}" 002_IxvoTia/bin/Debug/net10.0/IxvoTia -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
+"${bus[@]}" IxvoTia/bin/Debug/net10.0/IxvoTia -newData -newDataAccountURL "http://127.0.0.1:$accounts" \
   -newDataAIURL "http://127.0.0.1:$ai" -newDataCallsURL "http://127.0.0.1:$calls" "$@"

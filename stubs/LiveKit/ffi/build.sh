@@ -1,6 +1,6 @@
 #!/bin/sh
 # Builds the stand-in for LiveKit's native livekit_ffi library (livekit_ffi.c beside this script) into
-# stubs/LiveKit/ffi/build/liblivekit_ffi.so; 002_IxvoTia/IxvoTia.csproj copies it next to the program when it exists.
+# stubs/LiveKit/ffi/build/liblivekit_ffi.so; IxvoTia/IxvoTia.csproj copies it next to the program when it exists.
 set -e
 cd "$(dirname "$0")"
 mkdir -p build

@@ -1,5 +1,5 @@
 /* Stand-in for LiveKit's native livekit_ffi library (the C ABI of LiveKit's Rust client SDK, a WebRTC engine),
- * which can't be had here. It keeps the three entry points 002_IxvoTia/src/LiveKit.cs imports and speaks the
+ * which can't be had here. It keeps the three entry points IxvoTia/src/LiveKit.cs imports and speaks the
  * protobuf messages of the stand-in .proto files in stubs/LiveKit (ffi.proto gives the field numbers used below).
  * There is no media engine and no LiveKit server: a room is joined from what the access token says (identity,
  * name, room), the local participant is alone in it, a published track goes nowhere, and no audio is received.
