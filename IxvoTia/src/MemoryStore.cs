@@ -136,17 +136,7 @@ public class MemoryStore
 
         rawContextItems = items;
         groups = items
-            .Select(dict =>
-                KnowledgeSource.from(dict) is not null
-                    ? null
-                    : Acheron.AttributesAcheron.@string(dict, "memoryTitle") is { } title &&
-                      Acheron.AttributesAcheron.list(dict, "memories") is { } memories &&
-                      memories.All(memory => memory is string) ? new MemoryGroup(
-                          Acheron.AttributesAcheron.@string(dict, "id"),
-                          title,
-                          memories.Cast<string>().ToList(),
-                          Acheron.AttributesAcheron.@string(dict, "updatedAt")
-                      ) : null)
+            .Select(dict => KnowledgeSource.from(dict) is not null ? null : memoryGroup(dict))
             .OfType<MemoryGroup>()
             .ToList();
 
@@ -172,15 +162,19 @@ public class MemoryStore
         // Knowledge sources are written back from their stored dictionaries, after all groups, so
         // the saved order can differ from the order that was loaded.
         items.AddRange(knowledgeSources.Select(source => source.rawDict));
-        items.AddRange(rawContextItems.Where(dict => KnowledgeSource.from(dict) is null && !isMemoryGroup(dict)));
+        items.AddRange(rawContextItems.Where(dict => KnowledgeSource.from(dict) is null && memoryGroup(dict) is null));
         rawContextItems = items;
         return Acheron.JSON.stringify(items, false);
     }
 
-    private static bool isMemoryGroup(Dictionary<string, object> dict)
-    {
-        return Acheron.AttributesAcheron.@string(dict, "memoryTitle") is not null &&
-               Acheron.AttributesAcheron.list(dict, "memories") is { } memories &&
-               memories.All(memory => memory is string);
-    }
+    /// <summary>The memory group a stored context item holds, or null when it is no group.</summary>
+    private static MemoryGroup? memoryGroup(Dictionary<string, object> dict) =>
+        Acheron.AttributesAcheron.@string(dict, "memoryTitle") is { } title &&
+        Acheron.AttributesAcheron.list(dict, "memories") is { } memories &&
+        memories.All(memory => memory is string) ? new MemoryGroup(
+            Acheron.AttributesAcheron.@string(dict, "id"),
+            title,
+            memories.Cast<string>().ToList(),
+            Acheron.AttributesAcheron.@string(dict, "updatedAt")
+        ) : null;
 }
