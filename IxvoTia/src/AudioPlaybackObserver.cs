@@ -364,15 +364,10 @@ namespace IxvoTia
                     && state.segmentEndTime is double end
                     && time >= end)
                 {
-                    // The completion callback runs before the snippet fields are cleared, with the
-                    // call id and index the snippet was started with.
+                    // The completion callback runs after the snippet fields are cleared, with the
+                    // call id and index the snippet was started with, so a segment it starts on
+                    // the same media is kept.
                     state.player.Pause();
-                    if (state.currentSnippetIndex is int idx
-                        && state.currentCallId is string callId)
-                    {
-                        state.snippetCompletion?.Invoke(callId, idx);
-                    }
-
                     update(url, current => current with
                     {
                         currentTime = time,
@@ -383,6 +378,11 @@ namespace IxvoTia
                         currentCallId = null
                     });
                     configureForStop();
+                    if (state.currentSnippetIndex is int idx
+                        && state.currentCallId is string callId)
+                    {
+                        state.snippetCompletion?.Invoke(callId, idx);
+                    }
                     continue;
                 }
 
@@ -413,12 +413,6 @@ namespace IxvoTia
 
             state.player.PlaybackSession.Position = TimeSpan.Zero;
 
-            if (state.currentSnippetIndex is int idx
-                && state.currentCallId is string callId)
-            {
-                state.snippetCompletion?.Invoke(callId, idx);
-            }
-
             update(url, current => current with
             {
                 currentTime = 0.0,
@@ -429,6 +423,12 @@ namespace IxvoTia
                 segmentEndTime = null
             });
             configureForStop();
+
+            if (state.currentSnippetIndex is int idx
+                && state.currentCallId is string callId)
+            {
+                state.snippetCompletion?.Invoke(callId, idx);
+            }
         }
 
         private void configureAudioSession()

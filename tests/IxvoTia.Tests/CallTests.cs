@@ -174,6 +174,26 @@ public class CallTests(ProgramFixture program)
 		Assert.Equal("Monthly on the 15th", RRuleFormatter.friendlyRecurrencePattern("FREQ=MONTHLY;BYMONTHDAY=15"));
 	}
 
+	[Fact]
+	public async Task SnippetStartedAsTheLastOneEndsPlaysToItsOwnEnd()
+	{
+		// Each snippet's completion starts the next on the same recording: the first ends at its end time, the second at the media's end.
+		var url = new Uri(Path.Combine(Path.GetTempPath(), $"call-{Guid.NewGuid()}.wav"));
+		File.WriteAllBytes(url.LocalPath, tone(3));
+		var ended = new List<int>();
+		AudioPlaybackObserver audio = null;
+		void next(string callId, int index)
+		{
+			ended.Add(index);
+			if (index == 0) audio.playSegment(url, 2.5, 10.0, callId, 1, next);
+			else if (index == 1) audio.playSegment(url, 0.5, 1.0, callId, 2, next);
+		}
+		await program.RunAsync(() => { audio = new AudioPlaybackObserver(); audio.playSegment(url, 0.0, 0.5, "call", 0, next); });
+		await until(() => ended.Count == 3);
+		Assert.Equal([0, 1, 2], ended);
+		await program.RunAsync(() => audio.stopAllPlaybacksAndCleanUp());
+	}
+
 	/// A mono 16 kHz WAV of a 440 Hz tone.
 	static byte[] tone(double seconds)
 	{
