@@ -238,6 +238,29 @@ public class CallTests(ProgramFixture program)
 		Assert.InRange(double.Parse((string)info["format"]["duration"], System.Globalization.CultureInfo.InvariantCulture), 2.5, 3.5);
 	}
 
+	[Fact]
+	public async Task ClipCompositionKeepsTheClipsOwnSound()
+	{
+		// A two-second clip with a tone, joined with no background audio.
+		var source = Path.Combine(Path.GetTempPath(), $"clip-{Guid.NewGuid():N}.mp4");
+		var output = Path.ChangeExtension(source, ".out.mp4");
+		using (var make = System.Diagnostics.Process.Start("ffmpeg", ["-loglevel", "error", "-f", "lavfi", "-i", "testsrc=size=320x240:duration=2", "-f", "lavfi", "-i", "sine=duration=2", source]))
+			await make.WaitForExitAsync();
+		File.WriteAllBytes(output, []);
+		var assembly = typeof(ShareVideoExporter).Assembly;
+		var clip = (Task)assembly.GetType("Windows.Media.Editing.MediaClip").GetMethod("CreateFromFileAsync").Invoke(null, [await StorageFile.GetFileFromPathAsync(source)]);
+		await clip;
+		var composition = Activator.CreateInstance(assembly.GetType("Windows.Media.Editing.MediaComposition"), true);
+		((System.Collections.IList)composition.GetType().GetProperty("Clips").GetValue(composition)).Add(clip.GetType().GetProperty("Result").GetValue(clip));
+		var profile = assembly.GetType("Windows.Media.MediaProperties.MediaEncodingProfile").GetMethod("CreateMp4").Invoke(null, [Windows.Media.MediaProperties.VideoEncodingQuality.Vga]);
+		var render = composition.GetType().GetMethod("RenderToFileAsync").Invoke(composition, [await StorageFile.GetFileFromPathAsync(output), Windows.Media.Editing.MediaTrimmingPreference.Precise, profile]);
+		Assert.Equal(Windows.Media.Transcoding.TranscodeFailureReason.None, await field<Task<Windows.Media.Transcoding.TranscodeFailureReason>>(render, "task"));
+
+		var probe = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffprobe",
+			["-v", "error", "-show_entries", "stream=codec_type", "-of", "json", output]) { RedirectStandardOutput = true });
+		Assert.Contains(JsonNode.Parse(await probe.StandardOutput.ReadToEndAsync())["streams"].AsArray(), s => (string)s["codec_type"] == "audio");
+	}
+
 	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
 	sealed class AnsweringScreen : CallAnsweringUI
 	{

@@ -234,7 +234,7 @@ namespace Windows.Media.Editing
 	}
 
 	/// <summary>
-	/// Joins clips end to end, lays overlays over them and mixes background audio, rendered with FFmpeg. Each clip
+	/// Joins clips end to end, lays overlays over them and mixes the clips' sound with background audio, rendered with FFmpeg. Each clip
 	/// is scaled and padded to the profile's size, or the first clip's, and to the profile's frame rate.
 	/// </summary>
 	internal sealed class MediaComposition
@@ -300,16 +300,33 @@ namespace Windows.Media.Editing
 				filters.Append(",format=yuv420p[video]");
 				var audio = BackgroundAudioTracks.Where(track => track.trimmedDuration > TimeSpan.Zero).ToList();
 				var mixed = new List<string>();
+				// The clips' own sound is mixed in when some clip is heard and the first clip has sound
+				// (the probe run fails when it has none); each clip's volume holds over its stretch.
+				bool sound = clips.Any(clip => clip.Volume > 0) && await FFmpeg.run(["-hide_banner", "-nostdin", "-loglevel", "error",
+					"-f", "concat", "-safe", "0", "-i", clipList, "-map", "0:a:0", "-t", "0", "-f", "null", "-"], total, cancel, progress);
+				if (sound)
+				{
+					double end = total;
+					string volume = "0";
+					foreach (var clip in Enumerable.Reverse(clips))
+					{
+						volume = $"if(lt(t,{number(end)}),{number(clip.Volume)},{volume})";
+						end -= clip.trimmedDuration.TotalSeconds;
+					}
+					string label = audio.Count == 0 ? "audio" : "a0";
+					filters.Append($";[0:a]aresample=48000,volume='{volume}':eval=frame[{label}]");
+					mixed.Add(label);
+				}
 				foreach (var track in audio)
 				{
 					// The -ss and -t before -i trim the input itself, so the track starts at its
 					// trim point and stops after its trimmed length.
 					arguments.AddRange(["-ss", number(track.TrimTimeFromStart.TotalSeconds),
 						"-t", number(track.trimmedDuration.TotalSeconds), "-i", track.path]);
-					// A single track is labelled "audio" directly so it can be mapped without
-					// amix; with several, each gets a label from its input index and amix produces
-					// "audio".
-					string label = audio.Count == 1 ? "audio" : $"a{index}";
+					// A single track without the clips' sound is labelled "audio" directly so it can be
+					// mapped without amix; otherwise each gets a label from its input index and amix
+					// produces "audio".
+					string label = audio.Count == 1 && !sound ? "audio" : $"a{index}";
 					// adelay takes milliseconds, and all=1 delays every channel rather than only
 					// the first.
 					int delay = (int) track.Delay.TotalMilliseconds;
