@@ -282,14 +282,14 @@ public static class ShareVideoExporter
                 // other. Containment counts even when it is short.
                 if ( !( overlapDuration >= overlapTolerance || iInsideJ || jInsideI ) ) continue;
 
-                // A bubble already placed keeps its slot. Otherwise the earlier bubble takes the
-                // upper slot 0 and the later one the lower slot 1.
+                // A bubble already placed keeps its slot and the later one takes the other slot.
+                // Otherwise the earlier bubble takes the upper slot 0 and the later one the lower slot 1.
                 if ( !timings[ i ].isOverlapping ) {
                     timings[ i ].isOverlapping = true;
                     timings[ i ].overlapSlot = 0;
                 }
                 timings[ j ].isOverlapping = true;
-                timings[ j ].overlapSlot = 1;
+                timings[ j ].overlapSlot = 1 - timings[ i ].overlapSlot;
 
                 timings[ i ].partnerBubbleHeight = Math.Max( timings[ i ].partnerBubbleHeight, timings[ j ].bubbleSize.Height );
                 timings[ j ].partnerBubbleHeight = Math.Max( timings[ j ].partnerBubbleHeight, timings[ i ].bubbleSize.Height );

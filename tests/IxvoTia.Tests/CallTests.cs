@@ -261,6 +261,20 @@ public class CallTests(ProgramFixture program)
 		Assert.Contains(JsonNode.Parse(await probe.StandardOutput.ReadToEndAsync())["streams"].AsArray(), s => (string)s["codec_type"] == "audio");
 	}
 
+	[Fact]
+	public void ShareClipStacksEachOverlappingBubbleAwayFromItsPartner()
+	{
+		// The caller, then Ada over the caller's end, then the caller again over Ada's end.
+		var type = typeof(ShareVideoExporter).GetNestedType("LineTiming", BindingFlags.NonPublic);
+		var timings = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+		foreach (var (user, appear, disappear) in new[] { (true, 0.0, 5.0), (false, 3.0, 8.0), (true, 6.0, 10.0) })
+			timings.Add(Activator.CreateInstance(type, timings.Count, new TranscriptLine("Hello", user), appear, disappear, new Windows.Foundation.Size(200, 80)));
+		typeof(ShareVideoExporter).GetMethod("detectOverlaps", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [timings]);
+		var shown = timings.Cast<object>().Select(t => (slot: (int)type.GetField("overlapSlot").GetValue(t), appear: (double)type.GetField("appearAt").GetValue(t), disappear: (double)type.GetField("disappearAt").GetValue(t))).ToList();
+		// No two bubbles on screen at once share a slot.
+		Assert.DoesNotContain(shown, a => shown.Any(b => b != a && a.slot == b.slot && a.appear < b.disappear && b.appear < a.disappear));
+	}
+
 	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
 	sealed class AnsweringScreen : CallAnsweringUI
 	{
