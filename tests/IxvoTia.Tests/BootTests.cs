@@ -101,4 +101,35 @@ public class BootTests(ProgramFixture program)
 			Assert.False(Daltalia.isOnboardingComplete);
 		});
 	}
+
+	[Fact]
+	public void WithoutARuntimeFolderTheInstanceSocketGoesOnlyIntoAnOwnerOnlyFolder()
+	{
+		// XDG_RUNTIME_DIR unset: the single-instance socket goes into a per-user folder in the temp folder.
+		var runtime = Environment.GetEnvironmentVariable("XDG_RUNTIME_DIR");
+		var temp = Environment.GetEnvironmentVariable("TMPDIR");
+		var dir = Directory.CreateTempSubdirectory("tmp-").FullName;
+		var folder = Path.Combine(dir, "mitra-" + Environment.UserName);
+		// The program's own AppInstance, whose name Uno also uses.
+		var register = typeof(Daltalia).Assembly.GetType("Microsoft.Windows.AppLifecycle.AppInstance")!.GetMethod("FindOrRegisterForKey")!;
+		Environment.SetEnvironmentVariable("XDG_RUNTIME_DIR", null);
+		Environment.SetEnvironmentVariable("TMPDIR", dir);
+		try
+		{
+			// A folder already there that others can write to is not used.
+			Directory.CreateDirectory(folder, (UnixFileMode)0b111_111_111);
+			File.SetUnixFileMode(folder, (UnixFileMode)0b111_111_111);
+			register.Invoke(null, ["BootTests"]);
+			Assert.Empty(Directory.GetFileSystemEntries(folder));
+			// One the start makes itself is its owner's only.
+			Directory.Delete(folder);
+			register.Invoke(null, ["BootTests"]);
+			Assert.Equal((UnixFileMode)0b111_000_000, File.GetUnixFileMode(folder));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("XDG_RUNTIME_DIR", runtime);
+			Environment.SetEnvironmentVariable("TMPDIR", temp);
+		}
+	}
 }

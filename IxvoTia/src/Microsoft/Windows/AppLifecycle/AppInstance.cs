@@ -37,7 +37,7 @@ public sealed class AppInstance
 
   public AppActivationArguments GetActivatedEventArgs() => AppActivationArguments.from(Environment.GetCommandLineArgs().Skip(1).ToArray());
 
-  private static string runtimeDirectory
+  private static string? runtimeDirectory
   {
     get
     {
@@ -48,10 +48,24 @@ public sealed class AppInstance
       }
 
       // Used when XDG_RUNTIME_DIR is unset or missing; the user name in the folder keeps users
-      // from sharing one socket.
+      // from sharing one socket. The folder is made owner-only; one another user made first, or
+      // one others can write to, is not used (null), as a socket planted there would receive the
+      // launch arguments.
       var directory = Path.Combine(Path.GetTempPath(), "mitra-" + Environment.UserName);
-      Directory.CreateDirectory(directory);
-      return directory;
+      Directory.CreateDirectory(directory, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+      var mode = File.GetUnixFileMode(directory);
+      try
+      {
+        // Only the owner may set a folder's mode, so setting the one it has fails on another
+        // user's folder.
+        File.SetUnixFileMode(directory, mode);
+      }
+      catch (UnauthorizedAccessException)
+      {
+        return null;
+      }
+
+      return mode.HasFlag(UnixFileMode.OtherWrite) ? null : directory;
     }
   }
 
@@ -62,7 +76,13 @@ public sealed class AppInstance
   /// </summary>
   public static AppInstance FindOrRegisterForKey(string key)
   {
-    var path = Path.Combine(runtimeDirectory, "com.misaren.mitra." + key.ToLowerInvariant() + ".sock");
+    // Without a safe folder for the socket, the process runs as its own unregistered instance.
+    if (runtimeDirectory is not { } directory)
+    {
+      return GetCurrent();
+    }
+
+    var path = Path.Combine(directory, "com.misaren.mitra." + key.ToLowerInvariant() + ".sock");
     // Two attempts: if the bind loses a race, the second pass connects to the winner; if both
     // fail, the process runs as its own unregistered instance.
     for (var attempt = 0; attempt < 2; attempt++)
