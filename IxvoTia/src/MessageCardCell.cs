@@ -511,6 +511,14 @@ namespace IxvoTia
                     MitraWebPresenter.assistantName(assistantId));
                 return;
             }
+            // A loaded map opens its place in the desktop's maps app.
+            if (resolvedMapResult is { } map)
+            {
+                MitraWebPresenter.open(
+                    new Uri(FormattableString.Invariant($"geo:{map.latitude},{map.longitude}")),
+                    mapImageView,
+                    MitraWebPresenter.assistantName(assistantId));
+            }
         }
 
         void callCardTapped()
