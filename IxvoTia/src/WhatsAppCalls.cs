@@ -166,6 +166,15 @@ public sealed class WhatsAppCalls
         // rejoin or leave the room.
         if (talking && !seated) {
             seated = await joinSeat(roomName);
+            // The call may have finished during the join, when finish found no seat to leave; the
+            // seat is then left here and the call's flags stay as finish cleared them.
+            if (!carries(conversationId)) {
+                if (seated) {
+                    seated = false;
+                    await leaveSeat();
+                }
+                return false;
+            }
         } else if (!talking && seated) {
             seated = false;
             await leaveSeat();
