@@ -66,8 +66,10 @@ public sealed class UsageItemsViewController : SettingsTableViewController
         catch (System.Exception)
         {
             // A failed later page keeps the loaded rows without the note; nextPage is unchanged,
-            // so scrolling retries it.
+            // so scrolling back to the last rows retries it. The table is not reloaded then: no
+            // row changed, and the reload would re-render the last rows, which ask again at once.
             failed = items.Count == 0;
+            if (!failed) { loading = false; return; }
         }
         loading = false;
         tableView.reloadData();

@@ -1,3 +1,7 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using Acheron;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Media;
@@ -11,7 +15,7 @@ public class BillingTests(ProgramFixture program)
 {
 	// One account per test, so no billing state carries over from another test.
 	const string phone = "+14155550351", pausedPhone = "+14155550352", tiersPhone = "+14155550353", usagePhone = "+14155550354", hostsPhone = "+14155550355",
-		planPhone = "+14155550356", subscriberPhone = "+14155550357", topUpPhone = "+14155550358";
+		planPhone = "+14155550356", subscriberPhone = "+14155550357", topUpPhone = "+14155550358", itemsPhone = "+14155550359";
 	static long inDays(double days) => DateTimeOffset.UtcNow.AddDays(days).ToUnixTimeSeconds();
 
 	Task Billing(object state) => program.Test("billing", state);
@@ -258,5 +262,49 @@ public class BillingTests(ProgramFixture program)
 		await Billing(new { phoneNumber = topUpPhone, provider = "google", tier = "pro" });
 		Assert.True(Assert.IsType<CreditTopUpPopupViewController>(await addTime()).outOfCredits);
 		await program.RunAsync(() => program.window.rootViewController = null);
+	}
+
+	[Fact]
+	public async Task AFailedLaterPageOfUsageRowsIsNotAskedForAgainAndAgain()
+	{
+		await program.OnboardedAccount(itemsPhone);
+		// A billing service that answers a folder's first page (one row, more to come), then stays unavailable.
+		var service = new TcpListener(IPAddress.Loopback, 0);
+		service.Start();
+		var asked = 0;
+		_ = Task.Run(async () => {
+			try
+			{
+				while (true)
+				{
+					using var client = await service.AcceptTcpClientAsync();
+					var buffer = new byte[4096];
+					var head = Encoding.ASCII.GetString(buffer, 0, await client.GetStream().ReadAsync(buffer));
+					var body = head.Contains("usage/items") && Interlocked.Increment(ref asked) == 1
+						? """{"items":[{"id":"u1","kind":"messages","at":"2026-01-01T00:00:00Z","credits":1,"items":[]}],"next":"1"}""" : "";
+					await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 {(body.Length > 0 ? "200 OK" : "503 Service Unavailable")}\r\n"
+						+ $"Content-Type: application/json\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}"));
+				}
+			}
+			catch (Exception) { } // stopped
+		});
+		var args = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.NonPublic | BindingFlags.Static)!;
+		var launchArgs = Environment.GetCommandLineArgs();
+		args.SetValue(null, launchArgs.Select(arg => arg == program.accountsURL ? $"http://127.0.0.1:{((IPEndPoint)service.LocalEndpoint).Port}" : arg).ToArray());
+		try
+		{
+			var page = new UsageItemsViewController("messages", "Messages");
+			await program.RunAsync(() => program.window.rootViewController = new AENavigationController(page));
+			await program.Until(() => page.numberOfRows(page.tableView, 0) == 1 && asked >= 2);
+			await Task.Delay(2000);
+			// The first page, and the second once: the failed page waits for the user to scroll to it again.
+			Assert.Equal(2, asked);
+		}
+		finally
+		{
+			args.SetValue(null, launchArgs);
+			service.Stop();
+			await program.RunAsync(() => program.window.rootViewController = null);
+		}
 	}
 }
