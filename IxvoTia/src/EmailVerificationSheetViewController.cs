@@ -171,6 +171,11 @@ public class EmailVerificationSheetViewController : DMViewController
                     case DaltaliaAPI.EmailVerificationSendResult.Failed failed when failed.error is { } error:
                         handleVerificationSendFailure(error);
                         break;
+                    // A failure with no error attached still unlocks the sheet and shows the generic message.
+                    case DaltaliaAPI.EmailVerificationSendResult.Failed:
+                        setBusy(false);
+                        showEmailError("");
+                        break;
                 }
             });
         });
@@ -238,20 +243,23 @@ public class EmailVerificationSheetViewController : DMViewController
 
     private void recheckOnForeground()
     {
-        // Runs only while awaiting the link, idle and with an address, and never touches busy.
+        // Runs only while awaiting the link, idle and with an address; busy until it answers, so a
+        // Continue tap meanwhile does not confirm a second time.
         if (stage != Stage.awaitingVerification || isBusy || pendingEmail.Length == 0) return;
+        setBusy(true);
         DaltaliaAPI.confirmEmailVerification(pendingEmail, _ =>
         {
             Observers.user.refreshUser(() =>
             {
                 DispatchQueue.main.async(() =>
                 {
+                    setBusy(false);
                     onVerified?.Invoke();
                     emailField.resignFirstResponder();
                     dismiss(animated: true);
                 });
             });
-        }, _ => { }); // No reason to surface on an auto re-check - the user didn't do anything wrong by switching apps.
+        }, _ => DispatchQueue.main.async(() => setBusy(false))); // No reason to surface on an auto re-check - the user didn't do anything wrong by switching apps.
     }
 
     private void applyVerificationStage()

@@ -152,6 +152,33 @@ public class AccountSettingsTests(ProgramFixture program)
 	}
 
 	[Fact]
+	public async Task EmailVerifiedOnReturnToTheProgramAndByContinueFinishesOnce()
+	{
+		var launched = AccountSteps.FakeDesktopApps();
+		await signedIn("+14155550176", "Vera Twice");
+		var verified = 0;
+		EmailVerificationSheetViewController sheet = null;
+		await program.RunAsync(() => {
+			program.window.rootViewController = new AEViewController();
+			EmailVerificationSheetViewController.presentForVerification(program.window.rootViewController, () => verified++);
+			sheet = (EmailVerificationSheetViewController)program.window.rootViewController.presentedViewController;
+		});
+		await program.RunAsync(() => part<TextField>(sheet, "emailField").text = "vera.twice@example.com");
+		await tap(sheet, "doneButton");
+		await program.Until(() => File.ReadAllText(launched).Contains("verifyEmail"));
+		using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+		await browser.GetAsync(File.ReadAllLines(launched).Select(line => line.Split(' ').Last()).Last(url => url.Contains("verifyEmail")));
+
+		// Back in the program after opening the link, the user clicks Continue before the program's own check answers.
+		await program.Until(() => part<AEButton>(sheet, "doneButton").isEnabled);
+		await program.RunAsync(() => NotificationCenter.post(ApplicationLifecycle.didBecomeActive, null));
+		await program.RunAsync(() => part<AEButton>(sheet, "doneButton").sendActions());
+		await program.Until(() => verified > 0);
+		await Task.Delay(1000);
+		Assert.Equal(1, verified);
+	}
+
+	[Fact]
 	public async Task DevicesScreenRemovesAnotherDeviceAndMakesThisOnePrimary()
 	{
 		await signedIn("+14155550181", "Devi Ces");
