@@ -141,12 +141,17 @@ namespace IxvoTia
 							applyVerificationStage();
 							break;
 
-						// A failure with no error attached leaves isBusy set, so the sheet stays
-						// locked until it is dismissed.
+						// A failure with no error attached still unlocks the sheet and shows the
+						// generic message.
 						case DaltaliaAPI.EmailVerificationSendResult.Failed failed:
 							if (failed.error is { } error)
 							{
 								handleVerificationSendFailure(error);
+							}
+							else
+							{
+								setBusy(false);
+								showEmailError("");
 							}
 							break;
 					}
@@ -214,18 +219,20 @@ namespace IxvoTia
 
 		void recheckOnForeground()
 		{
-			// Skipped while busy so it does not race a Continue tap. An empty pendingEmail means
-			// nothing was ever sent.
+			// Skipped while busy, and busy until it answers, so it does not race a Continue tap.
+			// An empty pendingEmail means nothing was ever sent.
 			if (stage != Stage.awaitingVerification || isBusy || pendingEmail.Length == 0) return;
+			setBusy(true);
 			DaltaliaAPI.confirmEmailVerification(pendingEmail, _ => {
 				Observers.user.refreshUser(() => {
 					DispatchQueue.main.async(() => {
+						setBusy(false);
 						onVerified?.Invoke();
 						emailField.resignFirstResponder();
 						dismiss(animated: true);
 					});
 				});
-			}, _ => { });
+			}, _ => DispatchQueue.main.async(() => setBusy(false)));
 		}
 
 		// --- Layout state ---
