@@ -52,8 +52,8 @@ namespace IxvoTia
 		}
 
 		private void apply(UsageWarningState state) {
-			// Only chat warnings are kept; any other kind clears the ribbon.
-			warning = (state.warning?.isChat == false ? null : state.warning);
+			// Every kind is kept: the ribbon shows chat and calls warnings alike.
+			warning = state.warning;
 			chatOut = state.chatOut;
 			fetchedAt = DateTime.UtcNow;
 		}

@@ -307,4 +307,14 @@ public class BillingTests(ProgramFixture program)
 			await program.RunAsync(() => program.window.rootViewController = null);
 		}
 	}
+
+	[Fact]
+	public async Task TheUsageRibbonKeepsAWarningAboutCalls()
+	{
+		// The usage-warning answer with a warning about call minutes, as the observer takes it in.
+		var observer = new UsageWarningObserver();
+		var calls = UsageWarningState.from(new() { ["warning"] = new Dictionary<string, object> { ["kind"] = "calls", ["level"] = "low", ["minutesLeft"] = 12d }, ["chatOut"] = false });
+		await program.RunAsync(() => typeof(UsageWarningObserver).GetMethod("apply", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(observer, [calls]));
+		Assert.Equal("calls", observer.warning?.kind);
+	}
 }
