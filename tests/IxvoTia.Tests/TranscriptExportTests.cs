@@ -21,6 +21,8 @@ public class TranscriptExportTests(ProgramFixture program)
 		Gtk.FileChooserDialog dialog = null;
 		await ChatSession.Until(async () => (dialog = await GtkThread.run(() => Gtk.Window.ListToplevels().OfType<Gtk.FileChooserDialog>().FirstOrDefault(d => d.Visible))) != null);
 		var folder = Directory.CreateTempSubdirectory("transcript").FullName;
+		// The dialog's path bar first loads its opening folder's icons; GTK aborts on a folder change while they load.
+		await Task.Delay(1000);
 		await GtkThread.run(() => {
 			dialog.SetCurrentFolder(folder);
 			dialog.CurrentName = "picnic";
