@@ -275,6 +275,20 @@ public class CallTests(ProgramFixture program)
 		Assert.DoesNotContain(shown, a => shown.Any(b => b != a && a.slot == b.slot && a.appear < b.disappear && b.appear < a.disappear));
 	}
 
+	[Fact]
+	public void ShareClipShowsABubbleWithTheLongerLineItOverlaps()
+	{
+		// Ada's short reply ends first, so it is listed before the caller's longer line that started earlier.
+		var type = typeof(ShareVideoExporter).GetNestedType("LineTiming", BindingFlags.NonPublic);
+		var timings = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+		foreach (var (user, appear, disappear) in new[] { (false, 2.0, 3.0), (true, 1.0, 6.0) })
+			timings.Add(Activator.CreateInstance(type, timings.Count, new TranscriptLine("Hello", user), appear, disappear, new Windows.Foundation.Size(200, 80)));
+		typeof(ShareVideoExporter).GetMethod("detectOverlaps", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [timings]);
+		var shown = timings.Cast<object>().Select(t => (appear: (double)type.GetField("appearAt").GetValue(t), disappear: (double)type.GetField("disappearAt").GetValue(t))).ToList();
+		// Both bubbles are on screen for their whole lines.
+		Assert.Equal(new[] { (2.0, 3.0), (1.0, 6.0) }, shown);
+	}
+
 	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
 	sealed class AnsweringScreen : CallAnsweringUI
 	{
