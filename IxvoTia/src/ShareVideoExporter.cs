@@ -299,13 +299,13 @@ public static class ShareVideoExporter
         for ( int i = 0; i < timings.Count; i++ ) {
             // Each stacked bubble is cut short when the next bubble in the same slot appears, so
             // the same slot never shows two bubbles at once.
-            double nextCounterpartAppear = double.PositiveInfinity;
+            double nextSameSlotAppear = double.PositiveInfinity;
             for ( int j = i + 1; j < timings.Count; j++ ) {
                 if ( timings[ i ].isOverlapping && timings[ j ].isOverlapping && timings[ i ].overlapSlot == timings[ j ].overlapSlot )
-                    nextCounterpartAppear = Math.Min( nextCounterpartAppear, timings[ j ].appearAt );
+                    nextSameSlotAppear = Math.Min( nextSameSlotAppear, timings[ j ].appearAt );
             }
-            if ( nextCounterpartAppear < timings[ i ].disappearAt )
-                timings[ i ].disappearAt = Math.Max( timings[ i ].appearAt, nextCounterpartAppear );
+            if ( nextSameSlotAppear < timings[ i ].disappearAt )
+                timings[ i ].disappearAt = Math.Max( timings[ i ].appearAt, nextSameSlotAppear );
         }
     }
 
