@@ -265,12 +265,7 @@ public class CallTests(ProgramFixture program)
 	public void ShareClipStacksEachOverlappingBubbleAwayFromItsPartner()
 	{
 		// The caller, then Ada over the caller's end, then the caller again over Ada's end.
-		var type = typeof(ShareVideoExporter).GetNestedType("LineTiming", BindingFlags.NonPublic);
-		var timings = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-		foreach (var (user, appear, disappear) in new[] { (true, 0.0, 5.0), (false, 3.0, 8.0), (true, 6.0, 10.0) })
-			timings.Add(Activator.CreateInstance(type, timings.Count, new TranscriptLine("Hello", user), appear, disappear, new Windows.Foundation.Size(200, 80)));
-		typeof(ShareVideoExporter).GetMethod("detectOverlaps", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [timings]);
-		var shown = timings.Cast<object>().Select(t => (slot: (int)type.GetField("overlapSlot").GetValue(t), appear: (double)type.GetField("appearAt").GetValue(t), disappear: (double)type.GetField("disappearAt").GetValue(t))).ToList();
+		var shown = shareClipBubbles((true, 0.0, 5.0), (false, 3.0, 8.0), (true, 6.0, 10.0));
 		// No two bubbles on screen at once share a slot.
 		Assert.DoesNotContain(shown, a => shown.Any(b => b != a && a.slot == b.slot && a.appear < b.disappear && b.appear < a.disappear));
 	}
@@ -279,14 +274,20 @@ public class CallTests(ProgramFixture program)
 	public void ShareClipShowsABubbleWithTheLongerLineItOverlaps()
 	{
 		// Ada's short reply ends first, so it is listed before the caller's longer line that started earlier.
+		var shown = shareClipBubbles((false, 2.0, 3.0), (true, 1.0, 6.0));
+		// Both bubbles are on screen for their whole lines.
+		Assert.Equal(new[] { (2.0, 3.0), (1.0, 6.0) }, shown.Select(bubble => (bubble.appear, bubble.disappear)));
+	}
+
+	/// The share clip's bubbles for lines of the given sides and times, as the exporter stacks and trims them.
+	static List<(int slot, double appear, double disappear)> shareClipBubbles(params (bool user, double appear, double disappear)[] lines)
+	{
 		var type = typeof(ShareVideoExporter).GetNestedType("LineTiming", BindingFlags.NonPublic);
 		var timings = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-		foreach (var (user, appear, disappear) in new[] { (false, 2.0, 3.0), (true, 1.0, 6.0) })
+		foreach (var (user, appear, disappear) in lines)
 			timings.Add(Activator.CreateInstance(type, timings.Count, new TranscriptLine("Hello", user), appear, disappear, new Windows.Foundation.Size(200, 80)));
 		typeof(ShareVideoExporter).GetMethod("detectOverlaps", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [timings]);
-		var shown = timings.Cast<object>().Select(t => (appear: (double)type.GetField("appearAt").GetValue(t), disappear: (double)type.GetField("disappearAt").GetValue(t))).ToList();
-		// Both bubbles are on screen for their whole lines.
-		Assert.Equal(new[] { (2.0, 3.0), (1.0, 6.0) }, shown);
+		return timings.Cast<object>().Select(t => (slot: (int)type.GetField("overlapSlot").GetValue(t), appear: (double)type.GetField("appearAt").GetValue(t), disappear: (double)type.GetField("disappearAt").GetValue(t))).ToList();
 	}
 
 	/// The call-answering screen's side of CallAnsweringController: every prompt is accepted, the dial codes it offers are kept.
